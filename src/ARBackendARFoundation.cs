@@ -1,0 +1,12 @@
+using System.Runtime.CompilerServices;
+using Fidelity.Helpers;
+using Fidelity.Localization;
+using QUAMETIX;
+using RGNetworking;
+using UnityEngine;
+using GameEvents = RG.Core.GameEvents;
+
+/// <summary>
+/// This type has no members, and ARAbstractionManager never instantiates it.
+/// </summary>
+public class ARBackendARFoundation : MonoBehaviour{}

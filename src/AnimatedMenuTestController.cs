@@ -1,0 +1,8 @@
+public class AnimatedMenuTestController : UnityEngine.MonoBehaviour
+{
+    public AnimatedLobbyMenuView lobbyMenuView;
+
+    void Start()
+    {
+    }
+}

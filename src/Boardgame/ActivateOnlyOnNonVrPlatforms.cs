@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace Boardgame
+{
+    public class ActivateOnlyOnNonVrPlatforms : MonoBehaviour
+    {
+        void Awake()
+        {
+            gameObject.SetActive(MotherbrainGlobalVars.IsRunningOnNonVRPlatform);
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using Boardgame.BoardEntities;
+using BoardgameActions;
+using DataKeys;
+using Kassettenlogik;
+
+namespace Boardgame.BoardgameActions {
+
+	public class BoardgameActionBuyCard : BoardgameAction {
+		public BoardgameActionBuyCard(GameContext gameContext, AbilityKey card, int cost, int buyerPieceId, int cardSlotIndex) {
+			Piece buyer = gameContext.pieceAndTurnController.GetPiece(buyerPieceId, PieceAndTurnController.SearchPiece.All);
+			if (buyer != null)
+			{
+				if (buyer.GetGoldAmount() < cost)
+				{
+					// A buyer who cannot afford the card gets nothing and is not charged.
+					return;
+				}
+				bool abilityAdded = buyer.TryAddAbilityToInventory(card, isStatic: false, countAsPicked: false, MotherTracker.Context.Shop);
+				// Gold is spent even if the inventory refuses the card; only the slot record and
+				// tracking depend on abilityAdded.
+				buyer.AddGold(-cost);
+				if (abilityAdded)
+				{
+					buyer.AddPurchasedCardIndex(GameHub.CurrentFloorIndex, cardSlotIndex);
+					MotherTracker.TrackCardPlay(card, buyer.boardPieceId, buyer, MotherTracker.CardAction.Pick, MotherTracker.Context.Shop, -cost);
+				}
+			}
+		}
+	}
+}

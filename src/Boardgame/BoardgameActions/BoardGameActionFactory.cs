@@ -1,0 +1,12 @@
+using Boardgame.SerializableEvents;
+
+namespace Boardgame.BoardgameActions
+{
+    public class BoardGameActionFactory : IBoardGameActionFactory
+    {
+        public BoardgameAction CreateBoardGameAction(SerializableEvent serializableEvent)
+        {
+            return serializableEvent.CreateBoardgameAction();
+        }
+    }
+}

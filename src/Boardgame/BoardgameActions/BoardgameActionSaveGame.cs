@@ -1,0 +1,27 @@
+using System.Collections;
+using Boardgame.Board.TileEffect;
+using Boardgame.BoardEntities;
+using Boardgame.BoardEntities.BoardPieceBehaviourHelpers;
+using Boardgame.BoardEntities.PieceBehaviour.Axe;
+using Boardgame.BoardEntities.PieceBehaviour.BoardEvents;
+using Boardgame.BoardPiece;
+using Boardgame.Sequence;
+using Photon.Realtime;
+using UnityEngine;
+using Boardgame.Data;
+using Boardgame.FogOfWar;
+using Photon.Pun;
+using UnityEngine.SceneManagement;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
+using PlayerId = Boardgame.Data.PlayerId;
+
+namespace Boardgame.BoardgameActions {
+    /// <summary>
+    /// It has no sequences, so it is done at once and changes nothing.
+    /// </summary>
+    public class BoardgameActionSaveGame : BoardgameAction {
+        public BoardgameActionSaveGame() {
+
+        }
+    }
+}

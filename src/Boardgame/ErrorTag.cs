@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Boardgame
+{
+	public class ErrorTag : MonoBehaviour
+	{
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Boardgame.Haptic
+{
+	// Abstract for inheritance
+	public abstract class Haptic : ScriptableObject
+	{
+	}
+}

@@ -1,0 +1,9 @@
+namespace Boardgame.NonVR
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    public class InputContext
+    {
+    }
+}

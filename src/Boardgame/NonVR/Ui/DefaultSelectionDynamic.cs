@@ -1,0 +1,34 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Boardgame.NonVR.Ui
+{
+    public class DefaultSelectionDynamic : DefaultSelection
+    {
+        public override GameObject GetDefaultSelectable()
+        {
+            // GetComponentsInChildren also returns the root's own Selectable, hence the skip
+            // below. Inactive children are excluded, and the first match in hierarchy order wins.
+            Selectable[] list = defaultSelectedObject.GetComponentsInChildren<Selectable>(false);
+            Selectable selection = null;
+
+            for (int i = 0, max = list.Length; i < max; i++)
+            {
+                if (list[i].gameObject != defaultSelectedObject)
+                {
+                    selection = list[i];
+                    break;
+                }
+            }
+            if (selection != null)
+            {
+                return selection.gameObject;
+
+            }
+            else
+            {
+                return null;
+            }
+        }
+    }
+}

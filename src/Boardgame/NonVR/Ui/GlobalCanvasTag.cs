@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Boardgame.NonVR.Ui
+{
+    public class GlobalCanvasTag : MonoBehaviour
+    {
+        public NonVrCanvasId id;
+    }
+}

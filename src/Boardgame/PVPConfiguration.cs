@@ -1,0 +1,64 @@
+using Boardgame;
+using Boardgame.ActionSystem;
+using Boardgame.BoardEntities;
+using Boardgame.Boards;
+using Boardgame.ChapterSystem;
+using Boardgame.Collections.DataTypes;
+using Boardgame.Collections.PlayerData;
+using Boardgame.Common;
+using Boardgame.Data.Hayfoot;
+using Boardgame.Data.OnboardingStories;
+using Boardgame.DiceRoll;
+using Boardgame.DuelSystem;
+using Boardgame.LevelLoading;
+using Boardgame.PartyGame;
+using Boardgame.PartyGame.MiniGames;
+using Boardgame.PieceSetup;
+using Boardgame.Ui.Helpers;
+using Boardgame.Unlockables;
+using Boardgame.Voting;
+using UnityEngine;
+using DataKeys;
+using Prototyping;
+using Boardgame.CursedHand.TilePacks;
+using Boardgame.Data.CurseOfTheSerpent;
+using Boardgame.Effects.Game;
+using Boardgame.Wizardry.Artefacts;
+using DebugMenu;
+
+namespace Boardgame
+{
+    /// <summary>
+    /// Asset holding the versus-mode Photon app IDs, level sequence, unlock config and the UI
+    /// prefabs that mode instantiates.
+    /// </summary>
+    [CreateAssetMenu(menuName = "ScriptableObjects/PVPConfig")]
+    public class PVPConfiguration : ScriptableObject
+    {
+        [Header("PVP version - Photon configuration")]
+        [Tooltip("Photon Demeo Demo App ID")]
+
+        [SerializeField]
+        public string pvpAppIdPUN = "";
+        [Tooltip("Photon Voice Demeo PVP App ID")]
+
+        [SerializeField]
+        public string pvpAppIdVoice = "";
+        [SerializeField]
+        public LevelSequenceConfiguration pvpLevelSequenceConfig;
+        
+        [SerializeField]
+        public string pvpAppIdChat;
+        public GameObject PVPShopGUI;
+        public GameObject PVPPostGameGUI;
+        public GameObject teamSelectViewPrefab;
+        public GameObject PVPLobbyMenu;
+        public GameObject PVPScoreBoard;
+        public GameObject pvpTableScoreBoard;
+        public GameObject pvpTimerGUI;
+        public GameObject pvpTurnTimerGUI;
+        public GameObject mapVotePrefab;
+        public GameObject PVPTutorialSelectionView;
+        public UnlockConfig unlockConfig;
+    }
+}

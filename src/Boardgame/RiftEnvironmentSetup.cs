@@ -1,0 +1,31 @@
+using Boardgame.OculusUtil;
+using UnityEngine;
+
+namespace Boardgame
+{
+	/// <summary>
+	/// Checks if the user is entitled to the app
+	/// </summary>
+	public class RiftEnvironmentSetup : PlatformEnvironmentSetup
+	{
+		public override void Initialize()
+		{
+			// A negative target frame rate leaves the frame rate to the platform default.
+			Application.targetFrameRate = -1;
+			Result = new SetupResult
+			{
+				completed = false,
+				success = false,
+				messageStringID = string.Empty
+			};
+
+			// Result stays incomplete until the entitlement callback runs; the message is not
+			// kept.
+			OculusPlatformUtils.IsUserEntitledToApplication((success, msg) =>
+			{
+				Result.success = success;
+				Result.completed = true;
+			});
+		}
+	}
+}

@@ -1,0 +1,174 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Prototyping;
+
+namespace Boardgame.SteamVR
+{
+    /// <summary>
+    /// Init, Tick, Reset and SetHandGestureAsButtonPress do nothing. GetButton always returns
+    /// false, so this module never reports a button press.
+    /// </summary>
+    public class SteamVRInput : IRGInputModule, RGInput
+    {
+        public const string skipAction = "Skip";
+        public const string indexAction = "GrabPinch";
+        public const string gripAction = "GrabGrip";
+        public const string thumbstickPosition = "ThumbstickPosition";
+         
+        /// <summary>
+        /// Maps a button to a Unity input name and to a keyboard key for the editor. The axis
+        /// fields give the axis flag and the value at full travel.
+        /// </summary>
+        public struct ButtonInfo
+        {
+            public string unityInputName;
+            public KeyCode editorKeyCode;
+            public bool isAxis;
+            public float axisMaxValue;
+
+            public ButtonInfo(string input, KeyCode kc, bool isAxis = false, float maxVal = 0f)
+            {
+                unityInputName = input;
+                editorKeyCode = kc;
+                this.isAxis = isAxis;
+                axisMaxValue = maxVal;
+            }
+        }
+
+        /// <summary>
+        /// A, B, X and Y all use the skip action, so each one reads the same input. The down and
+        /// left thumbstick directions use -1 as their full value, and thumbstick presses use 0.
+        /// </summary>
+        public Dictionary<Button, ButtonInfo> buttonMappings = new Dictionary<Button, ButtonInfo>()
+        {
+            // SteamVR A button
+            {Button.A, new ButtonInfo(skipAction, KeyCode.Z)},
+            {Button.B, new ButtonInfo(skipAction, KeyCode.X)}, // SteamVR B button
+            {Button.X, new ButtonInfo(skipAction, KeyCode.C)}, // SteamVR X button
+            {Button.Y, new ButtonInfo(skipAction, KeyCode.V)}, // SteamVR Y button
+            
+            // SteamVR Left Hand Finger Tracking
+            {Button.LeftIndex, new ButtonInfo(indexAction, KeyCode.JoystickButton14, false, 1f)}, // Grip trigger on controller
+            {Button.LeftGrip, new ButtonInfo(gripAction, KeyCode.JoystickButton8, false, 1f)}, // Side Trigger on controller
+            
+            // SteamVR Right Hand Finger Tracking
+            {Button.RightIndex, new ButtonInfo(indexAction, KeyCode.JoystickButton13, false, 1f)},// Grip trigger on controller
+            {Button.RightGrip, new ButtonInfo(gripAction, KeyCode.JoystickButton9, false, 1f)},// Side Trigger on controller
+
+            // SteamVR Left Hand Thumbstick
+            {Button.LeftThumbUp, new ButtonInfo("LeftThumbUp", KeyCode.W, false, 1f)},
+            {Button.LeftThumbDown, new ButtonInfo("LeftThumbDown", KeyCode.S, false, -1f)},
+            {Button.LeftThumbLeft, new ButtonInfo("LeftThumbLeft", KeyCode.A, false, -1f)},
+            {Button.LeftThumbRight, new ButtonInfo("LeftThumbRight", KeyCode.D, false, 1f)},
+            {Button.LeftThumbPress, new ButtonInfo("LeftThumbPress", KeyCode.E, false, 0f)},
+
+            // SteamVR Right Hand Thumbstick
+            {Button.RightThumbUp, new ButtonInfo("RightThumbUp", KeyCode.UpArrow, false, 1f)},
+            {Button.RightThumbDown, new ButtonInfo("RightThumbDown", KeyCode.DownArrow, false, -1f)},
+            {Button.RightThumbLeft, new ButtonInfo("RightThumbLeft", KeyCode.LeftArrow, false, -1f)},
+            {Button.RightThumbRight, new ButtonInfo("RightThumbRight", KeyCode.RightArrow, false, 1f)},
+            {Button.RightThumbPress, new ButtonInfo("RightThumbPress", KeyCode.Keypad9, false, 0f)}
+        };
+        
+        private int lastButtonPress, currButtonPress;
+        private int currButtonFrame;
+        /// <summary>
+        /// A button with no entry here reports a pressure of 0.
+        /// </summary>
+        private Dictionary<Button, float> buttonForceMap = new Dictionary<Button, float>();
+        
+        /// <summary>
+        /// The module starts enabled until SetEnabled(false) is called.
+        /// </summary>
+        private bool isEnabled = true;
+        
+        /// <summary>
+        /// X and Y count as left-hand buttons, and A and B as right-hand buttons. Each set also
+        /// holds that hand's triggers and thumbstick directions.
+        /// </summary>
+        readonly HashSet<Button> leftHandButtons = new HashSet<Button>()
+        {
+            Button.X,
+            Button.Y,
+            Button.LeftIndex,
+            Button.LeftGrip,
+            Button.LeftThumbLeft,
+            Button.LeftThumbUp,
+            Button.LeftThumbDown,
+            Button.LeftThumbRight,
+            Button.LeftThumbPress,
+        };
+        readonly HashSet<Button> rightHandButtons = new HashSet<Button>()
+        {
+            Button.A,
+            Button.B,
+            Button.RightIndex,
+            Button.RightGrip,
+            Button.RightThumbLeft,
+            Button.RightThumbUp,
+            Button.RightThumbDown,
+            Button.RightThumbRight,
+            Button.RightThumbPress,
+        };
+
+		/// <summary>
+		/// Returns true only when an XR display subsystem is running. A subsystem that exists but
+		/// is stopped counts as no device.
+		/// </summary>
+		private bool XRDeviceIsPresent()
+		{
+			List<UnityEngine.XR.XRDisplaySubsystem> xrDisplaySubsystems = new List<UnityEngine.XR.XRDisplaySubsystem>();
+			SubsystemManager.GetInstances(xrDisplaySubsystems);
+			foreach (var xrDisplay in xrDisplaySubsystems)
+			{
+				if (xrDisplay.running)
+					return true;
+			}
+			
+			return false;
+		}
+		
+        public void Init(BaseHandTrackingController handTrackingController)
+        {
+
+        }
+
+        public void Tick()
+        {
+        }
+
+        public void Reset()
+        {
+        }
+
+        public void SetHandGestureAsButtonPress(int handGestureInputAsButtons)
+        {
+
+        }
+
+        public bool GetButton(Button button, ButtonPhase phase)
+        {
+            return false;
+        }
+
+        public float GetButtonPressure(Button button)
+        {
+            // The check returns 0 for an unmapped button instead of letting the dictionary throw.
+            if (!buttonForceMap.ContainsKey(button))
+            {
+                return 0;
+            }
+            return buttonForceMap[button];
+        }
+
+        public void SetEnabled(bool flag)
+        {
+            isEnabled = flag;
+        }
+
+        public bool GetEnabled()
+        {
+            return isEnabled;
+        }
+    }
+}

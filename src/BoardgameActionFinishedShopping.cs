@@ -1,0 +1,13 @@
+using Boardgame.BoardgameActions;
+
+public class BoardgameActionFinishedShopping : BoardgameAction
+{
+    public BoardgameActionFinishedShopping(PVPShopController pvpShopController, PlayerId playerId, int randomSeed = -1) : base(randomSeed)
+    {
+        // Outside PVP this action has no effect.
+        if(GameHub.GetGameMode == GameHub.GameMode.PVP)
+        {
+            pvpShopController.SetPlayerFinishedShopping(playerId);
+        }
+    }
+}

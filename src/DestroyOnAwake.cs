@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class DestroyOnAwake : MonoBehaviour
+{
+	/// <summary>
+	/// Removes the object as soon as it wakes.
+	/// </summary>
+	private void Awake()
+	{
+		Object.Destroy(base.gameObject);
+	}
+}

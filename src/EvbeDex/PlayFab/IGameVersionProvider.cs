@@ -1,0 +1,7 @@
+namespace EvbeDex.PlayFab
+{
+    public interface IGameVersionProvider
+    {
+        string GetGameVersionString();
+    }
+}

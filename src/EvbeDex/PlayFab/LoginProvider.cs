@@ -1,0 +1,9 @@
+namespace EvbeDex.PlayFab
+{
+    public enum LoginProvider
+    {
+        CustomId,
+        Steam,
+        UserNamePassword,
+    }
+}

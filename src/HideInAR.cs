@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker component with no members or behaviour of its own.
+/// </summary>
+public class HideInAR : MonoBehaviour{
+}

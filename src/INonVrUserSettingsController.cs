@@ -1,0 +1,15 @@
+using Boardgame.Localization;
+using Boardgame.UserAdjustableSettings.Models;
+using System;
+using System.Linq;
+
+/// <summary>
+/// Settings for non-VR play, loaded from local storage.
+/// </summary>
+public interface INonVrUserSettingsController
+{
+    /// <summary>
+    /// Load local settings from store
+    /// </summary>
+    void LoadFromStorage(Action onLoadFinished);
+}

@@ -1,0 +1,9 @@
+using Boardgame.Localization;
+
+public interface IOverrideHandler
+{
+    /// <summary>
+    /// Applies cloud overrides onto the parsed JSON root.
+    /// </summary>
+    void Apply(Newtonsoft.Json.Linq.JToken root);
+}

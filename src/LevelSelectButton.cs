@@ -1,0 +1,15 @@
+using Boardgame;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using static LevelDifficulty;
+
+public class LevelSelectButton : ClickableButton
+{
+
+/// <summary>
+/// Currently does nothing when called.
+/// </summary>
+public void SelectLevel(string name, bool isMe, bool isMasterClient) {
+}
+}

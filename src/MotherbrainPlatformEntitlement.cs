@@ -1,0 +1,18 @@
+using Boardgame;
+using Boardgame.Data.Extensions;
+using Boardgame.Telemetry;
+using DataKeys;
+using Prototyping;
+using UnityEngine;
+
+
+public class MotherbrainPlatformEntitlement : MonoBehaviour {
+
+    private void Awake() {
+        // The check is empty, so no entitlement is enforced.
+        CheckOculusPlatformEntitlement();
+    }
+
+    private void CheckOculusPlatformEntitlement() {
+    }
+}

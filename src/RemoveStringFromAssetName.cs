@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class RemoveStringFromAssetName : MonoBehaviour
+{
+    public string folder;
+    public string stringToRemove;
+}

@@ -1,0 +1,7 @@
+namespace Utils
+{
+    public enum RndCat
+    {
+        EnemyMiss,
+    }
+}

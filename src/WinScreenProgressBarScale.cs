@@ -1,0 +1,26 @@
+using Fidelity.VectorExtensions;
+using UnityEngine;
+
+public class WinScreenProgressBarScale : MonoBehaviour
+{
+    public GameObject mask;
+
+    public float startScale;
+
+    public float startScaleMask;
+
+    /// <summary>
+    /// Counter-scales this object against the mask so children keep their size, e.g. mask at half
+    /// the start scale doubles this X. Tiny mask scales are skipped to avoid dividing by zero.
+    /// </summary>
+    private void Update()
+    {
+        float x = mask.transform.localScale.x;
+        if (x > Mathf.Epsilon)
+        {
+            float x2 = startScale * (startScaleMask / x);
+            Transform obj = base.transform;
+            obj.localScale = obj.localScale.WithX(x2);
+        }
+    }
+}
