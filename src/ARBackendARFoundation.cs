@@ -2,7 +2,6 @@ using System.Runtime.CompilerServices;
 using Fidelity.Helpers;
 using Fidelity.Localization;
 using QUAMETIX;
-using RGNetworking;
 using UnityEngine;
 using GameEvents = RG.Core.GameEvents;
 

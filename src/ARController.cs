@@ -6,12 +6,10 @@ using UnityEngine.SceneManagement;
 using UnityEngine.XR.Management;
 using Boardgame;
 using Boardgame.Board;
-using Boardgame.Creatures;
 using Boardgame.Data;
 using Boardgame.Rendering;
 using Boardgame.UserAdjustableSettings;
 using Boardgame.Ui.LobbyMenu;
-using Boardgame.UiPages;
 using Prototyping;
 using QUAMETIX;
 

@@ -6,7 +6,6 @@ using Boardgame.BoardEntities.Abilities;
 using Boardgame.Data;
 using Boardgame.GameplayEffects;
 using Boardgame.Sequence;
-using PlayerHubNetworking;
 using UnityEngine;
 
 public class ApplyTileEffects : SequentialSequence

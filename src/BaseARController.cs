@@ -1,6 +1,5 @@
 using Boardgame;
 using Boardgame.Ui.LobbyMenu;
-using Boardgame.UiPages;
 using Prototyping;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using Boardgame;
 using Boardgame.BoardEntities;
 using Boardgame.Data;
-using Boardgame.GameRules;
 using Boardgame.SerializableEvents;
 using Prototyping;
 using UnityEngine;

@@ -3,8 +3,6 @@ using System.Linq;
 
 using Boardgame;
 using Boardgame.BoardEntities;
-using Boardgame.BoardEntities.Behaviours;
-using Boardgame.BoardMechanics;
 using Boardgame.Data;
 using Boardgame.Ui;
 

@@ -1,4 +1,3 @@
-using Boardgame.CardCatalogue;
 using Boardgame.Cards;
 using ResolutionGames.Localization;
 using TMPro;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using Boardgame;
 using Boardgame.BoardEntities;
-using Boardgame.BoardEntities.Casting;
 using Boardgame.Cards;
 using Boardgame.LevelLoading;
 using Boardgame.LevelSequence;

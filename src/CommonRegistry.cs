@@ -1,7 +1,6 @@
 using Boardgame;
 using Boardgame.Haptic;
 using Boardgame.LevelLoading;
-using Boardgame.PlayerData.AbilitySystem;
 using Boardgame.Ui;
 using Crosstales.BWF;
 using Localization;

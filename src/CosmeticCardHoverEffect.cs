@@ -1,6 +1,4 @@
 using Boardgame.Haptic;
-using Boardgame.Modding.Colours;
-using Boardgame.Modding.Materials;
 using Fidelity.Localization;
 using Fidelity.Singleton;
 using Prototyping.Gui;

@@ -4,7 +4,6 @@ using Boardgame.BoardEntities;
 using Boardgame.BoardPiece;
 using Boardgame.LevelSequence;
 using Boardgame.Networking;
-using Boardgame.Tiles;
 using Boardgame.TurnOrder;
 using Fidelity.Localization;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System;
-using Boardgame.Networking.Photon;
 using Boardgame.SerializableEvents;
 using Boardgame.Testing;
 using Fidelity.Singleton;

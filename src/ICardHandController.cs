@@ -4,7 +4,6 @@ using System;
 using UnityEngine;
 using DataKeys;
 using Boardgame.BoardEntities;
-using Boardgame.Boardpieces.CardStack;
 
 /// <summary>
 /// Controls a player's card hands: when cards may be played, sold, traded or trashed, and which

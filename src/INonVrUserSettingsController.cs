@@ -1,5 +1,4 @@
 using Boardgame.Localization;
-using Boardgame.UserAdjustableSettings.Models;
 using System;
 using System.Linq;
 

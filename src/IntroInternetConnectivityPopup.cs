@@ -1,4 +1,3 @@
-using Boardgame.UI.Popups;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Boardgame.Data;
-using Boardgame.TutorialStuff;
 using UnityEngine;
 
 /// <summary>

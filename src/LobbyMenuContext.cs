@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Boardgame;
-using Boardgame.AudioEffects;
 using Boardgame.Networking;
 using Boardgame.Ui.LobbyMenu;
 using Boardgame.UserAdjustableSettings;

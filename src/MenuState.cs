@@ -3,7 +3,6 @@ using Boardgame;
 using Boardgame.Cards;
 using Boardgame.SerializableEvents;
 using Boardgame.Testing;
-using Boardgame.Tutorial;
 using Fidelity.Singleton;
 using Fidelity.UnityMisc;
 using Photon.Pun;

@@ -12,12 +12,10 @@ using Boardgame.PlayerData.Data;
 using DataKeys;
 using Dice;
 using Fidelity.VersionInfo;
-using GameHubDataKeys;
 using Photon.Pun;
 using Photon.Realtime;
 using UnityEngine;
 using Fidelity.Telemetry;
-using Gameplay.Misc;
 using TrackingEvent = Fidelity.Telemetry.Tracking.TrackingEvent;
 
 public static partial class MotherTracker

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Boardgame;
 using UnityEngine;
-using Boardgame.Block;
 using Boardgame.CharacterClasses;
 
 [Flags]

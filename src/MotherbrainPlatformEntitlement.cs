@@ -1,6 +1,4 @@
 using Boardgame;
-using Boardgame.Data.Extensions;
-using Boardgame.Telemetry;
 using DataKeys;
 using Prototyping;
 using UnityEngine;

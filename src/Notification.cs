@@ -2,7 +2,6 @@ using Boardgame;
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.Cards;
-using Boardgame.DisplayItems;
 using Boardgame.PrefabRegistries;
 using Boardgame.TileState;
 using DataKeys;

@@ -4,7 +4,6 @@ using Boardgame.Data;
 using System;
 using Boardgame.LevelLoading;
 using Boardgame.SerializableEvents;
-using Boardgame.OnboardingNarration;
 
 /// <summary>
 /// Sets up the onboarding match: two local heroes on team one, a computer opponent on team two,

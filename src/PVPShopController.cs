@@ -5,7 +5,6 @@ using Boardgame;
 using Boardgame.BoardEntities;
 using Boardgame.BoardPiece;
 using Boardgame.Cards;
-using Boardgame.DataTypes;
 using Boardgame.LevelLoading;
 using Boardgame.NonVR;
 using Boardgame.SerializableEvents;

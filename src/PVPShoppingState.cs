@@ -7,7 +7,6 @@ using Boardgame.BoardPiece;
 using Boardgame.LevelSequence;
 using Boardgame.Networking;
 using Boardgame.SerializableEvents;
-using MotherbrainFont;
 using Photon.Realtime;
 using Prototyping;
 using UnityEngine;

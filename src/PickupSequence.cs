@@ -2,7 +2,6 @@ using Boardgame;
 using Boardgame.BoardEntities;
 using Boardgame.BoardgameActions;
 using Boardgame.Sequence;
-using PlayerHubNetworking;
 using Utils;
 
 public class PickupSequence : SequentialSequence

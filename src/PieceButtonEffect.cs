@@ -1,10 +1,6 @@
 using Boardgame;
-using Boardgame.Features.Options.ScriptableObjects;
-using Boardgame.GameBehaviours;
-using Boardgame.Menus;
 using System;
 using DataKeys;
-using MotherbrainData;
 using Prototyping.Gui;
 using UnityEngine;
 using UnityEngine.SceneManagement;

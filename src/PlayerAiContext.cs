@@ -1,9 +1,6 @@
 using Boardgame;
 using Boardgame.AI;
 using Boardgame.BoardEntities;
-using Boardgame.CardGameComponents.CardObjects;
-using Boardgame.GameLogic;
-using Boardgame.Telemetry;
 using DataKeys;
 using Prototyping;
 using UnityEngine;

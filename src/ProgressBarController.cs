@@ -2,7 +2,6 @@ using System;
 using Boardgame;
 using Boardgame.NonVR;
 using Boardgame.PlayerData;
-using Boardgame.Scripts;
 using Fidelity.Singleton;
 using Fidelity.Localization;
 using Fidelity.VectorExtensions;

@@ -5,7 +5,6 @@ using BowserCosmetics.Runtime;
 using Fidelity;
 using Fidelity.Localization;
 using Fidelity.Singleton;
-using Prototyping.Runtime.EmoteWheel;
 using TMPro;
 using UnityEngine;
 

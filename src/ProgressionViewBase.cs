@@ -1,11 +1,7 @@
 using Boardgame;
 using Boardgame.BoardEntities;
-using Boardgame.Collections;
-using Boardgame.LocalSaveData;
 using Boardgame.PlayerData;
 using Boardgame.SerializableEvents;
-using Boardgame.SoundNamespace;
-using Boardgame.WorldUi;
 using DataKeys;
 using Fidelity.Localization;
 using PlayFab.SharedModels;

@@ -5,7 +5,6 @@ using Boardgame.Board;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.Data;
 using Boardgame.GameplayEffects;
-using Boardgame.Math;
 using Boardgame.Sequence;
 using Prototyping;
 using Utils;

@@ -1,7 +1,6 @@
 using Boardgame;
 using Boardgame.Achievements;
 using Boardgame.BoardEntities.PVP;
-using Boardgame.BoardManagement;
 using Boardgame.Utils;
 using Boardgame.LevelLoading;
 using Boardgame.Networking;

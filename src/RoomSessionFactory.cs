@@ -1,11 +1,9 @@
 using System;
 using Boardgame.Achievements;
 using Boardgame.BoardEntities.PVP;
-using Boardgame.BoardManagement;
 using Boardgame.LevelLoading;
 using Boardgame.Networking;
 using Boardgame.PlayerData;
-using Boardgame.PVP.MapVote.Model;
 using Boardgame.SerializableEvents;
 
 /// <summary>

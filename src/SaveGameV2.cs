@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Boardgame;
-using Boardgame.WinStreaks;
 using UnityEngine;
 
 [Serializable]

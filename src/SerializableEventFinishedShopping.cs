@@ -2,7 +2,6 @@ using System.IO;
 using Boardgame;
 using Boardgame.BoardgameActions;
 using Boardgame.SerializableEvents;
-using PlayerHubNetworking;
 
 public class SerializableEventFinishedShopping : SerializableEvent
 {

@@ -1,7 +1,6 @@
 using System.IO;
 using Boardgame.BoardgameActions;
 using Boardgame.SerializableEvents;
-using PlayerHubNetworking;
 
 public class SerializableEventMapVotePlayerChoice : SerializableEvent {
     public override bool IsAllowedOutOfTurn { get; } = true;

@@ -6,7 +6,6 @@ using UnityEngine;
 using Fidelity.UnityMisc;
 using Prototyping.Internals;
 using UnityEngine.Serialization;
-using VoiceChat;
 
 /// <summary>
 /// Persistent single-player avatar that sets up input, hand tracking and camera control when no

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.Abilities;
-using Boardgame.BoardEntities.PieceAttachment;
 using DataKeys;
 
 public class StatusEffectCombinatoric

@@ -3,24 +3,17 @@ using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.AI.Behaviour;
 using Boardgame.Network;
 using Boardgame.Cards;
-using Boardgame.EditorUi.Editors;
-using Boardgame.EditorUi.Events.EventNodes;
 using Boardgame.Effects;
-using Boardgame.Network.Snapshot;
 using Boardgame.Ui;
 using Dice;
 using NUnit.Framework;
-using Boardgame.StatusEffects;
 using Boardgame.Board;
 using Boardgame.Data;
 using Boardgame.Data.Cards;
 using Boardgame.Sequences;
 using DG.Tweening;
-using Boardgame.Cards.Play;
 using Boardgame.Localization;
-using Boardgame.Enums.Colors;
 using Boardgame.Testing;
-using Boardgame.Testing.Fixtures;
 using Boardgame.Testing.Impl;
 
 /// <summary>

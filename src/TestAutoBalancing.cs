@@ -1,9 +1,7 @@
 using Boardgame.BoardEntities;
-using Boardgame.BoardEntities.PieceConfigBase;
 using Boardgame.Testing;
 using Boardgame.Testing.Impl;
 using UnityEngine;
-using Utility.SharedCode;
 using SortType = Boardgame.BoardEntities.TurnOrder.SortInfo.SortType;
 using B = Boardgame.Testing.BrainTest;
 

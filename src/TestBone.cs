@@ -1,11 +1,9 @@
 using Boardgame.BoardEntities;
-using Boardgame.BoardEntities.PieceConfigBase;
 using Boardgame.Testing;
 using DG.Tweening;
 using I2.Loc;
 using NUnit.Framework;
 using UnityEngine;
-using Utility.SharedCode;
 using B = Boardgame.Testing.BrainTest;
 
 public class TestBone : MonoBehaviour

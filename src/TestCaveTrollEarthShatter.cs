@@ -1,9 +1,7 @@
 using Boardgame.BoardEntities;
-using Boardgame.BoardEntities.PieceConfigBase;
 using Boardgame.Testing;
 using NUnit.Framework;
 using UnityEngine;
-using Utility.SharedCode;
 using B = Boardgame.Testing.BrainTest;
 
 public class TestCaveTrollEarthShatter : MonoBehaviour

@@ -5,18 +5,14 @@ using Boardgame.BoardEntities.AI;
 using Boardgame.BoardEntities.Status;
 using Boardgame.Config;
 using Boardgame.Player;
-using Boardgame.ScriptableObjects;
 using Boardgame.SerializableEvents;
 using Boardgame.Testing;
 using Boardgame.Testing.Impl;
 using Boardgame.Data;
-using Boardgame.Commands;
 using System;
 using Boardgame.Level;
 using Random = UnityEngine.Random;
 using static TestAI;
-using Boardgame.Data.SOTables;
-using Boardgame.Curios;
 using ResolutionGames.Singleton;
 using Boardgame.Commands.Impl;
 

@@ -6,8 +6,6 @@ using Boardgame;
 using Boardgame.Board;
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.AI;
-using Boardgame.CardEntities;
-using Boardgame.ContentPipeline;
 using Boardgame.Data;
 using Boardgame.Effects;
 using Boardgame.Testing;

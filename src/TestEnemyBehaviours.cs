@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using Boardgame.Data;
-using Boardgame.Test;
 using Boardgame.Testing.Impl;
 using UnityEngine;
 using Boardgame;
 using Boardgame.BoardEntities;
 using Boardgame.Testing;
-using Boardgame.View;
 using UnityEngine.Assertions;
 using UnityEngine.TestTools;
 using static Boardgame.Testing.BrainTest;

@@ -1,6 +1,5 @@
 using System;
 using Boardgame.BoardEntities;
-using Boardgame.BoardEntities.Creatures.Enemies.Goblins;
 using Boardgame.Testing;
 using DataKeys;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using Boardgame;
 using Boardgame.BoardEntities;
-using Boardgame.BoardEntities.Creatures.Enemies.Goblins;
 using Boardgame.Data;
 using Boardgame.Testing;
 using DataKeys;

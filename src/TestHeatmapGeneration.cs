@@ -3,7 +3,6 @@ using Boardgame.Board;
 using Boardgame.Board.HeatMaps;
 using Boardgame.BoardEntities;
 using Boardgame.Data;
-using Boardgame.Gamebrain;
 using Boardgame.Testing;
 using Boardgame.Testing.Impl;
 using System;

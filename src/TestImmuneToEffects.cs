@@ -2,13 +2,8 @@ using UnityEngine;
 using Boardgame.BoardEntities;
 using Boardgame.Testing.Impl;
 using Boardgame.Abilities;
-using Boardgame.BoardEntities.StatusEffects;
-using Boardgame.Tile._Pathfinding;
 using Boardgame.Utils;
 using Boardgame.Testing;
-using Boardgame.Targeting;
-using Boardgame.Weapons;
-using Boardgame.UI;
 
 /// <summary>
 /// Test cases registered in Awake; each NewTestCase starts a fresh scenario and the calls after it

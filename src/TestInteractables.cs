@@ -6,13 +6,8 @@ using Boardgame.BoardEntities;
 using Boardgame.BoardPiece;
 using Boardgame.Testing.Impl;
 using Boardgame.Abilities;
-using Boardgame.BoardEntities.StatusEffects;
-using Boardgame.Tile._Pathfinding;
 using Boardgame.Utils;
 using Boardgame.Testing;
-using Boardgame.Targeting;
-using Boardgame.Weapons;
-using Boardgame.UI;
 using Boardgame.Data;
 
 public class TestInteractables : MonoBehaviour

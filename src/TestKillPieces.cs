@@ -4,7 +4,6 @@ using Boardgame.BoardEntities.Effects;
 using Boardgame.BoardEntities.Stats;
 using Boardgame.Board;
 using Boardgame.Data;
-using Boardgame.Setup;
 using Boardgame.Testing.Impl;
 using DataKeys;
 using UnityEngine;

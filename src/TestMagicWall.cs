@@ -1,8 +1,6 @@
 using Boardgame.Data;
 using Boardgame.Testing;
 using DataKeys;
-using DataKeys.HabitatBoards;
-using DataKeys.ItemId;
 using TestTag;
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using System;
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.AI;
 using Boardgame.Data;
-using Boardgame.Data.DTO;
 using Boardgame.Testing;
 using Boardgame.Testing.Impl;
 using DataKeys;

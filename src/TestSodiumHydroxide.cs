@@ -4,7 +4,6 @@ using Boardgame.Testing;
 using Boardgame.Testing.Impl;
 using UnityEngine;
 using Utils;
-using DataFetching;
 using static Boardgame.Testing.BrainTest;
 using static TestTag.Tag;
 

@@ -6,7 +6,6 @@ using Boardgame.Testing.Impl;
 using System.Linq;
 using UnityEngine;
 using Utils;
-using DataFetching;
 using DataKeys;
 using static Boardgame.Testing.BrainTest;
 using static TestTag.Tag;

@@ -7,7 +7,6 @@ using System;
 using System.Linq;
 using UnityEngine;
 using Utils;
-using DataFetching;
 using static Boardgame.Testing.BrainTest;
 using static TestTag.Tag;
 

@@ -3,13 +3,10 @@ using UnityEngine;
 using UnityEngine.TestTools;
 using Boardgame.Testing;
 using Boardgame.Data;
-using Gameplay;
 using DataKeys;
 using Boardgame.Board;
-using Boardgame.Entities;
 using Boardgame.Testing.Impl;
 using static Boardgame.Testing.BrainTest;
-using BowserRoyale.GamePlay;
 
 /// <summary>
 /// Scripts tile-effect scenarios in Awake; each NewTestCase starts a fresh scenario, and the calls

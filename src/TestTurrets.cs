@@ -1,6 +1,5 @@
 using System;
 using Boardgame.BoardEntities;
-using Boardgame.Brains;
 using Boardgame.Effects;
 using Boardgame.Player;
 using Boardgame.Testing;

@@ -1,4 +1,3 @@
-using BowserVoice;
 using Photon.Voice.PUN;
 
 /// <summary>

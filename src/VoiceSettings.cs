@@ -4,7 +4,6 @@ using Boardgame;
 using Boardgame.BoardEntities;
 using Boardgame.Networking;
 using Boardgame.NonVR;
-using Boardgame.NonVR.Menu;
 using POpusCodec;
 using POpusCodec.Enums;
 using Photon.Pun;

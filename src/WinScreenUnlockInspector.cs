@@ -1,7 +1,6 @@
 using Boardgame;
 using Boardgame.BoardEntities.Inventory;
 using Boardgame.Cards;
-using Boardgame.Scripts;
 using DataKeys;
 using TMPro;
 using UnityEngine;

@@ -5,7 +5,6 @@ using UnityEngine;
 
 using Boardgame.Board;
 using Boardgame.Data;
-using Boardgame.Input;
 
 namespace Boardgame
 {

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using BowserRuntime;
 using Utils;
 using Boardgame.BoardEntities;
-using Boardgame.Serialization;
 
 namespace Boardgame {
     using static DataKeys;

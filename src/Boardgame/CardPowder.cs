@@ -1,6 +1,5 @@
 using System.IO;
 using Boardgame.BoardEntities;
-using Boardgame.Helper;
 using Data;
 using Steamworks;
 

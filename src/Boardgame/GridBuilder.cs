@@ -2,7 +2,6 @@ using UnityEngine;
 using Boardgame.Data;
 
 using System.Collections.Generic;
-using Boardgame.Utilities;
 using System.Text;
 using System;
 

@@ -1,4 +1,3 @@
-using BowserMenus;
 using ResolutionGames.Utils;
 using System.Collections.Generic;
 using UnityEngine;

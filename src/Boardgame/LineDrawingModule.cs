@@ -1,6 +1,5 @@
 using Photon.Pun;
 using Prototyping;
-using SimpleFeatureToggling;
 using UnityEngine;
 
 namespace Boardgame

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Boardgame.BoardEntities;
-using Boardgame.Serialization;
-using BowserRuntime;
 using Utils;
 
 namespace Boardgame {

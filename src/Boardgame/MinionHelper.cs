@@ -1,4 +1,3 @@
-using Boardgame.Algorithm;
 using Boardgame.BoardEntities;
 using Boardgame.Data;
 using Boardgame.BoardPiece;
@@ -6,7 +5,6 @@ using System;
 using UnityEngine;
 using Boardgame;
 using System.Resources;
-using Boardgame.AI.Goals;
 using Boardgame.AI;
 using DataKeys;
 using Data;

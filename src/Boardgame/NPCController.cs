@@ -2,7 +2,6 @@ using Boardgame;
 using DataKeys;
 using Boardgame.BoardEntities;
 using Boardgame.Data;
-using Boardgame.MenuBuilder;
 using Boardgame.SerializableEvents;
 using System;
 using System.IO;

@@ -1,30 +1,11 @@
 using Boardgame;
-using Boardgame.ActionSystem;
 using Boardgame.BoardEntities;
-using Boardgame.Boards;
-using Boardgame.ChapterSystem;
-using Boardgame.Collections.DataTypes;
 using Boardgame.Collections.PlayerData;
-using Boardgame.Common;
-using Boardgame.Data.Hayfoot;
-using Boardgame.Data.OnboardingStories;
-using Boardgame.DiceRoll;
-using Boardgame.DuelSystem;
 using Boardgame.LevelLoading;
-using Boardgame.PartyGame;
-using Boardgame.PartyGame.MiniGames;
-using Boardgame.PieceSetup;
-using Boardgame.Ui.Helpers;
 using Boardgame.Unlockables;
-using Boardgame.Voting;
 using UnityEngine;
 using DataKeys;
 using Prototyping;
-using Boardgame.CursedHand.TilePacks;
-using Boardgame.Data.CurseOfTheSerpent;
-using Boardgame.Effects.Game;
-using Boardgame.Wizardry.Artefacts;
-using DebugMenu;
 
 namespace Boardgame
 {

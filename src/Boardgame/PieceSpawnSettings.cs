@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Boardgame.Board;
 using Boardgame.BoardEntities;
 using Boardgame.Data;
-using Boardgame.NetworkCommands;
 using DataKeys;
 using System;
 using System.IO;

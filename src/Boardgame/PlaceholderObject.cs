@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using Boardgame;
 using Boardgame.Data;
-using Boardgame.Data.Extensions;
 using Boardgame.Testing.Impl;
 using DataKeys;
 using UnityEngine;

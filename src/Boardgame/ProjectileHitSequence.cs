@@ -1,10 +1,8 @@
 using Boardgame.Audio;
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.Abilities;
-using Boardgame.BoardEntities.Abilities.StatusEffects;
 using Boardgame.Data;
 using Boardgame.DataKeys;
-using Boardgame.Events;
 using Boardgame.GameplayEffects;
 using Boardgame.Sequence;
 using Boardgame.UI.Effects;

@@ -5,7 +5,6 @@ using Boardgame.Data;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Graveyard.InventorySystem;
 using Utils;
 
 

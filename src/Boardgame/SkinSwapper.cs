@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Prototyping;
-using Boardgame.Assets;
 using Boardgame.BoardEntities;
 using Boardgame;
 using TMPro;

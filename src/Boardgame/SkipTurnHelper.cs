@@ -1,8 +1,6 @@
-using BowserLegacy;
 using System;
 using System.Collections;
 using UnityEngine;
-using utils.unity;
 
 namespace Boardgame
 {

@@ -1,4 +1,3 @@
-using BowserLegacy;
 using Boardgame.Haptic;
 using Boardgame.Sound;
 using DarkTonic.MasterAudio;
@@ -6,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Utils;
-using utils.unity;
 
 namespace Boardgame
 {

@@ -1,5 +1,4 @@
 using Prototyping;
-using Boardgame.Teams;
 using Boardgame.BoardEntities;
 using Fidelity.UnityMisc;
 using Boardgame;

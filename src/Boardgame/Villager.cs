@@ -3,7 +3,6 @@ using DataKeys;
 using Boardgame.BoardEntities;
 using Boardgame.Data;
 using System.IO;
-using Graveyard.InventorySystem;
 using Utils;
 
 

@@ -5,7 +5,6 @@ using Boardgame.BoardEntities;
 using DataKeys;
 using Localization;
 using Onboarding.States;
-using ClientCore;
 using UnityEngine;
 
 namespace Onboarding {

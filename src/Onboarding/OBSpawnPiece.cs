@@ -1,5 +1,4 @@
 using Boardgame.Data;
-using Boardgame.GameplayUI;
 using DataKeys;
 
 namespace Onboarding

@@ -1,5 +1,4 @@
 using Boardgame;
-using Boardgame.ArcadeAssets;
 using Boardgame.BoardEntities;
 using Boardgame.Data;
 using Boardgame.NonVR;

@@ -8,7 +8,6 @@ using Boardgame.Sequence;
 using Boardgame.Onboarding;
 using System.Linq;
 using Onboarding;
-using Boardgame.InputControllers;
 using UnityEngine;
 
 namespace Onboarding {

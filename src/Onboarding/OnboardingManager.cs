@@ -1,4 +1,3 @@
-using Boardgame.InputControllers;
 using Boardgame.Onboarding;
 using Boardgame.Sequence;
 using Boardgame.SerializableEvents;

@@ -2,7 +2,6 @@ using Boardgame;
 using Boardgame.BoardEntities;
 using Boardgame.Data.Effects;
 using Boardgame.UI.StartGame;
-using Menus;
 using Photon.Pun;
 using Photon.Realtime;
 using UnityEngine;

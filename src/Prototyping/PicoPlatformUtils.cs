@@ -1,11 +1,9 @@
 using System;
-using Boardgame.SharedBetweenClientAndServer.RemoteHandler.Connection;
 using Boardgame.UserAdjustableSettings;
 using Boardgame;
 using System.Net.WebSockets;
 using ResolutionGames.PersistentSystem;
 using ResolutionGames.VersionInfo;
-using Boardgame.Telemetry;
 using UnityEngine.Networking;
 using Boardgame.PlayerData;
 using Photon.Pun;

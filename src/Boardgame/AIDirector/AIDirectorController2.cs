@@ -4,20 +4,15 @@ using System;
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.Board;
-using BottomNotifications;
 using Data.GameData;
 using DataKeys;
 using Prototyping;
 using UnityEngine;
 using Utils;
-using Boardgame.AbilityTargeting;
 using Boardgame.AbilityActions.Config;
-using Boardgame.AbilityActions;
 using Boardgame.BoardEntities.States.Effects;
 using Boardgame.Data;
-using Boardgame.StatusEffects;
 using FancyScrollView.Example09;
-using Boardgame.BoardOverlay;
 
 namespace Boardgame.AIDirector
 {

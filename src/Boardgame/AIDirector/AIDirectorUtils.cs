@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Boardgame.BoardEntities;
 using Boardgame.Data;
-using Boardgame.Logs;
 using Data;
-using Systems;
 using UnityEngine;
 using Utils;
 

@@ -1,5 +1,4 @@
 using System;
-using Authentication.Steam;
 using Boardgame.Networking;
 using UnityEngine;
 using Object = System.Object;

@@ -1,7 +1,6 @@
 namespace Boardgame.BoardEntities
 {
     using DataKeys;
-    using Sync;
     using System.Collections.Generic;
     using System.IO;
 

@@ -1,4 +1,3 @@
-using Boardgame.Rooms;
 using System;
 using System.Collections.Generic;
 using Boardgame.Ui;

@@ -1,5 +1,4 @@
 using Boardgame.BoardEntities;
-using Boardgame.BoardPiece.Attachments;
 using Boardgame.Data;
 using Prototyping;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using Boardgame.BoardEntities;
 using BoardgameActions;
 using DataKeys;
-using Kassettenlogik;
 
 namespace Boardgame.BoardgameActions {
 

@@ -1,7 +1,6 @@
 using Boardgame.BoardPiece;
 using Boardgame.Rendering;
 using Boardgame.SerializableEvents;
-using Boardgame.ServerAPI;
 using BoardgameActions;
 using System.Collections;
 using System.Collections.Generic;

@@ -5,10 +5,7 @@ using Boardgame.BoardEntities;
 using Boardgame.BoardPiece;
 using Boardgame.Data;
 using Boardgame.LevelLoading;
-using Boardgame.VFX;
-using Localisation;
 using Sequence;
-using Sequence.CharacterSequence;
 using Utils;
 using Object = UnityEngine.Object;
 

@@ -6,10 +6,8 @@ using Boardgame.BoardEntities.AI;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.Data;
 using Boardgame.GameplayEffects.Sequences;
-using Boardgame.Interface;
 using Boardgame.Sequence;
 using DataKeys;
-using UnitySharedLib;
 using Utils;
 
 namespace Boardgame.BoardgameActions

@@ -7,14 +7,12 @@ using Boardgame.BoardEntities.AI;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.Data;
 using Boardgame.GameplayEffects.Sequences;
-using Boardgame.Interface;
 using Boardgame.NonVR;
 using Boardgame.Sequence;
 using DataKeys;
 using Photon.Realtime;
 using PlayFab.ClientModels;
 using Prototyping;
-using Telemetry;
 using Utils;
 
 namespace Boardgame.BoardgameActions

@@ -2,8 +2,6 @@ using System.Collections;
 using Boardgame.Board.TileEffect;
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.BoardPieceBehaviourHelpers;
-using Boardgame.BoardEntities.PieceBehaviour.Axe;
-using Boardgame.BoardEntities.PieceBehaviour.BoardEvents;
 using Boardgame.BoardPiece;
 using Boardgame.Sequence;
 using Photon.Realtime;

@@ -2,7 +2,6 @@ using Boardgame.Audio;
 using Boardgame.BoardEntities;
 using Boardgame.Sequence;
 using Utils;
-using Boardgame.GameplayEffects.Conditions;
 using Boardgame.GameplayEffects.Effects;
 using VersionInfo;
 namespace Boardgame.BoardgameActions

@@ -1,11 +1,9 @@
 using Utils;
 using Boardgame.BoardEntities;
-using Boardgame.BoardModifications;
 using Boardgame.Data;
 using Boardgame.SerializableEvents;
 using Boardgame.Sequence;
 using Boardgame.Audio;
-using Boardgame.GameplayEffects.Conditions;
 using Boardgame.GameplayEffects.Effects;
 using Boardgame.NonVR;
 using Boardgame.AIDirector;

@@ -1,6 +1,4 @@
 using Boardgame.BoardEntities;
-using Boardgame.Cards.Presentations;
-using Boardgame.ClickableButtons;
 using Fidelity.UnityMisc;
 using Prototyping;
 using System;

@@ -1,5 +1,4 @@
 using Boardgame.BoardEntities;
-using Boardgame.Effects.Dispatcher;
 using DataKeys;
 
 using Boardgame.Sequence;

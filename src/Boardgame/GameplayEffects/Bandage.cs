@@ -1,6 +1,5 @@
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.Abilities;
-using Boardgame.Effects.Dispatcher;
 using DataKeys;
 using Photon.Pun;
 using Boardgame.Board;

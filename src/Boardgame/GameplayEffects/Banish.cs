@@ -6,7 +6,6 @@ using Boardgame.Board;
 using Boardgame.Sequence;
 using Utils;
 using Fidelity;
-using Utils.Collections;
 
 namespace Boardgame.GameplayEffects
 {

@@ -1,7 +1,5 @@
-using Boardgame.VFXSystem;
 using Boardgame.Sequence;
 using Boardgame.BoardEntities;
-using Boardgame.Effects.Dispatcher;
 using Boardgame.Data;
 using Boardgame.BoardEntities.Abilities;
 using Prototyping;

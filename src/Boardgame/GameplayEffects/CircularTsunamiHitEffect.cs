@@ -1,10 +1,7 @@
-using Boardgame.ActionLogging;
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.Data;
-using Boardgame.ModifierLogic;
 using Boardgame.Sequence;
-using Boardgame.Voicing;
 using UnityEngine;
 
 namespace Boardgame.GameplayEffects

@@ -7,7 +7,6 @@ using Boardgame.Data;
 using Boardgame.PrefabRegistries;
 using Boardgame.Sequence;
 using Boardgame.Sound;
-using Command;
 using DataKeys;
 using Fidelity.UnityMisc;
 using UnityEngine;

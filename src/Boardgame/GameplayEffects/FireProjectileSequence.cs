@@ -3,7 +3,6 @@ using Boardgame.BoardEntities;
 using Boardgame.Config;
 using Boardgame.PrefabRegistries;
 using Boardgame.Sequence;
-using Boardgame.StatusEffectsPresentation;
 using UnityEngine;
 using static Boardgame.GameplayEffects.GameplaySequence;
 

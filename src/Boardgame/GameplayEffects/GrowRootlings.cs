@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Boardgame.Animations;
 using Boardgame.BoardEntities;
 using Boardgame.Data;
 using Boardgame.GameplayEffects;

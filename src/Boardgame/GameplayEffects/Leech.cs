@@ -9,7 +9,6 @@ using Boardgame.BoardgameActions;
 using Boardgame.GameplayEffects.Sequences;
 using Prototyping;
 using Boardgame.PrefabRegistries;
-using Boardgame.BoardEntities.Components;
 using Utils;
 using System.Linq;
 using Boardgame.BoardEntities.Abilities;

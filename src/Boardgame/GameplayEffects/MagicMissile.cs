@@ -1,5 +1,4 @@
 using Boardgame;
-using Boardgame.Actions;
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.Data;

@@ -2,7 +2,6 @@ namespace Boardgame.GameplayEffects
 {
 	using Boardgame.BoardEntities;
 	using Boardgame.BoardEntities.Abilities;
-	using Boardgame.BoardEntities.Components;
 	using Boardgame.Data;
 	using Boardgame.GameplayEffects.Sequences;
 	using Boardgame.Sequence;

@@ -1,7 +1,6 @@
 namespace Boardgame.GameplayEffects
 {
 	using BoardEntities;
-	using BoardEntities.Components;
 	using DataKeys;
 	using Prototyping;
 	using Sequence;

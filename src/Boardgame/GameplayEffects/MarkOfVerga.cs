@@ -2,7 +2,6 @@ namespace Boardgame.GameplayEffects
 {
 	using BoardEntities;
 	using BoardEntities.Abilities;
-	using BoardEntities.Components;
 	using Boardgame.BoardgameActions;
 	using Boardgame.Data;
 	using Boardgame.PrefabRegistries;

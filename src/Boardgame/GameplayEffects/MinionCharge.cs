@@ -2,7 +2,6 @@ namespace Boardgame.GameplayEffects
 {
 	using Boardgame.BoardEntities;
 	using Boardgame.BoardEntities.Abilities;
-	using Boardgame.BoardEntities.Components;
 	using Boardgame.BoardgameActions;
 	using Boardgame.Data;
 	using Boardgame.PrefabRegistries;

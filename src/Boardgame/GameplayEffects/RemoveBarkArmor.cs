@@ -1,7 +1,6 @@
 using System;
 using Boardgame.BoardEntities;
 using UnityEngine;
-using Boardgame.ScriptableObjects;
 using Boardgame.Sequence;
 using Boardgame.BoardEntities.Stats;
 using Boardgame.PrefabRegistries;

@@ -1,5 +1,4 @@
 using System;
-using Boardgame.ScriptableObjects;
 using Boardgame.Data;
 using Boardgame.Board;
 using Boardgame.BoardEntities;

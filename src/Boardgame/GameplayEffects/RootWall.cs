@@ -1,7 +1,6 @@
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.AI;
 using Boardgame.Data;
-using Boardgame.PhotonNetwork;
 using Boardgame.Sequence;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ using Boardgame.Data;
 using Boardgame.GameplayEffects.Sequences;
 using Boardgame.PrefabRegistries;
 using Boardgame.Sequence;
-using Boardgame.UIElements;
 using UnityEngine;
 using Navigation = Boardgame.Board.Pathfinding.Navigation;
 

@@ -4,7 +4,6 @@ using Boardgame.BoardEntities;
 using Boardgame.Data;
 using Boardgame.PrefabRegistries;
 using Boardgame.Sequence;
-using Boardgame.UIElements;
 using UnityEngine;
 
 namespace Boardgame.GameplayEffects

@@ -1,13 +1,11 @@
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.BoardEntities.BoardPieceBehaviourHelpers;
 using Boardgame.Board;
-using Boardgame.BusEvents;
 using Boardgame.Data;
 using Boardgame.DataKeys;
 using Boardgame.Sequence;
 using UnityEngine;
 using Boardgame.BoardEntities;
-using Boardgame.Events;
 using Boardgame.GameplayEffects;
 using Boardgame;
 

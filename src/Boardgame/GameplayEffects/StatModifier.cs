@@ -1,5 +1,4 @@
 using Boardgame.BoardEntities.Stats;
-using Boardgame.BoardEntities.Unit;
 using Boardgame.Data;
 using Boardgame.PrefabRegistries;
 using Boardgame.Sequence;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Boardgame.BoardEntities;
-using Boardgame.BoardEntities.Unit;
 using Boardgame.PrefabRegistries;
 using Boardgame.Sequence;
 using DataKeys;

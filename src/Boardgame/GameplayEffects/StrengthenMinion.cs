@@ -2,7 +2,6 @@ using DataKeys;
 using Boardgame.Data;
 using Boardgame.Sequence;
 using Boardgame.BoardEntities.Abilities;
-using Boardgame.BoardEntities.Unit;
 using Boardgame.PrefabRegistries;
 using EffectConfig;
 using UnityEngine;

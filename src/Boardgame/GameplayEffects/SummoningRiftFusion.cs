@@ -7,9 +7,6 @@ using Boardgame.Sequence;
 using Boardgame.Data;
 using Boardgame.PrefabRegistries;
 using Boardgame.Board;
-using Boardgame.Board.Connectors;
-using Boardgame.AudioSystem;
-using Boardgame.Enums;
 using Boardgame.Haptic;
 
 namespace Boardgame.GameplayEffects

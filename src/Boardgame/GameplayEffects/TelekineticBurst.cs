@@ -9,9 +9,6 @@ using Boardgame.Sequence;
 using Boardgame.Haptic;
 using Boardgame.PrefabRegistries;
 using Boardgame.Board;
-using Boardgame.AudioSystem;
-using Boardgame.Board.Connectors;
-using Boardgame.Enums;
 
 
 namespace Boardgame.GameplayEffects

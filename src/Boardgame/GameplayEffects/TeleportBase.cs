@@ -1,4 +1,3 @@
-using Boardgame.AudioSystem;
 using Boardgame.BoardEntities;
 using Boardgame.BoardPiece;
 using Boardgame.Data;

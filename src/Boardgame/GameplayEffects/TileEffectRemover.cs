@@ -1,5 +1,4 @@
 using Boardgame.Board;
-using Boardgame.Board.Connectors;
 using Boardgame.BoardPiece;
 using Boardgame.Data;
 using Boardgame.Sequence;

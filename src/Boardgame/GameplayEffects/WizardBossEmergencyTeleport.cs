@@ -1,7 +1,6 @@
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.AI;
 using Boardgame.Data;
-using Boardgame.Helpers;
 using Boardgame.PrefabRegistries;
 using Boardgame.Board;
 using Boardgame.Sequence;

@@ -6,7 +6,6 @@ using Boardgame.BoardEntities.AI;
 using Boardgame.Data;
 using Boardgame.PrefabRegistries;
 using Boardgame.Sequence;
-using Boardgame.GhostEntities;
 using DataKeys;
 using UnityEngine;
 using Random = UnityEngine.Random;

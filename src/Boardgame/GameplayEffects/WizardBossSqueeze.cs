@@ -3,7 +3,6 @@ using Boardgame.BoardEntities;
 using Boardgame.Board;
 using Boardgame.Data;
 using Boardgame.Sequence;
-using Boardgame.Tween;
 using UnityEngine;
 using static Boardgame.BoardEntities.Stats.Type;
 

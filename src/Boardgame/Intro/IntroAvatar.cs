@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Boardgame.NonVR;
 using Boardgame.UserAdjustableSettings;
-using Boardgame.VisualSettings;
 using Fidelity.UnityMisc;
 using Prototyping;
 using Prototyping.Internals;

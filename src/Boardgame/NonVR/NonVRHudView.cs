@@ -1,12 +1,8 @@
 using UnityEngine;
 using Boardgame.BoardPiece;
-using Boardgame.LiveMap;
 using Boardgame.BoardEntities;
 using Boardgame.Ui;
-using Boardgame.Ui.Trade;
-using Boardgame.BoardMovement;
 using Boardgame.NonVR.Ui;
-using MarchingDead_BowserInteraction;
 using UnityEngine.Events;
 using Prototyping;
 using Boardgame.SerializableEvents;

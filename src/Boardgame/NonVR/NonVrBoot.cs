@@ -1,7 +1,5 @@
 using Boardgame.Audio;
-using Boardgame.NetworkingHelpers;
 using Boardgame.NonVR.Ui;
-using Boardgame.Startup;
 using Bowser;
 using NewsFlash;
 using Prototyping;

@@ -1,5 +1,4 @@
 using FunkyCode;
-using Boardgame.NonVR.Actors;
 using Boardgame.NonVR.CameraControl;
 using Boardgame.NonVR.CharacterControl;
 using Boardgame.NonVR.Cursor;

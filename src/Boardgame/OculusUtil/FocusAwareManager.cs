@@ -1,7 +1,6 @@
 using System;
 using Boardgame.Util;
 using DarkTonic.MasterAudio;
-using Gameplay.Arguments;
 using Onboarding;
 using PlayFab;
 using PlayFab.ClientModels;

@@ -1,6 +1,5 @@
 using System;
 using Boardgame.Networking;
-using Authentication;
 using Logger = Prototyping.RG;
 
 namespace Boardgame.OculusUtil

@@ -4,7 +4,6 @@ using Fidelity.Localization;
 using Onboarding;
 using Prototyping;
 using TMPro;
-using UI.Tool;
 using UnityEngine;
 using UnityEngine.UI;
 using Find = Fidelity.UnityMisc.Find;

@@ -1,5 +1,4 @@
 using Boardgame.BoardEntities;
-using Boardgame.Boards;
 using Boardgame.Networking;
 using Boardgame.SerializableEvents;
 

@@ -5,7 +5,6 @@ using Utils;
 using Boardgame.Data;
 using Boardgame.SerializableEvents;
 using Boardgame.Board;
-using Boardgame.BoardEntities.Actions;
 using Prototyping;
 
 namespace Boardgame.Sequence

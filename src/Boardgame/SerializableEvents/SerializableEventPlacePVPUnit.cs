@@ -1,5 +1,4 @@
 using System.IO;
-using Boardgame.Animation.Paths;
 using Boardgame.BoardEntities;
 using Boardgame.BoardgameActions;
 using Boardgame.Data;

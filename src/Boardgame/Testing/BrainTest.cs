@@ -1,6 +1,5 @@
 using System;
 using Boardgame;
-using Boardgame.Actions;
 using Boardgame.BoardEntities;
 using Boardgame.Board;
 using Boardgame.CharacterClasses;
@@ -8,10 +7,6 @@ using Boardgame.Data;
 using Boardgame.Testing.Impl;
 using DataKeys;
 using Prototyping;
-using Prototyping.Dungeon;
-using Prototyping.Hauntlet;
-using Server.Pieces;
-using Startup;
 using UnityEngine.SceneManagement;
 using Utils;
 

@@ -1,6 +1,5 @@
 using Boardgame.LevelLoading;
 using Boardgame.Networking;
-using Boardgame.Providers;
 using Boardgame.SerializableEvents;
 using Boardgame.Testing;
 using Boardgame.Testing.Impl;

@@ -1,7 +1,6 @@
 using System;
 using ResolutionGames.Localization;
 using Boardgame.PlayerData;
-using Boardgame.Input;
 using UnityEngine;
 using ResolutionGames.Telemetry;
 

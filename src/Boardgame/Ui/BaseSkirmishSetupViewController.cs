@@ -1,5 +1,4 @@
 using System;
-using Boardgame.Input;
 using Boardgame.PlayerData;
 using UnityEngine;
 using ResolutionGames.Localization;

@@ -1,4 +1,3 @@
-using MenusAndHUD;
 using MenusAndHUD.Scripts.Ui;
 using Prototyping;
 using TMPro;

@@ -6,7 +6,6 @@ using Boardgame.BoardEntities.Abilities;
 using UnityEngine;
 using static Prototyping.RG;
 using Fidelity.Singleton;
-using Prototyping.VFX;
 using Boardgame.PrefabRegistries;
 using Boardgame.GameplayEffects;
 using Boardgame.BoardEntities.Stats;

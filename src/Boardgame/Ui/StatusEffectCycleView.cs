@@ -1,4 +1,3 @@
-using Boardgame.BoardEntities.Abilities.VFX;
 using Boardgame.BoardPiece;
 using Fidelity.UnityMisc;
 using Prototyping;

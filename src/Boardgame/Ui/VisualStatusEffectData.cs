@@ -1,7 +1,6 @@
 using DataKeys;
 using UnityEngine;
 using Boardgame.Data;
-using Boardgame.GameEvent;
 
 namespace Boardgame.Ui
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Boardgame.BoardEntities;
-using Boardgame.Algorithm;
 using Boardgame.Data;
 
 namespace Boardgame.Utils

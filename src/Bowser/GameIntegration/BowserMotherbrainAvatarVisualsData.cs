@@ -1,7 +1,6 @@
 using System;
 using Bowser.Core;
 using Bowser.Menus;
-using MotherbrainLib.Scripts.AvatarCustomization;
 using TMPro;
 using UnityEngine;
 using Bowser.InteractableFeedbackCommon;

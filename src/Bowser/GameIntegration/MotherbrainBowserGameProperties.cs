@@ -1,4 +1,3 @@
-using Boardgame.Core;
 using Bowser.Core;
 
 namespace Bowser.GameIntegration {

@@ -1,7 +1,6 @@
 using Bowser.Core;
 using Bowser.GameIntegration;
 using Photon.Pun;
-using RGXR;
 using UnityEngine;
 
 namespace Bowser.RetroBox

@@ -3,24 +3,17 @@ using System.Collections.Generic;
 using System.Linq;
 using Boardgame.BoardEntities;
 using Boardgame.Data;
-using Boardgame.Events;
 using Boardgame.NonVR;
 using Boardgame.NonVR.Cards;
 using Boardgame.Sound;
 using DataKeys;
-using RG.Prototype;
 using AlmeTo;
-using RGVersionInfo;
-using Boardgame.Sound.Tutorial;
 using Prototyping;
 using UnityEngine;
 using Stat = Boardgame.BoardEntities.Stats.Type;
 using Fidelity.UnityMisc;
 using Onboarding.States.Data;
-using Boardgame.NonVR.HUD;
 using Boardgame.Cards;
-using Boardgame.GameSetup;
-using Boardgame.NonVR.HUD.CardRack;
 using Boardgame.Sound.Data;
 
 namespace Onboarding.States

@@ -1,10 +1,7 @@
 using System;
 using Boardgame;
-using FidelityUI;
-using FidelityXRI;
 using Fidelity;
 using Fidelity.Localization;
-using HotAudio;
 using UnityEngine;
 using UnityEngine.Serialization;
 

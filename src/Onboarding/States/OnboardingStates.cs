@@ -3,18 +3,13 @@ using System.Linq;
 using UnityEngine;
 using Boardgame;
 using Boardgame.BoardEntities;
-using Boardgame.CameraLibrary.Handanimations;
 using Boardgame.Data;
 using Boardgame.NonVR;
 using Boardgame.SerializableEvents;
-using Boardgame.Scenes.Game;
 using DarkTonic.MasterAudio;
 using DataKeys;
 using Fidelity.Singleton;
 using Fidelity.Localization;
-using WelriNor.Singleton;
-using Threading.TimeExpirations;
-using Utilities;
 using Prototyping;
 
 

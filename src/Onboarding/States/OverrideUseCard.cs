@@ -4,9 +4,7 @@ using Boardgame.BoardEntities;
 using Boardgame.Cards;
 using Boardgame.NonVR;
 using Boardgame.NonVR.Cards;
-using RG.Prototype;
 using Boardgame.Data;
-using Boardgame.NonVR.HUD;
 
 namespace Onboarding.States
 {

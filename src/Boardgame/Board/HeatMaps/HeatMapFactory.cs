@@ -2,7 +2,6 @@ using System;
 using Boardgame.BoardEntities;
 using Boardgame.Data;
 using Boardgame.Utils;
-using CopyOf.System.Collections.Generic;
 
 namespace Boardgame.Board.HeatMaps
 {

@@ -1,5 +1,4 @@
 using Boardgame.BoardEntities.Abilities;
-using Boardgame.BoardEntities.AI.Behaviours;
 using Boardgame.Data;
 using Boardgame.SerializableEvents;
 using System;

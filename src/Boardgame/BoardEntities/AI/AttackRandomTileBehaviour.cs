@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Boardgame.Core;
 using Boardgame.Data;
 using Boardgame.SerializableEvents;
 using DataKeys;

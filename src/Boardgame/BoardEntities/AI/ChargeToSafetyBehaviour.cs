@@ -9,7 +9,6 @@ using Boardgame.SerializableEvents;
 
 using static Boardgame.DataKeys;
 using static Boardgame.BoardEntities.AI.Behaviour;
-using Boardgame.Factories;
 
 namespace Boardgame.BoardEntities.AI
 {

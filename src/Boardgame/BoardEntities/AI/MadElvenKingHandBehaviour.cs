@@ -8,7 +8,6 @@ using Boardgame.LevelLoading;
 using Boardgame.SerializableEvents;
 using UnityEngine;
 using Boardgame.Board;
-using Boardgame.Utilities;
 
 namespace Boardgame.BoardEntities.AI
 {

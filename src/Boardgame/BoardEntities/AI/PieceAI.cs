@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using Boardgame.Board;
-using Boardgame.GridUtils;
 using Boardgame.LevelLoading;
 using Boardgame.SerializableEvents;
 using ResolutionGames.Singleton;
 using UnityEngine;
-using Boardgame.Common;
 
 namespace Boardgame.BoardEntities.AI
 {

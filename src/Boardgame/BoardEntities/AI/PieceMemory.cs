@@ -1,4 +1,3 @@
-using Boardgame.Attributes;
 using Boardgame.Board;
 using Boardgame.Data;
 using System;

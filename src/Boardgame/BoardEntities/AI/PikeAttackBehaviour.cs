@@ -3,7 +3,6 @@ using Boardgame.BoardEntities;
 using Boardgame.Board;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.Effects;
-using Boardgame.Players;
 using Boardgame.SerializableEvents;
 using Boardgame.Board.HeatMaps;
 using Boardgame.Data;

@@ -1,14 +1,10 @@
 using UnityEngine;
 using Boardgame.BoardEntities;
-using BaCon;
 using Boardgame.SerializableEvents;
 using Boardgame.Data;
 using Boardgame.Board;
 using Boardgame.Effects;
 using Boardgame.Networking;
-using Boardgame.Players;
-using Boardgame.NetworkedEvents;
-using Boardgame.RemoteCalls;
 using Boardgame.Board.HeatMaps;
 using Boardgame.BoardEntities.AI;
 

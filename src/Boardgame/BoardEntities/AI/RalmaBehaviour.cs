@@ -1,10 +1,8 @@
 using BehaviorDesigner.Runtime;
 using Boardgame.Board;
-using Boardgame.BoardEntities.Puzzles;
 using Boardgame.BoardgameActions;
 using Boardgame.Data;
 using Boardgame.Sequence;
-using Boardgame.VFX;
 using System;
 using System.Collections.Generic;
 using System.Linq;

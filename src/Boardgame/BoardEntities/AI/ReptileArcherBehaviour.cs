@@ -4,7 +4,6 @@ using Boardgame.BoardEntities.Abilities;
 using Boardgame.BoardEntities.Effects;
 using Boardgame.Data;
 using Boardgame.SerializableEvents;
-using Boardgame.SharedBehaviours;
 using Boardgame.Utils;
 using UnityEngine;
 using static Boardgame.Data.DataKeys;

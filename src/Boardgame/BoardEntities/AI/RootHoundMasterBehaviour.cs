@@ -8,7 +8,6 @@ using Boardgame.BoardEntities.Abilities;
 using Boardgame.Board;
 using Boardgame.Board.HeatMaps;
 using Object = UnityEngine.Object;
-using Boardgame.SharedBehaviours;
 using static Boardgame.Data.DataKeys;
 using Boardgame.Data;
 using Boardgame.SerializableEvents;

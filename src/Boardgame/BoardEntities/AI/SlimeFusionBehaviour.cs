@@ -2,7 +2,6 @@ using Boardgame.Board;
 using Boardgame.Board.HeatMaps;
 using Boardgame.Data;
 using Boardgame.SerializableEvents;
-using Boardgame.SharedBehaviours;
 using Boardgame.Utils;
 using ResolutionGames.UnityMisc;
 using static Boardgame.Data.DataKeys;

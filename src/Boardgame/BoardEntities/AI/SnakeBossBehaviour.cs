@@ -3,7 +3,6 @@ using Boardgame.BoardEntities.Abilities;
 using Boardgame.BoardgameActions;
 using Boardgame.Data;
 using Boardgame.SerializableEvents;
-using Boardgame.SinglePlayerCampaign;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -4,7 +4,6 @@ using Boardgame.Data;
 using Boardgame.Board.HeatMaps;
 using Fidelity.Collections;
 using Boardgame.Board;
-using Boardgame.PlayerDecisions;
 using Boardgame.SerializableEvents;
 using Boardgame.BoardEntities.Abilities;
 

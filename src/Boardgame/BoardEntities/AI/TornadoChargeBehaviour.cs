@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using Boardgame.SerializableEvents;
-using Boardgame.PlayerDecisions;
 using Boardgame.Board.HeatMaps;
 using Fidelity.Collections;
 using Boardgame.Data;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Boardgame.Board;
 using Boardgame.Board.HeatMaps;
 using Boardgame.BoardEntities.Abilities;
-using Boardgame.BoardEntities.AI.Decisions;
 using Boardgame.Data;
 using Boardgame.LevelLoading;
 using Boardgame.SerializableEvents;

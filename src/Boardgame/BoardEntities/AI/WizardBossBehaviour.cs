@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Boardgame.Board;
 using Boardgame.Board.HeatMaps;
-using Boardgame.BoardEntityDrivers;
 using Boardgame.Data;
 using Boardgame.PrefabRegistries;
 using Boardgame.Sequence;

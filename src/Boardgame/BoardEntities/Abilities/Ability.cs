@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using RGEditor;
-using RGEditor.ReadOnly;
 using Utils;
 using Boardgame.Board;
 using DataKeys;
 using System.Linq;
-using SceneManagement;
 using Boardgame.PrefabRegistries;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.Data;

@@ -1,5 +1,4 @@
 using Boardgame.Data;
-using UnityExtensions;
 using System;
 using System.Collections.Generic;
 using Boardgame.LayerCake;

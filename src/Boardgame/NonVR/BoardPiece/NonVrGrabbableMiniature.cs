@@ -1,13 +1,10 @@
 using System;
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.Abilities;
-using Boardgame.BoardEntities.Battle;
 using Boardgame.BoardPiece;
 using Boardgame.Data;
-using Boardgame.SinglePlayerMode;
 using Boardgame.Ui;
 using Prototyping;
-using WelriNor.TriInspector;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.InputSystem.LowLevel;

@@ -1,5 +1,4 @@
 using System;
-using Boardgame.Menus;
 using Fidelity.Singleton;
 using Prototyping;
 using UnityEngine;

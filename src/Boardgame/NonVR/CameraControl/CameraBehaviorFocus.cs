@@ -1,13 +1,8 @@
 using Boardgame.BoardEntities;
-using Boardgame.CameraTargets;
 using Boardgame.NonVR.Cards;
 using Boardgame.NonVR.CharacterControl;
-using Boardgame.NonVR.Gameplay.OutOfBounds;
-using Boardgame.NonVR.MapView;
 using Boardgame.NonVR.Runtime;
-using Boardgame.NonVR.UI;
 using Boardgame.Services.Audio;
-using Boardgame.UI.Services;
 using Boardgame.Utils;
 using Fidelity;
 using Fidelity.Singleton;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Boardgame;
-using BowserCore;
 using UnityEngine;
 
 namespace Boardgame.NonVR.CameraControl

@@ -1,8 +1,6 @@
 using System;
 using Boardgame.BoardEntities;
-using Boardgame.FlowController;
 using Prototyping;
-using RGProto;
 using UnityEngine;
 
 namespace Boardgame.NonVR.CameraControl

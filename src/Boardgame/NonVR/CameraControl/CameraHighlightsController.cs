@@ -5,13 +5,11 @@ using System.Reflection;
 using Boardgame.BoardEntities;
 using Boardgame.BoardPiece;
 using Boardgame.Data;
-using Boardgame.MechanicSystems;
 using Boardgame.NonVR.BoardPiece;
 using Boardgame.SerializableEvents;
 using DataKeys;
 using UnityEngine;
 using Prototyping;
-using KeyObject;
 
 namespace Boardgame.NonVR.CameraControl
 {

@@ -1,5 +1,4 @@
 using System;
-using Boardgame.Actor;
 using Boardgame.BoardPiece;
 using Prototyping;
 using UnityEngine;

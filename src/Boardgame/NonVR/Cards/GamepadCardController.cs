@@ -6,10 +6,8 @@ using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.Cards;
 using Boardgame.Data;
-using Boardgame.Tiles;
 using Boardgame.Ui;
 using Boardgame.Ui.TileMarkers;
-using fidelity.components.boardgame.entity.scalars;
 using Boardgame.NonVR.CameraControl;
 using UnityEngine;
 
@@ -17,7 +15,6 @@ using DataKeys;
 using Fidelity;
 using Fidelity.Audio;
 using Fidelity.VectorExtensions;
-using Boardgame.BoardEntities.Pieces;
 using Boardgame.Haptic;
 using InputSystem;
 using JetBrains.Annotations;

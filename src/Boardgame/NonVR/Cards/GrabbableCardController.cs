@@ -6,7 +6,6 @@ using Boardgame.Board;
 using Boardgame.Cards;
 using Boardgame.Data;
 using Boardgame.Haptic;
-using Boardgame.Npcs;
 using Boardgame.Ui;
 using Fidelity;
 using Fidelity.VectorExtensions;

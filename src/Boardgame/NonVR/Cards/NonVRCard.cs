@@ -2,7 +2,6 @@ using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.Cards;
 using Boardgame.NonVR.Ui;
-using Boardgame.Utilities;
 using Fidelity.UnityMisc;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using Boardgame.BoardEntities;
 using Boardgame.Data;
 using Boardgame.NonVR.CameraControl;
-using Boardgame.NonVR.NetworkData;
 using Prototyping;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using Boardgame.Data;
-using Boardgame.NonVR.DataTypes;
 using Boardgame.Ui.TileMarkers;
 using UnityEngine;
 

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Boardgame.Multiplayer;
-using Boardgame.Multiplayer.Photon;
 using Boardgame.NonVR.BoardPiece;
 using Boardgame.NonVR.CameraControl;
 using Boardgame.NonVR.Ui;

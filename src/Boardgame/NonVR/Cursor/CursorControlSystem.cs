@@ -4,7 +4,6 @@ using Boardgame.Board.TileSet;
 using Boardgame.BoardEntities;
 using Boardgame.BoardPiece;
 using Boardgame.Data;
-using Boardgame.FacilityUpdates;
 using Boardgame.NonVR.CameraControl;
 using Boardgame.NonVR.Ui;
 using Boardgame.Ui;

@@ -1,8 +1,6 @@
 using Boardgame;
 using Boardgame.BoardPiece;
-using BoardPiece.Body;
 using System.Collections.Generic;
-using Boardgame.Events;
 using ResolutionGames;
 using UnityEngine;
 #if UNITY_EDITOR

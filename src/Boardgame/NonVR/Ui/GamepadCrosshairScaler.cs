@@ -1,5 +1,4 @@
 using System.Linq;
-using Ui.SmartButtons;
 using UnityEngine;
 using UnityEngine.InputSystem;
 

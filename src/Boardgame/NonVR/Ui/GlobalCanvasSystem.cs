@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Bowser.XR;
 using Boardgame.NonVR.CharacterControl;
-using Boardgame.NonVR.Ui.Vote;
 using Fidelity.Singleton;
 using UnityEngine;
 using UnityEngine.UI;

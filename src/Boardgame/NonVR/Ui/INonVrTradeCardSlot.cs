@@ -1,10 +1,7 @@
-using Boardgame.Agora;
 using Boardgame.Cards;
 using Boardgame.Localization;
 using Boardgame.Networking;
-using Boardgame.Networking.Events;
 using Cysharp.Text;
-using WelriNor.CRLibrary.Voip.Agora;
 using UnityEngine;
 using UnityEngine.UI;
 using Button = UnityEngine.UI.Button;

@@ -1,6 +1,5 @@
 using System;
 using JetBrains.Annotations;
-using LeanTweenUI;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,6 @@
 using Boardgame.NonVR.Cards;
 using Boardgame.NonVR.CharacterControl;
 using Boardgame.Ui;
-using Boardgame.UISound;
 using Fidelity;
 using Fidelity.Localization;
 using Fidelity.Singleton;

@@ -5,7 +5,6 @@ using Boardgame;
 using Boardgame.DataKeys;
 using Boardgame.NonVR.Ui;
 using Boardgame.Ui;
-using Boardgame.ValueProviders;
 using Fidelity;
 using Resolution.Localization;
 using TMPro;

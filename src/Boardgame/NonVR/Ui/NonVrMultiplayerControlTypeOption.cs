@@ -1,4 +1,3 @@
-using WelriNor;
 using TMPro;
 using UnityEngine;
 

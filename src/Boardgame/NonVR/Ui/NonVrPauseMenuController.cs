@@ -4,7 +4,6 @@ using UnityEngine;
 using Fidelity.Localization;
 using Boardgame.Ui.LobbyMenu;
 using Boardgame.BoardEntities;
-using Boardgame.Utilities;
 using Prototyping;
 
 namespace Boardgame.NonVR.Ui

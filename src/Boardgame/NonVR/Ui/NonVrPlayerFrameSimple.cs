@@ -4,7 +4,6 @@ using Photon.Voice;
 using Photon.Voice.PUN;
 using Photon.Voice.Unity;
 using TMPro;
-using UI.Common;
 using UnityEngine;
 using UnityEngine.UI;
 

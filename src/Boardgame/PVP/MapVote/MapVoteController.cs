@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Boardgame.Networking;
-using Boardgame.Telemetry;
 using UnityEngine;
 
 namespace Boardgame.PVP.MapVote

@@ -2,8 +2,6 @@ using Boardgame.LevelLoading;
 using Boardgame.NonVR.Ui;
 using Boardgame.Rendering;
 using Boardgame.PVP;
-using FreeOrderRandomFlow;
-using NonVR.PostGameStatsScreen;
 using Object = UnityEngine.Object;
 
 namespace Boardgame.SerializableEvents.CustomEventHandlers

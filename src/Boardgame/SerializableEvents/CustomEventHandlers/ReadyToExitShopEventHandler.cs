@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Boardgame.BoardEntities;
 using Boardgame.LevelLoading;
-using Iris.Core;
 
 namespace Boardgame.SerializableEvents.CustomEventHandlers
 {

@@ -4,7 +4,6 @@ using Fidelity.Localization;
 using System;
 using System.Collections.Generic;
 using Boardgame.Ui;
-using BowserInteractable;
 using TMPro;
 using Unity.Mathematics;
 using UnityEngine;
