@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Boardgame.LevelSequence;
+using static Boardgame.LevelSequence;
 using DataKeys;
 using UnityEngine;
 using Utils;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.Abilities;
-using Boardgame.BoardEntities.Inventory;
+using static Boardgame.BoardEntities.Inventory;
 using Boardgame.Cards;
 using Prototyping;
 using Boardgame;

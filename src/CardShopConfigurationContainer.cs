@@ -1,5 +1,5 @@
 using System;
-using Boardgame.LevelSequence;
+using static Boardgame.LevelSequence;
 using UnityEngine;
 
 [CreateAssetMenu(menuName = "ScriptableObjects/CardShopConfigurationContainer")]

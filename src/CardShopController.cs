@@ -5,7 +5,7 @@ using Boardgame;
 using Boardgame.BoardEntities;
 using Boardgame.Cards;
 using Boardgame.LevelLoading;
-using Boardgame.LevelSequence;
+using static Boardgame.LevelSequence;
 using Boardgame.NonVR;
 using Boardgame.PlayerData;
 using Boardgame.SerializableEvents;

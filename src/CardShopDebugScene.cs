@@ -1,6 +1,6 @@
 using System.Collections;
 using Boardgame.BoardEntities;
-using Boardgame.BoardEntities.Inventory;
+using static Boardgame.BoardEntities.Inventory;
 using Boardgame.Cards;
 using UnityEngine;
 

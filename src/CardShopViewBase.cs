@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Boardgame;
 using Boardgame.BoardEntities;
-using Boardgame.BoardEntities.Inventory;
+using static Boardgame.BoardEntities.Inventory;
 using Fidelity.Localization;
 using TMPro;
 using UnityEngine;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Boardgame;
-using Boardgame.LevelSequence;
+using static Boardgame.LevelSequence;
 using Boardgame.Networking;
 using Photon.Pun;
 using Photon.Realtime;

@@ -1,5 +1,5 @@
 using Boardgame;
-using Boardgame.Modding.ModdingAPI;
+using static Boardgame.Modding.ModdingAPI;
 // ReSharper disable MemberCanBeProtected.Global
 
 #pragma warning disable CS1591

@@ -2,7 +2,7 @@ using System.IO;
 using Boardgame;
 using Boardgame.BoardEntities;
 using Boardgame.BoardPiece;
-using Boardgame.LevelSequence;
+using static Boardgame.LevelSequence;
 using Boardgame.Networking;
 using Boardgame.TurnOrder;
 using Fidelity.Localization;

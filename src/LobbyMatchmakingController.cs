@@ -1,5 +1,5 @@
 using Boardgame;
-using Boardgame.LevelSequence;
+using static Boardgame.LevelSequence;
 using Boardgame.Networking;
 using Boardgame.PlayerData;
 using Fidelity.Collections;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using DataKeys;
-using Boardgame.LevelSequence;
+using static Boardgame.LevelSequence;
 using Prototyping;
 using UnityEngine;
 using Utils;

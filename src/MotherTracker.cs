@@ -10,7 +10,7 @@ using Boardgame.Data;
 using Boardgame.Modding;
 using Boardgame.PlayerData.Data;
 using DataKeys;
-using Dice;
+using static Dice;
 using Fidelity.VersionInfo;
 using Photon.Pun;
 using Photon.Realtime;

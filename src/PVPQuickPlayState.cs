@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Boardgame;
 using Boardgame.BoardgameActions;
-using Boardgame.LevelSequence;
+using static Boardgame.LevelSequence;
 using Boardgame.Networking;
 using ExternalMatchmaking;
 using Photon.Pun;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Boardgame;
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.Abilities;
-using Boardgame.BoardEntities.Inventory;
+using static Boardgame.BoardEntities.Inventory;
 using Boardgame.BoardPiece;
 using Boardgame.Cards;
 using DataKeys;

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using Boardgame;
 using Boardgame.BoardgameActions;
 using Boardgame.BoardPiece;
-using Boardgame.LevelSequence;
+using static Boardgame.LevelSequence;
 using Boardgame.Networking;
 using Boardgame.SerializableEvents;
 using Photon.Realtime;

@@ -5,7 +5,7 @@ using Boardgame.Board.HeatMaps;
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.AI;
 using Boardgame.BoardEntities.Abilities;
-using Boardgame.BoardEntities.Inventory;
+using static Boardgame.BoardEntities.Inventory;
 using Boardgame.Data;
 using Boardgame.LevelLoading;
 using Boardgame.PlayerData;

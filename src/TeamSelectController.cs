@@ -6,7 +6,7 @@ using Boardgame;
 using Boardgame.BoardEntities;
 using Boardgame.BoardgameActions;
 using Boardgame.LevelLoading;
-using Boardgame.LevelSequence;
+using static Boardgame.LevelSequence;
 using Boardgame.Networking;
 using Boardgame.SerializableEvents;
 using ExternalMatchmaking;

@@ -3,7 +3,7 @@ using Boardgame.Board;
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.AI;
 using Boardgame.BoardEntities.Abilities;
-using Boardgame.BoardEntities.Stats;
+using static Boardgame.BoardEntities.Stats;
 using Boardgame.Data;
 
 using Boardgame.Testing;

@@ -1,7 +1,7 @@
 using Boardgame;
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.Abilities;
-using Boardgame.BoardEntities.Stats;
+using static Boardgame.BoardEntities.Stats;
 using Boardgame.Data;
 using Boardgame.SerializableEvents;
 using Boardgame.Testing;

@@ -1,11 +1,11 @@
 using UnityEngine;
 using Boardgame.BoardEntities;
-using Boardgame.BoardEntities.AI.Behaviour;
+using static Boardgame.BoardEntities.AI.Behaviour;
 using Boardgame.Network;
 using Boardgame.Cards;
 using Boardgame.Effects;
 using Boardgame.Ui;
-using Dice;
+using static Dice;
 using NUnit.Framework;
 using Boardgame.Board;
 using Boardgame.Data;

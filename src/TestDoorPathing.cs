@@ -4,7 +4,7 @@ using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.AI;
 using Boardgame.BoardEntities.Status;
 using Boardgame.Config;
-using Boardgame.Player;
+using static Boardgame.Player;
 using Boardgame.SerializableEvents;
 using Boardgame.Testing;
 using Boardgame.Testing.Impl;

@@ -2,7 +2,7 @@ using Boardgame.BoardEntities;
 using Boardgame.Testing;
 using Boardgame.Testing.Impl;
 using DataKeys;
-using PlayerData;
+using static PlayerData;
 using UnityEngine;
 
 #pragma warning disable 618

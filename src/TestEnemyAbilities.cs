@@ -10,7 +10,7 @@ using Boardgame.Data;
 using Boardgame.Effects;
 using Boardgame.Testing;
 using Boardgame.Testing.Impl;
-using Boardgame.Testing.TestingComponent;
+using static Boardgame.Testing.TestingComponent;
 
 using Utils;
 

@@ -1,7 +1,7 @@
 using Boardgame;
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.Effects;
-using Boardgame.BoardEntities.Stats;
+using static Boardgame.BoardEntities.Stats;
 using Boardgame.Board;
 using Boardgame.Data;
 using Boardgame.Testing.Impl;

@@ -1,7 +1,7 @@
 using Boardgame.Data;
 using Boardgame.Testing;
 using DataKeys;
-using TestTag;
+using static TestTag;
 using UnityEngine;
 
 public class TestMagicWall : MonoBehaviour

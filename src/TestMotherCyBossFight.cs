@@ -5,7 +5,7 @@ using Boardgame.Data;
 using Boardgame.Testing;
 using Boardgame.Testing.Impl;
 using DataKeys;
-using TestTag;
+using static TestTag;
 using UnityEngine;
 
 public class TestMotherCyBossFight : MonoBehaviour

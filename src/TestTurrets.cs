@@ -1,7 +1,7 @@
 using System;
 using Boardgame.BoardEntities;
 using Boardgame.Effects;
-using Boardgame.Player;
+using static Boardgame.Player;
 using Boardgame.Testing;
 using Boardgame.Testing.Impl;
 using UnityEngine;

@@ -3,7 +3,7 @@ using Boardgame.Testing;
 using DataKeys;
 using UnityEngine;
 using Boardgame.BoardEntities;
-using TestTag;
+using static TestTag;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.Testing.Impl;
 using static Boardgame.Testing.BrainTest;

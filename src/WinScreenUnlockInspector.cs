@@ -1,5 +1,5 @@
 using Boardgame;
-using Boardgame.BoardEntities.Inventory;
+using static Boardgame.BoardEntities.Inventory;
 using Boardgame.Cards;
 using DataKeys;
 using TMPro;

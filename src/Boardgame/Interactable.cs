@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.Abilities;
-using Boardgame.BoardEntities.Inventory;
+using static Boardgame.BoardEntities.Inventory;
 using Boardgame.BoardgameActions;
 using Boardgame.Data;
 using Boardgame.Sequence;

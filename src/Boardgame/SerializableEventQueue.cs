@@ -8,7 +8,7 @@ using Boardgame.BoardEntities.Abilities;
 using Boardgame.BoardEntities.AI;
 using Boardgame.BoardEntities.BoardPieceBehaviourHelper;
 using Boardgame.BoardEntities.BoardPieceBehaviourHelpers;
-using Boardgame.BoardEntities.Stats;
+using static Boardgame.BoardEntities.Stats;
 using Boardgame.Networking;
 using Boardgame.SerializableEvents.CustomEventHandlers;
 using Data.GameData;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Boardgame.BoardPiece;
-using Boardgame.BoardPiece.GrabbableGhost;
+using static Boardgame.BoardPiece.GrabbableGhost;
 using JetBrains.Annotations;
 using Photon.Pun;
 using UnityEngine;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.BoardEntities.AI;
-using Boardgame.BoardEntities.Stats;
+using static Boardgame.BoardEntities.Stats;
 using Boardgame.EndGameSequences;
 using Boardgame.GameplayEffects.Sequences;
 using Boardgame.PrefabRegistries;

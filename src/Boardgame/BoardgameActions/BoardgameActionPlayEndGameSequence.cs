@@ -1,5 +1,5 @@
 using System.Linq;
-using Boardgame.Board.TileEffect;
+using static Boardgame.Board.TileEffect;
 using UnityEngine;
 using Boardgame.Board;
 using Boardgame.Data;

@@ -1,5 +1,5 @@
 using System.Collections;
-using Boardgame.Board.TileEffect;
+using static Boardgame.Board.TileEffect;
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.BoardPieceBehaviourHelpers;
 using Boardgame.BoardPiece;
@@ -7,7 +7,7 @@ using Boardgame.Sequence;
 using Photon.Realtime;
 using UnityEngine;
 using Boardgame.Data;
-using Boardgame.FogOfWar;
+using static Boardgame.FogOfWar;
 using Photon.Pun;
 using UnityEngine.SceneManagement;
 using Hashtable = ExitGames.Client.Photon.Hashtable;

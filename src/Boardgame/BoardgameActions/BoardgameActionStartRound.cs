@@ -3,7 +3,7 @@ using Boardgame.BoardEntities;
 using Boardgame.Sequence;
 using Utils;
 using Boardgame.GameplayEffects.Effects;
-using VersionInfo;
+using static VersionInfo;
 namespace Boardgame.BoardgameActions
 {
     /// <summary>

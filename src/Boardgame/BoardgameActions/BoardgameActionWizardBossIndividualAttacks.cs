@@ -4,7 +4,7 @@ using Boardgame.Data;
 using Boardgame.GameplayEffects;
 using Boardgame.Sequence;
 using Data.GameData;
-using Dice;
+using static Dice;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Boardgame.BoardEntities;
-using Boardgame.BoardEntities.Inventory;
+using static Boardgame.BoardEntities.Inventory;
 using Boardgame.Sequence;
 using DataKeys;
 using UnityEngine;

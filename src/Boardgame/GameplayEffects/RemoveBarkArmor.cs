@@ -2,7 +2,7 @@ using System;
 using Boardgame.BoardEntities;
 using UnityEngine;
 using Boardgame.Sequence;
-using Boardgame.BoardEntities.Stats;
+using static Boardgame.BoardEntities.Stats;
 using Boardgame.PrefabRegistries;
 using Boardgame.Board;
 

@@ -1,4 +1,4 @@
-using Boardgame.BoardEntities.Stats;
+using static Boardgame.BoardEntities.Stats;
 using Boardgame.Data;
 using Boardgame.PrefabRegistries;
 using Boardgame.Sequence;

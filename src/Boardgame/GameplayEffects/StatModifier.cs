@@ -1,8 +1,8 @@
-using Boardgame.BoardEntities.Stats;
+using static Boardgame.BoardEntities.Stats;
 using Boardgame.Data;
 using Boardgame.PrefabRegistries;
 using Boardgame.Sequence;
-using EffectConfig;
+using static EffectConfig;
 using Fidelity.Localization;
 using Fidelity.Singleton;
 using Prototyping;

@@ -3,7 +3,7 @@ using Boardgame.Data;
 using Boardgame.Sequence;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.PrefabRegistries;
-using EffectConfig;
+using static EffectConfig;
 using UnityEngine;
 using static Boardgame.PrefabRegistries.GameObjectPool;
 using static GameplayEffects.CustomSpellSequenceHitEffect;

@@ -1,6 +1,6 @@
 using Boardgame.BoardEntities.Abilities;
-using Boardgame.BoardEntities.Abilities.Settings;
-using Boardgame.BoardEntities.Stats;
+using static Boardgame.BoardEntities.Abilities.Settings;
+using static Boardgame.BoardEntities.Stats;
 using Boardgame.Sequence;
 namespace Boardgame.GameplayEffects
 {

@@ -14,7 +14,7 @@ using Boardgame.NonVR.Ui;
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.AI;
 using Data.GameData;
-using GameHub;
+using static GameHub;
 using JetBrains.Annotations;
 using Onboarding;
 using Utils;

@@ -1,4 +1,4 @@
-using GameHub;
+using static GameHub;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

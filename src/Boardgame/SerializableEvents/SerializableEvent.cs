@@ -2,7 +2,7 @@ namespace Boardgame.SerializableEvents
 {
 	using Boardgame.BoardEntities;
 	using Boardgame.BoardEntities.AI;
-	using Boardgame.BoardEntities.Stats;
+	using static Boardgame.BoardEntities.Stats;
 	using Boardgame.BoardgameActions;
 	using Boardgame.Data;
 	using Boardgame.Networking;

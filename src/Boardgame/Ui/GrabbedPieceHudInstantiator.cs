@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Fidelity.Localization;
 using Prototyping;
-using Boardgame.BoardEntities.Stats;
+using static Boardgame.BoardEntities.Stats;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.BoardEntities;
 using Boardgame.BoardPiece;

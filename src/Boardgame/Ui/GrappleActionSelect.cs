@@ -8,7 +8,7 @@ using static Prototyping.RG;
 using Fidelity.Singleton;
 using Boardgame.PrefabRegistries;
 using Boardgame.GameplayEffects;
-using Boardgame.BoardEntities.Stats;
+using static Boardgame.BoardEntities.Stats;
 
 namespace Boardgame.Ui
 {

@@ -1,4 +1,4 @@
-using Boardgame.LevelSequence;
+using static Boardgame.LevelSequence;
 using UnityEngine;
 
 namespace Bowser.GameIntegration

@@ -10,7 +10,7 @@ using Bowser.SeatSystem;
 using Bowser.NeoRetroBox;
 using System.Collections.Generic;
 using Boardgame.Networking;
-using Bowser.ArcheryMinigame;
+using static Bowser.ArcheryMinigame;
 using Photon.Pun;
 using Photon.Realtime;
 using System;

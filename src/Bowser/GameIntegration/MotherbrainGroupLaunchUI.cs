@@ -1,4 +1,4 @@
-using Boardgame.LevelSequence;
+using static Boardgame.LevelSequence;
 using Bowser;
 using Bowser.GroupLaunchParty;
 using Bowser.Interaction;

@@ -1,4 +1,4 @@
-using AssembleDice;
+using static AssembleDice;
 
 namespace Boardgame.NonVR.CameraControl
 {

@@ -1,4 +1,4 @@
-using Boardgame.BoardEntities.Inventory;
+using static Boardgame.BoardEntities.Inventory;
 using Boardgame.Cards;
 using Boardgame.NonVR.Cards;
 using UnityEngine;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Boardgame.BoardEntities;
-using Boardgame.BoardEntities.Inventory;
+using static Boardgame.BoardEntities.Inventory;
 using Boardgame.BoardPiece;
 using Boardgame.NonVR.DemoVersion;
 using Boardgame.NonVR.Save;

@@ -7,7 +7,7 @@ using Boardgame.BoardEntities.Abilities;
 using Boardgame.Cards;
 using Boardgame.Data;
 using Boardgame.Ui;
-using Boardgame.Ui.TileMarkers;
+using static Boardgame.Ui.TileMarkers;
 using Boardgame.NonVR.CameraControl;
 using UnityEngine;
 

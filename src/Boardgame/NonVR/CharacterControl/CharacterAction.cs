@@ -1,5 +1,5 @@
 using Boardgame.Data;
-using Boardgame.Ui.TileMarkers;
+using static Boardgame.Ui.TileMarkers;
 using UnityEngine;
 
 namespace Boardgame.NonVR.CharacterControl

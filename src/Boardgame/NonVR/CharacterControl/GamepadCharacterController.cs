@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Boardgame.Board.TileSet;
+using static Boardgame.Board.TileSet;
 using Boardgame.Data;
 using Boardgame.NonVR.BoardPiece;
 using Boardgame.NonVR.CameraControl;

@@ -1,6 +1,6 @@
 using System;
 using Anjin.Util;
-using Boardgame.Board.TileSet;
+using static Boardgame.Board.TileSet;
 using Boardgame.BoardEntities;
 using Boardgame.BoardPiece;
 using Boardgame.Data;

@@ -1,4 +1,4 @@
-using AssembleDice;
+using static AssembleDice;
 using UnityEngine;
 
 #pragma warning disable 618

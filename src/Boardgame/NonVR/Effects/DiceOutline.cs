@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using AssembleDice;
+using static AssembleDice;
 using Boardgame.BoardPiece;
 
 namespace Boardgame.NonVR.Effects

@@ -1,9 +1,9 @@
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.SerializableEvents;
-using TestTag;
+using static TestTag;
 using Utils;
-using Dice;
+using static Dice;
 using System;
 using static Boardgame.Testing.TestingComponent;
 using Boardgame.Board;

@@ -1,4 +1,4 @@
-using Boardgame.LevelSequence;
+using static Boardgame.LevelSequence;
 using Boardgame.Networking;
 using Fidelity.Localization;
 using System;

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Boardgame.Networking;
 using Boardgame.NonVR;
-using Boardgame.NonVR.InputSystem;
+using static Boardgame.NonVR.InputSystem;
 using Boardgame.NonVR.Ui;
 using Boardgame.NonVR.Ui.Settings;
 using Boardgame.UserAdjustableSettings;
