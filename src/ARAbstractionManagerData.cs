@@ -1,5 +1,4 @@
 using UnityEngine;
-using Fidelity.MeshDesigner.Authoring;
 
 /// <summary>
 /// Asset holding the prefabs for ARAbstractionManager. Only backendStandalone and enemyProps are

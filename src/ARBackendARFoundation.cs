@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using Fidelity.Helpers;
 using Fidelity.Localization;
 using QUAMETIX;
 using UnityEngine;

@@ -136,7 +136,7 @@ public class BeggarInteractionUI : BeggarInteractionUIBase
         }
     }
 
-    public override void OnInteractionProgress(PlayerId currentTradingPlayerId, Boardgame.BoardEntities.Abilities.DataKeys.AbilityKey reward,
+    public override void OnInteractionProgress(PlayerId currentTradingPlayerId, DataKeys.AbilityKey reward,
                                                string[] stringID, bool tradeAccepted)
     {
         bool isMe = PlayerHub.MyPlayerID == currentTradingPlayerId;

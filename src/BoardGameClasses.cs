@@ -11,7 +11,6 @@ using System.Reflection;
 using TMPro;
 using Boardgame;
 using Boardgame.Networking;
-using ResolutionGames.PhotonExtension;
 using Random = UnityEngine.Random;
 using Photon.Pun;
 using Photon.Realtime;

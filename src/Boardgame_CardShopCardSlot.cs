@@ -1,5 +1,5 @@
 using Boardgame.Cards;
-using ResolutionGames.Localization;
+using Fidelity.Localization;
 using TMPro;
 using UnityEngine;
 

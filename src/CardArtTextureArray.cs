@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using static DataKeys;
+using DataKeys;
 
 /// <summary>
 /// Manages card art textures as Texture2DArrays

@@ -1,5 +1,4 @@
 using Fidelity.Singleton;
-using Fidelity.Utils.Extensions;
 using Boardgame.NonVR;
 using Boardgame.NonVR.Ui;
 using UnityEngine;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Boardgame;
 using DataKeys;
 using UnityEngine;
-using UnityEngine.AI;
 using Random = UnityEngine.Random;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Fidelity.MeshDesigner.Authoring;
 
 /// <summary>
 /// Shows one board piece model on the first anchor labelled FLOOR, turned to face the host. Only

@@ -2,7 +2,6 @@ using Boardgame;
 using Boardgame.Networking;
 using Boardgame.SerializableEvents;
 using Fidelity.Localization;
-using Fidelity.ServerDataKeyValue;
 using Photon.Pun;
 
 public static class GameStateMachineHelpers

@@ -1,6 +1,5 @@
 using DG.Tweening;
 using UnityEngine;
-using UnityEngine.Animations;
 
 /// <summary>
 /// Chain-hook demo on key H. Hook and Pull are not called within this class; they spawn and recall

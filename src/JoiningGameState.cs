@@ -1,7 +1,6 @@
 using Boardgame;
 using Boardgame.Networking;
 using Boardgame.SerializableEvents;
-using Fidelity.ServerDataKeyValue;
 using Photon.Pun;
 using Photon.Realtime;
 

@@ -17,8 +17,8 @@ public abstract class MerchantTradeUIBase : MonoBehaviour, INPCView
     /// </summary>
     /// <param name="requestedCard"></param>
     /// <param name="offeredCards"></param>
-    public abstract void OnTradeInteractionStarted(Boardgame.BoardEntities.Abilities.DataKeys.AbilityKey requestedCard,
-                                                   Boardgame.BoardEntities.Abilities.DataKeys.AbilityKey[] offeredCards, LevelMerchant merchant,
+    public abstract void OnTradeInteractionStarted(DataKeys.AbilityKey requestedCard,
+                                                   DataKeys.AbilityKey[] offeredCards, LevelMerchant merchant,
                                                    PlayerId currentTradingPlayerId);
 
     /// <summary>
@@ -30,7 +30,7 @@ public abstract class MerchantTradeUIBase : MonoBehaviour, INPCView
     /// Call this method with the held ability for highlighting the hovered ability.
     /// </summary>
     /// <param name="cardHeld"></param>
-    public abstract void OnHeldCardChanged(Boardgame.BoardEntities.Abilities.DataKeys.AbilityKey cardHeld);
+    public abstract void OnHeldCardChanged(DataKeys.AbilityKey cardHeld);
 
     public abstract Transform GetCardTradeTransform();
 

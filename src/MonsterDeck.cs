@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Boardgame.AIDirector;
-using static DataKeys;
+using DataKeys;
 using System.IO;
 using Boardgame;
 using Utils;

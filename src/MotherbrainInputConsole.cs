@@ -7,9 +7,6 @@ using Boardgame.BoardEntities.AI;
 using Boardgame.BoardPiece;
 using Boardgame.Data;
 using Boardgame.PlayerData;
-using Fidelity.Environment;
-using Fidelity.Networking;
-using Fidelity.Networking.Photon;
 using Fidelity.Telemetry;
 using Fidelity.UnityMisc;
 using Photon.Pun;
@@ -20,7 +17,6 @@ using Prototyping.Logging;
 using UnityEngine;
 using InputConsole = Prototyping.Logging.InputConsole;
 using Object = UnityEngine.Object;
-using Fidelity.Hitbox;
 
 public class MotherbrainInputConsole : MonoBehaviour
 {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Boardgame;
 using Boardgame.NonVR.Ui;
 using Fidelity;
-using Fidelity.SceneLoading;
-using Fidelity.SceneLoading.States;
 using UnityEngine;
 using UnityEngine.Playables;
 

@@ -3,7 +3,6 @@ using Boardgame.NonVR.Ui;
 using DataKeys;
 using UnityEngine;
 using UnityEngine.UI;
-using Unity.XR.CoreUtils;
 
 /// <summary>
 /// Shows one shop monster rendered by its own camera into a RenderTexture drawn in a RawImage, with

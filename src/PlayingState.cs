@@ -3,7 +3,6 @@ using Boardgame.Networking;
 using Boardgame.Rendering;
 using Boardgame.SerializableEvents;
 using Boardgame.Testing;
-using Fidelity.ServerDataKeyValue;
 using Photon.Pun;
 using Photon.Realtime;
 using UnityEngine;

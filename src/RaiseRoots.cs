@@ -10,8 +10,6 @@ using Prototyping;
 using Utils;
 using UnityEngine;
 using UnityEngine.Assertions;
-using Fidelity.UnityMisc.Multiphase;
-using Fidelity.UnityMisc.Periodical;
 using Fidelity.UnityMisc;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using Fidelity.Localization;
-using Fidelity.Ui;
 using UnityEngine;
 
 public class RoomCodeView : MonoBehaviour

@@ -4,7 +4,6 @@ using System.Text;
 using Boardgame;
 using Boardgame.Ui.LobbyMenu;
 using DataKeys;
-using Fidelity.Audio;
 using Fidelity.Localization;
 using Fidelity.Singleton;
 using Localization;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Boardgame;
 using Boardgame.Ui;
 using UnityEngine;
-using static DataKeys;
+using DataKeys;
 
 /// <summary>
 /// Visual implementation of various status effects.

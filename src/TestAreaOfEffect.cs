@@ -6,7 +6,6 @@ using Boardgame.Testing.Impl;
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.Data;
-using DataKeys = Boardgame.Data.DataKeys;
 
 /// <summary>
 /// Piercing throw through an unwalkable tile: damage should still reach the enemy, and the tile

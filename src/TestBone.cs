@@ -1,7 +1,6 @@
 using Boardgame.BoardEntities;
 using Boardgame.Testing;
 using DG.Tweening;
-using I2.Loc;
 using NUnit.Framework;
 using UnityEngine;
 using B = Boardgame.Testing.BrainTest;

@@ -13,7 +13,7 @@ using System;
 using Boardgame.Level;
 using Random = UnityEngine.Random;
 using static TestAI;
-using ResolutionGames.Singleton;
+using Fidelity.Singleton;
 using Boardgame.Commands.Impl;
 
 /// <summary>

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Boardgame.Data;
 using Boardgame.Testing;
-using ResolutionGames.Localization;
+using Fidelity.Localization;
 using Boardgame.Testing.Impl;
 
 /// <summary>

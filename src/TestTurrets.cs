@@ -5,7 +5,7 @@ using static Boardgame.Player;
 using Boardgame.Testing;
 using Boardgame.Testing.Impl;
 using UnityEngine;
-using static DataKeys;
+using DataKeys;
 using static Boardgame.Testing.BrainTest;
 
 public class TestTurrets : MonoBehaviour

@@ -8,7 +8,7 @@ using Boardgame.Testing;
 using Boardgame.Testing.Impl;
 using UnityEngine;
 using static Boardgame.Board.TileEffect;
-using static DataKeys;
+using DataKeys;
 using static StatusEffectsConfig;
 using static TestTag.Tag;
 

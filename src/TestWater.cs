@@ -8,7 +8,6 @@ using Boardgame.BoardEntities.Abilities;
 using Boardgame.Testing.Impl;
 using static Boardgame.Testing.BrainTest;
 using Boardgame.Data;
-using ReadyPlayerMe;
 using Boardgame;
 using static Boardgame.PieceAndTurnController;
 

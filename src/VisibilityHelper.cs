@@ -1,6 +1,6 @@
 using Boardgame.BoardEntities;
 using System;
-using static DataKeys;
+using DataKeys;
 
 public static class VisibilityHelper
 {

@@ -5,7 +5,7 @@ using Utils;
 using Boardgame.BoardEntities;
 
 namespace Boardgame {
-    using static DataKeys;
+    using DataKeys;
     /// <summary>
     /// Handles only NPCType.Beggar interactions; every npcController callback here returns early
     /// for other NPC types, except the progress callback, which casts CurrentInteractingNPC to

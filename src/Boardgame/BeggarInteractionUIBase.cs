@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using ResolutionGames.Localization;
+using Fidelity.Localization;
 using Utils;
 
 namespace Boardgame {

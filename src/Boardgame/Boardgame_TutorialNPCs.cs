@@ -6,7 +6,7 @@ using Boardgame.Sequence;
 using Boardgame.Ui.NPC;
 using DataKeys;
 using Prototyping;
-using ResolutionGames.Localization;
+using Fidelity.Localization;
 using System;
 
 namespace Boardgame

@@ -1,4 +1,3 @@
-using ResolutionGames.Utils;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.XR;

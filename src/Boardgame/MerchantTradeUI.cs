@@ -5,7 +5,6 @@ using Boardgame;
 using Boardgame.BoardEntities;
 using Boardgame.Cards;
 using Fidelity.UnityMisc;
-using MaxyGames;
 using DataKeys;
 using Boardgame.Data;
 

@@ -5,7 +5,6 @@ using UnityEngine;
 using Boardgame;
 using Boardgame.BoardEntities;
 using Boardgame.Data;
-using MaxyGames;
 
 namespace Boardgame
 {

@@ -1,4 +1,3 @@
-using I2.Loc;
 using Prototyping;
 using UnityEngine;
 using System.Collections.Generic;

@@ -9,10 +9,8 @@ using Boardgame.Ui;
 using DataKeys;
 using Photon.Pun;
 using Photon.Realtime;
-using ResolutionGames.Device;
-using ResolutionGames.Singleton;
+using Fidelity.Singleton;
 using Prototyping;
-using DecalSystem;
 using Fidelity;
 
 namespace Boardgame

@@ -2,7 +2,7 @@ using Boardgame.Audio;
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.Data;
-using Boardgame.DataKeys;
+using DataKeys;
 using Boardgame.GameplayEffects;
 using Boardgame.Sequence;
 using Boardgame.UI.Effects;

@@ -9,7 +9,7 @@ using Boardgame.LevelLoading;
 using Boardgame.Networking;
 using Fidelity.UnityMisc;
 using UnityEngine;
-using static Boardgame.DataKeys;
+using DataKeys;
 using static Boardgame.GameHub;
 using static Boardgame.LevelSequence;
 using Object = UnityEngine.Object;

@@ -4,7 +4,6 @@ namespace Boardgame{
 	using Boardgame.Data;
 	using Boardgame.PrefabRegistries;
 	using UnityEngine;
-	using Fidelity.Audio;
 	
 
 	/// <summary>

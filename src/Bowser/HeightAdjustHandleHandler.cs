@@ -12,13 +12,13 @@ namespace Bowser
     {
         private List<HeightAdjustHandleData> handles;
         private GrabbableHandler grabbableHandler;
-        private Settings settings;
+        private PaintingRoom.Settings settings;
         private HeightAdjustHandleData holdingHandle;
         private LocalPlayer localPlayer;
         private Vector3 handGrabPosition;
         private RGXR_Device handGrabDevice;
 
-        public HeightAdjustHandleHandler(List<HeightAdjustHandleData> handles, GrabbableHandler grabbableHandler, Settings settings)
+        public HeightAdjustHandleHandler(List<HeightAdjustHandleData> handles, GrabbableHandler grabbableHandler, PaintingRoom.Settings settings)
         {
             this.handles = handles;
             this.grabbableHandler = grabbableHandler;

@@ -1,4 +1,4 @@
-using ResolutionGames.UnityMisc;
+using Fidelity.UnityMisc;
 using UnityEngine;
 
 namespace NewsFlash

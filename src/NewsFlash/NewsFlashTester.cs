@@ -1,7 +1,7 @@
 using TMPro;
 using UnityEngine;
 using UnityEngine.TextCore.LowLevel;
-using ResolutionGames.UnityMisc;
+using Fidelity.UnityMisc;
 
 namespace NewsFlash
 {

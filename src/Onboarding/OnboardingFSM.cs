@@ -1,4 +1,3 @@
-using Fidelity.Input;
 using Fidelity.Singleton;
 using System;
 using System.Collections.Generic;

@@ -13,7 +13,6 @@ using Boardgame;
 using Boardgame.NonVR;
 using Boardgame.BoardEntities;
 using Boardgame.Data;
-using Fidelity.Input;
 using Prototyping;
 
 namespace Onboarding {

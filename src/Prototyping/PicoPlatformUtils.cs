@@ -2,8 +2,7 @@ using System;
 using Boardgame.UserAdjustableSettings;
 using Boardgame;
 using System.Net.WebSockets;
-using ResolutionGames.PersistentSystem;
-using ResolutionGames.VersionInfo;
+using Fidelity.VersionInfo;
 using UnityEngine.Networking;
 using Boardgame.PlayerData;
 using Photon.Pun;
@@ -12,7 +11,7 @@ using Photon.Realtime;
 using ExitGames.Client.Photon;
 using VoiceChatMode = Boardgame.UserAdjustableSettings.VoiceChatMode;
 using Version = System.Version;
-using ResolutionGames.Telemetry;
+using Fidelity.Telemetry;
 using UnityEngine;
 
 namespace Prototyping {

@@ -1,4 +1,4 @@
-using static DataKeys;
+using DataKeys;
 
 namespace Types
 {

@@ -12,7 +12,6 @@ using Utils;
 using Boardgame.AbilityActions.Config;
 using Boardgame.BoardEntities.States.Effects;
 using Boardgame.Data;
-using FancyScrollView.Example09;
 
 namespace Boardgame.AIDirector
 {

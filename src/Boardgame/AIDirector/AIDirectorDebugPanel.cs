@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Boardgame.AIDirector;
 using Prototyping;
 using UnityEngine;
-using UnityEngine.UIElements;
 
 
 namespace Boardgame.AIDirector

@@ -4,7 +4,7 @@ using System.Linq;
 using System.IO;
 using System.Text;
 using UnityEngine;
-using static Boardgame.DataKeys;
+using DataKeys;
 using System.Diagnostics.CodeAnalysis;
 using Prototyping;
 

@@ -14,7 +14,7 @@ using Boardgame.BoardPiece;
 using Boardgame.GameplayEffects;
 using Boardgame.LevelLoading;
 using static PrototypingExtensions.RG;
-using static Boardgame.Data.DataKeys;
+using DataKeys;
 
 namespace Boardgame.BoardgameActions {
     /// <summary>

@@ -2,11 +2,10 @@ using System.Collections;
 using System.Collections.Generic;
 using Boardgame.BoardEntities;
 using Boardgame.Data;
-using Eppy;
 using UnityEngine;
 
 using static PrototypingExtensions.RG;
-using static Boardgame.Data.DataKeys;
+using DataKeys;
 using Boardgame.Sequence;
 
 namespace Boardgame.BoardgameActions {

@@ -9,7 +9,7 @@ using Boardgame.Sequence;
 using Photon.Pun;
 using UnityEngine;
 using static PrototypingExtensions.RG;
-using static Boardgame.Data.DataKeys;
+using DataKeys;
 
 namespace Boardgame.BoardgameActions {
     /// <summary>

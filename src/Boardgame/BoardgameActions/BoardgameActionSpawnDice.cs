@@ -1,6 +1,5 @@
 using Boardgame.Data;
 using Boardgame.SerializableEvents;
-using Eppy;
 using UnityEngine;
 using PlayerId = Boardgame.Data.PlayerId;
 using Boardgame.Sequence;

@@ -1,10 +1,8 @@
-using LightJson.Serialization;
 using UnityEngine;
 using System;
 using Newtonsoft.Json;
 using Photon.Pun;
 
-using LightJson;
 
 namespace Boardgame.Data {
 	[Serializable] 

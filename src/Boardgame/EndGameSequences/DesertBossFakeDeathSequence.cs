@@ -5,7 +5,7 @@ using Boardgame.PrefabRegistries;
 using Boardgame.Sequence;
 using Fidelity.UnityMisc;
 using UnityEngine;
-using static DataKeys;
+using DataKeys;
 
 namespace Boardgame.EndGameSequences
 {

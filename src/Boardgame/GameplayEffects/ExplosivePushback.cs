@@ -1,8 +1,7 @@
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.Data;
-using Cysharp.Threading.Tasks;
-using ResolutionGames.UnityMisc;
+using Fidelity.UnityMisc;
 using UnityEngine;
 
 namespace Boardgame.GameplayEffects

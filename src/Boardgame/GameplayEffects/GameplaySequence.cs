@@ -124,7 +124,7 @@ namespace Boardgame.GameplayEffects
 			}
 			else
 			{
-				if (Ability.abilityKey == Boardgame.DataKeys.AbilityKey.HailOfArrows)
+				if (Ability.abilityKey == DataKeys.AbilityKey.HailOfArrows)
 				{
 					RG.Log("[GameplaySequence] - tileParticleAOE.prefab is not assigned");
 				}

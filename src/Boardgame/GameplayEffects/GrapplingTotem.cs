@@ -6,7 +6,6 @@ using Fidelity;
 using Fidelity.Localization;
 using UnityEngine;
 using Utils;
-using MEC;
 using Boardgame.Sequence;
 
 namespace Boardgame.GameplayEffects

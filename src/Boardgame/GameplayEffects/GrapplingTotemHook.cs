@@ -5,7 +5,6 @@ using Boardgame.Data;
 using Boardgame.PrefabRegistries;
 using Boardgame.Sequence;
 using Fidelity;
-using MEC;
 using Prefabs.ParticleEffects;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.Sequence;
-using Fidelity.VisualFeedback.LeanTween;
 using Localization;
 using Utils;
 

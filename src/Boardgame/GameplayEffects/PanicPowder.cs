@@ -4,7 +4,6 @@ using Boardgame.BoardEntities.Abilities;
 using Boardgame.Data;
 using Boardgame.GameplayEffects;
 using Boardgame.Sequence;
-using Fidelity.InfoDisplay;
 using UnityEngine;
 using UnityEngine.Assertions;
 using Utils;

@@ -2,7 +2,7 @@ using Boardgame.BoardEntities.Abilities;
 using Boardgame.BoardEntities.BoardPieceBehaviourHelpers;
 using Boardgame.Board;
 using Boardgame.Data;
-using Boardgame.DataKeys;
+using DataKeys;
 using Boardgame.Sequence;
 using UnityEngine;
 using Boardgame.BoardEntities;

@@ -10,15 +10,10 @@ using Boardgame.BoardEntities.Abilities;
 using Boardgame.Data;
 using Boardgame.Sequence;
 using Fidelity;
-using Fidelity.Skins;
-using Fidelity.Statistics;
-using Fidelity.Tutorial;
 using Fidelity.UnityMisc;
 using static Boardgame.BoardEntities.Inventory;
 using DataKeys;
 using static EffectConfig;
-using Fidelity.PlayerProgress;
-using Fidelity.Sound;
 using GameplayEffects;
 using Prototyping;
 

@@ -6,7 +6,7 @@ using Boardgame.Data;
 using Boardgame.Sequence;
 using UnityEngine;
 using Utils;
-using static DataKeys;
+using DataKeys;
 
 namespace Boardgame.GameplayEffects
 {

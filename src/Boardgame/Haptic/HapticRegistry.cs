@@ -1,4 +1,3 @@
-using Fidelity.GlobalsManagement;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using Prototyping;
-using RetroBox.Shared;
 
 namespace Boardgame.Networking
 {

@@ -1,6 +1,5 @@
 using System;
 using Prototyping;
-using RetroBox.Shared;
 
 namespace Boardgame.Networking
 {

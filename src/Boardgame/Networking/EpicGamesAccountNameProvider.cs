@@ -1,5 +1,4 @@
 using System;
-using RetroBox.Shared;
 
 namespace Boardgame.Networking
 {

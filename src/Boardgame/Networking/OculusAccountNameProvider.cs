@@ -1,7 +1,6 @@
 using System;
 using Fidelity.Singleton;
 using Prototyping;
-using RetroBox.Shared;
 using Logger = Prototyping.RG;
 
 namespace Boardgame.Networking

@@ -1,4 +1,3 @@
-using FunkyCode;
 using Boardgame.NonVR.CameraControl;
 using Boardgame.NonVR.CharacterControl;
 using Boardgame.NonVR.Cursor;

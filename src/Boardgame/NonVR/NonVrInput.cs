@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Boardgame.NonVR.CameraControl;
 using Boardgame.NonVR.Ui;
-using Fidelity.Modularity.Context;
 using Fidelity.Singleton;
 using Prototyping;
 using UnityEngine;

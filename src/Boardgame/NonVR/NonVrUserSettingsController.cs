@@ -3,7 +3,6 @@ using Boardgame.UserAdjustableSettings;
 using Fidelity.UnityMisc;
 using Photon.Voice.Unity;
 using Prototyping;
-using Sirenix.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

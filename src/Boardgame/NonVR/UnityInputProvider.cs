@@ -13,7 +13,6 @@ using UnityEngine.InputSystem.Interactions;
 using UnityEngine.InputSystem.Users;
 using UnityEngine.InputSystem.XInput;
 using UnityEngine.InputSystem.XR;
-using UnityEngine.UIElements;
 using RG = Prototyping.RG;
 
 namespace Boardgame.NonVR

@@ -5,7 +5,6 @@ using Onboarding;
 using PlayFab;
 using PlayFab.ClientModels;
 using Prototyping;
-using RetroBox.Shared;
 using UnityEngine;
 using Logger = Prototyping.RG;
 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using static DataKeys;
+using DataKeys;
 using Boardgame.BoardEntities;
 
 namespace Boardgame.PVP

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using Boardgame;
-using Boardgame.DataKeys;
+using DataKeys;
 
 namespace Boardgame.PlayerData
 {

@@ -1,4 +1,4 @@
-using ResolutionGames.Singleton;
+using Fidelity.Singleton;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,6 +1,6 @@
 using UnityEngine;
 using Boardgame;
-using ResolutionGames.Singleton;
+using Fidelity.Singleton;
 using System;
 using Boardgame.Onboarding;
 

@@ -17,7 +17,6 @@ using Boardgame.PrefabRegistries;
 using Boardgame.Networking;
 using Photon.Pun;
 using Photon.Realtime;
-using ResolutionGames.Utilities;
 using Utils;
 
 namespace Boardgame.Testing {

@@ -1,6 +1,5 @@
 using Boardgame.BoardEntities;
 using Boardgame.Data;
-using ResolutionGames.Utilities;
 using UnityEngine;
 
 namespace Boardgame.Testing {

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using Boardgame.BoardEntities;
 using Boardgame.Data;
-using ResolutionGames.Utilities;
 
 namespace Boardgame.Testing {
 	/// <summary>

@@ -10,7 +10,7 @@ using Photon.Pun;
 using Photon.Realtime;
 using Prototyping.Logging;
 using UnityEngine;
-using static DataKeys;
+using DataKeys;
 using Random = UnityEngine.Random;
 
 namespace Boardgame.Testing

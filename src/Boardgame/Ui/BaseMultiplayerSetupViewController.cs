@@ -1,8 +1,8 @@
 using System;
-using ResolutionGames.Localization;
+using Fidelity.Localization;
 using Boardgame.PlayerData;
 using UnityEngine;
-using ResolutionGames.Telemetry;
+using Fidelity.Telemetry;
 
 namespace Boardgame.Ui
 {

@@ -1,8 +1,8 @@
 using System;
 using Boardgame.PlayerData;
 using UnityEngine;
-using ResolutionGames.Localization;
-using ResolutionGames.Telemetry;
+using Fidelity.Localization;
+using Fidelity.Telemetry;
 
 namespace Boardgame.Ui
 {

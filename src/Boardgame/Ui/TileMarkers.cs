@@ -1,4 +1,3 @@
-using Fidelity.Extensions;
 using UnityEngine;
 
 namespace Boardgame.Ui

@@ -3,7 +3,6 @@ using Bowser.Core;
 using Bowser.Menus;
 using TMPro;
 using UnityEngine;
-using Bowser.InteractableFeedbackCommon;
 using Photon.Pun;
 
 namespace Bowser.GameIntegration

@@ -29,7 +29,7 @@ namespace Bowser.GameIntegration
         readonly MovementManager movement;
         readonly MovementBlockRequestManager movementBlockManager;
         readonly Fade fade;
-        readonly BrivedorBowserTracking tracking;
+        readonly MotherbrainBowserTracking tracking;
         BodySelector bodySelector;
         readonly ClothingColorSelector clothingColorSelector;
         readonly ClothingMaterialSelector clothingMaterialSelector;
@@ -50,7 +50,7 @@ namespace Bowser.GameIntegration
 
         public ChangingRoom(ChangingRoomData data, LocalPlayer localPlayer, AvatarHandler avatarHandler, 
             BlockManager blockManager, MuteManager muteManager, MovementManager movement, Fade fade, 
-            BrivedorBowserTracking tracking, MovementBlockRequestManager movementBlockRequestManager)
+            MotherbrainBowserTracking tracking, MovementBlockRequestManager movementBlockRequestManager)
         {
             this.data = data;
             this.fade = fade;
@@ -61,8 +61,8 @@ namespace Bowser.GameIntegration
             this.blockManager = blockManager;
             this.localPlayer = localPlayer;
             this.avatarHandler = avatarHandler;
-            var playerCustomization = localPlayer.PlayerData.visualsInstance as BowserBrivedorAvatarVisuals;
-            var customizationOptions = ((BowserBrivedorAvatarVisualsData) localPlayer.PlayerData.visualsData).customizationOptions;
+            var playerCustomization = localPlayer.PlayerData.visualsInstance as BowserMotherbrainAvatarVisuals;
+            var customizationOptions = ((BowserMotherbrainAvatarVisualsData) localPlayer.PlayerData.visualsData).customizationOptions;
 
             clothingMaterialSelector = new ClothingMaterialSelector(data.clothingMaterialSelectables, playerCustomization,
                 customizationOptions.materials, playerCustomization.GetPlayerMaterialCustomization(), tracking);
@@ -128,7 +128,7 @@ namespace Bowser.GameIntegration
         /// </summary>
         void OnColorUpdated(int colorIndex)
         {
-            var colors = ((BowserBrivedorAvatarVisualsData) localPlayer.PlayerData.visualsData).customizationOptions.colors;
+            var colors = ((BowserMotherbrainAvatarVisualsData) localPlayer.PlayerData.visualsData).customizationOptions.colors;
             if (colorIndex >= 0 && colorIndex < colors.Length)
             {
                 var color = colors[colorIndex];
@@ -162,7 +162,7 @@ namespace Bowser.GameIntegration
                 EnabledPeersAvatars(true);
                 mirrorAvatar.Destroy();
                 tracking.TrackLeavingChangingRoom();
-                BowserBrivedorTriggerHandler.OnPlayerLeavingChangingRoom(returnTransform.position);
+                BowserMotherbrainTriggerHandler.OnPlayerLeavingChangingRoom(returnTransform.position);
             }, 
             () =>
             {
@@ -204,7 +204,7 @@ namespace Bowser.GameIntegration
                 // whole time inside. Without VR the block this method added is lifted.
                 var movementMethod = BowserApplication.VREnabled ? MovementManager.MovementMethod.Joystick : MovementManager.MovementMethod.SendToSpawn;
                 movementBlockManager.RemoveBlockReason(movementMethod, MOVEMENT_BLOCK_REASON_CHANGING_ROOM);
-                BowserBrivedorTriggerHandler.OnPlayerGoingToChangingRoom(data.changingRoomSpawnPoint.position);
+                BowserMotherbrainTriggerHandler.OnPlayerGoingToChangingRoom(data.changingRoomSpawnPoint.position);
             }, null, 0f, 0f);
         }
 

@@ -11,13 +11,13 @@ namespace Bowser.GameIntegration
     public class ClothingColorSelector : ChangingRoomSelectableSelector
     {
         private readonly ChangingRoomSelectablesData data;
-        private readonly BrivedorBowserTracking tracking;
-        private readonly BowserBrivedorAvatarVisuals localAvatarVisuals;
+        private readonly MotherbrainBowserTracking tracking;
+        private readonly BowserMotherbrainAvatarVisuals localAvatarVisuals;
         
         private Action<int> onColorUpdated;
 
-        public ClothingColorSelector(ChangingRoomSelectablesData data, BowserBrivedorAvatarVisuals localAvatarVisuals,
-            Color[] customizationOptions, Action<int> onColorUpdated, int selectedIndex, BrivedorBowserTracking tracking)
+        public ClothingColorSelector(ChangingRoomSelectablesData data, BowserMotherbrainAvatarVisuals localAvatarVisuals,
+            Color[] customizationOptions, Action<int> onColorUpdated, int selectedIndex, MotherbrainBowserTracking tracking)
         {
             this.data = data;
             this.tracking = tracking;
@@ -65,7 +65,7 @@ namespace Bowser.GameIntegration
             localAvatarVisuals.SetPlayerColorCustomization(index);
             onColorUpdated.Invoke(index);
             
-            BowserBrivedorTriggerHandler.OnShirtChange(data.transform);
+            BowserMotherbrainTriggerHandler.OnShirtChange(data.transform);
             UpdateSelectedState(data.entries, index);
             
             tracking.OnClothingColorChanged(index);

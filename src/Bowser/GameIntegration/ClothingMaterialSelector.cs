@@ -11,12 +11,12 @@ namespace Bowser.GameIntegration
     public class ClothingMaterialSelector : ChangingRoomSelectableSelector
     {
         private readonly ChangingRoomSelectablesData data;
-        private readonly BrivedorBowserTracking tracking;
-        private readonly BowserBrivedorAvatarVisuals localAvatarVisuals;
+        private readonly MotherbrainBowserTracking tracking;
+        private readonly BowserMotherbrainAvatarVisuals localAvatarVisuals;
         private readonly SelectableAnimator[] rendererAnimators;
 
-        public ClothingMaterialSelector(ChangingRoomSelectablesData data, BowserBrivedorAvatarVisuals localAvatarVisuals,
-            Material[] customizationOptions, int selectedIndex, BrivedorBowserTracking tracking)
+        public ClothingMaterialSelector(ChangingRoomSelectablesData data, BowserMotherbrainAvatarVisuals localAvatarVisuals,
+            Material[] customizationOptions, int selectedIndex, MotherbrainBowserTracking tracking)
         {
             this.data = data;
             this.tracking = tracking;
@@ -49,7 +49,7 @@ namespace Bowser.GameIntegration
         private void OnPressed(int index)
         {
             localAvatarVisuals.SetPlayerMaterialCustomization(index);
-            BowserBrivedorTriggerHandler.OnShirtChange(data.transform);
+            BowserMotherbrainTriggerHandler.OnShirtChange(data.transform);
             UpdateSelectedState(data.entries, index);
             tracking.OnClothingMaterialChanged(index);
         }

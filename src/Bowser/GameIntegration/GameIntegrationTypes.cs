@@ -16,7 +16,7 @@ namespace Bowser.GameIntegration
 
     public interface IMotherbrainGroupLaunchTracking
     {
-        void TrackGroupLaunchStarted(int playerCount, string groupId, string moduleType);
+        void TrackGroupLaunchStarted(int numPlayers, string groupId, string gameTitle);
     }
 
     /// <summary>

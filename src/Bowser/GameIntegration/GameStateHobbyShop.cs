@@ -15,6 +15,7 @@ using Bowser.Core;
 using Bowser.PaintingRoom;
 using Bowser.Settings;
 using Fidelity.Authentication;
+using Fidelity.UnityMisc;
 using Photon.Pun;
 using Photon.Realtime;
 using Photon.Voice.PUN;
@@ -126,7 +127,7 @@ namespace Bowser.GameIntegration
         private BowserXRConnectedDevicePointerBlocker connectedDevicePointerBlocker;
         private EmoteMenuPointerBlocker emoteMenuPointerBlocker;
         private PointerHasTargetGrabbingBlocker pointerHasTargetGrabbingBlocker;
-        private global::RetroBoxPointerBlocker retroBoxPointerBlocker;
+        private RetroBoxPointerBlocker retroBoxPointerBlocker;
 
         public GameStateHobbyShop(Entrypoint entrypoint,
                                   SettingsManager settingsManager,
@@ -387,7 +388,7 @@ namespace Bowser.GameIntegration
             // (Neo) Retro Box machine
             retroBoxInputHandler = new RetroBoxInputHandler();
             retroBoxJoystick = new RetroBoxJoystick(data.retroBoxJoystickData, retroBoxInputHandler, grabbableHandler, movement, localPlayer);
-            retroBoxPointerBlocker = new global::RetroBoxPointerBlocker(retroBoxJoystick).Start();
+            retroBoxPointerBlocker = new RetroBoxPointerBlocker(retroBoxJoystick).Start();
 
             // Register default data handlers and blockers
             foreach (PointerData pointer in pointers)
@@ -880,7 +881,7 @@ namespace Bowser.GameIntegration
 
             emoteMenu.Tick();
 
-            tracking.Tick(isMovementEnabled: true);
+            tracking.Tick(inOnlineRoom: true);
         }
 
         public void FixedTick()

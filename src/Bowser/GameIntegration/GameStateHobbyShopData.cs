@@ -1,9 +1,6 @@
 using Bowser.Core;
 using UnityEngine;
 using InspectorToolkit;
-using Bowser.StatusEffects;
-using Bowser.InteractionScripts;
-using Bowser.Interaction.ForkIntegration;
 using Bowser.Voice;
 
 namespace Bowser.GameIntegration

@@ -1,4 +1,5 @@
 using Bowser.Core;
+using Fidelity.UnityMisc;
 using UnityEngine;
 
 namespace Bowser.GameIntegration
@@ -26,7 +27,7 @@ namespace Bowser.GameIntegration
             mirrorPlayerData.isNetworked = false;
             mirrorPlayerData.recorder.StopRecording();
 
-            var brivedorVisualsData = (BowserBrivedorAvatarVisualsData) mirrorPlayerData.visualsData;
+            var brivedorVisualsData = (BowserMotherbrainAvatarVisualsData) mirrorPlayerData.visualsData;
             brivedorVisualsData.namePlateParent.SetActive(false);
 
             // Colliders are turned off so the copy cannot take part in grabbing or triggers.
@@ -45,7 +46,7 @@ namespace Bowser.GameIntegration
 
             // Gets its own visuals instance, separate from the one copied from the original, so
             // updating the mirror leaves the player's own avatar untouched.
-            var materialCustomizationInstance = new BowserBrivedorAvatarVisuals(brivedorVisualsData, null, false);
+            var materialCustomizationInstance = new BowserMotherbrainAvatarVisuals(brivedorVisualsData, null, false);
             materialCustomizationInstance.EnableHeadRenderingOnLocalCamera();
             mirrorPlayerData.visualsInstance = materialCustomizationInstance;
         }
@@ -62,8 +63,8 @@ namespace Bowser.GameIntegration
 
             // Copies the body, colour and material every tick, so picks made in the room show on
             // the mirror straight away.
-            var avatarCustomization = (BowserBrivedorAvatarVisualsData) avatarToMirror.visualsData;
-            var mirrorCustomization = (BowserBrivedorAvatarVisuals) mirrorPlayerData.visualsInstance;
+            var avatarCustomization = (BowserMotherbrainAvatarVisualsData) avatarToMirror.visualsData;
+            var mirrorCustomization = (BowserMotherbrainAvatarVisuals) mirrorPlayerData.visualsInstance;
             
             mirrorCustomization.UpdateBodyVisuals(avatarCustomization.chestCustomizationBody);
             mirrorCustomization.UpdateColorVisuals(avatarCustomization.chestCustomizationColor);

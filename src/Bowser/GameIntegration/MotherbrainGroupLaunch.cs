@@ -156,8 +156,8 @@ namespace Bowser.GameIntegration
 				// per frame until it reaches the slot.
 				float deltaTime = Time.deltaTime;
 				tableSelectedModuleTransform.SetPositionAndRotation(
-					pos: Vector3.MoveTowards(tableSelectedModuleTransform.position, data.moduleSlot.position, deltaTime * data.moduleAttachSpeed),
-					rot: Quaternion.RotateTowards(tableSelectedModuleTransform.rotation, data.moduleSlot.rotation, deltaTime * data.moduleAttachRotationSpeed)
+					position: Vector3.MoveTowards(tableSelectedModuleTransform.position, data.moduleSlot.position, deltaTime * data.moduleAttachSpeed),
+					rotation: Quaternion.RotateTowards(tableSelectedModuleTransform.rotation, data.moduleSlot.rotation, deltaTime * data.moduleAttachRotationSpeed)
 				);
 			}
 			
@@ -491,7 +491,7 @@ namespace Bowser.GameIntegration
 					// None is replaced by a random type. Random.Range with ints excludes its upper
 					// bound, so the pick runs from 1 to one less than the number of enum values,
 					// and value 0 is never chosen.
-					if (moduleType == GroupLaunchModuleData.ModuleType.None)
+					if (moduleType == GroupLaunchModuleData.ModuleType.Random)
 						moduleType = (GroupLaunchModuleData.ModuleType)UnityEngine.Random.Range(1, Enum.GetValues(typeof(GroupLaunchModuleData.ModuleType)).Length);
 					switch (moduleType)
 					{

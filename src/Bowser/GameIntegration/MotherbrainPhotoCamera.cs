@@ -32,7 +32,7 @@ namespace Bowser.GameIntegration
         {
             foreach (PlayerData bowserAvatar in avatarHandler.ActiveAvatars)
             {
-                FaceLocalPlayer nameTagToRotate = bowserAvatar.visualsInstance.GetNameTagToRotate();
+                FaceLocalPlayer nameTagToRotate = ((BowserMotherbrainAvatarVisuals)bowserAvatar.visualsInstance).GetNameTagToRotate();
                 // Name tags are pointed at the capture camera. Nothing in this class turns the
                 // override back off.
                 nameTagToRotate.overrideTarget = true;

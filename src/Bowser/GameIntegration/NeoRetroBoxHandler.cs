@@ -86,7 +86,7 @@ namespace Bowser.GameIntegration
 
         public HighScoreEntry[] highScores = new HighScoreEntry[0];
 
-        public NeoRetroBoxHandler(GameData game, ObjectVisibilityData gameVisibilityData, RetroBoxInputHandler inputHandler, INetworkPlayerLeaveListener networkPlayerLeaveListener, IRetroBoxTracking tracking, ILeaderboardApiService leaderboardApiService)
+        public NeoRetroBoxHandler(GameData game, ObjectVisibilityData gameVisibilityData, RetroBoxInputHandler inputHandler, INetworkPlayerLeaveListener networkPlayerLeaveListener, NeoRetroBox.IRetroBoxTracking tracking, ILeaderboardApiService leaderboardApiService)
         {
             this.game = game;
             this.visibility = gameVisibilityData;

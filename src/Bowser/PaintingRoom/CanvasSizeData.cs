@@ -5,6 +5,7 @@ namespace Bowser.PaintingRoom {
     /// Canvas and patch dimensions. SetupValues must run before any of the other members are used.
     /// </summary>
     public class CanvasSizeData : MonoBehaviour {
+        public const int NO_PATCH = -1;
         public int canvasResolution;
         [HideInInspector] public int patchResolution;
         [HideInInspector] public int patchSubdivisionCount;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Bowser.Core.Serialization;
 using Bowser.GameIntegration;
 using UnityEngine;
 

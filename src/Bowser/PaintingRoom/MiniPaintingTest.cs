@@ -651,7 +651,7 @@ namespace Bowser.PaintingRoom
 				}
 				else
 				{
-					texture.SetPixels32(colorData);
+					texture.SetPixels32(this.colorData);
 					texture.Apply(false, false);
 				}
 			}

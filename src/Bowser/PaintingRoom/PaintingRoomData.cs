@@ -1,5 +1,4 @@
 using Bowser;
-using Bowser.AvatarSystem;
 using Bowser.SeatSystem;
 using Photon.Pun;
 using Photon.Realtime;

@@ -404,7 +404,7 @@ namespace Bowser.PaintingRoom
         {
             localPlayerInPaintingRoom = true;
             localPlayer.DropAllGrabbables();
-            canvasNetworkHandler.SetRoomInterestGroupActive(active: true);
+            canvasNetworkHandler.SetRoomInterestGroupActive(isActive: true);
             // For each occupied slot a state request goes to its owner; free slots are cleared.
             slotOwnershipManager.ForEachSlot(SEATING_GROUP, SetupStateForSlot);
 
@@ -440,7 +440,7 @@ namespace Bowser.PaintingRoom
             // been removed.
             canvasNetworkHandler.ClearAllLocalSendQueues();
             canvasNetworkHandler.ClearAllLocalCatchupQueues();
-            canvasNetworkHandler.SetRoomInterestGroupActive(active: false);
+            canvasNetworkHandler.SetRoomInterestGroupActive(isActive: false);
             localPlayerInPaintingRoom = false;
 
             fade.FadeInOut(Fade.Priority.Game, () =>
@@ -494,7 +494,7 @@ namespace Bowser.PaintingRoom
 
             tableSlotHandler.SetupForLocalPlayer(slotIndex);
 
-            miniatureShelfHandler.SetActiveCanvas(slotIndex, canvasHandler.GetCanvasForSlot(slotIndex).id, setupTransplabels: false,
+            miniatureShelfHandler.SetActiveCanvas(slotIndex, canvasHandler.GetCanvasForSlot(slotIndex).id, scaleUpCanvas: false,
                 texturePersistenceManager.Load);
 
             historyManager.ClearHistory();
@@ -534,7 +534,7 @@ namespace Bowser.PaintingRoom
             canvasNetworkHandler.ClearAllLocalSendQueues();
             canvasNetworkHandler.ClearAllLocalCatchupQueues();
 
-            tableSlotHandler.SwitchCanvas(slotIndex, canvasIndex, localPlayer: true);
+            tableSlotHandler.SwitchCanvas(slotIndex, canvasIndex, locallyOwned: true);
 
             historyManager.ClearHistory();
 
@@ -607,7 +607,7 @@ namespace Bowser.PaintingRoom
         {
             textureUpdateManager.RemoveAllJobsForSlotFromQueue(slotIndex, TextureUpdateManager.QueueType.Remote);
 
-            tableSlotHandler.SwitchCanvas(slotIndex, canvasIndex, localPlayer: false);
+            tableSlotHandler.SwitchCanvas(slotIndex, canvasIndex, locallyOwned: false);
             miniatureShelfHandler.SetActiveCanvas(slotIndex, canvasIndex, true, null);
 
             canvasHandler.FillCanvas(slotIndex, data.colorData.defaultColorIndex);

@@ -400,7 +400,7 @@ namespace Bowser.PaintingRoom
 						BowserXR.PlayHaptics(device, activePaletteTool.colorSelectHapticsAmplitude, activePaletteTool.colorSelectHapticsDuration);
 						BowserMotherbrainTriggerHandler.OnColorSelected(activePaletteTool.transform.position);
 					
-						tracking.OnPaintingColorSelected(activePaletteTool.activeColorSet.type == PaletteType.SmallPalette ? IPaintingRoomTracking.PaintingRoomSelectColorSource.ByPaletteSmall : IPaintingRoomTracking.PaintingRoomSelectColorSource.ByPaletteLarge, selectionTool, colorManager.GetColor(newSelectedColor));
+						tracking.OnPaintingColorSelected(activePaletteTool.activeColorSet.type == PaletteType.SmallPalette ? IPaintingRoomTracking.PaintingRoomSelectColorSource.FromSimplePalette : IPaintingRoomTracking.PaintingRoomSelectColorSource.FromAdvancedPalette, selectionTool, colorManager.GetColor(newSelectedColor));
 					}
 				}
 			}

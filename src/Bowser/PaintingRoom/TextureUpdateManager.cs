@@ -75,6 +75,20 @@ namespace Bowser.PaintingRoom
 
         }
 
+        /// <summary>
+        /// Gathers dirty patches and fills at their rate, runs the queued fills, then spends one
+        /// batch of maxProcessJobCount patch jobs: local jobs up to their share, remote jobs the rest.
+        /// </summary>
+        public void Tick()
+        {
+            float time = Time.time;
+            if (jobGatherLimit.CanRun(time)) GatherCanvasUpdateJobs();
+            for (int i = 0; i < fillJobList.Count; i++) ProcessFillJob(fillJobList[i]);
+            fillJobList.Clear();
+            int localProcessed = localJobProcessLimit.CanRun(time) ? ProcessPatchJobs(localJobProcessQueue, Mathf.RoundToInt(data.maxProcessJobCount * data.maxLocalJobProcessAmount)) : 0;
+            if (remoteJobProcessLimit.CanRun(time)) ProcessPatchJobs(remoteJobProcessQueue, data.maxProcessJobCount - localProcessed);
+        }
+
         private void GatherCanvasUpdateJobs()
         {
             // Walks the canvas list backwards; each canvas is read once per gather and its dirty

@@ -2,7 +2,7 @@ using Boardgame.PlayerData;
 using System;
 using System.Linq;
 using UnityEngine;
-using static DataKeys;
+using DataKeys;
 
 namespace Data.GameData
 {

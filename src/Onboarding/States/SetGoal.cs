@@ -1,4 +1,3 @@
-using UnityEngine.SocialPlatforms;
 
 namespace Onboarding.States
 {

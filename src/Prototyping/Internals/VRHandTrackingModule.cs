@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Boardgame.Cards;
 using Fidelity;
-using OculusSampleFramework;
 using Photon.Pun;
 using UnityEngine;
 using UnityEngine.XR;

@@ -4,7 +4,7 @@ using Boardgame.SerializableEvents;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using static DataKeys;
+using DataKeys;
 
 namespace Boardgame.BoardEntities.AI
 {

@@ -7,7 +7,7 @@ using Boardgame.Board.HeatMaps;
 using ShaderPropertyIds = Boardgame.ShaderPropertyIds;
 using Boardgame.SerializableEvents;
 
-using static Boardgame.DataKeys;
+using DataKeys;
 using static Boardgame.BoardEntities.AI.Behaviour;
 
 namespace Boardgame.BoardEntities.AI

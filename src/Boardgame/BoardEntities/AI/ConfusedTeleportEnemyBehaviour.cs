@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Boardgame.Board;
 using Boardgame.Data;
 using Boardgame.SerializableEvents;
-using static Boardgame.DataKeys;
+using DataKeys;
 using static Boardgame.BoardEntities.AI.Behaviour;
 
 namespace Boardgame.BoardEntities.AI

@@ -1,7 +1,7 @@
 using Boardgame.Board;
 using Boardgame.Data;
 using Boardgame.SerializableEvents;
-using static Boardgame.DataKeys;
+using DataKeys;
 using static Boardgame.BoardEntities.AI.Behaviour;
 using CategoryHolder = Boardgame.Data.EntityCategoryHolder.CategoryType;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Boardgame.Board;
 using Boardgame.LevelLoading;
 using Boardgame.SerializableEvents;
-using ResolutionGames.Singleton;
+using Fidelity.Singleton;
 using UnityEngine;
 
 namespace Boardgame.BoardEntities.AI

@@ -1,4 +1,3 @@
-using BehaviorDesigner.Runtime;
 using Boardgame.Board;
 using Boardgame.BoardgameActions;
 using Boardgame.Data;

@@ -6,7 +6,7 @@ using Boardgame.Data;
 using Boardgame.SerializableEvents;
 using Boardgame.Utils;
 using UnityEngine;
-using static Boardgame.Data.DataKeys;
+using DataKeys;
 
 namespace Boardgame.BoardEntities.AI
 {

@@ -1,12 +1,12 @@
 using Photon.Pun;
 using System;
 using UnityEngine;
-using ResolutionGames.UnityMisc;
+using Fidelity.UnityMisc;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.Board;
 using Boardgame.Board.HeatMaps;
 using Object = UnityEngine.Object;
-using static Boardgame.Data.DataKeys;
+using DataKeys;
 using Boardgame.Data;
 using Boardgame.SerializableEvents;
 

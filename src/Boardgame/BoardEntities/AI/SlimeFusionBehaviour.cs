@@ -3,8 +3,8 @@ using Boardgame.Board.HeatMaps;
 using Boardgame.Data;
 using Boardgame.SerializableEvents;
 using Boardgame.Utils;
-using ResolutionGames.UnityMisc;
-using static Boardgame.Data.DataKeys;
+using Fidelity.UnityMisc;
+using DataKeys;
 
 namespace Boardgame.BoardEntities.AI
 {

@@ -7,7 +7,7 @@ using Boardgame.Data;
 using Boardgame.Sequence;
 using Fidelity.UnityMisc;
 using UnityEngine;
-using static DataKeys;
+using DataKeys;
 
 namespace Boardgame.GameplayEffects.Sequences
 {

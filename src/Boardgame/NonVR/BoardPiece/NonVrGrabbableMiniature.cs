@@ -7,7 +7,6 @@ using Boardgame.Ui;
 using Prototyping;
 using UnityEngine;
 using UnityEngine.Assertions;
-using UnityEngine.InputSystem.LowLevel;
 
 namespace Boardgame.NonVR.BoardPiece
 {

@@ -1,5 +1,4 @@
 using Fidelity;
-using Fidelity.Utils;
 using Boardgame.NonVR.Ui;
 using Prototyping;
 using System;

@@ -1,7 +1,6 @@
 using Boardgame.Audio;
 using Boardgame.BoardEntities;
 using Boardgame.Cards;
-using Fidelity.Scenes;
 using UnityEngine;
 
 namespace Boardgame.NonVR.CardShop

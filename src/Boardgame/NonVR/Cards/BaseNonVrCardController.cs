@@ -14,7 +14,7 @@ using Photon.Pun;
 
 using Prototyping;
 
-using ResolutionGames.UnityMisc;
+using Fidelity.UnityMisc;
 
 using UnityEngine;
 

@@ -13,7 +13,6 @@ using UnityEngine;
 
 using DataKeys;
 using Fidelity;
-using Fidelity.Audio;
 using Fidelity.VectorExtensions;
 using Boardgame.Haptic;
 using InputSystem;

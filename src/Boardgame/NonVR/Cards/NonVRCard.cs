@@ -5,7 +5,7 @@ using Boardgame.NonVR.Ui;
 using Fidelity.UnityMisc;
 using UnityEngine;
 
-using static DataKeys;
+using DataKeys;
 
 namespace Boardgame.NonVR.Cards
 {

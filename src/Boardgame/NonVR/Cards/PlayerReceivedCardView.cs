@@ -2,7 +2,7 @@ using Boardgame.BoardEntities;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using static DataKeys;
+using DataKeys;
 
 namespace Boardgame.NonVR.Cards
 {

@@ -5,7 +5,7 @@ using Boardgame.NonVR.CameraControl;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.BoardEntities;
 using Boardgame.Cards;
-using static DataKeys;
+using DataKeys;
 using Boardgame.BoardPiece;
 using Boardgame.NonVR.Ui;
 

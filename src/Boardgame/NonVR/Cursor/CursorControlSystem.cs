@@ -1,5 +1,4 @@
 using System;
-using Anjin.Util;
 using static Boardgame.Board.TileSet;
 using Boardgame.BoardEntities;
 using Boardgame.BoardPiece;

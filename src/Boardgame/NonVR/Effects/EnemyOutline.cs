@@ -1,5 +1,5 @@
 using Boardgame.BoardEntities;
-using Boardgame.DataKeys;
+using DataKeys;
 using UnityEngine;
 
 namespace Boardgame.NonVR.Effects

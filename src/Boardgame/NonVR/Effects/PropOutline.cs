@@ -1,4 +1,4 @@
-using Boardgame.DataKeys;
+using DataKeys;
 using UnityEngine;
 
 namespace Boardgame.NonVR.Effects

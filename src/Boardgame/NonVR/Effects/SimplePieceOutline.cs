@@ -1,7 +1,6 @@
 using Boardgame;
 using Boardgame.BoardPiece;
 using System.Collections.Generic;
-using ResolutionGames;
 using UnityEngine;
 #if UNITY_EDITOR
 #endif

@@ -1,7 +1,6 @@
 using Boardgame.Cards;
 using Boardgame.Localization;
 using Boardgame.Networking;
-using Cysharp.Text;
 using UnityEngine;
 using UnityEngine.UI;
 using Button = UnityEngine.UI.Button;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using Boardgame.Data;
-using Boardgame.DataKeys;
+using DataKeys;
 using Boardgame.PlayerData;
 using UnityEngine;
 using Fidelity.Singleton;

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Boardgame;
-using Boardgame.DataKeys;
+using DataKeys;
 using Boardgame.NonVR.Ui;
 using Boardgame.Ui;
 using Fidelity;

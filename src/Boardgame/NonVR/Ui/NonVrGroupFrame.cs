@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Boardgame.BoardPiece;
-using Boardgame.DataKeys;
+using DataKeys;
 using Boardgame.PrefabRegistries;
 using Boardgame.Ui;
 using Fidelity;

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using Fidelity.Utils;
 using UnityEngine.EventSystems;
 
 namespace Boardgame.NonVR.Ui

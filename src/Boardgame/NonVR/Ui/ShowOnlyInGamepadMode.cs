@@ -1,5 +1,4 @@
 using Fidelity.Singleton;
-using ResolutionGames.GroupLaunchParty;
 using UnityEngine;
 
 namespace Boardgame.NonVR.Ui

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Rendering.Universal;
-using ResolutionGames.CharacterController;
 using Boardgame.NonVR.CameraControl;
 #if UNITY_EDITOR
 #endif

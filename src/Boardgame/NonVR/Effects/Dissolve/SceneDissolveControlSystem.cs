@@ -1,7 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngine.Rendering.Universal;
-using ResolutionGames.CharacterController;
 using Boardgame.NonVR.CameraControl;
 using Prototyping;
 using UnityEngine.SceneManagement;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using ResolutionGames.Localization;
+using Fidelity.Localization;
 using Boardgame.UserAdjustableSettings;
 using UnityEngine.UI;
 using UnityEngine.InputSystem;

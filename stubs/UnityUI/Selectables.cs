@@ -1,0 +1,263 @@
+// Stand-in for Unity UI controls (UnityEngine.UI selectables): plain working replacement, draws nothing.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    [Serializable]
+    public struct Navigation
+    {
+        public Selectable selectOnUp { get; set; }
+        public Selectable selectOnDown { get; set; }
+        public Selectable selectOnLeft { get; set; }
+        public Selectable selectOnRight { get; set; }
+    }
+
+    [Serializable]
+    public class AnimationTriggers
+    {
+        public string normalTrigger { get; set; } = "Normal";
+        public string highlightedTrigger { get; set; } = "Highlighted";
+        public string pressedTrigger { get; set; } = "Pressed";
+        public string selectedTrigger { get; set; } = "Selected";
+        public string disabledTrigger { get; set; } = "Disabled";
+    }
+
+    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+    {
+        private bool interactableValue = true;
+
+        public Navigation navigation { get; set; }
+        public AnimationTriggers animationTriggers { get; set; } = new AnimationTriggers();
+        public Animator animator => GetComponent<Animator>();
+
+        // Turning a control off also drops it from the selection.
+        public bool interactable
+        {
+            get => interactableValue;
+            set
+            {
+                if (interactableValue == value) return;
+                interactableValue = value;
+                if (!value && EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject)
+                    EventSystem.current.SetSelectedGameObject(null);
+            }
+        }
+
+        // Interactable when set so and no enabled canvas group above forbids it.
+        public virtual bool IsInteractable()
+        {
+            if (!interactableValue) return false;
+            for (var t = transform; t != null; t = t.parent)
+            {
+                var group = t.GetComponent<CanvasGroup>();
+                if (group != null && group.enabled && !group.interactable) return false;
+            }
+            return true;
+        }
+
+        public virtual void Select()
+        {
+            if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject);
+        }
+
+        // A left press selects the control.
+        public virtual void OnPointerDown(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left) return;
+            if (IsInteractable() && EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject, eventData);
+        }
+
+        public virtual void OnPointerUp(PointerEventData eventData) { }
+        public virtual void OnPointerEnter(PointerEventData eventData) { }
+        public virtual void OnPointerExit(PointerEventData eventData) { }
+        public virtual void OnSelect(BaseEventData eventData) { }
+        public virtual void OnDeselect(BaseEventData eventData) { }
+    }
+
+    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    {
+        [Serializable]
+        public class ButtonClickedEvent : UnityEvent { }
+
+        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+
+        private void Press()
+        {
+            if (!IsActive() || !IsInteractable()) return;
+            onClick.Invoke();
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button == PointerEventData.InputButton.Left) Press();
+        }
+
+        public virtual void OnSubmit(BaseEventData eventData) => Press();
+    }
+
+    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+    {
+        [Serializable]
+        public class ToggleEvent : UnityEvent<bool> { }
+
+        private bool on;
+        private ToggleGroup toggleGroup;
+
+        public ToggleEvent onValueChanged = new ToggleEvent();
+
+        public ToggleGroup group
+        {
+            get => toggleGroup;
+            set
+            {
+                if (toggleGroup != null) toggleGroup.Unregister(this);
+                toggleGroup = value;
+                if (value != null && IsActive())
+                {
+                    value.Register(this);
+                    if (on) value.NotifyOn(this);
+                }
+            }
+        }
+
+        public bool isOn { get => on; set => Set(value, true); }
+
+        // In a group, turning one on turns the others off, and the last one on stays on.
+        private void Set(bool value, bool sendCallback)
+        {
+            if (on == value) return;
+            on = value;
+            if (toggleGroup != null && toggleGroup.isActiveAndEnabled && IsActive())
+            {
+                if (on || !toggleGroup.AnyOn())
+                {
+                    on = true;
+                    toggleGroup.NotifyOn(this);
+                }
+            }
+            if (sendCallback) onValueChanged.Invoke(on);
+        }
+
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            if (toggleGroup != null)
+            {
+                toggleGroup.Register(this);
+                if (on) toggleGroup.NotifyOn(this);
+            }
+        }
+
+        protected override void OnDisable()
+        {
+            if (toggleGroup != null) toggleGroup.Unregister(this);
+            base.OnDisable();
+        }
+
+        private void InternalToggle()
+        {
+            if (!IsActive() || !IsInteractable()) return;
+            isOn = !isOn;
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button == PointerEventData.InputButton.Left) InternalToggle();
+        }
+
+        public virtual void OnSubmit(BaseEventData eventData) => InternalToggle();
+    }
+
+    public class ToggleGroup : UIBehaviour
+    {
+        private readonly List<Toggle> toggles = new List<Toggle>();
+
+        internal void Register(Toggle toggle) { if (!toggles.Contains(toggle)) toggles.Add(toggle); }
+        internal void Unregister(Toggle toggle) => toggles.Remove(toggle);
+        internal bool AnyOn() => toggles.Any(t => t.isOn);
+
+        internal void NotifyOn(Toggle toggle)
+        {
+            foreach (var t in toggles.ToArray())
+                if (t != toggle) t.isOn = false;
+        }
+    }
+
+    public class Slider : Selectable
+    {
+        [Serializable]
+        public class SliderEvent : UnityEvent<float> { }
+
+        private float minValueField;
+        private float maxValueField = 1f;
+        private bool wholeNumbersField;
+        protected float m_Value;
+
+        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+        public float minValue { get => minValueField; set { minValueField = value; Set(m_Value, true); } }
+        public float maxValue { get => maxValueField; set { maxValueField = value; Set(m_Value, true); } }
+        public bool wholeNumbers { get => wholeNumbersField; set { wholeNumbersField = value; Set(m_Value, true); } }
+
+        public virtual float value
+        {
+            get => wholeNumbers ? Mathf.Round(m_Value) : m_Value;
+            set => Set(value, true);
+        }
+
+        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
+
+        // Clamps to [minValue, maxValue] (rounded for whole numbers); listeners hear only real changes.
+        protected virtual void Set(float input, bool sendCallback = true)
+        {
+            float newValue = Mathf.Clamp(input, minValue, maxValue);
+            if (wholeNumbers) newValue = Mathf.Round(newValue);
+            if (m_Value == newValue) return;
+            m_Value = newValue;
+            if (sendCallback) onValueChanged.Invoke(newValue);
+        }
+    }
+
+    public class ScrollRect : UIBehaviour
+    {
+        private Vector2 normalized = new Vector2(0f, 1f);
+
+        public RectTransform content { get; set; }
+        public RectTransform viewport { get; set; }
+
+        public float horizontalNormalizedPosition { get => GetNormalizedPosition(0); set => SetNormalizedPosition(value, 0); }
+        public float verticalNormalizedPosition { get => GetNormalizedPosition(1); set => SetNormalizedPosition(value, 1); }
+
+        private RectTransform viewRect => viewport != null ? viewport : transform as RectTransform;
+
+        // How much of the content along an axis lies outside the view.
+        private float Hidden(int axis)
+        {
+            if (content == null || viewRect == null) return 0f;
+            return axis == 0 ? content.rect.width - viewRect.rect.width : content.rect.height - viewRect.rect.height;
+        }
+
+        // The content hangs from the top left of the view: horizontal 0 and vertical 1 show its start,
+        // the other ends show its hidden remainder. Content that fits keeps the value last set.
+        private float GetNormalizedPosition(int axis)
+        {
+            float hidden = Hidden(axis);
+            if (hidden <= 0f) return normalized[axis];
+            Vector2 p = content.anchoredPosition;
+            return axis == 0 ? Mathf.Clamp01(-p.x / hidden) : Mathf.Clamp01(1f - p.y / hidden);
+        }
+
+        private void SetNormalizedPosition(float value, int axis)
+        {
+            normalized[axis] = value;
+            float hidden = Hidden(axis);
+            if (hidden <= 0f) return;
+            Vector2 p = content.anchoredPosition;
+            if (axis == 0) p.x = -value * hidden; else p.y = (1f - value) * hidden;
+            content.anchoredPosition = p;
+        }
+    }
+}
