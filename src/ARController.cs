@@ -715,14 +715,14 @@ public class ARController : BaseARController
         // unchanged.
         if (gameContext.userSettingsController.UseAR)
         {
-            if (gameContext.userSettingsController.LastBasementState == UserSettings.BasementState.VR)
+            if (gameContext.userSettingsController.LastBasementState != UserSettings.BasementState.AR)
             {
                 vRMrSwitchFX.skipTransition = true;
             }
         }
         else
         {
-            if (gameContext.userSettingsController.LastBasementState == UserSettings.BasementState.VR)
+            if (gameContext.userSettingsController.LastBasementState != UserSettings.BasementState.AR)
             {
                 if (gameContext.userSettingsController.UseAR)
                 {

@@ -362,17 +362,17 @@ public class AbilityTestFloorDebugMenu : MonoBehaviourPun {
         
         if (GUI.Button(new Rect(utilGroupStartX, row2Y, buttonWidth, buttonHeight + 10), "Always crit!"))
         {
-            SerializableEventQueue.GetInstance().DebugResolveDice(Dice.Outcome.Crit, testing: false);
+            SerializableEventQueue.GetInstance().DebugResolveDice(Dice.Outcome.Crit, useFakeThrow: false);
         }
         
         if (GUI.Button(new Rect(utilGroupStartX + buttonWidth, row2Y, buttonWidth, buttonHeight + 10), "Always hit"))
         {
-            SerializableEventQueue.GetInstance().DebugResolveDice(Dice.Outcome.Hit, testing: false);
+            SerializableEventQueue.GetInstance().DebugResolveDice(Dice.Outcome.Hit, useFakeThrow: false);
         }
         
         if (GUI.Button(new Rect(utilGroupStartX + buttonWidth * 2, row2Y, buttonWidth, buttonHeight + 10), "Always miss"))
         {
-            SerializableEventQueue.GetInstance().DebugResolveDice(Dice.Outcome.Miss, testing: false);
+            SerializableEventQueue.GetInstance().DebugResolveDice(Dice.Outcome.Miss, useFakeThrow: false);
         }
 
         if (GUI.Button(new Rect(utilGroupStartX + buttonWidth * 3, row2Y, buttonWidth, buttonHeight + 10), "Reload abilities"))
@@ -438,7 +438,7 @@ public class AbilityTestFloorDebugMenu : MonoBehaviourPun {
             {
                 // A fresh simulation state is built on every click. FindFreeSpawnTile below takes
                 // it by ref while searching from the tile under the spawn ball.
-                TransientBoardState simulationState = TransientBoardState.CreateTransientBoardState(gameContext.boardModel, gameContext.pieceAndTurnController, gameOrderID: -1);
+                TransientBoardState simulationState = TransientBoardState.CreateTransientBoardState(gameContext.boardModel, gameContext.pieceAndTurnController, currentPiece: -1);
 
                 IntPoint2D pos = GetPieceSpawnPosition();
 
@@ -513,7 +513,7 @@ public class AbilityTestFloorDebugMenu : MonoBehaviourPun {
         // spawn.
         return MakeButtonList(list, (boardPiece) =>
         {
-            TransientBoardState simulationState = TransientBoardState.CreateTransientBoardState(gameContext.boardModel, gameContext.pieceAndTurnController, gameOrderID: -1);
+            TransientBoardState simulationState = TransientBoardState.CreateTransientBoardState(gameContext.boardModel, gameContext.pieceAndTurnController, currentPiece: -1);
 
             IntPoint2D pos = GetPieceSpawnPosition();
 

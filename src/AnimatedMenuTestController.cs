@@ -1,3 +1,5 @@
+using Boardgame.Ui.LobbyMenu;
+
 public class AnimatedMenuTestController : UnityEngine.MonoBehaviour
 {
     public AnimatedLobbyMenuView lobbyMenuView;

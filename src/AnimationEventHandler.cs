@@ -1,6 +1,7 @@
 using System;
 using Boardgame;
 using Boardgame.BoardPiece;
+using BoardPiece = Boardgame.BoardPiece;
 using Boardgame.Sequence;
 using Prototyping;
 using UnityEngine;

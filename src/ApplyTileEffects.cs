@@ -7,6 +7,8 @@ using Boardgame.Data;
 using Boardgame.GameplayEffects;
 using Boardgame.Sequence;
 using UnityEngine;
+using Board = Boardgame.Board;
+using NonVR = Boardgame.NonVR;
 
 public class ApplyTileEffects : SequentialSequence
 {

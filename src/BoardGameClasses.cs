@@ -5,7 +5,6 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.Assertions;
 using System.Linq;
-using Boardgame.AI;
 using Boardgame.BoardEntities;
 using System.Reflection;
 using TMPro;

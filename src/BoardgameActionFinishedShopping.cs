@@ -2,7 +2,7 @@ using Boardgame.BoardgameActions;
 
 public class BoardgameActionFinishedShopping : BoardgameAction
 {
-    public BoardgameActionFinishedShopping(PVPShopController pvpShopController, PlayerId playerId, int randomSeed = -1) : base(randomSeed)
+    public BoardgameActionFinishedShopping(PVPShopController pvpShopController, PlayerId playerId, int randomSeed = -1)
     {
         // Outside PVP this action has no effect.
         if(GameHub.GetGameMode == GameHub.GameMode.PVP)

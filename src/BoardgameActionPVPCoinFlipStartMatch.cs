@@ -5,7 +5,7 @@ using Boardgame.Sequence;
 
 public class BoardgameActionPVPCoinFlipStartMatch : BoardgameAction
 {
-    public BoardgameActionPVPCoinFlipStartMatch(GameContext gameContext, Team startingTeam, int randomSeed = -1) : base(randomSeed)
+    public BoardgameActionPVPCoinFlipStartMatch(GameContext gameContext, Team startingTeam, int randomSeed = -1)
     {
         // Half a second passes before the coin flip animation starts.
         AddSequence(new LambdaSequenceNode(0.5f, () => gameContext.pvpShopController.AnimateCoinFlip(startingTeam)));

@@ -10,11 +10,11 @@ public class BoardgameActionPVPStartPVPMatch : BoardgameAction
         // Any team other than One plays the team two announcement.
         if (startingTeam == Team.One)
         {
-            MotherbrainAudio.PVPTeamOneStarts();
+            MotherbrainAudio.PVPTeamOneStarts(randomSeed);
         }
         else
         {
-            MotherbrainAudio.PVPTeamTwoStarts();
+            MotherbrainAudio.PVPTeamTwoStarts(randomSeed);
         }
         // Three seconds pass so the start announcement can play before the match begins.
         AddSequence(new LambdaSequenceNode(3f, () =>

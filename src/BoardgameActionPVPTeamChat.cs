@@ -5,7 +5,7 @@ using UnityEngine;
 
 public class BoardgameActionPVPTeamChat : BoardgameAction
 {
-    public BoardgameActionPVPTeamChat(GameContext gameContext, Team senderTeam, bool useTeamChat) 
+    public BoardgameActionPVPTeamChat(GameContext gameContext, Team senderTeam, bool useTeamChat, int randomSeed)
     {
         Team myTeam = PlayerHub.GetPlayerTeam(PlayerHub.MyPlayerID);
         // Logged only; execution continues and treats the sender's team against None.
@@ -21,12 +21,12 @@ public class BoardgameActionPVPTeamChat : BoardgameAction
         {
             if (useTeamChat)
             {
-                MotherbrainAudio.PVPTeamChatOn();
+                MotherbrainAudio.PVPTeamChatOn(randomSeed);
                 gameContext.voiceSettings.GoToPrivateChatRoom(myTeam);
             }
             else
             {
-                MotherbrainAudio.PVPTeamChatOff();
+                MotherbrainAudio.PVPTeamChatOff(randomSeed);
                 gameContext.voiceSettings.GoToDefaultChatRoom();
             }
 

@@ -443,7 +443,7 @@ public class CardHandView : MonoBehaviour {
             var itemData = sortedItems.GetInventoryItem(i);
             card.SetAbility(itemData, this.cardCategoryProvider.GetCardCategory(itemData.abilityKey), piece);
 
-            if(GameHub.GetGameMode == GameHub.GameMode.Multiplayer && GameHub.ControlType == ControlTypes.PhotonTurnBasedPvP2Client ) {
+            if(GameHub.GetGameMode == GameHub.GameMode.Multiplayer && GameHub.ControlType == LevelSequence.ControlType.TwoHeroes ) {
                 card.ShowAsInActive(false);
             }
             else {

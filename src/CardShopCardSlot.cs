@@ -1,5 +1,4 @@
 using Boardgame.Cards;
-using Boardgame.Localization;
 using UnityEngine;
 
 /// <summary>

@@ -309,7 +309,7 @@ public class CardShopController
           return;
       
       view.TriggerCardBuyVFX(cardSlot);
-      MotherbrainAudio.OnCardBought(GetMerchantVOTransform());
+      MotherbrainAudio.OnCardBought(GetMerchantVOTransform(), UnityEngine.Random.Range(0, int.MaxValue));
 
       cardSlot.SetButtonEnabled(false);
       cardSlot.IsSelectable = false;
@@ -501,7 +501,7 @@ public class CardShopController
     var floorNumber = gameContext.levelManager.CurrentFloorIndex();
     foreach (var overrideData in configuration.specialCardOverrides)
     {
-      if (overrideData.floorNumber != floorNumber) 
+      if ((int)overrideData.floorNumber != floorNumber) 
         continue;
 
       if (!overrideData.firstPlayerPieceOnly || isFirstPlayerPiece)

@@ -14,7 +14,7 @@ public class CardShopLockButton : CardShopLockButtonBase {
     /// SetButtonClickedCallback.
     /// </summary>
     public void Init() {
-        clickableButton.InitButton(0, "", () => { });
+        clickableButton.InitButton(0, "", () => { }, false);
     }
 
     private void Show() {

@@ -86,12 +86,12 @@ public class CardShopView : CardShopViewBase {
         vrPlayerPartyShopView.HideAllPlayerInfos();
         // Each button gets its own id; the ready button's real callback comes later through
         // SetReadyButtonClickedCallback.
-        readyToExitButton.InitButton(0, "", () => { });
+        readyToExitButton.InitButton(0, "", () => { }, false);
         readyToExitButton.gameObject.SetActive(false);
-        showSaveMenuButton.InitButton(1, "", ShowSaveMenu);
-        dismissSaveMenuButton.InitButton(2, "", HideSaveMenu);
-        navigateSaveSlotLeftButton.InitButton(3, "", NavigateSaveDown);
-        navigateSaveSlotRightButton.InitButton(4, "", NavigateSaveUp);
+        showSaveMenuButton.InitButton(1, "", ShowSaveMenu, false);
+        dismissSaveMenuButton.InitButton(2, "", HideSaveMenu, false);
+        navigateSaveSlotLeftButton.InitButton(3, "", NavigateSaveDown, false);
+        navigateSaveSlotRightButton.InitButton(4, "", NavigateSaveUp, false);
     }
 
     private void ShowSaveMenu() {
@@ -327,7 +327,7 @@ public class CardShopView : CardShopViewBase {
         // depends on the parent's scale.
         buyButtonTransform.SetParent(parent);
         buyButtonTransform.localPosition = new Vector3(0, 0, -0.05f);
-        buyButton.clickableButton.InitButton(0, "", () => { });
+        buyButton.clickableButton.InitButton(0, "", () => { }, false);
         buyButton.SetButtonVisible(false);
         return buyButton;
     }
@@ -532,7 +532,7 @@ public class CardShopView : CardShopViewBase {
 
     public override void SetSaveButtonClickedCallback(Action<int> onSaveButtonClicked) {
         // The callback reads saveSlot at click time, so it saves the slot currently browsed.
-        saveButton.InitButton(5, "", () => { onSaveButtonClicked(saveSlot); });
+        saveButton.InitButton(5, "", () => { onSaveButtonClicked(saveSlot); }, false);
     }
 
     public override void SetReadyButtonEnabled(bool readyButtonEnabled) {

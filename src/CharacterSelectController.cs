@@ -1,7 +1,6 @@
 using Boardgame.BoardEntities;
 using Boardgame.Data;
 using Boardgame.PlayerData;
-using Boardgame.Prototyping;
 using Boardgame.PrefabRegistries;
 using System;
 using UnityEngine;
@@ -63,7 +62,7 @@ public class CharacterSelectController : StartupBehaviour
         }
 		characterSelectView.Init(arrow, _playerDataController, SelectCharacter, onShowHandMenuClicked, excludedCharacters, allowedHeroes);
 
-		if (GameHub.ControlType != GameHub.InputControlType.nonVR)
+		if (!MotherbrainGlobalVars.IsRunningOnNonVRPlatform)
 		{
 			characterSelectView.ShowSelectionOrderText(heroSelectionOrder);
 		}	

@@ -1,7 +1,7 @@
 using Boardgame.Modding;
 using Boardgame.NonVR;
 using EvbeDex;
-using RG = Boardgame.Prototyping.RG;
+using RG = Prototyping.RG;
 
 /// <summary>
 /// Determines the connection string based on build configuration and game state

@@ -2,6 +2,7 @@ using Boardgame.Haptic;
 using Fidelity.Localization;
 using Fidelity.Singleton;
 using Prototyping.Gui;
+using static Prototyping.Gui.IButtonEffect;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

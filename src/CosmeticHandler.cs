@@ -1,7 +1,7 @@
 using Boardgame;
 using Boardgame.BoardEntities;
 using Boardgame.BoardPiece;
-using Boardgame.Prototyping;
+using Prototyping;
 using UnityEngine;
 
 internal static class CosmeticHandler

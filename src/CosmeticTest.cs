@@ -47,7 +47,7 @@ public class CosmeticTest : MonoBehaviour
 		// The mask and glove go on the avatar model; hero cosmetics each go on their own hero
 		// model.
 		CosmeticHandler.ChangeMaskCosmetic (maskCosmetic,avatar);
-		CosmeticHandler.ChangeGloveCosmetic (gloveCosmetic,avatar);
+		CosmeticHandler.ChangeGloveCosmetic (gloveCosmetic,avatar, true);
 		CosmeticHandler.ChangeGuardianCosmetic(guardianCosmetic, guardian);
 	    // Every hero model receives the same baseplate cosmetic.
 	    CosmeticHandler.ChangeBaseplateCosmetic(baseplateCosmetic, guardian);

@@ -31,7 +31,7 @@ public class CreatingGameState : GameState
         this.gsm = gsm;
         gsm.onEnterGameState?.Invoke(GameStateID);
         canGoBackToMenu = true;
-        roomOptions = GameStateMachine.GetPhotonRoomOptions(GameStateID, gsm.levelSequence?.gameType ?? GameHub.GameType, GameHub.CurrentFloorIndex);
+        roomOptions = GameStateMachine.GetPhotonRoomOptions(GameStateID, gsm.levelSequence?.gameType ?? GameHub.GameType, GameHub.CurrentFloorIndex, gsm.createGameMode == Boardgame.Networking.CreateGameMode.Public);
         // Taken when connected online or in offline mode, so either way a room is created at once;
         // otherwise connect first and create the room from OnConnectedAndJoinedLobby.
         if (gsm.networkController.Connected && !gsm.networkController.IsOfflineMode || gsm.networkController.IsOfflineMode)

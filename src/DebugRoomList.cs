@@ -34,11 +34,11 @@ public class DebugRoomList : MonoBehaviour
 		for (int i = 0; i < num; i++)
 		{
 			object obj;
-			// Rooms lacking the property show floor index -1 and game type NONE; a value of
+			// Rooms lacking the property show floor index -1 and game type Invalid; a value of
 			// another type throws on the cast.
 			int num2 = (rooms[i].CustomProperties.TryGetValue("fi", out obj) ? ((int)obj) : -1);
 			object obj2;
-			GameType gameType = ((!rooms[i].CustomProperties.TryGetValue("at", out obj2)) ? GameType.NONE : ((GameType)obj2));
+			GameType gameType = ((!rooms[i].CustomProperties.TryGetValue("at", out obj2)) ? GameType.Invalid : ((GameType)obj2));
 			text += string.Format("{0} - Floor index {1} Game Type {2} ({3}/{4})\n", new object[] { rooms[i].Name, num2, gameType, rooms[i].PlayerCount, rooms[i].MaxPlayers });
 		}
 		if (num == 0)

@@ -152,6 +152,9 @@ public class DesktopLobbyMenuView : MonoBehaviour, ILobbyMenuView
 
 	public bool IsDoublesExplanationPopupOpen => doublesExplanationPopup.activeInHierarchy;
 
+	// The desktop menu has no dread buttons.
+	public int NumDreadButtons => 0;
+
 	public void PopulateDreadButton(int index, DreadLevelsData dreadDTO, GameConfigType configType)
 	{
 		

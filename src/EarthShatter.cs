@@ -185,7 +185,7 @@ public class EarthShatter : GameplaySequence
 			SequentialSequence sequentialSequence = new SequentialSequence();
 			sequentialSequence.AddSequence(new LambdaSequenceNode(delay, delegate
 			{
-				config.bjd.Emit(config.rockHitTheGroundEffect.GetVFXPrefab(), targetPos);
+				config.emitter.Emit(config.rockHitTheGroundEffect.GetVFXPrefab(), targetPos);
 			}));
 			sequentialSequence.AddSequence(new LambdaSequenceNode(config.fallingRockDamageDelay, delegate
 			{

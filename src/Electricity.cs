@@ -10,6 +10,8 @@ using PrefabRegistry = Boardgame.PrefabRegistries.PrefabRegistry;
 using System;
 using Boardgame.Sequence;
 
+namespace Electricity
+{
 public partial class Electricity : GameplaySequence
 {
     [SerializeField] ParticleSetting projectileParticles;
@@ -41,14 +43,6 @@ public partial class Electricity : GameplaySequence
     [SerializeField] float heightAboveWaterTile = .2f;
     [SerializeField] float pauseAfterSeconds = 1;
 
-    public enum ElectricTarget
-    {
-        Hero,
-        Piece,
-        Water,
-        Lamp
-    }
-
     static readonly DataKeys.PieceType[] electricValidTargetTypes = new DataKeys.PieceType[]
     {
         DataKeys.PieceType.Player,
@@ -60,18 +54,6 @@ public partial class Electricity : GameplaySequence
     void Start()
     {
         electricitySettings = transform.gameObject.GetComponent<ElectricitySettings>();
-    }
-
-    public abstract class ElectricitySettings : MonoBehaviour
-    {
-        public abstract float GetNodeRandomWeight(ElectricTarget nodeType, IntPoint2D tile, bool isWet, int sqrDist, int maxSqrDst, int generation, Utils.IRnd rng, Boardgame.PieceAndTurnController pieceAndTurnController);
-
-
-        public abstract int GetNumberOfSubLightingsFromHit(ElectricTarget hitObject, IntPoint2D tile, bool isWet, int generation, Utils.IRnd rng, bool isCritical);
-
-        public abstract bool LightingShouldHitGround(int generation, Utils.IRnd rng, bool isCritical);
-
-        public abstract List<IntPoint2D> GetPossibleStartingPoints(AbilityContext abilityContext);
     }
 
 
@@ -373,7 +355,7 @@ public partial class Electricity : GameplaySequence
 
     static void ElectricityBurstTileHitVFX(Vector3 targetPos, Electricity electricity)
     {
-        electricity.vfxEmitter.Emit(electricity.tileParticleAOE.GetVFXPrefab(), targetPos);
+        electricity.emitter.Emit(electricity.tileParticleAOE.GetVFXPrefab(), targetPos);
     }
 
 
@@ -704,5 +686,26 @@ public partial class Electricity : GameplaySequence
             else
                 return a.GetHashCode() * 1000 + b.GetHashCode();
         }
+    }
+}
+
+    public enum ElectricTarget
+    {
+        Hero,
+        Piece,
+        Water,
+        Lamp
+    }
+
+    public abstract class ElectricitySettings : MonoBehaviour
+    {
+        public abstract float GetNodeRandomWeight(ElectricTarget nodeType, IntPoint2D tile, bool isWet, int sqrDist, int maxSqrDst, int generation, Utils.IRnd rng, Boardgame.PieceAndTurnController pieceAndTurnController);
+
+
+        public abstract int GetNumberOfSubLightingsFromHit(ElectricTarget hitObject, IntPoint2D tile, bool isWet, int generation, Utils.IRnd rng, bool isCritical);
+
+        public abstract bool LightingShouldHitGround(int generation, Utils.IRnd rng, bool isCritical);
+
+        public abstract List<IntPoint2D> GetPossibleStartingPoints(AbilityContext abilityContext);
     }
 }

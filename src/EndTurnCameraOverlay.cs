@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Prototyping;
+using Fidelity.UnityMisc;
 using Fidelity.Localization;
 using TMPro;
 using System.Runtime.CompilerServices;

@@ -1,3 +1,4 @@
+using Boardgame;
 using Boardgame.Data;
 using Boardgame.GameplayEffects;
 using Boardgame.Sequence;

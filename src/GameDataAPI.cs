@@ -74,9 +74,8 @@ public class GameDataAPI : MonoBehaviour
     }
     
     /// <summary>
-    /// Keys each clone by its first public field. GetFields order is unspecified, so this relies on
-    /// the key field being declared first (ID, AbilityKey, FlavourTags). Duplicate keys throw from
-    /// Add.
+    /// Keys each clone by its first public field of the key type (ID, Card, FlavourTags). Duplicate
+    /// keys throw from Add.
     /// </summary>
     private static Dictionary<GameConfigType, Dictionary<Key, T>> GenerateDict<Key, T>(List<T> originalData)
         where T : ScriptableObject
@@ -95,9 +94,7 @@ public class GameDataAPI : MonoBehaviour
             {
                 var originalObj = t;
                 var derivedObj = ApplyOverride(cfg, originalObj);
-                // In PieceConfigData, PVPAddsScoreWhenDamaged is declared before ID. Getting the
-                // key therefore depends on the field order that reflection returns for that type.
-                var key = (Key)derivedObj.GetType().GetFields()[0].GetValue(derivedObj);
+                var key = (Key)System.Array.Find(derivedObj.GetType().GetFields(), f => f.FieldType == typeof(Key)).GetValue(derivedObj);
                 l.Add(key, derivedObj);
             }
 

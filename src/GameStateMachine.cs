@@ -450,7 +450,7 @@ public class GameStateMachine
         this.createGameMode = CreateGameMode.Public;
         this.matchMakingGameType = gameType;
         var isPvp = gameType == LevelSequence.GameType.PVP;
-        GameHub.SetGameMode(isPvp ? GameHub.GameMode.PVP : GameHub.GameMode.Matchmaking);
+        GameHub.SetGameMode(isPvp ? GameHub.GameMode.PVP : GameHub.GameMode.Multiplayer);
         MotherTracker.startType = MotherTracker.StartType.QuickPlay;
         this.createdGameFromSave = false;
         cancelMoveController.Reset();

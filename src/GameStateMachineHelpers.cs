@@ -76,7 +76,7 @@ public static class GameStateMachineHelpers
         }
         else
         {
-            SerializableEventQueue.DisconnectLocalPlayer(BoardgameActions.BoardgameActionOnLocalPlayerDisconnect.DisconnectContext.ReconnectState);
+            SerializableEventQueue.DisconnectLocalPlayer(Boardgame.BoardgameActions.BoardgameActionOnLocalPlayerDisconnect.DisconnectContext.ReconnectState);
         }
     }
 }

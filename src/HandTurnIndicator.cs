@@ -533,7 +533,7 @@ public class HandTurnIndicator : MonoBehaviour
         }
         // TryGetValue writes default on a miss, and that default is the first member of
         // BoardPieceId. Non-hero portraits therefore match only if the current piece has that id.
-        BoardPieceId noPieceAssociatedToCoso = BoardPieceId.NONE;
+        BoardPieceId noPieceAssociatedToCoso = BoardPieceId.None;
         PortraitTypeToBoardPieceId.TryGetValue(nameTag.portrait, out noPieceAssociatedToCoso);
         if (noPieceAssociatedToCoso != pieceAndTurnController.CurrentPiece.boardPieceId)
         {

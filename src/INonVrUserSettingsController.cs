@@ -1,4 +1,3 @@
-using Boardgame.Localization;
 using System;
 using System.Linq;
 

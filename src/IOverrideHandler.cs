@@ -1,5 +1,3 @@
-using Boardgame.Localization;
-
 public interface IOverrideHandler
 {
     /// <summary>

@@ -113,7 +113,7 @@ public class JoinRoomController : IDisposable
 
     private void OnJoinRoomFailed(short returnCode, string message)
     {
-        Prototyping.RG.Log(Prototyping.LogCategory.Connection, $"OnPhotonJoinRoomFailed err: '{returnCode}', msg: '{message}'");
+        Prototyping.RG.Log("Connection", $"OnPhotonJoinRoomFailed err: '{returnCode}', msg: '{message}'");
 
         switch (activeJoinType)
         {

@@ -178,7 +178,7 @@ public class JoiningGameState : GameState
             // The queue is unpaused and unblocked so the disconnect action can run.
             SerializableEventQueue.GetInstance().awaitingPlayerAction = false;
             SerializableEventQueue.GetInstance().PauseExecution = false;
-            SerializableEventQueue.DisconnectLocalPlayer(BoardgameActions.BoardgameActionOnLocalPlayerDisconnect.DisconnectContext.MenuState);
+            SerializableEventQueue.DisconnectLocalPlayer(Boardgame.BoardgameActions.BoardgameActionOnLocalPlayerDisconnect.DisconnectContext.MenuState);
         }
     }
 
@@ -190,7 +190,7 @@ public class JoiningGameState : GameState
         gsm.onJoinedRoomFailure?.Invoke(0);
         SerializableEventQueue.GetInstance().awaitingPlayerAction = false;
         SerializableEventQueue.GetInstance().PauseExecution = false;
-        SerializableEventQueue.DisconnectLocalPlayer(BoardgameActions.BoardgameActionOnLocalPlayerDisconnect.DisconnectContext.MenuState);
+        SerializableEventQueue.DisconnectLocalPlayer(Boardgame.BoardgameActions.BoardgameActionOnLocalPlayerDisconnect.DisconnectContext.MenuState);
     }
 
     public override void OnConnectedAndJoinedLobby()

@@ -103,7 +103,7 @@ public static class LeanTweenUtils
 	/// <param name="time">Tween time in seconds.</param>
 	/// <param name="easeType">Ease of the tween.</param>
 	/// <returns><c>LTDescr</c> to configure the tween.</returns>
-	public static LTDescr TweenAlpha(Graphic graphic, float to, float time = 1f, LeanTweenType easeType = LeanTweenType.linear)
+	public static LTDescr TweenAlpha(this Graphic graphic, float to, float time = 1f, LeanTweenType easeType = LeanTweenType.linear)
 	{
 		// Placeholder only; onStart overwrites both colours before the first update reads them.
 		Color fromColor = Color.black;
@@ -179,7 +179,7 @@ public static class LeanTweenUtils
 	/// <param name="time">Tween time in seconds.</param>
 	/// <param name="easeType">Ease of the tween.</param>
 	/// <returns><c>LTDescr</c> to configure the tween.</returns>
-	public static LTDescr TweenLocalPose(GameObject gameObject, Pose to, float time = 1f, LeanTweenType easeType = LeanTweenType.linear)
+	public static LTDescr TweenLocalPose(this GameObject gameObject, Pose to, float time = 1f, LeanTweenType easeType = LeanTweenType.linear)
 	{
 		Transform transform = gameObject.transform;
 		// Same as TweenPose but in parent space, so moving the parent during the tween does not
@@ -226,7 +226,7 @@ public static class LeanTweenUtils
 	/// <param name="time">Tween time in seconds.</param>
 	/// <param name="easeType">Ease of the tween.</param>
 	/// <returns><c>LTDescr</c> to configure the tween.</returns>
-	public static LTDescr TweenLocalScaledPose(GameObject gameObject, ScaledPose to, float time = 1f, LeanTweenType easeType = LeanTweenType.linear)
+	public static LTDescr TweenLocalScaledPose(this GameObject gameObject, ScaledPose to, float time = 1f, LeanTweenType easeType = LeanTweenType.linear)
 	{
 		Transform transform = gameObject.transform;
 		// Placeholder; overwritten with the current local scaled pose when the tween starts.

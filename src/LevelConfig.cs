@@ -19,7 +19,8 @@ public struct LevelDefinition
 		CustomScene,
 		Shop,
 		TeamSelect,
-		PVPArena
+		PVPArena,
+		Vehicle
 	}
 	public enum LevelSize
 	{

@@ -4,7 +4,6 @@ using Boardgame.Board;
 using Boardgame.Data;
 using Boardgame.LayerCake;
 using UnityEngine;
-using static CalculateMapAnalytics;
 
 [CreateAssetMenu(fileName = "LevelGrid_SCENENAME", menuName = "LevelGrid")]
 public class LevelGrid : ScriptableObject

@@ -2,7 +2,6 @@ using Boardgame;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using static LevelDifficulty;
 
 public class LevelSelectButton : ClickableButton
 {

@@ -27,7 +27,7 @@ public class LoadBrainTestState : GameState
         gsm.lobby.HideMenu();
         if (Prototyping.RG.VrMode)
         {
-            Prototyping.RG.SetVrMode(state: false);
+            Prototyping.RG.SetVrMode(mode: false);
         }
 
         MotherbrainGlobalVars.isRunningBrainTests = true;

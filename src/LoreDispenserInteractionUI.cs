@@ -46,7 +46,7 @@ public class LoreDispenserInteractionUI : LoreDispenserInteractionUIBase
         this.dialogue = baseTransform.ComponentOnChild<Fidelity.Localization.LocalizedText>(LoreDispenserInteractionUI.pathDialogue);
 
         // The exit button runs the cancel callback supplied by the caller.
-        this.exitButton.InitButton(0, "CANCEL", cancelInteraction);
+        this.exitButton.InitButton(0, "CANCEL", cancelInteraction, false);
     }
 
     public override void OnInteractionStarted(int textVariant, Boardgame.LoreDispenser loreDispenser, PlayerId currentTradingPlayerId)

@@ -2,6 +2,7 @@ using Boardgame.Haptic;
 using Fidelity.Localization;
 using Fidelity.Singleton;
 using Prototyping.Gui;
+using static Prototyping.Gui.IButtonEffect;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -246,8 +247,8 @@ public class MenuButtonHoverEffect : MonoBehaviour, IButtonEffect
     private void Vibrate(ControllerHandedness handedness, HapticId hapticId)
     {
         HapticHand hapticHand = HapticHandConverter.GetHapticHand(handedness);
-        // isMandatory is false, and a module that was never injected skips the vibration silently.
-        hapticModule?.Play(hapticHand, hapticId, isMandatory: false);
+        // A module that was never injected skips the vibration silently.
+        hapticModule?.Play(hapticHand, hapticId);
     }
     #endregion
 }

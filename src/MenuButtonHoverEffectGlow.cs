@@ -2,6 +2,7 @@ using Boardgame.Haptic;
 using Fidelity.Localization;
 using Fidelity.Singleton;
 using Prototyping.Gui;
+using static Prototyping.Gui.IButtonEffect;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -188,7 +189,7 @@ public class MenuButtonHoverEffectGlow : MonoBehaviour, IButtonEffect
     private void Vibrate(ControllerHandedness handedness, HapticId hapticId)
     {
         HapticHand hapticHand = HapticHandConverter.GetHapticHand(handedness);
-        hapticModule?.Play(hapticHand, hapticId, isMandatory: false);
+        hapticModule?.Play(hapticHand, hapticId);
     }
     #endregion
 }

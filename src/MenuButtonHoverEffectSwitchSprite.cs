@@ -1,5 +1,6 @@
 using Boardgame.Haptic;
 using Prototyping.Gui;
+using static Prototyping.Gui.IButtonEffect;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -86,7 +87,7 @@ public class MenuButtonHoverEffectSwitchSprite : MonoBehaviour, IButtonEffect
     private void Vibrate(ControllerHandedness handedness, HapticId hapticId)
     {
         HapticHand hapticHand = HapticHandConverter.GetHapticHand(handedness);
-        hapticModule?.Play(hapticHand, hapticId, isMandatory: false);
+        hapticModule?.Play(hapticHand, hapticId);
     }
 
 }

@@ -84,7 +84,7 @@ public class MenuState : GameState
         {
             LevelSequence newSingleLevelSequence = LevelSequenceConfiguration.GetNewSingleLevelSequence("Onboarding");
             gsm.singlePlayerPieces = 0;
-            gsm.CreateOfflineGame(newSingleLevelSequence);
+            gsm.CreateOfflineGame(newSingleLevelSequence, null, null);
             return;
         }
 
@@ -110,8 +110,8 @@ public class MenuState : GameState
     private void UpdateAudio()
     {
         MotherbrainAudio.SetCurrentStateToLobby();
-        MotherbrainAudio.PlayOnStateEnterMusicAndAmbience();
-        MotherbrainAudio.PlayOnStateEnterSound();
+        MotherbrainAudio.PlayOnStateEnterMusicAndAmbience(-1);
+        MotherbrainAudio.PlayOnStateEnterSound(-1);
     }
 
     private bool ShouldShowPVPTutorialSelection()

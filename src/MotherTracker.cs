@@ -8,7 +8,6 @@ using Boardgame.BoardEntities.Abilities;
 using Boardgame.BoardgameActions;
 using Boardgame.Data;
 using Boardgame.Modding;
-using Boardgame.PlayerData.Data;
 using DataKeys;
 using static Dice;
 using Fidelity.VersionInfo;
@@ -483,6 +482,22 @@ public static partial class MotherTracker
         ev.AddParameter("hero_id", gameContext.gameStateMachine.RoomSession.PvpSession.GetHeroId(piece.networkID));
 
         return ev;
+    }
+
+    private static TrackingEvent AddPieceData(this TrackingEvent ev, Piece piece)
+    {
+        // Without a piece, no piece fields are added.
+        if (piece == null)
+            return ev;
+
+        return ev.AddParameter("piece_unit", piece.boardPieceId.ToString())
+            .AddParameter("piece_id", piece.networkID)
+            .AddParameter("piece_team", (int)piece.Team)
+            .AddParameter("piece_is_player", piece.IsPlayer())
+            .AddParameter("piece_class", piece.characterClass.ToString())
+            .AddParameter("piece_health", piece.GetHealth())
+            .AddParameter("piece_max_health", piece.GetMaxHealth())
+            .AddParameter("piece_position", piece.gridPos.min.x + "," + piece.gridPos.min.y);
     }
 
     private static TrackingEvent AddGameplayParameters(this TrackingEvent ev, string turnNumber = "turn_number", string totalTurnNumber = "total_turn_number")

@@ -17,6 +17,11 @@ using Prototyping.Logging;
 using UnityEngine;
 using InputConsole = Prototyping.Logging.InputConsole;
 using Object = UnityEngine.Object;
+using Player = Photon.Realtime.Player;
+using BoardEntities = Boardgame.BoardEntities;
+using SerializableEvents = Boardgame.SerializableEvents;
+using BoardgameActions = Boardgame.BoardgameActions;
+using Cards = Boardgame.Cards;
 
 public class MotherbrainInputConsole : MonoBehaviour
 {
@@ -167,7 +172,7 @@ public class MotherbrainInputConsole : MonoBehaviour
         InputConsole.AddCommand("toggleTeamChat", () =>
         {
             SerializableEventQueue.GetInstance().SendEventRequest(
-                new SerializableEventPVPTeamChat(!gameContext.voiceSettings.IsPlayerInTeamChat(),
+                new SerializableEvents.SerializableEventPVPTeamChat(!gameContext.voiceSettings.IsPlayerInTeamChat(),
                     PlayerHub.GetPlayerTeam(PlayerHub.MyPlayerID)));
         }, "Toggle team chat");
         InputConsole.AddCommand("tileEffect", (string[] abilityKey) => { TileEffect(abilityKey); },
@@ -476,7 +481,7 @@ public class MotherbrainInputConsole : MonoBehaviour
                         .SetNetworkId(gameContext.networkController.AllocateNetworkID()),
                 };
                 SerializableEventQueue.GetInstance().SendEventRequest(
-                    SerializableEvents.SerializableEvent.CreatePieceSpawned(spawnSettings));
+                    SerializableEvents.SerializableEvent.CreatePieceSpawned(spawnSettings, 0f));
             }
         }, "Test spawning an enemy who copies another enemy's visual state");
         #endregion
@@ -491,7 +496,7 @@ public class MotherbrainInputConsole : MonoBehaviour
             {
                 var levelSequence = LevelSequenceConfiguration.GetNewSingleLevelSequence(sceneToStart);
                 gameStateMachine.singlePlayerPieces = 0;
-                gameStateMachine.CreateOfflineGame(levelSequence);
+                gameStateMachine.CreateOfflineGame(levelSequence, null, null);
             }
             else
             {
@@ -646,7 +651,7 @@ public class MotherbrainInputConsole : MonoBehaviour
         Boardgame.Achievements.AchievementId id;
         if(args.Length == 0) //Unlock a random unlocked achievement as a test
         {
-            Boardgame.Achievements.AchievementId[] unlockedAchievements = gameContext.achievementController.GetAllAchievements().Where((keyValue) => keyValue.Value.Definition.Type == Boardgame.Achievements.AchievementType.Normal && !keyValue.Value.achieved).Select((keyValue) => keyValue.Key).ToArray();
+            Boardgame.Achievements.AchievementId[] unlockedAchievements = gameContext.achievementController.GetAllAchievements().Where((keyValue) => keyValue.Value.Definition.Type == Boardgame.Achievements.AchievementType.Basic && !keyValue.Value.achieved).Select((keyValue) => keyValue.Key).ToArray();
             id = unlockedAchievements[UnityEngine.Random.Range(0, unlockedAchievements.Length)];
         } else
         {
@@ -930,13 +935,13 @@ public class MotherbrainInputConsole : MonoBehaviour
                     playerIds += p.PlayerId + ", ";
                 }
 
-                string resultMe = $"PhotonId: {PhotonNetwork.LocalPlayer.ActorNumber}, slot: {gameContext.pieceAndTurnController.GetPlayerSlotForPiece(gameContext.pieceAndTurnController.GetActivePieceForPlayer(PlayerHub.MyPlayerID))}, piece: {gameContext.pieceAndTurnController.GetActivePieceForPlayer(PlayerHub.MyPlayerID).networkID}, playerIds: {playerIds}";
+                string resultMe = $"PhotonId: {PhotonNetwork.LocalPlayer.ActorNumber}, slot: {gameContext.pieceAndTurnController.GetProspectivePlayerSlotForPiece(gameContext.pieceAndTurnController.GetActivePieceForPlayer(PlayerHub.MyPlayerID), PlayerHub.MyPlayerID)}, piece: {gameContext.pieceAndTurnController.GetActivePieceForPlayer(PlayerHub.MyPlayerID).networkID}, playerIds: {playerIds}";
                 TrySendToPlayer(resultMe, requestee);
                 break;
             case "endGame":
                 if (PhotonNetwork.IsMasterClient)
                 {
-                    var endgame = SerializableEvents.SerializableEvent.CreateEndGame(visitNextLevelIfWon: true);
+                    var endgame = SerializableEvents.SerializableEvent.CreateEndGame(gameWasWon: true);
                     SerializableEventQueue.GetInstance().SendEventRequest(endgame);
                 }
 
@@ -1005,7 +1010,7 @@ public class MotherbrainInputConsole : MonoBehaviour
                 spawns.Add(spawnedMotherCy);
                 spawns.Add(spawnRootLord);
                 SerializableEventQueue.GetInstance().SendEventRequest(
-                    SerializableEvents.SerializableEvent.CreatePieceSpawned(spawns));
+                    SerializableEvents.SerializableEvent.CreatePieceSpawned(spawns, 0f));
                 break;
             case "spawnWizardBoss":
                 var t1 = Boardgame.Board.TransientBoardState.CreateTransientBoardState(gameContext.boardModel, gameContext.pieceAndTurnController);
@@ -1016,7 +1021,7 @@ public class MotherbrainInputConsole : MonoBehaviour
                     .SetNetworkId(gameContext.networkController.AllocateNetworkID());
                 var wizardSpawns = new List<PieceSpawnSettings>() { wizardBossPieceSpawn };
                 SerializableEventQueue.GetInstance().SendEventRequest(
-                    SerializableEvents.SerializableEvent.CreatePieceSpawned(wizardSpawns));
+                    SerializableEvents.SerializableEvent.CreatePieceSpawned(wizardSpawns, 0f));
                 break;
             case "wizardVisible":
                 var allPieces = gameContext.pieceAndTurnController.Pieces(PieceAndTurnController.SearchPiece.All);
@@ -1076,7 +1081,7 @@ public class MotherbrainInputConsole : MonoBehaviour
                 };
 
                 SerializableEventQueue.GetInstance().SendEventRequest(
-                    SerializableEvents.SerializableEvent.CreatePieceSpawned(snakes));
+                    SerializableEvents.SerializableEvent.CreatePieceSpawned(snakes, 0f));
                 break;
             default:
                 break;
@@ -1102,7 +1107,7 @@ public class MotherbrainInputConsole : MonoBehaviour
 
         SerializableEventQueue.GetInstance().SendEventRequest(
             new SerializableEvents.SerializableEventResolveDice(gameContext.pieceAndTurnController.CurrentPieceId,
-                Dice.Outcome.Hit));
+                Dice.Outcome.Hit, false));
     }
 
     private string[] LevelsToHints()
@@ -1132,7 +1137,7 @@ public class MotherbrainInputConsole : MonoBehaviour
 
         gameContext.gameStateMachine.singlePlayerPieces = 0;
         LevelSequence levelSequence = new LevelSequence(new String[]{"TeamSelectFloor", theMap}, LevelSequence.GameType.PVP, GameConfigType.PVP, LevelSequence.ControlType.OneHero);
-        gameContext.gameStateMachine.CreateGame(levelSequence);
+        gameContext.gameStateMachine.CreateGame(levelSequence, null, null, Boardgame.Networking.CreateGameMode.Private);
     }
 
     void DamageSelf(int amount)
@@ -1268,7 +1273,7 @@ public class MotherbrainInputConsole : MonoBehaviour
         if (pieceId == -1)
         {
             var playerName = PlayerHub.GetFilteredPlayerNickName(new PlayerId(fromPlayer));
-            GameUI.ShowCameraMessage("Message from " + playerName + ": " + text);
+            GameUI.ShowCameraMessage("Message from " + playerName + ": " + text, 4f);
         }
         else
         {
@@ -1330,7 +1335,7 @@ public class MotherbrainInputConsole : MonoBehaviour
 
         lastTime = thisTime;
         lastMessage = message;
-        GameUI.ShowCameraMessage(message);
+        GameUI.ShowCameraMessage(message, 4f);
     }
 
     private float lastTime;
@@ -1440,13 +1445,13 @@ public class MotherbrainInputConsole : MonoBehaviour
     {
         if (args.Length == 0)
         {
-            GameUI.ShowCameraMessage("Must specify an EffectStateType. Example: Frozen");
+            GameUI.ShowCameraMessage("Must specify an EffectStateType. Example: Frozen", 4f);
             return;
         }
 
         if (!Enum.TryParse(typeof(DataKeys.EffectStateType), args[0], true, out object result))
         {
-            GameUI.ShowCameraMessage("Invalid EffectStateType \"" + args[0] + "\".");
+            GameUI.ShowCameraMessage("Invalid EffectStateType \"" + args[0] + "\".", 4f);
             return;
         }
 
@@ -1454,7 +1459,7 @@ public class MotherbrainInputConsole : MonoBehaviour
         int overrideDuration = StatusEffectsConfig.GetConfigFor(effectState).durationTurns;
         if (args.Length > 1 && !Int32.TryParse(args[1], out overrideDuration))
         {
-            GameUI.ShowCameraMessage("Invalid overrideDuration \"" + args[1] + "\".");
+            GameUI.ShowCameraMessage("Invalid overrideDuration \"" + args[1] + "\".", 4f);
             return;
         }
 

@@ -1,4 +1,5 @@
 using Boardgame;
+using BoardPiece = Boardgame.BoardPiece;
 using Boardgame.NonVR.Ui;
 using DataKeys;
 using UnityEngine;

@@ -3,7 +3,6 @@ using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.Cards;
 using Boardgame.PrefabRegistries;
-using Boardgame.TileState;
 using DataKeys;
 using Fidelity.Localization;
 using Fidelity.Singleton;
@@ -13,7 +12,6 @@ using System;
 using TMPro;
 using UnityEngine;
 using static Boardgame.BoardEntities.TeamData;
-using static Boardgame.Modding.Colours.ColourUtility;
 
 /// <summary>
 /// Spawns pooled floating text and card popups above board pieces, each coloured by kind.

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Onboarding;
+using Boardgame.NonVR;
 
 public class OnboardingGamepadControlPromptView : MonoBehaviour
 {
@@ -28,7 +29,7 @@ public class OnboardingGamepadControlPromptView : MonoBehaviour
     {
         ClearDisplayedAction();
 
-        if (gamepadType == ControllerType.None || action == TutorialAction.None)
+        if (gamepadType == ControllerType.KeyboardAndMouse || action == TutorialAction.Unknown)
         {
             return false;
         }

@@ -42,7 +42,7 @@ public class PVPPostGameController
     public void Show()
     {
         hasRequestedToStartGame = false;
-        avatarController.ResetAvatarPositionRotationScaleTilt(PlayerHub.MyPlayerSlot, instant: true);
+        avatarController.ResetAvatarPositionRotationScaleTilt(PlayerHub.MyPlayerSlot, true);
         // Only the master client sees the play-again button; the other clients see the
         // waiting-for-host text.
         view.ShowPlayAgainButton(networkController.IsMasterClient);

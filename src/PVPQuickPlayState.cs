@@ -34,7 +34,7 @@ public class PVPQuickPlayState : GameState {
 
   private void StartMatchmaking() {
     // Every platform currently goes through room-list matchmaking.
-    switch (Platform.ActivePlatform) {
+    switch (MotherbrainGlobalVars.SelectedPlatform) {
       default: {
         StartRoomListMatchmaking();
         break;
@@ -59,7 +59,7 @@ public class PVPQuickPlayState : GameState {
 
   private void StartExternalMatchmaking() {
     RoomOptions roomOptions = GameStateMachine.GetPhotonRoomOptions(
-        GameStates.TeamSelectMatchmakingState, GameType.PVP);
+        GameStates.TeamSelectMatchmakingState, GameType.PVP, GameHub.CurrentFloorIndex, false, true);
     MatchmakingController.ExternalMatchmakingConfig
         externalMatchmakingConfig =
             new MatchmakingController.ExternalMatchmakingConfig {
@@ -73,7 +73,7 @@ public class PVPQuickPlayState : GameState {
     // called.
     matchmaking.StartExternalMatchmaking(
         externalMatchmakingConfig,
-        onCompleteCallback: null,
+        onSuccess: null,
         CreateRoom);
   }
 
@@ -95,7 +95,7 @@ public class PVPQuickPlayState : GameState {
     // The flag is checked every frame, so leaving keeps being requested while it stays set.
     if (gsm.goBackToMenuState) {
       gsm.lobby.HideMenu();
-      gsm.LeaveRoom(goingToQuickPlay: true);
+      gsm.LeaveRoom();
     }
   }
 

@@ -16,6 +16,7 @@ using Photon.Pun;
 using Prototyping;
 using UnityEngine;
 using Random = UnityEngine.Random;
+using Networking = Boardgame.Networking;
 
 public class PVPShopController
 {
@@ -280,16 +281,16 @@ public class PVPShopController
             if (!playedMatchStartsWarning1 && placeUnitsTimerController.TimeLeft <= pvpGameConfiguration.MatchStartsWarning1)
             {
                 playedMatchStartsWarning1 = true;
-                MotherbrainAudio.PVPMatchStartsWarning1();
+                MotherbrainAudio.PVPMatchStartsWarning1(UnityEngine.Random.Range(0, int.MaxValue));
             }
             if (!playedMatchStartsWarning2 && placeUnitsTimerController.TimeLeft <= pvpGameConfiguration.MatchStartsWarning2)
             {
-                MotherbrainAudio.PVPMatchStartsWarning2();
+                MotherbrainAudio.PVPMatchStartsWarning2(UnityEngine.Random.Range(0, int.MaxValue));
                 playedMatchStartsWarning2 = true;
             }
             if (!playedMatchStartsWarning3 && placeUnitsTimerController.TimeLeft <= pvpGameConfiguration.MatchStartsWarning3)
             {
-                MotherbrainAudio.PVPMatchStartsWarning3();
+                MotherbrainAudio.PVPMatchStartsWarning3(UnityEngine.Random.Range(0, int.MaxValue));
                 playedMatchStartsWarning3 = true;
             }
         }
@@ -677,7 +678,7 @@ public class PVPShopController
         RG.Log(LOG_TAG, "cardButton clicked. Sending buy card event");
         serializableEventQueue.SendEventRequest(sendEvent);
 
-        MotherbrainAudio.OnCardBought(GetMerchantVOTransform());
+        MotherbrainAudio.OnCardBought(GetMerchantVOTransform(), UnityEngine.Random.Range(0, int.MaxValue));
             
         cardSlot.SetCardAvailableToPlayer(false);
         cardSlot.SetButtonEnabled(false);
@@ -697,7 +698,7 @@ public class PVPShopController
         Piece myPlayersShoppingPiece = GetMyCurrentShoppingPiece();
         SerializableEventQueue serializableEventQueue = SerializableEventQueue.GetInstance();
         serializableEventQueue.SendEventRequest(new SerializableEventBuyPVPUnit(unit, myPlayersShoppingPiece.networkID));
-        MotherbrainAudio.OnCardBought(view.transform);
+        MotherbrainAudio.OnCardBought(view.transform, UnityEngine.Random.Range(0, int.MaxValue));
         lockedUnitsState[index] = false;
         
         currentBuyableUnits[index].bought = true;
@@ -884,7 +885,7 @@ public class PVPShopController
     private void OnDoneShoppingButtonClicked()
     {
         view.OnDoneShopping();
-        shopTimerController.StopTimer();
+        shopTimerController.StopTimer(false);
 
         //Track and skip to the next piece that needs shopping
         Piece myCurrentPiece = GetMyCurrentShoppingPiece();
@@ -950,7 +951,7 @@ public class PVPShopController
         IsShopVisible = false;
         IsLocallyMarkedAsReady = true;
         view.OnReadyToExit();
-        placeUnitsTimerController.StopTimer();
+        placeUnitsTimerController.StopTimer(false);
         // Clears the warning flags so the countdown sounds can play again in the next placement
         // phase.
         playedMatchStartsWarning1 = false;
@@ -991,8 +992,8 @@ public class PVPShopController
         // unsubscribe.
         if (PlayerHub.GetPlayerTeam(PlayerHub.MyPlayerID) != Team.None)
         {
-            shopTimerController.StopTimer(resetTime: true);
-            placeUnitsTimerController.StopTimer(resetTime: true);
+            shopTimerController.StopTimer(true, setTimeTo0: true);
+            placeUnitsTimerController.StopTimer(true, setTimeTo0: true);
             shopTimerController.TimerExpired -= OnDoneShoppingTimerExpired;
             placeUnitsTimerController.TimerExpired -= OnPlaceUnitsTimerExpired;
         }

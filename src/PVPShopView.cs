@@ -366,7 +366,7 @@ public class PVPShopView : PVPShopViewBase {
     }
 
     public override void SetNameTag(int nameTagSlot, string nickname, Color color, BoardPieceId icon) {
-        playerNameTags[nameTagSlot].SetPlayerName(nickname);
+        playerNameTags[nameTagSlot].SetPlayerName(nickname, false);
         playerNameTags[nameTagSlot].SetPlayerNameColor(color);
         playerNameTags[nameTagSlot].gameObject.SetActive(true);
         // Falls back to the tag's unknown portrait when no profile picture is found for the icon.

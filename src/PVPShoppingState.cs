@@ -34,8 +34,8 @@ public class PVPShoppingState : GameState {
     BaseGrabbableMiniature.grabMode =
         BaseGrabbableMiniature.GrabMode.PVPStartingPhaseNoGrabbing;
     UpdateAudio();
-    // Fewer than two expected pieces gives two-hand control; two or more gives right-hand only.
-    GameHub.SetControlType(GetExpectedNumberOfPiecesForLocalPlayer() < 2 ? ControlType.Default2Hands : ControlType.RightHandOnly);
+    // Fewer than two expected pieces gives one-hero control; two or more gives two-hero control.
+    GameHub.SetControlType(GetExpectedNumberOfPiecesForLocalPlayer() < 2 ? ControlType.OneHero : ControlType.TwoHeroes);
     // Joining while already in this phase, or having no team, makes the player a spectator who
     // gets the shop at once with no wait on pieces.
     joinedAsSpectator =

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Boardgame;
 using Boardgame.Board;
 using Boardgame.Board.HeatMaps;
 using Boardgame.BoardEntities;
@@ -163,8 +164,8 @@ public class PlayerAIBehaviourController
             // Heroes are reused round-robin, so a config with one hero picks that hero twice when
             // alone.
             PlayerAiHeroConfig heroConfig = context.config.Heroes[i % context.config.Heroes.Length];
-            // Error means no fixed hero, so one is drawn from the enabled characters.
-            DataKeys.BoardPieceId heroToPick = heroConfig.HeroId != BoardPieceId.Error ? heroConfig.HeroId : PVPGameConfiguration.Instance.enabledCharacters[random.Next() % PVPGameConfiguration.Instance.enabledCharacters.Length];
+            // None means no fixed hero, so one is drawn from the enabled characters.
+            DataKeys.BoardPieceId heroToPick = heroConfig.HeroId != BoardPieceId.None ? heroConfig.HeroId : PVPGameConfiguration.Instance.enabledCharacters[random.Next() % PVPGameConfiguration.Instance.enabledCharacters.Length];
             serializableEventQueue.SendEventRequest(new SerializableEventSelectHero(context.playerId, heroToPick));
         }
 
@@ -353,7 +354,7 @@ public class PlayerAIBehaviourController
                         // For abilities that move the caster, it casts from the tile reached by
                         // moving towards the target; if the target itself is invalid but can be
                         // affected, the effect goes on that tile.
-                        if (ability.movesCaster != Ability.MoveTargetMode.None)
+                        if (ability.movesCaster != Ability.MovesCaster.No)
                         {
                             if (Behaviour.MoveTowardsTile(new List<SerializableEvent>(), boardQuery, currentPiece.gridPos, target.gridPos, useRange, out var movePosition, boardModel, true, true) != Behaviour.MoveResult.Success)
                             {

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using Boardgame;
+using Boardgame.BoardgameActions;
 using Boardgame.BoardEntities;
 using Boardgame.PlayerData;
 using Boardgame.SerializableEvents;
@@ -41,6 +43,23 @@ public class PlayerAIController
         // Recorded only after the join requests are queued; the next id depends on this list.
         ActiveAIPlayers.Add((playerId, config));
         return playerId;
+    }
+
+    /// <summary>
+    /// Removes an AI player from team select by sending the disconnect request a leaving real player
+    /// would cause there. Ids that are not AI players are ignored.
+    /// </summary>
+    public void RemovePlayerAI(PlayerId playerId)
+    {
+        int index = ActiveAIPlayers.FindIndex(ai => ai.Item1.Equals(playerId));
+        if (index < 0)
+        {
+            return;
+        }
+
+        serializableEventQueue.SendEventRequest(SerializableEvent.CreateOnOtherPlayerDisconnect(BoardgameActionOnOtherPlayerDisconnect.DisconnectState.TeamSelect, playerId));
+        serializableEventQueue.SendEventRequest(new SerializableEventUpdateGameHub());
+        ActiveAIPlayers.RemoveAt(index);
     }
 
     /// <summary>

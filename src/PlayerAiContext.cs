@@ -1,5 +1,4 @@
 using Boardgame;
-using Boardgame.AI;
 using Boardgame.BoardEntities;
 using DataKeys;
 using Prototyping;

@@ -12,6 +12,11 @@ using UnityEngine;
 /// </summary>
 public static class PlayerHub
 {
+    /// <summary>
+    /// The slot of a player without a seat (GetSlotForPlayer answers -1); seats are above it.
+    /// </summary>
+    public const int LOBBY_SLOT_INDEX = -1;
+
     private static int maxSlots;
     private static List<PlayerData> playerDatas = new List<PlayerData>();
 

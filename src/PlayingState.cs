@@ -61,7 +61,7 @@ public class PlayingState : GameState
         // setup.
         if (!gsm.networkController.Connected)
         {
-            SerializableEventQueue.DisconnectLocalPlayer(BoardgameActions.BoardgameActionOnLocalPlayerDisconnect.DisconnectContext.ReconnectState);
+            SerializableEventQueue.DisconnectLocalPlayer(Boardgame.BoardgameActions.BoardgameActionOnLocalPlayerDisconnect.DisconnectContext.ReconnectState);
             return;
         }
 
@@ -97,7 +97,7 @@ public class PlayingState : GameState
             }
         }
 
-        MotherbrainAudio.PVPPlayTurnTimeRanOut();
+        MotherbrainAudio.PVPPlayTurnTimeRanOut(-1);
     }
 
     private void UpdateAudio()
@@ -138,12 +138,12 @@ public class PlayingState : GameState
                 if (!playedTurnTimeRunningOutWarning1 && gsm.turnTimerController.TimeLeft <= PVPGameConfiguration.Instance.TurnTimeRunningOutWarning1)
                 {
                     playedTurnTimeRunningOutWarning1 = true;
-                    MotherbrainAudio.PVPPlayTurnTimeRunningOutWarning1();
+                    MotherbrainAudio.PVPPlayTurnTimeRunningOutWarning1(-1);
                 }
 
                 if (!playedTurnTimeRunningOutWarning2 && gsm.turnTimerController.TimeLeft <= PVPGameConfiguration.Instance.TurnTimeRunningOutWarning2)
                 {
-                    MotherbrainAudio.PVPPlayTurnTimeRunningOutWarning2();
+                    MotherbrainAudio.PVPPlayTurnTimeRunningOutWarning2(-1);
                     playedTurnTimeRunningOutWarning2 = true;
                 }
             }
@@ -166,7 +166,7 @@ public class PlayingState : GameState
     public override void OnOtherPlayerLeftGame(PlayerId playerID, int playerSlot)
     {
         Prototyping.RG.Log("Connection", $"Other player {playerID} with slot {playerSlot} left the game");
-        SerializableEvent serializableEvent = SerializableEvent.CreateOnOtherPlayerDisconnect(BoardgameActions.BoardgameActionOnOtherPlayerDisconnect.DisconnectState.PlayState, playerID);
+        SerializableEvent serializableEvent = SerializableEvent.CreateOnOtherPlayerDisconnect(Boardgame.BoardgameActions.BoardgameActionOnOtherPlayerDisconnect.DisconnectState.PlayState, playerID);
         gsm.serializableEventQueue.SendEventRequest(serializableEvent);
     }
 
@@ -203,6 +203,6 @@ public class PlayingState : GameState
         // The end of the game is tracked with dead and total piece counts before the disconnect is
         // handled.
         MotherTracker.TrackEndOfGame(gsm.pieceAndTurnController.GetDeadPlayerPieces().Count, gsm.pieceAndTurnController.GetPlayerPieces().Count, MotherTracker.EndOfGameContext.Disconnect, disconnectCause);
-        SerializableEventQueue.DisconnectLocalPlayer(BoardgameActions.BoardgameActionOnLocalPlayerDisconnect.DisconnectContext.ReconnectState);
+        SerializableEventQueue.DisconnectLocalPlayer(Boardgame.BoardgameActions.BoardgameActionOnLocalPlayerDisconnect.DisconnectContext.ReconnectState);
     }
 }

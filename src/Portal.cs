@@ -32,7 +32,7 @@ public class Portal : GameplaySequence
 			pieceSpawnSettings.SetRandomRotation(random);
 			// Both searches share transientBoardState, which is meant to keep the two portals off
 			// the same tile.
-			pieceSpawnSettings.FindFreeSpawnTile(baseTile, gameContext.gameDataAPI, ref transientBoardState, gameContext.boardModel, searchDepth: 5);
+			pieceSpawnSettings.FindFreeSpawnTile(baseTile, gameContext.gameDataAPI, ref transientBoardState, gameContext.boardModel, maxDistance: 5);
 			pieceSpawnSettings.SetSpawnParticleEffect(Ability.spawnVFX);
 			pieceSpawnSettings.AddEffectState(DataKeys.EffectStateType.Portal);
 			// The network IDs are fixed while the sequence is built, before any spawning.

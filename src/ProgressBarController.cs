@@ -148,7 +148,7 @@ public class ProgressBarController : ProgressBarControllerBase
 			// XP covers that rank's range maximum, so cards open in step with the bar.
 			if (cardRankIndex <= currentRank && playerDataController.GetSavedExperience() >= playerDataController.GetRangeMaxForExperience(cardRankIndex))
 			{
-				CosmeticsArtConfig.CosmeticsArt artForCosmetic = cosmeticsArtConfigRegistry.GetArtForCosmetic(rankUnlockInfo, visual: false);
+				CosmeticsArtConfig.CosmeticsArt artForCosmetic = cosmeticsArtConfigRegistry.GetArtForCosmetic(rankUnlockInfo, squareFormat: false);
 				component.spriteRenderer.sprite = artForCosmetic.sprite;
 				((Renderer)component.spriteRenderer).enabled = true;
 				component.title.text = artForCosmetic.title;
@@ -238,7 +238,7 @@ public class ProgressBarController : ProgressBarControllerBase
 	/// </summary>
 	private void ShowEquipPage(Enum cosmetic, CosmeticsArtConfig cosmeticsArtConfigRegistry)
 	{
-		CosmeticsArtConfig.CosmeticsArt artForCosmetic = cosmeticsArtConfigRegistry.GetArtForCosmetic(cosmetic, visual: false);
+		CosmeticsArtConfig.CosmeticsArt artForCosmetic = cosmeticsArtConfigRegistry.GetArtForCosmetic(cosmetic, squareFormat: false);
 		equipSpriteRenderer.sprite = artForCosmetic.sprite;
 		equipTitle.text = artForCosmetic.title;
 		equipDescription.text = artForCosmetic.description;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Boardgame;
-using BowserCosmetics.Runtime;
 using Fidelity;
 using Fidelity.Localization;
 using Fidelity.Singleton;

@@ -166,7 +166,7 @@ public class QuickActionDebugController : MonoBehaviour
                 string cmd = fakeCommands[i];
                 string[] commands = cmd == "card" ? ParseEnum<AbilityKey>() : secondaryItems;
 
-                debugModel.AddCommand(fakeCommands[i], new InputConsole.ConsoleCallback(args => CommandCallback(cmd, args)), help:randomHelpTexts[UnityEngine.Random.Range(0, randomHelpTexts.Length)], args:commands);
+                debugModel.AddCommand(fakeCommands[i], new InputConsole.ConsoleCallback(args => CommandCallback(cmd, args)), helpText:randomHelpTexts[UnityEngine.Random.Range(0, randomHelpTexts.Length)], hints:commands);
             }
 
             lastNumItems = numItems;

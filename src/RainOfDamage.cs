@@ -95,7 +95,7 @@ public class RainOfDamage : GameplaySequence
 
         private void StartDropDebrisVFX(Vector3 targetPos)
         {
-            config.bjd.Emit(config.debrisHitTheGroundEffect.GetVFXPrefab(), targetPos);
+            config.emitter.Emit(config.debrisHitTheGroundEffect.GetVFXPrefab(), targetPos);
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using Boardgame;
 using Boardgame.Achievements;
-using Boardgame.BoardEntities.PVP;
 using Boardgame.Utils;
 using Boardgame.LevelLoading;
 using Boardgame.Networking;

@@ -1,6 +1,5 @@
 using System;
 using Boardgame.Achievements;
-using Boardgame.BoardEntities.PVP;
 using Boardgame.LevelLoading;
 using Boardgame.Networking;
 using Boardgame.PlayerData;

@@ -50,9 +50,9 @@ public class SellswordInteractionUI : SellswordInteractionUIBase
         this.costDisplay = baseTransform.ComponentOnChild<Fidelity.Localization.LocalizedText>(SellswordInteractionUI.pathCostDisplay);
         this.noGoldGO = baseTransform.Find(pathInsufficientGold).gameObject;
 
-        this.exitButton.InitButton(0, "CANCEL", cancelInteraction);
+        this.exitButton.InitButton(0, "CANCEL", cancelInteraction, false);
         // The hire button runs the finalize callback supplied by the caller.
-        this.hireButton.InitButton(0, "FINALIZE", finalizeInteraction);
+        this.hireButton.InitButton(0, "FINALIZE", finalizeInteraction, false);
     }
 
     public override void OnInteractionStarted(int textVariant, int costToHire, int playerGoldCount, Boardgame.Sellsword sellsword, PlayerId currentTradingPlayerId)

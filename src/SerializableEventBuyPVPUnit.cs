@@ -1,5 +1,6 @@
 using System.IO;
 using Boardgame;
+using Boardgame.BoardEntities;
 using Boardgame.BoardgameActions;
 using Boardgame.SerializableEvents;
 
@@ -20,7 +21,7 @@ public class SerializableEventBuyPVPUnit : SerializableEvent {
         
         Piece buyer = SerializableEvent.gameContext.pieceAndTurnController.GetPiece(buyerPieceID, PieceAndTurnController.SearchPiece.All);
         
-        spawnSettings = PieceSpawnSettings.SpawnInStartingArea(piece: unit, team: buyer.Team).SetDefaultSpawnPoofFX();
+        spawnSettings = PieceSpawnSettings.SpawnInStartingArea(boardPieceId: unit, team: buyer.Team).SetDefaultSpawnPoofFX();
     }
 
     public override void WriteTo(BinaryWriter binaryWriter) {

@@ -19,9 +19,9 @@ public class SerializableEventFinishTeamSelection : SerializableEvent {
     {
         gameContext.gameStateMachine.RoomSession.TeamSelectController.Hide();
 
-        Team playerTeam = PlayerHubNetworking.PlayerHub.GetPlayerTeam(PlayerHubNetworking.PlayerHub.MyPlayerID);
+        Team playerTeam = PlayerHub.GetPlayerTeam(PlayerHub.MyPlayerID);
         
-        if (playerTeam != Team.Spectator) {
+        if (playerTeam != Team.None) {
             gameContext.characterSelectController.ShowCharacterSelect(
                 gameContext.levelManager.GetStartingPoints(playerTeam)[0], 0f, -1,
                 gameContext.levelManager.currentLevelSceneReferences.LevelSpawnRoot,

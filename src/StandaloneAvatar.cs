@@ -6,6 +6,8 @@ using UnityEngine;
 using Fidelity.UnityMisc;
 using Prototyping.Internals;
 using UnityEngine.Serialization;
+using UserAdjustableSettings = Boardgame.UserAdjustableSettings;
+using NonVR = Boardgame.NonVR;
 
 /// <summary>
 /// Persistent single-player avatar that sets up input, hand tracking and camera control when no
@@ -84,8 +86,8 @@ public class StandaloneAvatar : MonoBehaviour
             }
         }
 
-        // Hand offsets are recalculated for every input device except a plain controller.
-        if (MotherbrainGlobalVars.connectedInputController != MotherbrainGlobalVars.InputController.Controller)
+        // Hand offsets are recalculated once a known input controller has been detected.
+        if (MotherbrainGlobalVars.connectedInputController != InputControllerType.None)
         {
             InputControllersDetection.Instance.UpdateHandsOffset();
         }

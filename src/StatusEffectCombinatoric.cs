@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Boardgame;
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.Abilities;
 using DataKeys;

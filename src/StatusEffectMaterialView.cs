@@ -3,6 +3,8 @@ using Boardgame;
 using Boardgame.Ui;
 using UnityEngine;
 using DataKeys;
+using BoardPiece = Boardgame.BoardPiece;
+using Ui = Boardgame.Ui;
 
 /// <summary>
 /// Visual implementation of various status effects.

@@ -638,7 +638,7 @@ public class TeamSelectController
     {
       var config = new MatchmakingController.ExternalMatchmakingConfig
                    {
-                     matchType         = IsRankedMatch ? MatchType.Ranked : MatchType.Normal,
+                     matchType         = IsRankedMatch ? MatchType.PVPRanked : MatchType.PVPCasual,
                      autoJoinOnSuccess = false,
                    };
 

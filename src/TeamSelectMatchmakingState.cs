@@ -1,5 +1,4 @@
 using Boardgame;
-using Boardgame.BoardEntities.PVP;
 using Boardgame.BoardgameActions;
 using Boardgame.SerializableEvents;
 using Photon.Pun;

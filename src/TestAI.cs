@@ -3,7 +3,6 @@ using Boardgame.Board;
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.AI;
 using Boardgame.BoardEntities.Abilities;
-using static Boardgame.BoardEntities.Stats;
 using Boardgame.Data;
 
 using Boardgame.Testing;
@@ -13,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using Boardgame.SerializableEvents;
 using DataKeys;
+using Behaviour = Boardgame.BoardEntities.AI.Behaviour;
 
 public class TestAI 
 {
@@ -62,7 +62,7 @@ public class TestAI
 		BoardQuery boardQuery = CreateBoardQueryForPiece(tag);
 		List<Piece> targets = boardQuery.GetVisiblePriorityAttackTargets();
 		if(withMostDamage) {
-			return boardQuery.GetStrongestWithMostDamage(targets);
+			return boardQuery.GetStrongestWithMostDamage(targets, false);
 		} else {
 			return boardQuery.GetStrongest(targets, true);
 		}

@@ -9,6 +9,7 @@ using Boardgame.SerializableEvents;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.BoardEntities.AI;
 using Boardgame.Testing;
+using Board = Boardgame.Board;
 using Boardgame.Testing.Impl;
 using static Boardgame.Testing.BrainTest;
 

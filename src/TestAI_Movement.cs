@@ -1,7 +1,6 @@
 using UnityEngine;
 using Boardgame.BoardEntities;
 using static Boardgame.BoardEntities.AI.Behaviour;
-using Boardgame.Network;
 using Boardgame.Cards;
 using Boardgame.Effects;
 using Boardgame.Ui;
@@ -9,12 +8,10 @@ using static Dice;
 using NUnit.Framework;
 using Boardgame.Board;
 using Boardgame.Data;
-using Boardgame.Data.Cards;
-using Boardgame.Sequences;
 using DG.Tweening;
-using Boardgame.Localization;
 using Boardgame.Testing;
 using Boardgame.Testing.Impl;
+using TestContext = Boardgame.Testing.Impl.TestContext;
 
 /// <summary>
 /// Pathfinding scenarios that call the enemy move helpers through a spy fixture and assert both the

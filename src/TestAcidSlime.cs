@@ -13,11 +13,11 @@ public class TestAcidSlime : MonoBehaviour
     public void Awake()
     {
         BrainTest.NewTestCase("TestSlimeFusion")
-            .SetCharacterClasses(CharacterClass.Sorcerer)
+            .SetCharacterClass(CharacterClass.Sorcerer)
             .SetRndAlwaysReturnValue(0f)
             .CreatePiece(BoardPieceId.Slimeling, TestTag.Tag.Enemy1)
             .CreatePiece(BoardPieceId.Slimeling, TestTag.Tag.Enemy2);
-        BrainTest.AddPause();
+        BrainTest.AddPause(1);
         BrainTest.CurrentPiece().EndTurn();
         // Three short pauses let the enemy turn and the merge finish before the checks run.
         BrainTest.AddPause(0.1f);
@@ -37,13 +37,13 @@ public class TestAcidSlime : MonoBehaviour
         BrainTest.AddPause(0.5f);
         
         BrainTest.NewTestCase("TestSlimeFusionKeyTransfer")
-            .SetCharacterClasses(CharacterClass.Sorcerer)
+            .SetCharacterClass(CharacterClass.Sorcerer)
             .SetRndAlwaysReturnValue(0f)
             .CreatePiece(BoardPieceId.Slimeling, TestTag.Tag.Enemy1)
             .CreatePiece(BoardPieceId.Slimeling, TestTag.Tag.Enemy2);
         // Only Enemy1 gets the Key; the merged piece must still hold it.
         BrainTest.GetPiece(TestTag.Tag.Enemy1).Init().SetStatusEffect(EffectStateType.Key);
-        BrainTest.AddPause();
+        BrainTest.AddPause(1);
         BrainTest.CurrentPiece().EndTurn();
         BrainTest.AddPause(0.1f);
         BrainTest.AddPause(0.1f);

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using Boardgame.BoardEntities;
 using static Boardgame.BoardEntities.AI.Behaviour;
-using Boardgame.Network;
 using Boardgame.Cards;
 using Boardgame.Effects;
 using Boardgame.Ui;
@@ -10,10 +9,7 @@ using static Dice;
 using NUnit.Framework;
 using Boardgame.Board;
 using Boardgame.Data;
-using Boardgame.Data.Cards;
-using Boardgame.Sequences;
 using DG.Tweening;
-using Boardgame.Localization;
 using Boardgame.Testing;
 using Boardgame.Testing.Impl;
 

@@ -2,7 +2,6 @@ using Boardgame.BoardEntities;
 using Boardgame.Testing;
 using Boardgame.Testing.Impl;
 using UnityEngine;
-using SortType = Boardgame.BoardEntities.TurnOrder.SortInfo.SortType;
 using B = Boardgame.Testing.BrainTest;
 
 public class TestAutoBalancing : MonoBehaviour

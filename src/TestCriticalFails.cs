@@ -1,5 +1,6 @@
 using UnityEngine;
 using Boardgame.BoardEntities;
+using BoardPieceBehaviourHelper = Boardgame.BoardEntities.BoardPieceBehaviourHelper;
 using static Boardgame.Testing.BrainTest;
 using Boardgame.Testing.Impl;
 

@@ -131,8 +131,8 @@ public class TestDeathRestorePiece : MonoBehaviour
             .AssertStat(Stats.Type.Speed,0);
 
         //these are PLAYER potions setting the strength to 1..
-        CurrentPiece().Action1().UseAbility(DataKeys.AbilityKey.StrengthPotion, target: E * 3)
-            .Action2().UseAbility(DataKeys.AbilityKey.SwiftnessPotion, target: E * 3);
+        CurrentPiece().Action1().UseAbility(DataKeys.AbilityKey.StrengthPotion, dir: E * 3)
+            .Action2().UseAbility(DataKeys.AbilityKey.SwiftnessPotion, dir: E * 3);
 
         GetPiece(TestTag.Tag.Player2)
             .AssertStat(Stats.Type.Strength, 1)

@@ -2,19 +2,15 @@ using Newtonsoft.Json;
 using UnityEngine;
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.AI;
-using Boardgame.BoardEntities.Status;
-using Boardgame.Config;
 using static Boardgame.Player;
 using Boardgame.SerializableEvents;
 using Boardgame.Testing;
 using Boardgame.Testing.Impl;
 using Boardgame.Data;
 using System;
-using Boardgame.Level;
 using Random = UnityEngine.Random;
 using static TestAI;
 using Fidelity.Singleton;
-using Boardgame.Commands.Impl;
 
 /// <summary>
 /// Scenario checks for door pathing. Awake only queues test cases on BrainTest, and they run in the
@@ -63,7 +59,7 @@ public class TestDoorPathing : MonoBehaviour
         // Each case sets a fixed random value and disables enemy AI. This way only the behaviour
         // built in the fixture plans, and its choices repeat from run to run.
         BrainTest
-            .NewTestCase("GuidingLightRetargetsIfKeyholderTargetsPathIsBlocked", times: 1)
+            .NewTestCase("GuidingLightRetargetsIfKeyholderTargetsPathIsBlocked")
             .SetCharacterClass(DataKeys.CharacterClass.Assassin) // highest agro range - but standard mobility
             .CreatePiece(DataKeys.BoardPieceId.GuidingLight, TestTag.Tag.Enemy1)
             .CreatePiece(DataKeys.BoardPieceId.Rat, TestTag.Tag.Enemy2)
@@ -130,7 +126,7 @@ public class TestDoorPathing : MonoBehaviour
 
         // NOTE same as test above but the enemy preceding the key target is not the keyholder
         BrainTest
-            .NewTestCase("GuidingLightRetargetsIfFirstNonKeyholderTargetsPathIsBlocked", times: 1)
+            .NewTestCase("GuidingLightRetargetsIfFirstNonKeyholderTargetsPathIsBlocked")
             .SetCharacterClass(DataKeys.CharacterClass.Assassin) // highest agro range - but standard mobility
             .CreatePiece(DataKeys.BoardPieceId.GuidingLight, TestTag.Tag.Enemy1)
             .CreatePiece(DataKeys.BoardPieceId.Rat, TestTag.Tag.Enemy2)
@@ -182,7 +178,7 @@ public class TestDoorPathing : MonoBehaviour
 
         // NOTE these tests should be sufficient to cover everything related to targeting, the rest should be in data (simpler tests) rather than AI code
         BrainTest
-            .NewTestCase("GuidingLightNavigatingTowardsKey", times: 1)
+            .NewTestCase("GuidingLightNavigatingTowardsKey")
             .SetCharacterClass(DataKeys.CharacterClass.Assassin) // standard affinity - but highest mobility
             .CreatePiece(DataKeys.BoardPieceId.GuidingLight, TestTag.Tag.Enemy2)
             .CreatePiece(DataKeys.BoardPieceId.Rat, TestTag.Tag.Enemy3)
@@ -235,7 +231,7 @@ public class TestDoorPathing : MonoBehaviour
 
         // close the remaining door and move to the exit
         BrainTest
-            .NewTestCase("GuidingLightNavigatingTowardsExit", times: 1)
+            .NewTestCase("GuidingLightNavigatingTowardsExit")
             .SetCharacterClass(DataKeys.CharacterClass.Assassin) // standard affinity - but highest mobility
             .CreatePiece(DataKeys.BoardPieceId.GuidingLight, TestTag.Tag.Enemy2)
             .DisableEnemyAI()
@@ -284,7 +280,7 @@ public class TestDoorPathing : MonoBehaviour
 
         // navigating towards altar, while the key room is closed off
         BrainTest
-            .NewTestCase("GuidingLightNavigatingTowardsAltar", times: 1)
+            .NewTestCase("GuidingLightNavigatingTowardsAltar")
             .SetCharacterClass(DataKeys.CharacterClass.Assassin) // standard affinity - but highest mobility
             .CreatePiece(DataKeys.BoardPieceId.Rat, TestTag.Tag.Enemy1)
             .CreatePiece(DataKeys.BoardPieceId.GuidingLight, TestTag.Tag.Enemy2)
@@ -349,7 +345,7 @@ public class TestDoorPathing : MonoBehaviour
             }));
 
         BrainTest
-            .NewTestCase("GuidingLightNavigatingTowardsGoldenChest", times: 1)
+            .NewTestCase("GuidingLightNavigatingTowardsGoldenChest")
             .SetCharacterClass(DataKeys.CharacterClass.Assassin) // standard affinity - but highest mobility
             .CreatePiece(DataKeys.BoardPieceId.GuidingLight, TestTag.Tag.Enemy2)
             .DisableEnemyAI()
@@ -410,7 +406,7 @@ public class TestDoorPathing : MonoBehaviour
                 context.AssertTrue(moveLocationEvent.targetTile.x == 22 && moveLocationEvent.targetTile.y == 7, ""); // ends around the trigger
             }));
         BrainTest
-            .NewTestCase("GuidingLightNavigatingTowardsChest", times: 1)
+            .NewTestCase("GuidingLightNavigatingTowardsChest")
             .SetCharacterClass(DataKeys.CharacterClass.Assassin) // standard affinity - but highest mobility
             .CreatePiece(DataKeys.BoardPieceId.GuidingLight, TestTag.Tag.Enemy2)
             .DisableEnemyAI()
@@ -473,7 +469,7 @@ public class TestDoorPathing : MonoBehaviour
                 context.AssertTrue(moveLocationEvent.targetTile.x == 22 && moveLocationEvent.targetTile.y == 5, ""); // ends around the trigger
             }));
         BrainTest
-            .NewTestCase("GuidingLightNavigatingTowardsGoldPile", times: 1)
+            .NewTestCase("GuidingLightNavigatingTowardsGoldPile")
             .SetCharacterClass(DataKeys.CharacterClass.Assassin) // standard affinity - but highest mobility
             .CreatePiece(DataKeys.BoardPieceId.GuidingLight, TestTag.Tag.Enemy2)
             .DisableEnemyAI()
@@ -545,7 +541,7 @@ public class TestDoorPathing : MonoBehaviour
         // The same door-route check for a melee enemy with a melee behaviour. Only the event order
         // is asserted here, not the final tile.
         BrainTest
-            .NewTestCase("EnemyNavigatingThroughDoors", times: 1)
+            .NewTestCase("EnemyNavigatingThroughDoors")
             .SetCharacterClass(DataKeys.CharacterClass.Assassin) // standard affinity - but highest mobility
             .CreatePiece(DataKeys.BoardPieceId.Bandit, TestTag.Tag.Enemy1)
             .DisableEnemyAI()

@@ -7,6 +7,7 @@ using Boardgame.Testing;
 using Boardgame.Testing.Impl;
 using Boardgame.BoardEntities;
 using Boardgame.Board;
+using BoardPiece = Boardgame.BoardPiece;
 using DataKeys;
 
 public class TestDoors : MonoBehaviour

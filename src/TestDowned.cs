@@ -2,7 +2,6 @@ using Boardgame.BoardEntities;
 using Boardgame.Testing;
 using Boardgame.Testing.Impl;
 using DataKeys;
-using static PlayerData;
 using UnityEngine;
 
 #pragma warning disable 618

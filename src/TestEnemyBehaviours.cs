@@ -378,7 +378,7 @@ public class TestEnemyBehaviours : MonoBehaviour
         GetPiece(TestTag.Tag.Enemy1).Init().SetHealth(1);
         CurrentPiece().Action1().Attack(E, Dice.Outcome.Hit);
         // The long pause lets every panicking enemy finish moving before their tiles are compared.
-        AddPause(time: 4f);
+        AddPause(4f);
         CustomFunc(context => {
             IntPoint2D enemy5 = GetPieceTileCoordinates(TestTag.Tag.Enemy5);
             IntPoint2D enemy6 = GetPieceTileCoordinates(TestTag.Tag.Enemy6);
@@ -425,7 +425,7 @@ public class TestEnemyBehaviours : MonoBehaviour
             .Init().SetPosition(9, 8)
             .SetHealth(1);
 
-        AddPause(time: 5f);
+        AddPause(5f);
         
         // The fireball at N*3 is meant to kill Enemy3, which stands at 1 health; it must stay dead
         // at (9,8) and not flee.
@@ -437,7 +437,7 @@ public class TestEnemyBehaviours : MonoBehaviour
             context.AssertTrue(deadPieceToTest.IsDead(), "");
             context.AssertEQ(deadPieceToTest.gridPos.min, new IntPoint2D(9, 8),  "You are not allowed to run away in panic, you are DEAD!"); //run away? It's dead!!
         });
-        AddPause(time: 5f);
+        AddPause(5f);
         
         
         

@@ -2,6 +2,7 @@ using Boardgame;
 using Boardgame.BoardEntities;
 using Boardgame.Data;
 using Boardgame.Testing;
+using Board = Boardgame.Board;
 using DataKeys;
 using UnityEngine;
 using Utils;

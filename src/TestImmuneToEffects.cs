@@ -1,7 +1,6 @@
 using UnityEngine;
 using Boardgame.BoardEntities;
 using Boardgame.Testing.Impl;
-using Boardgame.Abilities;
 using Boardgame.Utils;
 using Boardgame.Testing;
 

@@ -5,7 +5,6 @@ using Boardgame;
 using Boardgame.BoardEntities;
 using Boardgame.BoardPiece;
 using Boardgame.Testing.Impl;
-using Boardgame.Abilities;
 using Boardgame.Utils;
 using Boardgame.Testing;
 using Boardgame.Data;

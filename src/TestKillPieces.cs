@@ -27,7 +27,7 @@ public class TestKillPieces : MonoBehaviour
         NewTestCase("TestOverkillAnimationsOnSmallAndBigPieces").DisableEnemyAI()
             .CreatePiece(BoardPieceId.Rat, TestTag.Tag.Enemy2)
             .CreatePiece(BoardPieceId.Cavetroll, TestTag.Tag.Enemy3);
-        AddPause();
+        AddPause(1);
         GetPiece(TestTag.Tag.Enemy2).Init().SetHealth(1);
         GetPiece(TestTag.Tag.Enemy3).Init().SetHealth(1);
         // Attack damage 100 against 1 health makes every hit below an overkill.
@@ -38,11 +38,11 @@ public class TestKillPieces : MonoBehaviour
         EndTurnsUntil(TestTag.Tag.Player1);
         CurrentPiece().Action1().MoveRel(E*4);
         CurrentPiece().Action2().UseAbility(AbilityKey.PlayerMelee, N*1, Dice.Outcome.None);
-        AddPause();
+        AddPause(1);
         
 		// Ignored; it expects no spider after an overkilled egg dies.
 		NewTestCase("TestOverkillDisablesSpiderEggSpawns").Ignore("Removed OverKill for now").DisableEnemyAI().CreatePiece(BoardPieceId.SpiderEgg, TestTag.Tag.Enemy2);
-		AddPause();
+		AddPause(1);
 		GetPiece(TestTag.Tag.Enemy2).Init().SetHealth(1);
 		GetPiece(TestTag.Tag.Player1).Init().SetStat(Stats.Type.AttackDamage, 100); 
 		CurrentPiece().Action1().MoveRel(N*2);
@@ -59,11 +59,11 @@ public class TestKillPieces : MonoBehaviour
 			}
 			context.AssertTrue(noSpiderFound);
 		});
-		AddPause();
+		AddPause(1);
 		NewTestCase("TestOverkillDoesNotDisableElementalSuicideAttack").DisableEnemyAI()
             .CreatePiece(BoardPieceId.FireElemental, TestTag.Tag.Enemy2)
             .CreatePiece(BoardPieceId.IceElemental, TestTag.Tag.Enemy3);
-        AddPause();
+        AddPause(1);
         GetPiece(TestTag.Tag.Enemy2).Init().SetHealth(1);
         GetPiece(TestTag.Tag.Enemy3).Init().SetHealth(1);
         GetPiece(TestTag.Tag.Player1).Init().SetStat(Stats.Type.AttackDamage, 100); 
@@ -83,11 +83,11 @@ public class TestKillPieces : MonoBehaviour
 		GetPiece(TestTag.Tag.Player1).AssertHasHealth(6);
 		
 		
-		AddPause();
+		AddPause(1);
         NewTestCase("TestOverkillDoesNotDisableSoulAbsorb").DisableEnemyAI()
             .CreatePiece(BoardPieceId.RatKing, TestTag.Tag.Enemy1)
             .CreatePiece(BoardPieceId.Rat, TestTag.Tag.Enemy2);
-        AddPause();
+        AddPause(1);
         GetPiece(TestTag.Tag.Enemy1).Init().SetHealth(6);
         GetPiece(TestTag.Tag.Enemy2).Init().SetHealth(1);
         CurrentPiece().Action1().UseAbility(AbilityKey.Fireball, N*3, Dice.Outcome.None);
@@ -96,7 +96,7 @@ public class TestKillPieces : MonoBehaviour
         // the rat, showing that soul absorption still runs after an overkill.
         GetPiece(TestTag.Tag.Enemy1).AssertHasHealth(3);
 
-		AddPause();
+		AddPause(1);
 		NewTestCase("TestSoulAbsorbDontTakeForever").DisableEnemyAI()
             .CreatePiece(BoardPieceId.Rat, TestTag.Tag.Enemy1)
             .CreatePiece(BoardPieceId.Rat, TestTag.Tag.Enemy2)
@@ -104,7 +104,7 @@ public class TestKillPieces : MonoBehaviour
             .CreatePiece(BoardPieceId.Rat, TestTag.Tag.Enemy5)
             .CreatePiece(BoardPieceId.Rat, TestTag.Tag.Enemy6)
             .CreatePiece(BoardPieceId.RatKing, TestTag.Tag.Enemy8);
-        AddPause();
+        AddPause(1);
         GetPiece(TestTag.Tag.Enemy8).Init().SetHealth(1);
 
 		CustomFunc(context =>
@@ -117,7 +117,7 @@ public class TestKillPieces : MonoBehaviour
 			GetPieceFromTag(TestTag.Tag.Enemy5).effectSink.SubtractHealth(99);
 			GetPieceFromTag(TestTag.Tag.Enemy6).effectSink.SubtractHealth(99);
 		});
-		AddPause();
+		AddPause(1);
 		NewTestCase("TestMultiplePiecesDiedInOrder1_addFreezeBonusDamage").DisableEnemyAI()
 	 		.SetCharacterClass(CharacterClass.Hunter)
  			.CreatePiece(BoardPieceId.OilLamp, TestTag.Tag.Enemy5)
@@ -125,7 +125,7 @@ public class TestKillPieces : MonoBehaviour
 			.CreatePiece(BoardPieceId.OilLamp, TestTag.Tag.Enemy7)
 			.CreatePiece(configurablePiece, TestTag.Tag.Enemy9);
 		CurrentPiece().Action1().UseAbility(AbilityKey.Arrow, N*4, Dice.Outcome.None);
-		AddPause();
+		AddPause(1);
 		// Expected 100-5-5-3-2 = 85: with the ice lamp dying between the two oil lamps, the
 		// fireball's extra 2 lands as well. Changing the creation order changes which lamp
 		// explodes first.
@@ -139,7 +139,7 @@ public class TestKillPieces : MonoBehaviour
 			.CreatePiece(BoardPieceId.IceLamp, TestTag.Tag.Enemy8)
 			.CreatePiece(configurablePiece, TestTag.Tag.Enemy9);
 		CurrentPiece().Action1().UseAbility(AbilityKey.Arrow, N*4, Dice.Outcome.None);
-		AddPause();
+		AddPause(1);
 		// Same lamps with the ice lamp created last, so the extra 2 is not expected: 100-5-5-3 =
 		// 87. Only the creation order differs from the previous case.
 		GetPiece(TestTag.Tag.Enemy9).AssertHasHealth(100-hitPower-hitPower-meleeDamage);
@@ -150,7 +150,7 @@ public class TestKillPieces : MonoBehaviour
  			.CreatePiece(BoardPieceId.GasLamp, TestTag.Tag.Enemy7)
 			.CreatePiece(BoardPieceId.OilLamp, TestTag.Tag.Enemy8);
 		CurrentPiece().Action1().UseAbility(AbilityKey.Arrow, N*4, Dice.Outcome.None);
-		AddPause();
+		AddPause(1);
 		// The gas lamp sits between the two oil lamps, so the later oil explosion is expected to
 		// burn off its gas at (6, 11).
 		TileLayer().DontHaveTileEffect(TileEffect.Gas, new IntPoint2D(6, 11));
@@ -161,7 +161,7 @@ public class TestKillPieces : MonoBehaviour
  			.CreatePiece(BoardPieceId.OilLamp, TestTag.Tag.Enemy8)
 			.CreatePiece(BoardPieceId.GasLamp, TestTag.Tag.Enemy7);
 		CurrentPiece().Action1().UseAbility(AbilityKey.Arrow, N*4, Dice.Outcome.None);
-		AddPause();
+		AddPause(1);
 		// With the gas lamp last, its gas is expected to stay at (6, 11) after both oil lamps have
 		// gone off.
 		TileLayer().HasTileEffect(TileEffect.Gas, new IntPoint2D(6, 11));
@@ -174,7 +174,7 @@ public class TestKillPieces : MonoBehaviour
 			.CreatePiece(BoardPieceId.VortexLamp, TestTag.Tag.Enemy7);
 		// No assertion; the case only runs several vortex lamps going off in a chain.
 		CurrentPiece().Action1().UseAbility(AbilityKey.Arrow, N*3, Dice.Outcome.None);
-		AddPause();
+		AddPause(1);
 
         NewTestCase("ConfusedPermanentShouldNotGetKey").DisableEnemyAI()
             .SetCharacterClass(CharacterClass.Hunter)

@@ -37,8 +37,8 @@ public class TestLineOfSight : MonoBehaviour
                         BrainTest.gameContext.boardModel.tileSet,
                         new TileRect(new IntPoint2D(8, 7)),
                         BrainTest.gameContext.pieceAndTurnController.GetVisionBlockingPieces(),
-                        radius: 100,
-                        throughStair: false
+                        maxViewDistance: 100,
+                        canSeeUphill: false
                     );
                     // The enemy must not be visible through the diagonal gap beside the barrier.
                     context.AssertFalse(visCalc.IsVisible(BrainTest.GetPieceTileCoordinates(TestTag.Tag.Enemy1)), "");

@@ -463,11 +463,11 @@ public class TestMadElvenKing : MonoBehaviour
         BrainTest.CurrentPiece().EndTurn();
 
         //Turn 13 (MadElvenKing's behaviour is handled here)
-        BrainTest.AddPause(4.0f)
+        BrainTest.AddPause(4.0f);
 
 
             //turn 14
-            .CurrentPiece().Action1().UseAbility(DataKeys.AbilityKey.AdamantPotion, BrainTest.SELF, Dice.Outcome.None)
+            BrainTest.CurrentPiece().Action1().UseAbility(DataKeys.AbilityKey.AdamantPotion, BrainTest.SELF, Dice.Outcome.None)
             .CurrentPiece().Action2().UseAbility(DataKeys.AbilityKey.OneMoreThing, BrainTest.SELF, Dice.Outcome.None)
             .CurrentPiece().Action2().UseAbility(DataKeys.AbilityKey.OneMoreThing, BrainTest.SELF, Dice.Outcome.None)
             .CurrentPiece().Action1().UseAbility(DataKeys.AbilityKey.PiercingThrow, BrainTest.E * 3 + BrainTest.S * 4, Dice.Outcome.Crit)          //6 insta dmg to Ash, boss piercing throw starts
@@ -536,16 +536,16 @@ public class TestMadElvenKing : MonoBehaviour
             context.AssertEQ(count, 15, "Number of pieces should be 15");
         }));
 
-        BrainTest.CurrentPiece().EndTurn()
+        BrainTest.CurrentPiece().EndTurn();
 
         
         //turn 19, King should be dead, HS1 will respawn right away attack Ash.
-        .GetPiece(TestTag.Tag.Enemy5).AssertHasHealth(65);           
-        BrainTest.CurrentPiece().EndTurn()
+        BrainTest.GetPiece(TestTag.Tag.Enemy5).AssertHasHealth(65);           
+        BrainTest.CurrentPiece().EndTurn();
         
         //turn 20, King should have discover that he wanted to start new wave, buildup health to destroy hand again
-        .GetPiece(TestTag.Tag.Enemy5).AssertHasEffectState(DataKeys.EffectStateType.TownBossHP60)
-        .GetPiece(TestTag.Tag.Enemy5).AssertHasEffectState(DataKeys.EffectStateType.TownBossEngaging);
+        BrainTest.GetPiece(TestTag.Tag.Enemy5).AssertHasEffectState(DataKeys.EffectStateType.TownBossHP60);
+        BrainTest.GetPiece(TestTag.Tag.Enemy5).AssertHasEffectState(DataKeys.EffectStateType.TownBossEngaging);
 
         BrainTest.AddPause(5.0f);
 
@@ -558,8 +558,8 @@ public class TestMadElvenKing : MonoBehaviour
     void SkipToKingOnTheFieldFirstTimePhase()       //Black and white boss began after both of players perform action
     {
         BrainTest.CurrentPiece()						//Turn 9	
-            .EndTurn()									//Turn 10
-            .CurrentPiece().Action1().UseAbility(DataKeys.AbilityKey.AdamantPotion, BrainTest.SELF, Dice.Outcome.None)	//Turn 11
+            .EndTurn();									//Turn 10
+        BrainTest.CurrentPiece().Action1().UseAbility(DataKeys.AbilityKey.AdamantPotion, BrainTest.SELF, Dice.Outcome.None)	//Turn 11
             .EndTurn();									//Turn 12
         BrainTest.CurrentPiece().Action1().UseAbility(DataKeys.AbilityKey.AdamantPotion, BrainTest.SELF, Dice.Outcome.None)	//Turn 12
             .EndTurn();									//Turn 13

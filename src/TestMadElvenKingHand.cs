@@ -7,7 +7,6 @@ using Boardgame.GameplayEffects;
 using Boardgame.SerializableEvents;
 using Boardgame.Testing.Impl;
 using static Boardgame.Testing.BrainTest;
-using static Boardgame.Testing.Impl.TestFixtureExtensions;
 using static TestAI;
 
 public class TestMadElvenKingHand : MonoBehaviour
@@ -949,7 +948,7 @@ public class TestMadElvenKingHand : MonoBehaviour
         // Heal on a Team.Two ally: 94 becomes 95, a 1 HP heal.
         void RunTest_EnemyBossHandHeal_WhenUsedOnAlly_Heals1HP()
         {
-            NewTestCase($"{nameof(EnemyBossHandHeal)}_WhenUsedOnAlly_Heals1HP", 1)
+            NewTestCase($"{nameof(DataKeys.AbilityKey.EnemyBossHandHeal)}_WhenUsedOnAlly_Heals1HP", 1)
                 .CreatePiece(handWithOwner, TestTag.Tag.Enemy1)
                 .CreatePiece(enemy, TestTag.Tag.Enemy2)
                 .DisableEnemyAI();
@@ -972,7 +971,7 @@ public class TestMadElvenKingHand : MonoBehaviour
         // The player is an opponent, so it stays at 5. The heal has no effect on another team.
         void RunTest_EnemyBossHandHeal_WhenUsedOnOpponentTeam_DoesNotHeal()
         {
-            NewTestCase($"{nameof(EnemyBossHandHeal)}_WhenUsedOnOpponentTeam_DoesNotHeal", 1)
+            NewTestCase($"{nameof(DataKeys.AbilityKey.EnemyBossHandHeal)}_WhenUsedOnOpponentTeam_DoesNotHeal", 1)
                 .CreatePiece(handWithOwner, TestTag.Tag.Enemy1)
                 .SetCharacterClass(DataKeys.CharacterClass.Bard)
                 .DisableEnemyAI();
@@ -995,7 +994,7 @@ public class TestMadElvenKingHand : MonoBehaviour
         // Self heal: 94 becomes 97, a 3 HP heal.
         void RunTest_EnemyBossHandHealSelf_WhenUsedOnSelf_Heals3HP()
         {
-            NewTestCase($"{nameof(EnemyBossHandHealSelf)}_WhenUsedOnSelf_Heals3HP", 1)
+            NewTestCase($"{nameof(DataKeys.AbilityKey.EnemyBossHandHealSelf)}_WhenUsedOnSelf_Heals3HP", 1)
                 .CreatePiece(handWithOwner, TestTag.Tag.Enemy1)
                 .DisableEnemyAI();
             GetPiece(TestTag.Tag.Enemy1)

@@ -1,17 +1,13 @@
 using System;
 using System.Linq;
 using Boardgame.BoardEntities;
-using Boardgame.Configuration;
-using Boardgame.Network;
 using Boardgame.Testing;
 using Boardgame.Testing.Impl;
-using Boardgame.View.Effects;
 using DG.Tweening;
 using Newtonsoft.Json;
 using Photon.Pun;
 using UnityEngine;
 using static Boardgame.Testing.BrainTest;
-using GridFlood = Boardgame.Utility.GridFlood;
 
 public class TestTheTest: MonoBehaviour
 {

@@ -67,8 +67,8 @@ public class ThreeDButtonEffect : MonoBehaviour, IButtonEffect
 		// PlayStation 5 without VR gets its own click haptic; every other platform uses the VR
 		// one.
 		HapticId hapticId = MotherbrainGlobalVars.SelectedPlatform == MotherbrainPlatform.NonVrPlayStation5
-			? HapticId.PlaystationButton
-			: HapticId.DefaultVrButton;
+			? HapticId.ButtonClick_PS5
+			: HapticId.DefaultClickButton;
 
 		Vibrate(h, hapticId);
 	}

@@ -79,7 +79,7 @@ public class TileHighlightController:Boardgame.StartupBehaviour {
 		// called again after the piece moves or its range changes.
 		MoveSet moves = board.GetMovesInRange(piece.gridPos, piece.GetMoveRange(), piece);
 
-		PlayerPieceTurnHighlight?.UpdateHighlights(moves, TileHighlight.HighlightType.Friendly);
+		PlayerPieceTurnHighlight?.UpdateHighlights(moves, TileHighlight.HighlightType.Friendly, null);
 		PlayerPieceTurnHighlight?.FadeIn();
 	}
 
@@ -110,7 +110,7 @@ public class TileHighlightController:Boardgame.StartupBehaviour {
 		// With no NPC ranges the old highlight stays cleared, and FadeIn then shows nothing.
 		if (moveSets.Count > 0)
 		{
-			npcInteractRangeHighLight.UpdateHighlights(moveSets, TileHighlight.HighlightType.NPCInteract);
+			npcInteractRangeHighLight.UpdateHighlights(moveSets, TileHighlight.HighlightType.NPCInteract, null);
 		}
 		
         npcInteractRangeHighLight?.FadeIn();
@@ -142,7 +142,7 @@ public class TileHighlightController:Boardgame.StartupBehaviour {
 
 		if (moveSets.Count > 0)
 		{
-			ElvenKingShockwaveHighLight.UpdateHighlights(moveSets, TileHighlight.HighlightType.ElvenKingShockwave);
+			ElvenKingShockwaveHighLight.UpdateHighlights(moveSets, TileHighlight.HighlightType.ElvenKingShockwave, null);
 		}
 		
         ElvenKingShockwaveHighLight?.FadeIn();
@@ -153,8 +153,8 @@ public class TileHighlightController:Boardgame.StartupBehaviour {
 		var points = gameContext.levelManager.GetStartingPoints(team);
 		// Starts from an empty rectangle and adds each starting point as a single move.
 		MoveSet moveSet = new MoveSet(new TileRect());
-		points.ForEach(point => moveSet.AddMove(point));
-		StartingPositionHighlight.UpdateHighlights(moveSet, TileHighlight.HighlightType.Friendly);
+		points.ForEach(point => moveSet.AddMove(point, 0));
+		StartingPositionHighlight.UpdateHighlights(moveSet, TileHighlight.HighlightType.Friendly, null);
 		StartingPositionHighlight.FadeIn();
 		// Re-enabled here because DisablePVPStartPositionHighlights only deactivates the object
 		// and keeps its tiles.

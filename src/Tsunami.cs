@@ -294,7 +294,7 @@ public class Tsunami : AbilitySequenceBuilder {
 
 		TileRect tileRect = new TileRect(abilityContext.attacker.piecePosition);
 		MoveSet moves = new MoveSet(tileRect);
-		moves.AddMove(targetTile);
+		moves.AddMove(targetTile, IntPoint2D.ChessboardDistance(abilityContext.attacker.piecePosition, targetTile));
 
 		return new Boardgame.GameplayEffects.AbilityContext(
 			damage,

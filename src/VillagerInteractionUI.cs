@@ -47,9 +47,9 @@ public class VillagerInteractionUI : VillagerInteractionUIBase
 
         this.dialogue = baseTransform.ComponentOnChild<Fidelity.Localization.LocalizedText>(VillagerInteractionUI.pathDialogue);
 
-        this.exitButton.InitButton(0, "CANCEL", cancelInteraction);
+        this.exitButton.InitButton(0, "CANCEL", cancelInteraction, false);
         // Accepting runs the finalize callback supplied by the caller.
-        this.acceptButton.InitButton(0, "FINALIZE", finalizeInteraction);
+        this.acceptButton.InitButton(0, "FINALIZE", finalizeInteraction, false);
     }
 
     public override void OnInteractionStarted(int textVariant, Boardgame.Villager villager, PlayerId currentTradingPlayerId)

@@ -15,7 +15,7 @@ public class VrPlayerPartyShopView : BasePlayerPartyView {
         // displaySlot indexes the tag, while playerSlot and playerPieceIndex pick the colour, so
         // the two slots may differ.
         playerNameTags[displaySlot].SetPlayerName(playerName, isLocalizedName);
-        playerNameTags[displaySlot].SetPlayerNameColor(CommonRegistry.Instance.colorConfigs.GetColorForPlayerSlot(playerSlot, playerPieceIndex, isOutline: false));
+        playerNameTags[displaySlot].SetPlayerNameColor(CommonRegistry.Instance.colorConfigs.GetColorForPlayerSlot(playerSlot, playerPieceIndex, offTurn: false));
         playerNameTags[displaySlot].Show();
         var artRegistry = CommonRegistry.Instance.cosmeticsArtConfigRegistry;
 		// Falls back to the tag's unknown portrait when the hero has no profile picture.

@@ -1,5 +1,4 @@
 using Boardgame.BoardPiece;
-using Boardgame.Cosmetics;
 using Prototyping;
 using UnityEngine;
 using UnityEngine.UI;

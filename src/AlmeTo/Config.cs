@@ -161,7 +161,11 @@ namespace AlmeTo
             OnNonExistantKeyFound?.Invoke(key);
         }
 
-        private Config() { }
+        // The file is read when the single instance is created, i.e. at the first key asked for.
+        private Config()
+        {
+            ReadConfig();
+        }
 
         /// <summary>
         /// Clearing first is required, since BuildConfig uses Add and would throw on keys that are

@@ -184,8 +184,8 @@ namespace Boardgame
         {
             base.InternalSetup();
 
-            avatars = new Avatar[PlayerHub.MAX_PLAYERS];
-            for (var i = 0; i < PlayerHub.MAX_PLAYERS; i++)
+            avatars = new Avatar[GameStateMachine.MAX_PLAYERS];
+            for (var i = 0; i < GameStateMachine.MAX_PLAYERS; i++)
             {
                 GameObject playerObject = ChildByName(this, "Player" + i);
                 avatars[i] = SetupAvatarReferences(playerObject, i);
@@ -883,7 +883,7 @@ namespace Boardgame
 
             TempSuspendAvatar(slot, false);
 
-            for (int i = 0; i < PlayerHub.MAX_PLAYERS; i++)
+            for (int i = 0; i < GameStateMachine.MAX_PLAYERS; i++)
             {
                 avatars[i].leftVrHandInstance.SetIsItMe(PlayerHub.MyPlayerSlot == i);
                 avatars[i].rightVrHandInstance.SetIsItMe(PlayerHub.MyPlayerSlot == i);
@@ -899,7 +899,7 @@ namespace Boardgame
                 OnPlayerSlotRecieved();
             }
             
-            for (int i = 0; i < PlayerHub.MAX_PLAYERS; i++)
+            for (int i = 0; i < GameStateMachine.MAX_PLAYERS; i++)
             {
                 if(PlayerHub.SlotHasPlayer(i))
                 {
@@ -956,7 +956,7 @@ namespace Boardgame
         /// </summary>
         public void UpdateOwnershipAfterHostMigration()
         {
-            for (int i = 0; i < PlayerHub.MAX_PLAYERS; i++)
+            for (int i = 0; i < GameStateMachine.MAX_PLAYERS; i++)
             {
                 if (PlayerHub.SlotHasPlayer(i))
                 {
@@ -1003,7 +1003,7 @@ namespace Boardgame
             if (slot > PlayerHub.LOBBY_SLOT_INDEX)
             {
                 lobbyAvatar.root.SetActive(false);
-                for (int i = 0; i < PlayerHub.MAX_PLAYERS; i++)
+                for (int i = 0; i < GameStateMachine.MAX_PLAYERS; i++)
                 {
                     GameObject avatarRoot = avatars[i].root;
                     bool slotHasPlayer = PlayerHub.SlotHasPlayer(i) || i == slot;
@@ -1048,7 +1048,7 @@ namespace Boardgame
                         var avatarMaskRankAndNames = new List<AvatarMaskRankAndName>();
                         // The pointer gets every seat's head and label, including the local
                         // player's own.
-                        for (int j = 0; j < PlayerHub.MAX_PLAYERS; j++)
+                        for (int j = 0; j < GameStateMachine.MAX_PLAYERS; j++)
                         {
                             headGfxTransforms.Add(avatars[j].headGfx.transform);
                             avatarMaskRankAndNames.Add(avatars[j].avatarMaskRankAndName);
@@ -1122,7 +1122,7 @@ namespace Boardgame
             }
             UpdateAvatarMaskAndHandsOrientation(playerSlot);
             
-            if (MotherbrainGlobalVars.connectedInputController != InputControllerType.Unknown)
+            if (MotherbrainGlobalVars.connectedInputController != InputControllerType.None)
             {
                 InputControllersDetection.Instance.UpdateHandsOffset();
             }
@@ -1261,7 +1261,7 @@ namespace Boardgame
             if (avatars == null || checkAvatarsMaskVisibility < 10) return;
 
             checkAvatarsMaskVisibility = 0;
-            for(int i = 0; i < PlayerHub.MAX_PLAYERS; i++)
+            for(int i = 0; i < GameStateMachine.MAX_PLAYERS; i++)
             {
                 // The local player's own mask is never toggled here, and inactive seats are
                 // skipped.

@@ -4,7 +4,6 @@ using System.Linq;
 using Boardgame.Achievements;
 using Boardgame.BoardEntities;
 using Boardgame.LevelLoading;
-using Boardgame.Localization;
 using Boardgame.Networking;
 using DataKeys;
 using Photon.Pun;
@@ -91,7 +90,7 @@ namespace Boardgame
 			RestoreAllyCreatures(levelManager, boardModel, pieceSpawner, pieceAndTurnController);
 
 			// Reset clears the current powder before the saved amount is applied.
-			pieceAndTurnController.CardPowder.Reset();
+			pieceAndTurnController.CardPowder.Reset(false);
 			pieceAndTurnController.CardPowder.SetSyncedValue(CardPowder);
 
 			// Turns are reset last, so the sort sees every hero and ally spawned above.

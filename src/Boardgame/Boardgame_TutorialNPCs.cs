@@ -3,7 +3,6 @@ using Boardgame.AIDirector;
 using Boardgame.BoardEntities;
 using Boardgame.Data;
 using Boardgame.Sequence;
-using Boardgame.Ui.NPC;
 using DataKeys;
 using Prototyping;
 using Fidelity.Localization;

@@ -1,6 +1,6 @@
 using System.IO;
 using Boardgame.BoardEntities;
-using Data;
+using GameData = Data.GameData;
 using Steamworks;
 
 // HOW TO USE:

@@ -5,6 +5,18 @@ namespace Boardgame
 {
 	public static class EngineExtensions
 	{
+		/// <summary>
+		/// Puts the object and every child below it, active or not, on the given layer.
+		/// </summary>
+		public static void SetLayerRecursively(this GameObject gameObject, int layer)
+		{
+			gameObject.layer = layer;
+			foreach (Transform child in gameObject.transform)
+			{
+				child.gameObject.SetLayerRecursively(layer);
+			}
+		}
+
 		public static void DestroyComponent<T>(this GameObject gameObject) where T : Component
 		{
 			T comp = gameObject.GetComponent<T>();
@@ -93,14 +105,14 @@ namespace Boardgame
 		/// Expects the corner order above. For example, x 100..300 and y 50..150 give size (200,
 		/// 100) and center (200, 100).
 		/// </summary>
-		public static Vector2 GetBoundsCenterOnScreen(Vector3[] corners)
+		public static Vector2 GetBoundsCenterOnScreen(this Vector3[] corners)
 		{
 			Vector2 size = GetBoundsSizeOnScreen(corners) * 0.5f;
 
 			return new Vector2(corners[3].x + size.x, corners[3].y + size.y);
 		}
 
-		public static Vector2 GetBoundsSizeOnScreen(Vector3[] corners)
+		public static Vector2 GetBoundsSizeOnScreen(this Vector3[] corners)
 		{
 			return new Vector2(corners[0].x - corners[1].x, corners[0].y - corners[2].y);
 		}

@@ -198,7 +198,7 @@ namespace Boardgame
     {
       // Stop the pending coroutine first so it cannot write into the colour array after that array
       // is replaced.
-      if (textureUpdateCoroutine != null) Boardgame.Prototyping.RG.StopCoroutine(textureUpdateCoroutine);
+      if (textureUpdateCoroutine != null) Prototyping.RG.StopCoroutine(textureUpdateCoroutine);
 
       // The buffer holds one colour per texel. A 10x8 board gives (10*2)*(8*2) = 320 entries.
       fogOfWarTexColors = new Color[tileSet.SizeX * TextureResolutionMultiplier * tileSet.SizeY * TextureResolutionMultiplier];
@@ -286,9 +286,9 @@ namespace Boardgame
       // Only one texture update may run at a time. Otherwise an older pass could overwrite newer
       // values.
       if(textureUpdateCoroutine != null)
-        Boardgame.Prototyping.RG.StopCoroutine(textureUpdateCoroutine);
+        Prototyping.RG.StopCoroutine(textureUpdateCoroutine);
       textureUpdateCoroutine = UpdateFogOfWarTextureCoroutine(tileSet);
-      Boardgame.Prototyping.RG.StartCoroutine(textureUpdateCoroutine);
+      Prototyping.RG.StartCoroutine(textureUpdateCoroutine);
     }
 
     /// <summary>

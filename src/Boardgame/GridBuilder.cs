@@ -41,7 +41,7 @@ namespace Boardgame {
                     Physics.Raycast(ray, out hit, Mathf.Infinity, (1 << 10 | 1 << 17 | (1 << 11)));
                     int flags = 0;
                     if(hit.transform == null){
-                        flags |= Tile.NoCollider;
+                        flags |= TileFlags.MissingColllider;
                         noColliderList.Add(new IntPoint2D(x, y));
                         // With no hit, the tile sits at height zero and is neither walkable nor
                         // blocked.
@@ -50,7 +50,7 @@ namespace Boardgame {
                         switch (hit.transform.gameObject.layer)
                         {
                             case 11: 
-                                flags |= Tile.Blocked | Tile.PreviewBlocker;
+                                flags |= TileFlags.BlocksWalking | TileFlags.BlocksVision;
                                 // The second cast keeps the ground height under the blocker, but
                                 // the layer 11 flags stay. If this cast misses, hit.point becomes
                                 // zero.
@@ -62,7 +62,7 @@ namespace Boardgame {
                                 Physics.Raycast(ray, out hit, Mathf.Infinity, (1 << 10));
                                 break;
                             default:
-                                flags |= Tile.Tile_Walkable;
+                                flags |= TileFlags.Walkable;
                                 break;
                         }
                         pos = hit.point;
@@ -72,11 +72,11 @@ namespace Boardgame {
 
                     // The grid border is marked first. Inner edges are added in the pass below,
                     // once every tile exists.
-                    if (x == 0) { flags |= Tile.Left_Edge; }
-                    else if (x == gridSize.x - 1) { flags |= Tile.Right_Edge; }
+                    if (x == 0) { flags |= TileFlags.W; }
+                    else if (x == gridSize.x - 1) { flags |= TileFlags.E; }
 
-                    if (y == 0) { flags |= Tile.Bottom_Edge; }
-                    else if (y == gridSize.y - 1) { flags |= Tile.Top_Edge; }
+                    if (y == 0) { flags |= TileFlags.S; }
+                    else if (y == gridSize.y - 1) { flags |= TileFlags.N; }
 
                     t.flags = flags;
                     tileArr[x, y] = t;
@@ -100,7 +100,7 @@ namespace Boardgame {
             for (int y = 0; y < gridSize.y; y++) {
                 for (int x = 0; x < gridSize.x; x++) {
                     Tile t = tileArr[x, y];
-                    if ((t.flags & Tile.Tile_Walkable) != 0)
+                    if ((t.flags & TileFlags.Walkable) != 0)
                     {
                         Vector3 rayFrom;
                         bool rayBlocked;
@@ -114,28 +114,28 @@ namespace Boardgame {
                             rayFrom = t.localPos;
                             rayFrom.y = 1;
                             rayBlocked = Physics.Raycast(new Ray(rayFrom, new Vector3(0, 0, -1)), out rh, 1.0f, 1 << 10 | 1 << 17);
-                            if ((tileArr[x, y - 1].flags & Tile.Tile_Walkable) == 0 || rayBlocked) { t.flags |= Tile.Bottom_Edge; }
+                            if ((tileArr[x, y - 1].flags & TileFlags.Walkable) == 0 || rayBlocked) { t.flags |= TileFlags.S; }
                         }
                         if (y + 1 < gridSize.y)
                         {
                             rayFrom = t.localPos;
                             rayFrom.y = 1;
                             rayBlocked = Physics.Raycast(new Ray(rayFrom, new Vector3(0, 0, 1)), out rh, 1.0f, 1 << 10 | 1 << 17);
-                            if ((tileArr[x, y + 1].flags & Tile.Tile_Walkable) == 0 || rayBlocked) { t.flags |= Tile.Top_Edge; }
+                            if ((tileArr[x, y + 1].flags & TileFlags.Walkable) == 0 || rayBlocked) { t.flags |= TileFlags.N; }
                         }
                         if (x - 1 >= 0)
                         {
                             rayFrom = t.localPos;
                             rayFrom.y = 1;
                             rayBlocked = Physics.Raycast(new Ray(rayFrom, new Vector3(-1, 0, 0)), out rh, 1.0f, 1 << 10 | 1 << 17);
-                            if ((tileArr[x - 1, y].flags & Tile.Tile_Walkable) == 0 || rayBlocked) { t.flags |= Tile.Left_Edge; }
+                            if ((tileArr[x - 1, y].flags & TileFlags.Walkable) == 0 || rayBlocked) { t.flags |= TileFlags.W; }
                         }
                         if (x + 1 < gridSize.x)
                         {
                             rayFrom = t.localPos;
                             rayFrom.y = 1;
                             rayBlocked = Physics.Raycast(new Ray(rayFrom, new Vector3(1, 0, 0)), out rh, 1.0f, 1 << 10 | 1 << 17);
-                            if ((tileArr[x + 1, y].flags & Tile.Tile_Walkable) == 0 || rayBlocked) { t.flags |= Tile.Right_Edge; }
+                            if ((tileArr[x + 1, y].flags & TileFlags.Walkable) == 0 || rayBlocked) { t.flags |= TileFlags.E; }
                         }
                     }
                 }
@@ -179,23 +179,23 @@ namespace Boardgame {
                         switch (h.transform.gameObject.layer) {
                             // Grounds
                             case (10): 
-                                t.flags |= (Tile.Tile_Walkable);
+                                t.flags |= (TileFlags.Walkable);
                                 break;
                             case (11):
-                                t.flags |= (Tile.Blocked | Tile.PreviewBlocker);
+                                t.flags |= (TileFlags.BlocksWalking | TileFlags.BlocksVision);
                                 break;
                              case (17):
-                                t.flags |= (Tile.MoveBlocker);
+                                t.flags |= (TileFlags.MoveBlocker);
                                 break;
                             // Special stairs
                             case (19): 
-                                t.flags |= (Tile.Tile_Walkable);
-                                t.flags |= (Tile.Stairs);
+                                t.flags |= (TileFlags.Walkable);
+                                t.flags |= (TileFlags.Stair);
                                 break;
                             // Not reachable with this mask, since only the four masked layers can
                             // be hit.
                             default: 
-                                t.flags |= (Tile.Blocked | Tile.PreviewBlocker);
+                                t.flags |= (TileFlags.BlocksWalking | TileFlags.BlocksVision);
                                 break;
                         }
                         tileArr[x, y] = t;
@@ -210,7 +210,7 @@ namespace Boardgame {
                     Tile t = tileArr[x, y];
                     if (t != null){
                         // Blocked tiles get no edge flags at all.
-                        if((t.flags & (Tile.Blocked | Tile.PreviewBlocker)) != 0){
+                        if((t.flags & (TileFlags.BlocksWalking | TileFlags.BlocksVision)) != 0){
                             continue;
                         }
                         
@@ -224,48 +224,48 @@ namespace Boardgame {
                         if(withinBoundsTop){
                             Tile nextTile = tileArr[t.gridPos.x, t.gridPos.y+1];
                             bool exists = nextTile != null;
-                            bool moveBlocker = exists && ((nextTile.flags & Tile.MoveBlocker) != 0);
+                            bool moveBlocker = exists && ((nextTile.flags & TileFlags.MoveBlocker) != 0);
                             // An edge faces any missing neighbour or a layer 17 move-blocker
                             // neighbour. Walls between two tiles are not probed here.
                             if(!exists || exists && moveBlocker){
-                                edgeFlags |= Tile.Top_Edge;
+                                edgeFlags |= TileFlags.N;
                             }
                         }else{
                             // A cell on the array border always gets that edge.
-                            edgeFlags |= Tile.Top_Edge;
+                            edgeFlags |= TileFlags.N;
                         }
                         // bottom
                         if(withinBoundsBottom){
                             Tile nextTile = tileArr[t.gridPos.x, t.gridPos.y-1];
                             bool exists = nextTile != null;
-                            bool moveBlocker = exists && ((nextTile.flags & Tile.MoveBlocker) != 0);
+                            bool moveBlocker = exists && ((nextTile.flags & TileFlags.MoveBlocker) != 0);
                             if(!exists || exists && moveBlocker){
-                                edgeFlags |= Tile.Bottom_Edge;
+                                edgeFlags |= TileFlags.S;
                             }
                         }else{
-                            edgeFlags |= Tile.Bottom_Edge;
+                            edgeFlags |= TileFlags.S;
                         }
                         // right
                         if(withinBoundsRight){
                             Tile nextTile = tileArr[t.gridPos.x+1, t.gridPos.y];
                             bool exists = nextTile != null;
-                            bool moveBlocker = exists && ((nextTile.flags & Tile.MoveBlocker) != 0);
+                            bool moveBlocker = exists && ((nextTile.flags & TileFlags.MoveBlocker) != 0);
                             if(!exists || (exists && moveBlocker)){
-                                edgeFlags |= Tile.Right_Edge;
+                                edgeFlags |= TileFlags.E;
                             }
                         } else {
-                            edgeFlags |= Tile.Right_Edge;
+                            edgeFlags |= TileFlags.E;
                         }
                         //left
                         if(withinBoundsLeft){
                             Tile nextTile = tileArr[ t.gridPos.x - 1, t.gridPos.y];
                             bool exists = nextTile != null;
-                            bool moveBlocker = exists && ((nextTile.flags & Tile.MoveBlocker) != 0);
+                            bool moveBlocker = exists && ((nextTile.flags & TileFlags.MoveBlocker) != 0);
                             if(!exists || (exists && moveBlocker)){
-                                edgeFlags |= Tile.Left_Edge;
+                                edgeFlags |= TileFlags.W;
                             }
                         }else{
-                            edgeFlags |= Tile.Left_Edge;
+                            edgeFlags |= TileFlags.W;
                         }
                         t.flags |= edgeFlags;
                     }

@@ -795,7 +795,8 @@ namespace Boardgame
             WaterBottleChest = 11,
             Tombstone = 12,
             TownBreakableWall = 13,
-            VortexDustChest = 14
+            VortexDustChest = 14,
+            HidingSpot = 15
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.IO;
+using Boardgame.Data;
 using Boardgame.BoardEntities;
 using Utils;
 

@@ -26,7 +26,10 @@ namespace Boardgame
             Town = 8,
             PVPRanked = 9,
             PVPTutorial = 10,
-            PVPInGameTutorial = 11
+            PVPInGameTutorial = 11,
+            Freeplay = 12,
+            Any = 13,
+            Custom = 14
         }
 
         private string[] levels;

@@ -112,7 +112,7 @@ namespace Boardgame
             }
 
             // The cancel callback is run when the exit button is pressed.
-            exitButton.InitButton<ClickableButton>(0, "CANCEL", cancelTrade);
+            exitButton.InitButton(0, "CANCEL", cancelTrade, false);
         }
 
         public override void OnTradeInteractionStarted(AbilityKey requestedCard, AbilityKey[] offeredCards, LevelMerchant merchant, PlayerId currentTradingPlayerId)

@@ -5,9 +5,8 @@ using System;
 using UnityEngine;
 using Boardgame;
 using System.Resources;
-using Boardgame.AI;
 using DataKeys;
-using Data;
+using GameData = Data.GameData;
 
 namespace Boardgame
 {
@@ -124,7 +123,7 @@ namespace Boardgame
             minion.pieceAI.memory.ClearChaseTarget();
             minion.pieceAI.memory.ClearPatrolTargetTile();
 
-            minion.DisableEffectStates(EffectStateType.CanaHunting, EffectStateType.CanaStay);
+            minion.DisableEffectStates(new[] { EffectStateType.CanaHunting, EffectStateType.CanaStay });
         }
 
         public static void ClearStayTile(this Piece minion)

@@ -315,7 +315,7 @@ namespace Boardgame
             DarkTonic.MasterAudio.MasterAudio.PlaySound3DAtTransformAndForget("vo_failstatevo", defaultAudioTransform);
             DarkTonic.MasterAudio.MasterAudio.PlaySound3DAtTransform("Stinger", defaultAudioTransform);
             // The bell is delayed 2 s so it follows the stinger and fail voice line.
-            DarkTonic.MasterAudio.MasterAudio.PlaySound3DAtTransform("ChimesBell0", defaultAudioTransform, pitch: null, delaySoundTime: 2f);
+            DarkTonic.MasterAudio.MasterAudio.PlaySound3DAtTransform("ChimesBell0", defaultAudioTransform, pitch: null, delaySeconds: 2f);
             DarkTonic.MasterAudio.MasterAudio.FadePlaylistToVolume(1f, 3f);
             FadeOutEnemyMoveMusic();
         }
@@ -478,90 +478,90 @@ namespace Boardgame
             cardShopSoundTriggers.onCardBought.Play(transform, randomSeed);
         }
 
-        public static void OnLevelMerchantRevealed(UnityEngine.Transform transform, int randomSeed) {
+        public static void OnLevelMerchantRevealed(UnityEngine.Transform transform) {
             // NPC greetings are skipped while the state's on-enter line is still playing on the
             // default transform, so voice lines do not talk over each other.
             if (IsPlayingOnEnterTrigger())
                 return;
-            levelMerchantSoundTriggers.OnMerchantRevealed.Play(transform, randomSeed);
+            levelMerchantSoundTriggers.OnMerchantRevealed.Play(transform);
         }
 
-        public static void OnLevelMerchantStartTrade(UnityEngine.Transform transform, int randomSeed) {
-            levelMerchantSoundTriggers.OnStartTrade.Play(transform, randomSeed);
+        public static void OnLevelMerchantStartTrade(UnityEngine.Transform transform) {
+            levelMerchantSoundTriggers.OnStartTrade.Play(transform);
         }
 
-        public static void OnLevelMerchantCompleteTrade(UnityEngine.Transform transform, int randomSeed) {
-            levelMerchantSoundTriggers.OnCompleteTrade.Play(transform, randomSeed);
+        public static void OnLevelMerchantCompleteTrade(UnityEngine.Transform transform) {
+            levelMerchantSoundTriggers.OnCompleteTrade.Play(transform);
         }
 
-        public static void OnLevelMerchantCancelTrade(UnityEngine.Transform transform, int randomSeed) {
-            levelMerchantSoundTriggers.OnCancelTrade.Play(transform, randomSeed);
+        public static void OnLevelMerchantCancelTrade(UnityEngine.Transform transform) {
+            levelMerchantSoundTriggers.OnCancelTrade.Play(transform);
         }
 
-        public static void OnSellswordRevealed(UnityEngine.Transform transform, BoardPieceId type, int randomSeed) {
+        public static void OnSellswordRevealed(UnityEngine.Transform transform, BoardPieceId type) {
             if (IsPlayingOnEnterTrigger())
                 return;
 
             if (type == BoardPieceId.SellswordArbalestier) {
-                sellswordSoundTriggers.ArbalestierOnRevealed.Play(transform, randomSeed);
+                sellswordSoundTriggers.ArbalestierOnRevealed.Play(transform);
             } else {
                 Debug.LogError($"Tried to play sellsword greeting VO for invalid boardpiece type {type}");
             }
         }
 
-        public static void OnSellswordStartInteraction(UnityEngine.Transform transform, BoardPieceId type, int variant, int randomSeed) {
+        public static void OnSellswordStartInteraction(UnityEngine.Transform transform, BoardPieceId type, int variant) {
             if (type == BoardPieceId.SellswordArbalestier) {
                 // variant indexes the trigger array directly. An out-of-range value throws.
-                sellswordSoundTriggers.ArbalestierOnStartInteration[variant].Play(transform, randomSeed);
+                sellswordSoundTriggers.ArbalestierOnStartInteration[variant].Play(transform);
             } else {
                 Debug.LogError($"Tried to play sellsword start interaction VO for invalid boardpiece type {type}");
             }
         }
 
-        public static void OnSellswordFinalizeInteraction(UnityEngine.Transform transform, BoardPieceId type, int randomSeed) {
+        public static void OnSellswordFinalizeInteraction(UnityEngine.Transform transform, BoardPieceId type) {
             if (type == BoardPieceId.SellswordArbalestier) {
-                sellswordSoundTriggers.ArbalestierOnFinalizeInteraction.Play(transform, randomSeed);
+                sellswordSoundTriggers.ArbalestierOnFinalizeInteraction.Play(transform);
             } else {
                 Debug.LogError($"Tried to play sellsword finalize interaction VO for invalid boardpiece type {type}");
             }
         }
 
-        public static void OnSellswordCancelInteraction(UnityEngine.Transform transform, BoardPieceId type, int randomSeed) {
+        public static void OnSellswordCancelInteraction(UnityEngine.Transform transform, BoardPieceId type) {
             if (type == BoardPieceId.SellswordArbalestier) {
-                sellswordSoundTriggers.ArbalestierOnCancelInteraction.Play(transform, randomSeed);
+                sellswordSoundTriggers.ArbalestierOnCancelInteraction.Play(transform);
             } else {
                 Debug.LogError($"Tried to play sellsword finalize interaction VO for invalid boardpiece type {type}");
             }
         }
 
-        public static void OnBeggarRevealed(UnityEngine.Transform transform, int randomSeed) {
+        public static void OnBeggarRevealed(UnityEngine.Transform transform) {
             if (IsPlayingOnEnterTrigger())
                 return;
-            beggarSoundTriggers.onRevealed.Play(transform, randomSeed);
+            beggarSoundTriggers.onRevealed.Play(transform);
         }
 
-        public static void OnBeggarStartInteraction(UnityEngine.Transform transform, int variant, int randomSeed) {
-            beggarSoundTriggers.onStartInteration[variant].Play(transform, randomSeed);
+        public static void OnBeggarStartInteraction(UnityEngine.Transform transform, int variant) {
+            beggarSoundTriggers.onStartInteration[variant].Play(transform);
         }
 
-        public static void OnBeggarFinalizeInteraction(UnityEngine.Transform transform, int randomSeed) {
-            beggarSoundTriggers.onFinalizeInteraction.Play(transform, randomSeed);
+        public static void OnBeggarFinalizeInteraction(UnityEngine.Transform transform) {
+            beggarSoundTriggers.onFinalizeInteraction.Play(transform);
         }
 
-        public static void OnBeggarCancelInteraction(UnityEngine.Transform transform, int randomSeed) {
-            beggarSoundTriggers.onCancelInteraction.Play(transform, randomSeed);
+        public static void OnBeggarCancelInteraction(UnityEngine.Transform transform) {
+            beggarSoundTriggers.onCancelInteraction.Play(transform);
         }
 
-        public static void OnBeggarInvalidTradeInteraction(UnityEngine.Transform transform, int variant, int randomSeed) {
-            beggarSoundTriggers.onInvalidInteraction[variant].Play(transform, randomSeed);
+        public static void OnBeggarInvalidTradeInteraction(UnityEngine.Transform transform, int variant) {
+            beggarSoundTriggers.onInvalidInteraction[variant].Play(transform);
         }
 
-        public static void OnBeggarInvalidTradeInteractionNoNormalTrades(UnityEngine.Transform transform, int variant, int randomSeed) {
-            beggarSoundTriggers.onInvalidInteractionNoMoreNormalTrades[variant].Play(transform, randomSeed);
+        public static void OnBeggarInvalidTradeInteractionNoNormalTrades(UnityEngine.Transform transform, int variant) {
+            beggarSoundTriggers.onInvalidInteractionNoMoreNormalTrades[variant].Play(transform);
         }
 
-        public static void OnBeggarInvalidTradeInteractionNoSpecialTrades(UnityEngine.Transform transform, int variant, int randomSeed) {
-            beggarSoundTriggers.onInvalidInteractionNoMoreSpecialTrades[variant].Play(transform, randomSeed);
+        public static void OnBeggarInvalidTradeInteractionNoSpecialTrades(UnityEngine.Transform transform, int variant) {
+            beggarSoundTriggers.onInvalidInteractionNoMoreSpecialTrades[variant].Play(transform);
         }
 
         /// <summary>
@@ -572,35 +572,34 @@ namespace Boardgame
         /// <param name="transform">Location to play the sound at</param>
         /// <param name="card">The card that has been given.</param>
         /// <param name="variant">The beggar skin variation. (used by audio triggers).</param>
-        /// <param name="randomSeed">Randomization seed</param>
         /// <param name="duration">The length of the voice line clip that was given (in seconds)</param>
         /// <returns>Returns true if a given could be given, if false the caller should not wait for any clip to finish.</returns>
-        public static bool OnBeggarTradeAccepted(UnityEngine.Transform transform, DataKeys.AbilityKey card, int variant, int randomSeed, out float duration)
+        public static bool OnBeggarTradeAccepted(UnityEngine.Transform transform, DataKeys.AbilityKey card, int variant, out float duration)
         {
             // Cards not listed leave the list empty. The duration then stays at float.MinValue and
             // the method returns false.
             var sounds = new List<DarkTonic.MasterAudio.PlaySoundResult>();
             switch (card) {
                 case AbilityKey.Teleportation:
-                    sounds = beggarSoundTriggers.onGiveTeleport[variant].PlayAndReturnSoundResults(transform, randomSeed);
+                    sounds = beggarSoundTriggers.onGiveTeleport[variant].PlayAndReturnSoundResults(transform);
                     break;
                 case AbilityKey.RepeatingBallista:
-                    sounds = beggarSoundTriggers.onGiveRepeatingBallista[variant].PlayAndReturnSoundResults(transform, randomSeed);
+                    sounds = beggarSoundTriggers.onGiveRepeatingBallista[variant].PlayAndReturnSoundResults(transform);
                     break;
                 case AbilityKey.StrengthPotion:
-                    sounds = beggarSoundTriggers.onGivePotionOfStrength[variant].PlayAndReturnSoundResults(transform, randomSeed);
+                    sounds = beggarSoundTriggers.onGivePotionOfStrength[variant].PlayAndReturnSoundResults(transform);
                     break;
                 case AbilityKey.OilLamp:
-                    sounds = beggarSoundTriggers.onGiveOilLamp[variant].PlayAndReturnSoundResults(transform, randomSeed);
+                    sounds = beggarSoundTriggers.onGiveOilLamp[variant].PlayAndReturnSoundResults(transform);
                     break;
                 case AbilityKey.WaterBottle:
-                    sounds = beggarSoundTriggers.onGiveBottleOfWater[variant].PlayAndReturnSoundResults(transform, randomSeed);
+                    sounds = beggarSoundTriggers.onGiveBottleOfWater[variant].PlayAndReturnSoundResults(transform);
                     break;
                 case AbilityKey.Bone:
-                    sounds = beggarSoundTriggers.onGiveBone[variant].PlayAndReturnSoundResults(transform, randomSeed);
+                    sounds = beggarSoundTriggers.onGiveBone[variant].PlayAndReturnSoundResults(transform);
                     break;
                 case AbilityKey.Rejuvenation:
-                    sounds = beggarSoundTriggers.onGiveSpecialTrade[variant].PlayAndReturnSoundResults(transform, randomSeed);
+                    sounds = beggarSoundTriggers.onGiveSpecialTrade[variant].PlayAndReturnSoundResults(transform);
                     break;
             }
             // Starting below any clip length means the longest clip wins. Example: clips of 1.2 s
@@ -619,42 +618,42 @@ namespace Boardgame
         /// Plays the follow-up line for the same card mapping as OnBeggarTradeAccepted. Callers
         /// wait for the returned duration before calling this.
         /// </summary>
-        public static void OnBeggarTradeAcceptedContinued(UnityEngine.Transform transform, DataKeys.AbilityKey card, int variant, int randomSeed) {
+        public static void OnBeggarTradeAcceptedContinued(UnityEngine.Transform transform, DataKeys.AbilityKey card, int variant) {
             switch (card) {
                 case AbilityKey.Teleportation:
-                    beggarSoundTriggers.onGetJeweledScarab[variant].Play(transform, randomSeed);
+                    beggarSoundTriggers.onGetJeweledScarab[variant].Play(transform);
                     break;
                 case AbilityKey.RepeatingBallista:
-                    beggarSoundTriggers.onGetRevealPath[variant].Play(transform, randomSeed);
+                    beggarSoundTriggers.onGetRevealPath[variant].Play(transform);
                     break;
                 case AbilityKey.StrengthPotion:
-                    beggarSoundTriggers.onGetAlagsFightingSpirit[variant].Play(transform, randomSeed);
+                    beggarSoundTriggers.onGetAlagsFightingSpirit[variant].Play(transform);
                     break;
                 case AbilityKey.OilLamp:
-                    beggarSoundTriggers.onGetPotionOfLuck[variant].Play(transform, randomSeed);
+                    beggarSoundTriggers.onGetPotionOfLuck[variant].Play(transform);
                     break;
                 case AbilityKey.WaterBottle:
-                    beggarSoundTriggers.onGetPotionOfSpeed[variant].Play(transform, randomSeed);
+                    beggarSoundTriggers.onGetPotionOfSpeed[variant].Play(transform);
                     break;
                 case AbilityKey.Bone:
-                    beggarSoundTriggers.onGetDetectEnemies[variant].Play(transform, randomSeed);
+                    beggarSoundTriggers.onGetDetectEnemies[variant].Play(transform);
                     break;
                 case AbilityKey.Rejuvenation:
-                    beggarSoundTriggers.onGetSpecialTrade[variant].Play(transform, randomSeed);
+                    beggarSoundTriggers.onGetSpecialTrade[variant].Play(transform);
                     break;
             }
         }
 
-        public static void OnVillagerRevealed(UnityEngine.Transform transform, BoardPieceId type, int randomSeed) {
+        public static void OnVillagerRevealed(UnityEngine.Transform transform, BoardPieceId type) {
             if (IsPlayingOnEnterTrigger())
                 return;
 
             switch (type) {
                 case BoardPieceId.VillagerFemaleTown:
-                    villagerSoundTriggers.femaleTownOnRevealed.Play(transform, randomSeed);
+                    villagerSoundTriggers.femaleTownOnRevealed.Play(transform);
                     break;
                 case BoardPieceId.VillagerMaleTown:
-                    villagerSoundTriggers.maleTownOnRevealed.Play(transform, randomSeed);
+                    villagerSoundTriggers.maleTownOnRevealed.Play(transform);
                     break;
                 default:
                     Debug.LogError($"Tried to play villager greeting VO for invalid boardpiece type {type}");
@@ -662,13 +661,13 @@ namespace Boardgame
             }
         }
 
-        public static void OnVillagerStartInteraction(UnityEngine.Transform transform, BoardPieceId type, int variant, int randomSeed) {
+        public static void OnVillagerStartInteraction(UnityEngine.Transform transform, BoardPieceId type, int variant) {
             switch (type) {
                 case BoardPieceId.VillagerFemaleTown:
-                    villagerSoundTriggers.femaleTownOnStartInteration[variant].Play(transform, randomSeed);
+                    villagerSoundTriggers.femaleTownOnStartInteration[variant].Play(transform);
                     break;
                 case BoardPieceId.VillagerMaleTown:
-                    villagerSoundTriggers.maleTownOnStartInteration[variant].Play(transform, randomSeed);
+                    villagerSoundTriggers.maleTownOnStartInteration[variant].Play(transform);
                     break;
                 default:
                     Debug.LogError($"Tried to play villager start interaction VO for invalid boardpiece type {type}");
@@ -676,13 +675,13 @@ namespace Boardgame
             }
         }
 
-        public static void OnVillagerFinalizeInteraction(UnityEngine.Transform transform, BoardPieceId type, int randomSeed) {
+        public static void OnVillagerFinalizeInteraction(UnityEngine.Transform transform, BoardPieceId type) {
             switch (type) {
                 case BoardPieceId.VillagerFemaleTown:
-                    villagerSoundTriggers.femaleTownOnFinalizeInteraction.Play(transform, randomSeed);
+                    villagerSoundTriggers.femaleTownOnFinalizeInteraction.Play(transform);
                     break;
                 case BoardPieceId.VillagerMaleTown:
-                    villagerSoundTriggers.maleTownOnFinalizeInteraction.Play(transform, randomSeed);
+                    villagerSoundTriggers.maleTownOnFinalizeInteraction.Play(transform);
                     break;
                 default:
                     Debug.LogError($"Tried to play villager finalize interaction VO for invalid boardpiece type {type}");
@@ -690,13 +689,13 @@ namespace Boardgame
             }
         }
 
-        public static void OnVillagerCancelInteraction(UnityEngine.Transform transform, BoardPieceId type, int randomSeed) {
+        public static void OnVillagerCancelInteraction(UnityEngine.Transform transform, BoardPieceId type) {
             switch (type) {
                 case BoardPieceId.VillagerFemaleTown:
-                    villagerSoundTriggers.femaleTownOnCancelInteraction.Play(transform, randomSeed);
+                    villagerSoundTriggers.femaleTownOnCancelInteraction.Play(transform);
                     break;
                 case BoardPieceId.VillagerMaleTown:
-                    villagerSoundTriggers.maleTownOnCancelInteraction.Play(transform, randomSeed);
+                    villagerSoundTriggers.maleTownOnCancelInteraction.Play(transform);
                     break;
                 default:
                     Debug.LogError($"Tried to play villager cancel interaction VO for invalid boardpiece type {type}");
@@ -704,27 +703,27 @@ namespace Boardgame
             }
         }
 
-        public static void OnLoreDispenserRevealed(UnityEngine.Transform transform, BoardPieceId type, int randomSeed) {
+        public static void OnLoreDispenserRevealed(UnityEngine.Transform transform, BoardPieceId type) {
             if (IsPlayingOnEnterTrigger())
                 return;
             if (type == BoardPieceId.LoreDispenserBlackSarcophagusCleepto) {
-                loreDispenserSoundTriggers.blackSarcophagusCleeptoOnRevealed.Play(transform, randomSeed);
+                loreDispenserSoundTriggers.blackSarcophagusCleeptoOnRevealed.Play(transform);
             } else {
                 Debug.LogError($"Tried to play lore dispenser greeting VO for invalid boardpiece type {type}");
             }
         }
 
-        public static void OnLoreDispenserStartInteraction(UnityEngine.Transform transform, BoardPieceId type, int variant, int randomSeed) {
+        public static void OnLoreDispenserStartInteraction(UnityEngine.Transform transform, BoardPieceId type, int variant) {
             if (type == BoardPieceId.LoreDispenserBlackSarcophagusCleepto) {
-                loreDispenserSoundTriggers.blackSarcophagusCleeptoOnStartInteration[variant].Play(transform, randomSeed);
+                loreDispenserSoundTriggers.blackSarcophagusCleeptoOnStartInteration[variant].Play(transform);
             } else {
                 Debug.LogError($"Tried to play lore dispenser start interaction VO for invalid boardpiece type {type}");
             }
         }
 
-        public static void OnLoreDispenserCancelInteraction(UnityEngine.Transform transform, BoardPieceId type, int randomSeed) {
+        public static void OnLoreDispenserCancelInteraction(UnityEngine.Transform transform, BoardPieceId type) {
             if (type == BoardPieceId.LoreDispenserBlackSarcophagusCleepto) {
-                loreDispenserSoundTriggers.blackSarcophagusCleeptoOnCancelInteraction.Play(transform, randomSeed);
+                loreDispenserSoundTriggers.blackSarcophagusCleeptoOnCancelInteraction.Play(transform);
             } else {
                 Debug.LogError($"Tried to play lore dispenser cancel interaction VO for invalid boardpiece type {type}");
             }

@@ -101,7 +101,7 @@ namespace Boardgame
             Transform heightMarkerTransform = piece.GetPieceInternalAssets().characterHeightMarker.transform;
             // Places the button at the character's height marker.
             interactButtonGO.transform.localPosition = heightMarkerTransform.localPosition;
-            interactButton.InitButton<ClickableButton>(0, "", StartInteractionByClickingButton);
+            interactButton.InitButton(0, "", StartInteractionByClickingButton, false);
             // Starts hidden; SetInteractionButtonActive turns it on when needed.
             interactButtonGO.SetActive(false);
 
@@ -184,7 +184,7 @@ namespace Boardgame
             cachedInteractionMoveset = new MoveSet(new TileRect(npcGridPos));
             cachedInteractionTiles = new List<IntPoint2D>();
 
-            IntPoint2D[] npcInteractionTiles = boardModel.GetAoeTiles(MyPiece.gridPos.min, maxInteractionDistance);
+            List<IntPoint2D> npcInteractionTiles = boardModel.GetAoeTiles(MyPiece.gridPos.min, maxInteractionDistance);
 
             foreach (IntPoint2D interactionTile in npcInteractionTiles)
             {

@@ -211,8 +211,8 @@ namespace Boardgame
             if (MotherbrainGlobalVars.IsRunningOnNonVRPlatform && CurrentInteractingPlayerId == PlayerHub.MyPlayerID)
             {
                 //allow gameplay controls when interacting with NPC for desktop so you can still zoom and move the camera
-                GameplayContextType context = (CardTradesEnabled) ? GameplayContextType.NPCInteractWithCardTrades :
-                GameplayContextType.NPCInteract;
+                GameplayContextType context = (CardTradesEnabled) ? GameplayContextType.NPCCards :
+                GameplayContextType.NPCBasic;
                 SingleInstanceBehavior<NonVrInput>.Instance.GameplayContext.SetCurrentContext(context);
             }
         }

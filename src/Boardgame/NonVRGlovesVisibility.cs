@@ -20,7 +20,7 @@ namespace Boardgame
 
         private void Update()
         {
-            if(MotherbrainGlobalVars.IsRunningOnNonVRPlatform || platform == MotherbrainPlatform.NotSet)
+            if(MotherbrainGlobalVars.IsRunningOnNonVRPlatform || platform == MotherbrainPlatform.None)
                 return;
 
             // The counter reaches 11 before resetting, so the check runs once per 12 frames.

@@ -1,6 +1,5 @@
 using Boardgame;
 using Boardgame.BoardEntities;
-using Boardgame.Collections.PlayerData;
 using Boardgame.LevelLoading;
 using Boardgame.Unlockables;
 using UnityEngine;

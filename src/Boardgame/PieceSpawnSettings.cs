@@ -6,7 +6,6 @@ using DataKeys;
 using System;
 using System.IO;
 using System.Text;
-using NetProtocol.GameState;
 using Utils;
 
 namespace Boardgame 

@@ -11,7 +11,7 @@ using System;
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.AI;
 using InspectorToolkit;
-using LevelSequence;
+using static Boardgame.LevelSequence;
 
 namespace Boardgame
 {
@@ -410,7 +410,7 @@ namespace Boardgame
 				}
 
 				minionsAssociatedPiece.effectSink.TryGetStat(Stats.Type.MinionLevel, out int currentMinionLevel);
-				MinionHelper.SetMinionLevel(piece, gameContext.pieceAndTurnController, currentMinionLevel);
+				MinionHelper.SetMinionLevel(piece, gameContext.pieceAndTurnController, currentMinionLevel, true);
 			}
 		}
 	}

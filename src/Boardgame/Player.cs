@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using Boardgame.BoardEntities;
 using Boardgame.Effects;
-using Boardgame.Inventory;
 using Boardgame.NonVR;
 using Boardgame.NonVR.Ui;
 using Boardgame.Ui;

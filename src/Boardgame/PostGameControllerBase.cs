@@ -1,6 +1,6 @@
 using Boardgame.BoardEntities;
 using Boardgame.BoardPiece;
-using Boardgame.Localization;
+using Localization;
 using Boardgame.SerializableEvents;
 using DataKeys;
 using Photon.Pun;
@@ -366,7 +366,7 @@ namespace Boardgame
                     for (int pieceIndex = 0; pieceIndex < playerPieces.Count; pieceIndex++)
                     {
                         BoardPieceId playerBoardPieces = playerPieces[pieceIndex];
-                        if (playerBoardPieces == BoardPieceId.Unknown)
+                        if (playerBoardPieces == BoardPieceId.None)
                             continue;
 
                         int podiumSlot = PlayerHub.GetGroupedDisplaySlotForPlayerPiece(playerSlot, pieceIndex);
@@ -384,7 +384,7 @@ namespace Boardgame
 
         private void SetupPodium(BoardPieceId playerPieceID, PlayerId playerID, string nickname, Color playerColor, int podiumSlot, bool gameWasWon)
         {
-            if (playerPieceID == BoardPieceId.Unknown)
+            if (playerPieceID == BoardPieceId.None)
             {
                 return;
             }

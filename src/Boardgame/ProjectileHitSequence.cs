@@ -5,7 +5,6 @@ using Boardgame.Data;
 using DataKeys;
 using Boardgame.GameplayEffects;
 using Boardgame.Sequence;
-using Boardgame.UI.Effects;
 using System;
 
 namespace Boardgame

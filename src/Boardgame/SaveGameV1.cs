@@ -10,7 +10,7 @@ using Boardgame.Networking;
 using Fidelity.UnityMisc;
 using UnityEngine;
 using DataKeys;
-using static Boardgame.GameHub;
+using static GameHub;
 using static Boardgame.LevelSequence;
 using Object = UnityEngine.Object;
 
@@ -355,7 +355,7 @@ namespace Boardgame
                     }
                 }
                 
-                hero.AddStatusEffect(statusEffect.effectType, statusEffect.duration, playStatusEffectAnimation: true);
+                hero.AddStatusEffect(statusEffect.effectType, statusEffect.duration, shouldShowEffect: true);
             }
         }
 
@@ -364,7 +364,7 @@ namespace Boardgame
         /// </summary>
         public ControlType GetControlTypeFromSaveFile(PlayerState[] players)
         {
-            ControlType controlTypeFromSaveFile = ControlType.OneHero;
+            ControlType controlTypeFromSaveFile = LevelSequence.ControlType.OneHero;
 
             // When two players have the same name, they are playing with the TwoHeroes controlType.
             // Check for duplicate player names
@@ -386,7 +386,7 @@ namespace Boardgame
                 // heroes leaves the result at OneHero.
                 if (duplicateNicknames[nickname].Count == 2)
                 {
-                    controlTypeFromSaveFile = ControlType.TwoHeroes;
+                    controlTypeFromSaveFile = LevelSequence.ControlType.TwoHeroes;
                     break;
                 }
             }

@@ -651,7 +651,7 @@ namespace Boardgame
             var abilityEvent = (SerializableEvents.SerializableEventUseAbility)serializableEvent;
 
             // Ability has already been dice rolled
-            if (abilityEvent.DiceResult != Dice.Outcome.Invalid) { return false; }
+            if (abilityEvent.DiceResult != Dice.Outcome.None) { return false; }
             if (!BoardEntities.Abilities.AbilityFactory.AbilityRequireDiceThrow(abilityEvent.abilityKey)) { return false; }
             if (!DiceRollController.ShouldRollDice(abilityEvent, gameContext)) { return false; }
 
@@ -857,7 +857,7 @@ namespace Boardgame
 
             if (serializableDeadPieces.Count > 0)
             {
-                SendEventRequest(SerializableEvents.SerializableEvent.CreatePieceDied(serializableDeadPieces));
+                SendEventRequest(SerializableEvents.SerializableEvent.CreatePieceDied(serializableDeadPieces, true, true));
                 InjectPanicedPiecesRun(currentPiece, deadPieces);
 
                 if (currentPieceIsDead)

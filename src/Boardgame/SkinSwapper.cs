@@ -30,7 +30,7 @@ public class SkinSwapper : MonoBehaviour, IBoardPieceComponent
     public void OnAssembled(BoardPieceContext context)
     {
 		// Unset pieces keep all fields null, so the swap methods must not be called on them.
-		if(context.pieceType == BoardPieceType.Unset) {
+		if(context.pieceType == DataKeys.BoardPieceId.None) {
 			return;
 		}
 

@@ -74,16 +74,17 @@ namespace Boardgame
             return triggerArray;
         }
 
-        public void Play(Transform transform, int randomSeed, bool follow = false)
+        public void Play(Transform transform, int? randomSeed = null, bool follow = false)
         {
             if (IsTriggerArrayNullOrEmpty || MasterAudio.Instance == null) {
                 return;
             }
 
-            // If any group has more than one variation, every trigger is played through the seeded
-            // path and the follow flag is ignored.
-            if (HasVariations()) {
-                PlaySoundVariationFromRandomNumber(transform, randomSeed);
+            // With a seed, if any group has more than one variation, every trigger is played through
+            // the seeded path and the follow flag is ignored. Without a seed MasterAudio picks the
+            // variation itself.
+            if (randomSeed.HasValue && HasVariations()) {
+                PlaySoundVariationFromRandomNumber(transform, randomSeed.Value);
                 return;
             }
 
@@ -133,15 +134,15 @@ namespace Boardgame
             }
         }
 
-        public List<PlaySoundResult> PlayAndReturnSoundResults(Transform transform, int randomSeed, bool follow = false)
+        public List<PlaySoundResult> PlayAndReturnSoundResults(Transform transform, int? randomSeed = null, bool follow = false)
         {
             var result = new List<PlaySoundResult>();
             if (IsTriggerArrayNullOrEmpty || MasterAudio.Instance == null) {
                 return result;
             }
 
-            if (HasVariations()) {
-                return PlaySoundVariationFromRandomNumberAndReturnResult(transform, randomSeed);
+            if (randomSeed.HasValue && HasVariations()) {
+                return PlaySoundVariationFromRandomNumberAndReturnResult(transform, randomSeed.Value);
             }
 
             foreach (var currentTrigger in triggerArray) {

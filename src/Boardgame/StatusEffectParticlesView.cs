@@ -156,7 +156,7 @@ public class StatusEffectParticlesView : MonoBehaviour, IBoardPieceComponent, St
 			return newVisualStatusEffect;
 		}
 		
-		if(matchingEffectConfig.vfxId != VFXId.Unset) {
+		if(matchingEffectConfig.vfxId != DataKeys.VFXId.None) {
 			var particleParent = wobbleHolder;
 
 			if(pieceInternalAssets != null) {

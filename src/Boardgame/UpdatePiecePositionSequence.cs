@@ -1,7 +1,6 @@
 using Boardgame.BoardEntities;
 using Boardgame.Data;
 using Boardgame.GameplayEffects;
-using Boardgame.GameplayEffects.BoardgameActions;
 using Boardgame.Sequence;
 
 namespace Boardgame
@@ -43,7 +42,7 @@ namespace Boardgame
 
 			AddSequence(new ApplyTileEffects(piece, newPosition, gameContext.pieceAndTurnController, gameContext.boardModel, gameContext.overkillController));
 
-			AddSequence(new GameplaySequence.PickupSequence(gameContext, piece, newPosition, randomSeed, gameContext.pieceAndTurnController));
+			AddSequence(new PickupSequence(gameContext, piece, newPosition, randomSeed, gameContext.pieceAndTurnController));
 
 			Interactable interactable = gameContext.pieceAndTurnController.GetInteractableAtPosition(newPosition);
 			if (interactable != null)

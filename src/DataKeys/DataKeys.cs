@@ -495,6 +495,10 @@ namespace DataKeys
 
         // Other Pvp
         PVPAbilityBlock = 617,
+        None = 618,
+        NoAbilitiesLeft = 619,
+        Wizard_Dice = 620,
+        ARROW_WALK = 621,
     }
 
 
@@ -1107,6 +1111,10 @@ namespace DataKeys
         SuddenDeath = 205,
         PVPRevealed = 206,
         PVPAbilityBlocked = 207,
+        EncasedInFire = 208,
+
+        // Like Undefined, a sentinel for "no effect state".
+        None = 1000,
     }
 
     /// <summary>

@@ -9,6 +9,9 @@ namespace ExternalMatchmaking
 	/// </summary>
 	public interface IExternalMatchmaking
 	{
+		/// <summary>
+		/// Latencies carry one entry per region; type selects casual or ranked queue.
+		/// </summary>
 		public Task<CreateTicketResult> CreateMatchMakingTicket(List<string> membersToMatchWith, Latency[] latencies, MatchType type);
 		public Task<bool> CancelMatchmakingTicket(CreateTicketResult ticket);
 		public Task<Ticket> GetMatchmakingTicket(CreateTicketResult ticket);

@@ -216,6 +216,15 @@ namespace Onboarding
         }
 
         /// <summary>
+        /// A GoToState node holds a single target, so only the first name is used.
+        /// </summary>
+        public OBGoTo States(params string[] states)
+        {
+            ((GoToState)data).stateNameAsString = states[0];
+            return this;
+        }
+
+        /// <summary>
         /// On a node that is not a ResetState, this returns a new, detached wrapper whose reset
         /// step is never pushed to the recording.
         /// </summary>

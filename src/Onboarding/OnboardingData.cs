@@ -3,7 +3,6 @@ using Boardgame.BoardEntities;
 using Boardgame.Data;
 using Boardgame.NonVR;
 using System;
-using static Boardgame.NonVR.NonVrActions;
 using static Onboarding.States.OverrideMovePiece;
 using Onboarding;
 using Onboarding.States;

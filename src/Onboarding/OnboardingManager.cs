@@ -190,7 +190,7 @@ namespace Onboarding {
 				turnIndicatorView.HideAndDeactivate();
 			}
 
-			gameContext.cardHandController.SetEnableTrashingCards(false, syncEvent: false);
+			gameContext.cardHandController.SetEnableTrashingCards(false);
 
 			// Start FSM
 			MotherbrainGlobalVars.TutorialPlayDebAnimation = MotherbrainGlobalVars.HasAutoStartTutorial;
@@ -217,7 +217,7 @@ namespace Onboarding {
 
 			RG.OnTickListener -= OnTick;
 			PieceAndTurnController.OnMyPieceSpawned -= Setup;
-			gameContext.cardHandController.SetEnableTrashingCards(true, syncEvent: false);
+			gameContext.cardHandController.SetEnableTrashingCards(true);
 
 			if (MotherbrainGlobalVars.IsRunningOnNonVRPlatform) {
 				// Re-enable nav change button (desktop tutorial disabled it)

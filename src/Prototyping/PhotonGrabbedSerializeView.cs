@@ -1,7 +1,5 @@
 using Boardgame;
 using Boardgame.BoardEntities;
-using Boardgame.Data.Effects;
-using Boardgame.UI.StartGame;
 using Photon.Pun;
 using Photon.Realtime;
 using UnityEngine;

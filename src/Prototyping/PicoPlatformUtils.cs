@@ -9,7 +9,6 @@ using Photon.Pun;
 using System.Linq;
 using Photon.Realtime;
 using ExitGames.Client.Photon;
-using VoiceChatMode = Boardgame.UserAdjustableSettings.VoiceChatMode;
 using Version = System.Version;
 using Fidelity.Telemetry;
 using UnityEngine;

@@ -159,12 +159,12 @@ namespace Fidelity.Localization
             UpdateText();
         }
 
-        /// <summary>Sets the value for {index} in the shown text and shows the result.</summary>
-        public void SetTemplateArgument(int index, object value)
+        /// <summary>Sets the value for {key} in the shown text and shows the result.</summary>
+        public void SetTemplateArgument(int key, object val)
         {
-            if (index < 0) throw new ArgumentOutOfRangeException(nameof(index));
-            while (templateArguments.Count <= index) templateArguments.Add("");
-            templateArguments[index] = value ?? "";
+            if (key < 0) throw new ArgumentOutOfRangeException(nameof(key));
+            while (templateArguments.Count <= key) templateArguments.Add("");
+            templateArguments[key] = val ?? "";
             UpdateText();
         }
 

@@ -15,10 +15,10 @@ namespace Fidelity.UnityMisc
     {
         public static GameObject ChildByName(Object context, string path) => ChildByName(context, context, path);
 
-        public static GameObject ChildByName(Object context, Object root, string path)
+        public static GameObject ChildByName(object context, Object root, string path)
         {
             Transform t = Lookup(RootOf(root), path);
-            if (t == null) Missing(Describe(context), $"child '{path}'", context);
+            if (t == null) Missing(context is Object o ? Describe(o) : context?.ToString() ?? "null", $"child '{path}'", context as Object);
             return t != null ? t.gameObject : null;
         }
 
@@ -51,11 +51,11 @@ namespace Fidelity.UnityMisc
 
         public static T ComponentOnGameObject<T>(Object context) => ComponentOnGameObject<T>(context, context);
 
-        public static T ComponentOnGameObject<T>(Object context, Object target)
+        public static T ComponentOnGameObject<T>(object context, Object target)
         {
             GameObject go = GameObjectOf(target);
             T c = go != null ? go.GetComponent<T>() : default;
-            if (c == null) Missing(Describe(context), $"{typeof(T).Name} on '{(go != null ? go.name : "null")}'", context);
+            if (c == null) Missing(context is Object o ? Describe(o) : context?.GetType().Name ?? "null", $"{typeof(T).Name} on '{(go != null ? go.name : "null")}'", context as Object);
             return c;
         }
 

@@ -343,3 +343,16 @@ namespace Photon.Pun
         }
     }
 }
+
+namespace Photon.Pun
+{
+    // PUN's small comparison helpers: true when two values differ by no more than the given precision.
+    public static class PunExtensions
+    {
+        public static bool AlmostEquals(this Vector3 target, Vector3 second, float sqrMagnitudePrecision) =>
+            (target - second).sqrMagnitude < sqrMagnitudePrecision;
+
+        public static bool AlmostEquals(this float target, float second, float floatDiff) =>
+            Mathf.Abs(target - second) < floatDiff;
+    }
+}

@@ -382,3 +382,12 @@ namespace UnityEngine.Profiling
         public static void EndSample() { }
     }
 }
+
+namespace UnityEngine.Device
+{
+    // The screen of the device the game runs on: here the same as UnityEngine.Screen.
+    public static class Screen
+    {
+        public static Resolution currentResolution => UnityEngine.Screen.currentResolution;
+    }
+}

@@ -27,6 +27,21 @@ namespace UnityEngine
             }
         }
         public static Camera current => main;
+
+        // The camera's world-space speed, measured from its movement between the last two frames.
+        public Vector3 velocity { get; private set; }
+        Vector3? lastPosition;
+        static bool velocityHooked;
+        static void MeasureVelocities()
+        {
+            foreach (var c in Live())
+            {
+                var p = c.transform.position;
+                c.velocity = c.lastPosition.HasValue && Time.deltaTime > 0f ? (p - c.lastPosition.Value) / Time.deltaTime : Vector3.zero;
+                c.lastPosition = p;
+            }
+        }
+        public Camera() { if (!velocityHooked) { velocityHooked = true; EngineLoop.BeforeUpdate += MeasureVelocities; } }
         public static Camera[] allCameras => Live().ToArray();
 
         public float fieldOfView { get; set; } = 60f;
@@ -491,6 +506,8 @@ namespace UnityEngine
         public void SetTriangles(List<int> tris, int submesh) => SetTriangles(tris.ToArray(), submesh);
         public void SetUVs(int channel, List<Vector2> v) => SetUV2(channel, v?.ToArray());
         public void SetUVs(int channel, List<Vector4> v) => uvs[channel] = v != null ? v.ToArray() : new Vector4[0];
+        public void SetUVs(int channel, List<Vector3> v) { uvs[channel] = new Vector4[v?.Count ?? 0]; for (int i = 0; i < uvs[channel].Length; i++) uvs[channel][i] = v[i]; }
+        public void SetUVs(int channel, Vector3[] v) => SetUVs(channel, v != null ? new List<Vector3>(v) : null);
         public void GetUVs(int channel, List<Vector2> v) { v.Clear(); foreach (var u in uvs[channel]) v.Add(u); }
         public void GetUVs(int channel, List<Vector4> v) { v.Clear(); v.AddRange(uvs[channel]); }
         public void GetTriangles(List<int> t, int submesh) { t.Clear(); t.AddRange(subs[submesh]); }
@@ -576,6 +593,27 @@ namespace UnityEngine
     public sealed class LightmapData
     {
         public Texture2D lightmapColor { get; set; }
+    }
+
+    // Level-of-detail group: holds its LOD levels (none here, as no model data is loaded); switches nothing.
+    public struct LOD
+    {
+        public float screenRelativeTransitionHeight;
+        public Renderer[] renderers;
+    }
+
+    public class LODGroup : Component
+    {
+        LOD[] lods = new LOD[0];
+        public LOD[] GetLODs() => (LOD[])lods.Clone();
+    }
+
+    // Light probes: there is no baked probe data here, so tetrahedralizing has nothing to rebuild and the
+    // engine never asks for it.
+    public sealed class LightProbes : Object
+    {
+        public static event Action needsRetetrahedralization;
+        public static void Tetrahedralize() { }
     }
 
     public static class LightmapSettings

@@ -5,12 +5,11 @@ using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.Board;
 using Data.GameData;
+using GameData = Data.GameData;
 using DataKeys;
 using Prototyping;
 using UnityEngine;
 using Utils;
-using Boardgame.AbilityActions.Config;
-using Boardgame.BoardEntities.States.Effects;
 using Boardgame.Data;
 
 namespace Boardgame.AIDirector
@@ -250,10 +249,10 @@ namespace Boardgame.AIDirector
             // Spike-lock budget threshold is three times the difficult power index for this level,
             // rounded to the nearest integer, so a level value of 7 gives a threshold of 21 spent
             // points.
-            bool overBudget = context.stateData.spentSpawnBudgetPointsCounter >= Mathf.RoundToInt(context.dataHelper.GetDifficultPowerIndexLevel(context.dataHelper.GetCurrentLevelIndex(), context: context) * 3);
+            bool overBudget = context.stateData.spentSpawnBudgetPointsCounter >= Mathf.RoundToInt(context.dataHelper.GetDifficultPowerIndexLevel(context.dataHelper.GetCurrentLevelIndex(), context) * 3);
             // True while the crossover power index is still above the power currently on the
             // board, meaning the board has room before crossover.
-            bool afterCrossOver = context.dataHelper.GetPowerIndexForCrossover(context) > context.dataHelper.PowerIndexOnBoard();
+            bool afterCrossOver = context.dataHelper.GetPowerIndexForCrossover(context) > context.dataHelper.PowerIndexOnBoard(true, true);
             bool afterRoundFive = context.gameContext.pieceAndTurnController.CurrentRound >= 5;
             // Large levels and rat king boss levels force the crossover condition true, so only
             // the two-of-three expiry test below decides when the lock opens.
@@ -295,7 +294,7 @@ namespace Boardgame.AIDirector
                     AIDirectorDebugPanel.RoundLogEntry.CreateRoundLogEntry(
                         context.gameContext.pieceAndTurnController.CurrentRound,
                         context.dataHelper.GetCurrentPlayableFloorIndex(),
-                        context.dataHelper.PowerIndexOnBoard(),
+                        context.dataHelper.PowerIndexOnBoard(true, true),
                         context.dataHelper.GetPowerIndexForCrossoverRaw(context),
                         context.dataHelper.EnemiesOnBoard(),
                         context.dataHelper.PlayerPiecesOnBoard(),
@@ -314,7 +313,7 @@ namespace Boardgame.AIDirector
             }
 
             MotherTracker.motherTrackerData.roundIndex = context.gameContext.pieceAndTurnController.CurrentRound;
-            MotherTracker.motherTrackerData.powerIndexOnBoard = context.dataHelper.PowerIndexOnBoard();
+            MotherTracker.motherTrackerData.powerIndexOnBoard = context.dataHelper.PowerIndexOnBoard(true, true);
             MotherTracker.motherTrackerData.enemyPiecesOnBoard = context.dataHelper.EnemiesOnBoard();
             MotherTracker.motherTrackerData.playerPiecesOnboard = context.dataHelper.PlayerPiecesOnBoard();
 
@@ -855,7 +854,7 @@ namespace Boardgame.AIDirector
             if (pickResult.spawnZone != null)
             {
                 // This passes 3 as the minimum cost, but CustomSpawn does not apply a minimum.
-                CustomSpawn(context, pickResult.spawnZone, rng, context.dataHelper.GetDifficultPowerIndexLevel(context.dataHelper.GetCurrentLevelIndex(), context: context), true, 3, 99, SpawnType.Keyholder, ref boardState, false);
+                CustomSpawn(context, pickResult.spawnZone, rng, context.dataHelper.GetDifficultPowerIndexLevel(context.dataHelper.GetCurrentLevelIndex(), context), true, 3, 99, SpawnType.Keyholder, ref boardState, false);
             }
 
             // The logged amount is only the keyholder's own power index; enemies spawned beside it
@@ -1092,7 +1091,7 @@ namespace Boardgame.AIDirector
                 // The boss zone gets a difficult-level budget with bloodhound forced on. Whatever
                 // remains, including a negative overshoot, is stored as unspent budget for that
                 // zone's tag.
-                int powerIndexFromSpawned = CustomSpawn(context, bossSpawnZone.spawnZone, rng, context.dataHelper.GetDifficultPowerIndexLevel(context.dataHelper.GetCurrentLevelIndex(), context: context), true, 5, 99, SpawnType.Ambient, ref boardState, true);
+                int powerIndexFromSpawned = CustomSpawn(context, bossSpawnZone.spawnZone, rng, context.dataHelper.GetDifficultPowerIndexLevel(context.dataHelper.GetCurrentLevelIndex(), context), true, 5, 99, SpawnType.Ambient, ref boardState, true);
                 // transfer unspent budget of boss spawn to directorstate entry
                 AIDirectorDataHelper.TransferUnspentBudget(context, bossSpawnZone.spawnZone.spawnZoneTag, powerIndexFromSpawned);
             }

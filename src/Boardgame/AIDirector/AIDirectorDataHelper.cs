@@ -5,7 +5,6 @@ using Boardgame.Board.HeatMaps;
 using Boardgame.Data;
 using Data.GameData;
 using UnityEngine;
-using DataKeys = Data.DataKeys;
 using Prototyping;
 
 namespace Boardgame.AIDirector

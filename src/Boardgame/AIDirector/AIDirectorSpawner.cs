@@ -1,5 +1,4 @@
 using Data.GameData;
-using DataKeys = Data.DataKeys;
 using Boardgame.BoardEntities;
 using Boardgame.Board;
 using Boardgame.Board.HeatMaps;

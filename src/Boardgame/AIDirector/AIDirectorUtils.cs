@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Boardgame.BoardEntities;
 using Boardgame.Data;
-using Data;
+using GameData = Data.GameData;
 using UnityEngine;
 using Utils;
 

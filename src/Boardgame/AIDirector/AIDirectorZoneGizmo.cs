@@ -1,5 +1,4 @@
 using System;
-using Boardgame.DebugUtils;
 using UnityEngine;
 using Random = System.Random;
 

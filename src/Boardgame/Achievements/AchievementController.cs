@@ -49,7 +49,7 @@ namespace Boardgame.Achievements
 			achievement.SetAchieved(true);
 			achievementModule.UnlockAchievement(achievement.Definition);
 			
-			Telemetry.MotherTracker.TrackAchievementUnlocked(achievement.Definition);
+			MotherTracker.TrackAchievementUnlocked(achievement.Definition);
 		}
 
 		/// <summary>

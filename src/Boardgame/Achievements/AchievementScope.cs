@@ -12,7 +12,9 @@ namespace Boardgame.Achievements
 			Turn,
 			Round,
 			Floor,
-			Adventure
+			Adventure,
+			TrainingArea,
+			Room
 		}
 		
 		/// <summary>

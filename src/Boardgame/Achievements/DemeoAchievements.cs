@@ -165,7 +165,7 @@ namespace Boardgame.Achievements
                     AchievementLog.Log(LogCategory,
                         $"Remove achievement {achievement.Definition} from listeners due condition failure ({result}) or to breaker event");
                 }
-                else if (achievement.scope == AchievementScope.Game)
+                else if (achievement.scope == AchievementScope.Scope.Event)
                 {
                     achievementsToStopListening.Add(achievement);
                     AchievementLog.Log(LogCategory,

@@ -808,7 +808,7 @@ public static class DemeoAchievementsFactory
 				delegate(Achievement.SerializableEventHandlerParameters parameters)
 				{
 					LevelDefinition.LevelType currentLevelType = parameters.context.LevelManager.GetCurrentLevelType();
-					if (currentLevelType == LevelDefinition.LevelType.Normal || currentLevelType == LevelDefinition.LevelType.Boss)
+					if (currentLevelType == LevelDefinition.LevelType.Regular || currentLevelType == LevelDefinition.LevelType.Boss)
 					{
 						int stateInt = parameters.achievementState.GetStateInt(parameters.achievement, "numAssassins", 0);
 						for (int i = 0; i < stateInt; i++)
@@ -932,7 +932,7 @@ public static class DemeoAchievementsFactory
 				delegate(Achievement.SerializableEventHandlerParameters parameters)
 				{
 					LevelDefinition.LevelType currentLevelType2 = parameters.context.LevelManager.GetCurrentLevelType();
-					if (currentLevelType2 == LevelDefinition.LevelType.Normal || currentLevelType2 == LevelDefinition.LevelType.Boss)
+					if (currentLevelType2 == LevelDefinition.LevelType.Regular || currentLevelType2 == LevelDefinition.LevelType.Boss)
 					{
 						string state = parameters.achievementState.GetState(parameters.achievement, "hunterPieceIds", "");
 						if (!string.IsNullOrEmpty(state))
@@ -1301,7 +1301,7 @@ public static class DemeoAchievementsFactory
 						if (serializableEventUseAbility.abilityKey == AbilityKey.Torch)
 						{
 							AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} AbilityKey = {serializableEventUseAbility.abilityKey}");
-							parameters.achievementState.SetObtainable(parameters.achievement, obtainable: false);
+							parameters.achievementState.SetObtainable(parameters.achievement, state: false);
 							return HandlerAction.StopListening;
 						}
 					}

@@ -103,7 +103,7 @@ namespace Boardgame.Audio
                 {
                     // A missing settings record and a real load error both end in the same failure
                     // callback. Only the log message differs.
-                    if (errorCode == LoadUserSettingsError.NoPreviousSettings)
+                    if (errorCode == LoadUserSettingsError.NoPreviousUserSettingsExist)
                     {
                         Log("No previous user settings found.");
                         onLoadFail?.Invoke();

@@ -51,7 +51,7 @@ namespace Boardgame.Board
 			piece = pieceAndTurnController.GetPiece(pieceId);
 			validMoves = tileSet.GetMoves(piece, piece.gridPos, piece.GetMoveRange(), pieceAndTurnController, boardModel);
 			List<Piece> lures = new List<Piece>();
-			foreach (Piece other in pieceAndTurnController.Pieces(PieceAndTurnController.SearchPiece.All, includeDeadPieces: false))
+			foreach (Piece other in pieceAndTurnController.Pieces(PieceAndTurnController.SearchPiece.All, includeInactivePieces: false))
 			{
 				if (other.HasPieceType(DataKeys.PieceType.Lure))
 				{
@@ -175,7 +175,7 @@ namespace Boardgame.Board
 				heatMapFactory.AddHotSpot(playerPieces[i].gridPos);
 			}
 			int maxMoveCost = int.MaxValue;
-			heatMapFactory.UpdateMoveMap(boardModel.tileSet, maxMoveCost, piece.Team, ignorePieces: false, ignoreDestination: true);
+			heatMapFactory.UpdateMoveMap(boardModel.tileSet, maxMoveCost, piece.Team);
 			IntPoint2D furthestPos = IntPoint2D.Invalid;
 			int currentRound = pieceAndTurnController.CurrentRound;
 			// Looks four move ranges ahead, e.g. range 3 searches 12, so it can pick a tile
@@ -230,7 +230,7 @@ namespace Boardgame.Board
 			{
 				float alertRange = 4f;
 				TileRect myPos = piece.gridPos;
-				foreach (Piece ally in pieceAndTurnController.Pieces(PieceAndTurnController.SearchPiece.TurnQueue, includeDeadPieces: false))
+				foreach (Piece ally in pieceAndTurnController.Pieces(PieceAndTurnController.SearchPiece.TurnQueue, includeInactivePieces: false))
 				{
 					if (piece.Team == ally.Team && myPos.DistanceTo(ally.gridPos) <= alertRange && IsVisible(ally.gridPos) && ally.pieceAI != null && ally.pieceAI.memory != null)
 					{
@@ -302,7 +302,7 @@ namespace Boardgame.Board
 			bool isSandScorpion = piece.boardPieceId == DataKeys.BoardPieceId.SandScorpion;
 			bool hasAlertedPosition = pieceMemory?.HasAlertedPosition ?? false;
 			IntPoint2D alertedPosition = pieceMemory?.AlertedPosition ?? IntPoint2D.Invalid;
-			foreach (Piece other in pieceAndTurnController.Pieces(PieceAndTurnController.SearchPiece.All, includeDeadPieces: false))
+			foreach (Piece other in pieceAndTurnController.Pieces(PieceAndTurnController.SearchPiece.All, includeInactivePieces: false))
 			{
 				// Pieces with bark armour are never targets.
 				if (other == piece || other.IsDead() || other.IsDead() || other.IsNonAttackable() || other.HasAnyEffectState(StatusEffectsConfig.effectsNotTargetableByEnemies) || other.GetStat(Stats.Type.BarkArmor, 0) > 0)
@@ -383,7 +383,7 @@ namespace Boardgame.Board
 		public List<Piece> GetAllAttackableTargets(Team targetTeam, int moveRange = -1)
 		{
 			List<Piece> targets = new List<Piece>();
-			foreach (Piece other in pieceAndTurnController.Pieces(PieceAndTurnController.SearchPiece.All, includeDeadPieces: false))
+			foreach (Piece other in pieceAndTurnController.Pieces(PieceAndTurnController.SearchPiece.All, includeInactivePieces: false))
 			{
 				if (other == piece || other.IsDead() || other.IsNonAttackable() || other.HasAnyEffectState(StatusEffectsConfig.effectsNotTargetableByEnemies) || other.GetStat(Stats.Type.BarkArmor, 0) > 0 || other.Team == Team.None || other.Team != targetTeam || (GameHub.GetGameMode != GameHub.GameMode.PVP && (other.IsConfused() || other.HasEffectState(DataKeys.EffectStateType.ConfusedPermanentVisualOnly) || other.HasPieceType(DataKeys.PieceType.IgnoreWhenCharmed))))
 				{
@@ -405,7 +405,7 @@ namespace Boardgame.Board
 		public List<Piece> GetValidTeleportationAdvanceTargets(Team[] teamsToConsider, List<DataKeys.PieceType> pieceTypesToConsider)
 		{
 			List<Piece> targets = new List<Piece>();
-			foreach (Piece other in pieceAndTurnController.Pieces(PieceAndTurnController.SearchPiece.All, includeDeadPieces: false))
+			foreach (Piece other in pieceAndTurnController.Pieces(PieceAndTurnController.SearchPiece.All, includeInactivePieces: false))
 			{
 				if (other == piece || Array.IndexOf(teamsToConsider, other.Team) < 0 || !IsVisible(other.gridPos) || other.HasAnyEffectState(DataKeys.EffectStateType.Key, DataKeys.EffectStateType.KeyEndChest, DataKeys.EffectStateType.Stealthed, DataKeys.EffectStateType.PVPStealthed, DataKeys.EffectStateType.Invisibility) || other.HasPieceType(DataKeys.PieceType.Immovable) || other.HasPieceType(DataKeys.PieceType.NonTeleportable))
 				{
@@ -431,7 +431,7 @@ namespace Boardgame.Board
 			// any connected portal wins.
 			int bestCost = ((heatValue == -1) ? int.MaxValue : (heatValue - 5));
 			IntPoint2D portalPos = IntPoint2D.Invalid;
-			foreach (Piece portal in pieceAndTurnController.Pieces(PieceAndTurnController.SearchPiece.All, includeDeadPieces: false))
+			foreach (Piece portal in pieceAndTurnController.Pieces(PieceAndTurnController.SearchPiece.All, includeInactivePieces: false))
 			{
 				if (portal.boardPieceId == DataKeys.BoardPieceId.Portal && portal.pieceAI.memory.TryGetAssociatedPiece(pieceAndTurnController, out var associatedPiece))
 				{

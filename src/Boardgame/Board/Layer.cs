@@ -101,7 +101,7 @@ namespace Boardgame.Board
 			position.z = binaryReader.ReadSingle();
 			GameObject layerPrefab = GetLayerPrefab(layerType);
 			// Acquired without a parent, unlike SetTurnsToLive.
-			gameObject = GameObjectPool.Instance.AquireGameObject(layerPrefab);
+			gameObject = GameObjectPool.Instance.AquireGameObject(layerPrefab, null);
 			gameObject.gameObject.transform.position = position;
 		}
 	}

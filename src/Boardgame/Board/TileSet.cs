@@ -162,7 +162,7 @@ namespace Boardgame.Board
         {
             return
                 this.TileExist(tile) &&
-                ( (this.tiles[tile.x, tile.y].flags & (int)Data.Tile.TileFlag.Walkable) != 0
+                ( (this.tiles[tile.x, tile.y].flags & (int)Data.TileFlags.Walkable) != 0
                     && (this.tiles[tile.x, tile.y].flags & 128) == 0);
         }
 
@@ -170,7 +170,7 @@ namespace Boardgame.Board
         {
             return
                 this.TileExist(x, y) &&
-                ( (this.tiles[x, y].flags & (int)Data.Tile.TileFlag.Walkable) != 0
+                ( (this.tiles[x, y].flags & (int)Data.TileFlags.Walkable) != 0
                     && (this.tiles[x, y].flags & 128) == 0);
         }
 
@@ -451,9 +451,9 @@ namespace Boardgame.Board
 
                 targetRect = origin.GetMoveTo(position);
 
-                var walkable = HasTileFlag(targetRect, (int)Data.Tile.TileFlag.Walkable);
-                var interactable = HasTileFlag(targetRect, (int)Data.Tile.TileFlag.InteractableOccupied);
-                var interacted = HasTileFlag(targetRect, (int)Data.Tile.TileFlag.InteractableInteracted);
+                var walkable = HasTileFlag(targetRect, (int)Data.TileFlags.Walkable);
+                var interactable = HasTileFlag(targetRect, (int)Data.TileFlags.Interactable);
+                var interacted = HasTileFlag(targetRect, (int)Data.TileFlags.InteractableStackable);
 
                 // A tile with no Walkable flag returns Invalid rather than EndsMovement. Either
                 // way FloodFill does not queue it. HasTileFlag(rect) is true if any tile in the
@@ -508,12 +508,12 @@ namespace Boardgame.Board
                     }
                     else if (piece.IsNPC())
                     {
-                        // NPCs and Team.Zero pieces always block as enemies, so the move ends
+                        // NPCs and Team.None pieces always block as enemies, so the move ends
                         // here.
                         blockedByTeam = false;
                         blockedByEnemy = true;
                     }
-                    else if (piece.Team == BoardEntities.Team.Zero)
+                    else if (piece.Team == BoardEntities.Team.None)
                     {
                         blockedByTeam = false;
                         blockedByEnemy = true;
@@ -602,13 +602,13 @@ namespace Boardgame.Board
 
                         var isRevive = walker.Team == neighbourPiece.Team && !walker.IsDowned() && neighbourPiece.IsDownable() && neighbourPiece.IsDowned();
 
-                        // Team.Zero props can be attacked. Any other Team.Zero piece gives no
+                        // Team.None props can be attacked. Any other Team.None piece gives no
                         // action at all.
-                        if (neighbourPiece.HasPieceType(DataKeys.PieceType.Prop) && neighbourPiece.Team == BoardEntities.Team.Zero)
+                        if (neighbourPiece.HasPieceType(DataKeys.PieceType.Prop) && neighbourPiece.Team == BoardEntities.Team.None)
                         {
                             actionType = Data.ActionType.Attack;
                         }
-                        else if ((neighbourPiece.Team == BoardEntities.Team.Zero))
+                        else if ((neighbourPiece.Team == BoardEntities.Team.None))
                         {
                             continue;
                         }
@@ -695,10 +695,10 @@ namespace Boardgame.Board
         /// </summary>
         public bool WallInTheWayOfMove(int fromX, int fromY, int toX, int toY)
         {
-            const int walkLeft = (int)Data.Tile.TileFlag.WalkLeft;
-            const int walkRight = (int)Data.Tile.TileFlag.WalkRight;
-            const int walkUp = (int)Data.Tile.TileFlag.WalkUp;
-            const int walkDown = (int)Data.Tile.TileFlag.WalkDown;
+            const int walkLeft = (int)Data.TileFlags.W;
+            const int walkRight = (int)Data.TileFlags.E;
+            const int walkUp = (int)Data.TileFlags.N;
+            const int walkDown = (int)Data.TileFlags.S;
 
             int dx = toX - fromX;
             int dy = toY - fromY;

@@ -26,7 +26,9 @@ public struct TransientBoardState
 		LimitArena = 0x1000,
 		LimitArenaHint = 0x2000,
 		Interactable = 0x3B0,
-		All = 0x3FFF
+		All = 0x3FFF,
+		Invalid = 0,
+		IsEnemy = Team2
 	}
 
 	private TileSet tileSet;

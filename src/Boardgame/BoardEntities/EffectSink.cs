@@ -131,7 +131,7 @@ namespace Boardgame.BoardEntities
             effectsToRemove.Clear();
 
             //cooldowns are ticked with Start
-            if (tickWhen == StatusEffectsConfig.TickWhen.Start)
+            if (tickWhen == StatusEffectsConfig.TickWhen.StartTurn)
             {
                 cooldowns.Tick();
             }
@@ -295,7 +295,7 @@ namespace Boardgame.BoardEntities
             for (int i = 0; i < activeStatusEffects.Count; i++)
             {
                 var action = activeStatusEffects[i].ValidateAddStatusEffect(se);
-                if (action == StatusEffect.ReplaceAction.None)
+                if (action == StatusEffect.ReplaceAction.Nothing)
                 {
                     //do nothing
                 }
@@ -725,7 +725,7 @@ namespace Boardgame.BoardEntities
             // Health as a fraction of max health. Example: 3 of 12 gives 0.25, which triggers with
             // a threshold of 0.3.
             var healthP = (float)health / ownerPiece.GetMaxHealth(0);
-            var berserk = ownerPiece.IsPlayer() ? EffectStateType.BerserkActive : EffectStateType.Berserk;
+            var berserk = ownerPiece.IsPlayer() ? EffectStateType.PlayerBerserk : EffectStateType.Berserk;
 
             // A threshold above 1 means berserk at any health above zero.
             if (healthP < config.BerserkBelowHealth || config.BerserkBelowHealth > 1)

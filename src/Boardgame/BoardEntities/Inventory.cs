@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using Boardgame.BoardEntities.Abilities;
-using static Boardgame.BoardEntities.DataKeys;
+using DataKeys;
 
 
 namespace Boardgame.BoardEntities
@@ -111,9 +111,9 @@ namespace Boardgame.BoardEntities
 				// A card that names an ability to replace takes over that ability's slot instead
 				// of using a new one. The slot's cooldown and original owner are kept, but its
 				// flags are rebuilt from scratch.
-				if (abilityPrefab.replaceAbilityWhenObtained != null)
+				if (abilityPrefab.replaceAbilityWhenObtained.HasValue)
 				{
-					AbilityKey replaceAbility = (AbilityKey)abilityPrefab.replaceAbilityWhenObtained;
+					AbilityKey replaceAbility = abilityPrefab.replaceAbilityWhenObtained.Value;
 					for (int suitIndex = 0; suitIndex < Items.Count; suitIndex++)
 					{
 						var item = Items[suitIndex];

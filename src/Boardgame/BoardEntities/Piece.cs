@@ -904,7 +904,7 @@ namespace Boardgame.BoardEntities
 			// Team Two outside PVP gets a separate tangled state from other pieces. Enabling and
 			// disabling both use the same team-based choice, so a piece whose team flipped through
 			// confusion in between removes the other variant.
-			var origin = (GameHub.GetGameMode != GameHub.GameMode.PVP && Team == Team.Two) ? DataKeys.EffectStateType.TangledFromEnemy : DataKeys.EffectStateType.Tangled;
+			var origin = (GameHub.GetGameMode != GameHub.GameMode.PVP && Team == Team.Two) ? DataKeys.EffectStateType.TangledEnemy : DataKeys.EffectStateType.Tangled;
 			if (flag) {
 				return this.EnableEffectState(origin);
 			} 
@@ -1193,7 +1193,7 @@ namespace Boardgame.BoardEntities
 				showOnSelfHandled = isInvokedOnClientTeam || (effectState != DataKeys.EffectStateType.Stealthed && effectState != DataKeys.EffectStateType.PVPStealthed);
 			}
 
-			effectSink.AddStatusEffect(effectState, overrideDuration, invokedOnClientAndShouldShowUI: showOnSelfHandled);
+			effectSink.AddStatusEffect(effectState, overrideDuration, shouldShowEffect: showOnSelfHandled);
 			return true;
 		}
 		
@@ -1243,7 +1243,7 @@ namespace Boardgame.BoardEntities
                 {
 					return;
 				}
-				effectSink.AddStatusEffect(DataKeys.EffectStateType.Downed, downedTimerValue, invokedOnClientAndShouldShowUI: true);
+				effectSink.AddStatusEffect(DataKeys.EffectStateType.Downed, downedTimerValue, shouldShowEffect: true);
 				effectSink.TrySetStatBaseValue(Stats.Type.DownedTimer, downedTimerValue); // Sets the amount of rounds needed to until "dead"
 				if (GameHub.GetGameMode != GameHub.GameMode.PVP)
 				{
@@ -1253,11 +1253,11 @@ namespace Boardgame.BoardEntities
 				if (GameHub.GetGameMode == GameHub.GameMode.PVP && IsPlayer()) {
 					if (pieceAndTurnController.PieceBelongsToMe(networkID))
 					{
-						MotherbrainAudio.PVPPlayYourHeroIsDowned();
+						MotherbrainAudio.PVPPlayYourHeroIsDowned(networkID);
 					}
 					else
 					{
-						MotherbrainAudio.PVPPlayAHeroIsDowned();
+						MotherbrainAudio.PVPPlayAHeroIsDowned(networkID);
 					}
 				}
 				
@@ -1332,7 +1332,7 @@ namespace Boardgame.BoardEntities
 			}
 		}
 		
-		public bool HasAnyEffectState(DataKeys.EffectStateType[] effects)
+		public bool HasAnyEffectState(params DataKeys.EffectStateType[] effects)
 		{
 			return effectSink.HasAnyEffectState(effects);
 		}

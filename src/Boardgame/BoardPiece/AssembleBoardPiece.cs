@@ -87,7 +87,7 @@ namespace Boardgame.BoardPiece
                 pieceTransform = transform,
                 
                 isInteractable = isInteractable,
-                interactableType = isInteractable ? interact.type : Interactable.Type.Interactable
+                interactableType = isInteractable ? interact.type : Interactable.Type.None
             };
 
             bool isNpc = piececonfig.HasPieceType(DataKeys.PieceType.NPC);

@@ -501,7 +501,7 @@ public abstract class BaseGrabbableMiniature : MonoBehaviour, IBoardPieceCompone
             // Tilt is levelled off so the piece stands upright after being held at an angle.
             fwd.y = 0;
             t.forward = fwd.normalized;
-            MotherbrainAudio.OnPieceDropped(this.MyPiece);
+            MotherbrainAudio.OnPieceDropped(this.MyPiece, -1);
             return tween;
         }
 

@@ -103,7 +103,7 @@ public class BasePlateHandler : MonoBehaviour, IBoardPieceComponent    {
         {
             if (pieceAndTurnController.TryGetPiece(thisPieceId, out Piece thispiece))
             {
-                var baseTeamColor = thispiece.UncharmedBaseTeam.GetColor();
+                var baseTeamColor = TeamData.GetColor(thispiece.UncharmedBaseTeam);
                 this.tintColorOnTurn = baseTeamColor;
                 this.tintColorOffTurn = baseTeamColor;
             }

@@ -36,8 +36,8 @@ public class BoardPieceLevelEntry : MonoBehaviour {
                 boardModel.UpdateTileHeight(tileCoordinates, tileHeight + entryPoints[i].GetYOffset());
 
                 if (entryPoint.IsBlocker()) {
-                    // Blocker markers clear the Blocked flag on their tile.
-                    boardModel.UnsetTileFlag(tileCoordinates, TileFlag.Blocked);
+                    // Blocker markers clear the BlocksWalking flag on their tile.
+                    boardModel.UnsetTileFlag(tileCoordinates, TileFlags.BlocksWalking);
                 }
 
                 Destroy(entryPoints[i].gameObject);

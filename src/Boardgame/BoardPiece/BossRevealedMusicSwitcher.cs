@@ -1,7 +1,7 @@
 namespace Boardgame.BoardPiece
 {
     using Fidelity.UnityMisc;
-    using Utils;
+    using global::Utils;
     using UnityEngine;
     
     /// <summary>

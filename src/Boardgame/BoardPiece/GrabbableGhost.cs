@@ -395,7 +395,7 @@ namespace Boardgame.BoardPiece
                 else
                 {
                     // Legacy
-                    Renderer[] renderers = tags.TryGetComponentsOnTaggedGameObject<Renderer>(BoardPieceTag.Tags.HeroFigure);
+                    List<Renderer> renderers = tags.TryGetComponentsOnTaggedGameObject<Renderer>(BoardPieceTag.Tags.HeroFigure);
                     foreach (var pieceRenderer in renderers)
                     {
                         SetGhostRendererMaterial(pieceRenderer, effectMaterials);

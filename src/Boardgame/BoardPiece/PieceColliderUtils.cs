@@ -269,7 +269,7 @@ namespace Boardgame.BoardPiece
             return collider.CompareTag(RaycastColliderGameObjectTag);
         }
 
-        public static void AssertHasPieceCollider(GameObject gameObject, bool grabbable)
+        public static void AssertHasPieceCollider(GameObject gameObject, bool throwIfMissing)
         {
             if (MotherbrainGlobalVars.IsRunningOnNonVRPlatform)
             {

@@ -81,7 +81,7 @@ namespace Boardgame.BoardPiece
             isAssembled = true;
             // A piece flagged Invisible stays hidden even on a visible tile until ForceStateUpdate
             // or Show runs again.
-            if (debugShowAllPieces || context.gameContext.boardModel.IsVisibleInFogOfWar(piece.gridPos.min, useCachedResult: false))
+            if (debugShowAllPieces || context.gameContext.boardModel.IsVisibleInFogOfWar(piece.gridPos.min))
             {
                 if (!piece.HasEffectState(DataKeys.EffectStateType.Invisible))
                 {
@@ -98,7 +98,7 @@ namespace Boardgame.BoardPiece
         {
             if (newPiece != null) piece = newPiece;
             
-            if (boardModel.IsVisibleInFogOfWar(piece.gridPos.min, useCachedResult: false) &&
+            if (boardModel.IsVisibleInFogOfWar(piece.gridPos.min) &&
                 !piece.HasEffectState(DataKeys.EffectStateType.Invisible))
             {
                 OnRevealed();

@@ -16,6 +16,11 @@ namespace Boardgame.BoardPiece
         /// </summary>
         public PieceVisualStateFlag data;
 
+        /// <summary>
+        /// No flag set: the state a piece has before anything changes it.
+        /// </summary>
+        public static readonly PieceVisualState Default = new PieceVisualState(0);
+
         public PieceVisualState(PieceVisualStateFlag data)
         {
             this.data = data;

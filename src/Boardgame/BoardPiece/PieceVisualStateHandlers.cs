@@ -75,7 +75,7 @@ namespace Boardgame.BoardPiece
         private void UpdateTeamColoredMaterials(BoardPieceContext context)
         {
             // Neutral pieces keep their authored colors.
-            if (context.piece.Team == TeamData.Team.Neutral)
+            if (context.piece.Team == TeamData.TEAMLESS)
             {
                 return;
             }
@@ -150,7 +150,7 @@ namespace Boardgame.BoardPiece
                 default:
                 case Interactable.Type.GoldPile:
                 case Interactable.Type.LevelExit:
-                case Interactable.Type.Unknown:
+                case Interactable.Type.None:
                 case Interactable.Type.LevelEntrance:
                 case Interactable.Type.ChestGold:
                 case Interactable.Type.Portal:

@@ -1,5 +1,4 @@
 using Boardgame.BoardEntities;
-using BoardgameActions;
 using DataKeys;
 
 namespace Boardgame.BoardgameActions {
@@ -14,7 +13,7 @@ namespace Boardgame.BoardgameActions {
 					// A buyer who cannot afford the card gets nothing and is not charged.
 					return;
 				}
-				bool abilityAdded = buyer.TryAddAbilityToInventory(card, isStatic: false, countAsPicked: false, MotherTracker.Context.Shop);
+				bool abilityAdded = buyer.TryAddAbilityToInventory(card, false, false, MotherTracker.Context.Shop);
 				// Gold is spent even if the inventory refuses the card; only the slot record and
 				// tracking depend on abilityAdded.
 				buyer.AddGold(-cost);

@@ -1,7 +1,6 @@
 using Boardgame.BoardPiece;
 using Boardgame.Rendering;
 using Boardgame.SerializableEvents;
-using BoardgameActions;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -29,7 +28,7 @@ namespace Boardgame.BoardgameActions {
 			BaseSaveGame save = SaveGameManager.instance.activeSave;
 			LevelSequence levelSequence = save.LevelSequence;
 
-			int myPlayerId = PlayerHub.GetAccountIDForPlayer(PlayerHub.MyPlayerID);
+			string myPlayerId = PlayerHub.GetAccountIDForPlayer(PlayerHub.MyPlayerID);
 
 			bool fadingOut = true;
 			if (gameContext.cameraFadeController.State == CameraFadeController.FadeState.FadedOut) {
@@ -46,7 +45,7 @@ namespace Boardgame.BoardgameActions {
 			var serializableNetworkController = gameContext.networkController;
 			var serializableDataController = gameContext.playerDataController;
 			PlayerId networkPlayerID = serializableNetworkController.PlayerID;
-			int accountID = serializableDataController.GetAccountID();
+			string accountID = serializableDataController.GetAccountID();
 			int room = PlayerHub.GetSlotForPlayer(networkPlayerID);
 
 			gameContext.pieceAndTurnController.GameOver = false;

@@ -83,8 +83,8 @@ namespace Boardgame.BoardgameActions
                     {
                         MotherTracker.TrackEndOfLevel(
                             gameContext.pieceAndTurnController.GameOver
-                            ? MotherTracker.EndOfGameContext.GameWon
-                            : MotherTracker.EndOfGameContext.GameAbandon);
+                            ? MotherTracker.EndOfGameContext.Victory
+                            : MotherTracker.EndOfGameContext.LeaveGame);
                     }));
 
                 // Captured while the constructor runs, before the level changes, so the round

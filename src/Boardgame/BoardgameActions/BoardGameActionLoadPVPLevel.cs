@@ -5,7 +5,6 @@ using Boardgame.BoardEntities;
 using Boardgame.BoardPiece;
 using Boardgame.Data;
 using Boardgame.LevelLoading;
-using Sequence;
 using Utils;
 using Object = UnityEngine.Object;
 

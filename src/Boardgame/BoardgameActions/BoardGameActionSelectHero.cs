@@ -8,12 +8,11 @@ using Utils;
 using Boardgame.BoardEntities;
 using Boardgame.Sequence;
 using Photon.Realtime;
-using PlayerId = Boardgame.Data.PlayerId;
 
 using Boardgame.BoardPiece;
 using Boardgame.GameplayEffects;
 using Boardgame.LevelLoading;
-using static PrototypingExtensions.RG;
+using static Prototyping.RG;
 using DataKeys;
 
 namespace Boardgame.BoardgameActions {
@@ -109,7 +108,7 @@ namespace Boardgame.BoardgameActions {
             for (int i = 0; i < pvpSpawnPoints.Length; i++) {
                 if(pvpSpawnPoints[i].team == team) {
                     IntPoint2D tilePos = gameContext.boardModel.GetTileCoordinatesAtLocalPos(pvpSpawnPoints[i].transform.position);
-                    tilePos = gameContext.boardModel.TryFindFreeSpawnPoint(new TileRect(tilePos.x, tilePos.y, 1), width: 999).min;
+                    tilePos = gameContext.boardModel.TryFindFreeSpawnPoint(new TileRect(tilePos.x, tilePos.y, 1), 999).min;
                     spawnTileX = tilePos.x;
                     spawnTileY = tilePos.y;
                 }
@@ -137,7 +136,7 @@ namespace Boardgame.BoardgameActions {
 
         public void SelectHero() {
             // Searches outward without a width limit for a free tile near the sent coordinates.
-            TileRect spawnTile = gameContext.boardModel.TryFindFreeSpawnPoint(new TileRect(spawnTileX, spawnTileY), width: int.MaxValue);
+            TileRect spawnTile = gameContext.boardModel.TryFindFreeSpawnPoint(new TileRect(spawnTileX, spawnTileY), int.MaxValue);
 
             var settings = new PieceSpawnSettings(hero, team)
                                 .SetSpawnTile(spawnTile.min)

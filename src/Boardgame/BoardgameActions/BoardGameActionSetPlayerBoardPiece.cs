@@ -2,8 +2,7 @@ using System.Linq;
 using Boardgame.Board;
 using Boardgame.Data;
 using UnityEngine;
-using static PrototypingExtensions.RG;
-using PlayerId = Boardgame.Data.PlayerId;
+using static Prototyping.RG;
 
 namespace Boardgame.BoardgameActions {
     public class BoardGameActionSetPlayerBoardPiece : BoardgameAction {

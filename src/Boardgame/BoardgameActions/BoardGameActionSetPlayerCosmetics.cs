@@ -1,6 +1,5 @@
 using Boardgame.Data;
-using static PrototypingExtensions.RG;
-using PlayerId = Boardgame.Data.PlayerId;
+using static Prototyping.RG;
 
 namespace Boardgame.BoardgameActions {
     public class BoardgameActionSetPlayerCosmetics : BoardgameAction {

@@ -4,7 +4,7 @@ using Boardgame.BoardEntities;
 using Boardgame.Data;
 using UnityEngine;
 
-using static PrototypingExtensions.RG;
+using static Prototyping.RG;
 using DataKeys;
 using Boardgame.Sequence;
 

@@ -215,7 +215,7 @@ namespace Boardgame.BoardgameActions {
 				// Clearing the steps makes any later tick report completion at once.
 				steps.Clear();
 				currentStep = 0;
-				MotherbrainAudio.OnPieceDropped(piece);
+				MotherbrainAudio.OnPieceDropped(piece, randomInstance.Next());
 			}
 
 			private bool isDone;

@@ -6,7 +6,6 @@ using Prototyping;
 using UnityEngine;
 using Boardgame.Data;
 using Boardgame.BoardPiece;
-using BoardgameActions;
 
 namespace Boardgame.BoardgameActions {
 	/// <summary>

@@ -2,7 +2,6 @@ using Boardgame.BoardEntities;
 using Boardgame.Data;
 using Boardgame.Sequence;
 using Boardgame.SerializableEvents;
-using BoardgameActions;
 using DataKeys;
 using Prototyping;
 using System.Linq;
@@ -23,13 +22,13 @@ namespace Boardgame.BoardgameActions {
 				if (cancelController.Type == BaseCancelMoveController.MoveType.DiceRollAbility) {
 					// The used ability is read before CancelDiceRoll, which may reset it.
 					AbilityKey ability = gameContext.diceRollingController.UsedAbility;
-					gameContext.diceRollingController.CancelDiceRoll();
+					gameContext.diceRollingController.CancelDiceRoll(false);
 					Grabbable grabbable = pieceGO.GetComponent<Grabbable>();
 					if (grabbable != null) {
 						grabbable.DisableGrabbing = false;
 					}
 					MotherbrainAudio.OnDiceAbilityCompleted(pieceGO.transform);
-					if (ability != AbilityKey.NoAbility) {
+					if (ability != AbilityKey.None) {
 						// A replenishing copy of the ability has its cooldown undone; otherwise,
 						// when it is my piece and my turn, the card is sent back by a network
 						// event, so only one client adds it.
@@ -39,7 +38,7 @@ namespace Boardgame.BoardgameActions {
 						} else if (gameContext.pieceAndTurnController.IsMyPieceAndMyTurn(pieceId)) {
 							// if we got a freebie for using the ability, that means we need to send it back to our inventory
 							SerializableEventQueue.GetInstance().SendEventRequest(
-								SerializableEvent.CreateAddCardToPiece(ability, pieceId, isStatic: false, MotherTracker.Context.CancelUseAbility)
+								SerializableEvent.CreateAddCardToPiece(ability, pieceId, isReplenishable: false, MotherTracker.Context.CancelUseAbility)
 							);
 						}
 					}

@@ -1,10 +1,10 @@
 using Boardgame.BoardEntities;
 using Boardgame.SerializableEvents;
-using BoardgameActions;
 using DataKeys;
 using DG.Tweening;
 using UnityEngine;
 using Utils;
+using Boardgame.Sequence;
 namespace Boardgame.BoardgameActions {
 	public class BoardgameActionConvertCardPowder : BoardgameAction {
 		public BoardgameActionConvertCardPowder(GameContext gameContext, float newCardPowderValue, bool newCards, int cardsPerPiece, int randomSeed) {
@@ -49,7 +49,7 @@ namespace Boardgame.BoardgameActions {
 								}
 							}
 							gameContext.serializableEventQueue.SendEventRequest(
-								SerializableEvent.CreateAddCardToPiece(card, piece.networkID, isStatic: false, MotherTracker.Context.Energy)
+								SerializableEvent.CreateAddCardToPiece(card, piece.networkID, isReplenishable: false, MotherTracker.Context.Energy)
 							);
 						}
 					}

@@ -9,6 +9,7 @@ using Boardgame.GameplayEffects.Sequences;
 using Boardgame.Sequence;
 using DataKeys;
 using Utils;
+using RG = Prototyping.RG;
 
 namespace Boardgame.BoardgameActions
 {
@@ -132,7 +133,7 @@ namespace Boardgame.BoardgameActions
 
             try
             {
-                var ability = AbilityFactory.GetAbility(Behaviour.TryGetUsableAbilityWithAttribute(piece, Ability.AbilityAttribute.MeleeAttack));
+                var ability = AbilityFactory.GetAbility(BoardEntities.AI.Behaviour.TryGetUsableAbilityWithAttribute(piece, Ability.AbilityAttribute.MeleeAttack));
                 // The team is flipped around CreateAbilitySequence and flipped back, so the
                 // ability treats the ally as an enemy. If the call throws, the second flip never
                 // runs.

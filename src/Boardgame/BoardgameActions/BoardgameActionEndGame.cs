@@ -38,7 +38,7 @@ namespace Boardgame.BoardgameActions
             
             // A set GameOver flag means the party lost. Any other ending is recorded as a level
             // end.
-            var endOfGameContext = gameContext.pieceAndTurnController.GameOver ? MotherTracker.EndOfGameContext.GameOver : MotherTracker.EndOfGameContext.LevelEnd;
+            var endOfGameContext = gameContext.pieceAndTurnController.GameOver ? MotherTracker.EndOfGameContext.Defeated : MotherTracker.EndOfGameContext.Victory;
             MotherTracker.TrackEndOfLevel(endOfGameContext);
             MotherTracker.TrackEndOfGame(
                 gameContext.pieceAndTurnController.GetDeadPlayerPieces().Count,

@@ -5,6 +5,7 @@ using Boardgame.NonVR;
 using Boardgame.Sequence;
 using DataKeys;
 using UnityEngine;
+using Utils;
 
 namespace Boardgame.BoardgameActions
 {

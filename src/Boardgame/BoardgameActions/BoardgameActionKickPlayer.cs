@@ -30,13 +30,13 @@ namespace Boardgame.BoardgameActions
 			{
 				MotherTracker.TrackEndOfGame(gameContext.pieceAndTurnController.GetDeadPlayerPieces().Count,
 											 gameContext.pieceAndTurnController.GetPlayerPieces().Count,
-											 MotherTracker.EndOfGameContext.Kicked);
+											 MotherTracker.EndOfGameContext.Kicked, Photon.Realtime.DisconnectCause.None);
 
 				gameContext.gameStateMachine.LeaveRoom(true);
 
 				switch (kickMode)
 				{
-					case KickPlayerMode.KickByMasterClient:
+					case KickPlayerMode.Kick:
 						GameHub.showKickedMessageInMenu = true;
 
 						if (MotherbrainGlobalVars.IsRunningOnPlayStation5)

@@ -4,7 +4,6 @@ using Boardgame.Board;
 using Boardgame.LevelLoading;
 using Boardgame.Networking;
 using Boardgame.Sequence;
-using LevelSequence;
 using UnityEngine;
 using static Boardgame.Networking.ReconnectController;
 using Utils;
@@ -217,7 +216,7 @@ namespace Boardgame.BoardgameActions
                         StringComparison.Ordinal) &&
                                       gameContext.networkController.IsMasterClient
                     ? KickPlayerMode.JustPop
-                    : KickPlayerMode.Standard;
+                    : KickPlayerMode.Kick;
                 
                 sequences.AddSequence(new LazySequenceNode(() =>
                     new BoardgameActionKickPlayer(gameContext, joiningPlayerID, mode)));

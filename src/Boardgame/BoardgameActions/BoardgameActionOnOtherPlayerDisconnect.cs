@@ -9,7 +9,7 @@ using Boardgame.Sequence;
 using DataKeys;
 using Fidelity.Localization;
 using Fidelity.Singleton;
-using LevelSequence;
+using static Boardgame.LevelSequence;
 using Prototyping;
 using UnityEngine;
 using UnityEngine.Playables;

@@ -45,7 +45,7 @@ namespace Boardgame.BoardgameActions
             gameContext.pieceAndTurnController.RemovePieceFromTurnQueue(pieceId);
             
             var sandPileId = NetworkIDController.GenerateLocalNetworkID();
-            PieceSpawnSettings settings = new PieceSpawnSettings(optionalSpawnObject != DataKeys.BoardPieceId.None ? optionalSpawnObject : DataKeys.BoardPieceId.BurrowPile, BoardEntities.Team.Two)
+            PieceSpawnSettings settings = new PieceSpawnSettings(optionalSpawnObject != DataKeys.BoardPieceId.None ? optionalSpawnObject : DataKeys.BoardPieceId.ScorpionSandPile, BoardEntities.Team.Two)
                 .SetFixedRotation(pieceGO.transform.rotation.y)
                 .SetSpawnTile(targetTile)
                 .SetNetworkId(sandPileId);

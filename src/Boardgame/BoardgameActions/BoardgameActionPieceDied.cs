@@ -1,4 +1,4 @@
-using LevelSequence;
+using static Boardgame.LevelSequence;
 using System;
 using System.Collections.Generic;
 using Boardgame.BoardEntities;
@@ -361,7 +361,7 @@ namespace Boardgame.BoardgameActions
                 // when the sequence is populated.
                 this.AddSequence(new WaitSequenceNode(this.piece.OverkillDuration));
                 MotherbrainAudio.OnPieceDiedStart(this.piece, this.randomSeed);
-                if (this.piece.GetPieceConfig().CustomDeathVfx != DataKeys.ParticleVfxKeys.None)
+                if (this.piece.GetPieceConfig().CustomDeathVfx != DataKeys.VFXId.None)
                 {
                     Transform transform = this.pieceGO.transform;
                     this.piece.GetPieceConfig().CustomDeathVfx.Play(transform.localPosition, transform.localRotation, transform.localScale, null);
@@ -395,7 +395,7 @@ namespace Boardgame.BoardgameActions
                 if (this.piece.boardPieceId == DataKeys.BoardPieceId.GrapplingTotem)
                 {
                     List<Piece> list = new List<Piece>();
-                    this.piece.pieceAI.memory.GetExistingAssociatedPieces(this.pieceAndTurnController, list, false);
+                    this.piece.pieceAI.memory.GetExistingAssociatedPieces(this.pieceAndTurnController, list);
                     foreach (Piece piece in list)
                     {
                         piece.DisableEffectState(DataKeys.EffectStateType.GrappledByTotem);
@@ -459,7 +459,7 @@ namespace Boardgame.BoardgameActions
                     flag |= (this.allKilledPieces[i].networkID == this.wasCurrentPiece);
                     flag2 |= this.allKilledPieces[i].HasPieceType(DataKeys.PieceType.UpdateFogOfWar);
                     MotherbrainAudio.OnPieceDiedEnd(this.allKilledPieces[i]);
-                    pieceAndTurnController.DestroyPiece(this.allKilledPieces[i], false);
+                    pieceAndTurnController.DestroyPiece(this.allKilledPieces[i]);
                 }
                 Piece piece;
                 if (!this.skipKilledByVO && this.gameContext.pieceAndTurnController.TryGetPiece(this.wasCurrentPiece, out piece, PieceAndTurnController.SearchPiece.All))
@@ -469,7 +469,7 @@ namespace Boardgame.BoardgameActions
                 if (flag)
                 {
                     // The turn is ended only if the piece whose turn it was is among the dead.
-                    pieceAndTurnController.TryEndTurn(-1, false);
+                    pieceAndTurnController.TryEndTurn(this.wasCurrentPiece);
                 }
                 if (flag2)
                 {

@@ -15,7 +15,7 @@ namespace Boardgame.BoardgameActions
                 Piece item = gameContext.pieceAndTurnController.FindPieceWithPosition(targetTile, PieceAndTurnController.SearchPiece.NonTurnQueue);
                 item.GetInteractable();
                 gameContext.boardModel.UnsetTileFlag(targetTile, int.MinValue);
-                gameContext.pieceAndTurnController.DestroyPiece(item, false);
+                gameContext.pieceAndTurnController.DestroyPiece(item);
             }
             List<Piece> playerPieces = gameContext.pieceAndTurnController.GetPlayerPieces();
             bool flag = false;
@@ -28,7 +28,7 @@ namespace Boardgame.BoardgameActions
                 {
                     return;
                 }
-                piece.AddGold(goldAmount, true);
+                piece.AddGold(goldAmount);
                 Notification.ShowGoldenTextWithCoinSprite(piece, piece.GameObject, string.Format("+{0}", goldAmount));
                 flag = true;
             }
@@ -38,7 +38,7 @@ namespace Boardgame.BoardgameActions
                 try
                 {
                     Vector3 position = gameContext.boardModel.GetLocalPosForTile(targetTile);
-                    PieceConfigData pieceConfig = gameContext.gameDataAPI.GetPieceConfig(DataKeys.BoardPieceId.GoldPile, MotherbrainGlobalVars.CurrentConfig, true);
+                    PieceConfigData pieceConfig = gameContext.gameDataAPI.GetPieceConfig(DataKeys.BoardPieceId.GoldPile, MotherbrainGlobalVars.CurrentConfig);
                     pieceConfig.soundTriggers.onInteractedWith.InjectHapticModule(gameContext.hapticModule);
                     pieceConfig.soundTriggers.onInteractedWith.Play(position);
                 }

@@ -51,7 +51,7 @@ namespace Boardgame.BoardgameActions {
                 // In PVP a confirmed move ends the turn timer, and the move is tracked.
                 if (GameHub.GetGameMode == GameHub.GameMode.PVP) {
                     MotherTracker.TrackPlayerPieceMove(piece, targetTile);
-                    gameContext.turnTimerController.StopTimer();
+                    gameContext.turnTimerController.StopTimer(false);
                 }
             }
         }

@@ -9,7 +9,7 @@ using Utils;
 namespace Boardgame.BoardgameActions {
 
     public class BoardgameActionPopulateTileEffect : BoardgameAction {
-        public BoardgameActionPopulateTileEffect(GameContext gameContext, Board.TileEffect.TileEffect tileEffect, float spawnChance, LevelGrid grid, int randomSeed) {
+        public BoardgameActionPopulateTileEffect(GameContext gameContext, Board.TileEffect tileEffect, float spawnChance, LevelGrid grid, int randomSeed) {
             // The RNG is seeded from randomSeed, so every client places the effect on the same
             // tiles.
             IRnd rndInstance = Rnd.Factory.Invoke(randomSeed);

@@ -8,7 +8,7 @@ using Boardgame.Networking;
 using Boardgame.Sequence;
 using Photon.Pun;
 using UnityEngine;
-using static PrototypingExtensions.RG;
+using static Prototyping.RG;
 using DataKeys;
 
 namespace Boardgame.BoardgameActions {

@@ -11,7 +11,6 @@ using static Boardgame.FogOfWar;
 using Photon.Pun;
 using UnityEngine.SceneManagement;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
-using PlayerId = Boardgame.Data.PlayerId;
 
 namespace Boardgame.BoardgameActions {
     /// <summary>

@@ -13,7 +13,7 @@ namespace Boardgame.BoardgameActions {
                 ElvenKingSwitchStateHelper.SwitchState(piece, new ElvenKingSwitchStateData(flag));
             }
             else {
-                piece.SetPieceVisualStateFlag(flag);
+                piece.SetPieceVisualStateFlag(flag, true);
             }
             // A fixed half-second pause lets the visual change play out.
             AddSequence(new WaitSequenceNode(0.5f));

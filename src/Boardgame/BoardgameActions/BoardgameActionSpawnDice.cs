@@ -1,7 +1,6 @@
 using Boardgame.Data;
 using Boardgame.SerializableEvents;
 using UnityEngine;
-using PlayerId = Boardgame.Data.PlayerId;
 using Boardgame.Sequence;
 using Boardgame.BoardEntities;
 

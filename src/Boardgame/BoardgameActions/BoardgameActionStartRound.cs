@@ -2,8 +2,6 @@ using Boardgame.Audio;
 using Boardgame.BoardEntities;
 using Boardgame.Sequence;
 using Utils;
-using Boardgame.GameplayEffects.Effects;
-using static VersionInfo;
 namespace Boardgame.BoardgameActions
 {
     /// <summary>

@@ -4,7 +4,6 @@ using Boardgame.Data;
 using Boardgame.SerializableEvents;
 using Boardgame.Sequence;
 using Boardgame.Audio;
-using Boardgame.GameplayEffects.Effects;
 using Boardgame.NonVR;
 using Boardgame.AIDirector;
 using Boardgame.Haptic;
@@ -37,7 +36,7 @@ namespace Boardgame.BoardgameActions
                 if (gameContext.gameStateMachine.GetCurrentGameState() == GameStates.PlayingState || MotherbrainGlobalVars.isRunningBrainTests)
                     gameContext.turnTimerController.StartTimer(PVPGameConfiguration.Instance.TurnDuration);
                 else
-                    gameContext.turnTimerController.StopTimer();
+                    gameContext.turnTimerController.StopTimer(false);
             }
 
             // Only looks in the turn queue; the checks below only return when the piece is null.
@@ -77,7 +76,7 @@ namespace Boardgame.BoardgameActions
             if (gameContext.pieceAndTurnController.PieceBelongsToMe(pieceId))
             {
                 HapticId hapticId = MotherbrainGlobalVars.SelectedPlatform == MotherbrainPlatform.NonVrPlayStation5 ? 
-                    HapticId.PS5_TurnStarted : HapticId.OnStartTurn;
+                    HapticId.AdvancedStartTurn : HapticId.StartTurn;
                 
                 gameContext.hapticModule?.Play(HapticHand.LeftHand, hapticId);  
                 gameContext.hapticModule?.Play(HapticHand.RightHand, hapticId);

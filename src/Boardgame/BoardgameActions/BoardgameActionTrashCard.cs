@@ -20,7 +20,7 @@ namespace Boardgame.BoardgameActions
                 gameContext.pieceAndTurnController.GetNumberOfPlayerPieces());
 
             if (trashedCard)
-                MotherTracker.TrackCardPlay(card, trasher.boardPieceId, trasher, MotherTracker.CardAction.Trash);
+                MotherTracker.TrackCardPlay(card, trasher.boardPieceId, trasher, MotherTracker.CardAction.Trash, MotherTracker.Context.None, 0);
         }
     }
 }

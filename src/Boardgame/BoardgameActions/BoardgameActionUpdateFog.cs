@@ -18,7 +18,7 @@ namespace Boardgame.BoardgameActions
             this.gameContext = gameContext;
             
             // The seeded random makes every client predict the same spawn list and count.
-            var predictedPieceSettings = gameContext.aiDirector2.PredictVisibilityUpdated(Utils.Rnd.Factory(randomSeed), gameContext.pieceAndTurnController);
+            var predictedPieceSettings = gameContext.aiDirector2.PredictVisibilityUpdated(global::Utils.Rnd.Factory(randomSeed), gameContext.pieceAndTurnController);
 
             Prototyping.RG.Log("FOW", $"UpdateFog got number of new spawns: <color=orange>{predictedPieceSettings.Count}</color>, with randomSeed: {randomSeed}");
 

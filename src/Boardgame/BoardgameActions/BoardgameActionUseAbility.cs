@@ -77,7 +77,7 @@ namespace Boardgame.BoardgameActions
                     AddSequence(new LambdaSequenceNode(() => { gameContext.pieceAndTurnController.SetPiecePosition(pieceId, tileToInteractFrom); }).SetDebugLabel("pos->interactFrom"));    // Snap back immediately.
                 }
 
-                if (diceResult != Dice.Outcome.NoDice)  // Only interactions with dice roll have a cancel move.
+                if (diceResult != Dice.Outcome.None)  // Only interactions with dice roll have a cancel move.
                 {
                     AddSequence(new LambdaSequenceNode(() =>
                     {
@@ -123,7 +123,7 @@ namespace Boardgame.BoardgameActions
             }
             // A player's missed roll on a dice ability becomes a crit fail: the piece spins three
             // full turns and ends facing the target.
-            if (isPlayer && AbilityFactory.GetAbility(abilityKey).diceType != DataKeys.AbilityDiceType.None && diceResult == Dice.Outcome.Miss)
+            if (isPlayer && AbilityFactory.GetAbility(abilityKey).diceType != PrefabRegistries.DiceType.None && diceResult == Dice.Outcome.Miss)
             {
                 CriticalFailController.CritFailData critFailData = CriticalFailController.GetCritFailData(sourcePiece, targetTile, abilityKey, gameContext.pieceAndTurnController);
                 
@@ -207,7 +207,7 @@ namespace Boardgame.BoardgameActions
                 grabbable.DisableGrabbing = false;  // Allow the user to grab the piece again.
             }
 
-            if (ability.diceType != DataKeys.AbilityDiceType.None)  // Damage dealing abilities need to notify the pool as to where the damage is coming from.
+            if (ability.diceType != PrefabRegistries.DiceType.None)  // Damage dealing abilities need to notify the pool as to where the damage is coming from.
             {
                 MotherbrainAudio.OnDiceAbilityCompleted(sourceGameObject.transform);
             }

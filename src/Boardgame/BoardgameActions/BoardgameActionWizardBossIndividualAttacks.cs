@@ -1,6 +1,7 @@
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.AI;
 using Boardgame.Data;
+using Boardgame.Board;
 using Boardgame.GameplayEffects;
 using Boardgame.Sequence;
 using Data.GameData;
@@ -70,7 +71,7 @@ namespace Boardgame.BoardgameActions
 		{
 			// One seeded generator drives the shuffle, the misses, the ring and the audio calls,
 			// so a given seed always replays the same turn.
-			var random = Utils.Rnd.Factory(randomSeed);
+			var random = global::Utils.Rnd.Factory(randomSeed);
 
 			// This is where we go don't look, this is a bit hacky
 			// We need the value of the effectstate before it might have gotten removed, so search for one that is not the doppelganger
@@ -241,7 +242,7 @@ namespace Boardgame.BoardgameActions
 					outcome = Outcome.Miss;
 					// On a miss the zap goes to a substitute tile, picked using the wizard's own
 					// position.
-					targetPos = BoardPieceBehaviourHelper.CriticalFailController.GetFailedTile(piece.networkID, targetPos, piece.gridPos.min, DataKeys.AbilityKey.WizardBossZap, random.Value, gameContext.pieceAndTurnController, gameContext.boardModel);
+					targetPos = BoardEntities.BoardPieceBehaviourHelper.CriticalFailController.GetFailedTile(piece.networkID, targetPos, piece.gridPos.min, DataKeys.AbilityKey.WizardBossZap, random.Value, gameContext.pieceAndTurnController, gameContext.boardModel);
 				}
 
 				attackSeq.AddSequence(new BoardgameActionUseAbility(gameContext, piece.networkID, DataKeys.AbilityKey.WizardBossZap, targetPos, piece.gridPos.min, outcome, randomSeed));

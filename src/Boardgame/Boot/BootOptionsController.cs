@@ -113,7 +113,7 @@ namespace Boardgame.Boot
 
             bootOptionsView = Instantiate(nonVrViewPrefab, nonVrViewParent);
             
-            canvasScalerController = new GlobalCanvasScalerController(nonVrCanvasScaler, hud: null);
+            canvasScalerController = new GlobalCanvasScalerController(nonVrCanvasScaler, canvasSystem: null);
             
             nonVrBootOptionsAreInitialized = true;
         }

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace Boardgame.Bootstrap
+namespace Boardgame
 {
   /// <summary>
   /// Callers call Initialize and then poll Result.completed. Result stays null until Initialize

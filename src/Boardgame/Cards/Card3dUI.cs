@@ -4,7 +4,6 @@ using System.Linq;
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.Cards;
-using Boardgame.Settings;
 using DataKeys;
 using Fidelity.Localization;
 using Fidelity.UnityMisc;

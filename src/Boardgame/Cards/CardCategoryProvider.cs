@@ -1,6 +1,4 @@
-using Boardgame.Settings;
 using DataKeys;
-using DataKeys.Settings;
 using UnityEngine;
 
 namespace Boardgame.Cards {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.GameplayEffects;
-using Boardgame.Settings;
 using UnityEngine;
 
 namespace Boardgame.Cards {
@@ -49,13 +48,13 @@ namespace Boardgame.Cards {
         }
 
         private void TryAddArmorIcon(List<CardIconData> icons, Ability ability) {
-            if (ability.TryGetComponent(out StatModifier statModifier) && statModifier.Stat == Stats.Type.Armor) {
+            if (ability.TryGetComponent(out GameplayEffects.StatModifier statModifier) && statModifier.Stat == Stats.Type.Armor) {
                 icons.Add(new CardIconData(CardIconType.Armor, statModifier.AdditiveBonus.ToString()));
             }
         }
 
         private bool ShouldCalculateDamage(Ability.DamageMode damageMode, Piece piece) {
-            return damageMode != Ability.DamageMode.Default || piece != null;
+            return damageMode != Ability.DamageMode.PieceAttackDamage || piece != null;
         }
 
         private void TryAddHealthIcon(List<CardIconData> icons, Ability.AbilityHeal abilityHeal) {
@@ -73,7 +72,7 @@ namespace Boardgame.Cards {
                 return;
             }
             switch (shape) {
-                case AreaOfEffect.Shape.Square:
+                case AreaOfEffect.Shape.Circle:
                     // Range counts tiles out from the centre, so range 1 gives 3x3 and range 2
                     // gives 5x5.
                     icons.Add(new CardIconData(CardIconType.AreaOfEffect, $"{range * 2 + 1}x{range * 2 + 1}"));

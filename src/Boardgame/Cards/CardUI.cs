@@ -171,7 +171,7 @@ namespace Boardgame.Cards
             cardArtSpriteRenderer.sprite = CardArtSpriteAtlas.GetSprite(abilityKey);
             // ==================================================
 
-            bool diceDamage = ability.diceType != DiceType.None;
+            bool diceDamage = ability.diceType != PrefabRegistries.DiceType.None;
 
             RenderIcons(diceDamage, model.isReplenishable);
 

@@ -156,7 +156,7 @@ namespace Boardgame.Cards
 
         private void ClearInteractionIndicators()
         {
-            actionSelect?.ClearOutline();
+            actionSelect?.ClearOutline(ActionSelect.OutlineType.All);
             targetPointer.Deactivate();
         }
 

@@ -100,7 +100,7 @@ namespace Boardgame.Cards
 
         void ClearInteractionIndicators()
         {
-            actionSelect?.ClearOutline();
+            actionSelect?.ClearOutline(ActionSelect.OutlineType.All);
             targetPointer.Deactivate();
         }
 

@@ -49,7 +49,7 @@ namespace Boardgame.CharacterClasses
 		/// Always returns true; rnd.Range upper bound is taken as exclusive, so indices stay inside
 		/// the list.
 		/// </summary>
-		public bool TryGetRandomPieceIdForAnyCharacterClass(Utils.IRnd rnd, out BoardPieceId boardPieceId)
+		public bool TryGetRandomPieceIdForAnyCharacterClass(global::Utils.IRnd rnd, out BoardPieceId boardPieceId)
 		{
 			// Barbarian is absent from the dictionary, so it can never be chosen here.
 			var randomIndex = rnd.Range(0, boardPieceIdsCount);

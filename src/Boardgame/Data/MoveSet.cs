@@ -60,8 +60,8 @@ namespace Boardgame.Data
             {
                 switch (pair.Value.actionType)
                 {
-                    case ActionType.ProjectileUntargetable:
-                    case ActionType.ProjectileTargetable:
+                    case ActionType.Attack:
+                    case ActionType.AttackBack:
                         return true;
                 }
             }

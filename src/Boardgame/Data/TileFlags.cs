@@ -6,7 +6,7 @@ using Boardgame.BoardEntities.Abilities;
 namespace Boardgame.Data
 {
     /// <summary>
-    /// Tile bit flags. Bits 0 to 3 are wall directions and bit 4 is unused.
+    /// Tile bit flags. Bits 0 to 3 are wall directions and bit 4 marks a move blocker.
     /// </summary>
     public static class TileFlags
     {
@@ -15,6 +15,7 @@ namespace Boardgame.Data
         public const int E = 1 << 2;
         public const int W = 1 << 3;
 
+        public const int MoveBlocker          = 1 << 4;
         public const int Walkable             = 1 << 5;
         public const int BlocksVision         = 1 << 6;
         public const int BlocksWalking        = 1 << 7;
@@ -37,5 +38,6 @@ namespace Boardgame.Data
         public const int MissingColllider               = 0x10000000;
         public const int SnakeBoss                      = 0x08000000;
         public const int ThroneLocation                 = 0x04000000;
+        public const int LevelMerchant                  = 0x02000000;
     }
 }

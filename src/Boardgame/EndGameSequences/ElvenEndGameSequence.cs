@@ -7,7 +7,6 @@ using Boardgame.BoardgameActions;
 using Boardgame.Data;
 using Boardgame.Sequence;
 
-using Logger = BowserCore.Logging.Logger;
 using UnityEngine.Playables;
 
 namespace Boardgame.EndGameSequences {

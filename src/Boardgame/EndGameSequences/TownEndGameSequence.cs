@@ -5,7 +5,6 @@ using Boardgame.BoardgameActions;
 using Boardgame.GameplayEffects;
 using Boardgame.BoardPiece;
 
-using Logger = BowserCore.Logging.Logger;
 using Boardgame.Data;
 using Boardgame.Sequence;
 

@@ -70,7 +70,7 @@ namespace Boardgame.GameplayEffects
 			{
 				var piecesContainer = Find.ChildTransformByName(this, "/LevelAssets");
 
-				vfx = GameObjectPool.Instance.AquireGameObject(existingRessource: VFXRegistry.Instance.GetVFX(vfxId).gameObject, parentTransform: piecesContainer);
+				vfx = GameObjectPool.Instance.AquireGameObject(prefab: VFXRegistry.Instance.GetVFX(vfxId).gameObject, parent: piecesContainer);
 
 				// Released 2.5 s after the 1.5 s flight, at 4 s, so the trail can finish.
 				GameObjectPool.Instance.ReleaseAfterTime(vfx, particleDuration + 2.5f);
@@ -91,7 +91,7 @@ namespace Boardgame.GameplayEffects
 			}));
 
 			// Heal and notification arrive 0.3 s later, while the particle is still in flight.
-			sequence.AddSequence(new LambdaSequenceNode(delayInSeconds: 0.3f, actualSequence: () =>
+			sequence.AddSequence(new LambdaSequenceNode(delayExecution: 0.3f, lambda: () =>
 			{
 				var displayText = GetLocalizedAbsorbedSoulText(hpToAdd);
 				Notification.ShowHeal(beneficiary.piece, beneficiary.gameObject, displayText);

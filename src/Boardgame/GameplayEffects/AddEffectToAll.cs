@@ -8,7 +8,7 @@ namespace Boardgame.GameplayEffects
 	{
 		#region Fields
 		[UnityEngine.SerializeField]
-		private EffectStateType effect = EffectStateType.None;
+		private EffectStateType effect = EffectStateType.Undefined;
 		#endregion
 		#region Public methods
 		internal override ISequenceNode BuildSequence(AbilityContext abilityContext, GameContext gameContext)

@@ -38,7 +38,7 @@ namespace Boardgame.GameplayEffects
                     List<Piece> pieces = new List<Piece>();
                     foreach (Piece piece in gameContext.pieceAndTurnController.Pieces(PieceAndTurnController.SearchPiece.TurnQueue))
                     {
-                        if (Boardgame.BoardEntities.Abilities.Ability.IsValidTarget(piece, abilityContext.attacker.piece.Team))
+                        if (this.Ability.IsValidTarget(piece, abilityContext.attacker.piece.Team))
                         {
                             pieces.Add(piece);
                         }

@@ -100,7 +100,7 @@ namespace Boardgame.GameplayEffects
 				// 1 or 2, so the final heal can still be above zero.
 				if (abilityContext.damage.IsCritFail)
 				{
-					damage = abilityContext.damage.CloneWithNewDamage(0);
+					damage = abilityContext.damage.CloneWithNewDamage(0, 0);
 					healAmount = 0;
 				}
 				LambdaSequenceNode sequenceObj2 = new LambdaSequenceNode(delegate

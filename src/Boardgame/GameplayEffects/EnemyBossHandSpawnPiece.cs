@@ -8,6 +8,7 @@ using Utils;
 using Ability = Boardgame.BoardEntities.Abilities.Ability;
 using BoardModel = Boardgame.BoardModel;
 using PieceTags = Boardgame.BoardPiece.PieceTags;
+using Piece = Boardgame.BoardEntities.Piece;
 using Team = Boardgame.BoardEntities.Team;
 
 namespace Boardgame.GameplayEffects

@@ -1,6 +1,5 @@
 using Boardgame.Audio;
 using Boardgame.BoardEntities;
-using Boardgame.Config;
 using Boardgame.PrefabRegistries;
 using Boardgame.Sequence;
 using UnityEngine;

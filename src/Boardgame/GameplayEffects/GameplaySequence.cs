@@ -19,7 +19,7 @@ namespace Boardgame.GameplayEffects
 	/// Note: do not use awake for initialization in this class and subclasses, needs to be guaranteed called after Ability.abilityKey assigned by inheritance chain.
 	/// </summary>
 	[RequireComponent(typeof(Ability))]
-	public abstract class GameplaySequence : Boardgame.AbilitySequenceBuilder
+	public abstract class GameplaySequence : AbilitySequenceBuilder
 	{
 		[SerializeField]
 		[Range(0f, 1f)]
@@ -129,6 +129,23 @@ namespace Boardgame.GameplayEffects
 					RG.Log("[GameplaySequence] - tileParticleAOE.prefab is not assigned");
 				}
 			}
+		}
+
+		/// <summary>
+		/// What a subclass without a sequence of its own builds: the tile particles, the ability's
+		/// effect states on the defenders and its tile layer, then the pieces the ability spawns.
+		/// </summary>
+		internal override ISequenceNode BuildSequence(AbilityContext abilityContext, GameContext gameContext)
+		{
+			var sequence = new SequentialSequence();
+			sequence.AddSequence(new LambdaSequenceNode(() =>
+			{
+				ShowTileParticles(abilityContext);
+				ApplyEffectStates(abilityContext);
+				AddTilesToTileLayer(abilityContext);
+			}));
+			sequence.AddSequence(GetSpawnBoardPiecesSequence(gameContext, abilityContext, abilityContext.pieceAndTurnController, gameContext.gameDataAPI));
+			return sequence;
 		}
 
 		public static void OnPieceUpdatedPosition(int piece, IntPoint2D to)
@@ -721,7 +738,7 @@ namespace Boardgame.GameplayEffects
 					if (inventory == null)
 						inventory = new Inventory();
 
-					inventory.TryAddAbilityToInventory(null, ability);
+					inventory.TryAddAbilityToInventory(null, ability, false);
 				}
 
 				var pieceSpawnSettings = new PieceSpawnSettings(boardPieceId, abilityContext.attacker.piece.Team)
@@ -763,7 +780,7 @@ namespace Boardgame.GameplayEffects
 				if (this.Ability.useBloodhoundOnSpawnedUnit)
 				{
 					PieceSpawnSettings.BloodHoundStatus bloodhound =
-						this.Ability.wakeUpOnSpawn ? PieceSpawnSettings.BloodHoundStatus.EnableAngered : PieceSpawnSettings.BloodHoundStatus.EnableSilent;
+						this.Ability.wakeUpOnSpawn ? PieceSpawnSettings.BloodHoundStatus.EnableAndWakeUp : PieceSpawnSettings.BloodHoundStatus.Enabled;
 					pieceSpawnSettings.SetHasBloodhound(bloodhound);
 				}
 
@@ -839,7 +856,7 @@ namespace Boardgame.GameplayEffects
 		}
 
 		protected void SpawnBoardPieces(
-			Boardgame.BoardEntities.Abilities.AbilityContext abilityContext,
+			AbilityContext abilityContext,
 			PieceAndTurnController pieceAndTurnController,
 			IPieceConfigProvider pieceConfigProvider)
 		{
@@ -851,7 +868,7 @@ namespace Boardgame.GameplayEffects
 		}
 
 		protected ISequenceNode GetSpawnBoardPiecesSequence(GameContext gameContext,
-			Boardgame.BoardEntities.Abilities.AbilityContext abilityContext,
+			AbilityContext abilityContext,
 			PieceAndTurnController pieceAndTurnController,
 			IPieceConfigProvider pieceConfigProvider)
 		{

@@ -242,7 +242,7 @@ namespace Boardgame.GameplayEffects
             seq.AddSequence(abilityContext.attacker.pieceAssets.CreateWaitForAnimationSequence());
             seq.AddSequence(new LambdaSequenceNode(() =>
             {
-                PooledGameObject poolGo = GameObjectPool.Instance.AquireGameObject(grappleHookPrefab);
+                PooledGameObject poolGo = GameObjectPool.Instance.AquireGameObject(grappleHookPrefab, null);
                 GrappleHook hook = poolGo.gameObject.GetComponent<GrappleHook>();
 
                 hook.Init(poolGo,
@@ -322,7 +322,7 @@ namespace Boardgame.GameplayEffects
             }
             // A card tagged Replenishing is added as rechargeable.
             bool rechargable = Array.IndexOf(gameContext.gameDataAPI.CardConfig[MotherbrainGlobalVars.CurrentConfig][card].Tags, CardTag.Replenishing) != -1;
-            pickupSeq.AddSequence(new BoardgameActionAddCardToPiece(gameContext, card, abilityContext.attacker.piece.networkID, abilityContext.Random.Next(), rechargable, MotherTracker.Context.Grapple));
+            pickupSeq.AddSequence(new BoardgameActionAddCardToPiece(gameContext, card, abilityContext.attacker.piece.networkID, abilityContext.Random.Next(), rechargable, MotherTracker.Context.Grapple, false));
 
             parallelSeq.AddSequence(pickupSeq);
             // The picked-up piece is removed with a death action that runs in parallel with the

@@ -173,7 +173,8 @@ namespace Boardgame.GameplayEffects
                                  abilityContext.Random,
                                  config,
                                  abilityContext.attacker.piece,
-                                 defender.gridPos.min);
+                                 defender.gridPos.min,
+                                 true);
             }));
             // The sequence is held until the hook has been thrown and held, before any pull tween
             // starts.

@@ -133,9 +133,9 @@ namespace Boardgame.GameplayEffects
             HeatMap gravityHeatMap = board.CreateHeatMap();
 
             var heatMapFactory = board.levelHeatMaps.HeatMapFactory;
-            heatMapFactory.AttachTo(gravityHeatMap);
+            heatMapFactory.AttachTo(gravityHeatMap, HeatMapFactory.PieceLookupType.None);
             heatMapFactory.AddHotSpot(centre.x, centre.y);
-            heatMapFactory.UpdateMoveMap(board.tileSet, ability.GetAreaOfEffectRange(), skipIfExists: false);
+            heatMapFactory.UpdateMoveMap(board.tileSet, ability.GetAreaOfEffectRange(), abilityContext.attacker.piece.Team);
 
             return gravityHeatMap;
         }

@@ -19,9 +19,9 @@ namespace Boardgame.GameplayEffects
 			var targets = abilityContext.defenders;
 			var healAbility = Ability.abilityHeal;
 			var healAmount = healAbility.GetHealAmount();
-			// Downed pieces may get a different amount; with includeDownedAmount the downed
+			// Downed pieces may get a different amount; with isTargetDowned the downed
 			// portion is counted in.
-			var healAmountIfDowned = healAbility.GetHealAmount(includeDownedAmount: true);
+			var healAmountIfDowned = healAbility.GetHealAmount(isTargetDowned: true);
 			if (healAbility.HealAllAllies)
 			{
 				// Target validity is checked against the ability named by the damage key, which

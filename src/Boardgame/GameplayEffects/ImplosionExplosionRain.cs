@@ -120,7 +120,7 @@ namespace Boardgame.GameplayEffects
 					{
 						Log("Playing drop VFX");
 						GameObject prefab = VFXRegistry.Instance.GetVFX(drop.dropSetting.dropEffect);
-						config.bjd.Emit(prefab, drop.worldHitPos);
+						config.emitter.Emit(prefab, drop.worldHitPos);
 					}));
 					// The hit waits for the drop effect's duration so that damage lands as the
 					// visual arrives.
@@ -273,7 +273,7 @@ namespace Boardgame.GameplayEffects
 				foreach (var hitTile in hitTiles)
 				{
 					Vector3 worldHitPos = boardModel.GetLocalPosForTile(hitTile);
-					config.bjd.Emit(tileVfx, worldHitPos);
+					config.emitter.Emit(tileVfx, worldHitPos);
 				}
 
 				foreach (var hitPiece in hitPieces)

@@ -35,7 +35,7 @@ namespace Boardgame.GameplayEffects
 			Piece pieceAlreadyAtTarget = abilityContext.pieceAndTurnController.FindPieceWithPosition(defenderPos, PieceAndTurnController.SearchPiece.All);
 			// If no free tile lies within 50 of the target, the leap returns null and nothing
 			// happens.
-			if (!bm.GetClosestFreeTileTo(new TileRect(defenderPos), 50, out var posForPieceAlreadyAtTarget, canPassThroughNonAttackable: false))
+			if (!bm.GetClosestFreeTileTo(new TileRect(defenderPos), 50, out var posForPieceAlreadyAtTarget, false))
 			{
 				return null;
 			}

@@ -95,7 +95,7 @@ namespace Boardgame.GameplayEffects
 						{
 							if (abilityContext.attacker.piece != beneficiary.piece)
 							{
-								string text = MotherbrainLocalization.GetLeechedText();
+								string text = MotherbrainLocalization.GetLeechedText(totalHpDrained);
 								Notification.ShowGoldenText(abilityContext.attacker.piece, abilityContext.attacker.gameObject, text);
 							}
 						})

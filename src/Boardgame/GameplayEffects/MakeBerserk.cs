@@ -46,12 +46,12 @@ namespace Boardgame.GameplayEffects
 				var piece = eligiblePieces[i];
 				setBerserkSeq
 					.AddSequence(new LambdaSequenceNode(piece.AnimateWobble))
-					.AddSequence(new WaitSequenceNode(delay: 0.5f))
-					.AddSequence(new RotatePieceTowardsPointSequence(gameContext, piece, abilityContext.targetTile, angleLimit: Mathf.PI))
+					.AddSequence(new WaitSequenceNode(seconds: 0.5f))
+					.AddSequence(new RotatePieceTowardsPointSequence(gameContext, piece, abilityContext.targetTile, radiansPerSecond: Mathf.PI))
 					.AddSequence(new LambdaSequenceNode(() => {
 						// Players get a separate berserk status from other pieces; duration -1 is
 						// passed for both.
-						piece.EnableEffectState(piece.IsPlayer() ? DataKeys.EffectStateType.MotherbrainBerserkStatus : DataKeys.EffectStateType.BerserkStatus, duration: -1);
+						piece.EnableEffectState(piece.IsPlayer() ? DataKeys.EffectStateType.PlayerBerserk : DataKeys.EffectStateType.Berserk, overrideDuration: -1);
 					}));
 			}
 

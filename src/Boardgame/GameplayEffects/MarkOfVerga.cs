@@ -61,7 +61,7 @@ namespace Boardgame.GameplayEffects
 			{
 				parallelSequence.AddSequence(new LazySequenceNode((seq) =>
 				{
-					PooledGameObject particle = GameplaySequence.AquireAndPlayParticleSystem(VFXRegistry.Instance.GetVFX(leechParticle));
+					PooledGameObject particle = GameplaySequence.AquireAndPlayParticleSystem(VFXRegistry.Instance.GetVFX(leechParticle), null);
 					// Positions are read every tween frame so the particle follows pieces that
 					// move during its flight.
 					particle.gameObject.transform.position = defender.pieceAssets.midTransform.position;

@@ -34,7 +34,7 @@ namespace Boardgame.GameplayEffects
 			var seq = new SequentialSequence();
 			seq.SetDebugLabel("MeleeDamageSequence");
 			seq.AddSequence(new LambdaSequenceNode(() => {
-				MotherbrainAudio.OnPieceMeleeAttack(abilityContext.attacker.piece, seed: abilityContext.randomSeed);
+				MotherbrainAudio.OnPieceMeleeAttack(abilityContext.attacker.piece, randomSeed: abilityContext.randomSeed);
 			}));
 
 			string animationState = abilityContext.damage.IsCritical ? "AttackCrit" : "Attack";
@@ -63,19 +63,19 @@ namespace Boardgame.GameplayEffects
 						// Armor takes priority over bark armor; only unarmored hits use the
 						// override sound.
 						if (defenders[i].piece.GetStat(Stats.Type.Armor) > 0)
-							MotherbrainAudio.OnMeleeHitArmor(soundLocation: hitSoundLocationTransform, seed: abilityContext.randomSeed);
+							MotherbrainAudio.OnMeleeHitArmor(transform: hitSoundLocationTransform, randomSeed: abilityContext.randomSeed);
 						else if (defenders[i].piece.GetStat(Stats.Type.BarkArmor) > 0)
-							MotherbrainAudio.OnMeleeHitBarkArmor(soundLocation: hitSoundLocationTransform, seed: abilityContext.randomSeed);
+							MotherbrainAudio.OnMeleeHitBarkArmor(transform: hitSoundLocationTransform, randomSeed: abilityContext.randomSeed);
 						else
 						{
 							RG.Log("hitArmor", "melee hit - no Armour!");
 							if (meleeHitOverride.HasTrigger)
 							{
 								meleeHitOverride.InjectHapticModule(gameContext.hapticModule);
-								meleeHitOverride.Play(soundLocation: hitSoundLocationTransform, randomSeed: abilityContext.randomSeed);
+								meleeHitOverride.Play(transform: hitSoundLocationTransform, randomSeed: abilityContext.randomSeed);
 							}
 							else
-								MotherbrainAudio.OnMeleeHit(soundLocation: hitSoundLocationTransform, seed: abilityContext.randomSeed);
+								MotherbrainAudio.OnMeleeHit(transform: hitSoundLocationTransform, randomSeed: abilityContext.randomSeed);
 						}
 
 						bool triggerPushback = false;

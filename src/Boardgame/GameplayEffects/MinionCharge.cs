@@ -52,7 +52,7 @@ namespace Boardgame.GameplayEffects
 			if (!abilityContext.boardModel.CanPieceMoveToPosition(targetRect, null, false))
 			{
 				// target tile is occupied, find a nearby free tile
-				if (abilityContext.boardModel.GetClosestFreeTileTo(targetRect, closestValidDistance: 2, out var closestValidPosition))
+				if (abilityContext.boardModel.GetClosestFreeTileTo(targetRect, 2, out var closestValidPosition))
 					validTargetLocation = closestValidPosition;
 				else
 					validTargetLocation = minion.gridPos.min;
@@ -193,7 +193,7 @@ namespace Boardgame.GameplayEffects
 				}
 
 				// - move on the board
-				moveSeq.AddSequence(new BoardgameActionOnMoved(gameContext, seed: abilityContext.randomSeed, minion.networkID, finalLocation));
+				moveSeq.AddSequence(new BoardgameActionOnMoved(gameContext, randomSeed: abilityContext.randomSeed, minion.networkID, finalLocation));
 
 				moveSeq.AddSequence(new LambdaSequenceNode(() =>
 				{
@@ -266,15 +266,13 @@ namespace Boardgame.GameplayEffects
 		{
 			return new Sequence.LambdaSequenceNode(() =>
 			{
-				// Charge damage uses the ability amount and counts as non-attack damage from the
-				// minion.
+				// Charge damage uses the ability amount and comes from the minion.
 				Damage.DealDamage(pieceToDamage,
-					newDamage: new Damage(abilityContext.damage.Amount),
-					gridPos: pieceToDamage.gridPos.min,
+					damage: new Damage(abilityContext.damage.Amount),
+					targetTile: pieceToDamage.gridPos.min,
 					pieceAndTurnController: gameContext.pieceAndTurnController,
-					model: gameContext.boardModel,
+					boardModel: gameContext.boardModel,
 					overkillController: gameContext.overkillController,
-					isAttack: false,
 					attacker: minion);
 			});
 		}

@@ -2,6 +2,7 @@ using Boardgame.BoardEntities.Abilities;
 using Boardgame.Sequence;
 using Localization;
 using Utils;
+using Stats = Boardgame.BoardEntities.Stats;
 
 namespace Boardgame.GameplayEffects
 {

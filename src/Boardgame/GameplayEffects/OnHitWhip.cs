@@ -64,7 +64,7 @@ namespace Boardgame.GameplayEffects
 
             // direction to target.  
             var normalizedDirectionVector = (abilityContext.targetTile - abilityContext.attacker.piecePosition).Vector.normalized;
-            var possiblePositions = new Utils.WeightedRandom<IntPoint2D>();
+            var possiblePositions = new global::Utils.WeightedRandom<IntPoint2D>();
 
             // find all possible landing points around the original. 
             foreach (var posToInspect in IntPoint2D.NearbyTileIterator())
@@ -95,7 +95,7 @@ namespace Boardgame.GameplayEffects
 
                 // Landing tiles that are blocked or that need a direction the move rules forbid
                 // are never chosen.
-                if (!boardState.CanMoveTo(landingPosition, countPeers: false, allowMovingAnyDirection: false)) continue;
+                if (!boardState.CanMoveTo(landingPosition, false, false)) continue;
                 // Find the tiles the throw passes through.   
                 var tilesAlongLine = IntPoint2D.Bresenhams(abilityContext.targetTile, landingPosition);
                 // reject paths crossing tiles that are higher than the maximum height

@@ -19,7 +19,7 @@ namespace Boardgame.GameplayEffects
 		{
 			foreach (var defender in defenders)
 			{
-				defender.EnableEffectState(defender.piece.IsPlayer() ? DataKeys.EffectStateType.AlliedPanickedTestietest : DataKeys.EffectStateType.PanickedTestietest);
+				defender.EnableEffectState(defender.piece.IsPlayer() ? DataKeys.EffectStateType.PlayerPanic : DataKeys.EffectStateType.Panic);
 			}
 		}
 	}

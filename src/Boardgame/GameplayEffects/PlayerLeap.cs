@@ -62,8 +62,8 @@ namespace Boardgame.GameplayEffects
 
             // A free tile near the target is always required, even if nothing occupies it; with
             // none within 50 tiles the jump sequence is null.
-            if (!bm.GetClosestFreeTileTo(new Data.TileRect(targetTile), maxDistance: 50,
-                    out var posForPieceAlreadyAtTarget, countPeers: false))
+            if (!bm.GetClosestFreeTileTo(new Data.TileRect(targetTile), 50,
+                    out var posForPieceAlreadyAtTarget, false))
             {
                 return null;
             }
@@ -157,7 +157,7 @@ namespace Boardgame.GameplayEffects
                 }
             }
 
-            if (impactVfx != DataKeys.VFXId.Undefined)
+            if (impactVfx != DataKeys.VFXId.None)
             {
                 damageSequence.AddSequence(new Sequence.LambdaSequenceNode(() =>
                 {
@@ -179,7 +179,7 @@ namespace Boardgame.GameplayEffects
                 // The hook is pooled, and Init receives the ability RNG and the original target
                 // tile, not any adjusted landing tile.
                 var grappleHook = StartupSingleInstanceBehaviour<GameObjectPool>.Instance
-                    .AquireGameObject(grappleHookPrefab);
+                    .AquireGameObject(grappleHookPrefab, null);
                 grappleHook.gameObject.GetComponent<GrappleHook>().Init(grappleHook, gameContext.boardModel,
                     gameContext.pieceAndTurnController, abilityContext.Random, grappleConfig,
                     abilityContext.attacker.piece, abilityContext.targetTile, true);

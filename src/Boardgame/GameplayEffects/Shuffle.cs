@@ -8,7 +8,6 @@ using Boardgame.GameplayEffects.Sequences;
 using Boardgame.PrefabRegistries;
 using Boardgame.Sequence;
 using UnityEngine;
-using Navigation = Boardgame.Board.Pathfinding.Navigation;
 
 namespace Boardgame.GameplayEffects
 {

@@ -93,7 +93,7 @@ namespace Boardgame.GameplayEffects
                 // not from build time; tmpSeq is filled in just before it runs.
                 tileSequence.AddSequence(new LambdaSequenceNode(() =>
                 {
-                    meteorVfx = GameplaySequence.AquireAndPlayParticleSystem(VFXRegistry.Instance.GetVFX(MeteorVfx));
+                    meteorVfx = GameplaySequence.AquireAndPlayParticleSystem(VFXRegistry.Instance.GetVFX(MeteorVfx), null);
                     meteorVfx.gameObject.transform.localPosition = tilePos + MeteorOrigin;
 
                     tmpSeq.AddSequence(new TweenSequenceNode(LeanTween.moveLocal(meteorVfx.gameObject, tilePos, MeteorFlightTime)));

@@ -14,7 +14,6 @@ using Fidelity.UnityMisc;
 using static Boardgame.BoardEntities.Inventory;
 using DataKeys;
 using static EffectConfig;
-using GameplayEffects;
 using Prototyping;
 
 namespace Boardgame.GameplayEffects {

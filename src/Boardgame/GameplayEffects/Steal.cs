@@ -16,7 +16,6 @@ using DataKeys;
 using static EffectConfig;
 using Fidelity.Localization;
 using Fidelity.Singleton;
-using GameplayEffects;
 using Prototyping;
 using static Boardgame.PrefabRegistries.GameObjectPool;
 

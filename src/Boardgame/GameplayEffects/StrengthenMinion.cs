@@ -6,7 +6,7 @@ using Boardgame.PrefabRegistries;
 using static EffectConfig;
 using UnityEngine;
 using static Boardgame.PrefabRegistries.GameObjectPool;
-using static GameplayEffects.CustomSpellSequenceHitEffect;
+using static Boardgame.GameplayEffects.CustomSpellSequenceHitEffect;
 
 namespace Boardgame.GameplayEffects
 {

@@ -28,11 +28,11 @@ namespace Boardgame.GameplayEffects
                     {
                         // A level 4 result is clamped to 3; every other level is passed through
                         // unchanged.
-                        MinionHelper.SetMinionLevel(minion, gameContext.pieceAndTurnController, 3);
+                        MinionHelper.SetMinionLevel(minion, gameContext.pieceAndTurnController, 3, false);
                     }
                     else
                     {
-                        MinionHelper.SetMinionLevel(minion, gameContext.pieceAndTurnController, minionLevel);
+                        MinionHelper.SetMinionLevel(minion, gameContext.pieceAndTurnController, minionLevel, false);
                     }
                     
                 }

@@ -8,6 +8,7 @@ using Boardgame.Data;
 using Boardgame.PrefabRegistries;
 using Boardgame.Board;
 using Boardgame.Haptic;
+using Boardgame.BoardEntities.Abilities;
 
 namespace Boardgame.GameplayEffects
 {
@@ -30,7 +31,7 @@ namespace Boardgame.GameplayEffects
             DataKeys.BoardPieceId biggerRiftPiece = attacker.boardPieceId switch
             {
                 DataKeys.BoardPieceId.SummoningRiftSmall => DataKeys.BoardPieceId.SummoningRiftMedium,
-                _ => DataKeys.BoardPieceId.SummoningRiftLarge
+                _ => DataKeys.BoardPieceId.SummoningRiftBig
             };
             
             // The spawn settings are built now, while the defender still exists, because its

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Boardgame.BoardEntities;
-using Boardgame.Abilities;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.Data;
 using UnityEngine;
@@ -204,7 +203,7 @@ namespace Boardgame.GameplayEffects
 
             var pieceOnTile = pieceAndTurnController.FindPieceWithPosition(
                 pos: tile,
-                searchType: PieceAndTurnController.SearchPiece.All
+                search: PieceAndTurnController.SearchPiece.All
             ) is null;
             var emptiedDuringPush = tileEmptiedDuringPush.Contains(tile);
             var occupiedAfterPush = tileOccupiedAfterPush.Contains(tile);

@@ -28,9 +28,9 @@ namespace Boardgame.GameplayEffects
             
             // Let's build a transient board so we can figure out where to teleport to (each of these will be called)
             TransientBoardState boardState = TransientBoardState.CreateTransientBoardState(
-                originalModel: gameContext.boardModel,
+                boardModel: gameContext.boardModel,
                 pieceAndTurnController: gameContext.pieceAndTurnController,
-                networkIdToExclude: -1
+                currentPiece: -1
             );
             
             List<IntPoint2D> freeSpawnPoints = abilityContext.boardModel.FindAllFreeSpawnPointsInside(

@@ -33,8 +33,8 @@ namespace Boardgame.GameplayEffects
                     return;
                 }
                 
-                // Blocked and sticky flags are always set or cleared together.
-                boardModel.SetTileFlag(x, y, (byte)(TileFlags.IsBlocked | TileFlags.IsSticky), shouldBlock);
+                // The walk-blocking flag is set or cleared.
+                boardModel.SetTileFlag(x, y, (byte)TileFlags.BlocksWalking, shouldBlock);
             }
         }
 

@@ -186,8 +186,7 @@ namespace Boardgame.GameplayEffects
 				heatMapFactory.UpdateMoveMap(
 					abilityContext.boardModel.tileSet,
 					config.maxRangeToSeek,
-					abilityContext.attacker.piece.Team,
-					diagonal: false );
+					abilityContext.attacker.piece.Team );
 
 				return attackerAndFriendlyTriggerHeatMap;
 			}

@@ -52,11 +52,11 @@ namespace Boardgame.GameplayEffects
             IntPoint2D tileToTeleportTo = GetTileToTeleportTo(pieceToTeleport, abilityContext, gameContext);
             // The sound variation comes from a generator seeded by the ability's random seed. The
             // same seed gives the same sound choices.
-            return BuildTeleportSequence(pieceToTeleport, tileToTeleportTo, abilityContext, gameContext, Utils.Rnd.Factory(abilityContext.randomSeed));
+            return BuildTeleportSequence(pieceToTeleport, tileToTeleportTo, abilityContext, gameContext, global::Utils.Rnd.Factory(abilityContext.randomSeed));
         }
         
         
-        protected ISequenceNode BuildTeleportSequence(Target target, IntPoint2D targetTile, AbilityContext abilityContext, GameContext gameContext, Utils.IRnd random) {
+        protected ISequenceNode BuildTeleportSequence(Target target, IntPoint2D targetTile, AbilityContext abilityContext, GameContext gameContext, global::Utils.IRnd random) {
             // Don't use BuildSingleAttackSequence in this case, we do our own thing here.
 
             SequentialSequence seq = new();

@@ -224,7 +224,7 @@ namespace Boardgame.GameplayEffects {
             wizAttackSeq.AddSequence(new WaitSequenceNode(1.25f + (shuffleParams.WizardSpinnyTime / 2.0f)));
             var target = gameContext.boardModel.GetLocalPosForTile(abilityContext.targetTile);
             wizAttackSeq.AddSequence(new LambdaSequenceNode(() => {
-                vfx = AquireAndPlayParticleSystem(VFXRegistry.Instance.GetVFX(ProjectileVfx));
+                vfx = AquireAndPlayParticleSystem(VFXRegistry.Instance.GetVFX(ProjectileVfx), null);
                 vfx.gameObject.transform.SetPositionAndRotation(swirlCenter, Quaternion.LookRotation(target - swirlCenter));
                 //Projectile Fire
                 Ability.soundTriggers.projectile.Play(vfx.gameObject.transform, rand.Next());

@@ -8,7 +8,6 @@ using Boardgame.Sequence;
 using UnityEngine;
 using Utils;
 using static Boardgame.BoardEntities.Stats.Type;
-using Target = Boardgame.BoardEntities.Target;
 using Object = UnityEngine.Object;
 
 namespace Boardgame.GameplayEffects
@@ -89,9 +88,9 @@ namespace Boardgame.GameplayEffects
 
             var parallel = new ParallelSequence();
             int wizardIndex = 0;
-            // Dead wizards are included too (onlyAlive:false), so the ring size from
+            // Dead wizards are included too (includeInactivePieces: true), so the ring size from
             // GetCenterAndCount matches this loop.
-            foreach (var piece in abilityContext.pieceAndTurnController.Pieces(onlyAlive:false))
+            foreach (var piece in abilityContext.pieceAndTurnController.Pieces(includeInactivePieces: true))
             {
                  if(piece.boardPieceId!=DataKeys.BoardPieceId.WizardBoss)
                      continue;
@@ -190,7 +189,7 @@ namespace Boardgame.GameplayEffects
 
             var parallel = new ParallelSequence();
             int wizardIndex = 0;
-            foreach (var piece in abilityContext.pieceAndTurnController.Pieces(onlyAlive:false))
+            foreach (var piece in abilityContext.pieceAndTurnController.Pieces(includeInactivePieces: true))
             {
                 if(piece.boardPieceId!=DataKeys.BoardPieceId.WizardBoss)
                     continue;
@@ -241,7 +240,7 @@ namespace Boardgame.GameplayEffects
         {
             IntPoint2D ptot=new();
             int cnt = 0;
-            foreach (var piece in pieceAndTurnController.Pieces(onlyAlive:false))
+            foreach (var piece in pieceAndTurnController.Pieces(includeInactivePieces: true))
             {
                 if(piece.boardPieceId != DataKeys.BoardPieceId.WizardBoss)
                     continue;
@@ -282,7 +281,7 @@ namespace Boardgame.GameplayEffects
         {
             // Each ring gets its own transient board state. Tiles are reserved only within one
             // ring, so different rings may reuse the same tiles.
-            var transientState = TransientBoardState.CreateTransientBoardState(gameContext.boardModel, gameContext.pieceAndTurnController, -1, false);
+            var transientState = TransientBoardState.CreateTransientBoardState(gameContext.boardModel, gameContext.pieceAndTurnController, -1);
             var offsetRad = rand.Range(0, 1f);
             var res = new List<IntPoint2D>(wizardCount);
             for (int j = 0; j < wizardCount; j++)

@@ -29,7 +29,7 @@ namespace Boardgame.GameplayEffects
                                 
                 // Dead copies are included as well, so they too take on the original's health and
                 // view.
-                foreach (var piece in gameContext.pieceAndTurnController.Pieces(onlyAlive:false))
+                foreach (var piece in gameContext.pieceAndTurnController.Pieces(includeInactivePieces: true))
                 {
                     if(piece.boardPieceId != DataKeys.BoardPieceId.WizardBoss)
                         continue;

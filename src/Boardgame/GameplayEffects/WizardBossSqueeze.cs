@@ -60,7 +60,7 @@ namespace Boardgame.GameplayEffects
 
             var (center,_) = WizardBossShuffle.GetCenterAndCount(abilityContext.pieceAndTurnController);
             var squeezeCenter = gameContext.boardModel.tileSet.GetLocalPosForTile(center)+Vector3.up*shuffleParams.HoverHeight;
-            var transientState = TransientBoardState.CreateTransientBoardState(gameContext.boardModel, gameContext.pieceAndTurnController, -1, false);
+            var transientState = TransientBoardState.CreateTransientBoardState(gameContext.boardModel, gameContext.pieceAndTurnController, -1);
 
             // The center is truncated with an int cast here, while ShuffleOne rounds. It is then
             // snapped to the nearest walkable tile before free spawn points are searched.
@@ -120,7 +120,7 @@ namespace Boardgame.GameplayEffects
                 hitSeq.AddSequence(new LambdaSequenceNode(shuffleParams.SqueezeAnimationLength/2,() =>
                 {
                     abilityContext.targetTile = target.gridPos.min;
-                    DealAttackDamage(new Boardgame.BoardEntities.Target(target), abilityContext, false);
+                    DealAttackDamage(new Target(target), abilityContext, false);
                 }));
                     
                 seq.AddSequence(hitSeq);

@@ -118,7 +118,7 @@ namespace Boardgame.GameplayEffects
 						Boardgame.BoardEntities.Abilities.Damage.DealDamage(target, new Boardgame.BoardEntities.Abilities.Damage(Ability, abilityContext.attacker.piece), abilityContext.targetTile, abilityContext.attacker, gameContext.pieceAndTurnController, gameContext.boardModel, gameContext.overkillController);
 
 						// put hit target into aggro state
-						if (target.piece.IsCreature() && target.piece.Team != Team.Neutral && target.piece.Team != abilityContext.attacker.piece.Team)
+						if (target.piece.IsCreature() && target.piece.Team != Team.None && target.piece.Team != abilityContext.attacker.piece.Team)
 						{
 							// Only hostile, non-neutral creatures are aggroed; the chase target is
 							// the attacker, with a value of 3.

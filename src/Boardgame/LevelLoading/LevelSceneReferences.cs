@@ -117,7 +117,7 @@ namespace Boardgame.LevelLoading
 					{
 						// Only player-tagged test tags add entries; position and Y rotation are
 						// local to the level root.
-						levelEntry.AddEntry(testTags[i].transform.localPosition, testTags[i].transform.localRotation.eulerAngles.y, testTags[i].GetZeroBasedPlayerIndex());
+						levelEntry.AddEntry(testTags[i].transform.localPosition, testTags[i].transform.localRotation.eulerAngles.y, testTags[i].GetZeroBasedPlayerIndex(), 0f);
 					}
 				}
 			}

@@ -8,6 +8,7 @@ namespace Boardgame.Networking
 		Kick,
 		KickAndBanByMasterClient,
 		NoTeamChosen,
-		KickAndBanBySlaveClient
+		KickAndBanBySlaveClient,
+		JustPop
 	}
 }

@@ -44,7 +44,7 @@ namespace Boardgame.Networking
 
         public void Initialize()
         {
-            RG.Log(nameof(Ps5Manager), $"{nameof(NullPs5Manager)}.{nameof(Initialize)}()");
+            RG.Log("Ps5Manager", $"{nameof(NullPs5Manager)}.{nameof(Initialize)}()");
         }
 
         /// <summary>

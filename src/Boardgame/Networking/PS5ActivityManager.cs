@@ -1,5 +1,5 @@
 using Boardgame.Social;
-using LevelSequence;
+using static Boardgame.LevelSequence;
 using System.Collections.Generic;
 
 namespace Boardgame.Networking

@@ -8,6 +8,8 @@ using UnityEngine;
 
 namespace Boardgame.Networking
 {
+    using Player = Photon.Realtime.Player;
+
     /// <summary>
     /// Bridges Photon PUN callbacks and static state to INetworkController, turning each Photon
     /// Player into a NetworkPlayer keyed by ActorNumber.

@@ -10,7 +10,7 @@ namespace Boardgame.Networking
     {
         public void GetAccountID(Action<string> onSuccess, Action<string> onError)
         {
-            PicoPlatformUtils.GetPicoAccountID((success, accountID) =>
+            Prototyping.PicoPlatformUtils.GetPicoAccountID((success, accountID) =>
             {
                 if (success)
                 {

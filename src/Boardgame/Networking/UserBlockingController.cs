@@ -82,7 +82,7 @@ namespace Boardgame.Networking
         {
             LogError("Leaving current room because I'm blockedBySomeoneElse");
             // Tracking reads the piece counts before LeaveRoom runs.
-            MotherTracker.TrackEndOfGame(gameContext.pieceAndTurnController.GetDeadPlayerPieces().Count, gameContext.pieceAndTurnController.GetPlayerPieces().Count, MotherTracker.EndOfGameContext.Kicked);
+            MotherTracker.TrackEndOfGame(gameContext.pieceAndTurnController.GetDeadPlayerPieces().Count, gameContext.pieceAndTurnController.GetPlayerPieces().Count, MotherTracker.EndOfGameContext.Kicked, Photon.Realtime.DisconnectCause.None);
             GameHub.showKickedMessageInMenu = true;
 
             if (MotherbrainGlobalVars.IsRunningOnPlayStation5)

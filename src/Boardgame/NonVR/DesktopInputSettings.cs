@@ -250,7 +250,7 @@ namespace Boardgame.NonVR
 		{
 			if (debug)
 			{
-				RG.LogWarning(GetType().Name + ": " + text);
+				RG.LogWarn(GetType().Name + ": " + text);
 			}
 		}
 

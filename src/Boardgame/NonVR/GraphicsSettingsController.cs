@@ -5,6 +5,7 @@ using Prototyping;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using Boardgame.NonVR.Ui.Settings;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
 

@@ -12,7 +12,7 @@ namespace Boardgame.NonVR
         [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
         private static void Initialize()
         {
-            InputSystem.RegisterProcessor<HideCursorProcessor>();
+            UnityEngine.InputSystem.InputSystem.RegisterProcessor<HideCursorProcessor>();
         }
 
         /// <summary>

@@ -2,7 +2,6 @@ using System.Collections;
 using Boardgame.NonVR.Ui;
 using DataKeys;
 using Fidelity;
-using InputSystem;
 using UnityEngine;
 
 namespace Boardgame.NonVR
@@ -30,7 +29,7 @@ namespace Boardgame.NonVR
         /// </summary>
         public void Update()
         {
-            if (waitingForConfirmation && moveType == DieRollResultType.MOVE_MOVEPIECE && !autoConfirming)
+            if (waitingForConfirmation && moveType == MoveType.SimpleMove && !autoConfirming)
             {
                 StartCoroutine(AutoConfirm());
             }

@@ -49,6 +49,8 @@ namespace Boardgame.NonVR
 
 		public bool IsGrabbing(HandType handType) => grabbingObject != null;
 
+		public LaserPointerHandler.PointerHit GetPointerHit(HandType handType) => lastPointerHit;
+
 		public void Tick()
 		{
 			if (!MotherbrainGlobalVars.IsRunningOnNonVRPlatform)

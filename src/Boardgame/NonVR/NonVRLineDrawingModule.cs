@@ -75,9 +75,9 @@ namespace Boardgame.NonVR
 
 		public void SetDrawingState(bool state)
 		{
-			// Drawing starts only when not grabbing, in Select or Move mode and with the pointer
+			// Drawing starts only when not grabbing, in None or Move mode and with the pointer
 			// off UI; releasing is always accepted.
-			if (state && (settings.IsGrabbing || !((gameContext.nonVr.settings.CurrentUserAction == UserActionType.Select || gameContext.nonVr.settings.CurrentUserAction == UserActionType.Move) && !NonVrInput.IsPointerOverUIElement)))
+			if (state && (settings.IsGrabbing || !((gameContext.nonVr.settings.CurrentUserAction == UserActionType.None || gameContext.nonVr.settings.CurrentUserAction == UserActionType.Move) && !NonVrInput.IsPointerOverUIElement)))
 			{
 				return;
 			}

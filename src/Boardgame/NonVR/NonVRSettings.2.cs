@@ -1,6 +1,7 @@
 using static GameHub;
 using System;
 using System.Collections.Generic;
+using Boardgame.NonVR.Ui.Settings;
 using UnityEngine;
 
 namespace Boardgame.NonVR
@@ -41,6 +42,7 @@ namespace Boardgame.NonVR
         LimitFPS = 13,
         ScreenResolution = 14,
         TiltShift = 15,
+        AreasSettingsStart = 100,
         //Gameplay
         CharacterControl = 101,
         CardsControl = 102,
@@ -234,6 +236,8 @@ namespace Boardgame.NonVR
         Moderate,
         High,
         Always,
+        LocalMove,
+        RemoteMove,
     }
 
     public enum UserActionType

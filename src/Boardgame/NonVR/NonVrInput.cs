@@ -257,7 +257,7 @@ namespace Boardgame.NonVR
 		/// </summary>
 		private void OnUiStateChanged(NonVrCanvasState state)
 		{
-			if (state == NonVrCanvasState.NotInitialized)
+			if (state == NonVrCanvasState.None)
 			{
 				SetInputContext(GameInputContextType.None);
 			}

@@ -3,7 +3,6 @@ using Boardgame.NonVR.Ui;
 using Fidelity;
 using Fidelity.Localization;
 using Fidelity.Singleton;
-using InputSystem;
 using Photon.Pun;
 using TMPro;
 using UnityEngine;

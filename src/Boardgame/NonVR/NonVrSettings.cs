@@ -3,6 +3,7 @@ using Boardgame.NonVR.CameraControl;
 using Boardgame.NonVR.CharacterControl;
 using Boardgame.NonVR.DiceHandling;
 using Boardgame.NonVR.Cards;
+using Boardgame.NonVR.Ui.Settings;
 using UnityEngine;
 using Prototyping;
 

@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unity.Profiling;
+using Boardgame.NonVR.Ui.Settings;
 using UnityEngine;
 using static UnityEngine.Object;
 #pragma warning disable CS0108 // Member hides inherited member; missing new keyword

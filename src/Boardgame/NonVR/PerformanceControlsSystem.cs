@@ -202,7 +202,7 @@ namespace Boardgame.NonVR
         }
         void LogError(string text)
         {
-            RG.LogError($"{GetType().Name}: {text}");
+            Prototyping.RG.LogError($"{GetType().Name}: {text}");
         }
         #endregion
 

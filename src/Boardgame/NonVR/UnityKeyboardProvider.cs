@@ -32,7 +32,7 @@ namespace Boardgame.NonVR
             else
             {
                 // Listens for device changes only until a keyboard appears, then unsubscribes.
-                InputSystem.onDeviceChange += OnDeviceChange;
+                UnityEngine.InputSystem.InputSystem.onDeviceChange += OnDeviceChange;
             }
         }
 
@@ -47,7 +47,7 @@ namespace Boardgame.NonVR
             {
                 wasKeyboardCallbackAttached = true;
                 CurrentKeyboard.onTextInput += CallOnTextInput;
-                InputSystem.onDeviceChange -= OnDeviceChange;
+                UnityEngine.InputSystem.InputSystem.onDeviceChange -= OnDeviceChange;
             }
         }
 

@@ -1,5 +1,4 @@
 using System;
-using Boardgame.Util;
 using DarkTonic.MasterAudio;
 using Onboarding;
 using PlayFab;

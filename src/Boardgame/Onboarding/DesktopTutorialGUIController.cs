@@ -190,7 +190,7 @@ namespace Boardgame.Onboarding
             // goal panel button then runs the caller's close callback.
             if (isPersistentGoal)
             {
-                currentGoalView.ShowGUI(state: true);
+                currentGoalView.ShowGUI(flag: true);
                 currentGoalView.SetGlyphsFromAction(action);
                 currentGoalView.SetText(text);
                 currentGoalView.ShowButton(showButton);
@@ -204,7 +204,7 @@ namespace Boardgame.Onboarding
                 if (currentGoalView.gamepadControlPrompts.TryDisplayActionMappingForGamepadType(SingleInstanceBehavior<NonVrInput>.Instance.GetCurrentControllerType(), action))
                 {
                     currentGoalView.SetImage(null);
-                    currentGoalView.ShowImage(state: false);
+                    currentGoalView.ShowImage(flag: false);
                 }
                 else
                 {
@@ -216,12 +216,12 @@ namespace Boardgame.Onboarding
                 currentGoalView.SetButtonCallback(onTextboxCloseCallback);
                 autoDisposeAfterTime = timeUntilAutoClose;
                 InternalShowGUI(flag: false);
-                gameContext.nonVr.nonVrGameHud.SetWhetherTutorialPopupShown(state: true);
+                gameContext.nonVr.nonVrGameHud.SetWhetherTutorialPopupShown(isShown: true);
             }
             else
             {
-                currentGoalView.ShowGUI(state: false);
-                gameContext.nonVr.nonVrGameHud.SetWhetherTutorialPopupShown(state: false);
+                currentGoalView.ShowGUI(flag: false);
+                gameContext.nonVr.nonVrGameHud.SetWhetherTutorialPopupShown(isShown: false);
                 // An empty or null text hides the textbox while still updating glyphs, image and
                 // button state.
                 bool flag = string.IsNullOrEmpty(text);
@@ -229,7 +229,7 @@ namespace Boardgame.Onboarding
                 this.view.SetGlyphsFromAction(action);
                 this.view.SetText(text);
                 this.view.SetImage(img);
-                this.view.SetShowTextButton(showButton ? global::Onboarding.DesktopTutorialView.TextButtonType.OK : global::Onboarding.DesktopTutorialView.TextButtonType.None);
+                this.view.SetShowTextButton(showButton ? global::Onboarding.DesktopTutorialView.TextButtonType.Done : global::Onboarding.DesktopTutorialView.TextButtonType.None);
                 if (!string.IsNullOrEmpty(text))
                 {
                     this.view.SetCharacterPortrait(currentPortraitType);
@@ -258,7 +258,7 @@ namespace Boardgame.Onboarding
             InternalShowGUI(flag: false);
             if (!hasPersistentGoal)
             {
-                currentGoalView.ShowGUI(state: false);
+                currentGoalView.ShowGUI(flag: false);
             }
 
             onTextboxCloseCallback?.Invoke();
@@ -344,13 +344,13 @@ namespace Boardgame.Onboarding
         private void ShowLoadingScreenAndLeaveCurrentGame()
         {
             GlobalCanvasSystem.GetCanvasData(NonVrCanvasId.Loading).showAnimationComplete += LeaveCurrentGame;
-            GlobalCanvasSystem.SetLoadingState(isLoading: false, immediate: false);
+            GlobalCanvasSystem.SetLoadingState(false, false);
         }
 
         private void LeaveCurrentGame()
         {
             GlobalCanvasSystem.GetCanvasData(NonVrCanvasId.Loading).showAnimationComplete -= LeaveCurrentGame;
-            gameContext.gameStateMachine.LeaveRoom(moveToLobby: true);
+            gameContext.gameStateMachine.LeaveRoom();
         }
     }
 }

@@ -195,14 +195,14 @@ namespace Boardgame.Onboarding
             }
             else
             {
-                gameContext.gameStateMachine.LeaveRoom(moveToLobby: true);
+                gameContext.gameStateMachine.LeaveRoom();
             }
         }
 
         private void OnShowedNonVRLoadingScreen()
         {
             Boardgame.NonVR.Ui.GlobalCanvasSystem.GetCanvasData(Boardgame.NonVR.Ui.NonVrCanvasId.Loading).showAnimationComplete -= OnShowedNonVRLoadingScreen;
-            gameContext.gameStateMachine.LeaveRoom(moveToLobby: true);
+            gameContext.gameStateMachine.LeaveRoom();
         }
 
         private void OnUpdateAlphaAnim(float alpha)

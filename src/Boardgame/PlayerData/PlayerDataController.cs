@@ -520,7 +520,7 @@ namespace Boardgame.PlayerData
                         return false;
                     }
                 }
-                if (floorType == LevelDefinition.LevelType.Battle && floorIndex >= 3)
+                if (floorType == LevelDefinition.LevelType.Regular && floorIndex >= 3)
                 {
                     if (dto.Card == AbilityKey.RevealPath)
                     {
@@ -754,12 +754,12 @@ namespace Boardgame.PlayerData
             // Here we create all the Dread Modes for each GameConfigType if it hasn't been done already
             if (mergedDreadDataCollection == null)
             {
-                // One entry per config type except Unknown, each built from the current
+                // One entry per config type except None, each built from the current
                 // PlayerData.
                 mergedDreadDataCollection = new Dictionary<GameConfigType, MergedDreadData[]>();
                 foreach (var gameConfigType in System.Enum.GetValues(typeof(GameConfigType)))
                 {
-                    if (((GameConfigType)gameConfigType) != GameConfigType.Unknown)
+                    if (((GameConfigType)gameConfigType) != GameConfigType.None)
                     {
                         mergedDreadDataCollection[(GameConfigType)gameConfigType] = AssembleDreadModes((GameConfigType)gameConfigType);
                     }
@@ -1051,7 +1051,7 @@ namespace Boardgame.PlayerData
 
         private MergedDreadData[] GetMergedDreadData()
         {
-            if (MotherbrainGlobalVars.CurrentConfig == GameConfigType.Unknown)
+            if (MotherbrainGlobalVars.CurrentConfig == GameConfigType.None)
             {
                 // Tests and editor use outside play mode fall back to the Elven config instead of
                 // throwing.

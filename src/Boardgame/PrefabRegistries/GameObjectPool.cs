@@ -70,7 +70,7 @@ namespace Boardgame.PrefabRegistries
         /// <param name="parent">Transform parent that the instance should be attached to.</param>
         /// <param name="name">Name of for the instance. If an instance is reused the name is not changed.</param>
         /// <returns></returns>
-        public PooledGameObject AquireGameObject(GameObject prefab, Transform parent, string name = "")
+        public PooledGameObject AquireGameObject(GameObject prefab, Transform parent = null, string name = "")
         {
             if (prefab == null)
             {

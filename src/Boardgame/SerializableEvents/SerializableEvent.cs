@@ -11,7 +11,7 @@ namespace Boardgame.SerializableEvents
 	using System.IO;
 	using System.Text;
 	using UnityEngine;
-    using Utils;
+    using global::Utils;
 
     /// <summary>
     /// Base type for every networked game event. Each event is written as a type tag, a piece id
@@ -75,7 +75,7 @@ namespace Boardgame.SerializableEvents
         /// Takes a fresh seed from GenerateRandomSeed every time, so two events built with
         /// identical arguments still carry different seeds.
         /// </summary>
-        protected SerializableEvent(Type type, int pieceId) {
+        protected SerializableEvent(Type type, int pieceId = -1) {
 			this.type = type;
 			this.pieceId = pieceId;
 			this.RandomSeed = GenerateRandomSeed.Next();
@@ -1062,16 +1062,17 @@ namespace Boardgame.SerializableEvents
 		}
 
 		/// <summary>
-		/// Validates only the acting piece. npcTile is not checked for an NPC.
+		/// Validates only the acting piece. npcCoord is not checked for an NPC. A button click starts
+		/// from where the piece stands (no movement); a drop walks there and costs an action point.
 		/// </summary>
-		public static SerializableEventNPCStartInteraction CreateNPCStartInteraction(int pieceId, IntPoint2D npcTile,
-            IntPoint2D coordToInteractFrom, bool skipMovement, bool costsAP)
+		public static SerializableEventNPCStartInteraction CreateNPCStartInteraction(int currentPieceId, IntPoint2D npcCoord,
+            IntPoint2D currentPlayerPieceCoord, bool interactionStartedByButtonClick, bool interactionStartedByPlayerDrop)
 		{
-			if (!gameContext.pieceAndTurnController.PieceExist(pieceId, PieceAndTurnController.SearchPiece.All))
+			if (!gameContext.pieceAndTurnController.PieceExist(currentPieceId, PieceAndTurnController.SearchPiece.All))
 			{
 				throw new ArgumentException("No piece with pieceId exist");
 			}
-			return new SerializableEventNPCStartInteraction(pieceId, npcTile, coordToInteractFrom, skipMovement, costsAP);
+			return new SerializableEventNPCStartInteraction(currentPieceId, npcCoord, currentPlayerPieceCoord, skipMovement: interactionStartedByButtonClick, costsAP: interactionStartedByPlayerDrop);
 		}
 
 		public static SerializableEventNPCCancelInteraction CreateNPCCancelInteraction(int pieceId)

@@ -60,7 +60,7 @@ namespace Boardgame.SerializableEvents
 
 			PVPPostGameController.PVPPostGameStats postGameStats = GetPostGameStats(playerTeam);
 
-			return new BoardGameActionPVPGameOver(gameContext, RanOutOfRounds, postGameStats, WinningTeam);
+			return new BoardGameActionPVPGameOver(gameContext, RanOutOfRounds, postGameStats, WinningTeam, RandomSeed);
 		}
 
 		/// <summary>
@@ -70,16 +70,16 @@ namespace Boardgame.SerializableEvents
 		public class BoardGameActionPVPGameOver : BoardgameAction
 		{
 			public BoardGameActionPVPGameOver(GameContext gameContext, bool ranOutOfRounds,
-											  PVPPostGameController.PVPPostGameStats postGameStats, Team winningTeam)
+											  PVPPostGameController.PVPPostGameStats postGameStats, Team winningTeam, int randomSeed)
 			{
 				// The outcome is judged from the local player's team, so every client reports its
 				// own win or loss.
 				Team playerTeam = PlayerHub.GetPlayerTeam(PlayerHub.MyPlayerID);
 
-				MotherTracker.EndOfGameContext endContext = MotherTracker.EndOfGameContext.Lost;
+				MotherTracker.EndOfGameContext endContext = MotherTracker.EndOfGameContext.Defeated;
 				if (winningTeam == playerTeam)
 				{
-					endContext = MotherTracker.EndOfGameContext.Won;
+					endContext = MotherTracker.EndOfGameContext.Victory;
 				}
 
 				MotherTracker.TrackPvpEndOfGame(playerTeam, ranOutOfRounds, DisconnectCause.None, endContext);
@@ -122,7 +122,7 @@ namespace Boardgame.SerializableEvents
 				}));
 
 				// Just in case it's still running
-				gameContext.turnTimerController.StopTimer();
+				gameContext.turnTimerController.StopTimer(false);
 
 				gameContext.pieceAndTurnController.GameOver = true;
 
@@ -130,16 +130,16 @@ namespace Boardgame.SerializableEvents
 				{
 					if (ranOutOfRounds)
 					{
-						MotherbrainAudio.PVPGameWonByPoints();
+						MotherbrainAudio.PVPGameWonByPoints(randomSeed);
 					}
 					else
 					{
-						MotherbrainAudio.PVPGameWonByElimination();
+						MotherbrainAudio.PVPGameWonByElimination(randomSeed);
 					}
 				}
 				else
 				{
-					MotherbrainAudio.PVPGameFailed();
+					MotherbrainAudio.PVPGameFailed(randomSeed);
 				}
 			}
 

@@ -30,7 +30,7 @@ namespace Boardgame.SerializableEvents {
         }
 
         public override BoardgameAction CreateBoardgameAction() {
-            return new BoardgameActionPVPTeamChat(gameContext, senderTeam, useTeamChat);
+            return new BoardgameActionPVPTeamChat(gameContext, senderTeam, useTeamChat, RandomSeed);
         }
     }
 }

@@ -26,7 +26,7 @@ namespace Boardgame.SerializableEvents
 
         public override void ReadFrom(BinaryReader binaryReader) {
             base.ReadFrom(binaryReader);
-            senderPlayerId = new(Value: binaryReader.ReadInt32());
+            senderPlayerId = new(value: binaryReader.ReadInt32());
         }
 
         public override BoardgameAction CreateBoardgameAction() {

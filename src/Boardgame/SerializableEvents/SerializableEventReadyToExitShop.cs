@@ -33,11 +33,11 @@ namespace Boardgame.SerializableEvents
 
         public override void ReadFrom(BinaryReader binaryReader) {
 			base.ReadFrom(binaryReader);
-			senderPlayerId = new(Value: binaryReader.ReadInt32());
+			senderPlayerId = new(value: binaryReader.ReadInt32());
 			playersReadyToExitCount.Clear();
 			int count = binaryReader.ReadInt32();
 			for (int i = 0; i < count; i++) {
-                var player = new PlayerId(Value: binaryReader.ReadInt32());
+                var player = new PlayerId(value: binaryReader.ReadInt32());
                 var readyToExitCount = binaryReader.ReadInt32();
 
 				playersReadyToExitCount[player] = readyToExitCount;

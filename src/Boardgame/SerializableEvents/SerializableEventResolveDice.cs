@@ -1,4 +1,3 @@
-using Dice = Boardgame.BoardgameActions.BoardgameActionResolveDice.Dice;
 using Boardgame.BoardgameActions;
 using System.IO;
 

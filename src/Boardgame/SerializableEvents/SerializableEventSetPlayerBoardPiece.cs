@@ -39,7 +39,7 @@ namespace Boardgame.SerializableEvents
 		public override BoardgameAction CreateBoardgameAction()
 		{
 			return new BoardGameActionSetPlayerBoardPiece(gameContext, playerId, (BoardPieceId)pieceId,
-				squadIndex: -1);
+				RandomSeed);
 		}
 	}
 }

@@ -78,7 +78,7 @@ namespace Boardgame.SerializableEvents
 
 		public override BoardgameAction CreateBoardgameAction()
 		{
-			return new BoardgameActionSetPlayerCosmetics(gameContext, playerId, playerCosmetics, cosmeticType, squadIndex: -1);
+			return new BoardgameActionSetPlayerCosmetics(gameContext, playerId, playerCosmetics, cosmeticType, RandomSeed);
 		}
 	}
 }

@@ -5,7 +5,6 @@ using Boardgame.BoardgameActions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using AS = AvatarSerialization;
 
 namespace Boardgame.SerializableEvents
 {
@@ -32,7 +31,7 @@ namespace Boardgame.SerializableEvents
 		
 		public override void ReadFrom(BinaryReader binaryReader) {
 			base.ReadFrom(binaryReader);
-			playerID = new PlayerId(Value: binaryReader.ReadInt32());
+			playerID = new PlayerId(value: binaryReader.ReadInt32());
 			playerTeam = (Team) binaryReader.ReadInt32();
 		}
 
@@ -40,7 +39,7 @@ namespace Boardgame.SerializableEvents
             Debug.Log($"SETTING PLAYER {playerID} TEAM TO {playerTeam}");
 
             int playersInTeam = PlayerHub.GetPlayersInTeam(playerTeam).Length;
-            if(playerTeam == Team.NONE || playersInTeam < PVPGameConfiguration.Instance.MaxPlayersPerTeam) {
+            if(playerTeam == Team.None || playersInTeam < PVPGameConfiguration.Instance.MaxPlayersPerTeam) {
                 Debug.Log("YES!!");
                 Debug.Log($"SETTING PLAYER {playerID} TEAM TO {playerTeam}");
 				PlayerHub.AssignTeamToPlayer(playerID, playerTeam);

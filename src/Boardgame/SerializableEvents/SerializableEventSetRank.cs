@@ -43,7 +43,7 @@ namespace Boardgame.SerializableEvents
 
 		public override BoardgameAction CreateBoardgameAction()
 		{
-			return new BoardgameActionSetRank(gameContext, playerId, rank, squadIndex: -1);
+			return new BoardgameActionSetRank(gameContext, playerId, rank, RandomSeed);
 		}
 	}
 }

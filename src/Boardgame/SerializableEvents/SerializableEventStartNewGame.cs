@@ -45,7 +45,7 @@ namespace Boardgame.SerializableEvents
         {
             base.WriteTo(binaryWriter);
 
-            binaryWriter.GetDecoratedWriter().Serialize(levelSequence);
+            GameStateBinaryWriter.GetDecoratedWriter(binaryWriter).Serialize(levelSequence);
 
             // Pairs are written as key then value. ReadFrom adds them back in that order.
             binaryWriter.Write(staticBoardPieceIDs.Count);

@@ -33,7 +33,7 @@ namespace Boardgame.SerializableEvents
             base.WriteTo(binaryWriter);
             // Written with the decorated writer but read with Inventory.Deserialize, so the two
             // formats must match.
-            binaryWriter.GetDecoratedWriter().Serialize(inventory);
+            GameStateBinaryWriter.GetDecoratedWriter(binaryWriter).Serialize(inventory);
         }
 
         public override void ReadFrom(BinaryReader binaryReader)

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using LevelSequence; // For GameType
+using static Boardgame.LevelSequence; // For GameType
 using UnityEngine;
 
 namespace Boardgame.Sound

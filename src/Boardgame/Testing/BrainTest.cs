@@ -88,7 +88,7 @@ namespace Boardgame.Testing
             PieceConfigDTOConfigurer SetChanceOfFirePanic(float chance);
             PieceConfigDTOConfigurer SetAbilities(AbilityKey[] abilities);
             PieceConfigDTOConfigurer AddAbility(AbilityKey ability);
-            PieceConfigDTOConfigurer SetBehaviours(Behaviour[] behaviours);
+            PieceConfigDTOConfigurer SetBehaviours(params Behaviour[] behaviours);
             PieceConfigDTOConfigurer AddBehaviour(Behaviour behaviour);
             PieceConfigDTOConfigurer AddUseWhenCreated(AbilityKey abilityKey);
             PieceConfigDTOConfigurer AddUseAbilityWhenKilled(AbilityKey abilityKey);
@@ -114,6 +114,8 @@ namespace Boardgame.Testing
             void EndTurn();
             void CustomFunc(PieceTestCommand customFunc);
             PieceConfigurer AssertIsPiece(TestTag.Tag tag);
+            PieceConfigurer UseAbility(AbilityKey key, IntPoint2D dir, Dice.Outcome diceVal = Dice.Outcome.None);
+            PieceConfigurer CurrentPiece();
         }
 
         public interface ActionConfigurer

@@ -206,7 +206,7 @@ namespace Boardgame.Testing {
 				// The position is shifted by -0.2 on x and z before lookup, so an object sitting
 				// exactly on a tile edge maps to the tile below and left.
 				IntPoint2D spawnPos = BrainTest.gameContext.boardModel.GetTileCoordinatesAtLocalPos(gameObject.transform.position - new Vector3(0.2f, 0, 0.2f));
-				var spawnSettings = new PieceSpawnSettings(boardPieceId).SetSpawnTile(spawnPos);
+				var spawnSettings = new PieceSpawnSettings(boardPieceId, Team.None).SetSpawnTile(spawnPos);
 				pieceSpawner.ProcessStaticBoardPiece(spawnSettings, gameObject);
 			});
 

@@ -192,7 +192,7 @@ namespace Boardgame.Testing
             }
         }
         
-        private static bool IsItMe(Player p) {
+        private static bool IsItMe(Photon.Realtime.Player p) {
             return p.ActorNumber == PhotonNetwork.LocalPlayer.ActorNumber;
         }
 
@@ -208,7 +208,7 @@ namespace Boardgame.Testing
         /// Matches the Photon actor number to PlayerId.Value. Returns null when that player is no
         /// longer in the room.
         /// </summary>
-        static Player FindPhotonPlayer(PlayerId playerId) {
+        static Photon.Realtime.Player FindPhotonPlayer(PlayerId playerId) {
             for (int i = 0; i < PhotonNetwork.PlayerList.Length; i++) {
                 if (PhotonNetwork.PlayerList[i].ActorNumber == playerId.Value) {
                     return PhotonNetwork.PlayerList[i];

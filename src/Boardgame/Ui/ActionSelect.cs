@@ -70,7 +70,7 @@ namespace Boardgame.Ui
         /// <summary>
         /// A null ability means a plain move, so the piece always moves then.
         /// </summary>
-        public bool MovesPiece => ability == null || ability != null && ability.movesCaster != Ability.PieceMoveMode.Never;
+        public bool MovesPiece => ability == null || ability != null && ability.movesCaster != Ability.MovesCaster.No;
 
         private bool mayTargetEmptyTile = true;
         private bool mayTargetSelf = true;
@@ -89,7 +89,7 @@ namespace Boardgame.Ui
         public ActionSelect(Piece piece,
             PieceAndTurnController pieceAndTurnController,
             BoardModel boardModel,
-            Ability ability,
+            Ability ability = null,
             bool startAtPiecePosition = true)
         {
             this.pieceAndTurnController = pieceAndTurnController;

@@ -1,4 +1,3 @@
-using MenusAndHUD.Scripts.Ui;
 using Prototyping;
 using TMPro;
 using UnityEngine;

@@ -168,7 +168,7 @@ namespace Boardgame.Ui
                 var added = TryCreateInstances(result.Value.Item3);
                 // Newly created instances snap into place; existing ones tween from their previous
                 // position.
-                Move(boardModel, result.Value.source, result.Value.destination, !added);
+                Move(boardModel, result.Value.Item1, result.Value.Item2, !added);
             }
             else
             {

@@ -35,7 +35,7 @@ namespace Boardgame.Ui
         /// <summary>
         /// Checks that the array has a value, and then fetches the buttons under this gameobject.. this code is very poorly written, but it did not work without it.
         /// </summary>
-        public void InitWithDefaultId(int defaultId)
+        public void InitWithDefaultId(int defaultId = 0)
         {
             if (animatedButtons == null || animatedButtons.Length == 0)
             {

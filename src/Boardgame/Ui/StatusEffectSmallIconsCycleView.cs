@@ -162,7 +162,7 @@ namespace Boardgame.Ui
                 if (i < iconArrayLength)
                 {
                     var effect = iconEffects[i];
-                    smallIcons[i].SetEffect(effect);
+                    smallIcons[i].SetEffect(effect, true);
                 }
                 else
                 {
@@ -180,7 +180,7 @@ namespace Boardgame.Ui
             {
                 if (icon.HasEffect(statusEffect.effect))
                 {
-                    icon.SetEffect(statusEffect);
+                    icon.SetEffect(statusEffect, true);
                     return;
                 }
             }
@@ -195,7 +195,7 @@ namespace Boardgame.Ui
             {
                 if (icon.IsShowing == false)
                 {
-                    icon.SetEffect(statusEffect);
+                    icon.SetEffect(statusEffect, true);
                     return;
                 }
             }

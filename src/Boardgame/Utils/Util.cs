@@ -10,7 +10,7 @@ namespace Boardgame.Utils
         /// Writes value into every cell. For reference types, every cell then holds the same
         /// instance.
         /// </summary>
-        public static void Memset<T>(T[,] dst, T value)
+        public static void Memset<T>(this T[,] dst, T value)
         {
             int dim1 = dst.GetLength(0);
             int dim2 = dst.GetLength(1);

@@ -12,9 +12,7 @@ using Prototyping;
 using UnityEngine;
 using Stat = Boardgame.BoardEntities.Stats.Type;
 using Fidelity.UnityMisc;
-using Onboarding.States.Data;
 using Boardgame.Cards;
-using Boardgame.Sound.Data;
 
 namespace Onboarding.States
 {

@@ -15,7 +15,6 @@ using Prototyping;
 
 namespace Onboarding.States
 {
-	using GmExpression = DialoguePlayback.GmExpression;
 	
 	
 	public class Text : OnboardingStateNode
@@ -117,15 +116,15 @@ namespace Onboarding.States
 			// When no tile is selected, the textbox keeps its previous position.
 			if (target == TextTarget.SelectedTile && !fsm.selectedTile.Equals(IntPoint2D.Invalid))
 			{
-				fsm.tutorialGUIController.MoveTo(fsm.selectedTile, y:fsm.defaultConfig.defaultGroundedTextboxYOffset);
+				fsm.tutorialGUIController.MoveTo(fsm.selectedTile, height: fsm.defaultConfig.defaultGroundedTextboxYOffset, showPointer: true);
 			}
 			else if (target == TextTarget.ConfiguredTile)
 			{
-				fsm.tutorialGUIController.MoveTo(tile, y:fsm.defaultConfig.defaultGroundedTextboxYOffset);
+				fsm.tutorialGUIController.MoveTo(tile, height: fsm.defaultConfig.defaultGroundedTextboxYOffset, showPointer: true);
 			}
 			else if (target == TextTarget.PlayerPiece)
 			{
-				fsm.tutorialGUIController.MoveTo(fsm.gameContext.pieceAndTurnController.GetActivePieceForPlayer(PlayerHub.MyPlayerID).gridPos.min, y:fsm.defaultConfig.defaultGroundedTextboxYOffset);
+				fsm.tutorialGUIController.MoveTo(fsm.gameContext.pieceAndTurnController.GetActivePieceForPlayer(PlayerHub.MyPlayerID).gridPos.min, height: fsm.defaultConfig.defaultGroundedTextboxYOffset, showPointer: true);
 			}
 		}
 		
@@ -937,7 +936,7 @@ namespace Onboarding.States
 						var spc = new SerializableEventUseAbility(piece.networkID, tile, AbilityKey.PlayerMelee, new IntPoint2D(tile.x, tile.y+1));
 
 						// This is a custom die type that can only hit the opponent and make her lose all health.
-						spc.overrideDiceType = PrefabRegistries.DiceType.D12Onboarding;
+						spc.overrideDiceType = Boardgame.PrefabRegistries.DiceType.D12Onboarding;
 						SerializableEventQueue.GetInstance().SendEventRequest(spc);
 
 						if(clearOnSuccess)

@@ -102,7 +102,7 @@ namespace Prototyping.Internals
       bool pressed = (currButtonPress & (int) button) > 0;
       bool lPressed = (lastButtonPress & (int) button) > 0;
 
-      if (phase == ButtonPhase.Down)
+      if (phase == ButtonPhase.Began)
         return pressed && !lPressed;
       else if (phase == ButtonPhase.Holding)
         return pressed;

@@ -319,7 +319,7 @@ public class HeatMap
 		// piles when allowed, are valid endpoints.
 		while (list.Count > 0)
 		{
-			Piece piece = pieceAndTurnController.FindPieceWithPosition(list[list.Count - 1], PieceAndTurnController.SearchPiece.All);
+			BoardEntities.Piece piece = pieceAndTurnController.FindPieceWithPosition(list[list.Count - 1], PieceAndTurnController.SearchPiece.All);
 			bool flag = piece != null && piece.boardPieceId == DataKeys.BoardPieceId.Portal;
 			flag |= piece != null && allowedToStandOnGoldPiles && piece.boardPieceId == DataKeys.BoardPieceId.GoldPile;
 			if (piece == null || flag)

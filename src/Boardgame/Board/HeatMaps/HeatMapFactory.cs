@@ -2,6 +2,7 @@ using System;
 using Boardgame.BoardEntities;
 using Boardgame.Data;
 using Boardgame.Utils;
+using CopyOf.System.Collections.Generic;
 
 namespace Boardgame.Board.HeatMaps
 {

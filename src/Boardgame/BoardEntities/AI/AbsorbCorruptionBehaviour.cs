@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Boardgame.Board.HeatMaps;
 using Boardgame.Data;
 using Boardgame.SerializableEvents;
 using DataKeys;

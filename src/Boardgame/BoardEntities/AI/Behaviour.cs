@@ -229,7 +229,7 @@ namespace Boardgame.BoardEntities.AI
                         events.Add(SerializableEvent.CreateMove(boardQuery.PieceId, moveToTiles.ToArray()));
                         moveToTiles.Clear();
                     }
-                    events.Add(SerializableEvent.CreateInteract(boardQuery.PieceId, pathTiles[i], in previousMove));
+                    events.Add(SerializableEvent.CreateInteract(boardQuery.PieceId, pathTiles[i], previousMove));
                 }
                 moveToTiles.Add(pathTiles[i].x);
                 moveToTiles.Add(pathTiles[i].y);

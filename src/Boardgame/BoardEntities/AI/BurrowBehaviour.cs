@@ -1,6 +1,5 @@
 using Boardgame.Board;
 using Boardgame.BoardEntities;
-using Boardgame.BoardEntities.States;
 using Boardgame.SerializableEvents;
 
 namespace Boardgame.BoardEntities.AI

@@ -1,6 +1,5 @@
 using Boardgame.Board;
 using Boardgame.BoardEntities.Abilities;
-using Boardgame.BoardEntities.States;
 using Boardgame.Data;
 using Boardgame.SerializableEvents;
 

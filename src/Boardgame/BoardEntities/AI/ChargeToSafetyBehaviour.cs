@@ -4,7 +4,6 @@ using Boardgame.Board;
 using Boardgame.Data;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.Board.HeatMaps;
-using ShaderPropertyIds = Boardgame.ShaderPropertyIds;
 using Boardgame.SerializableEvents;
 
 using DataKeys;

@@ -4,7 +4,6 @@ using Boardgame.Data;
 using Boardgame.SerializableEvents;
 using Boardgame.LevelLoading;
 using Boardgame.BoardEntities;
-using ShaderPropertyIds = Boardgame.ShaderPropertyIds;
 using Utils;
 
 namespace Boardgame.BoardEntities.AI
@@ -58,7 +57,7 @@ namespace Boardgame.BoardEntities.AI
 
                 CorruptionNode startNode = new CorruptionNode() { position = boardQuery.piece.gridPos.min, dir = d };
                 nodes.Add(startNode);
-                if (boardQuery.piece.boardPieceId == BoardPieceId.LargeCorruption)
+                if (boardQuery.piece.boardPieceId == DataKeys.BoardPieceId.LargeCorruption)
                 {
                     CorruptionNode startNode2 = new CorruptionNode() { position = boardQuery.piece.gridPos.min, dir = op };
                     nodes.Add(startNode2);

@@ -3,7 +3,6 @@ using Boardgame.Data;
 using Boardgame.SerializableEvents;
 using DataKeys;
 using static Boardgame.BoardEntities.AI.Behaviour;
-using CategoryHolder = Boardgame.Data.EntityCategoryHolder.CategoryType;
 
 namespace Boardgame.BoardEntities.AI
 {

@@ -167,7 +167,7 @@ namespace Boardgame.BoardEntities.AI
             if (this.levelExit != null && IntPoint2D.ChessboardDistance(boardQuery.piece.gridPos.min, this.levelExit.gridPos.min) > closeToExitThreshold)
             {
                 MoveResult moveResult = MoveTowardsAdjacentTile(boardQuery, boardQuery.piece.gridPos, this.levelExit.gridPos, boardQuery.piece.GetMoveRange(), boardModel, out TileRect moveTo);
-                if (moveResult == MoveResult.None)
+                if (moveResult == MoveResult.Invalid)
                 {
                     toExit = true;
                 }
@@ -186,7 +186,7 @@ namespace Boardgame.BoardEntities.AI
                     if (boardQuery.FindRandomReachableDestination(out TileRect targetPos))
                     {
                         MoveResult moveResult2 = MoveTowardsAdjacentTile(boardQuery, boardQuery.piece.gridPos, targetPos, boardQuery.piece.GetMoveRange(), boardModel, out TileRect moveTo);
-                        if (moveResult2 == MoveResult.None)
+                        if (moveResult2 == MoveResult.Invalid)
                         {
                             break;
                         }

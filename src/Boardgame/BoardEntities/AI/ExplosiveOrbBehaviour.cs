@@ -99,7 +99,7 @@ namespace Boardgame.BoardEntities.AI
 
                     Logger.Log("Needs to move towards target"); 
 
-                    if(result == MoveResult.None)
+                    if(result == MoveResult.Invalid)
                     {
                         Logger.Log("This is an invalid move"); 
                         this.CurrentScore = -1;
@@ -181,7 +181,7 @@ namespace Boardgame.BoardEntities.AI
 
                     Logger.Log("Needs to move towards target"); 
 
-                    if (result == MoveResult.None)
+                    if (result == MoveResult.Invalid)
                     {
                         Logger.Log("This is an invalid move");
                         this.CurrentScore = -1;

@@ -95,9 +95,9 @@ namespace Boardgame.BoardEntities.AI
 
             int avoidDist = int.MaxValue;
 
-            // The inverse map makes heat grow with distance from players; avoidDist of
-            // int.MaxValue leaves the spread unbounded.
-            heatMapFactory.UpdateMoveMap(bm.tileSet, avoidDist, boardQuery.piece.Team, inverseMap: true);
+            // The step map grows with distance from players; avoidDist of int.MaxValue leaves the
+            // spread unbounded.
+            heatMapFactory.UpdateMoveMap(bm.tileSet, avoidDist, boardQuery.piece.Team);
 
             IntPoint2D furthestPos = IntPoint2D.Invalid;
 

@@ -53,7 +53,7 @@ namespace Boardgame.BoardEntities.AI
             }
             else
             {
-                MoveTowardsTile(boardQuery, boardQuery.piece.gridPos, piece.gridPos.GetMoveTo(fleetTilePos), range, out TileRect _, boardModel, cutRuleOnPath: false, cutRuleOnEndTile: false);
+                MoveTowardsTile(boardQuery, boardQuery.piece.gridPos, piece.gridPos.GetMoveTo(fleetTilePos), range, out TileRect _, boardModel, onlyAdjacantToTarget: false);
             }
 
             // The score is set whenever fleeing was triggered, even if no tile was found and the

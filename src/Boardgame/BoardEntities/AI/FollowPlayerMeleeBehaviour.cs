@@ -102,11 +102,11 @@ namespace Boardgame.BoardEntities.AI
             }
 
             TileRect targetRect = new TileRect(target);
-            MoveResult moveResult = MoveTowardsTile(boardQuery, boardQuery.piece.gridPos, targetRect, boardQuery.piece.GetMoveRange(), out TileRect _, boardModel, cutRuleOnEndTile, cutRuleOnPath: false);
+            MoveResult moveResult = MoveTowardsTile(boardQuery, boardQuery.piece.gridPos, targetRect, boardQuery.piece.GetMoveRange(), out TileRect _, boardModel, cutRuleOnEndTile);
 
             // A confused piece that cannot path to its owner teleports, using the owner's tile and
             // its own tile as the two positions.
-            if (moveResult == MoveResult.InvalidTarget)
+            if (moveResult == MoveResult.Invalid)
             {
                 Logger.Log("Could not move towards player for some reason");
                 if (confusedOwner != null)

@@ -77,9 +77,9 @@ namespace Boardgame.BoardEntities.AI
             }
 
             TileRect targetRect = new TileRect(target);
-            MoveResult moveResult = MoveTowardsTile(boardQuery, piece.gridPos, targetRect, piece.GetMoveRange(), out TileRect _, boardModel, cutRuleOnEndTile, cutRuleOnPath: false);
+            MoveResult moveResult = MoveTowardsTile(boardQuery, piece.gridPos, targetRect, piece.GetMoveRange(), out TileRect _, boardModel, cutRuleOnEndTile);
 
-            if (moveResult == MoveResult.InvalidTarget)
+            if (moveResult == MoveResult.Invalid)
             {
                 Logger.Log("Could not move towards player for some reason");
                 if (confusedOwner != null)

@@ -20,8 +20,8 @@ namespace Boardgame.BoardEntities.AI
             // Move to stay tile
             if (boardQuery.piece.gridPos.min != boardQuery.piece.pieceAI.memory.PatrolTargetTile)
             {
-                MoveResult result = MoveTowardsTile(boardQuery, boardQuery.piece.gridPos, new TileRect(boardQuery.piece.pieceAI.memory.PatrolTargetTile), boardQuery.piece.GetMoveRange(), out TileRect _, boardModel, cutRuleOnEndTile: false, cutRuleOnPath: true);
-                if (result == MoveResult.InvalidTarget)
+                MoveResult result = MoveTowardsTile(boardQuery, boardQuery.piece.gridPos, new TileRect(boardQuery.piece.pieceAI.memory.PatrolTargetTile), boardQuery.piece.GetMoveRange(), out TileRect _, boardModel, onlyAdjacantToTarget: false);
+                if (result == MoveResult.Invalid)
                 {
                     MinionHelper.ClearChaseAndStayTargets(boardQuery.piece);
                     return; // No more moving

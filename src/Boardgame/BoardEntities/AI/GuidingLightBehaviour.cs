@@ -70,7 +70,7 @@ namespace Boardgame.BoardEntities.AI
             }
 
             MoveResult result = MoveTowardsAdjacentTile(boardQuery, boardQuery.piece.gridPos, currentTargetPiece.gridPos, boardQuery.piece.GetMoveRange(), boardModel, out TileRect endTile);
-            if (result == MoveResult.InvalidTarget)
+            if (result == MoveResult.Invalid)
             {
                 events.Add(SerializableEvent.CreateUseAbility(
                     boardQuery.piece.networkID,

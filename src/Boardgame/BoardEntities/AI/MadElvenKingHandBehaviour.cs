@@ -346,8 +346,8 @@ namespace Boardgame.BoardEntities.AI
             
             // The patrol target remembers where to charge on the next turn. The guard post records
             // the start position, which HasMovedSinceLastTurn compares against.
-            hand.pieceAI.memory.SetPatrolTargetTile(chargeData.target);
-            hand.pieceAI.memory.SetGuardpost(chargeData.position);
+            hand.pieceAI.memory.SetPatrolTargetTile(chargeData.target, int.MaxValue);
+            hand.pieceAI.memory.SetGuardpost(chargeData.position, 0);
             
             // The memory is synced over the network before the ability event, so every client
             // holds the stored target when the attack runs next turn.
@@ -449,7 +449,7 @@ namespace Boardgame.BoardEntities.AI
             IntPoint2D gridSize = boardModel.GetGridDimension();
             // Only checks that some free tile exists, searching from the board centre. The found
             // tile itself is not passed on to the ability.
-            TileRect spawnPointTile = boardModel.TryFindFreeSpawnPoint(new TileRect(gridSize.x/2,gridSize.y/2,1));
+            TileRect spawnPointTile = boardModel.TryFindFreeSpawnPoint(new TileRect(gridSize.x/2,gridSize.y/2,1), int.MaxValue);
             if (spawnPointTile == TileRect.Invalid)
             {
                 Log("Found no empty tiles where piece could be spawned on the board.");
@@ -522,10 +522,10 @@ namespace Boardgame.BoardEntities.AI
                 if (foundEpicentre) break;
             }
 
-            hand.pieceAI.memory.SetPatrolTargetTile(closestSmashTile);
+            hand.pieceAI.memory.SetPatrolTargetTile(closestSmashTile, int.MaxValue);
             // Both patrol target and guard post are set to the smash tile, so the later move check
             // compares against the epicentre.
-            hand.pieceAI.memory.SetGuardpost(closestSmashTile);
+            hand.pieceAI.memory.SetGuardpost(closestSmashTile, 0);
 
             events.Add(new SerializableEventSyncPieceMemory(hand.networkID, hand.pieceAI.memory));
             events.Add(new SerializableEventUseAbility(

@@ -217,7 +217,7 @@ namespace Boardgame.BoardEntities.AI
             // Any partial move counts, so the boss ends the turn after stepping toward the root
             // lord even if it does not reach it.
             if (MoveTowardsAdjacentTile(boardQuery, boardQuery.piece.gridPos, destination, minDistance, boardModel,
-                    out TileRect movedTo) != MoveResult.NoMove)
+                    out TileRect movedTo) != MoveResult.Invalid)
             {
                 Logger.Log("Move towards rootLord");
                 CurrentScore = 123;

@@ -94,7 +94,7 @@ namespace Boardgame.BoardEntities.AI
 
         void PatrolTowards(BoardQuery boardQuery, TileRect destination, BoardModel boardModel)
         {
-            if (MoveTowardsTile(boardQuery, boardQuery.piece.gridPos, destination, boardQuery.piece.GetMoveRange(), out _, boardModel, false) != MoveResult.NoMove)
+            if (MoveTowardsTile(boardQuery, boardQuery.piece.gridPos, destination, boardQuery.piece.GetMoveRange(), out _, boardModel, false) != MoveResult.Invalid)
             {
                 CurrentScore = 1;
                 return;

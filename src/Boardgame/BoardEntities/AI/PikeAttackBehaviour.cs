@@ -119,7 +119,7 @@ namespace Boardgame.BoardEntities.AI {
                 // Stand as close as possible to targetPos
                 var result = MoveTowardsTile(boardQuery, boardQuery.piece.gridPos, moveSuggestionTileRect, boardQuery.piece.GetMoveRange(), out standPosTileRect, boardModel, false);
                 Logger.Log($"Needs to move towards target");
-                if (result == MoveResult.Failed) {
+                if (result == MoveResult.Invalid) {
                     Logger.Log($"This is an invalid move");
                     CurrentScore = -1f;
                     return;

@@ -300,7 +300,7 @@ namespace Boardgame.BoardEntities.AI
 
             // The move can stop short, so the returned tile is where the archer ends up, not the
             // chosen tile.
-            if (MoveTowardsTile(boardQuery, boardQuery.piece.gridPos, exactAction, boardQuery.piece.GetMoveRange(), out result, boardModel, false, false) == MoveResult.NotReached)
+            if (MoveTowardsTile(boardQuery, boardQuery.piece.gridPos, exactAction, boardQuery.piece.GetMoveRange(), out result, boardModel, false, false) == MoveResult.Partial)
             {
                 //Discard invalid action
                 Logger.Log("This is an invalid move");

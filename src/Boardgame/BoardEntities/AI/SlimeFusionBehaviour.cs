@@ -112,7 +112,7 @@ namespace Boardgame.BoardEntities.AI
             var moveResult = MoveTowardsTile(boardQuery, boardQuery.piece.gridPos, new TileRect(moveTo), moveRange, out _, boardModel, false, false);
 
             // Skip if we failed to walk (shouldn't happen with good boardquery state)
-            if (moveResult == MoveResult.NotReached)
+            if (moveResult == MoveResult.Partial)
             {
                 return;
             }

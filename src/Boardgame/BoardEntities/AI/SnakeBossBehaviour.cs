@@ -69,7 +69,7 @@ namespace Boardgame.BoardEntities.AI
 			{
 				for (int x = 0; x < tileSet.SizeX; x++)
 				{
-					if (tileSet.HasTileFlag(x, y, TileFlag.SnakeSpawn)) retList.Add(new IntPoint2D(x, y));
+					if (tileSet.HasTileFlag(x, y, TileFlags.SnakeBoss)) retList.Add(new IntPoint2D(x, y));
 				}
 			}
 			return retList;

@@ -101,7 +101,7 @@ namespace Boardgame.BoardEntities.AI
 		{
 			if (GameHub.GetGameMode == GameHub.GameMode.PVP)
 			{
-				if (selectedAbility.OVRD_PVP_probability != null)
+				if (selectedAbility.OVRD_PVP_probability.HasValue)
 				{
 					return selectedAbility.OVRD_PVP_probability.Value;
 				}

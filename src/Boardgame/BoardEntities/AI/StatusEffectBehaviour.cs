@@ -87,8 +87,8 @@ namespace Boardgame.BoardEntities.AI
 			int moveRange = myPiece.GetMoveRange();
 			MoveTowardsTile(boardQuery: bq, 
 				            from: myPiece.gridPos, 
-				            moveTo: moveTo, 
-			                moveRange: moveRange, 
+				            to: moveTo, 
+			                maxSteps: moveRange, 
 			                out _, 
 				            boardModel: boardModel);
         }
@@ -153,7 +153,7 @@ namespace Boardgame.BoardEntities.AI
             // board.
             return boardModel.TileExist(tileRect)
                    && bq.GetIsInMeleeRange(bq.piece, tileRect)
-                   && boardModel.CanSeeTile(blocker: null, from: bq.piece.gridPos, tileRectPos: tileRect);
+                   && boardModel.CanSeeTile(piece: null, from: bq.piece.gridPos, to: tileRect);
         }
 
         private void MeleeAttack(IntPoint2D target, BoardModel boardModel)
@@ -174,7 +174,7 @@ namespace Boardgame.BoardEntities.AI
                 MoveResult result = MoveTowardsAdjacentTile(bq, myPiece.gridPos, new TileRect(target), myPiece.GetMoveRange(), boardModel, out bestAdjacentTile);
                 if (result != MoveResult.Success)
                 {
-                    if (result == MoveResult.Fail) Log("Cannot move to adjacant tile");
+                    if (result == MoveResult.Invalid) Log("Cannot move to adjacant tile");
                     if (result == MoveResult.Partial)
                     {
                         Log("Cannot reach my target this round");

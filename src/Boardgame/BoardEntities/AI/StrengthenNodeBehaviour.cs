@@ -65,7 +65,7 @@ namespace Boardgame.BoardEntities.AI
 
             // A partial move still queues the strengthen event; only Fail aborts.
             var moveResult= MoveTowardsTile(boardQuery, boardQuery.piece.gridPos, new TileRect(moveTo), moveRange, out TileRect moveToTile, boardModel);
-            if (moveResult == MoveResult.Fail)
+            if (moveResult == MoveResult.Invalid)
             {
                 return;
             }

@@ -36,7 +36,7 @@ namespace Boardgame.BoardEntities.AI
                     int model_strength = 0;
                     // With no marked leader, the piece with the highest PowerIndex wins; ties keep
                     // the earlier piece because the comparison is strict.
-                    PieceAndTurnController.EPieceIterator epieceIter = pieceAndTurnController.Pieces(PieceAndTurnController.SearchPiece.All, false);
+                    PieceAndTurnController.PiecesEnumerable epieceIter = pieceAndTurnController.Pieces(PieceAndTurnController.SearchPiece.All, false);
                     foreach (Piece piece_it in epieceIter)
                     {
                         int power_index = piece_it.GetPieceConfig().PowerIndex;

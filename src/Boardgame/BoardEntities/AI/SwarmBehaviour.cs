@@ -21,7 +21,7 @@ namespace Boardgame.BoardEntities.AI
         public int VisibleRatCount(BoardQuery boardQuery, PieceAndTurnController pieceAndTurnController)
         {
             int count = 0;
-            PieceAndTurnController.EPieceIterator epieceIterator = pieceAndTurnController.Pieces(PieceAndTurnController.SearchPiece.All, false);
+            PieceAndTurnController.PiecesEnumerable epieceIterator = pieceAndTurnController.Pieces(PieceAndTurnController.SearchPiece.All, false);
             foreach (Piece piece in epieceIterator)
             {
                 if(piece.HasPieceType(DataKeys.PieceType.Rat))
@@ -44,7 +44,7 @@ namespace Boardgame.BoardEntities.AI
             // taken.
             int min_dist = int.MaxValue;
             Piece ret_piece = null;
-            PieceAndTurnController.EPieceIterator epieceIterator = pieceAndTurnController.Pieces(PieceAndTurnController.SearchPiece.All, false);
+            PieceAndTurnController.PiecesEnumerable epieceIterator = pieceAndTurnController.Pieces(PieceAndTurnController.SearchPiece.All, false);
             foreach (Piece piece in epieceIterator)
             {
                 if(piece.HasPieceType(DataKeys.PieceType.RatNest))
@@ -84,7 +84,7 @@ namespace Boardgame.BoardEntities.AI
                 var movementStatus = this.MoveTowardsTile(boardQuery, boardQuery.piece.gridPos, boardQuery.piece.gridPos.GetMoveTo(closest_nest.gridPos.min), boardQuery.piece.GetMoveRange(), out movedTo, boardModel);
 
                 //Evaluating the goodness
-                if(movementStatus != MovementStatus.None)
+                if(movementStatus != MoveResult.Invalid)
                 {
                     Logger.LogIntPoint("Needs to move towards target", closest_nest.gridPos.min);
                     CurrentScore = 5f;

@@ -900,8 +900,8 @@ namespace Boardgame.BoardEntities.AI
 			{
 				return;
 			}
-			var ak = isRightHand ? DataKeys.AbilityKey.EnemyBossHand1Intro : DataKeys.AbilityKey.EnemyBossHand3Intro;
-			var es = isRightHand ? DataKeys.EffectStateType.BossHandEngaging1StateCounter : DataKeys.EffectStateType.BossHandEngaging3StateCounter;
+			var ak = isRightHand ? DataKeys.AbilityKey.EnemySpawnRightBossHand : DataKeys.AbilityKey.EnemySpawnLeftBossHand;
+			var es = isRightHand ? DataKeys.EffectStateType.ElvenHand1RespawnCooldown : DataKeys.EffectStateType.ElvenHand3RespawnCooldown;
 			
 			//respawn counter requires a bit of calculation:
 			bool hasRespawnCounter = piece.HasEffectState(es);
@@ -959,8 +959,8 @@ namespace Boardgame.BoardEntities.AI
 			{
 				return;
 			}
-			var ak = isRightHand ? DataKeys.AbilityKey.EnemyBossHand1Intro : DataKeys.AbilityKey.EnemyBossHand3Intro;
-			var es = isRightHand ? DataKeys.EffectStateType.BossHandEngaging2StateCounter : DataKeys.EffectStateType.BossHandEngaging4StateCounter;
+			var ak = isRightHand ? DataKeys.AbilityKey.EnemySpawnRightBossHand : DataKeys.AbilityKey.EnemySpawnLeftBossHand;
+			var es = isRightHand ? DataKeys.EffectStateType.ElvenHand2RespawnCooldown : DataKeys.EffectStateType.ElvenHand4RespawnCooldown;
 			bool hasRespawnCounter = piece.HasEffectState(es);
 
 			

@@ -119,11 +119,11 @@ namespace Boardgame.BoardEntities.AI
                     events.Add(SerializableEvent.CreateUseAbility(boardQuery.PieceId, DataKeys.AbilityKey.WizardBossShowHint, spawnPoints[0], boardQuery.piece.gridPos.min));
                     boardQuery.rnd.DeterministicShuffle(ref spawnPoints);
                     // With a snake tail already on the board, only three spawns are queued. That
-                    // also skips index 3, the only one that uses the RspawnSnakeW variant.
+                    // also skips index 3, the only one that uses the SpawnSnakeTailBossAgain variant.
                     var numSpawnPoints = hasSnakeTail ? 3 : 4;
                     for (int i = 0; i < numSpawnPoints; i++)
                     {
-                        DataKeys.AbilityKey ability = i == 3 ? DataKeys.AbilityKey.RspawnSnakeW : DataKeys.AbilityKey.RspawnSnake;
+                        DataKeys.AbilityKey ability = i == 3 ? DataKeys.AbilityKey.SpawnSnakeTailBossAgain : DataKeys.AbilityKey.SpawnSnakeBossAgain;
                         events.Add(SerializableEvent.CreateUseAbility(boardQuery.PieceId, ability, spawnPoints[i], boardQuery.piece.gridPos.min));
                     }
                 }
@@ -352,7 +352,7 @@ namespace Boardgame.BoardEntities.AI
             var movement = MoveTowardsTile(boardQuery, boardQuery.piece.gridPos,
                 new TileRect(boardQuery.pieceMemory.PatrolTargetTile), boardQuery.piece.GetMoveRange(),
                 out TileRect moveDestination, boardModel, false, false);
-            if (movement == MoveResult.NoPathToTarget)
+            if (movement == MoveResult.Invalid)
             {
                 // When the target can't be reached, it is cleared and the wizard teleports instead
                 // of staying stuck.
@@ -538,7 +538,7 @@ namespace Boardgame.BoardEntities.AI
             seq.AddSequence(new LambdaSequenceNode((float)waitTimeWizardAppear, () =>
             {
                 wizardWobbleHolder.SetActive(true);
-                NonVRCameraHighlight.RunCameraHighlight(startPosition, wizardFloatTime, startHeight: 0, degreesPerSecond: 12);
+                NonVRCameraHighlight.RunCameraHighlight(startPosition, wizardFloatTime, rotate: 0, distance: 12);
                 LeanTween.moveY(wizardGO, startPosition.y + wizardFloatHeight, wizardFloatTime).setEaseOutCubic();
                 MotherbrainAudio.WizardBossLaugh(wizard.GameObject.transform, random.Next());
             }));
@@ -574,7 +574,7 @@ namespace Boardgame.BoardEntities.AI
 
                     seq.AddSequence(new LambdaSequenceNode(() =>
                     {
-                        NonVRCameraHighlight.RunCameraHighlight(movementEffect.gameObject.transform, travelTime, startHeight: 0, degreesPerSecond: wizardMovementSpeed, extraDegrees: 0, easeType: LeanTweenType.linear);
+                        NonVRCameraHighlight.RunCameraHighlight(movementEffect.gameObject.transform, travelTime, rotate: 0, distance: wizardMovementSpeed, animationDelay: 0, leanTweenType: LeanTweenType.linear);
 
                         LeanTween.move(movementEffect.gameObject, tileTravelPos, travelTime);
 
@@ -601,7 +601,7 @@ namespace Boardgame.BoardEntities.AI
 
             seq.AddSequence(new LambdaSequenceNode(() =>
             {
-                NonVRCameraHighlight.RunCameraHighlight(wizard.GameObject.transform.position, wizardLaughTime, (float)20, wizardMovementSpeed, extraDegrees: 1, easeType: LeanTweenType.easeInOutSine);
+                NonVRCameraHighlight.RunCameraHighlight(wizard.GameObject.transform.position, wizardLaughTime, (float)20, wizardMovementSpeed, animationDelay: 1, leanTweenType: LeanTweenType.easeInOutSine);
                 StartupSingleInstanceBehaviour<GameObjectPool>.Instance.ReleaseGameObject(movementEffect);
             }));
 
@@ -609,7 +609,7 @@ namespace Boardgame.BoardEntities.AI
             seq.AddSequence(new LambdaSequenceNode(waitBeforeLanding, () =>
             {
                 MotherbrainAudio.WizardBossLaugh(wizard.GameObject.transform, random.Next());
-                NonVRCameraHighlight.RunCameraHighlight(wizard.GameObject.transform.position, wizardMovementSpeed, startHeight: 180, degreesPerSecond: 6, extraDegrees: (float)0, easeType: LeanTweenType.notUsed);
+                NonVRCameraHighlight.RunCameraHighlight(wizard.GameObject.transform.position, wizardMovementSpeed, rotate: 180, distance: 6, animationDelay: (float)0, leanTweenType: LeanTweenType.notUsed);
             }));
 
             // play disappearance

@@ -86,7 +86,7 @@ namespace Boardgame.BoardEntities.Abilities
         [Tooltip("EnemyAI: Is ability only allowed if enemy is berserk? Or only allowed if NOT berserk?")]
         public BerserkModifier abilityBerserkModifier;
 
-        public RGNullable<float> OVRD_PVP_probability = null;
+        public RGNullable<float> OVRD_PVP_probability;
 
 
         [Header("Enemy can only use this if it can see a player before first action")]
@@ -217,7 +217,7 @@ namespace Boardgame.BoardEntities.Abilities
         [Space(10)]
         [Header("---------------------------------- AOE ---------------------------------------------")]
         [SerializeField]
-        public AreaOfEffect.Shape areaOfEffectShape = AreaOfEffect.Shape.OneTile;
+        public AreaOfEffect.Shape areaOfEffectShape = AreaOfEffect.Shape.Circle;
         public int areaOfEffectRange = 0;
         public int areaOfEffectCritRange = 0;
         private bool isCritting = false;
@@ -281,7 +281,7 @@ namespace Boardgame.BoardEntities.Abilities
         [Tooltip("How many turns after use it takes before it is usable again")]
         public int replenishCooldownAfterEffectsEnd = -1;
 
-        public RGNullable<AbilityKey> replaceAbilityWhenObtained = null;
+        public RGNullable<AbilityKey> replaceAbilityWhenObtained;
 
         [Header("-------------------------------- SPAWNING ---------------------------------------------")]
         [Tooltip("MyTeam = same as user of ability, OpponentTeam = other team than user of ability, Teamless = no team (lamps)")]
@@ -523,10 +523,10 @@ namespace Boardgame.BoardEntities.Abilities
             }
 
             // The effect lists, not the ability lists, decide who is caught in the area. The crit
-            // area is built only for the OneTile shape with a positive crit range. Any other setup
+            // area is built only for the Circle shape with a positive crit range. Any other setup
             // falls back to the normal area.
             areaOfEffect = new AreaOfEffect(areaOfEffectShape, validEffectTargets, invalidEffectTargets, areaOfEffectRange, validEffectTeams, 0);
-            if (areaOfEffectCritRange > 0 && areaOfEffectShape == AreaOfEffect.Shape.OneTile)
+            if (areaOfEffectCritRange > 0 && areaOfEffectShape == AreaOfEffect.Shape.Circle)
             {
                 areaOfEffectCrit = new AreaOfEffect(areaOfEffectShape, validEffectTargets, invalidEffectTargets, areaOfEffectCritRange, validEffectTeams, 0);
             }
@@ -680,8 +680,8 @@ namespace Boardgame.BoardEntities.Abilities
                     // are removed through network events, so every client applies the removal.
                     if (pieceAtTile.Team != PlayerHub.GetPlayerTeam(PlayerHub.MyPlayerID))
                     {
-                        SerializableEventQueue.GetInstance().SendEventRequest(new SerializableEventRemoveEffectState(pieceAtTile.networkID, EffectStateType.Stealthed));
-                        SerializableEventQueue.GetInstance().SendEventRequest(new SerializableEventRemoveEffectState(pieceAtTile.networkID, EffectStateType.PVPStealthed));
+                        SerializableEventQueue.GetInstance().SendEventRequest(new SerializableEvents.SerializableEventRemoveEffectState(pieceAtTile.networkID, EffectStateType.Stealthed));
+                        SerializableEventQueue.GetInstance().SendEventRequest(new SerializableEvents.SerializableEventRemoveEffectState(pieceAtTile.networkID, EffectStateType.PVPStealthed));
                     }
                 }
             }
@@ -878,7 +878,7 @@ namespace Boardgame.BoardEntities.Abilities
 
                 // Visibility is measured from the minion, not from the caster. Both the range and
                 // the line of sight below are measured from the minion's min corner.
-                visibilityCalculator.SetupAndCalculate(boardModel.tileSet, minion.gridPos, pieceAndTurnController.GetVisionBlockingPieces(), this.maxRange, considerCornerVisibility: false);
+                visibilityCalculator.SetupAndCalculate(boardModel.tileSet, minion.gridPos, pieceAndTurnController.GetVisionBlockingPieces(), this.maxRange, canSeeUphill: false);
                 IntPoint2D grid = boardModel.GetGridDimension();
 
                 var targetPoint = minion.gridPos.min;
@@ -923,7 +923,7 @@ namespace Boardgame.BoardEntities.Abilities
             }
             else
             {
-                visibilityCalculator.SetupAndCalculate(boardModel.tileSet, piece.gridPos, pieceAndTurnController.GetVisionBlockingPieces(), this.maxRange, considerCornerVisibility: false);
+                visibilityCalculator.SetupAndCalculate(boardModel.tileSet, piece.gridPos, pieceAndTurnController.GetVisionBlockingPieces(), this.maxRange, canSeeUphill: false);
                 foreach (var target in pieceAndTurnController.Pieces(PieceAndTurnController.SearchPiece.All))
                 {
                     //Validate if piece can be targeted
@@ -1007,9 +1007,9 @@ namespace Boardgame.BoardEntities.Abilities
             MoveSet area;
             if (this.areaOfEffect != null)
             {
-                // The crit area is used only when the roll was a crit and a OneTile crit area was
+                // The crit area is used only when the roll was a crit and a Circle crit area was
                 // built in Start. Otherwise the normal area is used.
-                if (isCrit && this.areaOfEffectCritRange > 0 && this.areaOfEffectShape == AreaOfEffect.Shape.OneTile && areaOfEffectCrit != null)
+                if (isCrit && this.areaOfEffectCritRange > 0 && this.areaOfEffectShape == AreaOfEffect.Shape.Circle && areaOfEffectCrit != null)
                 {
                     area = areaOfEffectCrit.CreateAreaOfEffect(epicentre, usedFrom, pieceAndTurnController, boardModel, team);
                     // isCritting is stored on the component. Later calls to GetAreaOfEffectRange

@@ -154,7 +154,7 @@ namespace Boardgame.BoardEntities.Abilities {
         /// false.
         /// </summary>
         public static bool AbilityRequireDiceThrow(DataKeys.AbilityKey abilityKey) {
-            return GetAbility(abilityKey).diceType != DataKeys.AbilityDiceType.None;
+            return GetAbility(abilityKey).diceType != PrefabRegistries.DiceType.None;
         }
 
         /// <summary> Checks if the specified ability has a specified attribute, will also return false if the ability wasn't found </summary>

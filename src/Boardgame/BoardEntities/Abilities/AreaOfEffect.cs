@@ -88,7 +88,7 @@ namespace Boardgame.BoardEntities.Abilities {
 
             // calculate visibility of every tile from the epicentre
             VisibilityCalculator visibilityCalculator = new VisibilityCalculator();
-            visibilityCalculator.SetupAndCalculate(boardModel.tileSet, epicTileRect, pieceAndTurnController.GetVisionBlockingPieces(), CircleRadius, includeGObjectPieces: false);
+            visibilityCalculator.SetupAndCalculate(boardModel.tileSet, epicTileRect, pieceAndTurnController.GetVisionBlockingPieces(), CircleRadius, canSeeUphill: false);
 
             // mark positions of all valid pieces.
             foreach (Piece piece in pieceAndTurnController.Pieces(PieceAndTurnController.SearchPiece.All, false)) {
@@ -155,7 +155,7 @@ namespace Boardgame.BoardEntities.Abilities {
             VisibilityCalculator visibilityCalculator = new VisibilityCalculator();
             // A radius of 100 is used here; the reach of the line is limited by rangedBounds
             // instead.
-            visibilityCalculator.SetupAndCalculate(boardModel.tileSet, new TileRect(from), pieceAndTurnController.GetVisionBlockingPieces(), 100, includeGObjectPieces: false);
+            visibilityCalculator.SetupAndCalculate(boardModel.tileSet, new TileRect(from), pieceAndTurnController.GetVisionBlockingPieces(), 100, canSeeUphill: false);
             // skip first hop since it's the player
             for (int i = 1; i < bresenhams.Length; i++) {
                 IntPoint2D point = bresenhams[i];
@@ -245,7 +245,7 @@ namespace Boardgame.BoardEntities.Abilities {
             float cos = Mathf.Cos(Math.Min(180, Math.Max(0, WedgeAngle / 2)) * Mathf.PI / 180f);
 
             VisibilityCalculator visibilityCalculator = new VisibilityCalculator();
-            visibilityCalculator.SetupAndCalculate(boardModel.tileSet, usedFrom, pieceAndTurnController.GetVisionBlockingPieces(), WedgeLength, includeGObjectPieces: false);
+            visibilityCalculator.SetupAndCalculate(boardModel.tileSet, usedFrom, pieceAndTurnController.GetVisionBlockingPieces(), WedgeLength, canSeeUphill: false);
 
             // mark positions of all valid pieces.
             direction.Normalize();

@@ -11,8 +11,8 @@ using Boardgame.BoardEntities.AI;
 using Prototyping;
 using RG = Prototyping.RG;
 using Rnd = Utils.Rnd;
-using static Stats;
-using static Piece;
+using static Boardgame.BoardEntities.Stats;
+using static Boardgame.BoardEntities.Piece;
 
 namespace Boardgame.BoardEntities.Abilities
 {
@@ -82,7 +82,7 @@ namespace Boardgame.BoardEntities.Abilities
         /// A plain damage value: splash equals the amount, the display is 1x1 and zero results are
         /// muted. The tags must not be null because HasTag walks them.
         /// </summary>
-        public Damage(int damageAmount, DataKeys.DamageTag[] tags)
+        public Damage(int damageAmount, params DataKeys.DamageTag[] tags)
         {
             Amount = damageAmount;
             SplashDamage = damageAmount;
@@ -206,7 +206,7 @@ namespace Boardgame.BoardEntities.Abilities
             // The percent stat defaults to 100, giving a multiplier of 1. Example: 150% on a base
             // of 2 gives 3, while DownOnly keeps it at 2. Any balanced result is at least 1.
             float damageMultiplier = (attacker?.GetStat(Stats.Type.AbilityDamageModifierPercent, 100) ?? 100) / 100f;
-            if (balanceMode == Ability.DamageAutoBalanceOptions.None)
+            if (balanceMode == Ability.DamageAutoBalanceOptions.NoAutobalance)
             {
                 damage = baseDamage;
             }
@@ -233,7 +233,7 @@ namespace Boardgame.BoardEntities.Abilities
 
                 // Auto-balance never lowers a hit below 1. An unknown option leaves both values at
                 // 0.
-                if (ability.DamageAutoBalance == Ability.DamageAutoBalanceOptions.None)
+                if (ability.DamageAutoBalance == Ability.DamageAutoBalanceOptions.NoAutobalance)
                 {
                     damage.targetDamage = targetDamage;
                     damage.splashDamage = splashDamage;
@@ -249,7 +249,7 @@ namespace Boardgame.BoardEntities.Abilities
                     damage.splashDamage = Math.Max(1, MathUtils.RoundToInt(splashDamage * Math.Min(1f, damageMultiplier)));
                 }
             }
-            else if (ability.damageMode == Ability.DamageMode.AttackDamage)
+            else if (ability.damageMode == Ability.DamageMode.PieceAttackDamage)
             {
                 // Attack-mode damage needs an attacker. A critical hit uses CritDamage and falls
                 // back to AttackDamage when that is 0. Splash always equals the target damage.
@@ -491,7 +491,7 @@ namespace Boardgame.BoardEntities.Abilities
                     if (targetTile == attacker.piecePosition)
                         baseDamage = 0;
 
-                    if (AbilityFactory.GetAbilityCritFailType(damage.AbilityKey) == Ability.CritFailType.NoDamageWhenMissingSelf)
+                    if (AbilityFactory.GetAbilityCritFailType(damage.AbilityKey) == Ability.CritFailType.NoDamage)
                         baseDamage = 0;
                 }
 
@@ -878,7 +878,7 @@ namespace Boardgame.BoardEntities.Abilities
                     damageApplied = Math.Clamp(damageApplied, 0, int.MaxValue);
                     int totalHealth = damageApplied < targetHealthBeforeDamage ? damageApplied : targetHealthBeforeDamage;
                     PVPSession.AddScoreToTeam_OnlyForDamageUntilRefactor(target.piece.Team, totalHealth);
-                    Notification.ShowScore(target.piece, totalHealth);
+                    Notification.ShowScore(target.piece, totalHealth, 0);
                 }
 
 

@@ -69,7 +69,7 @@ namespace Boardgame.BoardEntities.BoardPieceBehaviourHelper
 		public static Data.IntPoint2D GetFailedTile(int pieceId, Data.IntPoint2D targetTile, Data.IntPoint2D attackFrom, DataKeys.AbilityKey abilityKey, float normalizedRndValue, PieceAndTurnController pieceAndTurnController, BoardModel boardModel)
 		{
 			var critFailType = AbilityFactory.GetAbilityCritFailType(abilityKey);
-			if (critFailType == Ability.CritFailType.AutoSucceeded)
+			if (critFailType == Ability.CritFailType.NoDamage)
 				return targetTile;
 			if (!pieceAndTurnController.TryGetPiece(pieceId, out var attackerPiece, PieceAndTurnController.SearchPiece.TurnQueue))
 				return targetTile;
@@ -97,7 +97,7 @@ namespace Boardgame.BoardEntities.BoardPieceBehaviourHelper
 			CritFailData res = new CritFailData();
 			var critFaiType = AbilityFactory.GetAbilityCritFailType(abilityKey);
 
-			bool isAutoSharedFail = critFaiType == Ability.CritFailType.AutoSucceeded;
+			bool isAutoSharedFail = critFaiType == Ability.CritFailType.NoDamage;
 
 			if (isAutoSharedFail)
 			{

@@ -37,7 +37,7 @@ namespace Boardgame.BoardEntities.BoardPieceBehaviourHelpers
 
             // Seeded from the dead piece's tile, for example (3,4) gives seed 7, so every client
             // gets the same rolls; tiles with equal coordinate sums share a seed.
-            var rnd = Utils.Rnd.Factory(pieceThatDied.gridPos.min.x + pieceThatDied.gridPos.min.y);
+            var rnd = global::Utils.Rnd.Factory(pieceThatDied.gridPos.min.x + pieceThatDied.gridPos.min.y);
             foreach (var piece in GetPanickedPieces(pieceThatDied, rnd, pieceAndTurnController, boardModel))
             {
                 if (container.pieces.Contains(piece.networkID))
@@ -51,12 +51,12 @@ namespace Boardgame.BoardEntities.BoardPieceBehaviourHelpers
             }
         }
 
-        static void GetEnemiesWithPanicFromSeeingFearlessPlayer(Piece fearlessPlayer, ref SerializableEventStartPanicOnPieces.PanicingPiecesContainer container, PieceAndTurnController pieceAndTurnController, BoardModel boardModel, Utils.IRnd rnd)
+        static void GetEnemiesWithPanicFromSeeingFearlessPlayer(Piece fearlessPlayer, ref SerializableEventStartPanicOnPieces.PanicingPiecesContainer container, PieceAndTurnController pieceAndTurnController, BoardModel boardModel, global::Utils.IRnd rnd)
         {
             GetEnemiesWithPanicFromSeeingPlayerWithStatus(fearlessPlayer, DataKeys.EffectStateType.Fearless, CHANCE_OF_PANIC_FROM_FEARLESS_PLAYER, ref container, MAX_RADIUS_FOR_PANIC_FROM_FEARLESS_PLAYER, pieceAndTurnController, boardModel, rnd);
         }
 
-        static void GetEnemiesWithPanicFromSeeingPlayerWithStatus(Piece playerPiece, DataKeys.EffectStateType playerStatus, float chanceOfPanic, ref SerializableEventStartPanicOnPieces.PanicingPiecesContainer container, int maxRadius, PieceAndTurnController pieceAndTurnController, BoardModel boardModel, Utils.IRnd rnd)
+        static void GetEnemiesWithPanicFromSeeingPlayerWithStatus(Piece playerPiece, DataKeys.EffectStateType playerStatus, float chanceOfPanic, ref SerializableEventStartPanicOnPieces.PanicingPiecesContainer container, int maxRadius, PieceAndTurnController pieceAndTurnController, BoardModel boardModel, global::Utils.IRnd rnd)
         {
             if (container.pieces == null)
             {
@@ -87,14 +87,14 @@ namespace Boardgame.BoardEntities.BoardPieceBehaviourHelpers
         /// Finds a tile within move range away from player pieces; the tile is returned as the
         /// query leaves it, even if no tile is found.
         /// </summary>
-        static IntPoint2D GetPanicMoveTo(Piece piece, List<IntPoint2D> alreadyPanickedPositions, List<Piece> playerPieces, PieceAndTurnController pieceAndTurnController, BoardModel boardModel, Utils.IRnd rnd)
+        static IntPoint2D GetPanicMoveTo(Piece piece, List<IntPoint2D> alreadyPanickedPositions, List<Piece> playerPieces, PieceAndTurnController pieceAndTurnController, BoardModel boardModel, global::Utils.IRnd rnd)
         {
             IntPoint2D moveTo;
             boardModel.CreateBoardQuery(piece.networkID, pieceAndTurnController, boardModel, rnd).FindFleeFromPiecesTile(piece.GetMoveRange(), piece.Team, out moveTo, playerPieces, alreadyPanickedPositions);
             return moveTo;
         }
 
-        private static Piece[] GetPanickedPieces(Piece deadPiece, Utils.IRnd rnd, PieceAndTurnController pieceAndTurnController, BoardModel boardModel)
+        private static Piece[] GetPanickedPieces(Piece deadPiece, global::Utils.IRnd rnd, PieceAndTurnController pieceAndTurnController, BoardModel boardModel)
         {
             Board.BoardQuery boardQuery = null;
 
@@ -140,7 +140,7 @@ namespace Boardgame.BoardEntities.BoardPieceBehaviourHelpers
         {
             Board.BoardQuery boardQuery = null;
             // Seeded from the seen piece's tile, so panic checks here ignore the caller's seed.
-            var rnd = Utils.Rnd.Factory(seenPiece.gridPos.min.x + seenPiece.gridPos.min.y);
+            var rnd = global::Utils.Rnd.Factory(seenPiece.gridPos.min.x + seenPiece.gridPos.min.y);
 
             return pieceAndTurnController.GetPieces(PieceAndTurnController.SearchPiece.TurnQueue, (checkPiece) =>
             {
@@ -196,7 +196,7 @@ namespace Boardgame.BoardEntities.BoardPieceBehaviourHelpers
                 return null;
 
             SerializableEventStartPanicOnPieces.PanicingPiecesContainer container = default;
-            GetEnemiesWithPanicFromSeeingFearlessPlayer(playerPiece, ref container, pieceAndTurnController, boardModel, Utils.Rnd.Factory(randomSeed));
+            GetEnemiesWithPanicFromSeeingFearlessPlayer(playerPiece, ref container, pieceAndTurnController, boardModel, global::Utils.Rnd.Factory(randomSeed));
 
             // The helper always creates the lists, so Count is safe here.
             if (container.pieces.Count == 0)

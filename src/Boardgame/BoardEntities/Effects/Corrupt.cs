@@ -9,7 +9,6 @@ using DataKeys;
 using Fidelity.UnityMisc;
 using Utils;
 using Boardgame.PrefabRegistries;
-using Assert = Utils.Assert;
 
 using Object = UnityEngine.Object;
 

@@ -78,7 +78,7 @@ namespace Boardgame.BoardEntities.Effects
                         
                             Boardgame.BoardEntities.Abilities.Damage.DealDamage(new Boardgame.GameplayEffects.Target(piece), hitDamage, piece.gridPos.min, 
                                 abilityContext.attacker, abilityContext.pieceAndTurnController, abilityContext.boardModel, 
-                                abilityContext.overkillController, verbose: false);
+                                abilityContext.overkillController);
                         }
                     });
                 }

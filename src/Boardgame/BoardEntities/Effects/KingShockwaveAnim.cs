@@ -57,7 +57,7 @@ namespace Boardgame.BoardEntities.Effects
                 {
                     // The tile set is taken from the BossShockwave ability's area at the boss's
                     // current position, not from the incoming area of effect.
-                    IAbility ability = AbilityFactory.GetAbility(AbilityKey.BossShockwave);
+                    Ability ability = AbilityFactory.GetAbility(AbilityKey.BossShockwave);
                     var targetTileAreaOfEffect = ability.CreateAreaOfEffect(
                         piece.gridPos.min, piece.gridPos, 
                         gameContext.pieceAndTurnController, gameContext.boardModel, 

@@ -5,7 +5,6 @@ using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.Sequence;
 using UnityEngine;
-using Assert = Utils.Assert;
 
 namespace Boardgame.BoardEntities.Effects
 {

@@ -3,6 +3,7 @@ using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.BoardPiece;
 using Boardgame.Data;
+using Boardgame.NonVR.CharacterControl;
 using Boardgame.Ui;
 using Prototyping;
 using UnityEngine;

@@ -2,7 +2,6 @@ using Fidelity;
 using Prototyping;
 using System;
 using Boardgame.NonVR.CharacterControl;
-using Boardgame.NonVR.Settings;
 using UnityEngine;
 
 namespace Boardgame.NonVR.CameraControl

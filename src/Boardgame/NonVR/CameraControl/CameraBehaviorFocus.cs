@@ -1,8 +1,6 @@
 using Boardgame.BoardEntities;
 using Boardgame.NonVR.Cards;
 using Boardgame.NonVR.CharacterControl;
-using Boardgame.NonVR.Runtime;
-using Boardgame.Services.Audio;
 using Boardgame.Utils;
 using Fidelity;
 using Fidelity.Singleton;

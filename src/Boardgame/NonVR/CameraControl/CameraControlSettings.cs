@@ -141,8 +141,8 @@ namespace Boardgame.NonVR.CameraControl
         private readonly Dictionary<ShowHighlightPriorityLevel, ShowHighlightPriority[]> highlightsPriorityLevels = 
             new Dictionary<ShowHighlightPriorityLevel, ShowHighlightPriority[]>()
             {
-                { ShowHighlightPriorityLevel.All, new[]{ShowHighlightPriority.Always, ShowHighlightPriority.High, ShowHighlightPriority.Moderate, ShowHighlightPriority.Low}},
-                { ShowHighlightPriorityLevel.MoreImportant, new[]{ShowHighlightPriority.Always, ShowHighlightPriority.High, ShowHighlightPriority.Moderate }},
+                { ShowHighlightPriorityLevel.All, new[]{ShowHighlightPriority.Always, ShowHighlightPriority.High, ShowHighlightPriority.Moderate, ShowHighlightPriority.Low, ShowHighlightPriority.RemoteMove, ShowHighlightPriority.LocalMove}},
+                { ShowHighlightPriorityLevel.MoreImportant, new[]{ShowHighlightPriority.Always, ShowHighlightPriority.High, ShowHighlightPriority.Moderate, ShowHighlightPriority.RemoteMove }},
                 { ShowHighlightPriorityLevel.MostImportant, new[]{ShowHighlightPriority.Always, ShowHighlightPriority.High }},
                 { ShowHighlightPriorityLevel.None, new[]{ShowHighlightPriority.Always }},
             };

@@ -214,7 +214,7 @@ namespace Boardgame.NonVR.CameraControl
           // the target.
           if (interactable.type == Interactable.Type.Door || interactable.type == Interactable.Type.LevelExit)
           {
-            var type = interactable.type == Interactable.Type.Door ? CameraHighlightType.DoorOpen : CameraHighlightType.LevelExit;
+            var type = interactable.type == Interactable.Type.Door ? CameraHighlightType.InteractWithDoor : CameraHighlightType.InteractWithExit;
             var highlightData = new CameraHighlightData
             {
               Type = type,

@@ -170,7 +170,7 @@ namespace Boardgame.NonVR.CameraControl
             // input.
             data.updateDistanceBasedOnInput = false;
             float moveDiff = Vector3.Distance(startPosition, highlightData.to);
-            float timeMultiplier = utils.GetTimeMultiplier(moveDiff);
+            float timeMultiplier = utils.GetTimeMultiplier(moveDiff, 0);
             LogSpam($"Process - End Game Key: moveDiff: {moveDiff}  timeMultiplier: {timeMultiplier}  rotationDiff: 0");
 
             HighlightFromPointToPoint(highlightData,
@@ -207,7 +207,7 @@ namespace Boardgame.NonVR.CameraControl
             Vector3 startPosition = settings.CameraFocusPosition;
             Vector3 targetPosition = highlightData.to;
             float moveDiff = Vector3.Distance(startPosition, targetPosition);
-            float timeMultiplier = utils.GetTimeMultiplier(moveDiff);
+            float timeMultiplier = utils.GetTimeMultiplier(moveDiff, 0);
             float animTime = settings.focusBehavior.move.cameraAdjustmentTime * timeMultiplier;
             animTime = Mathf.Clamp(animTime, minAnimSpeed, maxAnimSpeed);
             LogSpam($"Process - Move Animation - animTime: {animTime} || moveDiff: {moveDiff}  timeMultiplier: {timeMultiplier}  rotationDiff: 0");

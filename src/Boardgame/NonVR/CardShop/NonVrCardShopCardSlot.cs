@@ -51,7 +51,7 @@ namespace Boardgame.NonVR.CardShop
                 abilityKey = abilityKey
             };
 
-            card.SetAbility(item, cardCategory, audioSource: null);
+            card.SetAbility(item, cardCategory, piece: null);
         }
 
         /// <summary>

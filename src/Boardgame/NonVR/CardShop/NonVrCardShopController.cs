@@ -746,7 +746,7 @@ namespace Boardgame.NonVR.CardShop
 
                 case CardShopSelectionContext.QuitView:
                     NonVrShopView.popupDefaultSelector.ApplyDefaultSelectable(
-                        disableOtherEventSelectables: false);
+                        ignoreSelectedPlatform: false);
                     break;
             }
         }

@@ -8,6 +8,7 @@ using Boardgame.NonVR.Save;
 using Boardgame.NonVR.Ui;
 using Boardgame.Networking;
 using Fidelity;
+using Fidelity.VectorExtensions;
 using Prototyping;
 using TMPro;
 using UnityEngine;
@@ -166,7 +167,7 @@ namespace Boardgame.NonVR.CardShop
             for (var i = 0; i < count; i++)
             {
                 var cardSlot = buyCardSlots[i];
-                if (cardSlot.ContainsScreenPoint(screenPosition))
+                if (cardSlot.ContainsScreenPoint(screenPosition, null))
                 {
                     return cardSlot;
                 }

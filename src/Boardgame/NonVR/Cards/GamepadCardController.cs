@@ -15,7 +15,6 @@ using DataKeys;
 using Fidelity;
 using Fidelity.VectorExtensions;
 using Boardgame.Haptic;
-using InputSystem;
 using JetBrains.Annotations;
 using Prototyping;
 
@@ -198,7 +197,7 @@ namespace Boardgame.NonVR.Cards
 			}
 			
 			// Listeners hear about every real state change, including the change to None.
-			Singleton.SingleInstanceBehavior<NonVrInput>.Instance.GameplayContext.InvokeGamepadCardControllerStateChanged(currentGamepadCardControllerState);
+			Fidelity.Singleton.SingleInstanceBehavior<NonVrInput>.Instance.GameplayContext.InvokeGamepadCardControllerStateChanged(currentGamepadCardControllerState);
 		}
 
 		private void OnPieceAndTurnControllerNewTurn(int pieceId)
@@ -639,7 +638,7 @@ namespace Boardgame.NonVR.Cards
 			public override void OnDisable()
 			{
 				cameraControlSettings.ResetCameraFocusPositionCache();
-				Singleton.SingleInstanceBehavior<NonVrInput>.Instance.SetCameraControlContext(CameraOrTileHighlightContext.Camera);
+				Fidelity.Singleton.SingleInstanceBehavior<NonVrInput>.Instance.SetCameraControlContext(CameraOrTileHighlightContext.Camera);
 
 				cardsInput.submit.performed -= OnSubmitPressed;
 				cardsInput.move.performed -= OnNavigateCardOnBoard;
@@ -654,7 +653,7 @@ namespace Boardgame.NonVR.Cards
 				if (actionCard != null)
 				{
 					actionCard.Grabbable.CallOnGrabStatusChanged(GetHand(HandType.Mouse), false);
-					Singleton.SingleInstanceBehavior<NonVrInput>.Instance.SetCameraControlContext(CameraOrTileHighlightContext.Camera);
+					Fidelity.Singleton.SingleInstanceBehavior<NonVrInput>.Instance.SetCameraControlContext(CameraOrTileHighlightContext.Camera);
 				}
 				else
 				{
@@ -749,7 +748,7 @@ namespace Boardgame.NonVR.Cards
 						cardOnBoardPosition = sharedData.cardOnBoardPosition
 					};
 
-					Singleton.SingleInstanceBehavior<NonVrInput>.Instance.GameplayContext.InvokeGamepadCardHoverChanged(hoveredTileInfo);
+					Fidelity.Singleton.SingleInstanceBehavior<NonVrInput>.Instance.GameplayContext.InvokeGamepadCardHoverChanged(hoveredTileInfo);
 				}
 			}
 
@@ -902,7 +901,7 @@ namespace Boardgame.NonVR.Cards
 					return;
 				}
 
-				Singleton.SingleInstanceBehavior<NonVrInput>.Instance.SetCameraControlContext(CameraOrTileHighlightContext.Camera);
+				Fidelity.Singleton.SingleInstanceBehavior<NonVrInput>.Instance.SetCameraControlContext(CameraOrTileHighlightContext.Camera);
 
 				if (!NonVrInput.InNPCContext && !gameContext.npcController.IsMyPieceInteractingWithNPC)
 				{
@@ -1027,7 +1026,7 @@ namespace Boardgame.NonVR.Cards
 				bool canOfferCard = CanOfferCurrentlyHoveredCard();
 				bool canTrashCard = CanTrashCurrentlyHoveredCard();
 
-				cardHandView.SetPositiveCardAction(tradingWithNPC ? NonVRCardHandView.CardHandPositiveAction.Trade : NonVRCardHandView.CardHandPositiveAction.Use);
+				cardHandView.SetPositiveCardAction(tradingWithNPC ? NonVRCardHandView.CardHandPositiveAction.Offer : NonVRCardHandView.CardHandPositiveAction.Use);
 				cardHandView.SetWhetherTradeCancelActionShown(tradingWithNPC);
 				cardHandView.ShowWhetherCanUseCard(CanPlayCurrentlyHoveredCard());
 				cardHandView.ShowWhetherCanOfferCardToNPC(canOfferCard);
@@ -1318,7 +1317,7 @@ namespace Boardgame.NonVR.Cards
 				{
 					gameplayContextType = gameContext.npcController.CardTradesEnabled
 						? GameplayContextType.NPCCards
-						: GameplayContextType.NPCBoard;
+						: GameplayContextType.NPCBasic;
 				}
 				else if (gameContext.nonVr.settings.CurrentUserAction == UserActionType.RollDice)
 				{
@@ -1566,7 +1565,7 @@ namespace Boardgame.NonVR.Cards
 
 				sharedData.cardOnBoardPosition = inputData.CurrentTileHover.Position;
 
-				Singleton.SingleInstanceBehavior<NonVrInput>.Instance.SetCameraControlContext(CameraOrTileHighlightContext.None);
+				Fidelity.Singleton.SingleInstanceBehavior<NonVrInput>.Instance.SetCameraControlContext(CameraOrTileHighlightContext.None);
 				StartTransitioning();
 			}
 

@@ -248,7 +248,7 @@ namespace Boardgame.NonVR.Cards
                 {
                     Prototyping.RG.Log("NonVRCardHand", $"NonVRCardHandController.OnNewTurn(), piece={piece}, concealing hand.");
 
-                    cardHandView.ConcealHand();
+                    cardHandView.ConcealHand(null);
                     cardHandView.HidePlayerPieceSelectionButton();
                 }
 

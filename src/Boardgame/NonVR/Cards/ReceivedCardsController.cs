@@ -96,8 +96,8 @@ namespace Boardgame.NonVR.Cards
                 if (GameHub.GetGameMode == GameHub.GameMode.PVP)
                 {
                     Team team = PlayerHub.GetPlayerTeam(PlayerHub.MyPlayerID);
-                    // A piece on another team, or a local team of Enemy, gets no popup.
-                    if (piece.Team != team || team == Team.Enemy)
+                    // A piece on another team, or a local team of Two (the enemies' team), gets no popup.
+                    if (piece.Team != team || team == Team.Two)
                         return;
 
                     int ownTeamCards = 0;

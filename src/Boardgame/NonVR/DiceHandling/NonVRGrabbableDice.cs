@@ -19,7 +19,7 @@ namespace Boardgame.NonVR.DiceHandling
 
             try
             {
-                CallOnGrabMove(this, handId, targetTans.position, targetTans.rotation, out moveAccepted);
+                CallOnGrabMove(this, handId, targetTans.position, targetTans.rotation, ref moveAccepted);
             }
             catch (Exception e)
             {

@@ -269,7 +269,7 @@ namespace Boardgame.NonVR.Save
                         // enabled only if the slot is writeable, and this is re-evaluated every
                         // frame.
                         saveSlotView.SaveButtonEnabled = IsSlotWriteable(saveSlotView);
-                        saveSlotView.SaveButtonVisible = saveSlotView.ContainsScreenPoint(cursorPosition);
+                        saveSlotView.SaveButtonVisible = saveSlotView.ContainsScreenPoint(cursorPosition, null);
                     }
                 }
             }

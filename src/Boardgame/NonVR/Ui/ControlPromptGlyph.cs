@@ -91,7 +91,7 @@ namespace Boardgame.NonVR.Ui
 
         private void OnMappingChanged()
         {
-            displayedMappings = Singleton.SingleInstanceBehavior<NonVrInput>.Instance.GetGlyphsForAction(actionToDisplay);
+            displayedMappings = Fidelity.Singleton.SingleInstanceBehavior<NonVrInput>.Instance.GetGlyphsForAction(actionToDisplay);
             // The index is reset because the new glyph list may be shorter than the old one.
             displayedMappingIndex = 0;
             UpdateDisplayedMapping();

@@ -17,14 +17,14 @@ namespace Boardgame.NonVR.Ui
         public void SetGlyphsFromAction(TutorialAction tutorialAction)
         {
             var inputActions = GetInputActionsForTutorialAction(tutorialAction);
-            // Glyphs beyond the number of mapped actions get None. For example, 2 actions and 4
+            // Glyphs beyond the number of mapped actions get Undefined. For example, 2 actions and 4
             // glyphs leave glyphs 2 and 3 blank.
             var frequentlyType = inputActions.Count;
 
             int glyphsCount = glyphs.Length;
             for (int i = 0; i < glyphsCount; i++)
             {
-                glyphs[i].SetAction(i < frequentlyType ? inputActions[i] : InputActionType.None, i);
+                glyphs[i].SetAction(i < frequentlyType ? inputActions[i] : InputActionType.Undefined, i);
             }
         }
 

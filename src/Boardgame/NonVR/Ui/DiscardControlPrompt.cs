@@ -19,18 +19,18 @@ namespace Boardgame.NonVR.Ui
         /// </summary>
         public void OnEnable()
         {
-            Singleton.SingleInstanceBehavior<NonVrInput>.Instance.InputSystem.Cards.trash.started += discardStarted;
-            Singleton.SingleInstanceBehavior<NonVrInput>.Instance.InputSystem.Cards.trash.canceled += endDiscard;
-            Singleton.SingleInstanceBehavior<NonVrInput>.Instance.InputSystem.Cards.trash.ended += endDiscard;
+            Fidelity.Singleton.SingleInstanceBehavior<NonVrInput>.Instance.InputSystem.Cards.trash.started += discardStarted;
+            Fidelity.Singleton.SingleInstanceBehavior<NonVrInput>.Instance.InputSystem.Cards.trash.canceled += endDiscard;
+            Fidelity.Singleton.SingleInstanceBehavior<NonVrInput>.Instance.InputSystem.Cards.trash.ended += endDiscard;
             // If heldObject is already inactive, this returns early and normalObject keeps
             // whatever active state it had.
             IsDiscarding = false;
         }
         public void OnDisable()
         {
-            Singleton.SingleInstanceBehavior<NonVrInput>.Instance.InputSystem.Cards.trash.started -= discardStarted;
-            Singleton.SingleInstanceBehavior<NonVrInput>.Instance.InputSystem.Cards.trash.canceled -= endDiscard;
-            Singleton.SingleInstanceBehavior<NonVrInput>.Instance.InputSystem.Cards.trash.ended -= endDiscard;
+            Fidelity.Singleton.SingleInstanceBehavior<NonVrInput>.Instance.InputSystem.Cards.trash.started -= discardStarted;
+            Fidelity.Singleton.SingleInstanceBehavior<NonVrInput>.Instance.InputSystem.Cards.trash.canceled -= endDiscard;
+            Fidelity.Singleton.SingleInstanceBehavior<NonVrInput>.Instance.InputSystem.Cards.trash.ended -= endDiscard;
             // Disabling while held also unhooks the tick listener through the setter.
             IsDiscarding = false;
         }
@@ -64,7 +64,7 @@ namespace Boardgame.NonVR.Ui
         }
         private void TickProgressBar()
         {
-            progressBar.SetProportion(Singleton.SingleInstanceBehavior<NonVrInput>.Instance.InputSystem.Cards.trash.Progress);
+            progressBar.SetProportion(Fidelity.Singleton.SingleInstanceBehavior<NonVrInput>.Instance.InputSystem.Cards.trash.Progress);
         }
 
         private void discardStarted()

@@ -15,8 +15,8 @@ namespace Boardgame.NonVR.Ui
 
         public void OnEnable()
         {
-            Singleton.SingleInstanceBehavior<NonVrInput>.Instance.NavigationStyleResetsSelection += ResetSelection;
-            Singleton.SingleInstanceBehavior<NonVrInput>.Instance.NavigationStyleClearsSelection += ClearSelection;
+            Fidelity.Singleton.SingleInstanceBehavior<NonVrInput>.Instance.NavigationStyleResetsSelection += ResetSelection;
+            Fidelity.Singleton.SingleInstanceBehavior<NonVrInput>.Instance.NavigationStyleClearsSelection += ClearSelection;
             // Applies the default selection right away instead of waiting for a navigation style
             // change.
             ResetSelection();
@@ -24,8 +24,8 @@ namespace Boardgame.NonVR.Ui
 
         public void OnDisable()
         {
-            Singleton.SingleInstanceBehavior<NonVrInput>.Instance.NavigationStyleResetsSelection -= ResetSelection;
-            Singleton.SingleInstanceBehavior<NonVrInput>.Instance.NavigationStyleClearsSelection -= ClearSelection;
+            Fidelity.Singleton.SingleInstanceBehavior<NonVrInput>.Instance.NavigationStyleResetsSelection -= ResetSelection;
+            Fidelity.Singleton.SingleInstanceBehavior<NonVrInput>.Instance.NavigationStyleClearsSelection -= ClearSelection;
         }
 
         private void ResetSelection()

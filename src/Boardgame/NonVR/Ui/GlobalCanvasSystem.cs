@@ -252,13 +252,13 @@ namespace Boardgame.NonVR.Ui
                 }
             },
             {
-                NonVrCanvasState.TeamSelection, new HashSet<NonVrCanvasId>()
+                NonVrCanvasState.TeamSelect, new HashSet<NonVrCanvasId>()
                 {
                     NonVrCanvasId.TeamSelect,
                 }
             },
             {
-                NonVrCanvasState.PVP_PostGame, new HashSet<NonVrCanvasId>()
+                NonVrCanvasState.PVPPostGame, new HashSet<NonVrCanvasId>()
                 {
                     NonVrCanvasId.PVPPostGame,
                     NonVrCanvasId.Background,
@@ -266,28 +266,28 @@ namespace Boardgame.NonVR.Ui
                 }
             },
             {
-                NonVrCanvasState.PVP_Shop, new HashSet<NonVrCanvasId>()
+                NonVrCanvasState.PVPShop, new HashSet<NonVrCanvasId>()
                 {
                     NonVrCanvasId.PVPShop,
                     NonVrCanvasId.FPS,
                 }
             },
             {
-                NonVrCanvasState.PVP_Reconnect, new HashSet<NonVrCanvasId>()
+                NonVrCanvasState.Reconnect, new HashSet<NonVrCanvasId>()
                 {
                     NonVrCanvasId.Reconnect,
                     NonVrCanvasId.FPS,
                 }
             },
             {
-                NonVrCanvasState.PVP_Map_Vote, new HashSet<NonVrCanvasId>()
+                NonVrCanvasState.PVPMapVote, new HashSet<NonVrCanvasId>()
                 {
                     NonVrCanvasId.PVPMapVote,
                     NonVrCanvasId.FPS,
                 }
             },
             {
-                NonVrCanvasState.PVP_Tutorial_Selection, new HashSet<NonVrCanvasId>()
+                NonVrCanvasState.PVPTutorialSelection, new HashSet<NonVrCanvasId>()
                 {
                     NonVrCanvasId.PVPTutorialSelection,
                     NonVrCanvasId.FPS,

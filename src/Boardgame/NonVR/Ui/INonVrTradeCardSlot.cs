@@ -1,5 +1,4 @@
 using Boardgame.Cards;
-using Boardgame.Localization;
 using Boardgame.Networking;
 using UnityEngine;
 using UnityEngine.UI;

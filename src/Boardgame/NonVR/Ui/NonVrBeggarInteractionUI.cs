@@ -43,7 +43,7 @@ namespace Boardgame.NonVR.Ui
             receievedCardGO.SetActive(false);
         }
         
-        public override void OnInteractionStarted(Beggar beggar, Networking.PlayerId currentTradingPlayerId, int textVariant)
+        public override void OnInteractionStarted(Beggar beggar, PlayerId currentTradingPlayerId, int textVariant)
         {
             bool isTrader = PlayerHub.MyPlayerID == currentTradingPlayerId;
 

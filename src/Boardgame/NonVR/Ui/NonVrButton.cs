@@ -7,6 +7,7 @@ using Prototyping.Gui;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Button = UnityEngine.UI.Button;
 
 namespace Boardgame.NonVR.Ui
 {

@@ -66,5 +66,6 @@ namespace Boardgame.NonVR.Ui
         Alive,
         Downed,
         Dead,
+        Defeated,
     }
 }

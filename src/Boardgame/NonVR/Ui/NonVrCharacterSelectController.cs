@@ -84,7 +84,7 @@ namespace Boardgame.NonVR.Ui
 
         void OnMyPieceAddedToTurnQueue()
         {
-            characterSelectView.ResetHeroesSelectionView();
+            characterSelectView.ResetHeroesSelectionView(false);
             RefreshPartyDisplay();
         }
 
@@ -198,8 +198,8 @@ namespace Boardgame.NonVR.Ui
 
         void UpdateActionPromptText()
         {
-            // Four-player games always show the generic title, whatever the hero count.
-            if (GameHub.ControlType == GameControlType.FourPlayer)
+            // One-hero (four-player) games always show the generic title, whatever the hero count.
+            if (GameHub.ControlType == LevelSequence.ControlType.OneHero)
             {
                 characterSelectView.SetActionPromptText(defaultActionPrompt);
                 return;

@@ -183,9 +183,9 @@ namespace Boardgame.NonVR.Ui
 
         void OnPieceTargetChanged(GamepadPieceTargetType newTarget)
         {
-            // None and OutOfRange both show the negative prompt; every other target shows an
+            // Invalid and OutOfRange both show the negative prompt; every other target shows an
             // action.
-            bool targetIsValid = newTarget != GamepadPieceTargetType.None &&
+            bool targetIsValid = newTarget != GamepadPieceTargetType.Invalid &&
                                  newTarget != GamepadPieceTargetType.OutOfRange;
 
             pieceControlPromptActionPositiveLocalizer.gameObject.SetActive(targetIsValid);

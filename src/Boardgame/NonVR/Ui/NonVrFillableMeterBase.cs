@@ -194,14 +194,14 @@ namespace Boardgame.NonVR.Ui
                         
                         if (goingUp)
                         {
-                            BrivedorAudio.OnCardMeterXpFillStop(audioTransform);
+                            MotherbrainAudio.OnCardMeterXpFillStop(audioTransform);
                         }
                         AnimationEnded?.Invoke();
                     });
 
                 if (goingUp)
                 {
-                    activeTween.setOnStart(() => BrivedorAudio.OnCardMeterXpFillStart(audioTransform));
+                    activeTween.setOnStart(() => MotherbrainAudio.OnCardMeterXpFillStart(audioTransform));
                 }
             }
             catch (Exception)

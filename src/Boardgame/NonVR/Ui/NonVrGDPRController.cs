@@ -6,7 +6,6 @@ using DataKeys;
 using Boardgame.NonVR.Ui;
 using Boardgame.Ui;
 using Fidelity;
-using Resolution.Localization;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -159,7 +159,7 @@ namespace Boardgame.NonVR.Ui
 
         void OnNewTurnStarted(int pieceID) {
             // Only pieces in the turn queue count; other ids are ignored with no message change.
-            if(!pieceAndTurnController.TryGetPiece(pieceID, out var piece, searchType: PieceAndTurnController.SearchPiece.TurnQueue)) { return; }
+            if(!pieceAndTurnController.TryGetPiece(pieceID, out var piece, search: PieceAndTurnController.SearchPiece.TurnQueue)) { return; }
             
             var locale = Singleton<Locale>.Instance;
 

@@ -305,7 +305,7 @@ namespace Boardgame.NonVR.Ui
                 }
 
                 // Only context mode follows the hovered piece, checked at most every 0.1 s.
-                if (currentMode == NonVrHudView.InfoPanelMode.Context && inputData.HoveredPiece != null && inputData.HoveredPiece.HasPiece && Time.realtimeSinceStartup - lastPositionUpdate > positionUpdateInterval)
+                if (currentMode == NonVrHudView.InfoPanelMode.Contextual && inputData.HoveredPiece != null && inputData.HoveredPiece.HasPiece && Time.realtimeSinceStartup - lastPositionUpdate > positionUpdateInterval)
                 {
                     lastPositionUpdate = Time.realtimeSinceStartup;
                     ProcessContextModePlacement(inputData.HoveredPiece.GetBoundsPointsOnScreen(),  animate: true);
@@ -426,7 +426,7 @@ namespace Boardgame.NonVR.Ui
 
             switch (currentMode)
             {
-                case NonVrHudView.InfoPanelMode.Context:
+                case NonVrHudView.InfoPanelMode.Contextual:
                     ProcessContextModePlacement(detectionData.GetBoundsPointsOnScreen());
                     break;
                 case NonVrHudView.InfoPanelMode.Docked:
@@ -569,7 +569,7 @@ namespace Boardgame.NonVR.Ui
             // Show Name
             infoPanel.pieceName.text = currentlyShowedPiece.PieceNameString;
             // A character has a crit row, which is the reason the element count starts at 1.
-            bool pieceIsCharacter = currentlyShowedPiece.MyPiece.characterClass != DataKeys.CharacterClass.NONE;
+            bool pieceIsCharacter = currentlyShowedPiece.MyPiece.characterClass != DataKeys.CharacterClass.None;
             bool pieceIsBot = currentlyShowedPiece.MyPiece.IsBot();
             bool pieceIsInteractable = currentlyShowedPiece.MyPiece.IsInteractable();
 
@@ -892,7 +892,7 @@ namespace Boardgame.NonVR.Ui
 
         private void OnClick(MouseClickButtonType clickType)
         {
-            if (clickType != MouseClickButtonType.Left)
+            if (clickType != MouseClickButtonType.SingleLeft)
             {
                 return;
             }

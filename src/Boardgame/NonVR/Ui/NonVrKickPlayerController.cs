@@ -112,7 +112,7 @@ namespace Boardgame.NonVR.Ui
 
 			RG.Log(GetType().Name, $"UserReportResult: {userReportType}");
 
-			if (userReportType == UserReportType.None)
+			if (userReportType == UserReportType.Cancel)
 			{
 				ShowMainView();
 				return;

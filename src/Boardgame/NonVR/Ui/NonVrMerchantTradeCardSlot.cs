@@ -39,7 +39,7 @@ namespace Boardgame.NonVR.Ui
 			OnNoValidCardHeld();
 		}
 
-		public override void SetRequestedCard(Cards.CardUIModel cardUIModel)
+		public override void SetRequestedCard(Boardgame.Cards.CardUIModel cardUIModel)
 		{
 			requestedCard.RenderAsAbility(cardUIModel);
 		}

@@ -1,4 +1,3 @@
-using Boardgame.Localization;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

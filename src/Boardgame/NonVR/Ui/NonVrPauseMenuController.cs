@@ -75,7 +75,7 @@ namespace Boardgame.NonVR.Ui
                 {
                     var currentState = gameContext.gameStateMachine.GetCurrentGameState();
                     // Players with no team get the scoreboard instead of the shop.
-                    if (currentState == GameStates.PVPShoppingState && PlayerHub.GetPlayerTeam(PlayerHub.MyPlayerID) != Teams.TeamColor.None)
+                    if (currentState == GameStates.PVPShoppingState && PlayerHub.GetPlayerTeam(PlayerHub.MyPlayerID) != Boardgame.BoardEntities.Team.None)
                     {
                         GlobalCanvasSystem.EnableView(true, NonVrCanvasId.PVPShop, true);
                         return;

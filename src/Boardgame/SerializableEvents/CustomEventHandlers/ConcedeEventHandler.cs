@@ -58,9 +58,9 @@ namespace Boardgame.SerializableEvents.CustomEventHandlers
                 {
                     winner = Team.Two;
                 }
-                // Sent with victory false because the game ended by concession rather than by a
-                // victory.
-                eventQueue.SendEventRequest(new SerializableEventPVPGameOver(winner, victory: false));
+                // Sent with ranOutOfRounds false because the game ended by concession rather than by
+                // running out of rounds.
+                eventQueue.SendEventRequest(new SerializableEventPVPGameOver(winner, ranOutOfRounds: false));
             }
         }
     }

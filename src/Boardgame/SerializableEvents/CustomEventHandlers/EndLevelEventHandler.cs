@@ -41,18 +41,18 @@ namespace Boardgame.SerializableEvents.CustomEventHandlers
                 else
                 {
                     cameraFadeController.FadeOut(
-                        action: () =>
+                        onFadeOutComplete: () =>
                         {
-                            gameStateMachine.LeaveRoom(doLocalIgnoreStateMachine: true);
+                            gameStateMachine.LeaveRoom(true);
                         },
-                        fadeTime: 0.4f,
-                        instantSnap: false
+                        duration: 0.4f,
+                        useCurrentAlphaAsInit: false
                     );
                 }
             }
             else if (levelManager.AtLastLevel())
             {
-                eventQueue.SendResponseEvent(SerializableEvent.CreateEndGame());
+                eventQueue.SendResponseEvent(SerializableEvent.CreateEndGame(true));
             }
             else
             {
@@ -63,7 +63,7 @@ namespace Boardgame.SerializableEvents.CustomEventHandlers
         private void OnShowedNonVRLoadingScreen()
         {
             GlobalCanvasSystem.GetCanvasData(NonVrCanvasId.Loading).showAnimationComplete -= OnShowedNonVRLoadingScreen;
-            gameStateMachine.LeaveRoom(doLocalIgnoreStateMachine: true);
+            gameStateMachine.LeaveRoom(true);
         }
     }
 }

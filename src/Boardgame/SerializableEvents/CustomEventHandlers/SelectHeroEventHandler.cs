@@ -49,7 +49,7 @@ namespace Boardgame.SerializableEvents.CustomEventHandlers
         }
 
         /// <summary>
-        /// Story and Practice put every hero on team one; PVP uses the player's own team.
+        /// Multiplayer and Skirmish put every hero on team one; PVP uses the player's own team.
         /// </summary>
         private Team GetHeroTeam(PlayerId playerID)
         {
@@ -57,8 +57,8 @@ namespace Boardgame.SerializableEvents.CustomEventHandlers
 
             switch (gameMode)
             {
-                case GameHub.GameMode.Story:
-                case GameHub.GameMode.Practice:
+                case GameHub.GameMode.Multiplayer:
+                case GameHub.GameMode.Skirmish:
                     return Team.One;
 
                 case GameHub.GameMode.PVP:

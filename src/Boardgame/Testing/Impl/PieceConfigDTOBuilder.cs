@@ -178,7 +178,7 @@ namespace Boardgame.Testing.Impl
 			return this;
 		}
 
-		public BrainTest.PieceConfigDTOConfigurer SetBehaviours(DataKeys.Behaviour[] behaviours)
+		public BrainTest.PieceConfigDTOConfigurer SetBehaviours(params DataKeys.Behaviour[] behaviours)
 		{
 			this.dto.Behaviours = behaviours;
 			return this;

@@ -125,6 +125,12 @@ namespace Boardgame.Testing.Impl
             return this;
         }
 
+        public BrainTest.PieceConfigurer CurrentPiece()
+        {
+            SetupForTag(Tag.CurrentPiece);
+            return this;
+        }
+
         public BrainTest.ActionConfigurer Action1()
         {
             return this;
@@ -722,7 +728,7 @@ namespace Boardgame.Testing.Impl
             {
                 context.SetTestDescription(context.piece + "_AssertStat" + "_" + stat.ToString() + "_HasValue_" + value);
                 var viewId = TestTagMapping.GetPieceIdFromTag(context.piece);
-                TestingComponent.AssertStat(viewId, stat, (actualValue, playerId, ref errorMessage) =>
+                TestingComponent.AssertStat(viewId, stat, (float actualValue, int playerId, ref string errorMessage) =>
                 {
                     // Both sides truncate to int, e.g. expected 3.9 and actual 3.2 both compare as
                     // 3.

@@ -246,10 +246,10 @@ namespace Boardgame.Testing.Impl
 
 				var gamePiece = BoardEntities.Piece.CreatePiece(loadedPieceConfig,
 					runtimePieceSetups[i].boardPieceId,
-					viewId: viewIdForPieceInstance,
-					tileCoord: coords,
-					variant: 0,
-					stage: 0,
+					photonViewId: viewIdForPieceInstance,
+					gridPos: coords,
+					spawnRotation: 0,
+					staticPieceId: 0,
 					team: customPieceConfigTeam.GetValueOrDefault());
                     
 				// Player id 1 is used only for player pieces that have a character class;
@@ -466,7 +466,7 @@ namespace Boardgame.Testing.Impl
 				if (mockedRandom != null)
 				{
 					// If not instance of stable randomanymore, create a new instance of mocked randomer when setting up next testcase run
-					Utils.Rnd.SetFactory(seed => mockedRandom);
+					global::Utils.Rnd.SetFactory(seed => mockedRandom);
 				}
                 
 				BoardEntities.AI.Behaviour.DebugResetRnd();
@@ -493,7 +493,7 @@ namespace Boardgame.Testing.Impl
 				if (mockedRandom != null)
 				{
 					// Restores the default seeded factory only when this test swapped it out.
-					Utils.Rnd.SetFactory(seed => new BrainTestRandom(seed));
+					global::Utils.Rnd.SetFactory(seed => new BrainTestRandom(seed));
 				}
 
 				if (onTeardown != null)

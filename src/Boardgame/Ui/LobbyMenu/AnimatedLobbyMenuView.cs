@@ -201,7 +201,7 @@ namespace Boardgame.Ui.LobbyMenu
 
             if (MotherbrainGlobalVars.IsRunningOnPlayStation5)
             {
-                Ps5Manager ps5Manager = Ps5ManagerFactory.GetOrCreatePs5Manager();
+                IPs5Manager ps5Manager = Ps5ManagerFactory.GetOrCreatePs5Manager();
 
                 hasActivityIntent = ps5Manager.HasActivityIntent();
             }
@@ -225,7 +225,7 @@ namespace Boardgame.Ui.LobbyMenu
                     // page take the normal save check again.
                     if (MotherbrainGlobalVars.IsRunningOnPlayStation5)
                     {
-                        Ps5Manager ps5Manager = Ps5ManagerFactory.GetOrCreatePs5Manager();
+                        IPs5Manager ps5Manager = Ps5ManagerFactory.GetOrCreatePs5Manager();
                         ps5Manager.ResetActivityIntent();
                     }
                     // This recursive call is safe: neither adventure-select page is HostGame or

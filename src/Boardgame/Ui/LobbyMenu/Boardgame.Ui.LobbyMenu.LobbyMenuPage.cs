@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using static LobbyMenu;
+using static Boardgame.Ui.LobbyMenu.LobbyMenu;
 
 namespace Boardgame.Ui.LobbyMenu {
 	/// <summary> Different pages of the Lobby/Settings Menu. The general idea of the Lobby/Settings menu is that it rings the player

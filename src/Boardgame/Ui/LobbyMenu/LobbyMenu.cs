@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using Boardgame.UserAdjustableSettings;
 using UnityEngine;
-using Version = Boardgame.VersionModel.Version;
 using Photon.Pun;
-using Boardgame.Platform;
-using Boardgame.Ui.NPC;
 using PlayFab.ClientModels;
 using Fidelity.Localization;
 using Fidelity.Singleton;
@@ -250,6 +247,7 @@ namespace Boardgame.Ui.LobbyMenu
             GoToSkirmishSettings = 117,
             SettingsToggleCrossplayAvailability = 118,
             SettingsToggleVignette = 119,
+            None = -1,
         }
 
         /// <summary>

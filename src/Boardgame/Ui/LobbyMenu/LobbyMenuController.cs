@@ -11,7 +11,6 @@ using DataKeys;
 using Fidelity;
 using Fidelity.Localization;
 using Fidelity.Singleton;
-using InventoryLogic.Data;
 using Localization;
 using NewsFlash;
 using Photon.Pun;

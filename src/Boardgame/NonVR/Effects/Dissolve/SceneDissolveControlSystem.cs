@@ -217,7 +217,7 @@ namespace Boardgame.NonVR.Effects.Dissolve
             {
                 return;
             }
-            if (gameContext.levelManager.GetCurrentGameType() == GameType.Freeplay)
+            if (gameContext.levelManager.GetCurrentGameType() == LevelSequence.GameType.Freeplay)
             {
                 return;
             }

@@ -47,9 +47,9 @@ namespace Boardgame.NonVR.Ui.Settings
                 {crossplayStateSetting, (ToggleCrossplay, ToggleCrossplay)}
             };
 
-            // The privacy switch is shown only to the master client of a multiplayer VR-controlled
+            // The privacy switch is shown only to the master client of a multiplayer one-hero
             // game, because only the room owner may change visibility.
-            roomPrivacySetting.gameObject.SetActive(GameHub.GetGameMode == GameHub.GameMode.Multiplayer && GameHub.ControlType == GameHub.ControlsType.Vr && PhotonNetwork.IsMasterClient);
+            roomPrivacySetting.gameObject.SetActive(GameHub.GetGameMode == GameHub.GameMode.Multiplayer && GameHub.ControlType == LevelSequence.ControlType.OneHero && PhotonNetwork.IsMasterClient);
 
             AddSettingsVisuals(visualsDictionary);
         }

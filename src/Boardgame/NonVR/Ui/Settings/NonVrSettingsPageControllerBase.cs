@@ -600,7 +600,7 @@ namespace Boardgame.NonVR.Ui.Settings
 
         private bool ShouldSettingBeShown(NonVrSettingDefinition settingDefinition)
         {
-            for (int i = 0; i < settingDefinition.excludedNavigationStyles.Length; i++)
+            for (int i = 0; i < settingDefinition.excludedNavigationStyles.Count; i++)
             {
                 if (NonVrInput.CurrentNavigationStyle == settingDefinition.excludedNavigationStyles[i])
                 {

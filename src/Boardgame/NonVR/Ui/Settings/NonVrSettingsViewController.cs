@@ -2,7 +2,6 @@ using UnityEngine;
 using Fidelity.Localization;
 using Fidelity.Singleton;
 using System;
-using InputSystem;
 using Boardgame.Ui.LobbyMenu;
 
 namespace Boardgame.NonVR.Ui.Settings
@@ -174,7 +173,7 @@ namespace Boardgame.NonVR.Ui.Settings
             {
                 nonVrInput = gameContext.nonVr.Input;
                 // Hook up UI nav logic
-                MenuInputs menu = NonVrInput.Instance.InputSystem.Menu;
+                InputSystem.MenuInputs menu = NonVrInput.Instance.InputSystem.Menu;
                 menu.submit.performed += StartConfirmInput;
                 menu.navigate.performed += HandleNavigateAction;
                 menu.changeSelection.performed += HandleTriggerAction;
