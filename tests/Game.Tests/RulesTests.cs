@@ -1,0 +1,128 @@
+using System.Collections.Generic;
+using Boardgame;
+using Boardgame.Achievements;
+using Boardgame.BoardEntities;
+using Boardgame.Board;
+using Boardgame.Data;
+using Boardgame.Networking;
+using Boardgame.Sequence;
+using Boardgame.Testing;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    // These tests reset the engine and set the game's static wiring, so they run alone, after the others.
+    [CollectionDefinition("RulesEngine", DisableParallelization = true)]
+    public class RulesEngineCollection { }
+
+    [Collection("RulesEngine")]
+    public class RulesTests
+    {
+        private class Idle : GameState
+        {
+            public override bool AllowedTransitionTo(GameState toState) => false;
+        }
+
+        // Wires the rules core the way GameStartup and RoomSession do: a LevelGrid asset's tile set in a
+        // BoardModel with fog of war, next to the PieceAndTurnController, all in one GameContext.
+        private static GameContext NewBoard(int size, System.Action<Tile> shape = null)
+        {
+            EngineLoop.Reset();
+            var tiles = new Tile[size, size];
+            for (int x = 0; x < size; x++)
+                for (int y = 0; y < size; y++)
+                {
+                    tiles[x, y] = new Tile(x, y) { flags = TileFlags.Walkable };
+                    shape?.Invoke(tiles[x, y]);
+                }
+            var grid = ScriptableObject.CreateInstance<LevelGrid>();
+            grid.Set2DArray(tiles);
+
+            var context = new GameContext();
+            context.networkController = new GameObject("net").AddComponent<PhotonNetworkController>();
+            Prototyping.RG.Initialize_Ticker_CoroutineRunner();   // as boot does: fog of war updates run as coroutines
+            context.pieceAndTurnController = new PieceAndTurnController(context);
+            context.gameStateMachine = new GameStateMachine(new Idle());
+            var achievements = new AchievementController(null, null, context, new List<Achievement>());
+            context.gameStateMachine.SetNewRoomSession(RoomSession.CreateForDemeo(
+                achievements, context.pieceAndTurnController, null, context.gameStateMachine, null));
+            var session = context.gameStateMachine.RoomSession;   // then InitializeForGame's tile effects model
+            var view = new TileEffectsHandler(new GameObject("fx").AddComponent<TileEffectsRegistry>(), session.BoardModel);
+            session.BoardModel.SetTileEffectsModel(new TileEffectsModel(context.pieceAndTurnController, session.BoardModel, view, session.FogOfWar));
+            StatusEffect.pieceAndTurnController = context.pieceAndTurnController;
+            StatusEffect.boardModel = session.BoardModel;
+            context.boardModel.SetData(grid.CreateTileSet());
+            return context;
+        }
+
+        private static Piece AddHero(GameContext context, int id, IntPoint2D at)
+        {
+            var config = BrainTest.ConfigurePieceConfigDTO().SetupPlayer().SetMoveRange(2).Build().pieceConfigDTO;
+            var hero = Piece.CreatePiece(config, DataKeys.BoardPieceId.HeroGuardian, id, at, 0, team: Team.One);
+            context.pieceAndTurnController.AddPiece(new PlayerId(1), hero);
+            return hero;
+        }
+
+        private static void Run(ISequenceNode sequence)
+        {
+            sequence.Start();
+            for (int i = 0; i < 100 && !sequence.IsDone(); i++)
+                sequence.Tick();
+            Assert.True(sequence.IsDone());
+        }
+
+        [Fact]
+        public void HeroMovesToATileInItsMoveSet()
+        {
+            var context = NewBoard(6);
+            var hero = AddHero(context, 7, new IntPoint2D(1, 1));
+            var target = new IntPoint2D(3, 1);
+
+            // The move set the game highlights for the hero (ActionSelect), then the confirmed move's
+            // position step (BoardgameActionPlayerPieceMove).
+            Assert.True(context.boardModel.GetMovesInRange(hero).IsMove(target));
+            Run(new UpdatePiecePositionSequence(hero.networkID, target, 0, context));
+
+            Assert.Equal(target, hero.gridPos.min);
+            Assert.Same(hero, context.pieceAndTurnController.FindPieceWithPosition(target));
+            Assert.Null(context.pieceAndTurnController.FindPieceWithPosition(new IntPoint2D(1, 1)));
+        }
+
+        [Fact]
+        public void WallBetweenTilesRefusesTheMoveAcrossIt()
+        {
+            // A wall along the east side of column 1, flagged on both sides as GridBuilder does.
+            var context = NewBoard(6, t =>
+            {
+                if (t.gridPos.x == 1) t.flags |= TileFlags.E;
+                if (t.gridPos.x == 2) t.flags |= TileFlags.W;
+            });
+            var hero = AddHero(context, 7, new IntPoint2D(1, 1));
+
+            var moves = context.boardModel.GetMovesInRange(hero);
+
+            Assert.True(moves.IsMove(new IntPoint2D(1, 3)));    // same side, two steps: allowed
+            Assert.False(moves.IsMove(new IntPoint2D(2, 1)));   // straight through the wall
+            Assert.False(moves.IsMove(new IntPoint2D(2, 2)));   // diagonally past it
+        }
+
+        [Fact]
+        public void ArmorAbsorbsDamageBeforeHealth()
+        {
+            var context = NewBoard(6);
+            var config = BrainTest.ConfigurePieceConfigDTO().SetupEnemy().Build().pieceConfigDTO;
+            config.StartArmor = 2;
+            var rat = Piece.CreatePiece(config, DataKeys.BoardPieceId.Rat, 8, new IntPoint2D(2, 1), 0, team: Team.Two);
+            context.pieceAndTurnController.AddPiece(new PlayerId(0), rat);
+
+            // The last step of every attack's Damage.DealDamage (which then shows the hit on the piece's
+            // model, absent here): the target's effect sink takes the hit, armor first.
+            float dealt = rat.effectSink.SubtractHealth(5);
+
+            Assert.Equal(3f, dealt);
+            Assert.Equal(0, rat.GetArmor());
+            Assert.Equal(10 - 3, rat.GetHealth());
+        }
+    }
+}
