@@ -1,0 +1,100 @@
+// Engine run-time part (the desktop input prefab): the NonVrInput object with its PlayerInput and the input action asset, built in code.
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using static Player.Build;
+
+namespace Player
+{
+    /// <summary>
+    /// The action asset holds the maps and actions that UnityInputProvider looks up by name, with the keyboard and mouse
+    /// bindings of the menus and the console (gamepad bindings are left out: no gamepad is attached here).
+    /// </summary>
+    public static class DesktopInput
+    {
+        // map -> (action, kind, keyboard/mouse bindings)
+        static readonly Dictionary<string, (string action, InputActionType type, string[] bindings)[]> s_Maps = new Dictionary<string, (string, InputActionType, string[])[]>
+        {
+            ["Gameplay_Common"] = new[]
+            {
+                A("LookFromAvatarHold"), A("LookFromAvatarToggle"), A("CommonSubmit", "<Keyboard>/enter"), A("CommonCancel", "<Keyboard>/escape"),
+                A("NextCardHand"), A("PreviousCardHand"), V("MoveTileHover"), A("SwitchDrawMode"), A("SkipTutorial"),
+            },
+            ["FocusCamera"] = new[]
+            {
+                V("Move"), V("MouseMove", "<Mouse>/delta"), A("EnableMouseMove", "<Mouse>/middleButton"), V("Rotate"), V("RotateMouse", "<Mouse>/delta"),
+                A("EnableRotateMouse", "<Mouse>/rightButton"), V("Distance", "<Mouse>/scroll/y"), V("UpDown"), A("NextTarget"), A("PreviousTarget"),
+                A("RefocusTarget"), A("SwitchBehaviour"), A("SlowDownInput", "<Keyboard>/leftShift"),
+                A("HeroSlot1", "<Keyboard>/1"), A("HeroSlot2", "<Keyboard>/2"), A("HeroSlot3", "<Keyboard>/3"), A("HeroSlot4", "<Keyboard>/4"),
+            },
+            ["FixedCamera"] = new[] { V("Look", "<Mouse>/delta") },
+            ["Interactions"] = new[]
+            {
+                A("SwitchToPartyView"), A("SwitchToCardsView"), A("SwitchToNPCView"), A("SubmitInteraction", "<Mouse>/leftButton"),
+                A("CancelInteraction", "<Mouse>/rightButton"), A("CameraOrTileHighlightContextSwitch"), A("SkipTurn"), A("Draw"), A("Ping"),
+            },
+            ["Pointer"] = new[] { V("Move", "<Mouse>/position"), A("Interact", "<Mouse>/leftButton"), A("Grab", "<Mouse>/leftButton") },
+            ["Menu"] = new[]
+            {
+                V("Navigate", "<Keyboard>/upArrow", "<Keyboard>/downArrow", "<Keyboard>/leftArrow", "<Keyboard>/rightArrow"),
+                A("Submit", "<Keyboard>/enter"), A("Cancel", "<Keyboard>/escape"), A("Info"), A("ViewStatuses"), V("ChangeTab"),
+                V("ChangeSelection"), V("Scroll", "<Mouse>/scroll"),
+            },
+            ["Development"] = new[]
+            {
+                A("Left Shift", "<Keyboard>/leftShift"), A("Left Alt", "<Keyboard>/leftAlt"), A("Left Control", "<Keyboard>/leftCtrl"),
+                A("TestCameraAnimation_FixedFocus"), A("TestCameraAnimation_Entrance"), A("TestCameraAnimation_CustomScene"),
+                A("TestCameraAnimation_External"), A("HostMigrationIfMasterClient"), A("DisconnectLocalPlayer"), A("ToggleGameConsole"),
+            },
+            ["Gameplay_Cards"] = new[]
+            {
+                A("CardsCancel", "<Keyboard>/escape"), A("CardsMouseCancel", "<Mouse>/rightButton"), A("CardsSubmit", "<Keyboard>/enter"),
+                V("CardsNavigate"), V("CardsMove"), A("CardsTrashing"), A("CardsTrade"),
+            },
+            ["Gameplay_RollDie"] = new[] { A("RollDie", "<Keyboard>/space"), A("CancelDieRoll", "<Keyboard>/escape") },
+            ["Gameplay_PartyUI"] = new[] { V("Navigate"), A("Submit", "<Keyboard>/enter"), A("Cancel", "<Keyboard>/escape") },
+            ["Common"] = new[] { A("PushToTalk"), A("Pause", "<Keyboard>/escape") },
+        };
+
+        static (string, InputActionType, string[]) A(string name, params string[] bindings) => (name, InputActionType.Button, bindings);
+        static (string, InputActionType, string[]) V(string name, params string[] bindings) => (name, InputActionType.Value, bindings);
+
+        public static InputActionAsset Actions()
+        {
+            var asset = ScriptableObject.CreateInstance<InputActionAsset>();
+            asset.name = "DesktopControls";
+            foreach (var map in s_Maps)
+            {
+                var m = asset.AddActionMap(map.Key);
+                foreach (var (action, type, bindings) in map.Value)
+                {
+                    var a = m.AddAction(action, type);
+                    foreach (var b in bindings) a.AddBinding(b, groups: "Keyboard&Mouse");
+                }
+            }
+            asset.AddControlScheme(new InputControlScheme("Keyboard&Mouse", new[]
+            {
+                new InputControlScheme.DeviceRequirement { controlPath = "<Keyboard>" },
+                new InputControlScheme.DeviceRequirement { controlPath = "<Mouse>" },
+            }, "Keyboard&Mouse"));
+            asset.AddControlScheme(new InputControlScheme("Gamepad", new[] { new InputControlScheme.DeviceRequirement { controlPath = "<Gamepad>" } }, "Gamepad"));
+            return asset;
+        }
+
+        /// <summary>The NonVrInput prefab: NonVrInput, PlayerInput and UnityInputProvider on one object.</summary>
+        public static GameObject Prefab()
+        {
+            var root = PrefabRoot("NonVrInput");
+            var actions = Actions();
+            var input = Add(root, "Boardgame.NonVR.NonVrInput");
+            var player = Add<PlayerInput>(root);
+            player.actions = actions;
+            player.defaultControlScheme = "Keyboard&Mouse";
+            var provider = Add(root, "Boardgame.NonVR.UnityInputProvider");
+            Set(provider, "actionAsset", actions);
+            if (provider is Behaviour b) b.enabled = false;
+            Set(input, "inputSettings", GameData.Find("DesktopInputSettings"));
+            return Build.Prefab(root);
+        }
+    }
+}

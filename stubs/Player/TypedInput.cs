@@ -1,0 +1,173 @@
+// Engine run-time part (input devices): turns lines typed on standard input into the keyboard and mouse input the engine delivers.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using NewKey = UnityEngine.InputSystem.Key;
+using NewKeyboard = UnityEngine.InputSystem.Keyboard;
+using NewMouse = UnityEngine.InputSystem.Mouse;
+
+namespace Player
+{
+    /// <summary>
+    /// One line of standard input is one thing the player does:
+    ///   !key NAME      presses and releases a key (a KeyCode name: F2, Escape, Return, A, ...)
+    ///   !type TEXT     types TEXT (no Enter)
+    ///   !click NAME    clicks the active on-screen button of that object name (mouse moved onto it, pressed, released)
+    ///   !wait N        lets N frames pass
+    ///   !quit          quits as Application.Quit does
+    ///   anything else  a line for the game's input console: its hotkey F2, then the text and Enter
+    /// Each step is delivered on its own frame. A console line waits until the game's console is there (ConsoleReady),
+    /// a click until its button is on screen, each at most WaitLimitFrames. End of input quits the game once everything
+    /// typed has been delivered and SettleFrames more have passed.
+    /// </summary>
+    public sealed class TypedInput
+    {
+        readonly Queue<Func<bool>> m_Steps = new Queue<Func<bool>>();
+        readonly Queue<string> m_Lines = new Queue<string>();
+        readonly object m_Lock = new object();
+        bool m_Ended;
+        int m_Waited, m_QuitIn = -1;
+
+        public Func<bool> ConsoleReady = () => true;
+        public int WaitLimitFrames = 60 * 60;
+        /// <summary>Frames left after the last typed line before end of input quits (so the last command can run).</summary>
+        public int SettleFrames = 60;
+
+        /// <summary>Reads the reader on a background thread; lines are handed to the frame loop.</summary>
+        public void Listen(TextReader reader)
+        {
+            var t = new Thread(() =>
+            {
+                string line;
+                try { while ((line = reader.ReadLine()) != null) lock (m_Lock) m_Lines.Enqueue(line); }
+                catch (IOException) { }
+                lock (m_Lock) m_Ended = true;
+            }) { IsBackground = true, Name = "stdin" };
+            t.Start();
+            EngineLoop.BeforeUpdate += Tick;
+        }
+
+        public void Stop() => EngineLoop.BeforeUpdate -= Tick;
+
+        /// <summary>Types a line as if it came from standard input (without a reader: nothing ends the input).</summary>
+        public void Type(string line)
+        {
+            lock (m_Lock) m_Lines.Enqueue(line);
+            EngineLoop.BeforeUpdate -= Tick;
+            EngineLoop.BeforeUpdate += Tick;
+        }
+
+        void Tick()
+        {
+            if (m_Steps.Count > 0)
+            {
+                // A step that is not done yet is tried again next frame, up to the wait limit.
+                if (m_Steps.Peek()() || ++m_Waited >= WaitLimitFrames) { m_Steps.Dequeue(); m_Waited = 0; }
+                return;
+            }
+            string line = null;
+            bool ended;
+            lock (m_Lock)
+            {
+                if (m_Lines.Count > 0) line = m_Lines.Dequeue();
+                ended = m_Ended && m_Lines.Count == 0;
+            }
+            if (line != null) { Plan(line); return; }
+            if (!ended) return;
+            if (m_QuitIn < 0) m_QuitIn = SettleFrames;
+            if (m_QuitIn-- == 0)
+            {
+                Debug.Log("[Player] end of input: quitting");
+                Application.Quit();
+            }
+        }
+
+        void Step(Action a) => m_Steps.Enqueue(() => { a(); return true; });
+
+        void WaitFor(Func<bool> condition, string what) => m_Steps.Enqueue(() =>
+        {
+            if (condition()) return true;
+            if (m_Waited + 1 >= WaitLimitFrames) Debug.LogWarning("[Player] gave up waiting for " + what);
+            return false;
+        });
+
+        void Plan(string line)
+        {
+            m_QuitIn = -1;
+            var trimmed = line.Trim();
+            if (trimmed.StartsWith("!"))
+            {
+                int sp = trimmed.IndexOf(' ');
+                var cmd = sp < 0 ? trimmed.Substring(1) : trimmed.Substring(1, sp - 1);
+                var arg = sp < 0 ? "" : trimmed.Substring(sp + 1).Trim();
+                switch (cmd.ToLowerInvariant())
+                {
+                    case "key": TapKey(arg); return;
+                    case "type": TypeText(arg); return;
+                    case "click": Click(arg); return;
+                    case "wait": for (int i = int.TryParse(arg, out var n) ? n : 1; i > 0; i--) Step(() => { }); return;
+                    case "quit": Step(() => Application.Quit()); return;
+                    default: Debug.LogWarning("[Player] unknown input command: " + line); return;
+                }
+            }
+            WaitFor(ConsoleReady, "the game's input console");
+            TapKey("F2");
+            TypeText(line + "\n");
+        }
+
+        void TapKey(string name)
+        {
+            if (!Enum.TryParse(name, true, out KeyCode code)) { Debug.LogWarning("[Player] unknown key: " + name); return; }
+            bool hasNew = Enum.TryParse(code == KeyCode.Return ? "Enter" : name, true, out NewKey key);
+            Step(() => { Input.SetKey(code, true); if (hasNew) NewKeyboard.current?.SetKeyState(key, true); });
+            Step(() => { Input.SetKey(code, false); if (hasNew) NewKeyboard.current?.SetKeyState(key, false); });
+        }
+
+        void TypeText(string text)
+        {
+            Step(() =>
+            {
+                Input.AddInputString(text);
+                NewKeyboard.current?.SendText(text);
+                if (text.EndsWith("\n")) Input.SetKey(KeyCode.Return, true);
+            });
+            if (text.EndsWith("\n")) Step(() => Input.SetKey(KeyCode.Return, false));
+        }
+
+        void Click(string name)
+        {
+            Selectable target = null;
+            Vector2 pos = default;
+            WaitFor(() => (target = UnityEngine.Object.FindObjectsOfType<Selectable>().FirstOrDefault(s => s.name == name && s.isActiveAndEnabled && s.IsInteractable())) != null, "a button named " + name);
+            Step(() =>
+            {
+                if (target == null) return;
+                pos = target.transform.position;
+                Input.SetMousePosition(pos);
+                NewMouse.current?.SetPosition(pos);
+            });
+            Step(() =>
+            {
+                if (target == null) return;
+                Input.SetMouseButton(0, true);
+                NewMouse.current?.SetButton(UnityEngine.InputSystem.MouseButton.Left, true);
+                var data = new PointerEventData(EventSystem.current) { position = pos, button = PointerEventData.InputButton.Left };
+                ExecuteEvents.Execute(target.gameObject, data, ExecuteEvents.pointerDownHandler);
+            });
+            Step(() =>
+            {
+                if (target == null) return;
+                Input.SetMouseButton(0, false);
+                NewMouse.current?.SetButton(UnityEngine.InputSystem.MouseButton.Left, false);
+                var data = new PointerEventData(EventSystem.current) { position = pos, button = PointerEventData.InputButton.Left };
+                ExecuteEvents.Execute(target.gameObject, data, ExecuteEvents.pointerUpHandler);
+                ExecuteEvents.Execute(target.gameObject, data, ExecuteEvents.pointerClickHandler);
+            });
+        }
+    }
+}
