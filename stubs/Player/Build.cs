@@ -88,6 +88,37 @@ namespace Player
             return Add(go, typeName);
         }
 
+        /// <summary>
+        /// A child object named after a serialized field of the owner, holding a component of the field's type (or of
+        /// typeName when the field's type is abstract), and the field pointed at it; returns the component or object.
+        /// </summary>
+        public static Object Part(Component owner, string field, string typeName = null, GameObject parent = null, bool active = true)
+        {
+            if (owner == null) return null;
+            FieldInfo f = null;
+            for (var t = owner.GetType(); t != null && f == null; t = t.BaseType) f = t.GetField(field, Fields);
+            if (f == null) { Debug.LogWarning($"[Player] {owner.GetType().Name} has no field '{field}'"); return null; }
+            var go = Obj(field, parent ?? owner.gameObject, active);
+            Object part = go;
+            var ft = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType;
+            if (ft != typeof(GameObject))
+            {
+                var ct = typeName != null ? Type(typeName) : ft;
+                if (ct == null) return null;
+                var c = go.GetComponent(ct) ?? go.AddComponent(ct);
+                Fill(c);
+                part = c;
+            }
+            Set(owner, field, f.FieldType.IsArray ? new[] { part } : (object)part);
+            return part;
+        }
+
+        /// <summary>Part for each named field.</summary>
+        public static void Parts(Component owner, params string[] fields)
+        {
+            foreach (var f in fields) Part(owner, f);
+        }
+
         /// <summary>Sets a serialized field (any visibility, declared on the type or a base type). Null targets are skipped.</summary>
         public static void Set(object target, string field, object value)
         {

@@ -73,12 +73,62 @@ namespace Player
                 GameData.Built[name + "MixerGroup"] = () => new UnityEngine.Audio.AudioMixerGroup { name = name };
             }
             GameData.Built["Avatars"] = () => Prefab("Avatars");
-            GameData.Built["PrefabRegistry"] = () => PrefabOf("PrefabRegistry", "Boardgame.PrefabRegistries.PrefabRegistry");
+            GameData.Built["PrefabRegistry"] = PrefabRegistry;
+            GameData.Built["BehindBackLobbyGUI"] = () => Prefab("BehindBackLobbyGUI", "BehindBackLobbyGUI");
+            GameData.Built["RoomCodeSigns"] = () => Prefab("RoomCodeSigns");
             GameData.Built["NonVrPrefabRegistry"] = () => PrefabOf("NonVrPrefabRegistry", "Boardgame.NonVR.PrefabRegistries.NonVrPrefabRegistry");
             GameData.Built["DiceRegistry"] = () => PrefabOf("DiceRegistry", "Boardgame.PrefabRegistries.DiceRegistry");
             GameData.Built["CosmeticsRegistry"] = () => PrefabOf("CosmeticsRegistry", "CosmeticsRegistry");
             GameData.Built["NonVrHapticRegistry"] = () => PrefabOf("NonVrHapticRegistry", "Boardgame.Haptic.HapticRegistry");
             GameData.Built["InputConsoleMenu"] = () => Prefab("InputConsoleMenu", "InputConsoleMenu");
+        }
+    
+        /// <summary>The registry of the prefabs GameStartup instantiates on the way to the lobby menu.</summary>
+        static Object PrefabRegistry()
+        {
+            var registry = PrefabOf("PrefabRegistry", "Boardgame.PrefabRegistries.PrefabRegistry");
+            Set(registry, "lobbyMenuPrefab", LobbyMenu());
+            Set(registry, "reconnectMenuPrefab", ReconnectMenu());
+            Set(registry, "CardShopGUI", CardShop());
+            return registry;
+        }
+
+        /// <summary>The desktop lobby menu: LobbyMenuController with its view and the pages the view and controller read.</summary>
+        static GameObject LobbyMenu()
+        {
+            var root = PrefabRoot("DesktopLobbyMenu");
+            Add<RectTransform>(root);
+            var view = Add(root, "DesktopLobbyMenuView");
+            Add(root, "Boardgame.Ui.LobbyMenu.LobbyMenuController");
+            Parts(view, "normalVersionInfoHolder", "demoVersionInfoHolder", "errorPopup", "errorPopupGroup", "errorPopupText", "errorPopupDefaultSelector", "popupContextSwitcher");
+            var join = Child(root, "JoinGamePage", "Boardgame.NonVR.Ui.JoinGamePageNumpadController");
+            Part(join, "backButton");
+            Child(join.gameObject, "JoinButton", "Boardgame.NonVR.Ui.DesktopMenuButton");
+            Child(root, "Inventory", "Boardgame.NonVR.Ui.Cosmetics.NonVrCosmeticsViewController");
+            return Prefab(root);
+        }
+
+        /// <summary>The reconnect menu: ReconnectMenu and the panel it hides and shows.</summary>
+        static GameObject ReconnectMenu()
+        {
+            var root = PrefabRoot("ReconnectMenu");
+            Add<RectTransform>(root);
+            Parts(Add(root, "ReconnectMenu"), "reonnectMenu");
+            return Prefab(root);
+        }
+
+        /// <summary>The desktop card shop view.</summary>
+        static GameObject CardShop()
+        {
+            var root = PrefabRoot("NonVrCardShopGUI");
+            Add<RectTransform>(root);
+            var view = Add(root, "Boardgame.NonVR.CardShop.NonVrCardShopView");
+            Parts(view, "closeUpCard", "coinParticlesSetupParent", "saveViewController", "leaveGameDialogController", "demoCompleteView");
+            Part(Get(view, "closeUpCard") as Component, "card2DGui");
+            Parts(Get(view, "saveViewController") as Component, "savePageCloseButton", "overwriteConfirmationOverwriteButton", "overwriteConfirmationCancelButton",
+                "saveSuccessOkButton", "saveErrorRetryButton", "saveErrorCancelButton");
+            Parts(Get(view, "demoCompleteView") as Component, "previousPageButton", "nextPageButton");
+            return Prefab(root);
         }
     }
 }

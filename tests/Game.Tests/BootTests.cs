@@ -7,7 +7,7 @@ namespace Game.Tests
 {
     public class BootTests
     {
-        [Fact(Skip = "The boot stops in GameStartup.InitializeGame: the lobby menu prefabs are not built by stubs/Player yet")]
+        [Fact(Skip = "The boot stops in GameStartup.InitializeGame (desktop input setup) before the game state machine exists")]
         public void DesktopBootReachesTheLobbyMenu()
         {
             var data = Path.Combine(Path.GetTempPath(), "boot-test-" + Guid.NewGuid().ToString("N"));
