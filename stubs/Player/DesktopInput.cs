@@ -8,7 +8,7 @@ namespace Player
 {
     /// <summary>
     /// The action asset holds the maps and actions that UnityInputProvider looks up by name, with the keyboard and mouse
-    /// bindings of the menus and the console (gamepad bindings are left out: no gamepad is attached here).
+    /// bindings of the menus and the console; the gamepad stick bindings come first, at the indexes UnityInputProvider overrides (1 is the mouse).
     /// </summary>
     public static class DesktopInput
     {
@@ -17,17 +17,17 @@ namespace Player
         {
             ["Gameplay_Common"] = new[]
             {
-                A("LookFromAvatarHold"), A("LookFromAvatarToggle"), A("CommonSubmit", "<Keyboard>/enter"), A("CommonCancel", "<Keyboard>/escape"),
-                A("NextCardHand"), A("PreviousCardHand"), V("MoveTileHover"), A("SwitchDrawMode"), A("SkipTutorial"),
+                A("LookFromAvatarHold"), A("LookFromAvatarToggle", "<Gamepad>/rightStickPress"), A("CommonSubmit", "<Keyboard>/enter"), A("CommonCancel", "<Keyboard>/escape"),
+                A("NextCardHand"), A("PreviousCardHand"), V("MoveTileHover", "<Gamepad>/leftStick"), A("SwitchDrawMode"), A("SkipTutorial"),
             },
             ["FocusCamera"] = new[]
             {
-                V("Move"), V("MouseMove", "<Mouse>/delta"), A("EnableMouseMove", "<Mouse>/middleButton"), V("Rotate"), V("RotateMouse", "<Mouse>/delta"),
-                A("EnableRotateMouse", "<Mouse>/rightButton"), V("Distance", "<Mouse>/scroll/y"), V("UpDown"), A("NextTarget"), A("PreviousTarget"),
+                V("Move", "<Gamepad>/leftStick"), V("MouseMove", "<Mouse>/delta"), A("EnableMouseMove", "<Mouse>/middleButton"), V("Rotate", "<Gamepad>/rightStick/x"), V("RotateMouse", "<Mouse>/delta"),
+                A("EnableRotateMouse", "<Mouse>/rightButton"), V("Distance", "<Gamepad>/rightStick/y", "<Mouse>/scroll/y"), V("UpDown"), A("NextTarget"), A("PreviousTarget"),
                 A("RefocusTarget"), A("SwitchBehaviour"), A("SlowDownInput", "<Keyboard>/leftShift"),
                 A("HeroSlot1", "<Keyboard>/1"), A("HeroSlot2", "<Keyboard>/2"), A("HeroSlot3", "<Keyboard>/3"), A("HeroSlot4", "<Keyboard>/4"),
             },
-            ["FixedCamera"] = new[] { V("Look", "<Mouse>/delta") },
+            ["FixedCamera"] = new[] { V("Look", "<Gamepad>/rightStick", "<Mouse>/delta") },
             ["Interactions"] = new[]
             {
                 A("SwitchToPartyView"), A("SwitchToCardsView"), A("SwitchToNPCView"), A("SubmitInteraction", "<Mouse>/leftButton"),
@@ -49,7 +49,7 @@ namespace Player
             ["Gameplay_Cards"] = new[]
             {
                 A("CardsCancel", "<Keyboard>/escape"), A("CardsMouseCancel", "<Mouse>/rightButton"), A("CardsSubmit", "<Keyboard>/enter"),
-                V("CardsNavigate"), V("CardsMove"), A("CardsTrashing"), A("CardsTrade"),
+                V("CardsNavigate"), V("CardsMove", "<Gamepad>/leftStick"), A("CardsTrashing"), A("CardsTrade"),
             },
             ["Gameplay_RollDie"] = new[] { A("RollDie", "<Keyboard>/space"), A("CancelDieRoll", "<Keyboard>/escape") },
             ["Gameplay_PartyUI"] = new[] { V("Navigate"), A("Submit", "<Keyboard>/enter"), A("Cancel", "<Keyboard>/escape") },
@@ -69,7 +69,7 @@ namespace Player
                 foreach (var (action, type, bindings) in map.Value)
                 {
                     var a = m.AddAction(action, type);
-                    foreach (var b in bindings) a.AddBinding(b, groups: "Keyboard&Mouse");
+                    foreach (var b in bindings) a.AddBinding(b, groups: b.StartsWith("<Gamepad>") ? "Gamepad" : "Keyboard&Mouse");
                 }
             }
             asset.AddControlScheme(new InputControlScheme("Keyboard&Mouse", new[]

@@ -76,7 +76,7 @@ namespace Player
             GameData.Built["PrefabRegistry"] = PrefabRegistry;
             GameData.Built["BehindBackLobbyGUI"] = () => Prefab("BehindBackLobbyGUI", "BehindBackLobbyGUI");
             GameData.Built["RoomCodeSigns"] = () => Prefab("RoomCodeSigns");
-            GameData.Built["NonVrPrefabRegistry"] = () => PrefabOf("NonVrPrefabRegistry", "Boardgame.NonVR.PrefabRegistries.NonVrPrefabRegistry");
+            GameData.Built["NonVrPrefabRegistry"] = Views.NonVrPrefabRegistry;
             GameData.Built["DiceRegistry"] = () => PrefabOf("DiceRegistry", "Boardgame.PrefabRegistries.DiceRegistry");
             GameData.Built["CosmeticsRegistry"] = () => PrefabOf("CosmeticsRegistry", "CosmeticsRegistry");
             GameData.Built["NonVrHapticRegistry"] = () => PrefabOf("NonVrHapticRegistry", "Boardgame.Haptic.HapticRegistry");
@@ -90,6 +90,7 @@ namespace Player
             Set(registry, "lobbyMenuPrefab", LobbyMenu());
             Set(registry, "reconnectMenuPrefab", ReconnectMenu());
             Set(registry, "CardShopGUI", CardShop());
+            Cards.FillPrefabRegistry(registry);
             return registry;
         }
 

@@ -93,8 +93,14 @@ namespace Player
                 else if (args[i] == "--realtime") realtime = true;
             }
             Boot(scene, Console.In);
+            bool quitRequested = false;
+            Application.quitting += () => quitRequested = true;
             int ran = RunUntil(null, frames, realtime);
+            // A bounded run ends as a quit does: the game's quit messages run and its objects are destroyed.
+            if (!quitRequested) { Application.Quit(); EngineLoop.RunUntilQuit(0); }
             UnityEngine.Debug.Log($"[Player] stopped after {ran} frames, exit code {Application.ExitCode}");
+            // The player process ends here, whatever threads the game left running.
+            Environment.Exit(Application.ExitCode);
             return Application.ExitCode;
         }
     }

@@ -272,6 +272,8 @@ namespace UnityEngine
             foreach (var mb in EngineLoop.s_Behaviours.ToArray()) if (mb.IsAlive) Messages.Call(mb, "OnApplicationQuit");
             quitting?.Invoke();
             PlayerPrefs.Save();
+            // As the player shuts down, every object still loaded is destroyed (OnDisable / OnDestroy run).
+            foreach (var go in Registry.GameObjects.ToArray()) if (go && go.transform.parent == null && !go.m_IsAsset) Lifetime.DestroyNow(go);
         }
 
         internal static void SetFocus(bool focus)
