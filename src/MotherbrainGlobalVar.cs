@@ -138,7 +138,7 @@ public class MotherbrainGlobalVars
 	{
 		get
 		{
-			return (isDebugToolsAllowedOverridden && isDebugToolsAllowed || false);
+			return isDebugToolsAllowedOverridden ? isDebugToolsAllowed : Debug.isDebugBuild;
 		}
 		set
 		{

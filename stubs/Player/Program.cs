@@ -26,9 +26,12 @@ namespace Player
             Input?.Stop();
             s_Screen?.Detach();
             EngineLoop.Reset();
+            // The game's assembly is built as a development build (DEVELOPMENT_BUILD), so the player is one too.
+            UnityEngine.Debug.isDebugBuild = true;
             GameData.Clear();
             GameData.LoadAll();
             Lobby.RegisterPrefabs();
+            Level.RegisterPrefabs();
             GameData.Link();
             Scenes.RegisterAll();
             Input = new TypedInput { ConsoleReady = ConsoleReady };

@@ -27,7 +27,7 @@ namespace Player
             SceneManager.RegisterBuildScene(Root + "Intro.unity", null);
             SceneManager.RegisterBuildScene(Root + "Onboarding.unity", null);
             foreach (var level in Lobby.LevelSceneNames())
-                SceneManager.RegisterBuildScene(Root + "Levels-Rift/" + level + ".unity", null);
+                SceneManager.RegisterBuildScene(Root + "Levels-Rift/" + level + ".unity", Level.LevelScene);
         }
 
         /// <summary>The first scene: BootSelector picks the desktop boot scene on -nonvr, else it starts XR and enables the VR Boot.</summary>
@@ -73,7 +73,10 @@ namespace Player
             var go = Obj("Main Camera");
             go.tag = "MainCamera";
             Add<AudioListener>(go);
-            return Add<Camera>(go);
+            var camera = Add<Camera>(go);
+            // The camera's fade view: the full-view fader and the vignette quads in front of the lens.
+            Parts(Add(go, "Boardgame.Rendering.CameraFadeView"), "faderMeshRenderer", "vignetteMeshRenderer");
+            return camera;
         }
 
         public static GameObject EventSystem()

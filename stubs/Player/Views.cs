@@ -1,24 +1,71 @@
 // Engine run-time part (the desktop views): the NonVrPrefabRegistry prefab and the view prefabs it holds, which GameStartup spawns on the global canvas.
+using System;
+using System.Linq;
+using TMPro;
 using UnityEngine;
+using UnityEngine.Rendering.PostProcessing;
+using UnityEngine.UI;
 using static Player.Build;
+using Object = UnityEngine.Object;
 
 namespace Player
 {
     public static class Views
     {
-        /// <summary>The desktop prefab registry with the views GameStartup.InitializeGame spawns.</summary>
+        const string Ui = "Boardgame.NonVR.Ui.";
+        const string Settings = Ui + "Settings.";
+        const string ButtonType = Ui + "NonVrButton";
+        const string Localized = "Fidelity.Localization.LocalizedText";
+
+        /// <summary>The desktop prefab registry with the views GameStartup.InitializeGame spawns and the settings row prefabs.</summary>
         public static Object NonVrPrefabRegistry()
         {
             var registry = PrefabOf("NonVrPrefabRegistry", "Boardgame.NonVR.PrefabRegistries.NonVrPrefabRegistry");
-            Set(registry, "pauseView", View("NonVrPauseMenuView", "Boardgame.NonVR.Ui.NonVrPauseMenuView"));
-            Set(registry, "hudBackView", View("NonVrHudBackView", "Boardgame.NonVR.Ui.NonVrHudBackView"));
-            Set(registry, "gameHUDView", View("NonVrHudView", "Boardgame.NonVR.NonVrHudView"));
-            Set(registry, "winScreenView", View("NonVrWinScreenView", "Boardgame.NonVR.Ui.NonVrWinScreenView"));
-            Set(registry, "kickPlayerDialog", View("NonVrKickPlayerDialog", "Boardgame.NonVR.Ui.NonVrKickPlayerDialog"));
+            Set(registry, "pauseView", PauseView());
+            Set(registry, "hudBackView", HudBackView());
+            Set(registry, "gameHUDView", HudView());
+            Set(registry, "winScreenView", WinScreenView());
+            Set(registry, "kickPlayerDialog", KickPlayerDialog());
             Set(registry, "backgroundView", View("NonVrBackgroundView"));
-            Set(registry, "fpsView", View("NonVrFpsView"));
+            Set(registry, "fpsView", FpsView());
             Set(registry, "tutorialView", View("NonVrTutorialView"));
+            Set(registry, "tutorialHighlightTile", Prefab("TutorialHighlightTile"));
+            Set(registry, "settingButtonLeftRight", SettingPrefab("LeftRight", Settings + "NonVrSettingLeftRight"));
+            Set(registry, "settingButtonDropDown", SettingPrefab("DropDown", Settings + "NonVrSettingDropdown"));
+            Set(registry, "settingButtonSlider", SettingPrefab("Slider", Settings + "NonVrSettingSlider"));
+            Set(registry, "settingButtonPress", SettingPrefab("Press", Settings + "NonVrSettingButton"));
+            Set(registry, "settingButtonControlMapping", SettingPrefab("ControlMapping", Settings + "NonVrSettingControlMapping"));
+            Set(registry, "settingSectionLabel", SettingPrefab("SectionLabel", Settings + "NonVrSettingBase"));
+            Set(registry, "settingSpacer", View("SettingSpacer"));
+            Set(registry, "defaultPostProcessVolume", DefaultPostProcessVolume());
             return registry;
+        }
+
+        /// <summary>The default post-processing volume (GraphicsSettingsController instantiates it): global, its profile holding the effects the graphics settings switch.</summary>
+        static PostProcessVolume DefaultPostProcessVolume()
+        {
+            var root = PrefabRoot("DefaultPostProcessVolume");
+            var volume = Add<PostProcessVolume>(root);
+            volume.isGlobal = true;
+            var profile = ScriptableObject.CreateInstance<PostProcessProfile>();
+            profile.name = "DefaultPostProcessProfile";
+            profile.AddSettings<ColorGrading>();
+            profile.AddSettings<MotionBlur>();
+            profile.AddSettings<Bloom>();
+            profile.AddSettings<AmbientOcclusion>();
+            profile.AddSettings<Vignette>();
+            profile.AddSettings<TorneRen.TiltShift>();
+            volume.sharedProfile = profile;
+            Prefab(root);
+            return volume;
+        }
+
+        /// <summary>A view prefab made from a root built under PrefabRoot: the game's buttons and toggles get the Animator they drive their looks through.</summary>
+        static GameObject UiPrefab(GameObject root)
+        {
+            foreach (var s in root.GetComponentsInChildren<Selectable>(true))
+                if (s.GetType().Namespace == "Boardgame.NonVR.Ui") Add<Animator>(s.gameObject);
+            return Prefab(root);
         }
 
         /// <summary>A UI view prefab: a rect transform root holding the named components.</summary>
@@ -28,6 +75,609 @@ namespace Player
             Add<RectTransform>(root);
             foreach (var c in components) Add(root, c);
             return Prefab(root);
+        }
+
+        // ---- small parts ----
+
+        static GameObject UiObj(string name, GameObject parent, bool active = true)
+        {
+            var go = Obj(name, parent, active);
+            Add<RectTransform>(go);
+            return go;
+        }
+
+        /// <summary>A text: a LocalizedText with the TextMeshPro text it writes to.</summary>
+        public static Component Text(GameObject parent, string name)
+        {
+            var go = UiObj(name, parent);
+            Add<TextMeshProUGUI>(go);
+            return Add(go, Localized);
+        }
+
+        /// <summary>A clickable NonVrButton named as the player knows it (the `!click NAME` name), with a label when asked.</summary>
+        public static Component Button(GameObject parent, string name, bool label = false)
+        {
+            var go = UiObj(name, parent);
+            var b = Add(go, ButtonType);
+            if (label) Text(go, "Label");
+            return b;
+        }
+
+        /// <summary>
+        /// Part under a rect transform: a child named after the field, holding the field's component (a TMP_Text field gets a
+        /// TextMeshProUGUI, a LocalizedText also the text it writes to); returns the component (or the object for GameObject fields).
+        /// </summary>
+        static Component P(Component owner, string field, GameObject parent = null, string type = null, bool active = true)
+        {
+            if (owner == null) return null;
+            var ft = FieldType(owner, field);
+            if (type == null && ft == typeof(TMP_Text)) type = typeof(TextMeshProUGUI).FullName;
+            var part = Part(owner, field, type, parent, active);
+            var go = part is Component c ? c.gameObject : part as GameObject;
+            if (go == null) return null;
+            Add<RectTransform>(go);
+            if (part is Component l && l.GetType().Name == "LocalizedText") Add<TextMeshProUGUI>(go);
+            return part as Component ?? go.transform;
+        }
+
+        static Type FieldType(object owner, string field)
+        {
+            for (var t = owner.GetType(); t != null; t = t.BaseType)
+                if (t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly) is { } f)
+                    return f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType;
+            return null;
+        }
+
+        /// <summary>P for each named field, under the owner (GameObject fields get an active child object).</summary>
+        static void Fields(Component owner, params string[] fields)
+        {
+            foreach (var f in fields) P(owner, f);
+        }
+
+        static Component Btn(Component owner, string field, GameObject parent, bool label = false)
+        {
+            var b = P(owner, field, parent);
+            if (label && b != null) Text(b.gameObject, "Label");
+            return b;
+        }
+
+        static Component Tmp(Component owner, string field, GameObject parent = null) => P(owner, field, parent);
+
+        static Component Loc(Component owner, string field, GameObject parent = null) => P(owner, field, parent);
+
+        static GameObject Go(Component owner, string field, GameObject parent = null, bool active = true)
+        {
+            var go = Obj(field, parent ?? owner.gameObject, active);
+            Add<RectTransform>(go);
+            Set(owner, field, go);
+            return go;
+        }
+
+        static Component Selector(GameObject on, Component selected)
+        {
+            var s = Add(on, Ui + "DefaultSelection");
+            Set(s, "defaultSelectedObject", selected == null ? null : selected.gameObject);
+            return s;
+        }
+
+        /// <summary>A [Serializable] struct or class of the game (nested names with '+'), its fields set.</summary>
+        static object Entry(string typeName, params (string field, object value)[] fields)
+        {
+            var t = Type(typeName);
+            if (t == null) return null;
+            var o = Activator.CreateInstance(t, true);
+            Fill(o);
+            foreach (var (f, v) in fields) Set(o, f, v);
+            return o;
+        }
+
+        // ---- pause menu ----
+
+        /// <summary>
+        /// NonVrPauseMenuView: the menu column of buttons (resume, cosmetics, settings, help, report bug, leave), the main
+        /// page (player name, floor, version) shown for the None sub-view, and one page per sub-view it switches between.
+        /// </summary>
+        static GameObject PauseView()
+        {
+            var root = PrefabRoot("NonVrPauseMenuView");
+            Add<RectTransform>(root);
+            var view = Add(root, Ui + "NonVrPauseMenuView");
+            var menu = UiObj("Menu", root);
+            var close = Btn(view, "closeMenuButton", menu, true);
+            var cosmeticsButton = Btn(view, "showCosmeticsViewButton", menu, true);
+            if (cosmeticsButton != null) Go(view, "cosmeticsViewButtonLock", cosmeticsButton.gameObject, false);
+            var settingsButton = Button(menu, "showSettingsViewButton", true);
+            var helpButton = Button(menu, "showHelpViewButton", true);
+            var reportButton = Btn(view, "showReportBugPageButton", menu, true);
+            var exitButton = Btn(view, "showExitPageButton", menu, true);
+
+            var main = Go(view, "defaultSubView", root);
+            main.name = "MainPage";
+            Set(view, "defaultSubViewType", "None");
+            Tmp(view, "playerNameText", main);
+            Loc(view, "floorNameLocalizer", main);
+            Loc(view, "floorNumberLocalizer", main);
+            var version = P(view, "versionNumber", main);
+            if (version != null) { Add<TextMeshProUGUI>(version.gameObject); Add(version.gameObject, Localized); }
+
+            var cosmetics = UiObj("CosmeticsPage", root, false);
+            Set(view, "cosmeticsViewController", CosmeticsView(cosmetics));
+            var settings = UiObj("SettingsPage", root, false);
+            Set(view, "settingsViewController", SettingsView(settings));
+            var help = UiObj("HelpPage", root, false);
+            Set(view, "helpPageView", HelpPage(help));
+            var report = UiObj("ReportBugPage", root, false);
+            Loc(view, "reportBugPageText", report);
+            Btn(view, "confirmReportBugButton", report, true);
+            Btn(view, "cancelReportBugButton", report, true);
+            var quit = UiObj("QuitPage", root, false);
+            Btn(view, "acceptExitButton", quit, true);
+            Btn(view, "rejectExitButton", quit, true);
+
+            Set(view, "defaultSelector", Selector(root, close));
+            const string sub = Ui + "NonVrPauseMenuView+SubViewData";
+            Set(view, "subViewsData", new[]
+            {
+                Entry(sub, ("viewType", "Cosmetics"), ("viewObject", cosmetics), ("navigationButton", cosmeticsButton)),
+                Entry(sub, ("viewType", "Settings"), ("viewObject", settings), ("navigationButton", settingsButton)),
+                Entry(sub, ("viewType", "Help"), ("viewObject", help), ("navigationButton", helpButton)),
+                Entry(sub, ("viewType", "ReportBug"), ("viewObject", report), ("navigationButton", reportButton)),
+                Entry(sub, ("viewType", "Quit"), ("viewObject", quit), ("navigationButton", exitButton)),
+            });
+            return UiPrefab(root);
+        }
+
+        /// <summary>
+        /// NonVrCosmeticsViewController: the category and item pages with their scrollers and grids, the item info panel,
+        /// the tile prefabs it pools (category, item, empty slot) and a blank art config.
+        /// </summary>
+        public static Component CosmeticsView(GameObject on)
+        {
+            var c = Add(on, Ui + "Cosmetics.NonVrCosmeticsViewController");
+            if (c == null) return null;
+            Set(c, "nonVrCosmeticsArtConfig", ScriptableObject.CreateInstance(Type(Ui + "Cosmetics.NonVrCosmeticsArtConfig")));
+            Set(c, "cosmeticCategoryPrefab", CosmeticTile("CosmeticCategory", Ui + "Cosmetics.NonVrCosmeticCategory"));
+            Set(c, "cosmeticItemPrefab", CosmeticTile("CosmeticItem", Ui + "Cosmetics.NonVrCosmeticItem"));
+            Set(c, "emptySlotPrefab", View("CosmeticEmptySlot"));
+            foreach (var page in new[] { "Categories", "Items" })
+            {
+                var go = Go(c, $"cosmetic{page}Page", on);
+                var scroller = P(c, $"cosmetic{page}Scroller", go) as ScrollRect;
+                var viewport = UiObj("Viewport", scroller.gameObject);
+                scroller.viewport = viewport.GetComponent<RectTransform>();
+                var grid = P(c, $"cosmetic{page}Grid", viewport) as GridLayoutGroup;
+                grid.constraintCount = 4;
+                scroller.content = grid.GetComponent<RectTransform>();
+            }
+            var items = (GameObject)Get(c, "cosmeticItemsPage");
+            Set(c, "cosmeticItemsToggleGroup", Add<ToggleGroup>(items));
+            var info = P(c, "cosmeticItemInfo", items);
+            Go(info, "infoElements");
+            Go(info, "noInfoElements");
+            P(info, "image");
+            Loc(info, "titleLocalizer");
+            Loc(info, "descriptionLocalizer");
+            Btn(info, "equipButton", info.gameObject, true);
+            Btn(c, "backToCategoriesButton", items, true);
+            Loc(c, "cosmeticCategoryNameLocalizedText", items);
+            Go(c, "selectControlPrompt", on);
+            Go(c, "equipControlPrompt", on);
+            Set(c, "defaultCategorySelector", Add(on, Ui + "DefaultSelection"));
+            return c;
+        }
+
+        /// <summary>A cosmetic tile prefab: its title texts and images, and the button or toggle the view selects.</summary>
+        static GameObject CosmeticTile(string name, string type)
+        {
+            var root = PrefabRoot(name);
+            Add<RectTransform>(root);
+            var tile = Add(root, type);
+            Set(tile, "localizers", new[] { Text(root, "Title") });
+            Set(tile, "normalImages", new[] { Add<Image>(UiObj("Image", root)) });
+            if (type.EndsWith("Category"))
+            {
+                Set(tile, "highlightedImages", new[] { Add<Image>(UiObj("HighlightedImage", root)) });
+                Btn(tile, "button", root);
+            }
+            else
+            {
+                P(tile, "toggleButton", root);
+                Go(tile, "equippedDecoration", root, false);
+                Go(tile, "newDecoration", root, false);
+            }
+            return UiPrefab(root);
+        }
+
+        /// <summary>
+        /// NonVrSettingsViewController: one page per settings category (page controller, category button, toggle marker),
+        /// the page title, the help box and the category selector.
+        /// </summary>
+        public static Component SettingsView(GameObject on)
+        {
+            var c = Add(on, Settings + "NonVrSettingsViewController");
+            if (c == null) return null;
+            var categories = UiObj("Categories", on);
+            var pages = new (string category, string field, string type)[]
+            {
+                ("game", "gameSettingsPageController", "NonVrGameSettingsPageController"),
+                ("audio", "audioSettingsPageController", "NonVrAudioSettingsPageController"),
+                ("graphics", "graphicsSettingsPageController", "NonVrGraphicsSettingsPageController"),
+                ("controls", "controlsSettingsPageController", "NonVrControlsSettingsPageController"),
+                ("accessibility", "accessibilitySettingsPageController", "NonVrAccessibilitySettingsPageController"),
+            };
+            var data = pages.Select(p =>
+            {
+                var page = SettingsPage(c, p.field, on, p.category);
+                var button = Button(categories, p.category + "SettingsButton", true);
+                var toggle = UiObj("Selected", button.gameObject, false);
+                return Entry(Settings + "NonVrSettingsViewController+PageData", ("category", p.category), ("page", page), ("button", button), ("toggleTarget", toggle));
+            }).ToArray();
+            Set(c, "pages", data);
+            Loc(c, "pageTitleLocalizedText", on);
+            var helpBox = Go(c, "helpBox", on, false);
+            Loc(c, "helpTitleLocalizedText", helpBox);
+            Loc(c, "helpDescriptionLocalizedText", helpBox);
+            Set(c, "defaultCategorySelector", Selector(categories, ((Component)Get(data[0], "button"))));
+            return c;
+        }
+
+        /// <summary>A settings page: its scroll view and the parent of its rows, with the fixed rows the page's own code drives.</summary>
+        static Component SettingsPage(Component view, string field, GameObject parent, string category)
+        {
+            var page = P(view, field, parent, null, false);
+            Set(page, "categoryStringId", $"Ui/settings/{category}");
+            var scroll = P(page, "scrollRect") as ScrollRect;
+            var rows = UiObj("settingsParent", UiObj("Viewport", scroll.gameObject));
+            scroll.viewport = rows.transform.parent.GetComponent<RectTransform>();
+            scroll.content = rows.GetComponent<RectTransform>();
+            Set(page, "settingsParent", rows.transform);
+            if (category == "game")
+            {
+                foreach (var f in new[] { "roomPrivacySetting", "showRoomCodeSetting", "showBasementSetting", "crossplayStateSetting" })
+                    Set(page, f, SettingRow(UiObj(f, rows), Settings + "NonVrSettingLeftRight"));
+                Set(page, "selectLanguageSetting", SettingRow(UiObj("selectLanguageSetting", rows), Settings + "NonVrSettingDropdownLocale"));
+            }
+            if (category == "audio")
+                foreach (var f in new[] { "musicVolumeSetting", "sfxVolumeSetting", "voiceChatVolumeSetting" })
+                    Set(page, f, SettingRow(UiObj(f, rows), Settings + "NonVrSettingSlider"));
+            return page;
+        }
+
+        /// <summary>A settings row prefab of the registry (GetSettingButton).</summary>
+        static Component SettingPrefab(string name, string type)
+        {
+            var root = PrefabRoot("Setting" + name);
+            Add<RectTransform>(root);
+            var row = SettingRow(root, type);
+            UiPrefab(root);
+            return row;
+        }
+
+        /// <summary>
+        /// One settings row (NonVrSettingBase or a subclass): its rect, label and selection marker, and what its kind reads:
+        /// left/right buttons and value text, dropdown and captions, slider and value text, press button, or prompt glyph.
+        /// </summary>
+        static Component SettingRow(GameObject go, string type)
+        {
+            var row = Add(go, type);
+            if (row == null) return null;
+            Set(row, "rectTransform", Add<RectTransform>(go));
+            Tmp(row, "labelText");
+            Go(row, "selectedIndicator", null, false);
+            var t = row.GetType().Name;
+            if (t == "NonVrSettingLeftRight")
+            {
+                Btn(row, "leftButton", go);
+                Btn(row, "rightButton", go);
+                Tmp(row, "valueText");
+            }
+            else if (t.StartsWith("NonVrSettingDropdown"))
+            {
+                var dd = P(row, "dropdown", go, typeof(TMP_Dropdown).FullName);
+                if (dd != null) Add<TextMeshProUGUI>(UiObj("Caption", dd.gameObject));
+                Tmp(row, "currentItem");
+                Tmp(row, "customCaptionText");
+                if (t == "NonVrSettingDropdown") P(row, "widthControl");
+            }
+            else if (t == "NonVrSettingSlider")
+            {
+                P(row, "slider");
+                Tmp(row, "sliderValue");
+            }
+            else if (t == "NonVrSettingButton") Btn(row, "button", go, true);
+            else if (t == "NonVrSettingControlMapping")
+            {
+                var loc = Loc(row, "controlMappingLocalizer");
+                Set(P(row, "controlPromptGlyph"), "promptLocalizer", loc);
+            }
+            return row;
+        }
+
+        /// <summary>HelpPageViewNonVR: a section button per help category, page arrows, the page texts, counter and images.</summary>
+        public static Component HelpPage(GameObject on)
+        {
+            var c = Add(on, Ui + "HelpPageViewNonVR");
+            if (c == null) return null;
+            var sections = UiObj("Sections", on);
+            var category = Type("Boardgame.BaseHelpPageView+HelpCategory") ?? Build.Game.GetTypes().First(x => x.Name == "HelpCategory");
+            Set(c, "nonVrSectionButtons", Enum.GetNames(category).Select(n =>
+            {
+                var b = Button(sections, n + "HelpButton", true);
+                return Entry(c.GetType().FullName + "+NonVRSectionButton", ("button", b), ("toggleTarget", UiObj("Selected", b.gameObject, false)), ("category", n));
+            }).ToArray());
+            Btn(c, "nonVrLeftButton", on);
+            Btn(c, "nonVrRightButton", on);
+            Loc(c, "mainTextLocalizer", on);
+            Loc(c, "titleTextLocalizer", on);
+            Tmp(c, "pageCounterText", on);
+            var heading = Tmp(c, "sectionHeadingText", on);
+            if (heading != null) Add(heading.gameObject, Localized);
+            foreach (var f in new[] { "pageImageSingle", "pageImageDouble1", "pageImageDouble2" }) P(c, f, on);
+            return c;
+        }
+
+        // ---- the other views ----
+
+        /// <summary>
+        /// NonVrHudView: the left sidebar (turn message, party group view), the right sidebar (pause and concede buttons,
+        /// powder meter), the piece info panel and its pivots, the popups (received cards, dice outcome, event indicator),
+        /// the NPC trade slots, interaction dialogs (hidden) and prompt, and the control prompts and gamepad crosshair.
+        /// </summary>
+        static GameObject HudView()
+        {
+            var root = PrefabRoot("NonVrHudView");
+            Add<RectTransform>(root);
+            var hud = Add(root, "Boardgame.NonVR.NonVrHudView");
+            if (hud == null) return Prefab(root);
+            var topLeft = Go(hud, "topLeft", root);
+            var message = P(hud, "messageView", topLeft);
+            Set(P(message, "controlPrompt"), "promptLocalizer", P(message, "localizer"));
+            GroupView(P(hud, "groupView", topLeft));
+
+            var bottomRight = Go(hud, "bottomRight", root);
+            Btn(hud, "showPauseMenuButton", bottomRight);
+            Btn(hud, "concedeButton", bottomRight, true);
+            Fields(P(hud, "powderBar", bottomRight), "fillImage", "fillPreviewImage", "defaultFractionText", "discardFractionText", "defaultGroup", "discardGroup", "discardTargetRect");
+
+            InfoPanel(P(hud, "infoPanelView", root));
+            Fields(hud, "infoPanelRightPivot", "infoPanelRightTradePivot", "infoPanelLeftPivot");
+
+            var received = P(hud, "receivedCardsView", root);
+            Set(received, "canvasGroup", Add<CanvasGroup>(received.gameObject));
+            Fields(received, "view", "cardsParent", "gridParent", "titleLocalizer");
+            Btn(received, "continueButton", received.gameObject, true);
+            Set(received, "receivedCardSlotPrefab", View("ReceivedCardSlot").GetComponent<RectTransform>());
+            var dice = P(hud, "diceOutcomeView", root);
+            Add<Animator>(dice.gameObject);
+            Fields(dice, "particlesParent");
+            var events = P(hud, "eventView", root);
+            Add<CanvasGroup>(events.gameObject);
+            Fields(events, "skipTurnPopup", "skipTurnStatusIcon", "skipTurnReasonLocalizer", "skipTurnReasonText", "deathPopup");
+
+            Fields(P(hud, "merchantTradeCardSlot", root), "defaultGroup", "tradingGroup", "tradingTargetRect");
+            Fields(P(hud, "beggarTradeCardSlot", root), "tradingTargetRect");
+            NpcDialogs(hud, root);
+            var prompt = P(hud, "npcInteractionPrompt", root);
+            Fields(prompt, "npcName", "npcDescription");
+            Add<Animator>(Btn(prompt, "interactButton", prompt.gameObject, true).gameObject);
+
+            var cancel = P(hud, "cancelMoveView", root);
+            Set(P(cancel, "glyphProvider"), "promptLocalizer", P(cancel, "localizer"));
+            var cursor = P(hud, "contextualControlPromptView", root);
+            Set(cursor, "messageView", message);
+            Set(cursor, "cancelActionPrompt", cancel);
+            Fields(cursor, "changeContextPrompt", "recenterCameraPrompt", "cursorControlPromptsHolder", "pieceControlPrompts", "pieceControlPromptActionPositiveLocalizer",
+                "pieceControlPromptActionNegativeLocalizer", "cardControlPrompts", "cardControlPromptActionPositiveLocalizer", "cardControlPromptActionNegativeLocalizer");
+            Go(hud, "gamepadPickUpPrompt", root, false);
+            Go(hud, "gamepadCancelPrompt", root, false);
+            P(hud, "gamepadCrosshair", root);
+            return UiPrefab(root);
+        }
+
+        /// <summary>
+        /// The NPC dialogs (hidden until an interaction): each with its fade image and the buttons its Init wires; the merchant
+        /// also with its trade slot, requested card and the ten offered cards and player colour icons it resets.
+        /// </summary>
+        static void NpcDialogs(Component hud, GameObject parent)
+        {
+            var merchant = P(hud, "nonVrMerchantTradeUI", parent, null, false);
+            var sellsword = P(hud, "nonVrSellswordInteractionUI", parent, null, false);
+            var villager = P(hud, "nonVrVillagerInteractionUI", parent, null, false);
+            var beggar = P(hud, "nonVrBeggarInteractionUI", parent, null, false);
+            var lore = P(hud, "nonVrLoreDispenserInteractionUI", parent, null, false);
+            foreach (var d in new[] { merchant, sellsword, villager, beggar, lore })
+            {
+                Add<Image>(d.gameObject);
+                Btn(d, "exitButton", d.gameObject, true);
+            }
+            Fields(P(merchant, "tradeCardSlot"), "defaultGroup", "tradingGroup", "tradingTargetRect");
+            Set(merchant, "cardRequestedGUI", Cards.Card2D(merchant.gameObject, "cardRequestedGUI"));
+            P(merchant, "cardRequested");
+            var offered = UiObj("OfferedCards", merchant.gameObject);
+            Set(merchant, "cardOffered", Enumerable.Range(0, 10).Select(i => Child(offered, "OfferedCard" + i, "Boardgame.NonVR.Cards.NonVRCardHandCard")).ToArray());
+            Set(merchant, "playerIconColor", Enumerable.Range(0, 10).Select(i => Add<Image>(UiObj("PlayerIconColor" + i, offered))).ToArray());
+            Btn(sellsword, "hireButton", sellsword.gameObject, true);
+            Btn(villager, "acceptButton", villager.gameObject, true);
+            Btn(beggar, "confirmButton", beggar.gameObject, true);
+            Go(beggar, "receievedCardGO");
+        }
+
+        /// <summary>NonVrGroupView: the party frames, the enemy and friend frames, the turn meter arrow, prompts and popups.</summary>
+        static void GroupView(Component group)
+        {
+            var go = group.gameObject;
+            Set(group, "playerFrames", Enumerable.Range(1, 4).Select(i => PlayerFrame(UiObj("GroupFrame" + i, go), Ui + "NonVrGroupFrame")).ToArray());
+            foreach (var f in new[] { "enemyFrame", "friendFrame" }) Fields(P(group, f), "turnMeterArrowPosition");
+            Fields(group, "turnMeterArrow", "controlPromptsHolder", "controlPrompts");
+            var switcher = P(group, "statusControlPromptSwitcher");
+            Fields(switcher, "object1", "object2");
+            PortraitPopup(group, go);
+            Fields(P(group, "statusEffectPopup"), "iconImage", "overlayText", "titleText", "descriptionText", "valueHolder", "valueText", "durationIcon", "attackIcon");
+        }
+
+        /// <summary>NonVrInfoPanelView: name, stats and list texts and panels, the grids, health bar, effect popup and the panel's pivot and scale rects.</summary>
+        static void InfoPanel(Component info)
+        {
+            Set(info, "canvasGroup", Add<CanvasGroup>(info.gameObject));
+            Fields(info, "pivotTransform", "scaleTransform", "critPanel", "statusEffectsGrid", "mainGrid", "pieceName", "attackDamageLocalizer", "critAttackDamageLocalizer",
+                "moveRangeLocalizer", "abilitiesValues", "immunitiesValues", "immunitiesPanel", "abilitiesPanel", "statusEffectsPanel", "closeButton",
+                "abilitiesListScalableCanvas", "immunitiesListScalableCanvas", "background", "nameOnlyBackground", "statsTitle");
+            HealthBar(P(info, "healthBar"));
+            Fields(P(info, "effectPopup"), "iconImage", "overlayText", "titleText", "descriptionText", "valueHolder", "valueText", "durationIcon", "attackIcon");
+            var panel = PrefabRoot("NonVrStatusEffectPanel");
+            Add<RectTransform>(panel);
+            var c = Add(panel, Ui + "NonVrStatusEffectPanel");
+            Fields(c, "statusImage", "overlayText", "statusName", "background", "valueHolder", "valueText", "durationIcon", "attackIcon");
+            Prefab(panel);
+            Set(info, "statusEffectPanelPrefab", c);
+        }
+
+        /// <summary>NonVrPlayerHealthBar: the pivot, the state element groups, fill image, numbers and the armour backgrounds.</summary>
+        static void HealthBar(Component bar)
+        {
+            Fields(bar, "healthBarPivot", "aliveHealthBarElements", "aliveIndependentElements", "downedElements", "deadElements", "healthFillImage", "healthNumbersText",
+                "unarmoredBackground", "armorGoneBackground", "armorRemainingBackground", "magicArmorBackground", "magicAndNormalArmorBackground", "magicArmorOverlay",
+                "barkArmorBackground", "barkArmorOverlay");
+        }
+
+        /// <summary>NonVrHudBackView: the pause button.</summary>
+        static GameObject HudBackView()
+        {
+            var root = PrefabRoot("NonVrHudBackView");
+            Add<RectTransform>(root);
+            Btn(Add(root, Ui + "NonVrHudBackView"), "pauseButton", root);
+            return UiPrefab(root);
+        }
+
+        /// <summary>The FPS readout (FPSView, which GlobalCanvasSystem and the camera and graphics systems look up): its texts, background and view.</summary>
+        static GameObject FpsView()
+        {
+            var root = PrefabRoot("NonVrFpsView");
+            Add<RectTransform>(root);
+            var fps = Add(root, Ui + "FPSView");
+            var view = Go(fps, "view", root);
+            Tmp(fps, "fpsValue", view);
+            Tmp(fps, "fpsTitle", view);
+            P(fps, "background", view);
+            return Prefab(root);
+        }
+
+        /// <summary>
+        /// NonVrWinScreenView: the podium page (play-again and main menu buttons, the player party portraits), the
+        /// progression page, the host and skirmish setup panels, and the selectors of both pages.
+        /// </summary>
+        static GameObject WinScreenView()
+        {
+            var root = PrefabRoot("NonVrWinScreenView");
+            Add<RectTransform>(root);
+            var view = Add(root, Ui + "NonVrWinScreenView");
+            var baseView = Go(view, "winscreenBaseView", root);
+            var podiums = Go(view, "winscreenViewPodiumsState", baseView);
+            var progression = Go(view, "winscreenViewProgressionState", baseView, false);
+            foreach (var f in new[] { "titleText", "floorDescriptionText", "floorText", "playerNameText", "earnedXPText" }) Tmp(view, f, podiums);
+            var playAgain = Btn(view, "showPlayAgainButton", podiums, true);
+            Btn(view, "mainMenuButton", podiums, true);
+            Btn(view, "podiumsViewContinueButton", podiums, true);
+            Set(view, "defaultSelector", Selector(podiums, playAgain));
+            var progressionContinue = Button(progression, "progressionContinueButton", true);
+            Set(view, "defaultProgressionSelector", Selector(progression, progressionContinue));
+            Go(view, "gamePadPrompts", root, false);
+            Go(view, "gameSetupBackground", root, false);
+            PlayerParty(view, "playerParty", podiums);
+            Go(view, "hostGameViewHolder", root, false);
+            Go(view, "skirmishViewHolder", root, false);
+            LobbyBuilder("SkirmishSetup", view, Get(view, "skirmishViewHolder"));
+            var host = P(view, "hostSetupView", (GameObject)Get(view, "hostGameViewHolder"), Ui + "NonVrMultiplayerSetupViewController");
+            var leaflets = Go(host, "adventureLeafletHolder");
+            Set(host, "defaultSelector", Selector(host.gameObject, Btn(host, "advancePageButton", leaflets, true)));
+            return UiPrefab(root);
+        }
+
+        /// <summary>The skirmish setup panel is the lobby menu's own (NonVrSkirmishSetupViewController), built by the lobby's builder on the win screen's field.</summary>
+        static void LobbyBuilder(string name, params object[] args) =>
+            typeof(Lobby).GetMethod(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)?.Invoke(null, args);
+
+        /// <summary>NonVrPlayerPartyView: the portrait frames row with its layout group, and the portrait popup with its controller.</summary>
+        public static Component PlayerParty(Component owner, string field, GameObject parent)
+        {
+            var party = P(owner, field, parent);
+            var go = party.gameObject;
+            Set(party, "partyLayoutGroup", Add<HorizontalLayoutGroup>(go));
+            P(party, "metalBarImage", go);
+            Set(party, "playerFrames", Enumerable.Range(1, 4).Select(i => PlayerFrame(UiObj("PlayerFrame" + i, go), Ui + "NonVrPlayerFrameSimple")).ToArray());
+            Set(party, "portraitPopup", Get(PortraitPopup(party, go), "portraitPopup"));
+            P(party, "partyViewControlPrompt", go);
+            return party;
+        }
+
+        /// <summary>The owner's NonVrPortraitPopupController and the popup it shows (player name, mute, unmute and kick buttons, icons, prompt switcher).</summary>
+        static Component PortraitPopup(Component owner, GameObject parent)
+        {
+            var controller = P(owner, "portraitPopupController", parent);
+            var popup = P(controller, "portraitPopup", parent);
+            var elements = Go(popup, "popupElements", null, false);
+            Tmp(popup, "playerNameText", elements);
+            foreach (var b in new[] { "muteButton", "unmuteButton", "kickButton" }) Btn(popup, b, elements, true);
+            P(popup, "muteMicIconSwapper", elements);
+            P(popup, "unmuteMicIconSwapper", elements);
+            Fields(P(popup, "selectControlPromptSwitcher", elements), "object1", "object2");
+            return controller;
+        }
+
+        /// <summary>
+        /// A portrait frame (NonVrPlayerFrameSimple, or NonVrGroupFrame with its glow, health bar, status grid and turn arrow
+        /// target): the portrait (colour, character image, markers), hover tracker, mute button and voice icons.
+        /// </summary>
+        static Component PlayerFrame(GameObject go, string type)
+        {
+            var frame = Add(go, type);
+            var portrait = P(frame, "portrait", go);
+            P(portrait, "playerColor");
+            Set(portrait, "playerColorImages", new[] { Get(portrait, "playerColor") });
+            P(portrait, "characterPortrait");
+            Go(portrait, "notChosen");
+            Go(portrait, "playerCheck", null, false);
+            P(frame, "portraitHoverTracker", go);
+            Btn(frame, "muteToggleButton", go);
+            foreach (var f in new[] { "voiceIconUnmutedImage", "voiceIconMutedImage", "voiceIndicatorImage" }) P(frame, f, go);
+            foreach (var f in new[] { "mutedMicIconSwapper", "unmutedMicIconSwapper" })
+                Set(P(frame, f, go), "images", new[] { Get(frame, f.StartsWith("muted") ? "voiceIconMutedImage" : "voiceIconUnmutedImage") });
+            if (type.EndsWith("NonVrGroupFrame"))
+            {
+                Fields(frame, "glowImage", "statusEffectsGrid", "turnMeterArrowTargetImage");
+                HealthBar(P(frame, "healthBar"));
+                Set(frame, "statusEffectPrefab", View("GroupFrameStatusEffect"));
+            }
+            return frame;
+        }
+
+        /// <summary>
+        /// NonVrKickPlayerDialog: the main dialog (player name; kick, kick and ban, report and cancel buttons) and the
+        /// report pages (a button per report type; sending; sent with its close button), each page with its selector.
+        /// </summary>
+        static GameObject KickPlayerDialog()
+        {
+            var root = PrefabRoot("NonVrKickPlayerDialog");
+            Add<RectTransform>(root);
+            var d = Add(root, Ui + "NonVrKickPlayerDialog");
+            var main = Go(d, "dialogMainView", root);
+            Loc(d, "playerNameMainView", main);
+            var kick = Btn(d, "kickButton", main, true);
+            Btn(d, "kickAndBanButton", main, true);
+            Btn(d, "reportUserButton", main, true);
+            Btn(d, "cancelButton", main, true);
+            Set(d, "defaultSelectionMainView", Selector(main, kick));
+            var all = Go(d, "dialogReportUserViewAll", root, false);
+            Loc(d, "playerNameReportView", all);
+            var select = Go(d, "dialogReportUserViewMain", all);
+            var reportType = Type("Boardgame.Networking.UserReportType");
+            var buttons = Enum.GetNames(reportType).Select(n => (n, b: Button(select, n + "ReportButton", true))).ToList();
+            Set(d, "userReportButtons", buttons.Select(x => Entry(Ui + "NonVrKickPlayerDialog+UserReportButtonsArray", ("reportType", x.n), ("button", x.b))).ToArray());
+            Set(d, "defaultSelectionUserReportView", Selector(select, buttons.Select(x => x.b).FirstOrDefault()));
+            Go(d, "dialogReportUserViewSending", all, false);
+            var sent = Go(d, "dialogReportUserViewSend", all, false);
+            Set(d, "defaultSelectionUserReportSendView", Selector(sent, Btn(d, "reportSendCloseButton", sent, true)));
+            return UiPrefab(root);
         }
     }
 }

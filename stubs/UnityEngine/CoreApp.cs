@@ -109,7 +109,8 @@ namespace UnityEngine
         static readonly ILogger s_Logger = new EngineLogger(new ConsoleLogHandler());
 
         public static ILogger unityLogger => s_Logger;
-        public static bool isDebugBuild => false;
+        /// <summary>True in a development player; set by the player that runs a development build (stand-in only: settable).</summary>
+        public static bool isDebugBuild { get; set; }
 
         public static void Log(object message) => s_Logger.Log(LogType.Log, message);
         public static void Log(object message, Object context) => s_Logger.Log(LogType.Log, message, context);

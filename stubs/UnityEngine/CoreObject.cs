@@ -325,12 +325,22 @@ namespace UnityEngine
             Component comp;
             var prev = Component.s_Constructing;
             Component.s_Constructing = this;
-            try { comp = (Component)Activator.CreateInstance(componentType, true); }
+            try { comp = (Component)NewInstance(componentType); }
             catch (System.Reflection.TargetInvocationException e) { Component.s_Constructing = prev; throw e.InnerException ?? e; }
             Component.s_Constructing = prev;
             comp.m_GameObject = this;
             m_Components.Add(comp);
             return comp;
+        }
+
+        /// <summary>A component class without a parameterless constructor is made through its shortest constructor with
+        /// default arguments, so that its field initialisers run as they do for any other component.</summary>
+        static object NewInstance(Type type)
+        {
+            if (type.GetConstructor(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                return Activator.CreateInstance(type, true);
+            var ctor = type.GetConstructors(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).OrderBy(c => c.GetParameters().Length).First();
+            return ctor.Invoke(ctor.GetParameters().Select(p => p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null).ToArray());
         }
 
         RectTransform ReplaceTransformWithRect()

@@ -1,0 +1,70 @@
+// Engine run-time part (the lobby scene's avatars object): the seats of the players with the heads, hands and anchors AvatarController looks up by name.
+using UnityEngine;
+using static Player.Build;
+
+namespace Player
+{
+    public static class Avatars
+    {
+        /// <summary>
+        /// The scene object GameStartup hands to the avatar controller: "Player0".."Player3" and "PlayerLobby", each with
+        /// Tilt/Head (Gfx, collider holder, chat info), Tilt/Hands/HandLeft|HandRight (gloves, hidden hand image, move
+        /// anchor, line drawing), the camera holder and the networked hand tracking; and the desktop hand placements.
+        /// </summary>
+        public static GameObject Rig(int seats = 4)
+        {
+            var root = Obj("Avatars");
+            for (int i = 0; i < seats; i++) Seat(root, "Player" + i, false);
+            Seat(root, "PlayerLobby", true);
+
+            var placements = Obj("NonVrAvatarsPlacement", root);
+            var setup = Add(placements, "Boardgame.NonVrAvatarsSetup");
+            var slots = new GameObject[seats];
+            for (int i = 0; i < seats; i++)
+            {
+                slots[i] = Obj("Placement" + i, placements);
+                var pivot = Obj("Pivot", slots[i]);
+                Obj("HandLeft", pivot);
+                Obj("HandRight", pivot);
+                Obj("Mask", pivot);
+            }
+            Set(setup, "avatarsPlacement", slots);
+            return root;
+        }
+
+        static void Seat(GameObject parent, string name, bool lobby)
+        {
+            var root = Obj(name, parent);
+            var tilt = Obj("Tilt", root);
+            var head = Obj("Head", tilt);
+            Obj("Gfx", head);
+            Add<BoxCollider>(Obj("ColliderHolder", head));
+            Add(head.transform.Find("ColliderHolder").gameObject, "BoundsCollision");
+            Obj("CameraHolder", tilt);
+            var hands = Obj("Hands", tilt);
+            Hand(hands, "Left", lobby);
+            Hand(hands, "Right", lobby);
+            if (lobby) return;
+            Child(head, "TeamChatInfo", "AvatarTeamChatInfo");
+            Child(head, "HUDTeamChatInfo", "AvatarHUDTeamChatInfo");
+            Child(tilt, "NetworkedHandTracking", "NetworkedHandTracking");
+        }
+
+        static void Hand(GameObject hands, string side, bool lobby)
+        {
+            var hand = Obj("Hand" + side, hands);
+            Obj("WristWatch", hand);
+            Obj("LineDrawing", hand);
+            Obj("DebugMenuHolder", hand);
+            if (lobby) { Obj("Glove" + side, hand); return; }
+            Add<MeshRenderer>(Obj(side + "MaleHand", Obj(side + " Hand", hand)));
+            var visuals = Obj("HandVisuals", hand);
+            var anchor = Obj("MoveAnchor" + side, visuals);
+            foreach (var part in new[] { "HandSphere", "MidPoint1", "MidPoint2", "Anchor" }) Obj(part, anchor);
+            Add(anchor, "AnchorsWhenMoving");
+            Obj("Glove" + side, visuals);
+            Add<UnityEngine.UI.Image>(Obj("Image", Obj("HiddenHand", visuals)));
+            Child(hand, "TeamChatInfo", "WristTeamChatInfo");
+        }
+    }
+}

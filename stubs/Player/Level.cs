@@ -1,0 +1,280 @@
+// Engine run-time part (the level scenes): the objects a level scene holds and the prefabs a level spawns.
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using static Player.Build;
+
+namespace Player
+{
+    public static class Level
+    {
+        /// <summary>
+        /// Prefabs and assets the level data names: each level's grid in the LevelRegistry (the asset LevelGrid_NAME), the
+        /// board piece prefabs (Piece_ID) and the ability prefabs (Ability_KEY).
+        /// </summary>
+        public static void RegisterPrefabs()
+        {
+            if (Get(GameData.Find("LevelRegistry"), "levels") is IList levels)
+                for (int i = 0; i < levels.Count; i++)
+                {
+                    var entry = levels[i];
+                    Set(entry, "levelGrid", GameData.Find("LevelGrid_" + Get(entry, "levelName")));
+                    levels[i] = entry;
+                }
+
+            // The enemies' move and turn speed curves: a constant 1 when the curve's keys were not read from the data.
+            var movement = GameData.Find("EnemyMovementConfig");
+            foreach (var curve in new[] { "visibleEnemiesMoveSpeedMultiplier", "visibleEnemiesRotationSpeedMultiplier" })
+                if (Get(movement, curve) is AnimationCurve c && c.length == 0) c.keys = new[] { new Keyframe(0, 1) };
+
+            GameData.Built["Piece_HeroGuardian"] = () => Piece("HeroGuardian", hero: true);
+            GameData.Built["Piece_Rat"] = () => Piece("Rat");
+            GameData.Built["Piece_LevelEntrance"] = () => Piece("LevelEntrance", LevelEntrance);
+            GameData.Built["Piece_LevelExit"] = () => Piece("LevelExit", LevelExit);
+            GameData.Built["Piece_AltarOfBlessing"] = () => Piece("AltarOfBlessing", Poi);
+            GameData.Built["Piece_TreasureChest"] = () => Piece("TreasureChest", Poi);
+
+            GameData.Built["AbovePieceInfo"] = AbovePieceInfo;
+            GameData.Built["PlayerIndicatorBeam"] = () =>
+            {
+                var beam = PrefabRoot("PlayerIndicatorBeam");
+                Set(Add(beam, "TurnIndicatorBeamView"), "beamRenderer", Renderer(beam));
+                return Prefab(beam);
+            };
+            GameData.Built["PlayerIndicatorBase"] = () => { var b = PrefabRoot("PlayerIndicatorBase"); Add<ParticleSystem>(b); return Prefab(b); };
+            GameData.Built["PoiArrow"] = () => Prefab(PrefabRoot("PoiArrow"));
+
+            GameData.Built["Ability_PlayerMelee"] = () => Melee("PlayerMelee");
+            GameData.Built["Ability_EnemyMelee"] = () => Melee("EnemyMelee");
+            GameData.Built["Ability_HealingPotion"] = HealingPotion;
+        }
+
+        /// <summary>
+        /// A level scene of the build list, as the level sequence names it: the roots LevelManager finds by path (LevelAssets,
+        /// where pieces spawn, and Environment, the static pieces) and the LevelConfig holding the level's grid.
+        /// </summary>
+        public static void LevelScene(Scene scene)
+        {
+            Obj("LevelAssets");
+            Obj("Environment");
+            var config = Add(Obj("LevelConfig"), "LevelConfig");
+            Set(config, "levelType", "Regular");
+            Set(config, "generateTilesAtLevelStart", false);
+            Set(config, "levelGrid", GameData.Find("LevelGrid_" + scene.name));
+        }
+
+        /// <summary>
+        /// A board piece: AssembleBoardPiece and the tagged children it reads (height marker for the info above the piece,
+        /// wobble animator, body renderer, base plate; a hero's figure with its animator).
+        /// </summary>
+        static GameObject Piece(string id, System.Action<GameObject> extra = null, bool hero = false)
+        {
+            var root = PrefabRoot("Piece_" + id);
+            Add(root, "Boardgame.BoardPiece.AssembleBoardPiece");
+            var wobble = Tag(root, "WobbleAnimator");
+            Add<Animator>(wobble);
+            Renderer(Tag(wobble, "BodyRenderer"));
+            Renderer(Tag(root, "Baseplate"));
+            Tag(wobble, "CharacterHeightMarker").transform.localPosition = new Vector3(0, 1, 0);
+            if (hero) Add<Animator>(Tag(wobble, "HeroFigure"));
+            extra?.Invoke(root);
+            return Prefab(root);
+        }
+
+        /// <summary>A renderer with a blank material (the art is absent; the outline, base plate and beam code set its properties).</summary>
+        static MeshRenderer Renderer(GameObject go)
+        {
+            var renderer = Add<MeshRenderer>(go);
+            renderer.sharedMaterial = new Material((Shader)null);
+            return renderer;
+        }
+
+        static GameObject Tag(GameObject parent, string tag)
+        {
+            var go = Obj(tag, parent);
+            Set(Add(go, "Boardgame.BoardPiece.BoardPieceTag"), "tag", tag);
+            return go;
+        }
+
+        /// <summary>The level entrance: the hero's start tile, one tile in front of it.</summary>
+        static void LevelEntrance(GameObject root)
+        {
+            Add(root, "Boardgame.BoardPiece.BoardPieceLevelEntry");
+            var start = Obj("StartTile", root);
+            start.transform.localPosition = new Vector3(1, 0, 0);
+            Set(Add(start, "Boardgame.EntryPointTile"), "tileType", "SpawnPlayer1");
+        }
+
+        /// <summary>The level exit: the interactable the heroes leave the level through.</summary>
+        static void LevelExit(GameObject root)
+        {
+            var exit = Add(root, "Boardgame.Interactable");
+            Set(exit, "type", "LevelExit");
+            Set(exit, "showPoiArrow", true);
+        }
+
+        /// <summary>A point of interest the POI spawner may place (none is required on a level).</summary>
+        static void Poi(GameObject root) => Set(Add(root, "PoiConfig"), "requireAtLeastOne", false);
+
+        /// <summary>
+        /// The info above every piece (CommonRegistry.abovePieceInfo): health bar, status effect views, key view, powder bars,
+        /// the name plates and the grabbed-piece HUD, under PlayerFacing/HeightAlignedViews.
+        /// </summary>
+        static GameObject AbovePieceInfo()
+        {
+            var root = PrefabRoot("AbovePieceInfo");
+            var info = Add(root, "Boardgame.BoardPiece.AbovePieceInfo");
+            var facing = Obj("PlayerFacing", root);
+            var views = Obj("HeightAlignedViews", facing);
+            Set(info, "playerFacingTrans", facing.transform);
+            Set(info, "heightAlignmentBasePositionTf", views.transform);
+
+            var health = Child(views, "HealthBar", "Boardgame.BoardPiece.HealthBarController");
+            var bar = HealthBar();
+            foreach (var f in new[] { "defaultHealthBarPrefab", "armoredHealthBarPrefab", "magicArmoredBarPrefab", "magicHealthBarPrefab", "barkArmorHealthBarPrefab", "downedHealthBarPrefab" })
+                Set(health, f, bar);
+            Set(info, "healthBarController", health);
+
+            Set(info, "statusEffectSmallIconsCycleView", SmallIcons(views));
+            Set(info, "statusEffectTransitionView", StatusIconView(views, "StatusEffectTransition", "Boardgame.Ui.StatusEffectTransitionView"));
+            Set(info, "statusEffectCycleView", StatusIconView(views, "StatusEffectCycle", "Boardgame.Ui.StatusEffectCycleView"));
+            var downed = Child(views, "StatusEffectDowned", "Boardgame.Ui.StatusEffectDownedView", false);
+            var deathIn = Obj("DeathIn", downed.gameObject);
+            Add<TMPro.TextMeshPro>(Obj("Text", deathIn));
+            Add<TMPro.TextMeshPro>(Obj("TurnsText", deathIn));
+            Add<TMPro.TextMeshPro>(Obj("DownedText", downed.gameObject));
+            Obj("Skull", downed.gameObject);
+            Set(info, "statusEffectDownedView", downed);
+
+            foreach (var (field, type) in new[] { ("cardPowderBar", "Boardgame.Ui.CardPowderBar"), ("minionPowderBar", "Boardgame.Ui.MinionPowderBar") })
+            {
+                var powder = Child(views, field, type);
+                Set(powder, "fillScalerTrans", Obj("Fill", powder.gameObject).transform);
+                Set(info, field, powder);
+            }
+            Set(info, "playerNameView", NamePlate(views, "PlayerName"));
+            Set(info, "nonPlayerNameView", NamePlate(views, "NonPlayerName"));
+            Set(info, "grabbedPieceHudInstantiator", Add(root, "Boardgame.Ui.GrabbedPieceHudInstantiator"));
+
+            var keyView = PrefabRoot("StatusEffectKeyView");
+            var key = Add(keyView, "Boardgame.Ui.StatusEffectKeyView");
+            Set(key, "regularKey", Obj("RegularKey", keyView));
+            Set(key, "endChestKey", Obj("EndChestKey", keyView));
+            Prefab(keyView);
+            var keyConfig = ScriptableObject.CreateInstance(Type("Boardgame.Ui.AbovePieceInfoKeyConfig"));
+            Set(keyConfig, "keyStatusEffectKeyViewGO", keyView);
+            Set(keyConfig, "bossKeyStatusEffectKeyViewGO", keyView);
+            var container = ScriptableObject.CreateInstance(Type("Boardgame.Ui.AbovePieceInfoConfigContainer"));
+            var entries = System.Array.CreateInstance(Type("Boardgame.Ui.EntryWithGameConfig"), System.Enum.GetValues(Type("Boardgame.GameConfigType")).Length);
+            int i = 0;
+            foreach (var config in System.Enum.GetValues(Type("Boardgame.GameConfigType")))
+            {
+                var entry = entries.GetValue(i);
+                Set(entry, "gameConfigType", config);
+                Set(entry, "keyConfig", keyConfig);
+                entries.SetValue(entry, i++);
+            }
+            Set(container, "configs", entries);
+            Set(info, "configContainer", container);
+            return Prefab(root);
+        }
+
+        /// <summary>The health bar (HealthBarUI): its canvas with the plate, the first hp bar, the armor bar and the hp text.</summary>
+        static Component HealthBar()
+        {
+            var root = PrefabRoot("HealthBar");
+            var ui = Add(root, "Boardgame.BoardPiece.HealthBarUI");
+            var canvas = Obj("Canvas", root);
+            Add<Canvas>(canvas);
+            Add<RectTransform>(Obj("BG", canvas));
+            var bars = Obj("Bars", canvas);
+            Add<UnityEngine.UI.Image>(Obj("hp0", bars));
+            Add<UnityEngine.UI.Image>(Obj("armor", bars));
+            Add<TMPro.TextMeshProUGUI>(Obj("HPText", canvas));
+            Prefab(root);
+            return ui;
+        }
+
+        /// <summary>A status effect icon view (hidden until an effect shows): StatusIcon (Turn, Text, Sprite) and EffectLabel (Text).</summary>
+        static Component StatusIconView(GameObject parent, string name, string type)
+        {
+            var view = Child(parent, name, type, false);
+            var icon = Obj("StatusIcon", view.gameObject);
+            Obj("Turn", icon);
+            Add<TMPro.TextMeshPro>(Obj("Text", icon));
+            Add<SpriteRenderer>(Obj("Sprite", icon));
+            Add<TMPro.TextMeshPro>(Obj("Text", Obj("EffectLabel", view.gameObject)));
+            return view;
+        }
+
+        /// <summary>The small status icons: StatusIcons/icon0..icon6, each with its sprite, Turn and Text.</summary>
+        static Component SmallIcons(GameObject parent)
+        {
+            var view = Child(parent, "StatusEffectSmallIcons", "Boardgame.Ui.StatusEffectSmallIconsCycleView", false);
+            var icons = Obj("StatusIcons", view.gameObject);
+            for (int i = 0; i < 7; i++)
+            {
+                var icon = Obj("icon" + i, icons);
+                Add<SpriteRenderer>(Obj("Sprite", icon));
+                Obj("Turn", icon);
+                Add<TMPro.TextMeshPro>(Obj("Text", icon));
+                Add(icon, "StatusEffectSmallIcon");
+            }
+            return view;
+        }
+
+        /// <summary>A name plate (Name3dView): its middle, left and right parts and the name text.</summary>
+        static Component NamePlate(GameObject parent, string name)
+        {
+            var view = Child(parent, name, "Boardgame.Ui.Name3dView");
+            foreach (var part in new[] { "middle", "left", "right" }) Obj(part, view.gameObject);
+            Add<TMPro.TextMeshPro>(Obj("name", view.gameObject));
+            Set(view, "maxNumberOfLetters", 24);
+            return view;
+        }
+
+        /// <summary>A melee attack on an adjacent enemy, damage from the attacker's AttackDamage, with the attack die.</summary>
+        static GameObject Melee(string key)
+        {
+            var root = PrefabRoot("Ability_" + key);
+            var ability = Ability(root, key);
+            Set(ability, "damageMode", "PieceAttackDamage");
+            Set(ability, "abilityAttributes", new List<object> { "MeleeAttack" });
+            Set(ability, "diceType", "D12_Quick");
+            Set(ability, "maxRange", 1);
+            Set(ability, "validAbilityTeams", new List<object> { "OpponentTeam" });
+            Set(ability, "validAbilityTargets", new List<object> { "Creature" });
+            Set(ability, "validEffectTeams", new List<object> { "OpponentTeam" });
+            Set(ability, "validEffectTargets", new List<object> { "Creature" });
+            Add(root, "Boardgame.GameplayEffects.MeleeDamage");
+            return Prefab(root);
+        }
+
+        /// <summary>The hero's card: heals the hero itself by 3.</summary>
+        static GameObject HealingPotion()
+        {
+            var root = PrefabRoot("Ability_HealingPotion");
+            var ability = Ability(root, "HealingPotion");
+            Set(ability, "damageMode", "NoDamage");
+            Set(ability, "maxRange", 0);
+            Set(ability, "mayTargetSelf", true);
+            Set(ability, "validAbilityTeams", new List<object> { "MyTeam" });
+            Set(ability, "validAbilityTargets", new List<object> { "Player" });
+            Set(ability, "validEffectTeams", new List<object> { "MyTeam" });
+            Set(ability, "validEffectTargets", new List<object> { "Player" });
+            var heal = Get(ability, "abilityHeal");
+            Set(heal, "healAmount", 3);
+            Set(ability, "abilityHeal", heal);
+            Add(root, "Boardgame.GameplayEffects.Heal");
+            return Prefab(root);
+        }
+
+        static Component Ability(GameObject root, string key)
+        {
+            var ability = Add(root, "Boardgame.BoardEntities.Abilities.Ability");
+            Set(ability, "abilityKey", key);
+            return ability;
+        }
+    }
+}
