@@ -53,6 +53,13 @@ namespace Player
         static void Hand(GameObject hands, string side, bool lobby)
         {
             var hand = Obj("Hand" + side, hands);
+            // The hand (VRHandInstance): its pointer anchor, laser prefab and the grab poll under it.
+            Obj("Pointer", hand);
+            Child(hand, "PollTouchingObjects", "Prototyping.Internals.PollTouchingObjects");
+            var vrHand = Add(hand, "VRHandInstance");
+            Set(vrHand, "handedness", side);
+            if (!s_Laser) s_Laser = Build.Prefab("LaserPointer", "UnityEngine.LineRenderer");
+            Set(vrHand, "laserPointerPrefab", s_Laser);
             Obj("WristWatch", hand);
             Obj("LineDrawing", hand);
             Obj("DebugMenuHolder", hand);
@@ -65,6 +72,13 @@ namespace Player
             Obj("Glove" + side, visuals);
             Add<UnityEngine.UI.Image>(Obj("Image", Obj("HiddenHand", visuals)));
             Child(hand, "TeamChatInfo", "WristTeamChatInfo");
+            if (side != "Left") return;
+            // The turn order bracelet on the left wrist (HandTurnIndicator): the name tag template, turn and hover texts.
+            var turn = Add(Obj("HandTurnIndicator", hand), "HandTurnIndicator");
+            Parts(turn, "nameTag", "currentPlayerName", "currentLocalizedText", "hoverPlayerName", "hoverLocalizedText", "bracelet");
+            Part(turn, "bracletRenderer", "UnityEngine.MeshRenderer");
         }
+
+        static GameObject s_Laser;
     }
 }

@@ -26,7 +26,9 @@ namespace Player
 
         public static Type Type(string fullName)
         {
-            var t = Game.GetType(fullName) ?? typeof(Object).Assembly.GetType(fullName) ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(fullName)).FirstOrDefault(x => x != null);
+            // The game's own types, then the engine's and the libraries the game references (loaded on first use).
+            var t = Game.GetType(fullName) ?? typeof(Object).Assembly.GetType(fullName)
+                ?? Game.GetReferencedAssemblies().Select(n => Assembly.Load(n).GetType(fullName)).FirstOrDefault(x => x != null);
             if (t == null && s_Missing.Add(fullName)) Debug.LogWarning($"[Player] {fullName} is not in the build; left out of the scene");
             return t;
         }

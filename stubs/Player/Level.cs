@@ -44,6 +44,13 @@ namespace Player
             };
             GameData.Built["PlayerIndicatorBase"] = () => { var b = PrefabRoot("PlayerIndicatorBase"); Add<ParticleSystem>(b); return Prefab(b); };
             GameData.Built["PoiArrow"] = () => Prefab(PrefabRoot("PoiArrow"));
+            GameData.Built["DamageNumber"] = () =>
+            {
+                var number = PrefabRoot("DamageNumber");
+                Add(number, "DamageNumber");
+                Add<TMPro.TextMeshPro>(Obj("Text", number));
+                return Prefab(number);
+            };
 
             GameData.Built["Ability_PlayerMelee"] = () => Melee("PlayerMelee");
             GameData.Built["Ability_EnemyMelee"] = () => Melee("EnemyMelee");
@@ -119,7 +126,8 @@ namespace Player
 
         /// <summary>
         /// The info above every piece (CommonRegistry.abovePieceInfo): health bar, status effect views, key view, powder bars,
-        /// the name plates and the grabbed-piece HUD, under PlayerFacing/HeightAlignedViews.
+        /// the name plates and the grabbed-piece HUD, under PlayerFacing/HeightAlignedViews. The views start hidden (each
+        /// shows when its piece needs it; the ones a piece does not use are destroyed unwoken).
         /// </summary>
         static GameObject AbovePieceInfo()
         {
@@ -130,7 +138,7 @@ namespace Player
             Set(info, "playerFacingTrans", facing.transform);
             Set(info, "heightAlignmentBasePositionTf", views.transform);
 
-            var health = Child(views, "HealthBar", "Boardgame.BoardPiece.HealthBarController");
+            var health = Child(views, "HealthBar", "Boardgame.BoardPiece.HealthBarController", false);
             var bar = HealthBar();
             foreach (var f in new[] { "defaultHealthBarPrefab", "armoredHealthBarPrefab", "magicArmoredBarPrefab", "magicHealthBarPrefab", "barkArmorHealthBarPrefab", "downedHealthBarPrefab" })
                 Set(health, f, bar);
@@ -149,7 +157,7 @@ namespace Player
 
             foreach (var (field, type) in new[] { ("cardPowderBar", "Boardgame.Ui.CardPowderBar"), ("minionPowderBar", "Boardgame.Ui.MinionPowderBar") })
             {
-                var powder = Child(views, field, type);
+                var powder = Child(views, field, type, false);
                 Set(powder, "fillScalerTrans", Obj("Fill", powder.gameObject).transform);
                 Set(info, field, powder);
             }
@@ -196,7 +204,7 @@ namespace Player
             return ui;
         }
 
-        /// <summary>A status effect icon view (hidden until an effect shows): StatusIcon (Turn, Text, Sprite) and EffectLabel (Text).</summary>
+        /// <summary>A status effect icon view: StatusIcon (Turn, Text, Sprite) and EffectLabel (Text).</summary>
         static Component StatusIconView(GameObject parent, string name, string type)
         {
             var view = Child(parent, name, type, false);
@@ -227,7 +235,7 @@ namespace Player
         /// <summary>A name plate (Name3dView): its middle, left and right parts and the name text.</summary>
         static Component NamePlate(GameObject parent, string name)
         {
-            var view = Child(parent, name, "Boardgame.Ui.Name3dView");
+            var view = Child(parent, name, "Boardgame.Ui.Name3dView", false);
             foreach (var part in new[] { "middle", "left", "right" }) Obj(part, view.gameObject);
             Add<TMPro.TextMeshPro>(Obj("name", view.gameObject));
             Set(view, "maxNumberOfLetters", 24);

@@ -79,9 +79,22 @@ namespace Player
             GameData.Built["DiceRegistry"] = () => PrefabOf("DiceRegistry", "Boardgame.PrefabRegistries.DiceRegistry");
             GameData.Built["CosmeticsRegistry"] = () => PrefabOf("CosmeticsRegistry", "CosmeticsRegistry");
             GameData.Built["NonVrHapticRegistry"] = () => PrefabOf("NonVrHapticRegistry", "Boardgame.Haptic.HapticRegistry");
+            GameData.Built["CameraFader"] = CameraFader;
+            // Loaded by VoiceSettings from Resources: the voice connection and the local recorder.
+            Resources.Register("PhotonVoiceNetworkPrefab", Prefab("PhotonVoiceNetworkPrefab", "Photon.Voice.PUN.PhotonVoiceNetwork", "Photon.Voice.Unity.Recorder"));
             GameData.Built["InputConsoleMenu"] = () => Prefab("InputConsoleMenu", "InputConsoleMenu");
         }
     
+        /// <summary>The camera fader (CameraTransitions): the "Fade" image and the "Up" / "Down" blink lids.</summary>
+        static GameObject CameraFader()
+        {
+            var root = PrefabRoot("CameraFader");
+            Add<UnityEngine.UI.Image>(Obj("Fade", root));
+            Obj("Up", root);
+            Obj("Down", root);
+            return Prefab(root);
+        }
+
         /// <summary>The registry of the prefabs GameStartup instantiates on the way to the lobby menu.</summary>
         static Object PrefabRegistry()
         {
@@ -90,6 +103,7 @@ namespace Player
             Set(registry, "reconnectMenuPrefab", ReconnectMenu());
             Set(registry, "helpPageGroupConfig", Asset("Boardgame.HelpPageGroupConfig"));
             Set(registry, "CardShopGUI", Cards.CardShop());
+            Set(registry, "handMenuViewPrefab", HandMenu.Prefab());
             Cards.FillPrefabRegistry(registry);
             return registry;
         }

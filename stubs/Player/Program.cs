@@ -31,6 +31,7 @@ namespace Player
             GameData.Clear();
             GameData.LoadAll();
             Lobby.RegisterPrefabs();
+            Registry.RegisterPrefabs();
             Level.RegisterPrefabs();
             GameData.Link();
             Scenes.RegisterAll();

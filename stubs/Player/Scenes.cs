@@ -74,6 +74,7 @@ namespace Player
             go.tag = "MainCamera";
             Add<AudioListener>(go);
             var camera = Add<Camera>(go);
+            Add<UnityEngine.Rendering.PostProcessing.PostProcessLayer>(go);
             // The camera's fade view: the full-view fader and the vignette quads in front of the lens.
             Parts(Add(go, "Boardgame.Rendering.CameraFadeView"), "faderMeshRenderer", "vignetteMeshRenderer");
             return camera;

@@ -15,7 +15,7 @@ namespace Player
         const string Ui = "Boardgame.NonVR.Ui.";
         const string Settings = Ui + "Settings.";
         const string ButtonType = Ui + "NonVrButton";
-        const string Localized = "Fidelity.Localization.LocalizedText";
+        static readonly string Localized = typeof(Fidelity.Localization.LocalizedText).FullName;
 
         /// <summary>The desktop prefab registry with the views GameStartup.InitializeGame spawns and the settings row prefabs.</summary>
         public static Object NonVrPrefabRegistry()
@@ -28,7 +28,7 @@ namespace Player
             Set(registry, "kickPlayerDialog", KickPlayerDialog());
             Set(registry, "backgroundView", View("NonVrBackgroundView"));
             Set(registry, "fpsView", FpsView());
-            Set(registry, "tutorialView", View("NonVrTutorialView"));
+            Set(registry, "tutorialView", TutorialView());
             Set(registry, "tutorialHighlightTile", Prefab("TutorialHighlightTile"));
             Set(registry, "settingButtonLeftRight", SettingPrefab("LeftRight", Settings + "NonVrSettingLeftRight"));
             Set(registry, "settingButtonDropDown", SettingPrefab("DropDown", Settings + "NonVrSettingDropdown"));
@@ -112,6 +112,7 @@ namespace Player
             if (owner == null) return null;
             var ft = FieldType(owner, field);
             if (type == null && ft == typeof(TMP_Text)) type = typeof(TextMeshProUGUI).FullName;
+            if (type == null && ft == typeof(Transform)) type = typeof(RectTransform).FullName;
             var part = Part(owner, field, type, parent, active);
             var go = part is Component c ? c.gameObject : part as GameObject;
             if (go == null) return null;
@@ -297,20 +298,12 @@ namespace Player
             var c = Add(on, Settings + "NonVrSettingsViewController");
             if (c == null) return null;
             var categories = UiObj("Categories", on);
-            var pages = new (string category, string field, string type)[]
+            var data = new[] { "game", "audio", "graphics", "controls", "accessibility" }.Select(category =>
             {
-                ("game", "gameSettingsPageController", "NonVrGameSettingsPageController"),
-                ("audio", "audioSettingsPageController", "NonVrAudioSettingsPageController"),
-                ("graphics", "graphicsSettingsPageController", "NonVrGraphicsSettingsPageController"),
-                ("controls", "controlsSettingsPageController", "NonVrControlsSettingsPageController"),
-                ("accessibility", "accessibilitySettingsPageController", "NonVrAccessibilitySettingsPageController"),
-            };
-            var data = pages.Select(p =>
-            {
-                var page = SettingsPage(c, p.field, on, p.category);
-                var button = Button(categories, p.category + "SettingsButton", true);
+                var page = SettingsPage(c, category + "SettingsPageController", on, category);
+                var button = Button(categories, category + "SettingsButton", true);
                 var toggle = UiObj("Selected", button.gameObject, false);
-                return Entry(Settings + "NonVrSettingsViewController+PageData", ("category", p.category), ("page", page), ("button", button), ("toggleTarget", toggle));
+                return Entry(Settings + "NonVrSettingsViewController+PageData", ("category", category), ("page", page), ("button", button), ("toggleTarget", toggle));
             }).ToArray();
             Set(c, "pages", data);
             Loc(c, "pageTitleLocalizedText", on);
@@ -325,7 +318,6 @@ namespace Player
         static Component SettingsPage(Component view, string field, GameObject parent, string category)
         {
             var page = P(view, field, parent, null, false);
-            Set(page, "categoryStringId", $"Ui/settings/{category}");
             var scroll = P(page, "scrollRect") as ScrollRect;
             var rows = UiObj("settingsParent", UiObj("Viewport", scroll.gameObject));
             scroll.viewport = rows.transform.parent.GetComponent<RectTransform>();
@@ -399,7 +391,7 @@ namespace Player
             var c = Add(on, Ui + "HelpPageViewNonVR");
             if (c == null) return null;
             var sections = UiObj("Sections", on);
-            var category = Type("Boardgame.BaseHelpPageView+HelpCategory") ?? Build.Game.GetTypes().First(x => x.Name == "HelpCategory");
+            var category = Type("Boardgame.BaseHelpPageView+HelpCategory");
             Set(c, "nonVrSectionButtons", Enum.GetNames(category).Select(n =>
             {
                 var b = Button(sections, n + "HelpButton", true);
@@ -540,6 +532,32 @@ namespace Player
                 "barkArmorBackground", "barkArmorOverlay");
         }
 
+        /// <summary>
+        /// DesktopTutorialView (found by the onboarding under the global canvas): the children it finds by name (text box with its
+        /// text, arrow and check mark; the portrait card's expressions; the image holder; the darkening; the glyph manager) and the
+        /// current goal display (DesktopTutorialCurrentGoalDisplay) with its text, headline, image and button.
+        /// </summary>
+        static GameObject TutorialView()
+        {
+            var root = PrefabRoot("NonVrTutorialView");
+            Add<RectTransform>(root);
+            Add(root, "Onboarding.DesktopTutorialView");
+            var textBox = UiObj("Textbox", root);
+            Text(textBox, "Text");
+            UiObj("NextArrow", textBox, false);
+            UiObj("Checkmark", textBox, false);
+            var card = UiObj("Card", UiObj("CharacterPortrait", root));
+            foreach (var e in new[] { "ExpressionDefault", "ExpressionOuch", "ExpressionYaay" }) UiObj(e, card);
+            Add<Image>(UiObj("ImageSprite", UiObj("ImageHolder", root)));
+            UiObj("DarkenBackground", root);
+            var glyphs = Add(UiObj("GlyphManager", root), Ui + "DesktopTutorialGlyphManager");
+            var goal = Add(UiObj("CurrentGoal", root), "Boardgame.NonVR.DesktopTutorialCurrentGoalDisplay");
+            Set(goal, "glyphManager", glyphs);
+            Fields(goal, "textLocalizer", "headline", "image");
+            Btn(goal, "button", goal.gameObject, true);
+            return UiPrefab(root);
+        }
+
         /// <summary>NonVrHudBackView: the pause button.</summary>
         static GameObject HudBackView()
         {
@@ -581,12 +599,22 @@ namespace Player
             Set(view, "defaultSelector", Selector(podiums, playAgain));
             var progressionContinue = Button(progression, "progressionContinueButton", true);
             Set(view, "defaultProgressionSelector", Selector(progression, progressionContinue));
+            var bar = P(view, "progressBarController", progression, Ui + "NonVrProgressBarController");
+            foreach (var b in new[] { "leftProgressButton", "rightProgressButton" }) Btn(bar, b, bar.gameObject);
+            var equip = Go(bar, "equipPage", null, false);
+            Btn(bar, "equipButton", equip, true);
+            Set(bar, "defaultSelector", Selector(bar.gameObject, Btn(bar, "cancelEquipButton", equip, true)));
             Go(view, "gamePadPrompts", root, false);
             Go(view, "gameSetupBackground", root, false);
             PlayerParty(view, "playerParty", podiums);
             Go(view, "hostGameViewHolder", root, false);
             Go(view, "skirmishViewHolder", root, false);
             LobbyBuilder("SkirmishSetup", view, Get(view, "skirmishViewHolder"));
+            foreach (var (holder, kind) in new[] { ("hostGameViewHolder", "Host"), ("skirmishViewHolder", "Skirmish") })
+            {
+                Btn(view, "playAgainButton" + kind, (GameObject)Get(view, holder), true);
+                Btn(view, "backButton" + kind, (GameObject)Get(view, holder), true);
+            }
             var host = P(view, "hostSetupView", (GameObject)Get(view, "hostGameViewHolder"), Ui + "NonVrMultiplayerSetupViewController");
             var leaflets = Go(host, "adventureLeafletHolder");
             Set(host, "defaultSelector", Selector(host.gameObject, Btn(host, "advancePageButton", leaflets, true)));

@@ -403,14 +403,19 @@ namespace UnityEngine
         }
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
+        // The object itself is searched first whether or not it is active; only its children must be active.
         public T GetComponentInChildren<T>(bool includeInactive)
         {
+            var own = GetComponent<T>();
+            if (own != null) return own;
             foreach (var g in Descendants(includeInactive)) { var c = g.GetComponent<T>(); if (c != null) return c; }
             return default;
         }
         public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
+            var own = GetComponent(type);
+            if (own != null) return own;
             foreach (var g in Descendants(includeInactive)) { var c = g.GetComponent(type); if (c != null) return c; }
             return null;
         }

@@ -140,7 +140,7 @@ namespace UnityEngine.SceneManagement
             if (d == s_Active) return true;
             var old = GetActiveScene();
             s_Active = d;
-            activeSceneChanged?.Invoke(old, scene);
+            Raise(activeSceneChanged, old, scene);
             return true;
         }
 
@@ -270,9 +270,20 @@ namespace UnityEngine.SceneManagement
             d.isLoaded = true;
             if (mode == LoadSceneMode.Single || s_Active == null) s_Active = d;
             Lifetime.EndDefer();
-            if (oldActive != s_Active) activeSceneChanged?.Invoke(oldActive == null ? default : new Scene(oldActive.handle), new Scene(s_Active.handle));
-            sceneLoaded?.Invoke(new Scene(d.handle), mode);
+            if (oldActive != s_Active) Raise(activeSceneChanged, oldActive == null ? default : new Scene(oldActive.handle), new Scene(s_Active.handle));
+            Raise(sceneLoaded, new Scene(d.handle), mode);
             if (first) RunInitializeMethods(RuntimeInitializeLoadType.AfterSceneLoad);
+        }
+
+        /// <summary>Each listener is called on its own: an exception in one is logged and the others still run.</summary>
+        static void Raise(Delegate listeners, params object[] args)
+        {
+            if (listeners == null) return;
+            foreach (var l in listeners.GetInvocationList())
+            {
+                try { l.DynamicInvoke(args); }
+                catch (System.Reflection.TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+            }
         }
 
         static void Unload(SceneData d)
@@ -282,7 +293,7 @@ namespace UnityEngine.SceneManagement
             d.isLoaded = false;
             s_Loaded.Remove(d);
             if (s_Active == d) s_Active = s_Loaded.FirstOrDefault();
-            sceneUnloaded?.Invoke(new Scene(d.handle));
+            Raise(sceneUnloaded, new Scene(d.handle));
         }
 
         public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
