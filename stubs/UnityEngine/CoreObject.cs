@@ -388,12 +388,14 @@ namespace UnityEngine
         public Component[] GetComponents(Type type) => m_Components.Where(c => type.IsInstanceOfType(c) && c.IsAlive).ToArray();
         public void GetComponents(Type type, List<Component> results) { results.Clear(); results.AddRange(GetComponents(type)); }
 
-        IEnumerable<GameObject> Descendants(bool includeInactive)
+        // The search covers the object itself whatever its state, and below it the children that are active themselves
+        // (an inactive child hides its subtree); the object's own parents do not matter.
+        IEnumerable<GameObject> Descendants(bool includeInactive, bool root = true)
         {
-            if (!includeInactive && !activeInHierarchy) yield break;
+            if (!includeInactive && !root && !activeSelf) yield break;
             yield return this;
             foreach (var child in m_Transform.m_Children.ToArray())
-                foreach (var g in child.m_GameObject.Descendants(includeInactive)) yield return g;
+                foreach (var g in child.m_GameObject.Descendants(includeInactive, false)) yield return g;
         }
 
         IEnumerable<GameObject> Ancestors(bool includeInactive)
@@ -403,19 +405,14 @@ namespace UnityEngine
         }
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
-        // The object itself is searched first whether or not it is active; only its children must be active.
         public T GetComponentInChildren<T>(bool includeInactive)
         {
-            var own = GetComponent<T>();
-            if (own != null) return own;
             foreach (var g in Descendants(includeInactive)) { var c = g.GetComponent<T>(); if (c != null) return c; }
             return default;
         }
         public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
-            var own = GetComponent(type);
-            if (own != null) return own;
             foreach (var g in Descendants(includeInactive)) { var c = g.GetComponent(type); if (c != null) return c; }
             return null;
         }
