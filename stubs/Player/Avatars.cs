@@ -37,14 +37,30 @@ namespace Player
             var root = Obj(name, parent);
             var tilt = Obj("Tilt", root);
             var head = Obj("Head", tilt);
-            Obj("Gfx", head);
+            var mask = Add<MeshRenderer>(Obj("Mask", Obj("Gfx", head)));
+            mask.sharedMaterial = new Material(Shader.Find("Standard")) { name = "Mask" };
             Add<BoxCollider>(Obj("ColliderHolder", head));
             Add(head.transform.Find("ColliderHolder").gameObject, "BoundsCollision");
             Obj("CameraHolder", tilt);
             var hands = Obj("Hands", tilt);
             Hand(hands, "Left", lobby);
             Hand(hands, "Right", lobby);
+            // The head's network view (the local player takes it over), the name label facing the camera.
+            Add<Photon.Pun.PhotonView>(head);
+            var label = Obj("RankAndName", head);
+            Add(label, "FaceCamera");
+            Parts(Add(label, "AvatarMaskRankAndName"), "rankAndName", "rankText", "nameText");
             if (lobby) return;
+            // The skin swapper (AvatarSkinSwapper): the gloves and their gestures, and the mask.
+            var skin = Add(root, "Boardgame.AvatarSkinSwapper");
+            foreach (var side in new[] { "Left", "Right" })
+            {
+                var hand = hands.transform.Find("Hand" + side);
+                Set(skin, side.ToLowerInvariant() + "Hand", hand.Find("HandVisuals/Glove" + side).gameObject);
+                Set(skin, side.ToLowerInvariant() + "HandGesture", hand.gameObject);
+            }
+            Set(skin, "mask", mask.gameObject);
+            Set(skin, "maskMeshRenderer", mask);
             Child(head, "TeamChatInfo", "AvatarTeamChatInfo");
             Child(head, "HUDTeamChatInfo", "AvatarHUDTeamChatInfo");
             Child(tilt, "NetworkedHandTracking", "NetworkedHandTracking");
@@ -60,11 +76,12 @@ namespace Player
             Set(vrHand, "handedness", side);
             if (!s_Laser) s_Laser = Build.Prefab("LaserPointer", "UnityEngine.LineRenderer");
             Set(vrHand, "laserPointerPrefab", s_Laser);
+            Add(hand, "HandGesture");
             Obj("WristWatch", hand);
             Obj("LineDrawing", hand);
             Obj("DebugMenuHolder", hand);
             if (lobby) { Obj("Glove" + side, hand); return; }
-            Add<MeshRenderer>(Obj(side + "MaleHand", Obj(side + " Hand", hand)));
+            Add<MeshRenderer>(Obj(side + "MaleHand", Obj(side + " Hand", hand))).sharedMaterial = new Material(Shader.Find("Standard")) { name = "Hand" };
             var visuals = Obj("HandVisuals", hand);
             var anchor = Obj("MoveAnchor" + side, visuals);
             foreach (var part in new[] { "HandSphere", "MidPoint1", "MidPoint2", "Anchor" }) Obj(part, anchor);
