@@ -93,7 +93,16 @@ namespace Player
             var provider = Add(root, "Boardgame.NonVR.UnityInputProvider");
             Set(provider, "actionAsset", actions);
             if (provider is Behaviour b) b.enabled = false;
-            Set(input, "inputSettings", GameData.Find("DesktopInputSettings"));
+            var settings = GameData.Find("DesktopInputSettings");
+            // The cursor themes' art is a blank texture.
+            if (Get(settings, "cursorThemes") is System.Array themes)
+                for (int i = 0; i < themes.Length; i++)
+                {
+                    var theme = themes.GetValue(i);
+                    Set(theme, "texture", new Texture2D(32, 32) { name = "Cursor" + i });
+                    themes.SetValue(theme, i);
+                }
+            Set(input, "inputSettings", settings);
             return Build.Prefab(root);
         }
     }

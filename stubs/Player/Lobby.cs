@@ -77,7 +77,7 @@ namespace Player
             GameData.Built["RoomCodeSigns"] = () => Prefab("RoomCodeSigns");
             GameData.Built["NonVrPrefabRegistry"] = Views.NonVrPrefabRegistry;
             GameData.Built["DiceRegistry"] = () => PrefabOf("DiceRegistry", "Boardgame.PrefabRegistries.DiceRegistry");
-            GameData.Built["CosmeticsRegistry"] = () => PrefabOf("CosmeticsRegistry", "CosmeticsRegistry");
+            GameData.Built["CosmeticsRegistry"] = CosmeticsRegistry;
             GameData.Built["NonVrHapticRegistry"] = () => PrefabOf("NonVrHapticRegistry", "Boardgame.Haptic.HapticRegistry");
             GameData.Built["CameraFader"] = CameraFader;
             // Loaded by VoiceSettings from Resources: the voice connection and the local recorder.
@@ -85,6 +85,25 @@ namespace Player
             GameData.Built["InputConsoleMenu"] = () => Prefab("InputConsoleMenu", "InputConsoleMenu");
         }
     
+        /// <summary>The cosmetics registry: a blank base plate prefab for every base plate cosmetic (the hero stands on it).</summary>
+        static Object CosmeticsRegistry()
+        {
+            var registry = PrefabOf("CosmeticsRegistry", "CosmeticsRegistry");
+            var plate = Prefab("Baseplate");
+            var mapType = Type("BaseplateMap");
+            var ids = System.Enum.GetValues(Type("DataKeys.BaseplateCosmetic"));
+            var maps = System.Array.CreateInstance(mapType, ids.Length);
+            for (int i = 0; i < ids.Length; i++)
+            {
+                var map = System.Activator.CreateInstance(mapType);
+                Set(map, "cosmeticID", ids.GetValue(i));
+                Set(map, "basePlatePrefab", plate);
+                maps.SetValue(map, i);
+            }
+            Set(registry, "baseplateMap", maps);
+            return registry;
+        }
+
         /// <summary>The camera fader (CameraTransitions): the "Fade" image and the "Up" / "Down" blink lids.</summary>
         static GameObject CameraFader()
         {
