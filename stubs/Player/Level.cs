@@ -129,6 +129,9 @@ namespace Player
         /// the name plates and the grabbed-piece HUD, under PlayerFacing/HeightAlignedViews. The views start hidden (each
         /// shows when its piece needs it; the ones a piece does not use are destroyed unwoken).
         /// </summary>
+        /// <summary>The views above a piece are stacked by height (HeightAlignable on each).</summary>
+        const string Stacked = "Boardgame.Ui.HeightAlignable";
+
         static GameObject AbovePieceInfo()
         {
             var root = PrefabRoot("AbovePieceInfo");
@@ -148,6 +151,7 @@ namespace Player
             Set(info, "statusEffectTransitionView", StatusIconView(views, "StatusEffectTransition", "Boardgame.Ui.StatusEffectTransitionView"));
             Set(info, "statusEffectCycleView", StatusIconView(views, "StatusEffectCycle", "Boardgame.Ui.StatusEffectCycleView"));
             var downed = Child(views, "StatusEffectDowned", "Boardgame.Ui.StatusEffectDownedView", false);
+            Add(downed.gameObject, Stacked);
             var deathIn = Obj("DeathIn", downed.gameObject);
             Add<TMPro.TextMeshPro>(Obj("Text", deathIn));
             Add<TMPro.TextMeshPro>(Obj("TurnsText", deathIn));
@@ -158,6 +162,7 @@ namespace Player
             foreach (var (field, type) in new[] { ("cardPowderBar", "Boardgame.Ui.CardPowderBar"), ("minionPowderBar", "Boardgame.Ui.MinionPowderBar") })
             {
                 var powder = Child(views, field, type, false);
+                Add(powder.gameObject, Stacked);
                 Set(powder, "fillScalerTrans", Obj("Fill", powder.gameObject).transform);
                 Set(info, field, powder);
             }
@@ -167,6 +172,7 @@ namespace Player
 
             var keyView = PrefabRoot("StatusEffectKeyView");
             var key = Add(keyView, "Boardgame.Ui.StatusEffectKeyView");
+            Add(keyView, Stacked);
             Set(key, "regularKey", Obj("RegularKey", keyView));
             Set(key, "endChestKey", Obj("EndChestKey", keyView));
             Prefab(keyView);
@@ -193,6 +199,7 @@ namespace Player
         {
             var root = PrefabRoot("HealthBar");
             var ui = Add(root, "Boardgame.BoardPiece.HealthBarUI");
+            Add(root, Stacked);
             var canvas = Obj("Canvas", root);
             Add<Canvas>(canvas);
             Add<RectTransform>(Obj("BG", canvas));
@@ -208,6 +215,7 @@ namespace Player
         static Component StatusIconView(GameObject parent, string name, string type)
         {
             var view = Child(parent, name, type, false);
+            Add(view.gameObject, Stacked);
             var icon = Obj("StatusIcon", view.gameObject);
             Obj("Turn", icon);
             Add<TMPro.TextMeshPro>(Obj("Text", icon));
@@ -220,6 +228,7 @@ namespace Player
         static Component SmallIcons(GameObject parent)
         {
             var view = Child(parent, "StatusEffectSmallIcons", "Boardgame.Ui.StatusEffectSmallIconsCycleView", false);
+            Add(view.gameObject, Stacked);
             var icons = Obj("StatusIcons", view.gameObject);
             for (int i = 0; i < 7; i++)
             {
@@ -236,6 +245,7 @@ namespace Player
         static Component NamePlate(GameObject parent, string name)
         {
             var view = Child(parent, name, "Boardgame.Ui.Name3dView", false);
+            Add(view.gameObject, Stacked);
             foreach (var part in new[] { "middle", "left", "right" }) Obj(part, view.gameObject);
             Add<TMPro.TextMeshPro>(Obj("name", view.gameObject));
             Set(view, "maxNumberOfLetters", 24);
