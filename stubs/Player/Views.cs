@@ -38,6 +38,7 @@ namespace Player
             Set(registry, "settingSectionLabel", SettingPrefab("SectionLabel", Settings + "NonVrSettingBase"));
             Set(registry, "settingSpacer", View("SettingSpacer"));
             Set(registry, "defaultPostProcessVolume", DefaultPostProcessVolume());
+            EffectsSettings();
             return registry;
         }
 
@@ -47,17 +48,44 @@ namespace Player
             var root = PrefabRoot("DefaultPostProcessVolume");
             var volume = Add<PostProcessVolume>(root);
             volume.isGlobal = true;
+            volume.sharedProfile = Profile("DefaultPostProcessProfile");
+            Prefab(root);
+            return volume;
+        }
+
+        /// <summary>A post-processing profile holding the effects the graphics settings switch (values at their defaults).</summary>
+        static PostProcessProfile Profile(string name)
+        {
             var profile = ScriptableObject.CreateInstance<PostProcessProfile>();
-            profile.name = "DefaultPostProcessProfile";
+            profile.name = name;
             profile.AddSettings<ColorGrading>();
             profile.AddSettings<MotionBlur>();
             profile.AddSettings<Bloom>();
             profile.AddSettings<AmbientOcclusion>();
             profile.AddSettings<Vignette>();
             profile.AddSettings<TorneRen.TiltShift>();
-            volume.sharedProfile = profile;
-            Prefab(root);
-            return volume;
+            return profile;
+        }
+
+        /// <summary>
+        /// The effects settings' asset references, which the data file cannot hold: blank outline mask and fill materials,
+        /// and a profile (as the default volume's) for each game type the post-processing bindings list.
+        /// </summary>
+        static void EffectsSettings()
+        {
+            var effects = GameData.Find("NonVREffectsSettings");
+            if (effects == null) return;
+            var outlines = Get(effects, "outlines");
+            foreach (var f in new[] { "defaultOutlineMaskMaterial", "defaultOutlineFillMaterial", "animatedOutlineMaskMaterial", "animatedOutlineFillMaterial" })
+                Set(outlines, f, new Material((Shader)null) { name = char.ToUpperInvariant(f[0]) + f.Substring(1) });
+            Set(effects, "outlines", outlines);
+            if (Get(Get(effects, "postProcessing"), "profilesBindings") is Array bindings)
+                for (int i = 0; i < bindings.Length; i++)
+                {
+                    var binding = bindings.GetValue(i);
+                    Set(binding, "profile", Profile(Get(binding, "gameType") + "PostProcessProfile"));
+                    bindings.SetValue(binding, i);
+                }
         }
 
         /// <summary>A view prefab made from a root built under PrefabRoot: the game's buttons and toggles get the Animator they drive their looks through.</summary>
@@ -505,6 +533,17 @@ namespace Player
             Fields(switcher, "object1", "object2");
             PortraitPopup(group, go);
             Fields(P(group, "statusEffectPopup"), "iconImage", "overlayText", "titleText", "descriptionText", "valueHolder", "valueText", "durationIcon", "attackIcon");
+            // The current player's action points (a crystal and corruption crystal per slot, 4 slots), their text and the gold view.
+            var ap = Go(group, "currentPlayerActionPointsGO", go, false);
+            Set(group, "currentPlayerActionPoints", Enumerable.Range(0, 4).Select(i =>
+            {
+                var slot = Add(UiObj("ActionPoint" + i, ap), "NonVrActionPoint");
+                Go(slot, "crystal");
+                Go(slot, "corruptionCrystal", null, false);
+                return slot;
+            }).ToArray());
+            Tmp(group, "currentPlayerActionPointsText", ap);
+            Tmp(P(group, "currentPlayerGoldView", go, null, false), "goldAmountText");
         }
 
         /// <summary>NonVrInfoPanelView: name, stats and list texts and panels, the grids, health bar, effect popup and the panel's pivot and scale rects.</summary>

@@ -8,10 +8,10 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(CanvasRenderer))]
     public abstract class Graphic : UIBehaviour
     {
-        public virtual Color color { get; set; } = Color.white;
-        public virtual bool raycastTarget { get; set; } = true;
+        [field: SerializeField] public virtual Color color { get; set; } = Color.white;
+        [field: SerializeField] public virtual bool raycastTarget { get; set; } = true;
         public Vector4 raycastPadding { get; set; }
-        public virtual Material material { get; set; }
+        [field: SerializeField] public virtual Material material { get; set; }
         public RectTransform rectTransform => transform as RectTransform;
 
         public CanvasRenderer canvasRenderer
@@ -47,13 +47,13 @@ namespace UnityEngine.UI
     public class Image : MaskableGraphic
     {
         private float fill = 1f;
-        public Sprite sprite { get; set; }
+        [field: SerializeField] public Sprite sprite { get; set; }
         public float fillAmount { get => fill; set => fill = Mathf.Clamp01(value); }
     }
 
     public class RawImage : MaskableGraphic
     {
-        public Texture texture { get; set; }
+        [field: SerializeField] public Texture texture { get; set; }
     }
 
     public class Text : MaskableGraphic

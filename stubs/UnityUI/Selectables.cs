@@ -30,7 +30,7 @@ namespace UnityEngine.UI
     {
         private bool interactableValue = true;
 
-        public Navigation navigation { get; set; }
+        [field: SerializeField] public Navigation navigation { get; set; }
         public AnimationTriggers animationTriggers { get; set; } = new AnimationTriggers();
         public Animator animator => GetComponent<Animator>();
 
@@ -225,8 +225,8 @@ namespace UnityEngine.UI
     {
         private Vector2 normalized = new Vector2(0f, 1f);
 
-        public RectTransform content { get; set; }
-        public RectTransform viewport { get; set; }
+        [field: SerializeField] public RectTransform content { get; set; }
+        [field: SerializeField] public RectTransform viewport { get; set; }
 
         public float horizontalNormalizedPosition { get => GetNormalizedPosition(0); set => SetNormalizedPosition(value, 0); }
         public float verticalNormalizedPosition { get => GetNormalizedPosition(1); set => SetNormalizedPosition(value, 1); }
