@@ -93,9 +93,25 @@ namespace Player
             // The turn order bracelet on the left wrist (HandTurnIndicator): the name tag template, turn and hover texts.
             var turn = Add(Obj("HandTurnIndicator", hand), "HandTurnIndicator");
             Parts(turn, "nameTag", "currentPlayerName", "currentLocalizedText", "hoverPlayerName", "hoverLocalizedText", "bracelet");
-            Part(turn, "bracletRenderer", "UnityEngine.MeshRenderer");
+            // The name tag template (NameTag): the tag, and the portrait of a player, an enemy or a friend with its frame.
+            var tag = Add(((GameObject)Get(turn, "nameTag")), "NameTag");
+            Parts(tag, "nameTag", "playerPortraitFrame", "enemyPortraitFrame", "friendPortraitFrame");
+            foreach (var portrait in new[] { "playerPortrait", "enemyPortrait", "friendPortrait" }) Part(tag, portrait);
+            Set(tag, "handTurnIndicator", turn);
+            // The action points shown on the tag: three crystals and the corruption one.
+            var points = new System.Collections.Generic.List<Component>();
+            foreach (var name in new[] { "AP0", "AP1", "AP2", "CorruptionAP" })
+            {
+                var point = Add(Obj(name, tag.gameObject), ActionPoint);
+                Part(point, "crystal");
+                if (name == "CorruptionAP") Set(tag, "corruptionAP", point);
+                else points.Add(point);
+            }
+            Set(tag, "APList", points);
+            ((Renderer)Part(turn, "bracletRenderer", "UnityEngine.MeshRenderer")).sharedMaterial = new Material(Shader.Find("Standard")) { name = "Bracelet" };
         }
 
         static GameObject s_Laser;
+        const string ActionPoint = "Boardgame.Ui.ActionPoint3dUI";
     }
 }

@@ -31,7 +31,7 @@ namespace Player
             ["Interactions"] = new[]
             {
                 A("SwitchToPartyView"), A("SwitchToCardsView"), A("SwitchToNPCView"), A("SubmitInteraction", "<Mouse>/leftButton"),
-                A("CancelInteraction", "<Mouse>/rightButton"), A("CameraOrTileHighlightContextSwitch"), A("SkipTurn"), A("Draw"), A("Ping"),
+                A("CancelInteraction", "<Mouse>/rightButton"), A("CameraOrTileHighlightContextSwitch"), A("SkipTurn", "<Keyboard>/tab"), A("Draw"), A("Ping"),
             },
             ["Pointer"] = new[] { V("Move", "<Mouse>/position"), A("Interact", "<Mouse>/leftButton"), A("Grab", "<Mouse>/leftButton") },
             ["Menu"] = new[]

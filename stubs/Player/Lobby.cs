@@ -35,6 +35,7 @@ namespace Player
             Add(Obj("BoardGameTableLid"), "BoundsCollision");
 
             InputConsoleGui();
+            PhotonGrabbed();
 
             var go = Obj("GameStartup");
             Add<Photon.Pun.PhotonView>(go);
@@ -49,6 +50,28 @@ namespace Player
             Set(startup, "demoVersionConfiguration", GameData.Find("DemoVersionConfiguration"));
             Set(startup, "nonVrSettings", GameData.Find("NonVrSettings"));
             Set(startup, "nonVrPrefabRegistryPrefab", GameData.Find("NonVrPrefabRegistry"));
+        }
+
+        /// <summary>
+        /// The networked views of grabbed things (PhotonGrabbedController): two per player seat (left and right hand) and
+        /// the shared die.
+        /// </summary>
+        static void PhotonGrabbed()
+        {
+            var go = Obj("PhotonGrabbedController");
+            var controller = Add(go, "Prototyping.PhotonGrabbedController");
+            var views = new System.Collections.Generic.List<Component>();
+            for (int i = 0; i < 8; i++)
+            {
+                var view = Obj("GrabbedView" + i, go);
+                Add<Photon.Pun.PhotonView>(view);
+                views.Add(Add(view, "Prototyping.PhotonGrabbedSerializeView"));
+            }
+            var dice = Obj("DiceView", go);
+            var diceView = Add(dice, "PhotonDiceView");
+            Set(diceView, "view", Add<Photon.Pun.PhotonView>(dice));
+            Set(controller, "photonGrabbedSerializeViews", views);
+            Set(controller, "photonDiceView", diceView);
         }
 
         /// <summary>The game's typed console (InputConsoleGUI): the view canvas "InputConsoleGUI" with its text field and suggestions.</summary>
@@ -76,15 +99,37 @@ namespace Player
             GameData.Built["BehindBackLobbyGUI"] = () => Prefab("BehindBackLobbyGUI", "BehindBackLobbyGUI");
             GameData.Built["RoomCodeSigns"] = () => Prefab("RoomCodeSigns");
             GameData.Built["NonVrPrefabRegistry"] = Views.NonVrPrefabRegistry;
-            GameData.Built["DiceRegistry"] = () => PrefabOf("DiceRegistry", "Boardgame.PrefabRegistries.DiceRegistry");
+            GameData.Built["DiceRegistry"] = Dice.Registry;
             GameData.Built["CosmeticsRegistry"] = CosmeticsRegistry;
             GameData.Built["NonVrHapticRegistry"] = () => PrefabOf("NonVrHapticRegistry", "Boardgame.Haptic.HapticRegistry");
             GameData.Built["CameraFader"] = CameraFader;
+            VfxMappings();
             // Loaded by VoiceSettings from Resources: the voice connection and the local recorder.
             Resources.Register("PhotonVoiceNetworkPrefab", Prefab("PhotonVoiceNetworkPrefab", "Photon.Voice.PUN.PhotonVoiceNetwork", "Photon.Voice.Unity.Recorder"));
             GameData.Built["InputConsoleMenu"] = () => Prefab("InputConsoleMenu", "InputConsoleMenu");
         }
     
+        /// <summary>The effects (VFXMappings): a blank particle effect for every effect id the game plays.</summary>
+        static void VfxMappings()
+        {
+            var mappings = GameData.Find("VFXMappings");
+            if (mappings == null) return;
+            var root = PrefabRoot("VFX");
+            Add<ParticleSystem>(root);
+            var vfx = Prefab(root);
+            var mappingType = Type("VFXMappings+Mapping");
+            var list = (System.Collections.IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(mappingType));
+            foreach (var id in System.Enum.GetValues(Type("DataKeys.VFXId")))
+            {
+                if (list.Cast<object>().Any(m => Equals(Get(m, "vfxId"), id))) continue;
+                var mapping = System.Activator.CreateInstance(mappingType);
+                Set(mapping, "vfxId", id);
+                Set(mapping, "prefab", vfx);
+                list.Add(mapping);
+            }
+            Set(mappings, "vfxList", list);
+        }
+
         /// <summary>The cosmetics registry: a blank base plate prefab for every base plate cosmetic (the hero stands on it).</summary>
         static Object CosmeticsRegistry()
         {

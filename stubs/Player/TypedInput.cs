@@ -16,6 +16,7 @@ namespace Player
     /// <summary>
     /// One line of standard input is one thing the player does:
     ///   !key NAME      presses and releases a key (a KeyCode name: F2, Escape, Return, A, ...)
+    ///   !hold NAME N   keeps the key down for N frames (for inputs that are held, such as skipping the turn)
     ///   !type TEXT     types TEXT (no Enter)
     ///   !click NAME    clicks the active on-screen button of that object name (mouse moved onto it, pressed, released)
     ///   !wait N        lets N frames pass
@@ -108,6 +109,7 @@ namespace Player
                 switch (cmd.ToLowerInvariant())
                 {
                     case "key": TapKey(arg); return;
+                    case "hold": { var parts = arg.Split(' '); HoldKey(parts[0], parts.Length > 1 && int.TryParse(parts[1], out var f) ? f : 60); return; }
                     case "type": TypeText(arg); return;
                     case "click": Click(arg); return;
                     case "wait": for (int i = int.TryParse(arg, out var n) ? n : 1; i > 0; i--) Step(() => { }); return;
@@ -120,11 +122,15 @@ namespace Player
             TypeText(line + "\n");
         }
 
-        void TapKey(string name)
+        void TapKey(string name) => HoldKey(name, 1);
+
+        /// <summary>Presses the key, keeps it down for the given frames, and releases it.</summary>
+        void HoldKey(string name, int frames)
         {
             if (!Enum.TryParse(name, true, out KeyCode code)) { Debug.LogWarning("[Player] unknown key: " + name); return; }
             bool hasNew = Enum.TryParse(code == KeyCode.Return ? "Enter" : name, true, out NewKey key);
             Step(() => { Input.SetKey(code, true); if (hasNew) NewKeyboard.current?.SetKeyState(key, true); });
+            for (int i = 1; i < frames; i++) Step(() => { });
             Step(() => { Input.SetKey(code, false); if (hasNew) NewKeyboard.current?.SetKeyState(key, false); });
         }
 

@@ -496,7 +496,8 @@ namespace Player
 
         /// <summary>
         /// The NPC dialogs (hidden until an interaction): each with its fade image and the buttons its Init wires; the merchant
-        /// also with its trade slot, requested card and the ten offered cards and player colour icons it resets.
+        /// also with its trade slot, requested card, the ten offered cards (each with its card face) and player icons it arranges,
+        /// and the trader and non-trader anchors it places its root by.
         /// </summary>
         static void NpcDialogs(Component hud, GameObject parent)
         {
@@ -514,8 +515,13 @@ namespace Player
             Set(merchant, "cardRequestedGUI", Cards.Card2D(merchant.gameObject, "cardRequestedGUI"));
             P(merchant, "cardRequested");
             var offered = UiObj("OfferedCards", merchant.gameObject);
-            Set(merchant, "cardOffered", Enumerable.Range(0, 10).Select(i => Child(offered, "OfferedCard" + i, "Boardgame.NonVR.Cards.NonVRCardHandCard")).ToArray());
+            var cards = Enumerable.Range(0, 10).Select(i => Child(offered, "OfferedCard" + i, "Boardgame.NonVR.Cards.NonVRCardHandCard")).ToArray();
+            foreach (var card in cards) { P(card, "blurredMaskImage"); Set(card, "card2DGui", Cards.Card2D(card.gameObject)); }
+            Set(merchant, "cardOffered", cards);
+            Set(merchant, "cardsOfferedGUISortedByPlayerID", cards.Select(c => Get(c, "card2DGui")).ToArray());
+            Set(merchant, "playerIcon", Enumerable.Range(0, 10).Select(i => Add<Image>(UiObj("PlayerIcon" + i, offered))).ToArray());
             Set(merchant, "playerIconColor", Enumerable.Range(0, 10).Select(i => Add<Image>(UiObj("PlayerIconColor" + i, offered))).ToArray());
+            Fields(merchant, "traderAnchor", "nonTraderAnchor", "root");
             Btn(sellsword, "hireButton", sellsword.gameObject, true);
             Btn(villager, "acceptButton", villager.gameObject, true);
             Btn(beggar, "confirmButton", beggar.gameObject, true);
