@@ -719,9 +719,18 @@ namespace Player
             {
                 Fields(frame, "glowImage", "statusEffectsGrid", "turnMeterArrowTargetImage");
                 HealthBar(P(frame, "healthBar"));
-                Set(frame, "statusEffectPrefab", View("GroupFrameStatusEffect"));
+                Set(frame, "statusEffectPrefab", StatusEffectIcon());
             }
             return frame;
+        }
+
+        /// <summary>A party frame's status effect icon prefab (NonVrStatusEffectIcon): its icon image and value text.</summary>
+        static GameObject StatusEffectIcon()
+        {
+            var root = PrefabRoot("GroupFrameStatusEffect");
+            Add<RectTransform>(root);
+            Fields(Add(root, Ui + "NonVrStatusEffectIcon"), "iconImage", "valueText");
+            return Prefab(root);
         }
 
         /// <summary>
