@@ -300,6 +300,12 @@ namespace Player
         {
             var root = PrefabRoot(name);
             Add<RectTransform>(root);
+            CosmeticTileParts(root, type);
+            return UiPrefab(root);
+        }
+
+        static Component CosmeticTileParts(GameObject root, string type)
+        {
             var tile = Add(root, type);
             Set(tile, "localizers", new[] { Text(root, "Title") });
             Set(tile, "normalImages", new[] { Add<Image>(UiObj("Image", root)) });
@@ -314,7 +320,7 @@ namespace Player
                 Go(tile, "equippedDecoration", root, false);
                 Go(tile, "newDecoration", root, false);
             }
-            return UiPrefab(root);
+            return tile;
         }
 
         /// <summary>
@@ -626,8 +632,9 @@ namespace Player
         }
 
         /// <summary>
-        /// NonVrWinScreenView: the podium page (play-again and main menu buttons, the player party portraits), the
-        /// progression page, the host and skirmish setup panels, and the selectors of both pages.
+        /// NonVrWinScreenView: the podium page (play-again and main menu buttons, the player party portraits, a podium per
+        /// player slot with its name texts and figure spot), the progression page, the host and skirmish setup panels (with
+        /// the skirmish replay texts and panels), the demo complete view (hidden), and the selectors of both pages.
         /// </summary>
         static GameObject WinScreenView()
         {
@@ -645,13 +652,22 @@ namespace Player
             var progressionContinue = Button(progression, "progressionContinueButton", true);
             Set(view, "defaultProgressionSelector", Selector(progression, progressionContinue));
             var bar = P(view, "progressBarController", progression, Ui + "NonVrProgressBarController");
+            ProgressBar(bar);
             foreach (var b in new[] { "leftProgressButton", "rightProgressButton" }) Btn(bar, b, bar.gameObject);
             var equip = Go(bar, "equipPage", null, false);
             Btn(bar, "equipButton", equip, true);
+            foreach (var f in new[] { "equipTitleLocalizer", "equipDescriptionLocalizer", "equipImage" }) P(bar, f, equip);
             Set(bar, "defaultSelector", Selector(bar.gameObject, Btn(bar, "cancelEquipButton", equip, true)));
             Go(view, "gamePadPrompts", root, false);
             Go(view, "gameSetupBackground", root, false);
             PlayerParty(view, "playerParty", podiums);
+            Set(view, "podiums", Enumerable.Range(0, 4).Select(i =>
+            {
+                var podium = Add(UiObj("Podium" + i, podiums), "Boardgame.NonVR.NonVRWinScreenPodium");
+                Fields(podium, "pieceNameText", "playerNameText");
+                Part(podium, "spawnSpot");
+                return podium;
+            }).ToArray());
             Go(view, "hostGameViewHolder", root, false);
             Go(view, "skirmishViewHolder", root, false);
             LobbyBuilder("SkirmishSetup", view, Get(view, "skirmishViewHolder"));
@@ -660,10 +676,46 @@ namespace Player
                 Btn(view, "playAgainButton" + kind, (GameObject)Get(view, holder), true);
                 Btn(view, "backButton" + kind, (GameObject)Get(view, holder), true);
             }
+            // The skirmish replay settings the post-game controller writes (adventure, player count and hero texts, hero labels, panels).
+            var skirmish = (GameObject)Get(view, "skirmishViewHolder");
+            foreach (var f in new[] { "adventureText", "skirmishAdventureText", "skirmishPlayersText", "selectedHero2Text", "selectedHero3Text", "selectedHero4Text" }) Tmp(view, f, skirmish);
+            Set(view, "skirmishHeroesLabels", Enumerable.Range(2, 3).Select(i => UiObj("SkirmishHero" + i + "Label", skirmish)).ToArray());
+            Go(view, "playAgainScreen", root, false);
+            Go(view, "skirmishSettings", skirmish, false);
+            var demo = P(view, "demoCompleteView", root, null, false);
+            foreach (var b in new[] { "previousPageButton", "nextPageButton", "leaveGameButton" }) Btn(demo, b, demo.gameObject, true);
             var host = P(view, "hostSetupView", (GameObject)Get(view, "hostGameViewHolder"), Ui + "NonVrMultiplayerSetupViewController");
             var leaflets = Go(host, "adventureLeafletHolder");
             Set(host, "defaultSelector", Selector(host.gameObject, Btn(host, "advancePageButton", leaflets, true)));
             return UiPrefab(root);
+        }
+
+        /// <summary>
+        /// NonVrProgressBarController: the moving XP text, indicator and arrows, the XP mask, rank texts, unlock effect, the equip
+        /// page's texts and image, and the rank cards (NonVrWinScreenCosmeticCard, 5): rank elements and texts, rank images,
+        /// empty slot and the cosmetic card (category images, concealed overlay, unlock animator, its cosmetic item).
+        /// </summary>
+        static void ProgressBar(Component bar)
+        {
+            Fields(bar, "movingXPText", "movingXPIndicator", "movingXPLeftArrow", "movingXPRightArrow", "xpMask", "rankText", "rankDescriptionLocalizedText", "unlockVFX");
+            var cards = UiObj("RankCards", bar.gameObject);
+            Set(bar, "winScreenCosmeticCards", Enumerable.Range(0, 5).Select(i =>
+            {
+                var slot = Add(UiObj("RankCard" + i, cards), Ui + "NonVrWinScreenCosmeticCard");
+                var rank = Go(slot, "rankElements");
+                Tmp(slot, "rankText", rank);
+                Loc(slot, "xpLocalizedText", rank);
+                Fields(slot, "lockedRank", "unlockedRank");
+                Go(slot, "emptySlot", null, false);
+                var card = P(slot, "card");
+                var single = Go(card, "categoryImageHolderSingle");
+                P(card, "categoryImageSingle", single);
+                P(card, "categoryImageDouble");
+                Go(card, "concealedOverlay");
+                Set(card, "unlockAnimator", Add<Animator>(card.gameObject));
+                Set(card, "cosmeticItem", CosmeticTileParts(UiObj("cosmeticItem", card.gameObject), Ui + "Cosmetics.NonVrCosmeticItem"));
+                return slot;
+            }).ToArray());
         }
 
         /// <summary>The skirmish setup panel is the lobby menu's own (NonVrSkirmishSetupViewController), built by the lobby's builder on the win screen's field.</summary>

@@ -1,6 +1,3 @@
-using System;
-using System.IO;
-using System.Reflection;
 using Boardgame;
 using Boardgame.BoardEntities;
 using Player;
@@ -9,9 +6,11 @@ using Xunit;
 
 namespace Game.Tests
 {
-    [Collection("RulesEngine")]
+    [Collection("Player")]
     public class SinglePlayerTests
     {
+        public SinglePlayerTests(GameSession session) { }
+
         static PieceAndTurnController Turns()
         {
             var startup = UnityEngine.Object.FindObjectOfType<GameStartup>();
@@ -21,39 +20,25 @@ namespace Game.Tests
         [Fact]
         public void SinglePlayerGameFromTheLobbyReachesTheEnemiesTurn()
         {
-            var data = Path.Combine(Path.GetTempPath(), "single-player-test-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", data);
-            try
-            {
-                GamePlayer.Boot("StartupDesktop");
-                PlayerPrefs.SetInt(Boardgame.NonVR.Ui.NonVrGDPRController.prefIdTutorial, 1);
-                // Consent, the two offline notices, the skirmish page, the first hero into its slot, start.
-                foreach (var line in new[] { "!click AcceptButton", "!click CloseErrorButton", "!click CloseErrorButton", "!click SkirmishButton", "!key Return", "!click ConfirmSkirmishButton" })
-                    GamePlayer.Input.Type(line);
-                GamePlayer.RunUntil(() => Turns()?.CurrentPiece?.IsPlayer() == true, 60 * 120);
-                var hero = Turns().CurrentPiece;
-                Assert.Equal("PlayingState", GamePlayer.GameState());
-                int health = hero.GetHealth();
+            // From the lobby menu: the two offline notices, the skirmish page, the first hero into its slot, start.
+            foreach (var line in new[] { "!click CloseErrorButton", "!click CloseErrorButton", "!click SkirmishButton", "!key Return", "!click ConfirmSkirmishButton" })
+                GamePlayer.Input.Type(line);
+            GamePlayer.RunUntil(() => Turns()?.CurrentPiece?.IsPlayer() == true, 60 * 120);
+            var hero = Turns().CurrentPiece;
+            Assert.Equal("PlayingState", GamePlayer.GameState());
+            int health = hero.GetHealth();
 
-                // The hero walks from the level entrance to the rats, then holds the skip-turn key.
-                GamePlayer.Input.Type($"move {hero.gridPos.min.x} {hero.gridPos.min.y} 3 1");
-                GamePlayer.RunUntil(() => hero.gridPos.min.x == 3, 60 * 20);
-                Assert.Equal(3, hero.gridPos.min.x);
-                GamePlayer.Input.Type("!hold Tab 240");
-                GamePlayer.RunUntil(() => Turns().CurrentPiece != null && !Turns().CurrentPiece.IsPlayer(), 60 * 30);
-                Assert.Equal(Team.Two, Turns().CurrentPiece.Team);
+            // The hero walks from the level entrance to the rats, then holds the skip-turn key.
+            GamePlayer.Input.Type($"move {hero.gridPos.min.x} {hero.gridPos.min.y} 3 1");
+            GamePlayer.RunUntil(() => hero.gridPos.min.x == 3, 60 * 20);
+            Assert.Equal(3, hero.gridPos.min.x);
+            GamePlayer.Input.Type("!hold Tab 240");
+            GamePlayer.RunUntil(() => Turns().CurrentPiece != null && !Turns().CurrentPiece.IsPlayer(), 60 * 30);
+            Assert.Equal(Team.Two, Turns().CurrentPiece.Team);
 
-                // The rats take their turn through their AI: the one next to the hero bites it.
-                GamePlayer.RunUntil(() => hero.GetHealth() < health, 60 * 30);
-                Assert.True(hero.GetHealth() < health);
-            }
-            finally
-            {
-                EngineLoop.Reset();
-                typeof(PieceAndTurnController).GetField("OnMyPieceAddedToTurnQueue", BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, null);
-                Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", null);
-                try { Directory.Delete(data, true); } catch (IOException) { }
-            }
+            // The rats take their turn through their AI: the one next to the hero bites it.
+            GamePlayer.RunUntil(() => hero.GetHealth() < health, 60 * 30);
+            Assert.True(hero.GetHealth() < health);
         }
     }
 }
