@@ -294,6 +294,8 @@ namespace UnityEngine
         // ---- components ----
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
+        [ThreadStatic] static HashSet<Type> s_Adding;
+
         public Component AddComponent(Type componentType)
         {
             if (componentType == null || !typeof(Component).IsAssignableFrom(componentType) || componentType.IsAbstract)
@@ -312,9 +314,15 @@ namespace UnityEngine
                 Debug.LogWarning("Can't add component '" + componentType.Name + "' to " + name + " because such a component is already added to the game object!");
                 return null;
             }
-            foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (rt != null && rt != componentType && GetComponent(rt) == null && !rt.IsAbstract) AddComponent(rt);
+            s_Adding ??= new HashSet<Type>();
+            s_Adding.Add(componentType);
+            try
+            {
+                foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+                    foreach (var rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                        if (rt != null && rt != componentType && !s_Adding.Contains(rt) && GetComponent(rt) == null && !rt.IsAbstract) AddComponent(rt);
+            }
+            finally { s_Adding.Remove(componentType); }
             var comp = CreateComponent(componentType);
             if (comp is MonoBehaviour mb) Lifetime.Added(mb);
             return comp;
