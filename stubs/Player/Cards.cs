@@ -194,7 +194,7 @@ namespace Player
 
         /// <summary>
         /// The party portraits (NonVrPlayerPartyView): the metal bar, the layout group, the portrait popup and its controller,
-        /// the gamepad prompt, and one player frame per player slot (4).
+        /// the gamepad prompt, and one player frame per player slot (4, hidden until the view shows a player in them).
         /// </summary>
         public static void PartyView(Component owner, string field = "playerPartyView")
         {
@@ -206,7 +206,7 @@ namespace Player
             Ps(popup, null, "muteButton", "unmuteButton", "kickButton", "muteMicIconSwapper", "unmuteMicIconSwapper");
             Switcher(popup, "selectControlPromptSwitcher");
             Set(P(party, "portraitPopupController"), "portraitPopup", popup);
-            foreach (Component frame in Many(party, "playerFrames", 4, null, Ui + "NonVrPlayerFrameSimple"))
+            foreach (Component frame in Many(party, "playerFrames", 4, null, Ui + "NonVrPlayerFrameSimple", false))
             {
                 Portrait(frame, "portrait");
                 Ps(frame, null, "portraitHoverTracker", "muteToggleButton", "voiceIconUnmutedImage", "voiceIconMutedImage", "voiceIndicatorImage",

@@ -29,6 +29,12 @@ namespace Player
                 if (Get(movement, curve) is AnimationCurve c && c.length == 0) c.keys = new[] { new Keyframe(0, 1) };
 
             GameData.Built["Piece_HeroGuardian"] = () => Piece("HeroGuardian", hero: true);
+            GameData.Built["Piece_HeroSorcerer"] = () => Piece("HeroSorcerer", hero: true);
+            GameData.Built["Piece_HeroRogue"] = () => Piece("HeroRogue", hero: true);
+            GameData.Built["Piece_HeroHunter"] = () => Piece("HeroHunter", hero: true);
+            GameData.Built["Piece_HeroBard"] = () => Piece("HeroBard", hero: true);
+            GameData.Built["Piece_HeroWarlock"] = () => Piece("HeroWarlock", hero: true);
+            GameData.Built["Piece_HeroBarbarian"] = () => Piece("HeroBarbarian", hero: true);
             GameData.Built["Piece_Rat"] = () => Piece("Rat");
             GameData.Built["Piece_LevelEntrance"] = () => Piece("LevelEntrance", LevelEntrance);
             GameData.Built["Piece_LevelExit"] = () => Piece("LevelExit", LevelExit);

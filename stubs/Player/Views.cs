@@ -632,7 +632,7 @@ namespace Player
         }
 
         /// <summary>
-        /// NonVrWinScreenView: the podium page (play-again and main menu buttons, the player party portraits, a podium per
+        /// NonVrWinScreenView: the play-again and main menu buttons of both pages, the podium page (the player party portraits, a podium per
         /// player slot with its name texts and figure spot), the progression page, the host and skirmish setup panels (with
         /// the skirmish replay texts and panels), the demo complete view (hidden), and the selectors of both pages.
         /// </summary>
@@ -645,8 +645,8 @@ namespace Player
             var podiums = Go(view, "winscreenViewPodiumsState", baseView);
             var progression = Go(view, "winscreenViewProgressionState", baseView, false);
             foreach (var f in new[] { "titleText", "floorDescriptionText", "floorText", "playerNameText", "earnedXPText" }) Tmp(view, f, podiums);
-            var playAgain = Btn(view, "showPlayAgainButton", podiums, true);
-            Btn(view, "mainMenuButton", podiums, true);
+            var playAgain = Btn(view, "showPlayAgainButton", baseView, true);
+            Btn(view, "mainMenuButton", baseView, true);
             Btn(view, "podiumsViewContinueButton", podiums, true);
             Set(view, "defaultSelector", Selector(podiums, playAgain));
             var progressionContinue = Button(progression, "progressionContinueButton", true);
@@ -729,7 +729,8 @@ namespace Player
             var go = party.gameObject;
             Set(party, "partyLayoutGroup", Add<HorizontalLayoutGroup>(go));
             P(party, "metalBarImage", go);
-            Set(party, "playerFrames", Enumerable.Range(1, 4).Select(i => PlayerFrame(UiObj("PlayerFrame" + i, go), Ui + "NonVrPlayerFrameSimple")).ToArray());
+            // The frames stay hidden until the party view shows a player in them.
+            Set(party, "playerFrames", Enumerable.Range(1, 4).Select(i => PlayerFrame(UiObj("PlayerFrame" + i, go, false), Ui + "NonVrPlayerFrameSimple")).ToArray());
             Set(party, "portraitPopup", Get(PortraitPopup(party, go), "portraitPopup"));
             P(party, "partyViewControlPrompt", go);
             return party;

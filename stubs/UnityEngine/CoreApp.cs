@@ -55,7 +55,11 @@ namespace UnityEngine
         public void LogException(Exception exception, Object context)
         {
             if (exception == null) return;
-            Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
+            // Inner exceptions are printed after the outer one's stack, as the engine's console shows them.
+            var stack = exception.StackTrace ?? "";
+            for (var inner = exception.InnerException; inner != null; inner = inner.InnerException)
+                stack += "\n" + inner.GetType().Name + ": " + inner.Message + "\n" + inner.StackTrace;
+            Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, stack);
         }
 
         static void Write(LogType type, string msg, string stack)
