@@ -171,6 +171,36 @@ namespace Player
             return System.Convert.ChangeType(value, to, System.Globalization.CultureInfo.InvariantCulture);
         }
 
+        // ---- UI parts (objects under a canvas carry a rect transform) ----
+
+        /// <summary>A UI child (rect transform).</summary>
+        public static GameObject Rect(string name, GameObject parent, bool active = true)
+        {
+            var go = Obj(name, parent, active);
+            Add<RectTransform>(go);
+            return go;
+        }
+
+        /// <summary>The object of a part (the part itself, or the object a component is on).</summary>
+        public static GameObject Go(object part) => part as GameObject ?? (part as Component)?.gameObject;
+
+        /// <summary>Part on a UI child (rect transform).</summary>
+        public static Object P(Component owner, string field, string type = null, GameObject parent = null, bool active = true)
+        {
+            var part = Part(owner, field, type, parent, active);
+            if (Go(part) is GameObject go) Add<RectTransform>(go);
+            return part;
+        }
+
+        /// <summary>P for each named field, under the parent.</summary>
+        public static void Ps(Component owner, GameObject parent, params string[] fields)
+        {
+            foreach (var f in fields) P(owner, f, null, parent);
+        }
+
+        /// <summary>A text field: TextMeshProUGUI on a UI child named after the field.</summary>
+        public static Component Text(Component owner, string field, GameObject parent = null) => P(owner, field, "TMPro.TextMeshProUGUI", parent) as Component;
+
         /// <summary>The root of a prefab being built: inactive, so that nothing in it wakes while it is filled.</summary>
         public static GameObject PrefabRoot(string name) => Obj(name, null, false);
 

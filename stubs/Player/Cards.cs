@@ -15,6 +15,12 @@ namespace Player
         /// <summary>The layout size of a 2D card (card face, hand card and its slot, shop card slots): the code measures cards by their rect.</summary>
         static readonly Vector2 CardSize = new Vector2(120, 168);
 
+        static GameObject Sized(GameObject go)
+        {
+            go.GetComponent<RectTransform>().sizeDelta = CardSize;
+            return go;
+        }
+
         /// <summary>Sets the card hand view and character selection prefabs on the PrefabRegistry.</summary>
         public static void FillPrefabRegistry(Component registry)
         {
@@ -22,37 +28,6 @@ namespace Player
             Set(registry, "characterSelection", CharacterSelection());
         }
 
-        /// <summary>A UI child (rect transform).</summary>
-        static GameObject Rect(string name, GameObject parent, bool active = true)
-        {
-            var go = Obj(name, parent, active);
-            Add<RectTransform>(go);
-            return go;
-        }
-
-        static GameObject Sized(GameObject go)
-        {
-            go.GetComponent<RectTransform>().sizeDelta = CardSize;
-            return go;
-        }
-
-        static GameObject Go(Object part) => part as GameObject ?? (part as Component)?.gameObject;
-
-        /// <summary>Part on a UI child (rect transform).</summary>
-        static Object P(Component owner, string field, string type = null, GameObject parent = null, bool active = true)
-        {
-            var part = Part(owner, field, type, parent, active);
-            if (Go(part) is GameObject go) Add<RectTransform>(go);
-            return part;
-        }
-
-        static void Ps(Component owner, GameObject parent, params string[] fields)
-        {
-            foreach (var f in fields) P(owner, f, null, parent);
-        }
-
-        /// <summary>A text field: TextMeshProUGUI on a child named after the field.</summary>
-        static Component Text(Component owner, string field, GameObject parent = null) => P(owner, field, "TMPro.TextMeshProUGUI", parent) as Component;
 
         /// <summary>A localized text (LocalizedText with its TextMeshProUGUI) for the field; textField names the field of its text, if any.</summary>
         static Component Localized(Component owner, string field, string textField = null, GameObject parent = null)

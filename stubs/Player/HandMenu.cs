@@ -58,8 +58,6 @@ namespace Player
             return Build.Prefab(root);
         }
 
-        static GameObject Go(Object part) => part as GameObject ?? (part as Component)?.gameObject;
-
         /// <summary>A ScriptableObject of the named type holding its class defaults (no data asset is shipped for it).</summary>
         static ScriptableObject Asset(string typeName)
         {

@@ -266,31 +266,6 @@ namespace Player
                 if (s.GetType().Namespace == "Boardgame.NonVR.Ui") Add<Animator>(s.gameObject);
         }
 
-        /// <summary>A UI child (rect transform).</summary>
-        static GameObject Rect(string name, GameObject parent, bool active = true)
-        {
-            var go = Obj(name, parent, active);
-            Add<RectTransform>(go);
-            return go;
-        }
-
-        static GameObject Go(object part) => part as GameObject ?? (part as Component)?.gameObject;
-
-        /// <summary>Part on a UI child (rect transform).</summary>
-        static Object P(Component owner, string field, string type = null, GameObject parent = null, bool active = true)
-        {
-            var part = Part(owner, field, type, parent, active);
-            if (Go(part) is GameObject go) Add<RectTransform>(go);
-            return part;
-        }
-
-        static void Ps(Component owner, GameObject parent, params string[] fields)
-        {
-            foreach (var f in fields) P(owner, f, null, parent);
-        }
-
-        static Component Text(Component owner, string field, GameObject parent = null) => P(owner, field, "TMPro.TextMeshProUGUI", parent) as Component;
-
         /// <summary>A localized text (LocalizedText with its TextMeshProUGUI) for the field.</summary>
         static Component Localized(Component owner, string field, GameObject parent = null)
         {
