@@ -85,6 +85,8 @@ namespace Player
         {
             var root = PrefabRoot("Piece_" + id);
             Add(root, "Boardgame.BoardPiece.AssembleBoardPiece");
+            // The piece's own collider (the pointer's target, switched on and off by the fog of war).
+            Add<BoxCollider>(root);
             var wobble = Tag(root, "WobbleAnimator");
             Add<Animator>(wobble);
             Renderer(Tag(wobble, "BodyRenderer"));

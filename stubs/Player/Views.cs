@@ -476,6 +476,9 @@ namespace Player
             var dice = P(hud, "diceOutcomeView", root);
             Add<Animator>(dice.gameObject);
             Fields(dice, "particlesParent");
+            // The dice outcome's particle camera and the critical, miss and hit effects it plays.
+            Part(dice, "particleCamera", null, null, false);
+            foreach (var f in new[] { "particleCrit", "particleMiss", "particleHit" }) Part(dice, f, null, null, false);
             var events = P(hud, "eventView", root);
             Add<CanvasGroup>(events.gameObject);
             Fields(events, "skipTurnPopup", "skipTurnStatusIcon", "skipTurnReasonLocalizer", "skipTurnReasonText", "deathPopup");
