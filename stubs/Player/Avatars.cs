@@ -38,7 +38,7 @@ namespace Player
             var tilt = Obj("Tilt", root);
             var head = Obj("Head", tilt);
             var mask = Add<MeshRenderer>(Obj("Mask", Obj("Gfx", head)));
-            mask.sharedMaterial = new Material(Shader.Find("Standard")) { name = "Mask" };
+            mask.sharedMaterial = Blank("Mask");
             Add<BoxCollider>(Obj("ColliderHolder", head));
             Add(head.transform.Find("ColliderHolder").gameObject, "BoundsCollision");
             Obj("CameraHolder", tilt);
@@ -81,7 +81,7 @@ namespace Player
             Obj("LineDrawing", hand);
             Obj("DebugMenuHolder", hand);
             if (lobby) { Obj("Glove" + side, hand); return; }
-            Add<MeshRenderer>(Obj(side + "MaleHand", Obj(side + " Hand", hand))).sharedMaterial = new Material(Shader.Find("Standard")) { name = "Hand" };
+            Add<MeshRenderer>(Obj(side + "MaleHand", Obj(side + " Hand", hand))).sharedMaterial = Blank("Hand");
             var visuals = Obj("HandVisuals", hand);
             var anchor = Obj("MoveAnchor" + side, visuals);
             foreach (var part in new[] { "HandSphere", "MidPoint1", "MidPoint2", "Anchor" }) Obj(part, anchor);
@@ -108,7 +108,7 @@ namespace Player
                 else points.Add(point);
             }
             Set(tag, "APList", points);
-            ((Renderer)Part(turn, "bracletRenderer", "UnityEngine.MeshRenderer")).sharedMaterial = new Material(Shader.Find("Standard")) { name = "Bracelet" };
+            ((Renderer)Part(turn, "bracletRenderer", "UnityEngine.MeshRenderer")).sharedMaterial = Blank("Bracelet");
         }
 
         static GameObject s_Laser;

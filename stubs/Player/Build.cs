@@ -171,6 +171,18 @@ namespace Player
             return System.Convert.ChangeType(value, to, System.Globalization.CultureInfo.InvariantCulture);
         }
 
+        /// <summary>A blank material (no shader): the art is absent; the object keeps its identity and the properties the code sets.</summary>
+        public static Material Blank(string name) => new Material((Shader)null) { name = name };
+
+        /// <summary>A ScriptableObject of the named type holding its class defaults (no data asset is shipped for it).</summary>
+        public static ScriptableObject Asset(string typeName)
+        {
+            var so = ScriptableObject.CreateInstance(Type(typeName));
+            so.name = typeName.Substring(typeName.LastIndexOf('.') + 1);
+            Fill(so);
+            return so;
+        }
+
         // ---- UI parts (objects under a canvas carry a rect transform) ----
 
         /// <summary>A UI child (rect transform).</summary>

@@ -51,17 +51,6 @@ namespace Player
             return items;
         }
 
-        /// <summary>A blank material (no shader): the art is absent, the object keeps its identity for the code's comparisons.</summary>
-        static Material Blank(string name) => new Material((Shader)null) { name = name };
-
-        /// <summary>A ScriptableObject of the named type holding its class defaults (no data asset is shipped for it).</summary>
-        static ScriptableObject Settings(string typeName, string name)
-        {
-            var so = ScriptableObject.CreateInstance(Type(typeName));
-            so.name = name;
-            Fill(so);
-            return so;
-        }
 
         /// <summary>
         /// The 2D card face (Card2DGUI): visual elements holding the class, chest and lamp holder frames, art, title and
@@ -131,7 +120,7 @@ namespace Player
             var root = PrefabRoot("NonVrCardHandView");
             Add<RectTransform>(root);
             var view = Add(root, "Boardgame.NonVR.Cards.NonVRCardHandView");
-            var settings = Settings("Boardgame.NonVR.Cards.NonVRCardHandSettings", "NonVRCardHandSettings");
+            var settings = Asset("Boardgame.NonVR.Cards.NonVRCardHandSettings");
             Set(settings, "cardHolderPrefab", Sized(Views.View("CardSlot")));
             Set(settings, "cardHandCardPrefab", CardHandCard());
             Set(view, "cardHandSettings", settings);
@@ -341,7 +330,7 @@ namespace Player
         static void SaveView(Component view)
         {
             var save = P(view, "saveViewController", null, null, false) as Component;
-            Set(save, "saveViewSettings", Settings(Save + "NonVrSaveViewSettings", "NonVrSaveViewSettings"));
+            Set(save, "saveViewSettings", Asset(Save + "NonVrSaveViewSettings"));
             P(save, "screenCoverImage");
             var page = Go(P(save, "savePage"));
             foreach (var f in new[] { "slotSelectionText", "overwriteConfirmationText", "savingText", "saveSuccessText", "saveErrorText" }) Text(save, f, page);
@@ -384,7 +373,7 @@ namespace Player
         static void LeaveGameDialog(Component view)
         {
             var dialog = P(view, "leaveGameDialogController", Ui + "NonVrAnimatedQueryDialogController") as Component;
-            Set(dialog, "dialogSettings", Settings(Ui + "NonVrAnimatedQueryDialogSettings", "NonVrAnimatedQueryDialogSettings"));
+            Set(dialog, "dialogSettings", Asset(Ui + "NonVrAnimatedQueryDialogSettings"));
             P(dialog, "screenCoverImage");
             var box = Go(P(dialog, "dialogRectTransform"));
             Set(dialog, "buttons", new[] { Add(Rect("LeaveGameConfirmButton", box), Ui + "NonVrButton"), Add(Rect("LeaveGameCancelButton", box), Ui + "NonVrButton") });

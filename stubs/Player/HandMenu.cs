@@ -58,15 +58,6 @@ namespace Player
             return Build.Prefab(root);
         }
 
-        /// <summary>A ScriptableObject of the named type holding its class defaults (no data asset is shipped for it).</summary>
-        static ScriptableObject Asset(string typeName)
-        {
-            var so = ScriptableObject.CreateInstance(Type(typeName));
-            so.name = typeName.Substring(typeName.LastIndexOf('.') + 1);
-            Fill(so);
-            return so;
-        }
-
         /// <summary>A ClickableButton on the field's child, renamed for `!click` when a name is given.</summary>
         static Component Btn(Component owner, string field, string name = null, GameObject parent = null)
         {

@@ -101,7 +101,7 @@ namespace Player
         static MeshRenderer Renderer(GameObject go)
         {
             var renderer = Add<MeshRenderer>(go);
-            renderer.sharedMaterial = new Material((Shader)null);
+            renderer.sharedMaterial = Blank(go.name);
             return renderer;
         }
 

@@ -394,7 +394,7 @@ namespace Player
         /// per hero), the scroll buttons, four hero drop slots, the hero info panel, the adventure panel with its leaflets
         /// (normal and demo), the adventure arrows and the play button (ConfirmSkirmishButton, which starts the game).
         /// </summary>
-        static void SkirmishSetup(Component menu, GameObject parent)
+        internal static void SkirmishSetup(Component menu, GameObject parent)
         {
             var setup = Add(Rect("SkirmishSetupView", parent), Ui + "NonVrSkirmishSetupViewController");
             Set(menu, "skirmishSetupView", setup);
@@ -506,15 +506,6 @@ namespace Player
             MenuButton(page, "CloseJoinButton", "Back");
             DefaultOn(page, pad.transform.GetChild(1).gameObject);
             return page;
-        }
-
-        /// <summary>A ScriptableObject of the named type holding its class defaults (no data asset is shipped for it).</summary>
-        static ScriptableObject Asset(string typeName)
-        {
-            var so = ScriptableObject.CreateInstance(Type(typeName));
-            so.name = typeName.Substring(typeName.LastIndexOf('.') + 1);
-            Fill(so);
-            return so;
         }
 
         /// <summary>

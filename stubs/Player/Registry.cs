@@ -37,7 +37,6 @@ namespace Player
                 }
         }
 
-        static Material Blank(string name) => new Material((Shader)null) { name = name };
 
         static Sprite Icon(string name)
         {

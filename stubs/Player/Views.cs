@@ -77,7 +77,7 @@ namespace Player
             if (effects == null) return;
             var outlines = Get(effects, "outlines");
             foreach (var f in new[] { "defaultOutlineMaskMaterial", "defaultOutlineFillMaterial", "animatedOutlineMaskMaterial", "animatedOutlineFillMaterial" })
-                Set(outlines, f, new Material((Shader)null) { name = char.ToUpperInvariant(f[0]) + f.Substring(1) });
+                Set(outlines, f, Blank(char.ToUpperInvariant(f[0]) + f.Substring(1)));
             Set(effects, "outlines", outlines);
             if (Get(Get(effects, "postProcessing"), "profilesBindings") is Array bindings)
                 for (int i = 0; i < bindings.Length; i++)
@@ -673,7 +673,8 @@ namespace Player
             }).ToArray());
             Go(view, "hostGameViewHolder", root, false);
             Go(view, "skirmishViewHolder", root, false);
-            LobbyBuilder("SkirmishSetup", view, Get(view, "skirmishViewHolder"));
+            // The skirmish setup panel is the lobby menu's own (NonVrSkirmishSetupViewController), on the win screen's field.
+            Lobby.SkirmishSetup(view, (GameObject)Get(view, "skirmishViewHolder"));
             foreach (var (holder, kind) in new[] { ("hostGameViewHolder", "Host"), ("skirmishViewHolder", "Skirmish") })
             {
                 Btn(view, "playAgainButton" + kind, (GameObject)Get(view, holder), true);
@@ -720,10 +721,6 @@ namespace Player
                 return slot;
             }).ToArray());
         }
-
-        /// <summary>The skirmish setup panel is the lobby menu's own (NonVrSkirmishSetupViewController), built by the lobby's builder on the win screen's field.</summary>
-        static void LobbyBuilder(string name, params object[] args) =>
-            typeof(Lobby).GetMethod(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)?.Invoke(null, args);
 
         /// <summary>NonVrPlayerPartyView: the portrait frames row with its layout group, and the portrait popup with its controller.</summary>
         public static Component PlayerParty(Component owner, string field, GameObject parent)
