@@ -172,7 +172,6 @@ namespace Fidelity.Localization
         public void OverrideFontWithLocale(string locale)
         {
             m_FontLocale = locale;
-            UpdateText();
         }
 
         public virtual void Refresh() => UpdateText();

@@ -221,7 +221,11 @@ namespace UnityEngine.InputSystem
         {
             anyKey.SetPending(m_Keys.Values.Any(k => k.pendingValue >= 0.5f) ? 1f : 0f);
             base.Commit();
-            while (m_PendingText.Count > 0) onTextInput?.Invoke(m_PendingText.Dequeue());
+            while (m_PendingText.Count > 0)
+            {
+                char c = m_PendingText.Dequeue();
+                onTextInput?.Invoke(c);
+            }
         }
 
         internal override void OnAdded() => current = this;

@@ -1,5 +1,6 @@
 // Engine run-time part (the desktop input prefab): the NonVrInput object with its PlayerInput and the input action asset, built in code.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using static Player.Build;
@@ -12,8 +13,8 @@ namespace Player
     /// </summary>
     public static class DesktopInput
     {
-        // map -> (action, kind, keyboard/mouse bindings)
-        static readonly Dictionary<string, (string action, InputActionType type, string[] bindings)[]> s_Maps = new Dictionary<string, (string, InputActionType, string[])[]>
+        // map -> (action, kind, interactions, keyboard/mouse bindings); a binding "2DVector|up=PATH|down=PATH|..." is a composite and its parts
+        static readonly Dictionary<string, (string action, InputActionType type, string interactions, string[] bindings)[]> s_Maps = new Dictionary<string, (string, InputActionType, string, string[])[]>
         {
             ["Gameplay_Common"] = new[]
             {
@@ -36,9 +37,9 @@ namespace Player
             ["Pointer"] = new[] { V("Move", "<Mouse>/position"), A("Interact", "<Mouse>/leftButton"), A("Grab", "<Mouse>/leftButton") },
             ["Menu"] = new[]
             {
-                V("Navigate", "<Keyboard>/upArrow", "<Keyboard>/downArrow", "<Keyboard>/leftArrow", "<Keyboard>/rightArrow"),
-                A("Submit", "<Keyboard>/enter"), A("Cancel", "<Keyboard>/escape"), A("Info"), A("ViewStatuses"), V("ChangeTab"),
-                V("ChangeSelection"), V("Scroll", "<Mouse>/scroll"),
+                V("Navigate", "2DVector|up=<Keyboard>/upArrow|down=<Keyboard>/downArrow|left=<Keyboard>/leftArrow|right=<Keyboard>/rightArrow"),
+                A("Submit", "<Keyboard>/enter"), A("Cancel", "<Keyboard>/escape"), A("Info", "<Keyboard>/i"), A("ViewStatuses"), V("ChangeTab"),
+                V("ChangeSelection", "1DAxis|negative=<Keyboard>/q|positive=<Keyboard>/e"), V("Scroll", "<Mouse>/scroll"),
             },
             ["Development"] = new[]
             {
@@ -49,27 +50,43 @@ namespace Player
             ["Gameplay_Cards"] = new[]
             {
                 A("CardsCancel", "<Keyboard>/escape"), A("CardsMouseCancel", "<Mouse>/rightButton"), A("CardsSubmit", "<Keyboard>/enter"),
-                V("CardsNavigate"), V("CardsMove", "<Gamepad>/leftStick"), A("CardsTrashing"), A("CardsTrade"),
+                V("CardsNavigate"), V("CardsMove", "<Gamepad>/leftStick"), Hold("CardsTrashing", "<Keyboard>/delete"), A("CardsTrade"),
             },
             ["Gameplay_RollDie"] = new[] { A("RollDie", "<Keyboard>/space"), A("CancelDieRoll", "<Keyboard>/escape") },
             ["Gameplay_PartyUI"] = new[] { V("Navigate"), A("Submit", "<Keyboard>/enter"), A("Cancel", "<Keyboard>/escape") },
             ["Common"] = new[] { A("PushToTalk"), A("Pause", "<Keyboard>/escape") },
         };
 
-        static (string, InputActionType, string[]) A(string name, params string[] bindings) => (name, InputActionType.Button, bindings);
-        static (string, InputActionType, string[]) V(string name, params string[] bindings) => (name, InputActionType.Value, bindings);
+        static (string, InputActionType, string, string[]) A(string name, params string[] bindings) => (name, InputActionType.Button, null, bindings);
+        static (string, InputActionType, string, string[]) V(string name, params string[] bindings) => (name, InputActionType.Value, null, bindings);
+        static (string, InputActionType, string, string[]) Hold(string name, params string[] bindings) => (name, InputActionType.Button, "hold", bindings);
 
-        public static InputActionAsset Actions()
+        static InputActionAsset s_Actions;
+
+        /// <summary>The one action asset of the desktop controls (the PlayerInput's and the event system's UI input module's).</summary>
+        public static InputActionAsset Actions() => s_Actions ??= CreateActions();
+
+        static InputActionAsset CreateActions()
         {
             var asset = ScriptableObject.CreateInstance<InputActionAsset>();
             asset.name = "DesktopControls";
             foreach (var map in s_Maps)
             {
                 var m = asset.AddActionMap(map.Key);
-                foreach (var (action, type, bindings) in map.Value)
+                foreach (var (action, type, interactions, bindings) in map.Value)
                 {
-                    var a = m.AddAction(action, type);
-                    foreach (var b in bindings) a.AddBinding(b, groups: b.StartsWith("<Gamepad>") ? "Gamepad" : "Keyboard&Mouse");
+                    var a = m.AddAction(action, type, interactions: interactions);
+                    foreach (var b in bindings)
+                    {
+                        var parts = b.Split('|');
+                        if (parts.Length == 1) { a.AddBinding(b, groups: Group(b)); continue; }
+                        var composite = a.AddCompositeBinding(parts[0]);
+                        foreach (var part in parts.Skip(1))
+                        {
+                            var kv = part.Split('=');
+                            composite = composite.With(kv[0], kv[1], Group(kv[1]));
+                        }
+                    }
                 }
             }
             asset.AddControlScheme(new InputControlScheme("Keyboard&Mouse", new[]
@@ -80,6 +97,8 @@ namespace Player
             asset.AddControlScheme(new InputControlScheme("Gamepad", new[] { new InputControlScheme.DeviceRequirement { controlPath = "<Gamepad>" } }, "Gamepad"));
             return asset;
         }
+
+        static string Group(string path) => path.StartsWith("<Gamepad>") ? "Gamepad" : "Keyboard&Mouse";
 
         /// <summary>The NonVrInput prefab: NonVrInput, PlayerInput and UnityInputProvider on one object.</summary>
         public static GameObject Prefab()

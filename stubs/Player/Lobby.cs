@@ -684,8 +684,47 @@ namespace Player
                 if (part is Component setting && setting.GetType().Namespace == "Boardgame.NonVR.Ui.Settings")
                 {
                     Set(setting, "rectTransform", setting.GetComponent<RectTransform>());
+                    if (s_RowTypes.TryGetValue(setting.name, out var rowType)) Set(setting, "type", rowType);
+                    // The page's own volume sliders set themselves up (0 to 100, the page's value multiplier) and listen to their slider.
+                    if (setting.GetType().Name == "NonVrSettingSlider") { Set(setting, "autoInitialize", true); Set(setting, "maxValue", 100); }
                     FieldParts(setting);
+                    foreach (var dropdown in setting.GetComponentsInChildren<TMPro.TMP_Dropdown>(true))
+                        if (dropdown.template == null) DropdownTemplate(dropdown);
                 }
+        }
+
+        // The setting type of each of the pages' own rows (the user settings they show), by field.
+        static readonly Dictionary<string, string> s_RowTypes = new Dictionary<string, string>
+        {
+            ["roomPrivacySetting"] = "VRUserSetting_RoomPrivacy", ["showRoomCodeSetting"] = "VRUserSetting_ShowRoomCode",
+            ["showBasementSetting"] = "VRUserSetting_ShowBasement", ["selectLanguageSetting"] = "VRUserSetting_Language",
+            ["musicVolumeSetting"] = "VRUserSetting_VolumeMusic", ["sfxVolumeSetting"] = "VRUserSetting_VolumeSfx",
+            ["voiceChatVolumeSetting"] = "VRUserSetting_VolumeVoiceChat",
+        };
+
+        /// <summary>
+        /// A dropdown's caption label and list template (inactive, copied when the list opens): Template/Viewport/Content/Item,
+        /// the item with its toggle and its label; the caption and each item label carry the game's content item marker with
+        /// a localized text (the game gives each option row its language's font; the caption is the first marker found).
+        /// </summary>
+        static void DropdownTemplate(TMPro.TMP_Dropdown dropdown)
+        {
+            var caption = Rect("Label", dropdown.gameObject);
+            var captionText = ContentItem(caption, caption);
+            if (dropdown.captionText == null) dropdown.captionText = captionText;
+            var template = Rect("Template", dropdown.gameObject, false);
+            var item = Rect("Item", Rect("Content", Rect("Viewport", template)));
+            Add<UnityEngine.UI.Toggle>(item);
+            dropdown.itemText = ContentItem(item, Rect("Item Label", item));
+            dropdown.template = template.GetComponent<RectTransform>();
+        }
+
+        /// <summary>The content item marker on the object, its localized text (with the text) on the label.</summary>
+        static TMPro.TMP_Text ContentItem(GameObject go, GameObject label)
+        {
+            var text = Add<TMPro.TextMeshProUGUI>(label);
+            Set(Add(go, "NonVrDropdownContentItem"), "localizedText", Add(label, Loc));
+            return text;
         }
 
         /// <summary>Part for each serialized component or GameObject field of the owner that holds nothing yet (text fields get TextMeshProUGUI).</summary>

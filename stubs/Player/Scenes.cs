@@ -84,6 +84,12 @@ namespace Player
         {
             var go = Obj("EventSystem");
             Add<UnityEngine.EventSystems.EventSystem>(go);
+            // The UI input module moves, submits and cancels the selection with the desktop controls' menu actions.
+            var module = Add<UnityEngine.InputSystem.UI.InputSystemUIInputModule>(go);
+            var actions = DesktopInput.Actions();
+            module.move = UnityEngine.InputSystem.InputActionReference.Create(actions.FindAction("Menu/Navigate"));
+            module.submit = UnityEngine.InputSystem.InputActionReference.Create(actions.FindAction("Menu/Submit"));
+            module.cancel = UnityEngine.InputSystem.InputActionReference.Create(actions.FindAction("Menu/Cancel"));
             return go;
         }
 

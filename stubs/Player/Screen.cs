@@ -9,7 +9,8 @@ namespace Player
     /// <summary>
     /// Nothing is drawn; instead, at the start of each frame, every active text whose content changed since it was last
     /// shown is written as "[screen] path: text" (rich-text tags removed), so that what the game shows can be read. A text
-    /// that only cycles through contents already shown (an animation such as loading dots) is not written again.
+    /// that only cycles through contents already shown (an animation such as loading dots) is not written again. A change of
+    /// the selected control is written as "[screen] selected: path".
     /// </summary>
     public sealed class TextScreen
     {
@@ -20,8 +21,17 @@ namespace Player
         public void Attach() => EngineLoop.BeforeUpdate += Show;
         public void Detach() => EngineLoop.BeforeUpdate -= Show;
 
+        GameObject m_Selected;
+
         void Show()
         {
+            // The selection (the highlighted control that keys move, submit and cancel) is shown when it changes.
+            var selected = UnityEngine.EventSystems.EventSystem.current?.currentSelectedGameObject;
+            if (selected != m_Selected)
+            {
+                m_Selected = selected;
+                if (selected != null) Debug.Log($"[screen] selected: {PathOf(selected.transform)}");
+            }
             foreach (var text in Object.FindObjectsOfType<TMP_Text>())
             {
                 var plain = s_Tags.Replace(text.text ?? "", "").Trim();

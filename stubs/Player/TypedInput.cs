@@ -18,7 +18,9 @@ namespace Player
     ///   !key NAME      presses and releases a key (a KeyCode name: F2, Escape, Return, A, ...)
     ///   !hold NAME N   keeps the key down for N frames (for inputs that are held, such as skipping the turn)
     ///   !type TEXT     types TEXT (no Enter)
-    ///   !click NAME    clicks the active on-screen button of that object name (mouse moved onto it, pressed, released)
+    ///   !click NAME    clicks the active on-screen button of that object name (mouse moved onto it, pressed, released);
+    ///                  NAME may be a path "Parent/Child" (the end of the object's transform path) when names repeat
+    ///   !drag NAME F   presses the mouse on the named slider at F (0..1) of its length from its left (bottom) end, drags, releases
     ///   !wait N        lets N frames pass
     ///   !quit          quits as Application.Quit does
     ///   anything else  a line for the game's input console: its hotkey F2, then the text and Enter
@@ -112,6 +114,7 @@ namespace Player
                     case "hold": { var parts = arg.Split(' '); HoldKey(parts[0], parts.Length > 1 && int.TryParse(parts[1], out var f) ? f : 60); return; }
                     case "type": TypeText(arg); return;
                     case "click": Click(arg); return;
+                    case "drag": Drag(arg); return;
                     case "wait": for (int i = int.TryParse(arg, out var n) ? n : 1; i > 0; i--) Step(() => { }); return;
                     case "quit": Step(() => Application.Quit()); return;
                     default: Debug.LogWarning("[Player] unknown input command: " + line); return;
@@ -145,11 +148,55 @@ namespace Player
             if (text.EndsWith("\n")) Step(() => Input.SetKey(KeyCode.Return, false));
         }
 
+        /// <summary>The object's name is NAME, or, for a path "Parent/Child", its transform path ends with that path.</summary>
+        static bool IsNamed(Transform t, string name)
+        {
+            if (t.name == name) return true;
+            var parts = name.Split('/');
+            for (int i = parts.Length - 1; i >= 0; i--, t = t.parent)
+                if (t == null || t.name != parts[i]) return false;
+            return true;
+        }
+
+        /// <summary>Presses the mouse on the slider at the fraction of its rect along its axis, drags there and releases.</summary>
+        void Drag(string arg)
+        {
+            int sp = arg.LastIndexOf(' ');
+            if (sp < 0 || !float.TryParse(arg.Substring(sp + 1), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var fraction))
+            { Debug.LogWarning("[Player] !drag needs a slider name and a fraction: " + arg); return; }
+            var name = arg.Substring(0, sp).Trim();
+            Slider target = null;
+            WaitFor(() => (target = UnityEngine.Object.FindObjectsOfType<Slider>().FirstOrDefault(s => IsNamed(s.transform, name) && s.isActiveAndEnabled && s.IsInteractable())) != null, "a slider named " + name);
+            Step(() =>
+            {
+                if (target == null) return;
+                var rt = (RectTransform)target.transform;
+                var r = rt.rect;
+                bool vertical = target.direction == Slider.Direction.BottomToTop || target.direction == Slider.Direction.TopToBottom;
+                Vector2 pos = rt.TransformPoint(vertical ? new Vector3(r.center.x, r.yMin + fraction * r.height) : new Vector3(r.xMin + fraction * r.width, r.center.y));
+                var data = new PointerEventData(EventSystem.current) { position = pos, button = PointerEventData.InputButton.Left };
+                Input.SetMousePosition(pos);
+                NewMouse.current?.SetPosition(pos);
+                Input.SetMouseButton(0, true);
+                NewMouse.current?.SetButton(UnityEngine.InputSystem.MouseButton.Left, true);
+                ExecuteEvents.Execute(target.gameObject, data, ExecuteEvents.pointerDownHandler);
+                ExecuteEvents.Execute(target.gameObject, data, ExecuteEvents.dragHandler);
+            });
+            Step(() =>
+            {
+                if (target == null) return;
+                var data = new PointerEventData(EventSystem.current) { position = Input.mousePosition, button = PointerEventData.InputButton.Left };
+                Input.SetMouseButton(0, false);
+                NewMouse.current?.SetButton(UnityEngine.InputSystem.MouseButton.Left, false);
+                ExecuteEvents.Execute(target.gameObject, data, ExecuteEvents.pointerUpHandler);
+            });
+        }
+
         void Click(string name)
         {
             Selectable target = null;
             Vector2 pos = default;
-            WaitFor(() => (target = UnityEngine.Object.FindObjectsOfType<Selectable>().FirstOrDefault(s => s.name == name && s.isActiveAndEnabled && s.IsInteractable())) != null, "a button named " + name);
+            WaitFor(() => (target = UnityEngine.Object.FindObjectsOfType<Selectable>().FirstOrDefault(s => IsNamed(s.transform, name) && s.isActiveAndEnabled && s.IsInteractable())) != null, "a button named " + name);
             Step(() =>
             {
                 if (target == null) return;

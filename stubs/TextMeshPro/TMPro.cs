@@ -284,8 +284,15 @@ namespace TMPro
         public static int FindIntersectingLink(TMP_Text text, Vector3 position, Camera camera) => -1;
     }
 
-    public class TMP_Dropdown : Selectable, IPointerClickHandler, ISubmitHandler
+    public class TMP_Dropdown : Selectable, IPointerClickHandler, ISubmitHandler, ICancelHandler
     {
+        // The item of the open list: selected when the pointer enters it; Cancel closes the list.
+        protected internal class DropdownItem : MonoBehaviour, IPointerEnterHandler, ICancelHandler
+        {
+            public virtual void OnPointerEnter(PointerEventData eventData) => EventSystem.current?.SetSelectedGameObject(gameObject);
+            public virtual void OnCancel(BaseEventData eventData) => GetComponentInParent<TMP_Dropdown>()?.Hide();
+        }
+
         [Serializable]
         public class OptionData
         {
@@ -299,10 +306,13 @@ namespace TMPro
 
         private int valueField;
         private List<OptionData> optionList = new List<OptionData>();
+        private GameObject list;
 
-        public TMP_Text captionText { get; set; }
+        [field: SerializeField] public RectTransform template { get; set; }
+        [field: SerializeField] public TMP_Text captionText { get; set; }
+        [field: SerializeField] public TMP_Text itemText { get; set; }
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
-        public bool IsExpanded { get; private set; }
+        public bool IsExpanded => list != null && list.activeSelf;
 
         public List<OptionData> options
         {
@@ -328,10 +338,77 @@ namespace TMPro
             if (captionText != null) captionText.text = valueField >= 0 && valueField < optionList.Count ? optionList[valueField].text ?? string.Empty : string.Empty;
         }
 
-        private void Show() { if (IsActive() && IsInteractable()) IsExpanded = true; }
-        public void Hide() { IsExpanded = false; }
+        /// <summary>
+        /// Opens the list: a copy of the template ("Dropdown List", beside the template) with one item per option copied from
+        /// the template's item (the child with a Toggle), named "Item N: text", its toggle on for the current value and
+        /// selected; the items navigate up and down to each other. Choosing an item sets the value and closes the list.
+        /// </summary>
+        public void Show()
+        {
+            if (!IsActive() || !IsInteractable() || list != null) return;
+            var templateItem = template != null ? template.GetComponentInChildren<Toggle>(true) : null;
+            if (templateItem == null || templateItem.transform == template)
+            {
+                Debug.LogError("The dropdown template is not valid. The template must have a child GameObject with a Toggle component serving as the item.");
+                return;
+            }
+            if (templateItem.GetComponent<DropdownItem>() == null) templateItem.gameObject.AddComponent<DropdownItem>();
+            list = Instantiate(template.gameObject, template.parent, false);
+            list.name = "Dropdown List";
+            if (list.GetComponent<Canvas>() == null) list.AddComponent<Canvas>();
+            if (list.GetComponent<GraphicRaycaster>() == null) list.AddComponent<GraphicRaycaster>();
+            if (list.GetComponent<CanvasGroup>() == null) list.AddComponent<CanvasGroup>();
+            list.SetActive(true);
+            var itemTemplate = list.GetComponentInChildren<DropdownItem>(true);
+            var content = itemTemplate.transform.parent;
+            var items = new List<Toggle>();
+            for (int i = 0; i < optionList.Count; i++)
+            {
+                var item = Instantiate(itemTemplate.gameObject, content, false);
+                item.SetActive(true);
+                string text = optionList[i].text;
+                item.name = "Item " + i + (text != null ? ": " + text : "");
+                var label = item.GetComponentInChildren<TMP_Text>(true);
+                if (label != null) label.text = text ?? string.Empty;
+                if (item.transform is RectTransform rt) rt.anchoredPosition = new Vector2(0f, -i * rt.rect.height);
+                var toggle = item.GetComponent<Toggle>();
+                toggle.isOn = i == valueField;
+                int index = i;
+                toggle.onValueChanged.AddListener(_ => OnSelectItem(index));
+                items.Add(toggle);
+            }
+            itemTemplate.gameObject.SetActive(false);
+            for (int i = 0; i < items.Count; i++)
+                items[i].navigation = new Navigation
+                {
+                    mode = Navigation.Mode.Explicit,
+                    selectOnUp = i > 0 ? items[i - 1] : null,
+                    selectOnDown = i < items.Count - 1 ? items[i + 1] : null,
+                };
+            if (valueField >= 0 && valueField < items.Count) items[valueField].Select();
+        }
+
+        private void OnSelectItem(int index)
+        {
+            if (list == null) return;
+            value = index;
+            Hide();
+        }
+
+        /// <summary>Closes the list (its items go with it) and selects the dropdown again.</summary>
+        public void Hide()
+        {
+            if (list != null)
+            {
+                list.SetActive(false);
+                Destroy(list);
+                list = null;
+            }
+            if (IsActive()) Select();
+        }
 
         public virtual void OnPointerClick(PointerEventData eventData) => Show();
         public virtual void OnSubmit(BaseEventData eventData) => Show();
+        public virtual void OnCancel(BaseEventData eventData) => Hide();
     }
 }

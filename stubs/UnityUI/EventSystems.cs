@@ -21,6 +21,11 @@ namespace UnityEngine.EventSystems
     public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
     public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
+    public interface ICancelHandler : IEventSystemHandler { void OnCancel(BaseEventData eventData); }
+    public interface IMoveHandler : IEventSystemHandler { void OnMove(AxisEventData eventData); }
+    public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
+    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
+    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
 
     public enum MoveDirection { Left, Up, Right, Down, None }
 
@@ -34,6 +39,7 @@ namespace UnityEngine.EventSystems
     {
         public AxisEventData(EventSystem eventSystem) : base(eventSystem) { }
         public MoveDirection moveDir { get; set; } = MoveDirection.None;
+        public Vector2 moveVector { get; set; }
     }
 
     public class PointerEventData : BaseEventData
@@ -42,6 +48,7 @@ namespace UnityEngine.EventSystems
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public Vector2 position { get; set; }
         public InputButton button { get; set; }
+        public Camera pressEventCamera { get; set; }
     }
 
     public struct RaycastResult
@@ -86,6 +93,13 @@ namespace UnityEngine.EventSystems
             finally { selecting = false; }
         }
 
+        // The input module on this object processes the input of the frame (moves, submits and cancels the selection).
+        protected virtual void Update()
+        {
+            var module = GetComponent<BaseInputModule>();
+            if (module != null && module.isActiveAndEnabled) module.Process();
+        }
+
         // Nothing is laid out on screen, so no pointer ray hits anything.
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) => raycastResults.Clear();
     }
@@ -102,6 +116,11 @@ namespace UnityEngine.EventSystems
         public static EventFunction<ISelectHandler> selectHandler { get; } = (h, d) => h.OnSelect(d);
         public static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, d) => h.OnDeselect(d);
         public static EventFunction<ISubmitHandler> submitHandler { get; } = (h, d) => h.OnSubmit(d);
+        public static EventFunction<ICancelHandler> cancelHandler { get; } = (h, d) => h.OnCancel(d);
+        public static EventFunction<IMoveHandler> moveHandler { get; } = (h, d) => h.OnMove(ValidateEventData<AxisEventData>(d));
+        public static EventFunction<IBeginDragHandler> beginDragHandler { get; } = (h, d) => h.OnBeginDrag(ValidateEventData<PointerEventData>(d));
+        public static EventFunction<IDragHandler> dragHandler { get; } = (h, d) => h.OnDrag(ValidateEventData<PointerEventData>(d));
+        public static EventFunction<IEndDragHandler> endDragHandler { get; } = (h, d) => h.OnEndDrag(ValidateEventData<PointerEventData>(d));
 
         private static T ValidateEventData<T>(BaseEventData data) where T : class
         {
@@ -129,6 +148,21 @@ namespace UnityEngine.EventSystems
                 catch (Exception e) { Debug.LogException(e); }
             }
             return handlers.Count > 0;
+        }
+    }
+
+    /// <summary>An input module on the event system's object: the event system lets it process the input once a frame.</summary>
+    public abstract class BaseInputModule : UIBehaviour
+    {
+        protected EventSystem eventSystem => GetComponent<EventSystem>();
+        public abstract void Process();
+
+        // The direction of a move vector: the larger axis wins; a vector inside the dead zone is no move.
+        protected static MoveDirection DetermineMoveDirection(float x, float y, float deadZone = 0.6f)
+        {
+            if (new Vector2(x, y).sqrMagnitude < deadZone * deadZone) return MoveDirection.None;
+            if (Mathf.Abs(x) > Mathf.Abs(y)) return x > 0 ? MoveDirection.Right : MoveDirection.Left;
+            return y > 0 ? MoveDirection.Up : MoveDirection.Down;
         }
     }
 }

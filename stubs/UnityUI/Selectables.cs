@@ -10,6 +10,12 @@ namespace UnityEngine.UI
     [Serializable]
     public struct Navigation
     {
+        [Flags]
+        public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
+
+        public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
+
+        public Mode mode { get; set; }
         public Selectable selectOnUp { get; set; }
         public Selectable selectOnDown { get; set; }
         public Selectable selectOnLeft { get; set; }
@@ -26,11 +32,11 @@ namespace UnityEngine.UI
         public string disabledTrigger { get; set; } = "Disabled";
     }
 
-    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler, IMoveHandler
     {
         private bool interactableValue = true;
 
-        [field: SerializeField] public Navigation navigation { get; set; }
+        [field: SerializeField] public Navigation navigation { get; set; } = Navigation.defaultNavigation;
         public AnimationTriggers animationTriggers { get; set; } = new AnimationTriggers();
         public Animator animator => GetComponent<Animator>();
 
@@ -69,6 +75,60 @@ namespace UnityEngine.UI
         {
             if (eventData.button != PointerEventData.InputButton.Left) return;
             if (IsInteractable() && EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject, eventData);
+        }
+
+        // A move (arrow keys, stick) selects the neighbour in that direction.
+        public virtual void OnMove(AxisEventData eventData)
+        {
+            Selectable next = null;
+            switch (eventData.moveDir)
+            {
+                case MoveDirection.Left: next = FindSelectableOnLeft(); break;
+                case MoveDirection.Right: next = FindSelectableOnRight(); break;
+                case MoveDirection.Up: next = FindSelectableOnUp(); break;
+                case MoveDirection.Down: next = FindSelectableOnDown(); break;
+            }
+            if (next != null && next.IsActive() && EventSystem.current != null) EventSystem.current.SetSelectedGameObject(next.gameObject, eventData);
+        }
+
+        public virtual Selectable FindSelectableOnLeft() => navigation.mode == Navigation.Mode.Explicit ? navigation.selectOnLeft
+            : (navigation.mode & Navigation.Mode.Horizontal) != 0 ? FindSelectable(transform.rotation * Vector3.left) : null;
+        public virtual Selectable FindSelectableOnRight() => navigation.mode == Navigation.Mode.Explicit ? navigation.selectOnRight
+            : (navigation.mode & Navigation.Mode.Horizontal) != 0 ? FindSelectable(transform.rotation * Vector3.right) : null;
+        public virtual Selectable FindSelectableOnUp() => navigation.mode == Navigation.Mode.Explicit ? navigation.selectOnUp
+            : (navigation.mode & Navigation.Mode.Vertical) != 0 ? FindSelectable(transform.rotation * Vector3.up) : null;
+        public virtual Selectable FindSelectableOnDown() => navigation.mode == Navigation.Mode.Explicit ? navigation.selectOnDown
+            : (navigation.mode & Navigation.Mode.Vertical) != 0 ? FindSelectable(transform.rotation * Vector3.down) : null;
+
+        // Automatic navigation: from the edge of this rect in the direction, the active interactable selectable that lies most
+        // nearly in that direction and nearest (the largest dot / squared distance) is chosen.
+        public Selectable FindSelectable(Vector3 dir)
+        {
+            dir = dir.normalized;
+            Vector3 localDir = Quaternion.Inverse(transform.rotation) * dir;
+            Vector3 pos = transform.TransformPoint(PointOnRectEdge(transform as RectTransform, localDir));
+            float maxScore = float.NegativeInfinity;
+            Selectable best = null;
+            foreach (var sel in FindObjectsOfType<Selectable>())
+            {
+                if (sel == this || !sel.IsActive() || !sel.IsInteractable() || sel.navigation.mode == Navigation.Mode.None) continue;
+                var selRect = sel.transform as RectTransform;
+                Vector3 selCenter = selRect != null ? (Vector3)selRect.rect.center : Vector3.zero;
+                Vector3 toSel = sel.transform.TransformPoint(selCenter) - pos;
+                float dot = Vector3.Dot(dir, toSel);
+                if (dot <= 0) continue;
+                float score = dot / toSel.sqrMagnitude;
+                if (score > maxScore) { maxScore = score; best = sel; }
+            }
+            return best;
+        }
+
+        private static Vector3 PointOnRectEdge(RectTransform rect, Vector2 dir)
+        {
+            if (rect == null) return Vector3.zero;
+            if (dir != Vector2.zero) dir /= Mathf.Max(Mathf.Abs(dir.x), Mathf.Abs(dir.y));
+            var r = rect.rect;
+            return r.center + new Vector2(r.size.x * dir.x * 0.5f, r.size.y * dir.y * 0.5f);
         }
 
         public virtual void OnPointerUp(PointerEventData eventData) { }
@@ -187,8 +247,10 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Slider : Selectable
+    public class Slider : Selectable, IDragHandler
     {
+        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
+
         [Serializable]
         public class SliderEvent : UnityEvent<float> { }
 
@@ -198,6 +260,9 @@ namespace UnityEngine.UI
         protected float m_Value;
 
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+        [field: SerializeField] public RectTransform fillRect { get; set; }
+        [field: SerializeField] public RectTransform handleRect { get; set; }
+        [field: SerializeField] public Direction direction { get; set; }
         public float minValue { get => minValueField; set { minValueField = value; Set(m_Value, true); } }
         public float maxValue { get => maxValueField; set { maxValueField = value; Set(m_Value, true); } }
         public bool wholeNumbers { get => wholeNumbersField; set { wholeNumbersField = value; Set(m_Value, true); } }
@@ -206,6 +271,12 @@ namespace UnityEngine.UI
         {
             get => wholeNumbers ? Mathf.Round(m_Value) : m_Value;
             set => Set(value, true);
+        }
+
+        public float normalizedValue
+        {
+            get => Mathf.Approximately(minValue, maxValue) ? 0f : Mathf.InverseLerp(minValue, maxValue, value);
+            set => this.value = Mathf.Lerp(minValue, maxValue, value);
         }
 
         public virtual void SetValueWithoutNotify(float input) => Set(input, false);
@@ -219,6 +290,60 @@ namespace UnityEngine.UI
             m_Value = newValue;
             if (sendCallback) onValueChanged.Invoke(newValue);
         }
+
+        private int Axis => direction == Direction.LeftToRight || direction == Direction.RightToLeft ? 0 : 1;
+        private bool Reverse => direction == Direction.RightToLeft || direction == Direction.TopToBottom;
+        private float StepSize => wholeNumbers ? 1f : (maxValue - minValue) * 0.1f;
+
+        private bool MayDrag(PointerEventData eventData) => IsActive() && IsInteractable() && eventData.button == PointerEventData.InputButton.Left;
+
+        // The rect the pointer is measured along: the handle's container, else the fill's, else the slider's own.
+        private RectTransform ClickRect => handleRect != null && handleRect.parent is RectTransform h ? h
+            : fillRect != null && fillRect.parent is RectTransform f ? f : transform as RectTransform;
+
+        // The pointer's place along the rect (in the slider's direction) gives the value.
+        private void UpdateDrag(PointerEventData eventData)
+        {
+            var clickRect = ClickRect;
+            if (clickRect == null || clickRect.rect.size[Axis] <= 0f) return;
+            if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(clickRect, eventData.position, eventData.pressEventCamera, out var local)) return;
+            local -= clickRect.rect.position;
+            float val = Mathf.Clamp01(local[Axis] / clickRect.rect.size[Axis]);
+            normalizedValue = Reverse ? 1f - val : val;
+        }
+
+        public override void OnPointerDown(PointerEventData eventData)
+        {
+            if (!MayDrag(eventData)) return;
+            base.OnPointerDown(eventData);
+            UpdateDrag(eventData);
+        }
+
+        public virtual void OnDrag(PointerEventData eventData)
+        {
+            if (MayDrag(eventData)) UpdateDrag(eventData);
+        }
+
+        // Moving along the slider's axis steps the value (a tenth of the range, or 1 for whole numbers) when nothing is
+        // to select that way; other moves navigate.
+        public override void OnMove(AxisEventData eventData)
+        {
+            if (!IsActive() || !IsInteractable()) { base.OnMove(eventData); return; }
+            switch (eventData.moveDir)
+            {
+                case MoveDirection.Left when Axis == 0 && FindSelectableOnLeft() == null: Set(Reverse ? value + StepSize : value - StepSize); break;
+                case MoveDirection.Right when Axis == 0 && FindSelectableOnRight() == null: Set(Reverse ? value - StepSize : value + StepSize); break;
+                case MoveDirection.Up when Axis == 1 && FindSelectableOnUp() == null: Set(Reverse ? value - StepSize : value + StepSize); break;
+                case MoveDirection.Down when Axis == 1 && FindSelectableOnDown() == null: Set(Reverse ? value + StepSize : value - StepSize); break;
+                default: base.OnMove(eventData); break;
+            }
+        }
+
+        // With automatic navigation the slider's own axis steps the value instead of leaving it.
+        public override Selectable FindSelectableOnLeft() => navigation.mode == Navigation.Mode.Automatic && Axis == 0 ? null : base.FindSelectableOnLeft();
+        public override Selectable FindSelectableOnRight() => navigation.mode == Navigation.Mode.Automatic && Axis == 0 ? null : base.FindSelectableOnRight();
+        public override Selectable FindSelectableOnUp() => navigation.mode == Navigation.Mode.Automatic && Axis == 1 ? null : base.FindSelectableOnUp();
+        public override Selectable FindSelectableOnDown() => navigation.mode == Navigation.Mode.Automatic && Axis == 1 ? null : base.FindSelectableOnDown();
     }
 
     public class ScrollRect : UIBehaviour
