@@ -25,7 +25,7 @@ namespace Player
             SceneManager.RegisterBuildScene(LobbyDesktop, Lobby.LobbyScene);
             // Other scenes of the build list that the game names (no start objects are read from them on the way to the menu).
             SceneManager.RegisterBuildScene(Root + "Intro.unity", null);
-            SceneManager.RegisterBuildScene(Root + "Onboarding.unity", null);
+            SceneManager.RegisterBuildScene(Root + "Onboarding.unity", Onboarding.Scene);
             foreach (var level in Lobby.LevelSceneNames())
                 SceneManager.RegisterBuildScene(Root + "Levels-Rift/" + level + ".unity", Level.LevelScene);
         }

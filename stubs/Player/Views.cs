@@ -595,7 +595,7 @@ namespace Player
         {
             var root = PrefabRoot("NonVrTutorialView");
             Add<RectTransform>(root);
-            Add(root, "Onboarding.DesktopTutorialView");
+            var tutorial = Add(root, "Onboarding.DesktopTutorialView");
             var textBox = UiObj("Textbox", root);
             Text(textBox, "Text");
             UiObj("NextArrow", textBox, false);
@@ -609,6 +609,11 @@ namespace Player
             Set(goal, "glyphManager", glyphs);
             Fields(goal, "textLocalizer", "headline", "image");
             Btn(goal, "button", goal.gameObject, true);
+            // The skip prompt (hold the skip key), the exit button and the hidden gamepad notice; the skip view under the view.
+            Fields(P(tutorial, "skipOnboardingInfo"), "canvasGroup", "holdButtonToLeaveLocalizedText");
+            P(tutorial, "gamepadDisconnectPopup", null, null, false);
+            Btn(tutorial, "exitTutorialButton", root, true);
+            Fields(Add(UiObj("SkipOnboarding", root), "Boardgame.Onboarding.SkipOnboardingView"), "canvasGroup", "skipPromptText", "skipProcessText", "buttonCancel");
             return UiPrefab(root);
         }
 
