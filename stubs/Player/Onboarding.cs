@@ -2,6 +2,7 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using static Player.Build;
+using Object = UnityEngine.Object;
 
 namespace Player
 {
@@ -11,6 +12,38 @@ namespace Player
         public static void RegisterPrefabs()
         {
             GameData.Built["Piece_OnboardingRat"] = () => GameData.Find("Piece_Rat");
+            GameData.Built["OnboardingImages"] = Images;
+        }
+
+        /// <summary>
+        /// The tutorial's help images (OnboardingCompositeImageAsset): one image set for every controller type holding a blank
+        /// sprite for each image id the steps name (the art is absent).
+        /// </summary>
+        static Object Images()
+        {
+            var set = (OnboardingImageAsset)ScriptableObject.CreateInstance(typeof(OnboardingImageAsset));
+            set.platforms = new[] { Boardgame.InputControllerType.None };
+            var ids = (OnboardingImageAsset.ImageId[])System.Enum.GetValues(typeof(OnboardingImageAsset.ImageId));
+            set.images = System.Array.ConvertAll(ids, id => new OnboardingImageAsset.ImageMapping
+            {
+                id = id,
+                image = Sprite.Create(new Texture2D(1, 1) { name = id.ToString() }, new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f)),
+            });
+            var images = ScriptableObject.CreateInstance<Boardgame.Onboarding.OnboardingCompositeImageAsset>();
+            images.name = "OnboardingImages";
+            images.compositeAssets = new[] { set };
+            return images;
+        }
+
+        /// <summary>The desktop tutorial's tile marker (DesktopTutorialHighlightTile finds its parts by name): the bobbing highlight, the line up to the text and the exclamation mark.</summary>
+        public static GameObject HighlightTile()
+        {
+            var root = PrefabRoot("TutorialHighlightTile");
+            var canvas = Obj("Canvas", root);
+            Obj("TileHighlight", canvas);
+            Obj("ExclamationHolder", canvas);
+            Add<LineRenderer>(Obj("Line", root)).positionCount = 2;
+            return Prefab(root);
         }
 
         /// <summary>

@@ -29,7 +29,7 @@ namespace Player
             Set(registry, "backgroundView", View("NonVrBackgroundView"));
             Set(registry, "fpsView", FpsView());
             Set(registry, "tutorialView", TutorialView());
-            Set(registry, "tutorialHighlightTile", Prefab("TutorialHighlightTile"));
+            Set(registry, "tutorialHighlightTile", Onboarding.HighlightTile());
             Set(registry, "settingButtonLeftRight", SettingPrefab("LeftRight", Settings + "NonVrSettingLeftRight"));
             Set(registry, "settingButtonDropDown", SettingPrefab("DropDown", Settings + "NonVrSettingDropdown"));
             Set(registry, "settingButtonSlider", SettingPrefab("Slider", Settings + "NonVrSettingSlider"));
@@ -607,7 +607,7 @@ namespace Player
             var glyphs = Add(UiObj("GlyphManager", root), Ui + "DesktopTutorialGlyphManager");
             var goal = Add(UiObj("CurrentGoal", root), "Boardgame.NonVR.DesktopTutorialCurrentGoalDisplay");
             Set(goal, "glyphManager", glyphs);
-            Fields(goal, "textLocalizer", "headline", "image");
+            Fields(goal, "textLocalizer", "headline", "image", "gamepadControlPrompts");
             Btn(goal, "button", goal.gameObject, true);
             // The skip prompt (hold the skip key), the exit button and the hidden gamepad notice; the skip view under the view.
             Fields(P(tutorial, "skipOnboardingInfo"), "canvasGroup", "holdButtonToLeaveLocalizedText");
