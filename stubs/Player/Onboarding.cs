@@ -35,6 +35,38 @@ namespace Player
             return images;
         }
 
+        /// <summary>
+        /// A two-tile door of the level's environment (the static piece the grid names by its position): the board piece's
+        /// parts, the door interactable with a tile marker on each of its tiles (tile x, y0 and x, y0 + 1). Built inactive and
+        /// woken whole, as a loaded scene is.
+        /// </summary>
+        static void Door(GameObject environment, LevelGrid grid, int x, int y0)
+        {
+            var door = Obj("Door1x2Tile", environment, false);
+            door.transform.localPosition = new Vector3(x + grid.offsetX, 0, y0 + 0.5f + grid.offsetZ);
+            Add(door, "Boardgame.BoardPiece.AssembleBoardPiece");
+            Set(Add(door, "StaticBoardPiece"), "pieceId", "Door1x2Tile");
+            Add<BoxCollider>(door);
+            var interactable = Add(door, "Boardgame.Interactable");
+            Set(interactable, "type", "Door");
+            Set(interactable, "blocksVisibility", true);
+            var wobble = Tag(door, "WobbleAnimator");
+            Add<Animator>(wobble);
+            Add<MeshRenderer>(Tag(wobble, "BodyRenderer")).sharedMaterial = Blank("Door");
+            Add<MeshRenderer>(Tag(door, "Baseplate")).sharedMaterial = Blank("DoorBaseplate");
+            Tag(wobble, "CharacterHeightMarker").transform.localPosition = new Vector3(0, 1, 0);
+            for (int i = 0; i < 2; i++)
+                Add(Obj("TileMarker" + i, door), "StaticBoardPieceTileMarker").transform.localPosition = new Vector3(0, 0, i - 0.5f);
+            door.SetActive(true);
+        }
+
+        static GameObject Tag(GameObject parent, string tag)
+        {
+            var go = Obj(tag, parent);
+            Set(Add(go, "Boardgame.BoardPiece.BoardPieceTag"), "tag", tag);
+            return go;
+        }
+
         /// <summary>The desktop tutorial's tile marker (DesktopTutorialHighlightTile finds its parts by name): the bobbing highlight, the line up to the text and the exclamation mark.</summary>
         public static GameObject HighlightTile()
         {
@@ -61,6 +93,11 @@ namespace Player
             Set(entry, "firstStateName", "intro");
             Set(entry, "config", GameData.Find("OnboardingConfig"));
             Set(entry, "debug", Add(go, "OBS_Debug"));
+
+            var environment = GameObject.Find("Environment");
+            var grid = GameData.Find("LevelGrid_Onboarding") as LevelGrid;
+            Door(environment, grid, 11, 7);
+            Door(environment, grid, 15, 4);
 
             var registry = Type("Boardgame.PrefabRegistries.PrefabRegistry").GetProperty("Instance")?.GetValue(null);
             Set(registry, "onboardingImages", GameData.Find("OnboardingImages"));
