@@ -8,10 +8,12 @@ namespace Player
 {
     public static class Onboarding
     {
-        /// <summary>The tutorial's own pieces: blank bodies as the level's (the onboarding rat has the rat's).</summary>
+        /// <summary>The tutorial's own pieces: the level's blank bodies (the monsters have the rat's, the summoned ally a hero's).</summary>
         public static void RegisterPrefabs()
         {
-            GameData.Built["Piece_OnboardingRat"] = () => GameData.Find("Piece_Rat");
+            foreach (var enemy in new[] { "OnboardingRat", "Slimeling", "GoblinRanger", "Spider" })
+                GameData.Built["Piece_" + enemy] = () => GameData.Find("Piece_Rat");
+            GameData.Built["Piece_HeroBot"] = () => GameData.Find("Piece_HeroGuardian");
             GameData.Built["OnboardingImages"] = Images;
         }
 
