@@ -11,7 +11,7 @@ namespace Player
     {
         /// <summary>
         /// Prefabs and assets the level data names: each level's grid in the LevelRegistry (the asset LevelGrid_NAME), the
-        /// board piece prefabs (Piece_ID) and the ability prefabs (Ability_KEY).
+        /// board piece prefabs (Piece_ID) and the ability prefabs (Ability_KEY, from their data files).
         /// </summary>
         public static void RegisterPrefabs()
         {
@@ -58,9 +58,7 @@ namespace Player
                 return Prefab(number);
             };
 
-            GameData.Built["Ability_PlayerMelee"] = () => Melee("PlayerMelee");
-            GameData.Built["Ability_EnemyMelee"] = () => Melee("EnemyMelee");
-            GameData.Built["Ability_HealingPotion"] = HealingPotion;
+            Abilities.RegisterPrefabs();
         }
 
         /// <summary>
@@ -258,49 +256,6 @@ namespace Player
             Add<TMPro.TextMeshPro>(Obj("name", view.gameObject));
             Set(view, "maxNumberOfLetters", 24);
             return view;
-        }
-
-        /// <summary>A melee attack on an adjacent enemy, damage from the attacker's AttackDamage, with the attack die.</summary>
-        static GameObject Melee(string key)
-        {
-            var root = PrefabRoot("Ability_" + key);
-            var ability = Ability(root, key);
-            Set(ability, "damageMode", "PieceAttackDamage");
-            Set(ability, "abilityAttributes", new List<object> { "MeleeAttack" });
-            Set(ability, "diceType", "D12_Quick");
-            Set(ability, "maxRange", 1);
-            Set(ability, "validAbilityTeams", new List<object> { "OpponentTeam" });
-            Set(ability, "validAbilityTargets", new List<object> { "Creature" });
-            Set(ability, "validEffectTeams", new List<object> { "OpponentTeam" });
-            Set(ability, "validEffectTargets", new List<object> { "Creature" });
-            Add(root, "Boardgame.GameplayEffects.MeleeDamage");
-            return Prefab(root);
-        }
-
-        /// <summary>The hero's card: heals the hero itself by 3.</summary>
-        static GameObject HealingPotion()
-        {
-            var root = PrefabRoot("Ability_HealingPotion");
-            var ability = Ability(root, "HealingPotion");
-            Set(ability, "damageMode", "NoDamage");
-            Set(ability, "maxRange", 0);
-            Set(ability, "mayTargetSelf", true);
-            Set(ability, "validAbilityTeams", new List<object> { "MyTeam" });
-            Set(ability, "validAbilityTargets", new List<object> { "Player" });
-            Set(ability, "validEffectTeams", new List<object> { "MyTeam" });
-            Set(ability, "validEffectTargets", new List<object> { "Player" });
-            var heal = Get(ability, "abilityHeal");
-            Set(heal, "healAmount", 3);
-            Set(ability, "abilityHeal", heal);
-            Add(root, "Boardgame.GameplayEffects.Heal");
-            return Prefab(root);
-        }
-
-        static Component Ability(GameObject root, string key)
-        {
-            var ability = Add(root, "Boardgame.BoardEntities.Abilities.Ability");
-            Set(ability, "abilityKey", key);
-            return ability;
         }
     }
 }

@@ -19,7 +19,7 @@ namespace Player
 
         /// <summary>
         /// LobbyDesktop: the camera, the objects GameStartup finds by path (ambience, basement, table lid), the typed
-        /// console, and the GameStartup object with its PhotonView, ability spawn parent and serialized registries.
+        /// console, and the game root "GameLogic" (GameStartup) with its PhotonView, ability spawn parent and serialized registries.
         /// </summary>
         public static void LobbyScene(Scene scene)
         {
@@ -37,7 +37,7 @@ namespace Player
             InputConsoleGui();
             PhotonGrabbed();
 
-            var go = Obj("GameStartup");
+            var go = Obj("GameLogic");
             Add<Photon.Pun.PhotonView>(go);
             Obj("AbilitySpawnParent", go);
             var startup = Add(go, "Boardgame.GameStartup");
