@@ -39,8 +39,11 @@ namespace Player
             GameData.Built["Piece_LevelEntrance"] = () => Piece("LevelEntrance", LevelEntrance);
             GameData.Built["Piece_LevelExit"] = () => Piece("LevelExit", LevelExit);
             GameData.Built["Piece_AltarOfBlessing"] = () => Piece("AltarOfBlessing", Poi);
-            GameData.Built["Piece_TreasureChest"] = () => Piece("TreasureChest", Poi);
+            GameData.Built["Piece_TreasureChest"] = () => Piece("TreasureChest", root => { Poi(root); Interactable(root, "Chest"); });
+            GameData.Built["Piece_GoldPile"] = () => Piece("GoldPile", root => Set(Interactable(root, "GoldPile"), "pieceCanStandOnTopOfMe", true));
+            GameData.Built["Piece_Door1x1Tile"] = () => Piece("Door1x1Tile", root => Set(Interactable(root, "Door"), "blocksVisibility", true));
 
+            GameData.Built["TileEffectsRegistry"] = TileEffectsRegistry;
             GameData.Built["AbovePieceInfo"] = AbovePieceInfo;
             GameData.Built["PlayerIndicatorBeam"] = () =>
             {
@@ -125,6 +128,29 @@ namespace Player
             var exit = Add(root, "Boardgame.Interactable");
             Set(exit, "type", "LevelExit");
             Set(exit, "showPoiArrow", true);
+        }
+
+        /// <summary>The views of the tile effects (gas, acid, web, water, ...): one blank tile overlay prefab for each.</summary>
+        static GameObject TileEffectsRegistry()
+        {
+            var root = PrefabRoot("TileEffectsRegistry");
+            var registry = Add(root, "Boardgame.TileEffectsRegistry");
+            foreach (var field in new[] { "poisonousGas", "acidTrail", "spiderWeb", "waterTile", "targetTile", "wizardBossBlankTile", "corruptionTile", "wizardBossRevealedTile", "limitArenaTile", "limitArenaTileHint" })
+            {
+                var tile = PrefabRoot("TileEffect_" + field);
+                Renderer(tile);
+                Set(registry, field, Prefab(tile));
+            }
+            return Prefab(root);
+        }
+
+        /// <summary>An interactable of the given type, with the animator its open and closed states are shown on.</summary>
+        static Component Interactable(GameObject root, string type)
+        {
+            var interactable = Add(root, "Boardgame.Interactable");
+            Set(interactable, "type", type);
+            Add<Animator>(Tag(root, "InteractableAnimator"));
+            return interactable;
         }
 
         /// <summary>A point of interest the POI spawner may place (none is required on a level).</summary>
