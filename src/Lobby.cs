@@ -27,6 +27,10 @@ public class Lobby : MonoBehaviour
     {
         lobbyMenu.SetActive(true);
         behindBackLobbyGUI.gameObject.SetActive(true);
+        if (MotherbrainGlobalVars.IsRunningOnNonVRPlatform)
+        {
+            Boardgame.NonVR.Ui.GlobalCanvasSystem.SetState(Boardgame.NonVR.Ui.NonVrCanvasState.Lobby);
+        }
     }
 
     public void HideMenu()

@@ -10,12 +10,12 @@ namespace Fidelity.Localization
 {
     /// <summary>
     /// The string tables of every locale that ships with the game, one file per locale in
-    /// StreamingAssets/Localization named after its locale code (en.txt, fr.txt, ...). Each line is
+    /// StreamingAssets/Localization named after its locale code (en-US.txt, fr-FR.txt, ...). Each line is
     /// key=text; empty lines and lines starting with # are skipped; \n in a text is a line break.
     /// </summary>
     public class Locale : Fidelity.Singleton.Singleton<Locale>
     {
-        public const string DefaultLocale = "en";
+        public const string DefaultLocale = "en-US";
 
         readonly Dictionary<string, string> m_Files = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         readonly Dictionary<string, Dictionary<string, string>> m_Tables = new Dictionary<string, Dictionary<string, string>>(StringComparer.OrdinalIgnoreCase);

@@ -130,23 +130,63 @@ namespace Player
             Set(mappings, "vfxList", list);
         }
 
-        /// <summary>The cosmetics registry: a blank base plate prefab for every base plate cosmetic (the hero stands on it).</summary>
+        /// <summary>
+        /// The cosmetics registry: for every cosmetic id (None aside) of each hero, the dice, the mask, the gloves and the
+        /// base plate, a blank prefab (a hero skin holds the animator and figure transforms its swapper reads).
+        /// </summary>
         static Object CosmeticsRegistry()
         {
             var registry = PrefabOf("CosmeticsRegistry", "CosmeticsRegistry");
-            var plate = Prefab("Baseplate");
-            var mapType = Type("BaseplateMap");
-            var ids = System.Enum.GetValues(Type("DataKeys.BaseplateCosmetic"));
-            var maps = System.Array.CreateInstance(mapType, ids.Length);
-            for (int i = 0; i < ids.Length; i++)
+            var skin = PrefabRoot("HeroSkin");
+            Add<Animator>(skin);
+            Add(skin, "FigureTransforms");
+            Prefab(skin);
+            var blank = Prefab("Cosmetic");
+            foreach (var (field, mapType, ids, prefabs) in new[]
             {
-                var map = System.Activator.CreateInstance(mapType);
-                Set(map, "cosmeticID", ids.GetValue(i));
-                Set(map, "basePlatePrefab", plate);
-                maps.SetValue(map, i);
+                ("guardianSkinMap", "GuardianSkin", "GuardianCosmetic", new[] { "skinPrefab" }), ("hunterSkinMap", "HunterSkin", "HunterCosmetic", new[] { "skinPrefab" }),
+                ("sorcererSkinMap", "SorcererSkin", "SorcererCosmetic", new[] { "skinPrefab" }), ("assassinSkinMap", "AssassinSkin", "AssassinCosmetic", new[] { "skinPrefab" }),
+                ("bardSkinMap", "BardSkin", "BardCosmetic", new[] { "skinPrefab" }), ("warlockSkinMap", "WarlockSkin", "WarlockCosmetic", new[] { "skinPrefab" }),
+                ("barbarianSkinMap", "BarbarianSkin", "BarbarianCosmetic", new[] { "skinPrefab" }), ("baseplateMap", "BaseplateMap", "BaseplateCosmetic", new[] { "basePlatePrefab" }),
+                ("diceSkinMap", "Dice12SkinMap", "Dice12Cosmetic", new[] { "dice12Prefab" }), ("maskSkinMap", "MaskSkinMap", "MaskCosmetic", new[] { "maskPrefab" }),
+                ("gloveSkinMap", "GloveSkinMap", "GloveCosmetic", new[] { "leftGlovePrefab", "rightGlovePrefab" }),
+            })
+            {
+                var values = System.Enum.GetValues(Type("DataKeys." + ids)).Cast<object>().Where(v => v.ToString() != "None").ToList();
+                var maps = System.Array.CreateInstance(Type(mapType), values.Count);
+                for (int i = 0; i < values.Count; i++)
+                {
+                    var map = System.Activator.CreateInstance(Type(mapType));
+                    Set(map, "cosmeticID", values[i]);
+                    foreach (var prefab in prefabs) Set(map, prefab, field.EndsWith("SkinMap") && prefabs[0] == "skinPrefab" ? skin : blank);
+                    maps.SetValue(map, i);
+                }
+                Set(registry, field, maps);
             }
-            Set(registry, "baseplateMap", maps);
             return registry;
+        }
+
+        /// <summary>
+        /// The help config (HelpPageGroupConfig): for keyboard and mouse and for the gamepad, the help page groups of the
+        /// data (HelpPageGroup_Basics, _Cards, _Interfaces, _Controls).
+        /// </summary>
+        static Object HelpConfig()
+        {
+            var config = Asset("Boardgame.HelpPageGroupConfig");
+            var groupType = Type("Boardgame.HelpPageGroupConfig+PlatformHelpGroup");
+            var platforms = System.Array.CreateInstance(groupType, 2);
+            var groups = new[] { "Basics", "Cards", "Interfaces", "Controls" }.Select(c => GameData.Find("HelpPageGroup_" + c)).ToArray();
+            foreach (var (scheme, i) in new[] { ("KeyboardAndMouse", 0), ("GamepadGeneric", 1) })
+            {
+                var platform = System.Activator.CreateInstance(groupType);
+                Set(platform, "platformControlScheme", System.Enum.Parse(Type("Boardgame.HelpPageGroupConfig+PlatformScheme"), scheme));
+                var array = System.Array.CreateInstance(Type("Boardgame.HelpPageGroup"), groups.Length);
+                for (int g = 0; g < groups.Length; g++) array.SetValue(groups[g], g);
+                Set(platform, "pageGroups", array);
+                platforms.SetValue(platform, i);
+            }
+            Set(config, "pageGroupsByPlatform", platforms);
+            return config;
         }
 
         /// <summary>The camera fader (CameraTransitions): the "Fade" image and the "Up" / "Down" blink lids.</summary>
@@ -165,7 +205,7 @@ namespace Player
             var registry = PrefabOf("PrefabRegistry", "Boardgame.PrefabRegistries.PrefabRegistry");
             Set(registry, "lobbyMenuPrefab", LobbyMenu());
             Set(registry, "reconnectMenuPrefab", ReconnectMenu());
-            Set(registry, "helpPageGroupConfig", Asset("Boardgame.HelpPageGroupConfig"));
+            Set(registry, "helpPageGroupConfig", HelpConfig());
             Set(registry, "CardShopGUI", Cards.CardShop());
             Set(registry, "handMenuViewPrefab", HandMenu.Prefab());
             Cards.FillPrefabRegistry(registry);
@@ -657,6 +697,7 @@ namespace Player
                 var pageData = System.Activator.CreateInstance(Type(Ui + "Settings.NonVrSettingsViewController+PageData"));
                 var controller = P(view, field) as Component;
                 SettingsPage(controller);
+                Set(controller, "categoryStringId", "Ui/mainMenu/settings/categories/" + category);
                 Set(pageData, "category", category);
                 Set(pageData, "page", controller);
                 Set(pageData, "button", Add(Rect(char.ToUpper(category[0]) + category.Substring(1) + "SettingsButton", buttons), Ui + "NonVrButton"));
@@ -685,6 +726,17 @@ namespace Player
                 {
                     Set(setting, "rectTransform", setting.GetComponent<RectTransform>());
                     FieldParts(setting);
+                    // The page's fixed rows name their setting in a localized label.
+                    var label = Add(((Component)Get(setting, "labelText")).gameObject, Loc);
+                    var category = page.GetType().Name.Replace("NonVr", "").Replace("SettingsPageController", "").ToLower();
+                    Set(label, "stringID", $"Ui/mainMenu/settings/{category}/{setting.name.Replace("Setting", "").Replace("State", "").Replace("selectLanguage", "language")}");
+                    // The page's fixed sliders (volumes, 0 to 100) hook their slider on their own (NonVrSettingSlider.Awake).
+                    if (setting.GetType().Name == "NonVrSettingSlider")
+                    {
+                        Set(setting, "autoInitialize", true);
+                        Set(setting, "minValue", 0);
+                        Set(setting, "maxValue", 100);
+                    }
                 }
         }
 

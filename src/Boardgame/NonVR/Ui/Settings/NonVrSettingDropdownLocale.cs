@@ -34,6 +34,13 @@ namespace Boardgame.NonVR.Ui.Settings
             }
         }
 
+        /// <summary>Clears the locale codes with the options, so both lists keep the same order.</summary>
+        public new void ClearOptions()
+        {
+            locales.Clear();
+            base.ClearOptions();
+        }
+
         public void AddOption(LocalizedLanguageName language)
         {
             if (dropdown != null)

@@ -154,6 +154,7 @@ namespace Boardgame.NonVR.Ui.Settings
             audioSettingsPageController.Initialize(gameContext);
             controlsSettingsPageController.Initialize(gameContext);
             graphicsSettingsPageController.Initialize(gameContext);
+            accessibilitySettingsPageController.Initialize(gameContext);
 
             // Hook up listeners
             nonVrUserSettings = gameContext.nonVr.userSettings;
@@ -203,6 +204,7 @@ namespace Boardgame.NonVR.Ui.Settings
             audioSettingsPageController.LoadSettingsVisuals();
             controlsSettingsPageController.LoadSettingsVisuals();
             graphicsSettingsPageController.LoadSettingsVisuals();
+            accessibilitySettingsPageController.LoadSettingsVisuals();
         }
 
         private void HandleNavigateAction(Vector2 input)
