@@ -431,6 +431,7 @@ public class GameStateMachine
         this.joinRoomCode = code;
         this.onJoinedRoomSuccess = onSuccess;
         this.onJoinedRoomFailure = onFail;
+        this.onCreateGameFailure = null;
         networkController.IsOfflineMode = false;
         GameHub.SetGameMode(GameHub.GameMode.Multiplayer);
         MotherTracker.startType = MotherTracker.StartType.JoinGame;

@@ -36,6 +36,7 @@ namespace Photon.Pun
         private static TypedLobby currentLobby;
         private static Room currentRoom;
         private static bool offlineMode;
+        private static bool leavingRoom;
         private static int connection;
         private static int lastSceneSubId;
         private static int lastInstantiatedSubId;
@@ -129,13 +130,17 @@ namespace Photon.Pun
             return true;
         }
 
-        /// <summary>Closes the connection at once; OnDisconnected follows on a later frame unless a new connection started meanwhile.</summary>
+        /// <summary>Closes the connection at once; a room left by it raises OnLeftRoom (at once in offline mode), and OnDisconnected follows on a later frame unless a new connection started meanwhile.</summary>
         public static void Disconnect()
         {
+            bool leftRoom = currentRoom != null || leavingRoom;
+            leavingRoom = false;
             if (offlineMode)
             {
                 LeaveCurrentRoom();
                 offlineMode = false;
+                if (leftRoom) Callbacks<IMatchmakingCallbacks>(c => c.OnLeftRoom());
+                leftRoom = false;
             }
             else if (!IsConnected)
             {
@@ -143,7 +148,11 @@ namespace Photon.Pun
             }
             CloseConnection();
             int current = ++connection;
-            Deliver(current, () => Callbacks<IConnectionCallbacks>(c => c.OnDisconnected(DisconnectCause.DisconnectByClientLogic)));
+            Deliver(current, () =>
+            {
+                if (leftRoom) Callbacks<IMatchmakingCallbacks>(c => c.OnLeftRoom());
+                Callbacks<IConnectionCallbacks>(c => c.OnDisconnected(DisconnectCause.DisconnectByClientLogic));
+            });
         }
 
         public static bool JoinLobby(TypedLobby typedLobby = null)
@@ -157,6 +166,7 @@ namespace Photon.Pun
             state = ClientState.JoiningLobby;
             Deliver(connection, () =>
             {
+                if (state != ClientState.JoiningLobby) return;
                 state = ClientState.JoinedLobby;
                 Callbacks<ILobbyCallbacks>(c => c.OnJoinedLobby());
                 DropExpiredRooms();
@@ -194,7 +204,7 @@ namespace Photon.Pun
             return StartEnter(roomName, roomOptions, typedLobby, create: true, join: true);
         }
 
-        /// <summary>Leaves the room at once; OnLeftRoom (and, online, OnConnectedToMaster) follow on a later frame.</summary>
+        /// <summary>Leaves the room at once; OnLeftRoom is raised at once in offline mode, online it (and OnConnectedToMaster) follow on a later frame, or with the disconnect that comes first.</summary>
         public static bool LeaveRoom(bool becomeInactive = true)
         {
             if (currentRoom == null)
@@ -203,12 +213,18 @@ namespace Photon.Pun
                 return false;
             }
             LeaveCurrentRoom();
-            if (!offlineMode) state = ClientState.ConnectedToMasterServer;
-            bool online = !offlineMode;
-            Deliver(connection, () =>
+            if (offlineMode)
             {
                 Callbacks<IMatchmakingCallbacks>(c => c.OnLeftRoom());
-                if (online) Callbacks<IConnectionCallbacks>(c => c.OnConnectedToMaster());
+                return true;
+            }
+            state = ClientState.ConnectedToMasterServer;
+            leavingRoom = true;
+            Deliver(connection, () =>
+            {
+                leavingRoom = false;
+                Callbacks<IMatchmakingCallbacks>(c => c.OnLeftRoom());
+                Callbacks<IConnectionCallbacks>(c => c.OnConnectedToMaster());
             });
             return true;
         }
@@ -311,7 +327,7 @@ namespace Photon.Pun
 
         private static bool CanEnterRoom(string operation)
         {
-            if (offlineMode ? currentRoom == null : state == ClientState.ConnectedToMasterServer || state == ClientState.JoinedLobby) return true;
+            if (offlineMode ? currentRoom == null : state == ClientState.ConnectedToMasterServer || state == ClientState.JoiningLobby || state == ClientState.JoinedLobby) return true;
             Debug.LogError($"{operation}() failed: client is in state {state}" + (currentRoom != null ? " and already in a room" : "") + ".");
             return false;
         }

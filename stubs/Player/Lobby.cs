@@ -106,6 +106,9 @@ namespace Player
             VfxMappings();
             // Loaded by VoiceSettings from Resources: the voice connection and the local recorder.
             Resources.Register("PhotonVoiceNetworkPrefab", Prefab("PhotonVoiceNetworkPrefab", "Photon.Voice.PUN.PhotonVoiceNetwork", "Photon.Voice.Unity.Recorder"));
+            // Network-instantiated by VoiceSettings for each seat: the player's voice (PhotonVoicePrefabVoice1..4).
+            for (int i = 1; i <= 4; i++)
+                Resources.Register("PhotonVoicePrefabVoice" + i, Prefab("PhotonVoicePrefabVoice" + i, "Photon.Pun.PhotonView", "Photon.Voice.Unity.Recorder", "Photon.Voice.PUN.PhotonVoiceView"));
             GameData.Built["InputConsoleMenu"] = () => Prefab("InputConsoleMenu", "InputConsoleMenu");
         }
     

@@ -237,7 +237,8 @@ namespace UnityEngine
         public static string companyName => Env("GAME_COMPANY_NAME", "Studio");
         public static string identifier => Env("GAME_IDENTIFIER", "com.studio.game");
         public static string unityVersion => "2021.3.0f1";
-        public static NetworkReachability internetReachability => NetworkReachability.NotReachable;
+        // The game's rooms are served on this machine (the Photon stand-in), so the local network counts as reachable.
+        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
 
         public static SystemLanguage systemLanguage
         {
