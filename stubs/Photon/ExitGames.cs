@@ -1,4 +1,4 @@
-// Stand-in for the Photon client base library (ExitGames.Client.Photon): plain in-process types; nothing is sent.
+// Stand-in for the Photon client base library (ExitGames.Client.Photon): plain types; the custom type registrations write and read values sent to the room server (Photon.Realtime.Wire).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -54,6 +54,7 @@ namespace ExitGames.Client.Photon
 
         public void Write(byte[] buffer, int offset, int count) => stream.Write(buffer, offset, count);
         public int Read(byte[] buffer, int offset, int count) => stream.Read(buffer, offset, count);
+        internal byte[] ToArray() => stream.ToArray();
     }
 
     public delegate short SerializeStreamMethod(StreamBuffer outStream, object customObject);
@@ -85,5 +86,7 @@ namespace ExitGames.Client.Photon
             return true;
         }
 
+        internal static CustomType Custom(Type type) => typesByType.TryGetValue(type, out var entry) ? entry : null;
+        internal static CustomType Custom(byte code) => typesByCode.TryGetValue(code, out var entry) ? entry : throw new InvalidOperationException($"No custom type registered with code {code}.");
     }
 }

@@ -1,9 +1,11 @@
-// Stand-in for Photon PUN 2 (Photon.Pun): an in-process room server; callbacks arrive on a later frame, nothing leaves the process.
+// Stand-in for Photon PUN 2 (Photon.Pun): a client of the room server (RoomClient: in this process, or the room server
+// program on this machine); offline mode stays in this process. Callbacks arrive on a later frame, on the frame loop.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using ExitGames.Client.Photon;
+using Newtonsoft.Json.Linq;
 using Photon.Realtime;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
@@ -23,7 +25,6 @@ namespace Photon.Pun
         internal const int MaxViewIds = 1000;
         private const string ServerSettingsFileName = "PhotonServerSettings";
 
-        private static readonly Dictionary<string, Room> rooms = new Dictionary<string, Room>();
         private static readonly List<object> callbackTargets = new List<object>();
         private static readonly Dictionary<int, PhotonView> views = new Dictionary<int, PhotonView>();
         private static readonly Stopwatch clock = Stopwatch.StartNew();
@@ -37,6 +38,8 @@ namespace Photon.Pun
         private static Room currentRoom;
         private static bool offlineMode;
         private static bool leavingRoom;
+        private static RoomClient server;
+        private static int countOfRooms;
         private static int connection;
         private static int lastSceneSubId;
         private static int lastInstantiatedSubId;
@@ -84,18 +87,11 @@ namespace Photon.Pun
         public static Player[] PlayerList => currentRoom == null ? new Player[0] : currentRoom.Players.Values.OrderBy(p => p.ActorNumber).ToArray();
         public static Player[] PlayerListOthers => PlayerList.Where(p => !p.IsLocal).ToArray();
 
-        /// <summary>The fixed region of the connection's settings; the in-process server has no other region.</summary>
+        /// <summary>The fixed region of the connection's settings; the room server has no other region.</summary>
         public static string CloudRegion => offlineMode || !IsConnected ? null : string.IsNullOrEmpty(connectedSettings?.FixedRegion) ? "local" : connectedSettings.FixedRegion;
 
-        public static int CountOfRooms
-        {
-            get
-            {
-                if (offlineMode || !IsConnected) return 0;
-                DropExpiredRooms();
-                return rooms.Count;
-            }
-        }
+        /// <summary>The number of rooms on the server, as of its last room list or room count message.</summary>
+        public static int CountOfRooms => offlineMode || !IsConnected ? 0 : countOfRooms;
 
         internal static int ServerTimestamp => (int)clock.ElapsedMilliseconds;
 
@@ -121,6 +117,16 @@ namespace Photon.Pun
             if (string.IsNullOrEmpty(connectedSettings.AppVersion)) connectedSettings.AppVersion = GameVersion;
             state = ClientState.ConnectingToMasterServer;
             int current = ++connection;
+            string address = RoomClient.Address(connectedSettings);
+            server = RoomClient.Open(address, message => { if (current == connection) Receive(message); }, out string error);
+            if (server == null)
+            {
+                Debug.LogWarning($"Photon: could not connect to the room server at {address}: {error}");
+                state = ClientState.Disconnected;
+                Deliver(current, () => Callbacks<IConnectionCallbacks>(c => c.OnDisconnected(DisconnectCause.ExceptionOnConnect)));
+                return true;
+            }
+            server.Send(new JObject { ["op"] = "count" });
             Deliver(current, () =>
             {
                 state = ClientState.ConnectedToMasterServer;
@@ -164,15 +170,7 @@ namespace Photon.Pun
             }
             currentLobby = typedLobby ?? TypedLobby.Default;
             state = ClientState.JoiningLobby;
-            Deliver(connection, () =>
-            {
-                if (state != ClientState.JoiningLobby) return;
-                state = ClientState.JoinedLobby;
-                Callbacks<ILobbyCallbacks>(c => c.OnJoinedLobby());
-                DropExpiredRooms();
-                var listing = rooms.Values.Where(r => r.IsVisible && SameLobby(r.Lobby, currentLobby)).Select(r => r.ToListing(false)).ToList();
-                Callbacks<ILobbyCallbacks>(c => c.OnRoomListUpdate(listing));
-            });
+            server.Send(new JObject { ["op"] = "lobby", ["lobby"] = currentLobby.Name ?? "" });
             return true;
         }
 
@@ -218,6 +216,7 @@ namespace Photon.Pun
                 Callbacks<IMatchmakingCallbacks>(c => c.OnLeftRoom());
                 return true;
             }
+            server.Send(new JObject { ["op"] = "leave" });
             state = ClientState.ConnectedToMasterServer;
             leavingRoom = true;
             Deliver(connection, () =>
@@ -235,6 +234,14 @@ namespace Photon.Pun
             return currentRoom.SetMasterClient(masterClientPlayer);
         }
 
+        /// <summary>Sends a room message to the server when online in a room; false offline (the caller then acts in this process).</summary>
+        internal static bool SendInRoom(JObject message)
+        {
+            if (offlineMode || server == null || currentRoom == null) return false;
+            server.Send(message);
+            return true;
+        }
+
         public static void SendAllOutgoingCommands() { }
 
         public static void SetInterestGroups(byte group, bool enabled)
@@ -247,7 +254,7 @@ namespace Photon.Pun
             if (enabled) sendingDisabledGroups.Remove(group); else sendingDisabledGroups.Add(group);
         }
 
-        /// <summary>Delivers the event to the local IOnEventCallback targets on a later frame when the receivers include this client.</summary>
+        /// <summary>Sends the event through the server; offline it is delivered to the local IOnEventCallback targets on a later frame when the receivers include this client.</summary>
         public static bool RaiseEvent(byte eventCode, object eventContent, RaiseEventOptions raiseEventOptions, SendOptions sendOptions)
         {
             if (currentRoom == null)
@@ -256,6 +263,8 @@ namespace Photon.Pun
                 return false;
             }
             var receivers = (raiseEventOptions ?? RaiseEventOptions.Default).Receivers;
+            string to = receivers == ReceiverGroup.All ? "all" : receivers == ReceiverGroup.MasterClient ? "master" : "others";
+            if (SendInRoom(new JObject { ["op"] = "event", ["to"] = to, ["code"] = eventCode, ["content"] = Wire.Encode(eventContent) })) return true;
             bool toSelf = receivers == ReceiverGroup.All || (receivers == ReceiverGroup.MasterClient && IsMasterClient);
             if (!toSelf) return true;
             var data = new EventData { Code = eventCode };
@@ -287,13 +296,20 @@ namespace Photon.Pun
                 Debug.LogError($"PhotonNetwork.Instantiate() failed: the prefab pool returned no object for '{prefabName}'.");
                 return null;
             }
+            var ids = new JArray();
             foreach (var view in instance.GetComponentsInChildren<PhotonView>(true))
             {
                 view.ViewID = AllocateViewID(LocalPlayer.ActorNumber);
                 view.SetCreator(LocalPlayer.ActorNumber, data, group);
+                ids.Add(view.ViewID);
             }
             instantiated.Add(instance);
             if (!instance.activeSelf) instance.SetActive(true);
+            SendInRoom(new JObject
+            {
+                ["op"] = "inst", ["to"] = "others", ["cache"] = true, ["prefab"] = prefabName, ["views"] = ids, ["group"] = group,
+                ["pos"] = Wire.Encode(position), ["rot"] = Wire.Encode(rotation), ["data"] = Wire.EncodeAll(data),
+            });
             return instance;
         }
 
@@ -314,6 +330,13 @@ namespace Photon.Pun
                 Debug.LogError($"Destroy() of '{targetGo.name}' failed: the object is not controlled by this client.");
                 return;
             }
+            var ids = new JArray(targetViews.Select(v => v.ViewID));
+            SendInRoom(new JObject { ["op"] = "destroy", ["to"] = "others", ["views"] = ids, ["uncache"] = ids });
+            RemoveViews(targetGo, targetViews);
+        }
+
+        private static void RemoveViews(GameObject targetGo, PhotonView[] targetViews)
+        {
             foreach (var view in targetViews)
             {
                 currentRoom?.BufferedRpcs.RemoveAll(rpc => rpc.ViewId == view.ViewID);
@@ -323,7 +346,7 @@ namespace Photon.Pun
             else Object.Destroy(targetGo);
         }
 
-        // ---- the in-process room server ----
+        // ---- rooms: offline in this process, online on the room server ----
 
         private static bool CanEnterRoom(string operation)
         {
@@ -332,11 +355,14 @@ namespace Photon.Pun
             return false;
         }
 
+        private static ClientState stateBeforeEnter;
+
         private static bool StartEnter(string roomName, RoomOptions options, TypedLobby lobby, bool create, bool join)
         {
             if (offlineMode)
             {
                 var offlineRoom = new Room(string.IsNullOrEmpty(roomName) ? Guid.NewGuid().ToString() : roomName, options, lobby, offline: true);
+                LocalPlayer.ActorNumber = 1;
                 EnterRoom(offlineRoom);
                 Deliver(connection, () =>
                 {
@@ -345,52 +371,31 @@ namespace Photon.Pun
                 });
                 return true;
             }
-            var previous = state;
+            stateBeforeEnter = state;
             state = ClientState.Joining;
-            int current = connection;
-            Deliver(current, () =>
+            var o = options ?? new RoomOptions();
+            server.Send(new JObject
             {
-                DropExpiredRooms();
-                string name = string.IsNullOrEmpty(roomName) ? Guid.NewGuid().ToString() : roomName;
-                rooms.TryGetValue(name, out var room);
-                short failure = 0;
-                string message = null;
-                if (room == null && !create) { failure = ErrorCode.GameDoesNotExist; message = "Game does not exist"; }
-                else if (room != null && !join) { failure = ErrorCode.GameIdAlreadyExists; message = "A game with the specified id already exist."; }
-                else if (room != null && !room.IsOpen) { failure = ErrorCode.GameClosed; message = "Game closed"; }
-                else if (room != null && room.MaxPlayers > 0 && room.PlayerCount >= room.MaxPlayers) { failure = ErrorCode.GameFull; message = "Game full"; }
-                if (failure != 0)
+                ["op"] = "enter", ["room"] = roomName, ["create"] = create, ["join"] = join, ["lobby"] = (lobby ?? TypedLobby.Default).Name ?? "",
+                ["nick"] = LocalPlayer.NickName,
+                ["options"] = new JObject
                 {
-                    state = previous;
-                    if (create && !join) Callbacks<IMatchmakingCallbacks>(c => c.OnCreateRoomFailed(failure, message));
-                    else Callbacks<IMatchmakingCallbacks>(c => c.OnJoinRoomFailed(failure, message));
-                    return;
-                }
-                bool created = room == null;
-                if (created) rooms[name] = room = new Room(name, options, lobby, offline: false);
-                if (previous == ClientState.JoinedLobby) Callbacks<ILobbyCallbacks>(c => c.OnLeftLobby());
-                EnterRoom(room);
-                state = ClientState.Joined;
-                if (created) Callbacks<IMatchmakingCallbacks>(c => c.OnCreatedRoom());
-                Callbacks<IMatchmakingCallbacks>(c => c.OnJoinedRoom());
-                foreach (var rpc in room.BufferedRpcs.ToArray())
-                {
-                    var view = Find(rpc.ViewId);
-                    if (view != null) view.Execute(rpc.MethodName, rpc.Parameters, rpc.Sender, rpc.Timestamp);
-                }
+                    ["open"] = o.IsOpen, ["visible"] = o.IsVisible, ["max"] = o.MaxPlayers, ["ttl"] = o.EmptyRoomTtl, ["cleanup"] = o.CleanupCacheOnLeave,
+                    ["props"] = Wire.EncodeTable(o.CustomRoomProperties),
+                    ["lobbyKeys"] = new JArray((o.CustomRoomPropertiesForLobby ?? new string[0]).Select(k => Wire.Encode(k))),
+                },
             });
             return true;
         }
 
         private static void EnterRoom(Room room)
         {
-            LocalPlayer.ActorNumber = 1;
             room.AddPlayer(LocalPlayer);
             currentRoom = room;
             if (offlineMode) state = ClientState.Joined;
         }
 
-        /// <summary>Takes the local player out of its room, removes the objects it instantiated there, and drops an empty room without EmptyRoomTtl.</summary>
+        /// <summary>Takes the local player out of its room and removes the objects instantiated there.</summary>
         private static void LeaveCurrentRoom()
         {
             if (currentRoom == null) return;
@@ -400,7 +405,6 @@ namespace Photon.Pun
                 if (instance != null) PrefabPool.Destroy(instance);
             instantiated.Clear();
             room.RemovePlayer(LocalPlayer);
-            if (room.PlayerCount == 0 && room.EmptyRoomTtl <= 0 && !room.Offline) rooms.Remove(room.Name);
             currentRoom = null;
             LocalPlayer.ActorNumber = -1;
             if (offlineMode) state = ClientState.ConnectedToMasterServer;
@@ -409,18 +413,138 @@ namespace Photon.Pun
         private static void CloseConnection()
         {
             LeaveCurrentRoom();
+            server?.Close();
+            server = null;
             currentLobby = null;
             state = ClientState.Disconnected;
         }
 
-        private static void DropExpiredRooms()
+        /// <summary>Handles a message of the room server (on the frame loop); null when the connection was lost.</summary>
+        private static void Receive(JObject m)
         {
-            var now = DateTime.UtcNow;
-            foreach (var room in rooms.Values.Where(r => r.PlayerCount == 0 && (now - r.EmptySince).TotalMilliseconds >= r.EmptyRoomTtl).ToArray())
-                rooms.Remove(room.Name);
+            if (m == null)
+            {
+                bool wasInRoom = currentRoom != null;
+                Debug.LogWarning("Photon: the connection to the room server was lost.");
+                CloseConnection();
+                ++connection;
+                if (wasInRoom) Callbacks<IMatchmakingCallbacks>(c => c.OnLeftRoom());
+                Callbacks<IConnectionCallbacks>(c => c.OnDisconnected(DisconnectCause.ServerTimeout));
+                return;
+            }
+            var room = currentRoom;
+            switch ((string)m["op"])
+            {
+                case "count":
+                    countOfRooms = (int)m["rooms"];
+                    break;
+                case "roomList":
+                    countOfRooms = (int)m["count"];
+                    if (state != ClientState.JoiningLobby && state != ClientState.JoinedLobby) break;
+                    var listing = m["rooms"].Select(r => new RoomInfo((string)r["room"], Wire.DecodeTable(r["props"]), (bool?)r["open"] ?? false, (int?)r["max"] ?? 0, (int?)r["count"] ?? 0, (bool?)r["removed"] ?? false)).ToList();
+                    if (state == ClientState.JoiningLobby)
+                    {
+                        state = ClientState.JoinedLobby;
+                        Callbacks<ILobbyCallbacks>(c => c.OnJoinedLobby());
+                    }
+                    Callbacks<ILobbyCallbacks>(c => c.OnRoomListUpdate(listing));
+                    break;
+                case "enterFailed":
+                    state = stateBeforeEnter == ClientState.Joining ? ClientState.ConnectedToMasterServer : stateBeforeEnter;
+                    short code = (short)m["code"];
+                    string message = (string)m["message"];
+                    if ((bool)m["create"]) Callbacks<IMatchmakingCallbacks>(c => c.OnCreateRoomFailed(code, message));
+                    else Callbacks<IMatchmakingCallbacks>(c => c.OnJoinRoomFailed(code, message));
+                    break;
+                case "joined":
+                    var joined = new Room((string)m["room"], new RoomOptions { IsOpen = (bool)m["open"], IsVisible = (bool)m["visible"], MaxPlayers = (int)m["max"], EmptyRoomTtl = (int)m["ttl"] }, currentLobby, offline: false);
+                    Room.Merge(joined.CustomProperties, Wire.DecodeTable(m["props"]));
+                    LocalPlayer.ActorNumber = (int)m["actor"];
+                    foreach (var p in m["players"])
+                        if ((int)p["actor"] != LocalPlayer.ActorNumber) joined.AddPlayer(new Player((string)p["nick"], (int)p["actor"], false));
+                    EnterRoom(joined);
+                    joined.MasterClientId = (int)m["master"];
+                    bool wasInLobby = stateBeforeEnter == ClientState.JoinedLobby;
+                    state = ClientState.Joined;
+                    if (wasInLobby) Callbacks<ILobbyCallbacks>(c => c.OnLeftLobby());
+                    if ((bool)m["created"]) Callbacks<IMatchmakingCallbacks>(c => c.OnCreatedRoom());
+                    Callbacks<IMatchmakingCallbacks>(c => c.OnJoinedRoom());
+                    foreach (var cached in m["cache"]) Receive((JObject)cached);
+                    break;
+                case "entered":
+                    if (room == null) break;
+                    var entered = new Player((string)m["nick"], (int)m["actor"], false);
+                    room.AddPlayer(entered);
+                    Callbacks<IInRoomCallbacks>(c => c.OnPlayerEnteredRoom(entered));
+                    break;
+                case "left":
+                    var left = room?.GetPlayer((int)m["actor"]);
+                    if (left == null || left.IsLocal) break;
+                    room.Players.Remove(left.ActorNumber);
+                    foreach (var instance in instantiated.Where(i => i != null && i.GetComponent<PhotonView>()?.CreatorActorNr == left.ActorNumber).ToArray())
+                    {
+                        instantiated.Remove(instance);
+                        RemoveViews(instance, instance.GetComponentsInChildren<PhotonView>(true));
+                    }
+                    Callbacks<IInRoomCallbacks>(c => c.OnPlayerLeftRoom(left));
+                    left.RoomReference = null;
+                    break;
+                case "master":
+                    if (room == null) break;
+                    room.MasterClientId = (int)m["actor"];
+                    var master = room.GetPlayer(room.MasterClientId);
+                    Callbacks<IInRoomCallbacks>(c => c.OnMasterClientSwitched(master));
+                    break;
+                case "props":
+                    if (room == null) break;
+                    var changed = Room.Merge(room.CustomProperties, Wire.DecodeTable(m["set"]));
+                    Callbacks<IInRoomCallbacks>(c => c.OnRoomPropertiesUpdate(changed));
+                    break;
+                case "flags":
+                    room?.SetFlags((bool?)m["open"], (bool?)m["visible"], (int?)m["max"]);
+                    break;
+                case "rpc":
+                    var target = Find((int)m["view"]);
+                    if (target == null) Debug.LogWarning($"Photon: received RPC \"{m["method"]}\" for view {m["view"]}, which does not exist here.");
+                    else target.Execute((string)m["method"], Wire.DecodeAll(m["params"]), room?.GetPlayer((int)m["sender"]), (int)m["ts"]);
+                    break;
+                case "event":
+                    var data = new EventData { Code = (byte)m["code"] };
+                    data.Parameters[EventData.CustomDataKey] = Wire.Decode((string)m["content"]);
+                    data.Parameters[EventData.SenderKey] = (int)m["sender"];
+                    Callbacks<IOnEventCallback>(c => c.OnEvent(data));
+                    break;
+                case "inst":
+                    InstantiateRemote(m);
+                    break;
+                case "destroy":
+                    var first = Find((int)m["views"][0]);
+                    if (first == null) break;
+                    var go = first.gameObject;
+                    RemoveViews(go, go.GetComponentsInChildren<PhotonView>(true));
+                    break;
+                case "owner":
+                    Find((int)m["view"])?.SetOwnerFromServer((int)m["owner"]);
+                    break;
+            }
         }
 
-        private static bool SameLobby(TypedLobby a, TypedLobby b) => (a ?? TypedLobby.Default).Name == (b ?? TypedLobby.Default).Name && (a ?? TypedLobby.Default).Type == (b ?? TypedLobby.Default).Type;
+        /// <summary>Another client's PhotonNetwork.Instantiate: the same prefab with the same view ids, created by that actor.</summary>
+        private static void InstantiateRemote(JObject m)
+        {
+            var instance = PrefabPool.Instantiate((string)m["prefab"], (Vector3)Wire.Decode((string)m["pos"]), (Quaternion)Wire.Decode((string)m["rot"]));
+            if (instance == null) return;
+            var ids = (JArray)m["views"];
+            var data = Wire.DecodeAll(m["data"]);
+            int i = 0;
+            foreach (var view in instance.GetComponentsInChildren<PhotonView>(true))
+            {
+                if (i < ids.Count) view.ViewID = (int)ids[i++];
+                view.SetCreator((int)m["sender"], data.Length == 0 && m["data"] == null ? null : data, (byte)m["group"]);
+            }
+            instantiated.Add(instance);
+            if (!instance.activeSelf) instance.SetActive(true);
+        }
 
         // ---- delivery of server messages ----
 

@@ -1,8 +1,10 @@
-// Stand-in for Photon PUN 2 (Photon.Pun) views, RPCs and callbacks: RPCs run on this client's components, nothing is sent.
+// Stand-in for Photon PUN 2 (Photon.Pun) views, RPCs and callbacks: RPCs run on this client's components and, online, go
+// through the room server to the other clients' views of the same id.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Newtonsoft.Json.Linq;
 using Photon.Realtime;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
@@ -81,7 +83,7 @@ namespace Photon.Pun
         void OnOwnerChange(Player newOwner, Player previousOwner);
     }
 
-    /// <summary>A networked object: its id, owner and controller; RPC(...) calls the [PunRPC] methods of its GameObject's components on this client.</summary>
+    /// <summary>A networked object: its id, owner and controller; RPC(...) calls the [PunRPC] methods of its GameObject's components on the targeted clients.</summary>
     public class PhotonView : MonoBehaviour
     {
         internal sealed class BufferedRpc
@@ -168,14 +170,20 @@ namespace Photon.Pun
 
         public void TransferOwnership(Player newOwner) => TransferOwnership(newOwner?.ActorNumber ?? 0);
 
-        public void TransferOwnership(int newOwnerId) => SetOwner(newOwnerId, 0);
+        public void TransferOwnership(int newOwnerId)
+        {
+            SetOwner(newOwnerId, 0);
+            PhotonNetwork.SendInRoom(new JObject { ["op"] = "owner", ["to"] = "others", ["view"] = viewId, ["owner"] = newOwnerId });
+        }
 
-        /// <summary>Nobody else is there to refuse, so the local player takes the view over.</summary>
+        /// <summary>The request is granted (the views' ownership option is not kept here): the local player takes the view over, on every client.</summary>
         public void RequestOwnership()
         {
             if (PhotonNetwork.CurrentRoom == null) return;
-            SetOwner(PhotonNetwork.LocalPlayer.ActorNumber, 0);
+            TransferOwnership(PhotonNetwork.LocalPlayer.ActorNumber);
         }
+
+        internal void SetOwnerFromServer(int newOwner) => SetOwner(newOwner, 0);
 
         private void SetOwner(int newOwner, int newController)
         {
@@ -199,15 +207,21 @@ namespace Photon.Pun
 
         public void RemoveCallbackTarget(IPhotonViewCallback obj) => viewCallbacks.Remove(obj);
 
-        /// <summary>Runs the RPC where the targets include this client: at once for All / MasterClient, on a later frame via the server; buffered calls are kept in the room.</summary>
+        /// <summary>
+        /// Runs the RPC where the targets include this client: at once for All / MasterClient, on a later frame via the server;
+        /// online the others get it through the room server, which keeps buffered calls for later joiners (offline the room keeps them).
+        /// </summary>
         public void RPC(string methodName, RpcTarget target, params object[] parameters)
         {
             var room = PhotonNetwork.CurrentRoom;
             if (room == null) Debug.LogWarning($"RPC \"{methodName}\" sent outside a room: it runs on this client only, if at all.");
             var sender = PhotonNetwork.LocalPlayer;
             int timestamp = PhotonNetwork.ServerTimestamp;
-            if (room != null && (target == RpcTarget.AllBuffered || target == RpcTarget.OthersBuffered || target == RpcTarget.AllBufferedViaServer))
-                room.BufferedRpcs.Add(new BufferedRpc { ViewId = viewId, MethodName = methodName, Parameters = parameters, Sender = sender, Timestamp = timestamp });
+            bool buffered = target == RpcTarget.AllBuffered || target == RpcTarget.OthersBuffered || target == RpcTarget.AllBufferedViaServer;
+            bool viaServer = target == RpcTarget.AllViaServer || target == RpcTarget.AllBufferedViaServer;
+            string to = viaServer ? "all" : target == RpcTarget.MasterClient ? (PhotonNetwork.IsMasterClient ? null : "master") : "others";
+            if (to != null && Send(methodName, to, buffered, parameters)) viaServer = false;
+            else if (room != null && buffered) room.BufferedRpcs.Add(new BufferedRpc { ViewId = viewId, MethodName = methodName, Parameters = parameters, Sender = sender, Timestamp = timestamp });
             switch (target)
             {
                 case RpcTarget.All:
@@ -216,7 +230,7 @@ namespace Photon.Pun
                     break;
                 case RpcTarget.AllViaServer:
                 case RpcTarget.AllBufferedViaServer:
-                    PhotonNetwork.Deliver(() => { if (this != null) Execute(methodName, parameters, sender, timestamp); });
+                    if (viaServer) PhotonNetwork.Deliver(() => { if (this != null) Execute(methodName, parameters, sender, timestamp); });
                     break;
                 case RpcTarget.MasterClient:
                     if (PhotonNetwork.IsMasterClient) Execute(methodName, parameters, sender, timestamp);
@@ -228,7 +242,11 @@ namespace Photon.Pun
         {
             if (targetPlayer == null) { Debug.LogError($"RPC \"{methodName}\" has no target player."); return; }
             if (targetPlayer.IsLocal) Execute(methodName, parameters, PhotonNetwork.LocalPlayer, PhotonNetwork.ServerTimestamp);
+            else Send(methodName, targetPlayer.ActorNumber.ToString(), false, parameters);
         }
+
+        private bool Send(string methodName, string to, bool buffered, object[] parameters) =>
+            PhotonNetwork.SendInRoom(new JObject { ["op"] = "rpc", ["to"] = to, ["cache"] = buffered, ["view"] = viewId, ["method"] = methodName, ["params"] = Wire.EncodeAll(parameters) });
 
         /// <summary>Calls every [PunRPC] method of that name on this GameObject's components whose parameters fit (with an optional trailing PhotonMessageInfo).</summary>
         internal void Execute(string methodName, object[] parameters, Player sender, int timestamp)

@@ -1,7 +1,8 @@
-// Stand-in for Photon Realtime (Photon.Realtime): players, rooms, options and callback interfaces of an in-process room server.
+// Stand-in for Photon Realtime (Photon.Realtime): players, rooms, options and callback interfaces; online rooms live on the room server (RoomClient).
 using System;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
+using Newtonsoft.Json.Linq;
 using Photon.Pun;
 
 namespace Photon.Realtime
@@ -100,12 +101,12 @@ namespace Photon.Realtime
             CustomProperties = properties ?? new Hashtable();
         }
 
-        internal RoomInfo(Room room, Hashtable listedProperties, bool removed) : this(room.Name, listedProperties)
+        /// <summary>A room as the server's room list tells of it (visible rooms only).</summary>
+        internal RoomInfo(string roomName, Hashtable listedProperties, bool open, int max, int playerCount, bool removed) : this(roomName, listedProperties)
         {
-            maxPlayers = room.MaxPlayers;
-            isOpen = room.IsOpen;
-            isVisible = room.IsVisible;
-            PlayerCount = room.PlayerCount;
+            maxPlayers = max;
+            isOpen = open;
+            PlayerCount = playerCount;
             RemovedFromList = removed;
         }
 
@@ -120,7 +121,7 @@ namespace Photon.Realtime
         public override string ToString() => $"Room: '{name}' {(isVisible ? "visible" : "hidden")},{(isOpen ? "open" : "closed")} {maxPlayers} max, {PlayerCount} players";
     }
 
-    /// <summary>A room of the in-process room server.</summary>
+    /// <summary>The room the client is in: its own in offline mode, else the client's copy of a room of the room server.</summary>
     public class Room : RoomInfo
     {
         internal readonly RoomOptions Options;
@@ -146,18 +147,34 @@ namespace Photon.Realtime
         public int MasterClientId { get; internal set; }
         internal int EmptyRoomTtl => Options.EmptyRoomTtl;
 
-        public new int MaxPlayers { get => maxPlayers; set => maxPlayers = value; }
-        public new bool IsOpen { get => isOpen; set => isOpen = value; }
-        public new bool IsVisible { get => isVisible; set => isVisible = value; }
+        public new int MaxPlayers { get => maxPlayers; set { maxPlayers = value; SendFlags(new JObject { ["max"] = value }); } }
+        public new bool IsOpen { get => isOpen; set { isOpen = value; SendFlags(new JObject { ["open"] = value }); } }
+        public new bool IsVisible { get => isVisible; set { isVisible = value; SendFlags(new JObject { ["visible"] = value }); } }
+
+        private void SendFlags(JObject flags)
+        {
+            if (PhotonNetwork.CurrentRoom != this) return;
+            flags["op"] = "flags";
+            flags["to"] = "others";
+            PhotonNetwork.SendInRoom(flags);
+        }
+
+        internal void SetFlags(bool? open, bool? visible, int? max)
+        {
+            if (open.HasValue) isOpen = open.Value;
+            if (visible.HasValue) isVisible = visible.Value;
+            if (max.HasValue) maxPlayers = max.Value;
+        }
 
         public Player GetPlayer(int id) => players.TryGetValue(id, out var player) ? player : null;
 
-        /// <summary>Merges the given properties (a null value removes a key); OnRoomPropertiesUpdate follows on a later frame.</summary>
+        /// <summary>Merges the given properties (a null value removes a key); OnRoomPropertiesUpdate follows on a later frame (online for every client of the room, through the server).</summary>
         public bool SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedProperties = null, object webFlags = null)
         {
             if (propertiesToSet == null || propertiesToSet.Count == 0) return false;
             if (!Matches(CustomProperties, expectedProperties)) return false;
             var changed = Merge(CustomProperties, propertiesToSet);
+            if (PhotonNetwork.CurrentRoom == this && PhotonNetwork.SendInRoom(new JObject { ["op"] = "props", ["set"] = Wire.EncodeTable(changed) })) return true;
             PhotonNetwork.Deliver(() => PhotonNetwork.Callbacks<IInRoomCallbacks>(c => c.OnRoomPropertiesUpdate(changed)));
             return true;
         }
@@ -166,6 +183,7 @@ namespace Photon.Realtime
         {
             if (masterClientPlayer == null || !players.ContainsKey(masterClientPlayer.ActorNumber)) return false;
             if (MasterClientId == masterClientPlayer.ActorNumber) return true;
+            if (PhotonNetwork.CurrentRoom == this && PhotonNetwork.SendInRoom(new JObject { ["op"] = "master", ["actor"] = masterClientPlayer.ActorNumber })) return true;
             MasterClientId = masterClientPlayer.ActorNumber;
             PhotonNetwork.Deliver(() => PhotonNetwork.Callbacks<IInRoomCallbacks>(c => c.OnMasterClientSwitched(masterClientPlayer)));
             return true;
@@ -189,15 +207,6 @@ namespace Photon.Realtime
                 foreach (var id in players.Keys) if (MasterClientId == 0 || id < MasterClientId) MasterClientId = id;
             }
             if (players.Count == 0) EmptySince = DateTime.UtcNow;
-        }
-
-        /// <summary>The lobby's view of this room: name, counts, flags and only the properties listed for the lobby.</summary>
-        internal RoomInfo ToListing(bool removed)
-        {
-            var listed = new Hashtable();
-            foreach (var key in Options.CustomRoomPropertiesForLobby ?? new string[0])
-                if (CustomProperties.ContainsKey(key)) listed[key] = CustomProperties[key];
-            return new RoomInfo(this, listed, removed);
         }
 
         internal static bool Matches(Hashtable properties, Hashtable expected)
@@ -283,7 +292,7 @@ namespace Photon.Realtime
         void OnEvent(EventData photonEvent);
     }
 
-    /// <summary>A client of the in-process room server, as used by the voice stand-in.</summary>
+    /// <summary>The voice client, as used by the voice stand-in (no voice is sent).</summary>
     public class LoadBalancingClient
     {
         public ClientState State { get; internal set; } = ClientState.PeerCreated;
