@@ -635,7 +635,7 @@ public class MotherbrainInputConsole : MonoBehaviour
 
     private void AchievementProgress(string[] args)
     {
-        Enum.TryParse<Boardgame.Achievements.AchievementId>(args[0], out var id);
+        var id = gameContext.achievementController.GetAllAchievements().FirstOrDefault(a => a.Value.Definition.GenericId == args[0]).Key;
         int amount = 1;
         
         if(args.Length >= 2)
@@ -655,7 +655,7 @@ public class MotherbrainInputConsole : MonoBehaviour
             id = unlockedAchievements[UnityEngine.Random.Range(0, unlockedAchievements.Length)];
         } else
         {
-            Enum.TryParse<Boardgame.Achievements.AchievementId>(args[0], out id);
+            id = gameContext.achievementController.GetAllAchievements().FirstOrDefault(a => a.Value.Definition.GenericId == args[0]).Key;
         }
         gameContext.achievementController.UnlockAchievement(gameContext.achievementController.GetAchievementFromId(id));
     }

@@ -11,7 +11,7 @@ namespace Player
 {
     /// <summary>
     /// Each file Data/GameData/NAME.json is one asset: {"type": full class name, "fields": its serialized fields as
-    /// JsonUtility reads them, "refs": {field: NAME or [NAME, ...]}} where a NAME is another asset of the folder or
+    /// JsonUtility reads them, "refs": {field: NAME or [NAME, ...]}} (field.field for a field of a serialized class it holds) where a NAME is another asset of the folder or
     /// a prefab the Player builds. Assets are also loadable through Resources under "GameData/NAME".
     /// </summary>
     public static class GameData
@@ -58,7 +58,11 @@ namespace Player
                 foreach (var p in kv.Value.Properties())
                 {
                     object value = p.Value is JArray arr ? arr.Select(v => Find((string)v)).ToList() : (object)Find((string)p.Value);
-                    Build.Set(s_Assets[kv.Key], p.Name, value);
+                    // A dotted field name ("settings.font") points into a [Serializable] class the asset holds.
+                    object target = s_Assets[kv.Key];
+                    var path = p.Name.Split('.');
+                    for (int i = 0; i < path.Length - 1; i++) target = Build.Get(target, path[i]);
+                    Build.Set(target, path[path.Length - 1], value);
                 }
         }
 

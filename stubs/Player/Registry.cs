@@ -22,10 +22,13 @@ namespace Player
             GameData.Built["CardArtSpriteRenderer"] = () => { var quad = PrefabRoot("CardArt"); Add<SpriteRenderer>(quad); return Prefab(quad); };
             GameData.Built["Card"] = Card;
             GameData.Built["DebugDisplayTile"] = DebugDisplayTile;
+            GameData.Built["ModdingMenu"] = ModdingMenu;
             foreach (var name in new[] { "PieceGhostMaterial", "OutlineMaterialInteractable", "OutlineMaterialEnemy" })
                 GameData.Built[name] = () => Blank(name);
             foreach (var name in new[] { "FallbackCardIcon", "CardIconDice", "CardIconReplenishable" })
                 GameData.Built[name] = () => Icon(name);
+            // The base font the news flash makes its font assets from (no font file: a blank font).
+            GameData.Built["NewsFlashBaseFont"] = () => new Font("NewsFlashBaseFont");
 
             // The container's entries point at the configuration assets named by their game type (CardShopConfiguration_TYPE).
             if (GameData.Find("CardShopConfigurationContainer") is Object container && Get(container, "entries") is IList entries)
@@ -43,6 +46,28 @@ namespace Player
             var sprite = Sprite.Create(new Texture2D(1, 1) { name = name }, new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
             sprite.name = name;
             return sprite;
+        }
+
+        /// <summary>
+        /// The installed mods board (ModdingMenuReferences): the installed count and page texts, one row of name, author and
+        /// version texts for each of the three mods a page shows, and the previous and next page buttons.
+        /// </summary>
+        static Component ModdingMenu()
+        {
+            var root = PrefabRoot("ModdingMenu");
+            var menu = Add(root, "ModdingMenuReferences");
+            Parts(menu, "numberOfModsInstalledText", "pageNumberText", "previousPageButton", "nextPageButton");
+            var rows = new System.Collections.Generic.List<object>();
+            for (int i = 0; i < 3; i++)
+            {
+                var row = Obj("Mod" + i, root);
+                var info = System.Activator.CreateInstance(Type("ModdingMenuReferences+ModMenuInformation"));
+                foreach (var field in new[] { "name", "author", "version" }) Set(info, field, Add<TMPro.TextMeshPro>(Obj(field, row)));
+                rows.Add(info);
+            }
+            Set(menu, "modsReferences", rows);
+            Prefab(root);
+            return menu;
         }
 
         /// <summary>The out-of-bounds countdown notice (OutOfBoundsController): a localized text somewhere below its root.</summary>

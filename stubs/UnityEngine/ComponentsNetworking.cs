@@ -1,7 +1,14 @@
-// Stand-in for the Unity engine (UnityWebRequest, handlers, WWWForm): there is no network here, so every request completes on a later frame with a connection error.
+// Stand-in for the Unity engine (UnityWebRequest, handlers, WWWForm): requests go over real HTTP (System.Net.Http) and
+// complete on a later frame of the engine loop. Only this machine is reached: a loopback URL is sent as it is; a URL of any
+// other host is sent to the game's web services stand-in named by GAME_SERVICES_URL (a loopback URL) as
+// GAME_SERVICES_URL/HOST/PATH, and without that setting it fails with a connection error as it would offline.
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Net;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace UnityEngine
 {
@@ -112,28 +119,88 @@ namespace UnityEngine.Networking
         {
             if (op != null) throw new InvalidOperationException("UnityWebRequest has already been sent");
             op = new UnityWebRequestAsyncOperation { webRequest = this };
-            EngineLoop.Post(Fail);
+            var target = LocalUrl(url);
+            if (target == null) { EngineLoop.Post(() => Finish(Result.ConnectionError, 0, HostError(), null)); return op; }
+            var message = new HttpRequestMessage(new HttpMethod(method ?? kHttpVerbGET), target);
+            if (uploadHandler != null)
+            {
+                message.Content = new ByteArrayContent(uploadHandler.data ?? new byte[0]);
+                if (!string.IsNullOrEmpty(uploadHandler.contentType)) message.Content.Headers.TryAddWithoutValidation("Content-Type", uploadHandler.contentType);
+            }
+            foreach (var h in requestHeaders)
+                if (!message.Headers.TryAddWithoutValidation(h.Key, h.Value))
+                {
+                    message.Content ??= new ByteArrayContent(new byte[0]);
+                    message.Content.Headers.Remove(h.Key);
+                    message.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
+                }
+            cancel = timeout > 0 ? new CancellationTokenSource(TimeSpan.FromSeconds(timeout)) : new CancellationTokenSource();
+            Send(message, cancel.Token);
             return op;
         }
 
-        void Fail()
+        static readonly HttpClient s_Http = new HttpClient(new HttpClientHandler { UseProxy = false, AllowAutoRedirect = true }) { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
+        CancellationTokenSource cancel;
+
+        async void Send(HttpRequestMessage message, CancellationToken token)
         {
-            if (isDone) return;
+            try
+            {
+                using (var answer = await s_Http.SendAsync(message, token).ConfigureAwait(false))
+                {
+                    var body = await answer.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+                    int code = (int)answer.StatusCode;
+                    bool ok = answer.IsSuccessStatusCode;
+                    EngineLoop.Post(() => Finish(ok ? Result.Success : Result.ProtocolError, code,
+                        ok ? null : $"HTTP/1.1 {code} {answer.ReasonPhrase}", body));
+                }
+            }
+            catch (OperationCanceledException)
+            {
+                EngineLoop.Post(() => Finish(Result.ConnectionError, 0, isDone ? error : "Request timeout", null));
+            }
+            catch (Exception)
+            {
+                EngineLoop.Post(() => Finish(Result.ConnectionError, 0, "Cannot connect to destination host", null));
+            }
+        }
+
+        /// <summary>The URL to send the request to on this machine, or null when it names a host elsewhere and no services stand-in is set.</summary>
+        static string LocalUrl(string url)
+        {
+            if (!Uri.TryCreate(url, UriKind.Absolute, out var uri)) return null;
+            if (uri.IsLoopback) return uri.AbsoluteUri;
+            var services = Environment.GetEnvironmentVariable("GAME_SERVICES_URL");
+            if (string.IsNullOrEmpty(services) || !Uri.TryCreate(services, UriKind.Absolute, out var local) || !local.IsLoopback) return null;
+            return local.AbsoluteUri.TrimEnd('/') + "/" + uri.Host + uri.PathAndQuery;
+        }
+
+        string HostError()
+        {
             string host = "";
             try { host = new Uri(url).Host; } catch (Exception) { }
-            error = string.IsNullOrEmpty(host) ? "Cannot resolve destination host" : "Cannot connect to destination host";
-            result = Result.ConnectionError;
-            responseCode = 0;
+            return string.IsNullOrEmpty(host) ? "Cannot resolve destination host" : "Cannot connect to destination host";
+        }
+
+        void Finish(Result outcome, long code, string message, byte[] body)
+        {
+            if (isDone) return;
+            result = outcome;
+            responseCode = code;
+            error = message;
             isDone = true;
-            if (downloadHandler != null) { downloadHandler.isDone = true; downloadHandler.error = error; }
+            cancel?.Dispose();
+            if (downloadHandler != null) { downloadHandler.received = body; downloadHandler.isDone = true; downloadHandler.error = message; }
             op.Complete();
         }
 
         public void Abort()
         {
             if (isDone) return;
-            error = "Request aborted"; result = Result.ConnectionError; isDone = true;
-            op?.Complete();
+            if (op == null) return;
+            error = "Request aborted";
+            cancel?.Cancel();
+            Finish(Result.ConnectionError, 0, error, null);
         }
 
         public void Dispose()
