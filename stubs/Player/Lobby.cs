@@ -337,13 +337,13 @@ namespace Player
             return selector;
         }
 
-        /// <summary>One version info: the version text (VersionText with its LocalizedText), the news link and the unread news marker.</summary>
+        /// <summary>One version info: the version text (VersionText with its LocalizedText and the version template's key), the news link and the unread news marker.</summary>
         static void VersionInfo(Component view, GameObject holder)
         {
             var info = System.Activator.CreateInstance(Type("DesktopLobbyMenuView+VersionInfo"));
             var text = Rect("VersionText", holder);
             Add<TMPro.TextMeshProUGUI>(text);
-            Add(text, Loc);
+            Set(Add(text, Loc), "stringID", "Ui/versionControl/versionText");
             Set(info, "text", Add(text, "VersionText"));
             var link = Rect("NewsLink", holder);
             Set(info, "link", Add(link, Ui + "TextLinkController"));

@@ -227,7 +227,7 @@ namespace Player
             Loc(view, "floorNameLocalizer", main);
             Loc(view, "floorNumberLocalizer", main);
             var version = P(view, "versionNumber", main);
-            if (version != null) { Add<TextMeshProUGUI>(version.gameObject); Add(version.gameObject, Localized); }
+            if (version != null) { Add<TextMeshProUGUI>(version.gameObject); Set(Add(version.gameObject, Localized), "stringID", "Ui/versionControl/versionText"); }
 
             var cosmetics = UiObj("CosmeticsPage", root, false);
             Set(view, "cosmeticsViewController", CosmeticsView(cosmetics));
