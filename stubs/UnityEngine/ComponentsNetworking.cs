@@ -150,14 +150,13 @@ namespace UnityEngine.Networking
                 {
                     var body = await answer.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
                     int code = (int)answer.StatusCode;
-                    bool ok = answer.IsSuccessStatusCode;
-                    EngineLoop.Post(() => Finish(ok ? Result.Success : Result.ProtocolError, code,
-                        ok ? null : $"HTTP/1.1 {code} {answer.ReasonPhrase}", body));
+                    string failure = answer.IsSuccessStatusCode ? null : $"HTTP/1.1 {code} {answer.ReasonPhrase}";
+                    EngineLoop.Post(() => Finish(failure == null ? Result.Success : Result.ProtocolError, code, failure, body));
                 }
             }
             catch (OperationCanceledException)
             {
-                EngineLoop.Post(() => Finish(Result.ConnectionError, 0, isDone ? error : "Request timeout", null));
+                EngineLoop.Post(() => Finish(Result.ConnectionError, 0, "Request timeout", null));
             }
             catch (Exception)
             {

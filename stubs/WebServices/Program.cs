@@ -1,21 +1,18 @@
 // Stand-in for the game's web services, on this machine only (http://127.0.0.1:PORT/). The game's requests reach it through
 // the UnityWebRequest stand-in, which sends a request for https://HOST/PATH to GAME_SERVICES_URL/HOST/PATH. It serves only
-// what the game's code calls:
+// what the game's code calls on the desktop player:
 //   GET  news.invalid/news.json                 the news flash pages (NewsFlash.CloudStoreNewsProvider): Data/news.json
 //   GET  title-selector.example/GAME/VERSION     the title and version check (PlayFabTitleIdComponent): Data/versions.json
-//   PUT  log-storage.example/logs/..., log-upload.example/logs/...   log files (saveLog, the bug report, saveState) stored
-//                                                 under the store folder at the same path
-//   POST api.rooms.example/privateRooms/rooms/   a room code for a custom id (StringToRoomCode), the same code for the same id
+//   PUT  log-storage.example/logs/...           log files (saveLog, the pause menu's bug report, saveState: RGLogging.SaveLogFile)
+//                                                 stored under the store folder at the same path
 // Options: --port N (0 picks a free one; default 8765), --data DIR (default: Data beside the executable), --store DIR
 // (default: Uploads beside the executable).
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 
@@ -25,8 +22,6 @@ namespace WebServices
     {
         readonly string m_Data;
         readonly HttpListener m_Listener = new HttpListener();
-        readonly Dictionary<string, string> m_RoomCodes = new Dictionary<string, string>();
-        readonly Random m_Random = new Random();
 
         /// <summary>The folder uploaded files are stored in.</summary>
         public string Store { get; }
@@ -98,10 +93,8 @@ namespace WebServices
                 Reply(context, 200, "application/json", File.ReadAllText(Path.Combine(m_Data, "news.json")));
             else if (host == "title-selector.example" && method == "GET" && path.Length == 2)
                 Reply(context, 200, "application/json", TitleSelection(path[0], path[1]));
-            else if ((host == "log-storage.example" || host == "log-upload.example") && method == "PUT" && path.Length >= 2 && path[0] == "logs")
+            else if (host == "log-storage.example" && method == "PUT" && path.Length >= 2 && path[0] == "logs")
                 Reply(context, StoreUpload(path, request), "text/plain", "");
-            else if (host == "api.rooms.example" && method == "POST" && path.SequenceEqual(new[] { "privateRooms", "rooms" }))
-                Reply(context, 200, "application/json", RoomCode(ReadBody(request)));
             else
                 Reply(context, 404, "text/plain", "Not found");
         }
@@ -140,35 +133,6 @@ namespace WebServices
             using (var output = File.Create(file)) request.InputStream.CopyTo(output);
             Console.WriteLine($"[WebServices] stored {file} ({new FileInfo(file).Length} bytes)");
             return 200;
-        }
-
-        /// <summary>A five-digit access code for the custom id: the first request for an id draws a code no other id holds.</summary>
-        string RoomCode(string body)
-        {
-            var asked = JsonNode.Parse(body);
-            string customId = (string)asked["customId"] ?? "";
-            string code;
-            lock (m_RoomCodes)
-            {
-                if (!m_RoomCodes.TryGetValue(customId, out code))
-                {
-                    do code = m_Random.Next(0, 100000).ToString("D5"); while (m_RoomCodes.ContainsValue(code));
-                    m_RoomCodes[customId] = code;
-                }
-            }
-            return new JsonObject
-            {
-                ["floorId"] = (string)asked["floorId"],
-                ["photonRoomId"] = code,
-                ["accessCode"] = code,
-                ["customId"] = customId,
-            }.ToJsonString();
-        }
-
-        static string ReadBody(HttpListenerRequest request)
-        {
-            using var reader = new StreamReader(request.InputStream, request.ContentEncoding ?? Encoding.UTF8);
-            return reader.ReadToEnd();
         }
 
         static void Reply(HttpListenerContext context, int status, string contentType, string body)
