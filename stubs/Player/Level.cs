@@ -75,6 +75,27 @@ namespace Player
             Set(config, "levelType", "Regular");
             Set(config, "generateTilesAtLevelStart", false);
             Set(config, "levelGrid", GameData.Find("LevelGrid_" + scene.name));
+            Floor(GameData.Find("LevelGrid_" + scene.name) as LevelGrid);
+        }
+
+        /// <summary>
+        /// The level's floor (the art is absent): one box collider per tile of its grid, its top at the tile's height, on the
+        /// layer the game's grid builder reads for the tile's kind (TileWalkable; a wall tile on TileWall, one unit high).
+        /// </summary>
+        static void Floor(LevelGrid grid)
+        {
+            if (grid?.tilesArray == null) return;
+            var floor = Obj("Floor");
+            foreach (var tile in grid.tilesArray)
+            {
+                bool wall = (tile.flags & Boardgame.Data.TileFlags.BlocksWalking) != 0;
+                var go = Obj($"Tile_{tile.gridPos.x}_{tile.gridPos.y}", floor);
+                go.layer = LayerMask.NameToLayer(wall ? "TileWall" : "TileWalkable");
+                go.transform.localPosition = tile.localPos;
+                var box = Add<BoxCollider>(go);
+                box.size = new Vector3(1f, wall ? 1f : 0.1f, 1f);
+                box.center = new Vector3(0f, wall ? 0.5f : -0.05f, 0f);
+            }
         }
 
         /// <summary>
@@ -86,7 +107,10 @@ namespace Player
             var root = PrefabRoot("Piece_" + id);
             Add(root, "Boardgame.BoardPiece.AssembleBoardPiece");
             // The piece's own collider (the pointer's target, switched on and off by the fog of war).
-            Add<BoxCollider>(root);
+            // A figure-sized box standing on the middle of the piece's tile.
+            var box = Add<BoxCollider>(root);
+            box.center = new Vector3(0, 0.5f, 0);
+            box.size = new Vector3(0.6f, 1f, 0.6f);
             var wobble = Tag(root, "WobbleAnimator");
             Add<Animator>(wobble);
             Renderer(Tag(wobble, "BodyRenderer"));

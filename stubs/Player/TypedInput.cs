@@ -19,6 +19,10 @@ namespace Player
     ///   !hold NAME N   keeps the key down for N frames (for inputs that are held, such as skipping the turn)
     ///   !type TEXT     types TEXT (no Enter)
     ///   !click NAME    clicks the active on-screen button of that object name (mouse moved onto it, pressed, released)
+    ///   !point X Y     moves the mouse over board tile (X, Y) of the level (through the main camera)
+    ///   !pointat NAME  moves the mouse over the named object (the centre of its collider's or renderer's bounds)
+    ///   !press [left|right], !release [left|right]   presses or releases a mouse button where the mouse is
+    ///   !mouseclick [left|right]   presses a mouse button for one frame and releases it on the next
     ///   !wait N        lets N frames pass
     ///   !quit          quits as Application.Quit does
     ///   anything else  a line for the game's input console: its hotkey F2, then the text and Enter
@@ -112,6 +116,11 @@ namespace Player
                     case "hold": { var parts = arg.Split(' '); HoldKey(parts[0], parts.Length > 1 && int.TryParse(parts[1], out var f) ? f : 60); return; }
                     case "type": TypeText(arg); return;
                     case "click": Click(arg); return;
+                    case "point": PointAtTile(arg); return;
+                    case "pointat": PointAt(arg); return;
+                    case "press": MouseButton(arg, true); return;
+                    case "release": MouseButton(arg, false); return;
+                    case "mouseclick": MouseButton(arg, true); MouseButton(arg, false); return;
                     case "wait": for (int i = int.TryParse(arg, out var n) ? n : 1; i > 0; i--) Step(() => { }); return;
                     case "quit": Step(() => Application.Quit()); return;
                     default: Debug.LogWarning("[Player] unknown input command: " + line); return;
@@ -173,6 +182,71 @@ namespace Player
                 var data = new PointerEventData(EventSystem.current) { position = pos, button = PointerEventData.InputButton.Left };
                 ExecuteEvents.Execute(target.gameObject, data, ExecuteEvents.pointerUpHandler);
                 ExecuteEvents.Execute(target.gameObject, data, ExecuteEvents.pointerClickHandler);
+            });
+        }
+
+        /// <summary>The board of the level being played (the game's own BoardModel), or null outside a level.</summary>
+        static Boardgame.BoardModel Board()
+        {
+            var startup = UnityEngine.Object.FindObjectOfType<Boardgame.GameStartup>();
+            return startup == null ? null : (Build.Get(startup, "gameContext") as Boardgame.GameContext)?.boardModel;
+        }
+
+        static Camera ActiveCamera() => Prototyping.RG.ActiveCamera != null ? Prototyping.RG.ActiveCamera : Camera.main;
+
+        /// <summary>Moves the mouse (legacy Input and the InputSystem mouse) to where the main camera shows a world point.</summary>
+        static void MoveMouseOver(Vector3 world, string what)
+        {
+            var camera = ActiveCamera();
+            if (camera == null) { Debug.LogWarning("[Player] no camera to point at " + what + " through"); return; }
+            var screen = camera.WorldToScreenPoint(world);
+            if (screen.z <= 0f || screen.x < 0f || screen.y < 0f || screen.x > Screen.width || screen.y > Screen.height)
+                Debug.LogWarning($"[Player] {what} is not on screen ({screen.x:0}, {screen.y:0})");
+            var pos = new Vector2(screen.x, screen.y);
+            Input.SetMousePosition(pos);
+            NewMouse.current?.SetPosition(pos);
+            var under = Physics.Raycast(camera.ScreenPointToRay(pos), out var hit) ? hit.collider.name : "nothing";
+            Debug.Log($"[Player] mouse at ({pos.x:0}, {pos.y:0}) over {what} (first collider under it: {under})");
+        }
+
+        void PointAtTile(string arg)
+        {
+            var parts = arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length < 2 || !int.TryParse(parts[0], out int x) || !int.TryParse(parts[1], out int y)) { Debug.LogWarning("[Player] !point takes a tile: X Y"); return; }
+            var tile = new Boardgame.Data.IntPoint2D(x, y);
+            WaitFor(() => Board()?.tileSet != null, "a level's board");
+            Step(() =>
+            {
+                var board = Board();
+                if (board?.tileSet == null) return;
+                if (!board.TileExist(tile)) { Debug.LogWarning($"[Player] the board has no tile ({x}, {y})"); return; }
+                MoveMouseOver(board.GetLocalPosForTile(tile), $"tile ({x}, {y})");
+            });
+        }
+
+        void PointAt(string name)
+        {
+            GameObject target = null;
+            WaitFor(() => (target = GameObject.Find(name)) != null, "an object named " + name);
+            Step(() =>
+            {
+                if (target == null) return;
+                var collider = target.GetComponentInChildren<Collider>();
+                var renderer = target.GetComponentInChildren<Renderer>();
+                var centre = collider != null ? collider.bounds.center : renderer != null ? renderer.bounds.center : target.transform.position;
+                MoveMouseOver(centre, name);
+            });
+        }
+
+        /// <summary>Presses or releases a mouse button (left unless "right" or "middle" is named) where the mouse is.</summary>
+        void MouseButton(string arg, bool pressed)
+        {
+            var button = arg.Trim().ToLowerInvariant() == "right" ? UnityEngine.InputSystem.MouseButton.Right
+                : arg.Trim().ToLowerInvariant() == "middle" ? UnityEngine.InputSystem.MouseButton.Middle : UnityEngine.InputSystem.MouseButton.Left;
+            Step(() =>
+            {
+                Input.SetMouseButton((int)button, pressed);
+                NewMouse.current?.SetButton(button, pressed);
             });
         }
     }

@@ -578,12 +578,13 @@ namespace Player
             Set(info, "statusEffectPanelPrefab", c);
         }
 
-        /// <summary>NonVrPlayerHealthBar: the pivot, the state element groups, fill image, numbers and the armour backgrounds.</summary>
+        /// <summary>NonVrPlayerHealthBar: the pivot, the state element groups, fill image, numbers, the armour backgrounds and the minion experience meter.</summary>
         static void HealthBar(Component bar)
         {
             Fields(bar, "healthBarPivot", "aliveHealthBarElements", "aliveIndependentElements", "downedElements", "deadElements", "healthFillImage", "healthNumbersText",
                 "unarmoredBackground", "armorGoneBackground", "armorRemainingBackground", "magicArmorBackground", "magicAndNormalArmorBackground", "magicArmorOverlay",
                 "barkArmorBackground", "barkArmorOverlay");
+            Fields(P(bar, "minionExperienceMeter"), "fillImage", "fillPreviewImage", "defaultFractionText", "currentLevelIcon", "nextLevelIcon", "meterGroup");
         }
 
         /// <summary>

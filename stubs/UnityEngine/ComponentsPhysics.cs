@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine (physics: colliders, rigidbodies, queries): keeps values, simulates nothing; queries hit nothing.
+// Stand-in for the Unity engine (physics: colliders, rigidbodies, queries): keeps values, simulates no motion; ray, sphere and
+// overlap queries are computed over the enabled colliders (box, sphere, capsule; a mesh collider by its mesh's bounds).
 using System;
 using System.Collections.Generic;
 
@@ -32,9 +33,73 @@ namespace UnityEngine
                 return b;
             }
         }
-        public Vector3 ClosestPoint(Vector3 position) => ClosestPointOnBounds(position);
+        public Vector3 ClosestPoint(Vector3 position) => Nearest(position);
         public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
+        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+        {
+            hitInfo = default;
+            var dir = ray.direction.normalized;
+            if (!Cast(ray.origin, dir, 0f, out float t, out Vector3 normal) || t > maxDistance) return false;
+            hitInfo = new RaycastHit { point = ray.origin + dir * t, normal = normal, distance = t, collider = this };
+            return true;
+        }
+
+        /// <summary>Where a sphere of the given radius moving from origin along dir (normalized) first touches this collider
+        /// (distance along dir and the surface normal there); a cast that starts inside the collider finds nothing.</summary>
+        internal virtual bool Cast(Vector3 origin, Vector3 dir, float radius, out float t, out Vector3 normal)
+        {
+            // A box in the collider's own space (scaled and rotated with its transform), widened by the radius.
+            t = 0f; normal = Vector3.zero;
+            var lb = LocalBounds;
+            Vector3 scale = transform.lossyScale, lo = transform.InverseTransformPoint(origin);
+            Vector3 ld = transform.InverseTransformPoint(origin + dir) - lo;
+            float tMin = float.NegativeInfinity, tMax = float.PositiveInfinity;
+            int axis = -1;
+            for (int i = 0; i < 3; i++)
+            {
+                float s = Mathf.Abs(scale[i]);
+                float e = lb.extents[i] + (s > 1e-8f ? radius / s : 0f), c = lb.center[i];
+                if (Mathf.Abs(ld[i]) < 1e-12f)
+                {
+                    if (lo[i] < c - e || lo[i] > c + e) return false;
+                    continue;
+                }
+                float t1 = (c - e - lo[i]) / ld[i], t2 = (c + e - lo[i]) / ld[i];
+                if (t1 > t2) { float x = t1; t1 = t2; t2 = x; }
+                if (t1 > tMin) { tMin = t1; axis = i; }
+                tMax = Mathf.Min(tMax, t2);
+                if (tMin > tMax) return false;
+            }
+            if (axis < 0 || tMin < 0f) return false;
+            var n = Vector3.zero;
+            n[axis] = -Mathf.Sign(ld[axis]) * Mathf.Sign(scale[axis] == 0f ? 1f : scale[axis]);
+            t = tMin;
+            normal = transform.TransformDirection(n).normalized;
+            return true;
+        }
+
+        /// <summary>The point of the collider nearest to position (position itself when inside).</summary>
+        internal virtual Vector3 Nearest(Vector3 position)
+        {
+            var lb = LocalBounds;
+            var local = transform.InverseTransformPoint(position);
+            return transform.TransformPoint(Vector3.Min(Vector3.Max(local, lb.min), lb.max));
+        }
+
+        /// <summary>A ray (from origin along dir, normalized) against a sphere: the entry distance; none from inside.</summary>
+        internal static bool CastSphere(Vector3 origin, Vector3 dir, Vector3 centre, float r, out float t)
+        {
+            t = 0f;
+            var oc = origin - centre;
+            float b = Vector3.Dot(oc, dir), c = Vector3.Dot(oc, oc) - r * r;
+            if (c < 0f) return false;
+            float disc = b * b - c;
+            if (disc < 0f) return false;
+            t = -b - Mathf.Sqrt(disc);
+            return t >= 0f;
+        }
+
+        internal static float MaxAbs(float a, float b) => Mathf.Max(Mathf.Abs(a), Mathf.Abs(b));
     }
 
     public class BoxCollider : Collider
@@ -49,6 +114,22 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
         internal override Bounds LocalBounds => new Bounds(center, Vector3.one * radius * 2f);
+        Vector3 WorldCentre => transform.TransformPoint(center);
+        float WorldRadius { get { var s = transform.lossyScale; return radius * MaxAbs(MaxAbs(s.x, s.y), s.z); } }
+
+        internal override bool Cast(Vector3 origin, Vector3 dir, float castRadius, out float t, out Vector3 normal)
+        {
+            var c = WorldCentre;
+            bool hit = CastSphere(origin, dir, c, WorldRadius + castRadius, out t);
+            normal = hit ? (origin + dir * t - c).normalized : Vector3.zero;
+            return hit;
+        }
+
+        internal override Vector3 Nearest(Vector3 position)
+        {
+            Vector3 c = WorldCentre, d = position - c;
+            return d.magnitude <= WorldRadius ? position : c + d.normalized * WorldRadius;
+        }
     }
 
     public class CapsuleCollider : Collider
@@ -66,6 +147,60 @@ namespace UnityEngine
                 if (direction == 0) s.x = h; else if (direction == 1) s.y = h; else s.z = h;
                 return new Bounds(center, s);
             }
+        }
+
+        // The segment between the centres of the two end spheres, and the radius, in world space.
+        void Segment(out Vector3 a, out Vector3 b, out float r)
+        {
+            var axis = Vector3.zero;
+            axis[direction] = Mathf.Max(0f, height * 0.5f - radius);
+            a = transform.TransformPoint(center + axis);
+            b = transform.TransformPoint(center - axis);
+            var s = transform.lossyScale;
+            r = radius * (direction == 0 ? MaxAbs(s.y, s.z) : direction == 1 ? MaxAbs(s.x, s.z) : MaxAbs(s.x, s.y));
+        }
+
+        static Vector3 OnSegment(Vector3 a, Vector3 b, Vector3 p)
+        {
+            var d = b - a;
+            float len2 = d.sqrMagnitude;
+            return len2 < 1e-12f ? a : a + d * Mathf.Clamp01(Vector3.Dot(p - a, d) / len2);
+        }
+
+        internal override bool Cast(Vector3 origin, Vector3 dir, float castRadius, out float t, out Vector3 normal)
+        {
+            Segment(out var a, out var b, out float r);
+            r += castRadius;
+            t = float.PositiveInfinity; normal = Vector3.zero;
+            if ((origin - OnSegment(a, b, origin)).magnitude < r) return false;
+            if (CastSphere(origin, dir, a, r, out float ta) && ta < t) t = ta;
+            if (CastSphere(origin, dir, b, r, out float tb) && tb < t) t = tb;
+            // The side: the ray against the infinite cylinder around the segment, kept where it lies between the ends.
+            var u = b - a;
+            float len = u.magnitude;
+            if (len > 1e-6f)
+            {
+                u /= len;
+                Vector3 m = origin - a, mp = m - u * Vector3.Dot(m, u), np = dir - u * Vector3.Dot(dir, u);
+                float qa = Vector3.Dot(np, np), qb = Vector3.Dot(mp, np), qc = Vector3.Dot(mp, mp) - r * r, disc = qb * qb - qa * qc;
+                if (qa > 1e-12f && disc >= 0f)
+                {
+                    float tc = (-qb - Mathf.Sqrt(disc)) / qa, along = Vector3.Dot(m + dir * tc, u);
+                    if (tc >= 0f && along >= 0f && along <= len && tc < t) t = tc;
+                }
+            }
+            if (float.IsPositiveInfinity(t)) return false;
+            var p = origin + dir * t;
+            normal = (p - OnSegment(a, b, p)).normalized;
+            return true;
+        }
+
+        internal override Vector3 Nearest(Vector3 position)
+        {
+            Segment(out var a, out var b, out float r);
+            var c = OnSegment(a, b, position);
+            var d = position - c;
+            return d.magnitude <= r ? position : c + d.normalized * r;
         }
     }
 
@@ -145,7 +280,7 @@ namespace UnityEngine
         public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 
-    // Nothing is simulated here, so every query hits nothing.
+    // Nothing moves by itself here; the queries look at the colliders as they stand.
     public static class Physics
     {
         public const int DefaultRaycastLayers = -5;
@@ -154,34 +289,84 @@ namespace UnityEngine
         static readonly HashSet<(int, int)> ignoredColliders = new HashSet<(int, int)>();
 
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+        public static bool queriesHitTriggers { get; set; } = true;
 
-        public static bool Raycast(Vector3 origin, Vector3 direction) { return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) => false;
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) => false;
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask, QueryTriggerInteraction q) => false;
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) { hitInfo = default; return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default; return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction q) { hitInfo = default; return false; }
-        public static bool Raycast(Ray ray) => false;
-        public static bool Raycast(Ray ray, float maxDistance) => false;
-        public static bool Raycast(Ray ray, float maxDistance, int layerMask) => false;
-        public static bool Raycast(Ray ray, float maxDistance, int layerMask, QueryTriggerInteraction q) => false;
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo) { hitInfo = default; return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default; return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction q) { hitInfo = default; return false; }
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => new RaycastHit[0];
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => new RaycastHit[0];
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => 0;
-        public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => 0;
-        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => false;
-        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) { hitInfo = default; return false; }
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) { hitInfo = default; return false; }
-        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) { hitInfo = default; return false; }
-        public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, out RaycastHit hitInfo, Quaternion orientation, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) { hitInfo = default; return false; }
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => new Collider[0];
-        public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => 0;
+        /// <summary>Every hit of a sphere of the given radius (0: a ray) cast along the ray, nearest first.</summary>
+        static List<RaycastHit> Cast(Vector3 origin, Vector3 direction, float radius, float maxDistance, int layerMask, QueryTriggerInteraction q)
+        {
+            var hits = new List<RaycastHit>();
+            var dir = direction.normalized;
+            if (dir == Vector3.zero) return hits;
+            bool triggers = q == QueryTriggerInteraction.Collide || q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers;
+            foreach (var c in Object.FindObjectsOfType<Collider>())
+            {
+                if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0 || c.isTrigger && !triggers) continue;
+                if (!c.Cast(origin, dir, radius, out float t, out Vector3 normal) || t > maxDistance) continue;
+                hits.Add(new RaycastHit { point = origin + dir * t - normal * radius, normal = normal, distance = t, collider = c });
+            }
+            hits.Sort((a, b) => a.distance.CompareTo(b.distance));
+            return hits;
+        }
+
+        static bool First(Vector3 origin, Vector3 direction, float radius, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction q)
+        {
+            var hits = Cast(origin, direction, radius, maxDistance, layerMask, q);
+            hitInfo = hits.Count > 0 ? hits[0] : default;
+            return hits.Count > 0;
+        }
+
+        static int Fill(List<RaycastHit> hits, RaycastHit[] results)
+        {
+            int n = Math.Min(hits.Count, results.Length);
+            for (int i = 0; i < n; i++) results[i] = hits[i];
+            return n;
+        }
+
+        public static bool Raycast(Vector3 origin, Vector3 direction) => Raycast(origin, direction, out _);
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) => Raycast(origin, direction, out _, maxDistance);
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) => Raycast(origin, direction, out _, maxDistance, layerMask);
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask, QueryTriggerInteraction q) => Raycast(origin, direction, out _, maxDistance, layerMask, q);
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) => Raycast(origin, direction, out hitInfo, Mathf.Infinity);
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) => Raycast(origin, direction, out hitInfo, maxDistance, DefaultRaycastLayers);
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) => Raycast(origin, direction, out hitInfo, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal);
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction q) => First(origin, direction, 0f, out hitInfo, maxDistance, layerMask, q);
+        public static bool Raycast(Ray ray) => Raycast(ray.origin, ray.direction);
+        public static bool Raycast(Ray ray, float maxDistance) => Raycast(ray.origin, ray.direction, maxDistance);
+        public static bool Raycast(Ray ray, float maxDistance, int layerMask) => Raycast(ray.origin, ray.direction, maxDistance, layerMask);
+        public static bool Raycast(Ray ray, float maxDistance, int layerMask, QueryTriggerInteraction q) => Raycast(ray.origin, ray.direction, maxDistance, layerMask, q);
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo) => Raycast(ray.origin, ray.direction, out hitInfo);
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance);
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction q) => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, q);
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => RaycastAll(ray.origin, ray.direction, maxDistance, layerMask, q);
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Cast(origin, direction, 0f, maxDistance, layerMask, q).ToArray();
+        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => RaycastNonAlloc(ray.origin, ray.direction, results, maxDistance, layerMask, q);
+        public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Fill(Cast(origin, direction, 0f, maxDistance, layerMask, q), results);
+        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Linecast(start, end, out _, layerMask, q);
+        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => First(start, end - start, 0f, out hitInfo, (end - start).magnitude, layerMask, q);
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => First(origin, direction, radius, out hitInfo, maxDistance, layerMask, q);
+        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => First(ray.origin, ray.direction, radius, out hitInfo, maxDistance, layerMask, q);
+        // The box is cast as the sphere of its mean half extent (the engine sweeps the box itself).
+        public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, out RaycastHit hitInfo, Quaternion orientation, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
+            First(center, direction, (Mathf.Abs(halfExtents.x) + Mathf.Abs(halfExtents.y) + Mathf.Abs(halfExtents.z)) / 3f, out hitInfo, maxDistance, layerMask, q);
+
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            var found = new List<Collider>();
+            bool triggers = q == QueryTriggerInteraction.Collide || q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers;
+            foreach (var c in Object.FindObjectsOfType<Collider>())
+                if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && (!c.isTrigger || triggers) && (c.Nearest(position) - position).magnitude <= radius)
+                    found.Add(c);
+            return found.ToArray();
+        }
+
+        public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            var found = OverlapSphere(position, radius, layerMask, q);
+            int n = Math.Min(found.Length, results.Length);
+            Array.Copy(found, results, n);
+            return n;
+        }
 
         static (int, int) Pair(int a, int b) => a < b ? (a, b) : (b, a);
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) { if (ignore) ignoredLayers.Add(Pair(layer1, layer2)); else ignoredLayers.Remove(Pair(layer1, layer2)); }

@@ -31,7 +31,7 @@ namespace UnityEngine
             return names;
         }
 
-        private int m_Mask;
+        [SerializeField] private int m_Mask;
 
         public int value { get => m_Mask; set => m_Mask = value; }
 
