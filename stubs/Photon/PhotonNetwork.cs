@@ -205,11 +205,9 @@ namespace Photon.Pun
             LeaveCurrentRoom();
             if (!offlineMode) state = ClientState.ConnectedToMasterServer;
             bool online = !offlineMode;
-            Deliver(connection, () =>
-            {
-                Callbacks<IMatchmakingCallbacks>(c => c.OnLeftRoom());
-                if (online) Callbacks<IConnectionCallbacks>(c => c.OnConnectedToMaster());
-            });
+            // The room is left even when the client disconnects before the answer arrives (as the client reports it then).
+            Deliver(AnyConnection, () => Callbacks<IMatchmakingCallbacks>(c => c.OnLeftRoom()));
+            if (online) Deliver(connection, () => Callbacks<IConnectionCallbacks>(c => c.OnConnectedToMaster()));
             return true;
         }
 
@@ -411,11 +409,13 @@ namespace Photon.Pun
         internal static void Deliver(Action action) => Deliver(connection, action);
 
         /// <summary>Runs the action at the start of a later frame, while the message queue runs, if the connection is still the same.</summary>
+        const int AnyConnection = -1;
+
         private static void Deliver(int forConnection, Action action)
         {
             EngineLoop.Post(() =>
             {
-                if (forConnection != connection) return;
+                if (forConnection != AnyConnection && forConnection != connection) return;
                 if (!IsMessageQueueRunning) { Deliver(forConnection, action); return; }
                 action();
             });

@@ -39,6 +39,10 @@ namespace Game.Tests
             // The rats take their turn through their AI: the one next to the hero bites it.
             GamePlayer.RunUntil(() => hero.GetHealth() < health, 60 * 30);
             Assert.True(hero.GetHealth() < health);
+
+            // Back to the lobby menu for the tests that follow.
+            foreach (var line in new[] { "endLevel", "!click mainMenuButton" }) GamePlayer.Input.Type(line);
+            GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 60);
         }
     }
 }

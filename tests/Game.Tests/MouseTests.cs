@@ -1,0 +1,43 @@
+using Boardgame;
+using Player;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("Player")]
+    public class MouseTests
+    {
+        public MouseTests(GameSession session) { }
+
+        static PieceAndTurnController Turns()
+        {
+            var startup = UnityEngine.Object.FindObjectOfType<GameStartup>();
+            return (Build.Get(startup, "gameContext") as GameContext)?.pieceAndTurnController;
+        }
+
+        [Fact]
+        public void HeroDraggedByMouseOntoATileWalksThere()
+        {
+            foreach (var line in new[] { "!click CloseErrorButton", "!click CloseErrorButton", "!click SkirmishButton", "!key Return", "!click ConfirmSkirmishButton" })
+                GamePlayer.Input.Type(line);
+            GamePlayer.RunUntil(() => Turns()?.CurrentPiece?.IsPlayer() == true, 60 * 120);
+            var hero = Turns().CurrentPiece;
+            var start = hero.gridPos.min;
+            GamePlayer.RunUntil(null, 60);
+
+            // The mouse over the hero, the left button down (the cursor code picks it up), over two tiles on, released.
+            foreach (var line in new[] { $"!point {start.x} {start.y}", "!wait 5", "!press left", "!wait 10", $"!point {start.x + 1} {start.y}", "!wait 5",
+                         $"!point {start.x + 2} {start.y}", "!wait 10", "!release left" })
+                GamePlayer.Input.Type(line);
+            GamePlayer.RunUntil(() => hero.gridPos.min.x == start.x + 2, 60 * 20);
+            Assert.Equal(start.x + 2, hero.gridPos.min.x);
+            Assert.Equal(start.y, hero.gridPos.min.y);
+
+            // Back to the lobby menu for the tests that follow.
+            GamePlayer.Input.Type("endLevel");
+            GamePlayer.Input.Type("!click mainMenuButton");
+            GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 60);
+            Assert.Equal("MenuState", GamePlayer.GameState());
+        }
+    }
+}
