@@ -602,12 +602,16 @@ namespace Player
                 P(card, "emptySlot");
                 var face = P(card, "card") as Component;
                 Ps(face, null, "categoryImageHolderSingle", "categoryImageSingle", "categoryImageDouble", "concealedOverlay", "unlockAnimator");
-                Set(face, "cosmeticItem", Tile(Rect("cosmeticItem", face.gameObject), "NonVrCosmeticItem"));
+                var item = Tile(Rect("cosmeticItem", face.gameObject), "NonVrCosmeticItem");
+                Set(face, "cosmeticItem", item);
+                ((Component)Get(item, "toggleButton")).name = "RewardCard" + i + "Button";
                 list.Add(card);
             }
             Set(bar, "winScreenCosmeticCards", list);
             var equip = Go(P(bar, "equipPage", null, null, false));
             Ps(bar, equip, "equipButton", "cancelEquipButton", "equipImage");
+            ((Component)Get(bar, "equipButton")).name = "EquipRewardButton";
+            ((Component)Get(bar, "cancelEquipButton")).name = "CancelEquipRewardButton";
             Localized(bar, "equipTitleLocalizer", equip);
             Localized(bar, "equipDescriptionLocalizer", equip);
             Selector(bar, "defaultSelector", Get(bar, "leftProgressButton"));
