@@ -761,7 +761,7 @@ namespace Player
         /// the item with its toggle and its label; the caption and each item label carry the game's content item marker with
         /// a localized text (the game gives each option row its language's font; the caption is the first marker found).
         /// </summary>
-        static void DropdownTemplate(TMPro.TMP_Dropdown dropdown)
+        internal static void DropdownTemplate(TMPro.TMP_Dropdown dropdown)
         {
             var caption = Rect("Label", dropdown.gameObject);
             var captionText = ContentItem(caption, caption);

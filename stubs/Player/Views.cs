@@ -401,6 +401,7 @@ namespace Player
             {
                 var dd = P(row, "dropdown", go, typeof(TMP_Dropdown).FullName);
                 if (dd != null) Add<TextMeshProUGUI>(UiObj("Caption", dd.gameObject));
+                if (dd is TMP_Dropdown dropdown && dropdown.template == null) Lobby.DropdownTemplate(dropdown);
                 Tmp(row, "currentItem");
                 Tmp(row, "customCaptionText");
                 if (t == "NonVrSettingDropdown") P(row, "widthControl");
