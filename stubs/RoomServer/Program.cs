@@ -1,6 +1,7 @@
 // Stand-in for the game's Photon room server: the room host (RoomHost.cs) served over TCP on this machine.
 // Each line on a connection is one JSON message. The address comes from the setting PHOTON_SERVER
-// (host:port, default 127.0.0.1:5055) or the first argument; only loopback addresses are served.
+// (host:port, default 127.0.0.1:5055) or the first argument; only loopback addresses are served. A line
+// "drop ROOM ACTOR" on standard input drops that actor's connection, as a lost network connection would.
 using System;
 using System.IO;
 using System.Net;
@@ -30,10 +31,22 @@ namespace Photon.RoomServer
             var listener = new TcpListener(ip, port);
             listener.Start();
             Console.WriteLine($"[RoomServer] listening on {ip}:{((IPEndPoint)listener.LocalEndpoint).Port}");
+            new Thread(() => Commands(host)) { IsBackground = true }.Start();
             while (true)
             {
                 var socket = listener.AcceptTcpClient();
                 new Thread(() => Serve(host, socket)) { IsBackground = true }.Start();
+            }
+        }
+
+        private static void Commands(RoomHost host)
+        {
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                if (words.Length == 3 && words[0] == "drop" && int.TryParse(words[2], out int actor))
+                    Console.WriteLine(host.Drop(words[1], actor) ? $"[RoomServer] dropped actor {actor} of room '{words[1]}'" : $"[RoomServer] no actor {actor} in room '{words[1]}'");
             }
         }
 
@@ -46,7 +59,7 @@ namespace Photon.RoomServer
             {
                 try { lock (writer) writer.WriteLine(message.ToString(Formatting.None)); }
                 catch (Exception) { socket.Close(); }
-            });
+            }, socket.Close);
             Console.WriteLine("[RoomServer] client connected");
             try
             {

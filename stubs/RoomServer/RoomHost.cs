@@ -18,7 +18,8 @@ namespace Photon.RoomServer
             internal int ActorNr;
             internal string Lobby;
             internal HashSet<string> ListedRooms = new HashSet<string>();
-            internal Client(Action<JObject> send) { Send = send; }
+            internal Action Close;
+            internal Client(Action<JObject> send, Action close) { Send = send; Close = close; }
         }
 
         internal sealed class Actor
@@ -48,9 +49,9 @@ namespace Photon.RoomServer
 
         public Action<string> Log = _ => { };
 
-        public Client Connect(Action<JObject> send)
+        public Client Connect(Action<JObject> send, Action close = null)
         {
-            var client = new Client(send);
+            var client = new Client(send, close);
             lock (gate) clients.Add(client);
             return client;
         }
@@ -63,6 +64,19 @@ namespace Photon.RoomServer
                 Leave(client);
                 clients.Remove(client);
             }
+        }
+
+        /// <summary>Drops the connection of the actor in the room (a lost connection, as the network would lose it); false when there is none.</summary>
+        public bool Drop(string roomName, int actorNr)
+        {
+            Client client;
+            lock (gate)
+            {
+                if (!rooms.TryGetValue(roomName, out var room) || !room.Actors.TryGetValue(actorNr, out var actor) || actor.Client.Close == null) return false;
+                client = actor.Client;
+            }
+            client.Close();
+            return true;
         }
 
         public void Receive(Client client, JObject message)
