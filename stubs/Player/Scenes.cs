@@ -25,7 +25,7 @@ namespace Player
             SceneManager.RegisterBuildScene(LobbyDesktop, Lobby.LobbyScene);
             // Other scenes of the build list that the game names (no start objects are read from them on the way to the menu).
             SceneManager.RegisterBuildScene(Root + "Intro.unity", null);
-            SceneManager.RegisterBuildScene(Root + "Onboarding.unity", null);
+            SceneManager.RegisterBuildScene(Root + "Onboarding.unity", Onboarding.Scene);
             foreach (var level in Lobby.LevelSceneNames())
                 SceneManager.RegisterBuildScene(Root + "Levels-Rift/" + level + ".unity", Level.LevelScene);
         }
@@ -84,6 +84,12 @@ namespace Player
         {
             var go = Obj("EventSystem");
             Add<UnityEngine.EventSystems.EventSystem>(go);
+            // The UI input module moves, submits and cancels the selection with the desktop controls' menu actions.
+            var module = Add<UnityEngine.InputSystem.UI.InputSystemUIInputModule>(go);
+            var actions = DesktopInput.Actions();
+            module.move = UnityEngine.InputSystem.InputActionReference.Create(actions.FindAction("Menu/Navigate"));
+            module.submit = UnityEngine.InputSystem.InputActionReference.Create(actions.FindAction("Menu/Submit"));
+            module.cancel = UnityEngine.InputSystem.InputActionReference.Create(actions.FindAction("Menu/Cancel"));
             return go;
         }
 

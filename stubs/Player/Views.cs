@@ -29,7 +29,7 @@ namespace Player
             Set(registry, "backgroundView", View("NonVrBackgroundView"));
             Set(registry, "fpsView", FpsView());
             Set(registry, "tutorialView", TutorialView());
-            Set(registry, "tutorialHighlightTile", Prefab("TutorialHighlightTile"));
+            Set(registry, "tutorialHighlightTile", Onboarding.HighlightTile());
             Set(registry, "settingButtonLeftRight", SettingPrefab("LeftRight", Settings + "NonVrSettingLeftRight"));
             Set(registry, "settingButtonDropDown", SettingPrefab("DropDown", Settings + "NonVrSettingDropdown"));
             Set(registry, "settingButtonSlider", SettingPrefab("Slider", Settings + "NonVrSettingSlider"));
@@ -227,7 +227,7 @@ namespace Player
             Loc(view, "floorNameLocalizer", main);
             Loc(view, "floorNumberLocalizer", main);
             var version = P(view, "versionNumber", main);
-            if (version != null) { Add<TextMeshProUGUI>(version.gameObject); Add(version.gameObject, Localized); }
+            if (version != null) { Add<TextMeshProUGUI>(version.gameObject); Set(Add(version.gameObject, Localized), "stringID", "Ui/versionControl/versionText"); }
 
             var cosmetics = UiObj("CosmeticsPage", root, false);
             Set(view, "cosmeticsViewController", CosmeticsView(cosmetics));
@@ -595,7 +595,7 @@ namespace Player
         {
             var root = PrefabRoot("NonVrTutorialView");
             Add<RectTransform>(root);
-            Add(root, "Onboarding.DesktopTutorialView");
+            var tutorial = Add(root, "Onboarding.DesktopTutorialView");
             var textBox = UiObj("Textbox", root);
             Text(textBox, "Text");
             UiObj("NextArrow", textBox, false);
@@ -607,8 +607,13 @@ namespace Player
             var glyphs = Add(UiObj("GlyphManager", root), Ui + "DesktopTutorialGlyphManager");
             var goal = Add(UiObj("CurrentGoal", root), "Boardgame.NonVR.DesktopTutorialCurrentGoalDisplay");
             Set(goal, "glyphManager", glyphs);
-            Fields(goal, "textLocalizer", "headline", "image");
+            Fields(goal, "textLocalizer", "headline", "image", "gamepadControlPrompts");
             Btn(goal, "button", goal.gameObject, true);
+            // The skip prompt (hold the skip key), the exit button and the hidden gamepad notice; the skip view under the view.
+            Fields(P(tutorial, "skipOnboardingInfo"), "canvasGroup", "holdButtonToLeaveLocalizedText");
+            P(tutorial, "gamepadDisconnectPopup", null, null, false);
+            Btn(tutorial, "exitTutorialButton", root, true);
+            Fields(Add(UiObj("SkipOnboarding", root), "Boardgame.Onboarding.SkipOnboardingView"), "canvasGroup", "skipPromptText", "skipProcessText", "buttonCancel");
             return UiPrefab(root);
         }
 
