@@ -37,7 +37,7 @@ namespace Player
             ["Menu"] = new[]
             {
                 V("Navigate", "<Keyboard>/upArrow", "<Keyboard>/downArrow", "<Keyboard>/leftArrow", "<Keyboard>/rightArrow"),
-                A("Submit", "<Keyboard>/enter"), A("Cancel", "<Keyboard>/escape"), A("Info", "<Keyboard>/i"), A("ViewStatuses"), V("ChangeTab"),
+                A("Submit", "<Keyboard>/enter"), A("Cancel", "<Keyboard>/escape"), A("Info"), A("ViewStatuses"), V("ChangeTab"),
                 V("ChangeSelection"), V("Scroll", "<Mouse>/scroll"),
             },
             ["Development"] = new[]
