@@ -66,7 +66,7 @@ namespace Player
             Child(tilt, "NetworkedHandTracking", "NetworkedHandTracking");
         }
 
-        static void Hand(GameObject hands, string side, bool lobby)
+        public static void Hand(GameObject hands, string side, bool lobby)
         {
             var hand = Obj("Hand" + side, hands);
             // The hand (VRHandInstance): its pointer anchor, laser prefab and the grab poll under it.

@@ -160,7 +160,7 @@ namespace Player
         }
 
         /// <summary>The registry of the prefabs GameStartup instantiates on the way to the lobby menu.</summary>
-        static Object PrefabRegistry()
+        public static Object PrefabRegistry()
         {
             var registry = PrefabOf("PrefabRegistry", "Boardgame.PrefabRegistries.PrefabRegistry");
             Set(registry, "lobbyMenuPrefab", LobbyMenu());

@@ -33,6 +33,7 @@ namespace Player
             Lobby.RegisterPrefabs();
             Registry.RegisterPrefabs();
             Level.RegisterPrefabs();
+            VrScenes.RegisterPrefabs();
             GameData.Link();
             Scenes.RegisterAll();
             Input = new TypedInput { ConsoleReady = ConsoleReady };

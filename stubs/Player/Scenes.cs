@@ -23,20 +23,26 @@ namespace Player
             SceneManager.RegisterBuildScene(Startup, BootSelectorScene);
             SceneManager.RegisterBuildScene(StartupDesktop, DesktopBootScene);
             SceneManager.RegisterBuildScene(LobbyDesktop, Lobby.LobbyScene);
+            SceneManager.RegisterBuildScene(Root + "Intro.unity", VrScenes.IntroScene);
+            SceneManager.RegisterBuildScene(Root + "Lobby.unity", VrScenes.LobbyScene);
             // Other scenes of the build list that the game names (no start objects are read from them on the way to the menu).
-            SceneManager.RegisterBuildScene(Root + "Intro.unity", null);
             SceneManager.RegisterBuildScene(Root + "Onboarding.unity", null);
             foreach (var level in Lobby.LevelSceneNames())
                 SceneManager.RegisterBuildScene(Root + "Levels-Rift/" + level + ".unity", Level.LevelScene);
         }
 
-        /// <summary>The first scene: BootSelector picks the desktop boot scene on -nonvr, else it starts XR and enables the VR Boot.</summary>
+        /// <summary>
+        /// The first scene: BootSelector picks the desktop boot scene on -nonvr, else it starts XR and enables the VR Boot,
+        /// whose platform setup is the Steam build's (SteamVREnvironmentSetup).
+        /// </summary>
         static void BootSelectorScene(Scene scene)
         {
             Camera();
             var go = Obj("Boot");
             var boot = Add(go, "Boot");
             if (boot is Behaviour b) b.enabled = false;
+            Set(boot, "platformEnvironmentSetup", Prefab("SteamVREnvironmentSetup", "Boardgame.SteamVREnvironmentSetup"));
+            Set(boot, "notificationPromptPrefab", GameData.Find("NotificationPrompt"));
             var selector = Add(go, "BootSelector");
             Set(selector, "vrBootComponent", boot);
             Set(selector, "nonVrBootScene", "StartupDesktop");
@@ -76,7 +82,10 @@ namespace Player
             var camera = Add<Camera>(go);
             Add<UnityEngine.Rendering.PostProcessing.PostProcessLayer>(go);
             // The camera's fade view: the full-view fader and the vignette quads in front of the lens.
-            Parts(Add(go, "Boardgame.Rendering.CameraFadeView"), "faderMeshRenderer", "vignetteMeshRenderer");
+            var fade = Add(go, "Boardgame.Rendering.CameraFadeView");
+            Parts(fade, "faderMeshRenderer", "vignetteMeshRenderer");
+            foreach (var part in new[] { "faderMeshRenderer", "vignetteMeshRenderer" })
+                if (Get(fade, part) is Renderer r) r.sharedMaterial = Blank(part);
             return camera;
         }
 

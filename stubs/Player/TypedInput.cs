@@ -21,6 +21,7 @@ namespace Player
     ///   !click NAME    clicks the active on-screen button of that object name (mouse moved onto it, pressed, released)
     ///   !wait N        lets N frames pass
     ///   !quit          quits as Application.Quit does
+    ///   !vrpoint, !vrpress, !vrrelease   the simulated VR controllers (see VrInput)
     ///   anything else  a line for the game's input console: its hotkey F2, then the text and Enter
     /// Each step is delivered on its own frame. A console line waits until the game's console is there (ConsoleReady),
     /// a click until its button is on screen, each at most WaitLimitFrames. End of input quits the game once everything
@@ -88,9 +89,9 @@ namespace Player
             }
         }
 
-        void Step(Action a) => m_Steps.Enqueue(() => { a(); return true; });
+        internal void Step(Action a) => m_Steps.Enqueue(() => { a(); return true; });
 
-        void WaitFor(Func<bool> condition, string what) => m_Steps.Enqueue(() =>
+        internal void WaitFor(Func<bool> condition, string what) => m_Steps.Enqueue(() =>
         {
             if (condition()) return true;
             if (m_Waited + 1 >= WaitLimitFrames) Debug.LogWarning("[Player] gave up waiting for " + what);
@@ -114,6 +115,9 @@ namespace Player
                     case "click": Click(arg); return;
                     case "wait": for (int i = int.TryParse(arg, out var n) ? n : 1; i > 0; i--) Step(() => { }); return;
                     case "quit": Step(() => Application.Quit()); return;
+                    case "vrpoint": VrInput.Point(this, arg); return;
+                    case "vrpress": VrInput.Press(this, arg, true); return;
+                    case "vrrelease": VrInput.Press(this, arg, false); return;
                     default: Debug.LogWarning("[Player] unknown input command: " + line); return;
                 }
             }

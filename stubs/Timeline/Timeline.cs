@@ -1,6 +1,8 @@
-// Stand-in for the Unity Timeline package (signals): keeps signal assets and reactions with real UnityEvents; plays nothing.
+// Stand-in for the Unity Timeline package (signals): keeps signal assets and reactions with real UnityEvents; a timeline
+// asset is its length and its signal markers (no tracks are played), which the director sends to its signal receivers.
 using System.Collections.Generic;
 using UnityEngine.Events;
+using UnityEngine.Playables;
 
 namespace UnityEngine.Timeline
 {
@@ -8,8 +10,31 @@ namespace UnityEngine.Timeline
     {
     }
 
-    public class SignalReceiver : MonoBehaviour
+    /// <summary>A signal marker on a timeline: at its time the director's signal receiver runs the reaction to its asset.</summary>
+    public class SignalEmitter : INotification
     {
+        public double time;
+        public SignalAsset asset;
+    }
+
+    public class TimelineAsset : PlayableAsset
+    {
+        public double length;
+        public List<SignalEmitter> markers = new List<SignalEmitter>();
+        public override double duration => length;
+        public override void CollectNotifications(double from, double to, List<INotification> into)
+        {
+            foreach (var m in markers) if (m.time > from && m.time <= to) into.Add(m);
+        }
+    }
+
+    public class SignalReceiver : MonoBehaviour, INotificationReceiver
+    {
+        public void OnNotify(Playable origin, INotification notification, object context)
+        {
+            if (notification is SignalEmitter e && e.asset != null) GetReaction(e.asset)?.Invoke();
+        }
+
         readonly List<SignalAsset> m_Signals = new List<SignalAsset>();
         readonly List<UnityEvent> m_Events = new List<UnityEvent>();
 

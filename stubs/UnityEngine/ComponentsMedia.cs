@@ -95,7 +95,13 @@ namespace UnityEngine.Playables
     public abstract class PlayableAsset : ScriptableObject, IPlayableAsset
     {
         public virtual double duration => 0.0;
+        /// <summary>The notifications (timeline markers) with a time in (from, to]; the director sends them to its object's receivers.</summary>
+        public virtual void CollectNotifications(double from, double to, List<INotification> into) { }
     }
+
+    public struct Playable { }
+    public interface INotification { }
+    public interface INotificationReceiver { void OnNotify(Playable origin, INotification notification, object context); }
 
     // Holds its asset and a clock; while playing the clock runs with game time and wraps or stops at the asset's duration.
     public class PlayableDirector : Behaviour
@@ -150,6 +156,17 @@ namespace UnityEngine.Playables
         }
         public void Evaluate() { }
 
+        // The markers passed this frame go to the notification receivers on the director's object.
+        void Notify(double from, double to)
+        {
+            if (playableAsset == null || to <= from) return;
+            var notes = new List<INotification>();
+            playableAsset.CollectNotifications(from, to, notes);
+            foreach (var n in notes)
+                foreach (var c in GetComponents<Component>())
+                    if (c is INotificationReceiver r) r.OnNotify(default, n, null);
+        }
+
         static void Tick()
         {
             PlayableDirector[] list;
@@ -158,8 +175,10 @@ namespace UnityEngine.Playables
             {
                 if (d == null) { lock (running) running.Remove(d); continue; }
                 if (d.state != PlayState.Playing || !d.isActiveAndEnabled || d.timeUpdateMode == DirectorUpdateMode.Manual) continue;
+                double before = d.time;
                 d.time += d.timeUpdateMode == DirectorUpdateMode.UnscaledGameTime ? Time.unscaledDeltaTime : Time.deltaTime;
                 double len = d.duration;
+                d.Notify(before, Math.Min(d.time, len));
                 if (d.time < len) continue;
                 switch (d.extrapolationMode)
                 {

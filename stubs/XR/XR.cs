@@ -1,4 +1,5 @@
-// Stand-in for Unity XR (UnityEngine.XR and subsystems): there is no headset, so no device is ever found or tracked.
+// Stand-in for Unity XR (UnityEngine.XR, subsystems and XR Management): one simulated headset and two controllers
+// (XRSimulation: poses and buttons set from code), present once the simulated loader has initialized; nothing is drawn.
 using System;
 using System.Collections.Generic;
 
@@ -20,8 +21,17 @@ namespace UnityEngine
 
     public static class SubsystemManager
     {
-        // No XR runtime is loaded, so no subsystem instance exists.
-        public static void GetInstances<T>(List<T> subsystems) where T : ISubsystem => subsystems.Clear();
+        static readonly List<ISubsystem> s_Instances = new List<ISubsystem>();
+
+        // The instances the active XR loader created (none before XR is initialized).
+        public static void GetInstances<T>(List<T> subsystems) where T : ISubsystem
+        {
+            subsystems.Clear();
+            foreach (var s in s_Instances) if (s is T t) subsystems.Add(t);
+        }
+
+        internal static void Add(ISubsystem subsystem) => s_Instances.Add(subsystem);
+        internal static void Remove(ISubsystem subsystem) => s_Instances.Remove(subsystem);
     }
 }
 
@@ -70,18 +80,23 @@ namespace UnityEngine.XR
     {
     }
 
-    // A device handle; with no XR runtime every handle is invalid and reads nothing.
+    sealed class SimulatedDisplaySubsystem : XRDisplaySubsystem { }
+    sealed class SimulatedInputSubsystem : XRInputSubsystem { }
+
+    // A device handle: the index of a simulated device (0 is no device).
     public struct InputDevice : IEquatable<InputDevice>
     {
         readonly ulong m_Id;
-        public bool isValid => false;
-        public string name => null;
-        public InputDeviceCharacteristics characteristics => InputDeviceCharacteristics.None;
-        public XRInputSubsystem subsystem => null;
-        public bool TryGetFeatureValue(InputFeatureUsage<bool> usage, out bool value) { value = false; return false; }
-        public bool TryGetFeatureValue(InputFeatureUsage<float> usage, out float value) { value = 0f; return false; }
-        public bool TryGetFeatureValue(InputFeatureUsage<Vector2> usage, out Vector2 value) { value = default; return false; }
-        public bool SendHapticImpulse(uint channel, float amplitude, float duration = 1f) => false;
+        internal InputDevice(ulong id) { m_Id = id; }
+        XRSimulation.Device Device => XRSimulation.Get(m_Id);
+        public bool isValid => Device != null;
+        public string name => Device?.name;
+        public InputDeviceCharacteristics characteristics => Device?.characteristics ?? InputDeviceCharacteristics.None;
+        public XRInputSubsystem subsystem => Device == null ? null : XRSimulation.InputSubsystem;
+        public bool TryGetFeatureValue(InputFeatureUsage<bool> usage, out bool value) { value = false; var d = Device; return d != null && d.buttons.TryGetValue(usage.name, out value); }
+        public bool TryGetFeatureValue(InputFeatureUsage<float> usage, out float value) { value = 0f; var d = Device; return d != null && d.axes.TryGetValue(usage.name, out value); }
+        public bool TryGetFeatureValue(InputFeatureUsage<Vector2> usage, out Vector2 value) { value = default; var d = Device; return d != null && d.sticks.TryGetValue(usage.name, out value); }
+        public bool SendHapticImpulse(uint channel, float amplitude, float duration = 1f) => Device != null;
         public bool Equals(InputDevice other) => m_Id == other.m_Id;
         public override bool Equals(object obj) => obj is InputDevice d && Equals(d);
         public override int GetHashCode() => m_Id.GetHashCode();
@@ -93,9 +108,88 @@ namespace UnityEngine.XR
     {
         public static event Action<InputDevice> deviceConnected;
         public static event Action<InputDevice> deviceDisconnected;
-        public static InputDevice GetDeviceAtXRNode(XRNode node) => default;
-        public static void GetDevices(List<InputDevice> inputDevices) => inputDevices.Clear();
-        public static void GetDevicesAtXRNode(XRNode node, List<InputDevice> inputDevices) => inputDevices.Clear();
+        internal static void RaiseConnected(InputDevice device, bool connected) { if (connected) deviceConnected?.Invoke(device); else deviceDisconnected?.Invoke(device); }
+        public static InputDevice GetDeviceAtXRNode(XRNode node) => XRSimulation.At(node);
+        public static void GetDevices(List<InputDevice> inputDevices) => XRSimulation.All(inputDevices, null);
+        public static void GetDevicesAtXRNode(XRNode node, List<InputDevice> inputDevices) => XRSimulation.All(inputDevices, node);
+    }
+
+    /// <summary>
+    /// The simulated headset and controllers. They exist while the simulated XR loader is initialized; their
+    /// tracking-space poses and their buttons (CommonUsages names) are set from code and read back through
+    /// InputDevices and InputTracking as a headset's are.
+    /// </summary>
+    public static class XRSimulation
+    {
+        public sealed class Device
+        {
+            public readonly string name;
+            public readonly XRNode node;
+            public readonly InputDeviceCharacteristics characteristics;
+            public Vector3 position;
+            public Quaternion rotation = Quaternion.identity;
+            public readonly Dictionary<string, bool> buttons = new Dictionary<string, bool>();
+            public readonly Dictionary<string, float> axes = new Dictionary<string, float>();
+            public readonly Dictionary<string, Vector2> sticks = new Dictionary<string, Vector2>();
+
+            internal Device(string name, XRNode node, InputDeviceCharacteristics characteristics, bool controller)
+            {
+                this.name = name;
+                this.node = node;
+                this.characteristics = characteristics;
+                buttons[CommonUsages.userPresence.name] = !controller;
+                if (!controller) return;
+                foreach (var b in new[] { CommonUsages.primaryButton, CommonUsages.secondaryButton, CommonUsages.primary2DAxisClick }) buttons[b.name] = false;
+                axes[CommonUsages.trigger.name] = 0f;
+                axes[CommonUsages.grip.name] = 0f;
+                sticks[CommonUsages.primary2DAxis.name] = Vector2.zero;
+            }
+        }
+
+        public static readonly Device Head = new Device("Simulated Headset", XRNode.Head, InputDeviceCharacteristics.HeadMounted | InputDeviceCharacteristics.TrackedDevice, false) { position = new Vector3(0f, 1.6f, 0f) };
+        public static readonly Device LeftHand = new Device("Simulated Controller Left", XRNode.LeftHand, InputDeviceCharacteristics.Controller | InputDeviceCharacteristics.TrackedDevice | InputDeviceCharacteristics.HeldInHand | InputDeviceCharacteristics.Left, true) { position = new Vector3(-0.2f, 1.2f, 0.3f) };
+        public static readonly Device RightHand = new Device("Simulated Controller Right", XRNode.RightHand, InputDeviceCharacteristics.Controller | InputDeviceCharacteristics.TrackedDevice | InputDeviceCharacteristics.HeldInHand | InputDeviceCharacteristics.Right, true) { position = new Vector3(0.2f, 1.2f, 0.3f) };
+        static readonly Device[] s_Devices = { Head, LeftHand, RightHand };
+
+        public static bool Connected { get; private set; }
+        internal static XRInputSubsystem InputSubsystem;
+
+        internal static Device Get(ulong id) => Connected && id > 0 && id <= (ulong)s_Devices.Length ? s_Devices[id - 1] : null;
+
+        internal static void Connect(bool connected)
+        {
+            if (Connected == connected) return;
+            Connected = connected;
+            for (int i = 0; i < s_Devices.Length; i++) InputDevices.RaiseConnected(new InputDevice((ulong)i + 1), connected);
+        }
+
+        /// <summary>The device tracked at a node; the eyes are the headset's.</summary>
+        public static Device For(XRNode node)
+        {
+            if (node == XRNode.LeftEye || node == XRNode.RightEye || node == XRNode.CenterEye) node = XRNode.Head;
+            return Array.Find(s_Devices, d => d.node == node);
+        }
+
+        internal static InputDevice At(XRNode node)
+        {
+            var d = Connected ? For(node) : null;
+            return d == null ? default : new InputDevice((ulong)Array.IndexOf(s_Devices, d) + 1);
+        }
+
+        internal static void All(List<InputDevice> list, XRNode? node)
+        {
+            list.Clear();
+            if (!Connected) return;
+            for (int i = 0; i < s_Devices.Length; i++)
+                if (node == null || s_Devices[i] == For(node.Value)) list.Add(new InputDevice((ulong)i + 1));
+        }
+
+        /// <summary>Sets a controller button (CommonUsages name: Trigger, Grip, PrimaryButton, ...): axes go to 1 or 0.</summary>
+        public static void SetButton(Device device, string usage, bool down)
+        {
+            if (device.axes.ContainsKey(usage)) device.axes[usage] = down ? 1f : 0f;
+            else device.buttons[usage] = down;
+        }
     }
 
     public struct XRNodeState
@@ -108,9 +202,14 @@ namespace UnityEngine.XR
         public static event Action<XRNodeState> trackingAcquired;
         public static event Action<XRNodeState> nodeAdded;
         public static void Recenter() { }
-        public static Vector3 GetLocalPosition(XRNode node) => Vector3.zero;
-        public static Quaternion GetLocalRotation(XRNode node) => Quaternion.identity;
-        public static void GetNodeStates(List<XRNodeState> nodeStates) => nodeStates.Clear();
+        public static Vector3 GetLocalPosition(XRNode node) => XRSimulation.Connected ? XRSimulation.For(node)?.position ?? Vector3.zero : Vector3.zero;
+        public static Quaternion GetLocalRotation(XRNode node) => XRSimulation.Connected ? XRSimulation.For(node)?.rotation ?? Quaternion.identity : Quaternion.identity;
+        public static void GetNodeStates(List<XRNodeState> nodeStates)
+        {
+            nodeStates.Clear();
+            if (!XRSimulation.Connected) return;
+            foreach (var node in new[] { XRNode.Head, XRNode.LeftHand, XRNode.RightHand }) nodeStates.Add(new XRNodeState { nodeType = node });
+        }
     }
 
     public static class XRDevice
@@ -135,13 +234,48 @@ namespace UnityEngine.XR.Management
         public virtual bool Deinitialize() => false;
     }
 
+    /// <summary>The loader of the simulated headset: creates its display and input subsystems and connects its devices.</summary>
+    public sealed class SimulatedXRLoader : XRLoader
+    {
+        XRDisplaySubsystem m_Display;
+        XRInputSubsystem m_Input;
+
+        public override bool Initialize()
+        {
+            if (m_Display != null) return true;
+            m_Display = new SimulatedDisplaySubsystem();
+            m_Input = new SimulatedInputSubsystem();
+            SubsystemManager.Add(m_Display);
+            SubsystemManager.Add(m_Input);
+            XRSimulation.InputSubsystem = m_Input;
+            XRSimulation.Connect(true);
+            return true;
+        }
+
+        public override bool Start() { m_Display?.Start(); m_Input?.Start(); return m_Display != null; }
+        public override bool Stop() { m_Display?.Stop(); m_Input?.Stop(); return m_Display != null; }
+
+        public override bool Deinitialize()
+        {
+            if (m_Display == null) return false;
+            Stop();
+            XRSimulation.Connect(false);
+            SubsystemManager.Remove(m_Display);
+            SubsystemManager.Remove(m_Input);
+            m_Display = null;
+            m_Input = null;
+            return true;
+        }
+    }
+
     public sealed class XRManagerSettings : ScriptableObject
     {
-        readonly List<XRLoader> m_Loaders = new List<XRLoader>();
+        // The build's XR plug-in list: the simulated headset's loader.
+        readonly List<XRLoader> m_Loaders = new List<XRLoader> { CreateInstance<SimulatedXRLoader>() };
         public XRLoader activeLoader { get; private set; }
         public bool isInitializationComplete { get; private set; }
 
-        // Tries each loader in order; with no headset none succeeds and activeLoader stays null.
+        // Tries each loader in order; the first that initializes becomes the active loader.
         public System.Collections.IEnumerator InitializeLoader()
         {
             InitializeLoaderSync();
