@@ -11,7 +11,7 @@ namespace Player
     {
         /// <summary>
         /// Prefabs and assets the level data names: each level's grid in the LevelRegistry (the asset LevelGrid_NAME), the
-        /// board piece prefabs (Piece_ID) and the ability prefabs (Ability_KEY).
+        /// board piece prefabs (Piece_ID) and the ability prefabs (Ability_KEY, from their data files).
         /// </summary>
         public static void RegisterPrefabs()
         {
@@ -39,8 +39,11 @@ namespace Player
             GameData.Built["Piece_LevelEntrance"] = () => Piece("LevelEntrance", LevelEntrance);
             GameData.Built["Piece_LevelExit"] = () => Piece("LevelExit", LevelExit);
             GameData.Built["Piece_AltarOfBlessing"] = () => Piece("AltarOfBlessing", Poi);
-            GameData.Built["Piece_TreasureChest"] = () => Piece("TreasureChest", Poi);
+            GameData.Built["Piece_TreasureChest"] = () => Piece("TreasureChest", root => { Poi(root); Interactable(root, "Chest"); });
+            GameData.Built["Piece_GoldPile"] = () => Piece("GoldPile", root => Set(Interactable(root, "GoldPile"), "pieceCanStandOnTopOfMe", true));
+            GameData.Built["Piece_Door1x1Tile"] = () => Piece("Door1x1Tile", root => Set(Interactable(root, "Door"), "blocksVisibility", true));
 
+            GameData.Built["TileEffectsRegistry"] = TileEffectsRegistry;
             GameData.Built["AbovePieceInfo"] = AbovePieceInfo;
             GameData.Built["PlayerIndicatorBeam"] = () =>
             {
@@ -58,9 +61,7 @@ namespace Player
                 return Prefab(number);
             };
 
-            GameData.Built["Ability_PlayerMelee"] = () => Melee("PlayerMelee");
-            GameData.Built["Ability_EnemyMelee"] = () => Melee("EnemyMelee");
-            GameData.Built["Ability_HealingPotion"] = HealingPotion;
+            Abilities.RegisterPrefabs();
         }
 
         /// <summary>
@@ -127,6 +128,29 @@ namespace Player
             var exit = Add(root, "Boardgame.Interactable");
             Set(exit, "type", "LevelExit");
             Set(exit, "showPoiArrow", true);
+        }
+
+        /// <summary>The views of the tile effects (gas, acid, web, water, ...): one blank tile overlay prefab for each.</summary>
+        static GameObject TileEffectsRegistry()
+        {
+            var root = PrefabRoot("TileEffectsRegistry");
+            var registry = Add(root, "Boardgame.TileEffectsRegistry");
+            foreach (var field in new[] { "poisonousGas", "acidTrail", "spiderWeb", "waterTile", "targetTile", "wizardBossBlankTile", "corruptionTile", "wizardBossRevealedTile", "limitArenaTile", "limitArenaTileHint" })
+            {
+                var tile = PrefabRoot("TileEffect_" + field);
+                Renderer(tile);
+                Set(registry, field, Prefab(tile));
+            }
+            return Prefab(root);
+        }
+
+        /// <summary>An interactable of the given type, with the animator its open and closed states are shown on.</summary>
+        static Component Interactable(GameObject root, string type)
+        {
+            var interactable = Add(root, "Boardgame.Interactable");
+            Set(interactable, "type", type);
+            Add<Animator>(Tag(root, "InteractableAnimator"));
+            return interactable;
         }
 
         /// <summary>A point of interest the POI spawner may place (none is required on a level).</summary>
@@ -258,49 +282,6 @@ namespace Player
             Add<TMPro.TextMeshPro>(Obj("name", view.gameObject));
             Set(view, "maxNumberOfLetters", 24);
             return view;
-        }
-
-        /// <summary>A melee attack on an adjacent enemy, damage from the attacker's AttackDamage, with the attack die.</summary>
-        static GameObject Melee(string key)
-        {
-            var root = PrefabRoot("Ability_" + key);
-            var ability = Ability(root, key);
-            Set(ability, "damageMode", "PieceAttackDamage");
-            Set(ability, "abilityAttributes", new List<object> { "MeleeAttack" });
-            Set(ability, "diceType", "D12_Quick");
-            Set(ability, "maxRange", 1);
-            Set(ability, "validAbilityTeams", new List<object> { "OpponentTeam" });
-            Set(ability, "validAbilityTargets", new List<object> { "Creature" });
-            Set(ability, "validEffectTeams", new List<object> { "OpponentTeam" });
-            Set(ability, "validEffectTargets", new List<object> { "Creature" });
-            Add(root, "Boardgame.GameplayEffects.MeleeDamage");
-            return Prefab(root);
-        }
-
-        /// <summary>The hero's card: heals the hero itself by 3.</summary>
-        static GameObject HealingPotion()
-        {
-            var root = PrefabRoot("Ability_HealingPotion");
-            var ability = Ability(root, "HealingPotion");
-            Set(ability, "damageMode", "NoDamage");
-            Set(ability, "maxRange", 0);
-            Set(ability, "mayTargetSelf", true);
-            Set(ability, "validAbilityTeams", new List<object> { "MyTeam" });
-            Set(ability, "validAbilityTargets", new List<object> { "Player" });
-            Set(ability, "validEffectTeams", new List<object> { "MyTeam" });
-            Set(ability, "validEffectTargets", new List<object> { "Player" });
-            var heal = Get(ability, "abilityHeal");
-            Set(heal, "healAmount", 3);
-            Set(ability, "abilityHeal", heal);
-            Add(root, "Boardgame.GameplayEffects.Heal");
-            return Prefab(root);
-        }
-
-        static Component Ability(GameObject root, string key)
-        {
-            var ability = Add(root, "Boardgame.BoardEntities.Abilities.Ability");
-            Set(ability, "abilityKey", key);
-            return ability;
         }
     }
 }
