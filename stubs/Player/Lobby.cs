@@ -106,7 +106,7 @@ namespace Player
             VfxMappings();
             // Loaded by VoiceSettings from Resources: the voice connection and the local recorder.
             Resources.Register("PhotonVoiceNetworkPrefab", Prefab("PhotonVoiceNetworkPrefab", "Photon.Voice.PUN.PhotonVoiceNetwork", "Photon.Voice.Unity.Recorder"));
-            GameData.Built["InputConsoleMenu"] = () => Prefab("InputConsoleMenu", "InputConsoleMenu");
+            GameData.Built["InputConsoleMenu"] = VrScenes.InputConsoleMenu;
         }
     
         /// <summary>The effects (VFXMappings): a blank particle effect for every effect id the game plays.</summary>

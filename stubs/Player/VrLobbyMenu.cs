@@ -40,11 +40,16 @@ namespace Player
                 Set(Add(go, Menu + "LobbyMenuButton"), "buttonId", id);
                 i++;
             }
+            // The animated buttons (AnimatedButton) play their states on the Animator beside them.
+            foreach (var c in root.GetComponentsInChildren(Type("Boardgame.Ui.AnimatedButton"), true)) Add<Animator>(c.gameObject);
             return Build.Prefab(root);
         }
 
-        /// <summary>Each serialized field of an engine-object type that holds nothing gets a blank child part (arrays: count parts).</summary>
-        static void FillParts(Component owner, GameObject parent, int count)
+        /// <summary>
+        /// Each serialized field of an engine-object type that holds nothing gets a blank child part (arrays: count parts);
+        /// the game's own components made so get their parts the same way, one level down.
+        /// </summary>
+        public static void FillParts(Component owner, GameObject parent, int count, int depth = 0)
         {
             if (owner == null) return;
             for (var t = owner.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
@@ -52,16 +57,21 @@ namespace Player
                 {
                     if (f.IsPublic == false && f.GetCustomAttribute<SerializeField>() == null) continue;
                     var ft = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType;
-                    if (!typeof(Object).IsAssignableFrom(ft) || ft.IsAbstract || ft.IsInterface) continue;
+                    // Abstract fields take the 3D kind the VR views use: text meshes, the VR progress bar.
+                    if (ft == typeof(TMPro.TMP_Text)) ft = typeof(TMPro.TextMeshPro);
+                    if (ft.Name == "ProgressBarControllerBase") ft = Type("ProgressBarController");
+                    if (!(typeof(Component).IsAssignableFrom(ft) || ft == typeof(GameObject)) || ft.IsAbstract) continue;
                     var value = f.GetValue(owner);
                     if (value != null && !(value is Array a && a.Length == 0)) continue;
-                    if (typeof(ScriptableObject).IsAssignableFrom(ft) || ft == typeof(Material)) continue;
                     var items = Enumerable.Range(0, f.FieldType.IsArray ? count : 1).Select(n =>
                     {
-                        var go = Obj(f.Name + (f.FieldType.IsArray ? n.ToString() : ""), parent);
+                        var go = Obj(f.Name + (f.FieldType.IsArray ? n.ToString() : ""), parent ?? owner.gameObject);
                         if (ft == typeof(GameObject)) return (object)go;
                         var c = go.GetComponent(ft) ?? go.AddComponent(ft);
                         Fill(c);
+                        // A button is pressed by the laser hitting its collider.
+                        if (ft.Name == "ClickableButton") go.AddComponent<BoxCollider>();
+                        if (depth < 1 && ft.Assembly == Game) FillParts(c, go, count, depth + 1);
                         return c;
                     }).ToList();
                     Set(owner, f.Name, f.FieldType.IsArray ? items : items[0]);

@@ -47,7 +47,8 @@ namespace Player
             Set(controller, "introDisableAll", disableAll);
             Set(controller, "chapelSurroundings", Obj("ChapelSurroundings"));
             Set(controller, "loadingText", Add<TMPro.TextMeshPro>(Obj("LoadingText", go)));
-            Set(controller, "gdprPopupPrefab", ConsentPopup());
+            Set(controller, "gdprPopupPrefab", Popup("IntroGdprPopup", "Boardgame.Intro.IntroGdprPopup", "AcceptButton", null));
+            Set(controller, "internetConnectivityCheckPrefab", Popup("IntroInternetConnectivityPopup", "IntroInternetConnectivityPopup", "OkButton", "okButton"));
             Set(controller, "cameraFadeView", camera.GetComponent(Type("Boardgame.Rendering.CameraFadeView")));
             go.SetActive(true);
         }
@@ -74,15 +75,16 @@ namespace Player
             receiver.AddReaction(disableAll, new UnityEvent());
         }
 
-        /// <summary>The VR consent popup (IntroGdprPopup): its accept button, a ClickableButton on a collider the laser can hit.</summary>
-        static GameObject ConsentPopup()
+        /// <summary>An intro popup (the consent, the no-internet notice): its button is a ClickableButton on a collider the laser can hit.</summary>
+        static GameObject Popup(string name, string type, string buttonName, string buttonField)
         {
-            var root = PrefabRoot("IntroGdprPopup");
-            Add(root, "Boardgame.Intro.IntroGdprPopup");
-            var accept = Obj("AcceptButton", root);
-            Add<BoxCollider>(accept).size = new Vector3(0.3f, 0.1f, 0.02f);
-            Add<TMPro.TextMeshPro>(Obj("Text", accept));
-            Add(accept, "ClickableButton");
+            var root = PrefabRoot(name);
+            var popup = Add(root, type);
+            var button = Obj(buttonName, root);
+            Add<BoxCollider>(button).size = new Vector3(0.3f, 0.1f, 0.02f);
+            Add<TMPro.TextMeshPro>(Obj("Text", button));
+            var clickable = Add(button, "ClickableButton");
+            if (buttonField != null) Set(popup, buttonField, clickable);
             return Prefab(root);
         }
 
@@ -100,15 +102,128 @@ namespace Player
         public static void RegisterPrefabs()
         {
             GameData.Built["VrPrefabRegistry"] = VrPrefabRegistry;
+            GameData.Built["QuickActionMenu"] = QuickActionMenu;
+            GameData.Built["WinScreen"] = WinScreen;
+            GameData.Built["VrHapticRegistry"] = () => PrefabOf("VrHapticRegistry", "Boardgame.Haptic.HapticRegistry");
+        }
+
+        /// <summary>The VR debug menu of console commands (InputConsoleMenu): a ClickableButton with its label for each command.</summary>
+        public static GameObject InputConsoleMenu()
+        {
+            var root = PrefabRoot("InputConsoleMenu");
+            var menu = Add(root, "InputConsoleMenu");
+            var button = PrefabRoot("InputConsoleButton");
+            Add<BoxCollider>(button).size = new Vector3(2f, 1f, 0.1f);
+            Add<TMPro.TextMeshPro>(Obj("Label", button));
+            Add(button, "ClickableButton");
+            Set(menu, "inputConsoleButton", Prefab(button));
+            return Prefab(root);
+        }
+
+        /// <summary>The radial VR debug menu (QuickActionMenu): its item (label, background, text background) and help text prefabs.</summary>
+        static GameObject QuickActionMenu()
+        {
+            var root = PrefabRoot("QuickActionMenu");
+            var menu = Add(root, "QuickActionMenu");
+            var item = PrefabRoot("QuickActionMenuItem");
+            Add<TMPro.TextMeshPro>(Obj("Label", item));
+            Obj("Background", item);
+            Add<MeshRenderer>(Obj("TextBg", item)).sharedMaterial = Blank("TextBg");
+            Set(menu, "quickActionMenuItem", Prefab(item));
+            var help = PrefabRoot("QuickActionMenuHelpText");
+            Add<TMPro.TextMeshPro>(help);
+            Set(menu, "quickActionMenuHelpText", Prefab(help));
+            return Prefab(root);
         }
 
         static Object VrPrefabRegistry()
         {
             var registry = Lobby.PrefabRegistry();
             Set(registry, "lobbyMenuPrefab", VrLobbyMenu.Prefab());
-            foreach (var ui in new[] { "merchantTradeUIPrefab", "sellswordInteractionUIPrefab", "beggarInteractionUIPrefab", "villagerInteractionUIPrefab", "loreDispenserInteractionUIPrefab" })
-                Set(registry, ui, Prefab(ui.Replace("Prefab", "")));
+            Set(registry, "reconnectMenuPrefab", ReconnectMenu());
+            Set(registry, "cardHandViewPrefab", CardHandView());
+            const string Button = "ClickableButton", Text = "Fidelity.Localization.LocalizedText";
+            var merchant = new System.Collections.Generic.List<(string, string)> { ("ShopBG/ExitButton", Button), ("ShopBG/TradeBox", null), ("ShopBG/CardSlotRequestedAnchor", null) };
+            for (int i = 0; i < 10; i++)
+            {
+                merchant.Add(("ShopBG/CardSlotOfferedAnchor" + i + "/PlayerTag/PlayerPortraitFrame/PlayerPortrait", "UnityEngine.SpriteRenderer"));
+                merchant.Add(("ShopBG/CardSlotOfferedAnchor" + i + "/PlayerTag/PlayerPortraitFrame/Color", "UnityEngine.SpriteRenderer"));
+            }
+            Set(registry, "merchantTradeUIPrefab", InteractionUI("MerchantTradeUI", "Boardgame.MerchantTradeUI", merchant.ToArray()));
+            Set(registry, "sellswordInteractionUIPrefab", InteractionUI("SellswordInteractionUI", "SellswordInteractionUI",
+                ("ShopBG/ExitButton", Button), ("ShopBG/HireButton", Button), ("Description", Text), ("ShopBG/HireButton/ButtonText", Text), ("NoGold", null)));
+            Set(registry, "beggarInteractionUIPrefab", InteractionUI("BeggarInteractionUI", "BeggarInteractionUI",
+                ("ShopBG/ExitButton", Button), ("ShopBG/ConfirmButton", Button), ("ShopBG/CardSlotTradeAnchor", null), ("ShopBG/TradeBox", null),
+                ("DialogueSide", Text), ("DialogueCentered", Text), ("ShopBG/CardReceivedLabel", null), ("ShopBG/RewardCardAnchor", null)));
+            Set(registry, "villagerInteractionUIPrefab", InteractionUI("VillagerInteractionUI", "VillagerInteractionUI",
+                ("ShopBG/ExitButton", Button), ("ShopBG/HireButton", Button), ("NpcName", Text), ("Description", Text)));
+            Set(registry, "loreDispenserInteractionUIPrefab", InteractionUI("LoreDispenserInteractionUI", "LoreDispenserInteractionUI",
+                ("ShopBG/ExitButton", Button), ("NpcName", Text), ("NpcSubtitle", Text), ("Dialogue", Text)));
             return registry;
+        }
+
+        /// <summary>A VR interaction panel: its component on the root and the children its Init finds by path, each with the named component.</summary>
+        static GameObject InteractionUI(string name, string type, params (string path, string component)[] children)
+        {
+            var root = PrefabRoot(name);
+            Add(root, type);
+            Paths(root, children);
+            return Prefab(root);
+        }
+
+        /// <summary>Children found by path ("A/B/C"), each with the named component (a button with its collider, texts with their text mesh).</summary>
+        static void Paths(GameObject root, params (string path, string component)[] children)
+        {
+            foreach (var (path, component) in children)
+            {
+                var at = root;
+                foreach (var part in path.Split('/')) at = at.transform.Find(part)?.gameObject ?? Obj(part, at);
+                if (component == null) continue;
+                Add(at, component);
+                if (component == "ClickableButton") Add<BoxCollider>(at);
+                if (component.EndsWith("LocalizedText") || component == "ClickableButton") Add<TMPro.TextMeshPro>(at.transform.Find("Text")?.gameObject ?? Obj("Text", at));
+            }
+        }
+
+        /// <summary>The VR win screen (WinScreenView): its texts, buttons (named after their fields), pages, progress bar and podiums as blank parts.</summary>
+        static GameObject WinScreen()
+        {
+            var root = PrefabRoot("WinScreen");
+            VrLobbyMenu.FillParts(Add(root, "WinScreenView"), root, 4);
+            return Prefab(root);
+        }
+
+        /// <summary>The VR card hand (CardHandView): its anchors, the hero buttons, the trash box collider and its blank parts.</summary>
+        static GameObject CardHandView()
+        {
+            var root = PrefabRoot("CardHandView");
+            var view = Add(root, "CardHandView");
+            foreach (var anchor in new[] { "cardTrashTransform", "heroSelectTransform", "heroTurnMarkerTransform", "menuButtonTransform", "actionPointsTransform" })
+                Set(view, anchor, Obj(anchor, root).transform);
+            Add<BoxCollider>(((Transform)Get(view, "cardTrashTransform")).gameObject);
+            var heroes = ((Transform)Get(view, "heroSelectTransform")).gameObject;
+            for (int i = 0; i < 4; i++) VrLobbyMenu.FillParts(Add(Obj("HeroButton" + i, heroes), "CardHandHeroButton"), null, 1);
+            VrLobbyMenu.FillParts(view, root, 3);
+            Add<BoxCollider>(((Component)Get(view, "showHandMenuButton")).gameObject);
+            Paths(((Component)Get(view, "cardManaUI")).gameObject, ("FillScaler", null), ("PreviewFillScaler", null), ("CardElements/ManaFrame/ManaText", "TMPro.TextMeshPro"),
+                ("CardElements/PlusIcon", null), ("CardElements/ManaPreviewText", "TMPro.TextMeshPro"), ("CardElements/DiscardCardText", null));
+            return Prefab(root);
+        }
+
+        /// <summary>The VR reconnect menu (ReconnectMenu): the panel with its status text and the reconnect and leave buttons.</summary>
+        static GameObject ReconnectMenu()
+        {
+            var root = PrefabRoot("ReconnectMenu");
+            var menu = Add(root, "ReconnectMenu");
+            var panel = Go(Part(menu, "reonnectMenu"));
+            Part(menu, "statusText", "TMPro.TextMeshPro", panel);
+            foreach (var button in new[] { "reconnectButton", "leaveGameButton" })
+            {
+                var b = (Component)Part(menu, button, null, panel);
+                Add<BoxCollider>(b.gameObject);
+                Add<TMPro.TextMeshPro>(Obj("Text", b.gameObject));
+            }
+            return Prefab(root);
         }
     }
 }
