@@ -109,7 +109,7 @@ namespace Player
             // Network-instantiated by VoiceSettings for each seat: the player's voice (PhotonVoicePrefabVoice1..4).
             for (int i = 1; i <= 4; i++)
                 Resources.Register("PhotonVoicePrefabVoice" + i, Prefab("PhotonVoicePrefabVoice" + i, "Photon.Pun.PhotonView", "Photon.Voice.Unity.Recorder", "Photon.Voice.PUN.PhotonVoiceView"));
-            GameData.Built["InputConsoleMenu"] = () => Prefab("InputConsoleMenu", "InputConsoleMenu");
+            GameData.Built["InputConsoleMenu"] = VrScenes.InputConsoleMenu;
         }
     
         /// <summary>The effects (VFXMappings): a blank particle effect for every effect id the game plays.</summary>
@@ -203,7 +203,7 @@ namespace Player
         }
 
         /// <summary>The registry of the prefabs GameStartup instantiates on the way to the lobby menu.</summary>
-        static Object PrefabRegistry()
+        public static Object PrefabRegistry()
         {
             var registry = PrefabOf("PrefabRegistry", "Boardgame.PrefabRegistries.PrefabRegistry");
             Set(registry, "lobbyMenuPrefab", LobbyMenu());
