@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Player;
 using UnityEngine;
@@ -28,6 +29,27 @@ namespace Game.Tests
             GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 120);
             GamePlayer.RunUntil(null, 60);
             BootState = GamePlayer.GameState();
+        }
+
+        /// <summary>
+        /// Brings the shared game back to the lobby menu with no notice open, whatever an earlier test left behind, so that
+        /// each test starts from the menu: a game still running is ended (the console's endGame, then the win screen's
+        /// main menu button), then the offline notices are closed.
+        /// </summary>
+        public GameSession Ready()
+        {
+            if (GamePlayer.GameState() != "MenuState")
+            {
+                GamePlayer.Input.Type("endGame");
+                GamePlayer.Input.Type("!click mainMenuButton");
+                GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 60);
+            }
+            for (int i = 0; i < 5 && UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Selectable>().Any(b => b.name == "CloseErrorButton" && b.isActiveAndEnabled); i++)
+            {
+                GamePlayer.Input.Type("!click CloseErrorButton");
+                GamePlayer.RunUntil(null, 30);
+            }
+            return this;
         }
 
         public void Dispose()

@@ -8,7 +8,7 @@ namespace Game.Tests
     [Collection("Player")]
     public class HostGameTests
     {
-        public HostGameTests(GameSession session) { }
+        public HostGameTests(GameSession session) => session.Ready();
 
         static readonly string[] HostPrivate = { "!click HostGameButton", "!click HostNextButton", "!click overlayButton", "!click StartPrivateHostButton", "!click HeroGuardian", "!click selectButton" };
 

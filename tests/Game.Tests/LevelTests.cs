@@ -15,7 +15,7 @@ namespace Game.Tests
     [Collection("Player")]
     public class LevelTests
     {
-        public LevelTests(GameSession session) { }
+        public LevelTests(GameSession session) => session.Ready();
 
         static GameContext Context() => Build.Get(UnityEngine.Object.FindObjectOfType<GameStartup>(), "gameContext") as GameContext;
         static PieceAndTurnController Turns() => Context()?.pieceAndTurnController;
@@ -28,7 +28,7 @@ namespace Game.Tests
         /// <summary>From the lobby menu into the first level; returns the hero once its turn has come.</summary>
         static Piece StartLevel()
         {
-            Type("!click CloseErrorButton", "!click CloseErrorButton", "!click SkirmishButton", "!key Return", "!click ConfirmSkirmishButton");
+            Type("!click SkirmishButton", "!key Return", "!click ConfirmSkirmishButton");
             GamePlayer.RunUntil(() => Turns()?.CurrentPiece?.IsPlayer() == true, 60 * 120);
             Assert.Equal("PlayingState", GamePlayer.GameState());
             return Turns().CurrentPiece;

@@ -18,7 +18,7 @@ namespace Game.Tests
     [Collection("Player")]
     public class LobbyMenuTests
     {
-        public LobbyMenuTests(GameSession session) { }
+        public LobbyMenuTests(GameSession session) => session.Ready();
 
         static GameContext Context() => Build.Get(UnityEngine.Object.FindObjectOfType<GameStartup>(), "gameContext") as GameContext;
 

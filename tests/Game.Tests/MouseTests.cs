@@ -7,7 +7,7 @@ namespace Game.Tests
     [Collection("Player")]
     public class MouseTests
     {
-        public MouseTests(GameSession session) { }
+        public MouseTests(GameSession session) => session.Ready();
 
         static PieceAndTurnController Turns()
         {
@@ -18,7 +18,7 @@ namespace Game.Tests
         [Fact]
         public void HeroDraggedByMouseOntoATileWalksThere()
         {
-            foreach (var line in new[] { "!click CloseErrorButton", "!click CloseErrorButton", "!click SkirmishButton", "!key Return", "!click ConfirmSkirmishButton" })
+            foreach (var line in new[] { "!click SkirmishButton", "!key Return", "!click ConfirmSkirmishButton" })
                 GamePlayer.Input.Type(line);
             GamePlayer.RunUntil(() => Turns()?.CurrentPiece?.IsPlayer() == true, 60 * 120);
             var hero = Turns().CurrentPiece;

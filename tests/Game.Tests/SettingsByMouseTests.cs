@@ -10,7 +10,7 @@ namespace Game.Tests
     [Collection("Player")]
     public class SettingsByMouseTests
     {
-        public SettingsByMouseTests(GameSession session) { }
+        public SettingsByMouseTests(GameSession session) => session.Ready();
 
         static bool Shown(string name) => Object.FindObjectsOfType<Selectable>().Any(s => s.name == name && s.isActiveAndEnabled && s.IsInteractable());
 

@@ -9,7 +9,7 @@ namespace Game.Tests
     [Collection("Player")]
     public class SinglePlayerTests
     {
-        public SinglePlayerTests(GameSession session) { }
+        public SinglePlayerTests(GameSession session) => session.Ready();
 
         static PieceAndTurnController Turns()
         {

@@ -8,7 +8,7 @@ namespace Game.Tests
     [Collection("Player")]
     public class TutorialTests
     {
-        public TutorialTests(GameSession session) { }
+        public TutorialTests(GameSession session) => session.Ready();
 
         static GameContext Context() => Build.Get(Object.FindObjectOfType<GameStartup>(), "gameContext") as GameContext;
 
@@ -24,7 +24,7 @@ namespace Game.Tests
         [Fact]
         public void TutorialFromThePlayPageTeachesItsFirstStepsAndLeavesToTheLobby()
         {
-            foreach (var line in new[] { "!click CloseErrorButton", "!click CloseErrorButton", "!click TutorialButton" })
+            foreach (var line in new[] { "!click TutorialButton" })
                 GamePlayer.Input.Type(line);
             GamePlayer.RunUntil(() => TutorialState() != null, 60 * 120);
             Assert.True(GameHub.IsOnboarding);
