@@ -755,31 +755,6 @@ namespace Player
             ["voiceChatVolumeSetting"] = "VRUserSetting_VolumeVoiceChat",
         };
 
-        /// <summary>
-        /// A dropdown's caption label and list template (inactive, copied when the list opens): Template/Viewport/Content/Item,
-        /// the item with its toggle and its label; the caption and each item label carry the game's content item marker with
-        /// a localized text (the game gives each option row its language's font; the caption is the first marker found).
-        /// </summary>
-        static void DropdownTemplate(TMPro.TMP_Dropdown dropdown)
-        {
-            var caption = Rect("Label", dropdown.gameObject);
-            var captionText = ContentItem(caption, caption);
-            if (dropdown.captionText == null) dropdown.captionText = captionText;
-            var template = Rect("Template", dropdown.gameObject, false);
-            var item = Rect("Item", Rect("Content", Rect("Viewport", template)));
-            Add<UnityEngine.UI.Toggle>(item);
-            dropdown.itemText = ContentItem(item, Rect("Item Label", item));
-            dropdown.template = template.GetComponent<RectTransform>();
-        }
-
-        /// <summary>The content item marker on the object, its localized text (with the text) on the label.</summary>
-        static TMPro.TMP_Text ContentItem(GameObject go, GameObject label)
-        {
-            var text = Add<TMPro.TextMeshProUGUI>(label);
-            Set(Add(go, "NonVrDropdownContentItem"), "localizedText", Add(label, Loc));
-            return text;
-        }
-
         /// <summary>Part for each serialized component or GameObject field of the owner that holds nothing yet (text fields get TextMeshProUGUI).</summary>
         static List<Object> FieldParts(Component owner)
         {

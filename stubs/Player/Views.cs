@@ -400,7 +400,7 @@ namespace Player
             else if (t.StartsWith("NonVrSettingDropdown"))
             {
                 var dd = P(row, "dropdown", go, typeof(TMP_Dropdown).FullName);
-                if (dd != null) Add<TextMeshProUGUI>(UiObj("Caption", dd.gameObject));
+                if (dd is TMP_Dropdown dropdown) DropdownTemplate(dropdown);
                 Tmp(row, "currentItem");
                 Tmp(row, "customCaptionText");
                 if (t == "NonVrSettingDropdown") P(row, "widthControl");

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Player;
 using UnityEngine;
@@ -28,6 +29,16 @@ namespace Game.Tests
             GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 120);
             GamePlayer.RunUntil(null, 60);
             BootState = GamePlayer.GameState();
+        }
+
+        /// <summary>Closes the lobby's notices (no internet connection, ...) that are shown, as a user clicks them away.</summary>
+        public static void CloseNotices()
+        {
+            for (int i = 0; i < 5 && UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Selectable>().Any(s => s.name == "CloseErrorButton" && s.isActiveAndEnabled && s.IsInteractable()); i++)
+            {
+                GamePlayer.Input.Type("!click CloseErrorButton");
+                GamePlayer.RunUntil(null, 10);
+            }
         }
 
         public void Dispose()

@@ -14,37 +14,31 @@ namespace Game.Tests
 
         static bool Shown(string name) => Object.FindObjectsOfType<Selectable>().Any(s => s.name == name && s.isActiveAndEnabled && s.IsInteractable());
 
-        /// <summary>Closes the lobby's notices (no internet connection, ...) that are shown, as a user clicks them away.</summary>
-        internal static void CloseNotices()
-        {
-            for (int i = 0; i < 5 && Shown("CloseErrorButton"); i++)
-            {
-                GamePlayer.Input.Type("!click CloseErrorButton");
-                GamePlayer.RunUntil(null, 10);
-            }
-        }
-
         [Fact]
         public void SettingsTakeADropdownOptionAndASliderValueByMouse()
         {
-            CloseNotices();
+            GameSession.CloseNotices();
+            var settings = (Build.Get(Object.FindObjectOfType<GameStartup>(), "gameContext") as GameContext).userSettingsController;
             GamePlayer.Input.Type("!click SettingsTab");
-            // The language dropdown opens its list; clicking an option picks it (the game shows it as the row's caption).
+            // The language dropdown opens its list (an item per option); clicking an option makes it the game's language.
             GamePlayer.Input.Type("!click selectLanguageSetting/dropdown");
-            GamePlayer.Input.Type("!click Item 1: fr");
-            string Caption() => Object.FindObjectsOfType<TMPro.TMP_Text>().FirstOrDefault(t => t.name == "customCaptionText" && t.transform.parent.name == "selectLanguageSetting")?.text;
-            GamePlayer.RunUntil(() => Caption() == "fr", 600);
-            Assert.Equal("fr", Caption());
-            Assert.False(Shown("Item 0: en"));
+            GamePlayer.Input.Type("!click Item 1: Français");
+            GamePlayer.RunUntil(() => settings.LanguageLocaleCode == "fr-FR", 600);
+            Assert.Equal("fr-FR", settings.LanguageLocaleCode);
+            Assert.False(Shown("Item 0: English"));
 
             // The music volume slider pressed at a quarter of its length: the game sets the music volume.
             GamePlayer.Input.Type("!click AudioSettingsButton");
             GamePlayer.Input.Type("!drag musicVolumeSetting/slider 0.25");
-            var startup = Object.FindObjectOfType<GameStartup>();
-            var settings = (Build.Get(startup, "gameContext") as GameContext).userSettingsController;
             GamePlayer.RunUntil(() => Mathf.Approximately(settings.MusicVolume, 0.25f), 600);
             Assert.Equal(0.25f, settings.MusicVolume, 3);
 
+            // English again, for the tests that follow.
+            GamePlayer.Input.Type("!click GameSettingsButton");
+            GamePlayer.Input.Type("!click selectLanguageSetting/dropdown");
+            GamePlayer.Input.Type("!click Item 0: English");
+            GamePlayer.RunUntil(() => settings.LanguageLocaleCode == "en-US", 600);
+            Assert.Equal("en-US", settings.LanguageLocaleCode);
             GamePlayer.Input.Type("!click PlayTab");
             GamePlayer.RunUntil(() => Shown("SkirmishButton"), 600);
             Assert.Equal("MenuState", GamePlayer.GameState());

@@ -21,7 +21,7 @@ namespace Game.Tests
         public void SinglePlayerGameFromTheLobbyReachesTheEnemiesTurn()
         {
             // From the lobby menu: the offline notices (when still shown), the skirmish page, the first hero into its slot, start.
-            SettingsByMouseTests.CloseNotices();
+            GameSession.CloseNotices();
             foreach (var line in new[] { "!click SkirmishButton", "!key Return", "!click ConfirmSkirmishButton" })
                 GamePlayer.Input.Type(line);
             GamePlayer.RunUntil(() => Turns()?.CurrentPiece?.IsPlayer() == true, 60 * 120);
@@ -40,6 +40,12 @@ namespace Game.Tests
             // The rats take their turn through their AI: the one next to the hero bites it.
             GamePlayer.RunUntil(() => hero.GetHealth() < health, 60 * 30);
             Assert.True(hero.GetHealth() < health);
+
+            // Back to the lobby menu (for the tests that follow): the level is won, the win screen's main menu button.
+            GamePlayer.Input.Type("endLevel");
+            GamePlayer.Input.Type("!click mainMenuButton");
+            GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 60);
+            Assert.Equal("MenuState", GamePlayer.GameState());
         }
     }
 }
