@@ -551,11 +551,13 @@ namespace Photon.Pun
         internal static void Deliver(Action action) => Deliver(connection, action);
 
         /// <summary>Runs the action at the start of a later frame, while the message queue runs, if the connection is still the same.</summary>
+        const int AnyConnection = -1;
+
         private static void Deliver(int forConnection, Action action)
         {
             EngineLoop.Post(() =>
             {
-                if (forConnection != connection) return;
+                if (forConnection != AnyConnection && forConnection != connection) return;
                 if (!IsMessageQueueRunning) { Deliver(forConnection, action); return; }
                 action();
             });

@@ -34,6 +34,7 @@ namespace Player
             Registry.RegisterPrefabs();
             Level.RegisterPrefabs();
             Onboarding.RegisterPrefabs();
+            VrScenes.RegisterPrefabs();
             GameData.Link();
             Scenes.RegisterAll();
             Input = new TypedInput { ConsoleReady = ConsoleReady };
