@@ -44,12 +44,18 @@ namespace Game.Tests
                 GamePlayer.Input.Type("!click mainMenuButton");
                 GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 60);
             }
-            for (int i = 0; i < 5 && UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Selectable>().Any(b => b.name == "CloseErrorButton" && b.isActiveAndEnabled); i++)
+            CloseNotices();
+            return this;
+        }
+
+        /// <summary>Closes the lobby's notices (no internet connection, ...) that are shown, as a user clicks them away.</summary>
+        public static void CloseNotices()
+        {
+            for (int i = 0; i < 5 && UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Selectable>().Any(s => s.name == "CloseErrorButton" && s.isActiveAndEnabled && s.IsInteractable()); i++)
             {
                 GamePlayer.Input.Type("!click CloseErrorButton");
-                GamePlayer.RunUntil(null, 30);
+                GamePlayer.RunUntil(null, 10);
             }
-            return this;
         }
 
         public void Dispose()

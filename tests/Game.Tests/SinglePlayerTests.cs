@@ -21,7 +21,7 @@ namespace Game.Tests
         public void SinglePlayerGameFromTheLobbyReachesTheEnemiesTurn()
         {
             // From the lobby menu: the offline notices (when still shown), the skirmish page, the first hero into its slot, start.
-            SettingsByMouseTests.CloseNotices();
+            GameSession.CloseNotices();
             foreach (var line in new[] { "!click SkirmishButton", "!key Return", "!click ConfirmSkirmishButton" })
                 GamePlayer.Input.Type(line);
             GamePlayer.RunUntil(() => Turns()?.CurrentPiece?.IsPlayer() == true, 60 * 120);
