@@ -15,10 +15,18 @@ namespace Game.Tests
             return (Build.Get(startup, "gameContext") as GameContext)?.pieceAndTurnController;
         }
 
+        static bool Shown(string button) => System.Linq.Enumerable.Any(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Selectable>(), s => s.name == button && s.isActiveAndEnabled);
+
         [Fact]
         public void HeroDraggedByMouseOntoATileWalksThere()
         {
-            foreach (var line in new[] { "!click CloseErrorButton", "!click CloseErrorButton", "!click SkirmishButton", "!key Return", "!click ConfirmSkirmishButton" })
+            // The offline notices the lobby shows (when it shows them) are closed first.
+            for (int i = 0; i < 2 && GamePlayer.RunUntil(() => Shown("CloseErrorButton"), 300) < 300; i++)
+            {
+                GamePlayer.Input.Type("!click CloseErrorButton");
+                GamePlayer.RunUntil(() => !Shown("CloseErrorButton"), 120);
+            }
+            foreach (var line in new[] { "!click SkirmishButton", "!key Return", "!click ConfirmSkirmishButton" })
                 GamePlayer.Input.Type(line);
             GamePlayer.RunUntil(() => Turns()?.CurrentPiece?.IsPlayer() == true, 60 * 120);
             var hero = Turns().CurrentPiece;
