@@ -15,6 +15,8 @@ namespace Game.Tests
             return (Build.Get(startup, "gameContext") as GameContext)?.pieceAndTurnController;
         }
 
+        static bool Shown(string button) => System.Linq.Enumerable.Any(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Selectable>(), s => s.name == button && s.isActiveAndEnabled);
+
         [Fact]
         public void HeroDraggedByMouseOntoATileWalksThere()
         {
