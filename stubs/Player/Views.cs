@@ -96,6 +96,20 @@ namespace Player
             return Prefab(root);
         }
 
+        /// <summary>A card shown in the received-cards popup (PlayerReceivedCardView): its canvas group, the receiver's name, the hand-full label and the 2D card face.</summary>
+        static Component ReceivedCard()
+        {
+            var root = PrefabRoot("PlayerReceivedCardView");
+            Add<RectTransform>(root);
+            var view = Add(root, "Boardgame.NonVR.Cards.PlayerReceivedCardView");
+            Set(view, "canvasGroup", Add<CanvasGroup>(root));
+            Set(view, "userName", Add<TMPro.TextMeshProUGUI>(Obj("userName", root)));
+            Set(view, "cardHandFull", Add<TMPro.TextMeshProUGUI>(Obj("cardHandFull", root)));
+            Set(view, "cardUI", Cards.Card2D(root));
+            Prefab(root);
+            return view;
+        }
+
         /// <summary>A UI view prefab: a rect transform root holding the named components.</summary>
         public static GameObject View(string name, params string[] components)
         {
@@ -473,6 +487,7 @@ namespace Player
             Fields(received, "view", "cardsParent", "gridParent", "titleLocalizer");
             Btn(received, "continueButton", received.gameObject, true);
             Set(received, "receivedCardSlotPrefab", View("ReceivedCardSlot").GetComponent<RectTransform>());
+            Set(received, "cardPrefab", ReceivedCard());
             var dice = P(hud, "diceOutcomeView", root);
             Add<Animator>(dice.gameObject);
             Fields(dice, "particlesParent");

@@ -28,7 +28,7 @@ namespace Game.Tests
         /// <summary>From the lobby menu into the first level; returns the hero once its turn has come.</summary>
         static Piece StartLevel()
         {
-            Type("!click CloseErrorButton", "!click CloseErrorButton", "!click SkirmishButton", "!key Return", "!click ConfirmSkirmishButton");
+            Type("!click SkirmishButton", "!key Return", "!click ConfirmSkirmishButton");
             GamePlayer.RunUntil(() => Turns()?.CurrentPiece?.IsPlayer() == true, 60 * 120);
             Assert.Equal("PlayingState", GamePlayer.GameState());
             return Turns().CurrentPiece;
@@ -70,6 +70,40 @@ namespace Game.Tests
 
             Type("endLevel");
             GamePlayer.RunUntil(() => GamePlayer.GameState() == "PostGameState", 60 * 30);
+            Type("!click mainMenuButton");
+            GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 30);
+            Assert.Equal("MenuState", GamePlayer.GameState());
+        }
+
+        [Fact]
+        public void HeroOpensTheChestPicksUpGoldAndLeavesThroughTheExit()
+        {
+            var hero = StartLevel();
+            int cards = hero.inventory.Items.Count;
+
+            // The chest (2,3), from the tile beside it: the game's Interact, as the dropped miniature sends it.
+            Type($"move {hero.gridPos.min.x} {hero.gridPos.min.y} 2 2");
+            GamePlayer.RunUntil(() => hero.gridPos.min.x == 2 && hero.gridPos.min.y == 2, 60 * 20);
+            Assert.Equal(new IntPoint2D(2, 2), hero.gridPos.min);
+            Send(SerializableEvent.CreateInteract(hero.networkID, new IntPoint2D(2, 3), hero.gridPos.min), 400);
+            Assert.Equal(cards + 1, hero.inventory.Items.Count);
+            Assert.Equal(DataKeys.AbilityKey.HealingPotion, hero.inventory.Items.Last().abilityKey);
+
+            // The gold pile (1,3): walked onto, picked up.
+            Type("move 2 2 1 3");
+            GamePlayer.RunUntil(() => hero.GetGoldAmount() > 0, 60 * 20);
+            Assert.True(hero.GetGoldAmount() > 0);
+
+            // Through the opened door to the exit (12,2): the exit's Interact ends the level.
+            Type("move 1 3 5 1");
+            GamePlayer.RunUntil(() => hero.gridPos.min.x == 5, 60 * 20);
+            Send(SerializableEvent.CreateInteract(hero.networkID, new IntPoint2D(6, 1), hero.gridPos.min), 300);
+            Type("move 5 1 11 2");
+            GamePlayer.RunUntil(() => hero.gridPos.min.x == 11, 60 * 20);
+            Send(SerializableEvent.CreateInteract(hero.networkID, new IntPoint2D(12, 2), hero.gridPos.min), 60);
+            GamePlayer.RunUntil(() => GamePlayer.GameState() == "PostGameState", 60 * 30);
+            Assert.Equal("PostGameState", GamePlayer.GameState());
+
             Type("!click mainMenuButton");
             GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 30);
             Assert.Equal("MenuState", GamePlayer.GameState());
