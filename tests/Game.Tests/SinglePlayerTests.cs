@@ -20,8 +20,9 @@ namespace Game.Tests
         [Fact]
         public void SinglePlayerGameFromTheLobbyReachesTheEnemiesTurn()
         {
-            // From the lobby menu: the two offline notices, the skirmish page, the first hero into its slot, start.
-            foreach (var line in new[] { "!click CloseErrorButton", "!click CloseErrorButton", "!click SkirmishButton", "!key Return", "!click ConfirmSkirmishButton" })
+            // From the lobby menu: the offline notices (when still shown), the skirmish page, the first hero into its slot, start.
+            SettingsByMouseTests.CloseNotices();
+            foreach (var line in new[] { "!click SkirmishButton", "!key Return", "!click ConfirmSkirmishButton" })
                 GamePlayer.Input.Type(line);
             GamePlayer.RunUntil(() => Turns()?.CurrentPiece?.IsPlayer() == true, 60 * 120);
             var hero = Turns().CurrentPiece;
@@ -39,6 +40,10 @@ namespace Game.Tests
             // The rats take their turn through their AI: the one next to the hero bites it.
             GamePlayer.RunUntil(() => hero.GetHealth() < health, 60 * 30);
             Assert.True(hero.GetHealth() < health);
+
+            // Back to the lobby menu for the tests that follow.
+            foreach (var line in new[] { "endLevel", "!click mainMenuButton" }) GamePlayer.Input.Type(line);
+            GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 60);
         }
     }
 }
