@@ -10,7 +10,8 @@ namespace Game.Tests
 {
     /// <summary>
     /// The first level (ElvenFloor01: two rooms and a door, a chest, gold piles, the exit) played from the lobby menu.
-    /// Each test ends back in the lobby menu.
+    /// Each test ends back in the lobby menu. The hero is dragged by the mouse where a desktop player drags it; the later
+    /// steps send the same Move and Interact requests through the console and the event queue.
     /// </summary>
     [Collection("Player")]
     public class LevelTests
@@ -42,6 +43,12 @@ namespace Game.Tests
             Type("!hold Tab 240");
             GamePlayer.RunUntil(() => Turns().CurrentPiece != hero, 60 * 30);
             GamePlayer.RunUntil(() => Turns().CurrentPiece == hero && hero.GetActionPoints() > 0, 60 * 60);
+        }
+
+        /// <summary>The mouse over the piece's tile, the left button down, over the target tile, released.</summary>
+        static void Drag(IntPoint2D from, IntPoint2D to)
+        {
+            Type($"!point {from.x} {from.y}", "!wait 5", "!press left", "!wait 10", $"!point {to.x} {to.y}", "!wait 10", "!release left");
         }
 
         static void Send(SerializableEvent e, int frames = 240)
@@ -81,11 +88,13 @@ namespace Game.Tests
             var hero = StartLevel();
             int cards = hero.inventory.Items.Count;
 
-            // The chest (2,3), from the tile beside it: the game's Interact, as the dropped miniature sends it.
-            Type($"move {hero.gridPos.min.x} {hero.gridPos.min.y} 2 2");
+            // By mouse: the hero dragged one tile on, then dropped onto the chest (2,3), which the miniature sends as Interact.
+            GamePlayer.RunUntil(null, 60);
+            Drag(hero.gridPos.min, new IntPoint2D(2, 2));
             GamePlayer.RunUntil(() => hero.gridPos.min.x == 2 && hero.gridPos.min.y == 2, 60 * 20);
             Assert.Equal(new IntPoint2D(2, 2), hero.gridPos.min);
-            Send(SerializableEvent.CreateInteract(hero.networkID, new IntPoint2D(2, 3), hero.gridPos.min), 400);
+            Drag(hero.gridPos.min, new IntPoint2D(2, 3));
+            GamePlayer.RunUntil(() => hero.inventory.Items.Count > cards, 60 * 20);
             Assert.Equal(cards + 1, hero.inventory.Items.Count);
             Assert.Equal(DataKeys.AbilityKey.HealingPotion, hero.inventory.Items.Last().abilityKey);
 
