@@ -30,6 +30,8 @@ namespace Game.Tests
         static Piece StartLevel()
         {
             Type("!click SkirmishButton", "!key Return", "!click ConfirmSkirmishButton");
+            // The new game's controllers replace the last game's, whose hero may still be current.
+            GamePlayer.RunUntil(() => GamePlayer.GameState() == "PlayingState", 60 * 120);
             GamePlayer.RunUntil(() => Turns()?.CurrentPiece?.IsPlayer() == true, 60 * 120);
             Assert.Equal("PlayingState", GamePlayer.GameState());
             return Turns().CurrentPiece;
