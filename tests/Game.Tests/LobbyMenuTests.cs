@@ -18,9 +18,22 @@ namespace Game.Tests
     [Collection("Player")]
     public class LobbyMenuTests
     {
-        public LobbyMenuTests(GameSession session) { }
 
         static GameContext Context() => Build.Get(UnityEngine.Object.FindObjectOfType<GameStartup>(), "gameContext") as GameContext;
+
+        /// <summary>
+        /// Back in the lobby menu if an earlier test of the session left a game running (the level ended, then the win
+        /// screen's main menu button).
+        /// </summary>
+        public LobbyMenuTests(GameSession session)
+        {
+            if (GamePlayer.GameState() == "MenuState") return;
+            GamePlayer.Input.Type("endLevel");
+            GamePlayer.RunUntil(() => GamePlayer.GameState() == "PostGameState", 60 * 60);
+            GamePlayer.Input.Type("!click mainMenuButton");
+            GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 60);
+            GamePlayer.RunUntil(null, 60);
+        }
 
         static void Click(params string[] names)
         {
