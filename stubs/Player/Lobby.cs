@@ -106,7 +106,10 @@ namespace Player
             VfxMappings();
             // Loaded by VoiceSettings from Resources: the voice connection and the local recorder.
             Resources.Register("PhotonVoiceNetworkPrefab", Prefab("PhotonVoiceNetworkPrefab", "Photon.Voice.PUN.PhotonVoiceNetwork", "Photon.Voice.Unity.Recorder"));
-            GameData.Built["InputConsoleMenu"] = () => Prefab("InputConsoleMenu", "InputConsoleMenu");
+            // Network-instantiated by VoiceSettings for each seat: the player's voice (PhotonVoicePrefabVoice1..4).
+            for (int i = 1; i <= 4; i++)
+                Resources.Register("PhotonVoicePrefabVoice" + i, Prefab("PhotonVoicePrefabVoice" + i, "Photon.Pun.PhotonView", "Photon.Voice.Unity.Recorder", "Photon.Voice.PUN.PhotonVoiceView"));
+            GameData.Built["InputConsoleMenu"] = VrScenes.InputConsoleMenu;
         }
     
         /// <summary>The effects (VFXMappings): a blank particle effect for every effect id the game plays.</summary>
@@ -200,7 +203,7 @@ namespace Player
         }
 
         /// <summary>The registry of the prefabs GameStartup instantiates on the way to the lobby menu.</summary>
-        static Object PrefabRegistry()
+        public static Object PrefabRegistry()
         {
             var registry = PrefabOf("PrefabRegistry", "Boardgame.PrefabRegistries.PrefabRegistry");
             Set(registry, "lobbyMenuPrefab", LobbyMenu());
@@ -377,13 +380,13 @@ namespace Player
             return selector;
         }
 
-        /// <summary>One version info: the version text (VersionText with its LocalizedText), the news link and the unread news marker.</summary>
+        /// <summary>One version info: the version text (VersionText with its LocalizedText and the version template's key), the news link and the unread news marker.</summary>
         static void VersionInfo(Component view, GameObject holder)
         {
             var info = System.Activator.CreateInstance(Type("DesktopLobbyMenuView+VersionInfo"));
             var text = Rect("VersionText", holder);
             Add<TMPro.TextMeshProUGUI>(text);
-            Add(text, Loc);
+            Set(Add(text, Loc), "stringID", "Ui/versionControl/versionText");
             Set(info, "text", Add(text, "VersionText"));
             var link = Rect("NewsLink", holder);
             Set(info, "link", Add(link, Ui + "TextLinkController"));

@@ -33,6 +33,8 @@ namespace Player
             Lobby.RegisterPrefabs();
             Registry.RegisterPrefabs();
             Level.RegisterPrefabs();
+            Onboarding.RegisterPrefabs();
+            VrScenes.RegisterPrefabs();
             GameData.Link();
             Scenes.RegisterAll();
             Input = new TypedInput { ConsoleReady = ConsoleReady };
