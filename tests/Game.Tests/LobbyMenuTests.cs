@@ -37,12 +37,7 @@ namespace Game.Tests
 
         static void Click(params string[] names)
         {
-            // The offline notices shown over the lobby are closed first.
-            for (int i = 0; i < 2 && UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Selectable>().Any(b => b.name == "CloseErrorButton" && b.gameObject.activeInHierarchy); i++)
-            {
-                GamePlayer.Input.Type("!click CloseErrorButton");
-                GamePlayer.RunUntil(null, 5);
-            }
+            SettingsByMouseTests.CloseNotices();
             foreach (var name in names) GamePlayer.Input.Type("!click " + name);
         }
 
@@ -193,18 +188,16 @@ namespace Game.Tests
                 // A player who has accepted the consent and seen the tutorial (the PlayerPrefs stand-in's file).
                 File.WriteAllText(System.IO.Path.Combine(data, "PlayerPrefs.json"),
                     "{\"GdprAccepted\":{\"type\":\"int\",\"value\":1},\"IntroTutorialPassed\":{\"type\":\"int\",\"value\":1}}");
-                var (code, log) = RunPlayer(data, string.Join("\n", "!wait 100", "!click CloseErrorButton", "!click CloseErrorButton",
-                    "!click SettingsTab", "!click AccessibilitySettingsButton", "!click AudioSettingsButton", "!drag musicVolumeSetting/slider 0.4",
+                var (code, log) = RunPlayer(data, string.Join("\n", "!wait 100", "!click SettingsTab", "!click AccessibilitySettingsButton", "!click AudioSettingsButton", "!drag musicVolumeSetting/slider 0.4",
                     "!click GameSettingsButton", "!click selectLanguageSetting/dropdown", "!click Item 1: Français", "!wait 10",
                     "!click QuitTab", "!click QuitGameButton", ""));
                 Assert.Equal(0, code);
                 Assert.Contains("Shutting down application", log);
                 Assert.DoesNotContain("[Exception]", log);
 
-                (code, log) = RunPlayer(data, string.Join("\n", "!wait 100", "!click CloseErrorButton", "!click CloseErrorButton",
-                    "!click SettingsTab", "!click AudioSettingsButton", "!wait 10", "!quit", ""));
+                (code, log) = RunPlayer(data, string.Join("\n", "!wait 100", "!click SettingsTab", "!click AudioSettingsButton", "!wait 10", "!quit", ""));
                 Assert.Equal(0, code);
-                Assert.Contains("errorPopupText: Pas de connexion Internet.", log);
+                Assert.Contains("musicVolumeSetting/labelText: Volume de la musique", log);
                 Assert.Contains("musicVolumeSetting/sliderValue: 40", log);
             }
             finally
