@@ -22,14 +22,23 @@ namespace Game.Tests
 
         static GameContext Context() => Build.Get(UnityEngine.Object.FindObjectOfType<GameStartup>(), "gameContext") as GameContext;
 
+        /// <summary>
+        /// Back in the lobby menu if an earlier test of the session left a game running (the level ended, then the win
+        /// screen's main menu button).
+        /// </summary>
+        public LobbyMenuTests(GameSession session)
+        {
+            if (GamePlayer.GameState() == "MenuState") return;
+            GamePlayer.Input.Type("endLevel");
+            GamePlayer.RunUntil(() => GamePlayer.GameState() == "PostGameState", 60 * 60);
+            GamePlayer.Input.Type("!click mainMenuButton");
+            GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 60);
+            GamePlayer.RunUntil(null, 60);
+        }
+
         static void Click(params string[] names)
         {
-            // The offline notices shown over the lobby are closed first.
-            for (int i = 0; i < 2 && UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Selectable>().Any(b => b.name == "CloseErrorButton" && b.gameObject.activeInHierarchy); i++)
-            {
-                GamePlayer.Input.Type("!click CloseErrorButton");
-                GamePlayer.RunUntil(null, 5);
-            }
+            SettingsByMouseTests.CloseNotices();
             foreach (var name in names) GamePlayer.Input.Type("!click " + name);
         }
 
@@ -180,18 +189,16 @@ namespace Game.Tests
                 // A player who has accepted the consent and seen the tutorial (the PlayerPrefs stand-in's file).
                 File.WriteAllText(System.IO.Path.Combine(data, "PlayerPrefs.json"),
                     "{\"GdprAccepted\":{\"type\":\"int\",\"value\":1},\"IntroTutorialPassed\":{\"type\":\"int\",\"value\":1}}");
-                var (code, log) = RunPlayer(data, string.Join("\n", "!wait 100", "!click CloseErrorButton", "!click CloseErrorButton",
-                    "!click SettingsTab", "!click AccessibilitySettingsButton", "!click AudioSettingsButton", "!drag musicVolumeSetting/slider 0.4",
+                var (code, log) = RunPlayer(data, string.Join("\n", "!wait 100", "!click SettingsTab", "!click AccessibilitySettingsButton", "!click AudioSettingsButton", "!drag musicVolumeSetting/slider 0.4",
                     "!click GameSettingsButton", "!click selectLanguageSetting/dropdown", "!click Item 1: Français", "!wait 10",
                     "!click QuitTab", "!click QuitGameButton", ""));
                 Assert.Equal(0, code);
                 Assert.Contains("Shutting down application", log);
                 Assert.DoesNotContain("[Exception]", log);
 
-                (code, log) = RunPlayer(data, string.Join("\n", "!wait 100", "!click CloseErrorButton", "!click CloseErrorButton",
-                    "!click SettingsTab", "!click AudioSettingsButton", "!wait 10", "!quit", ""));
+                (code, log) = RunPlayer(data, string.Join("\n", "!wait 100", "!click SettingsTab", "!click AudioSettingsButton", "!wait 10", "!quit", ""));
                 Assert.Equal(0, code);
-                Assert.Contains("errorPopupText: Pas de connexion Internet.", log);
+                Assert.Contains("musicVolumeSetting/labelText: Volume de la musique", log);
                 Assert.Contains("musicVolumeSetting/sliderValue: 40", log);
             }
             finally

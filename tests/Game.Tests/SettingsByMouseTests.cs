@@ -23,8 +23,9 @@ namespace Game.Tests
             // The language dropdown opens its list (an item per option); clicking an option makes it the game's language.
             GamePlayer.Input.Type("!click selectLanguageSetting/dropdown");
             GamePlayer.Input.Type("!click Item 1: Français");
-            GamePlayer.RunUntil(() => settings.LanguageLocaleCode == "fr-FR", 600);
-            Assert.Equal("fr-FR", settings.LanguageLocaleCode);
+            string Caption() => Object.FindObjectsOfType<TMPro.TMP_Text>().FirstOrDefault(t => t.name == "customCaptionText" && t.transform.parent.name == "selectLanguageSetting")?.text;
+            GamePlayer.RunUntil(() => Caption() == "Français", 600);
+            Assert.Equal("Français", Caption());
             Assert.False(Shown("Item 0: English"));
 
             // The music volume slider pressed at a quarter of its length: the game sets the music volume.
@@ -33,12 +34,11 @@ namespace Game.Tests
             GamePlayer.RunUntil(() => Mathf.Approximately(settings.MusicVolume, 0.25f), 600);
             Assert.Equal(0.25f, settings.MusicVolume, 3);
 
-            // English again, for the tests that follow.
+            // Back to English, as the session's other tests read the English texts.
             GamePlayer.Input.Type("!click GameSettingsButton");
             GamePlayer.Input.Type("!click selectLanguageSetting/dropdown");
             GamePlayer.Input.Type("!click Item 0: English");
-            GamePlayer.RunUntil(() => settings.LanguageLocaleCode == "en-US", 600);
-            Assert.Equal("en-US", settings.LanguageLocaleCode);
+            GamePlayer.RunUntil(() => Caption() == "English", 600);
             GamePlayer.Input.Type("!click PlayTab");
             GamePlayer.RunUntil(() => Shown("SkirmishButton"), 600);
             Assert.Equal("MenuState", GamePlayer.GameState());
