@@ -24,8 +24,7 @@ namespace Game.Tests
         [Fact]
         public void TutorialFromThePlayPageTeachesItsFirstStepsAndLeavesToTheLobby()
         {
-            foreach (var line in new[] { "!click CloseErrorButton", "!click CloseErrorButton", "!click TutorialButton" })
-                GamePlayer.Input.Type(line);
+            GamePlayer.Input.Type("!click TutorialButton");
             GamePlayer.RunUntil(() => TutorialState() != null, 60 * 120);
             Assert.True(GameHub.IsOnboarding);
             Assert.Equal("intro", TutorialState());
