@@ -109,7 +109,7 @@ namespace Player
             // Network-instantiated by VoiceSettings for each seat: the player's voice (PhotonVoicePrefabVoice1..4).
             for (int i = 1; i <= 4; i++)
                 Resources.Register("PhotonVoicePrefabVoice" + i, Prefab("PhotonVoicePrefabVoice" + i, "Photon.Pun.PhotonView", "Photon.Voice.Unity.Recorder", "Photon.Voice.PUN.PhotonVoiceView"));
-            GameData.Built["InputConsoleMenu"] = () => Prefab("InputConsoleMenu", "InputConsoleMenu");
+            GameData.Built["InputConsoleMenu"] = VrScenes.InputConsoleMenu;
         }
     
         /// <summary>The effects (VFXMappings): a blank particle effect for every effect id the game plays.</summary>
@@ -203,7 +203,7 @@ namespace Player
         }
 
         /// <summary>The registry of the prefabs GameStartup instantiates on the way to the lobby menu.</summary>
-        static Object PrefabRegistry()
+        public static Object PrefabRegistry()
         {
             var registry = PrefabOf("PrefabRegistry", "Boardgame.PrefabRegistries.PrefabRegistry");
             Set(registry, "lobbyMenuPrefab", LobbyMenu());
@@ -605,12 +605,16 @@ namespace Player
                 P(card, "emptySlot");
                 var face = P(card, "card") as Component;
                 Ps(face, null, "categoryImageHolderSingle", "categoryImageSingle", "categoryImageDouble", "concealedOverlay", "unlockAnimator");
-                Set(face, "cosmeticItem", Tile(Rect("cosmeticItem", face.gameObject), "NonVrCosmeticItem"));
+                var item = Tile(Rect("cosmeticItem", face.gameObject), "NonVrCosmeticItem");
+                Set(face, "cosmeticItem", item);
+                ((Component)Get(item, "toggleButton")).name = "RewardCard" + i + "Button";
                 list.Add(card);
             }
             Set(bar, "winScreenCosmeticCards", list);
             var equip = Go(P(bar, "equipPage", null, null, false));
             Ps(bar, equip, "equipButton", "cancelEquipButton", "equipImage");
+            ((Component)Get(bar, "equipButton")).name = "EquipRewardButton";
+            ((Component)Get(bar, "cancelEquipButton")).name = "CancelEquipRewardButton";
             Localized(bar, "equipTitleLocalizer", equip);
             Localized(bar, "equipDescriptionLocalizer", equip);
             Selector(bar, "defaultSelector", Get(bar, "leftProgressButton"));
@@ -760,7 +764,7 @@ namespace Player
         /// the item with its toggle and its label; the caption and each item label carry the game's content item marker with
         /// a localized text (the game gives each option row its language's font; the caption is the first marker found).
         /// </summary>
-        static void DropdownTemplate(TMPro.TMP_Dropdown dropdown)
+        internal static void DropdownTemplate(TMPro.TMP_Dropdown dropdown)
         {
             var caption = Rect("Label", dropdown.gameObject);
             var captionText = ContentItem(caption, caption);

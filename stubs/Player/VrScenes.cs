@@ -1,0 +1,229 @@
+// Engine run-time part (the VR scenes): the Intro scene (IntroController, its timelines and the intro avatar) and the VR lobby scene.
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.Playables;
+using UnityEngine.SceneManagement;
+using UnityEngine.Timeline;
+using static Player.Build;
+
+namespace Player
+{
+    public static class VrScenes
+    {
+        /// <summary>
+        /// Intro: IntroController with its children found by path ("Intro" and "Intro/SkipIntroTimeline" with their
+        /// directors and signal receivers, the logo, "PlayerIntro" with the VR hands), the consent popup prefab and the
+        /// news initializer beside it. The timelines are blank art with the two signals the code listens for (made-up
+        /// times: the intro lasts 20 s, the skip timeline 2 s; each disables the chapel a moment before it ends).
+        /// </summary>
+        public static void IntroScene(Scene scene)
+        {
+            var camera = Scenes.Camera();
+            var go = Obj("IntroController", null, false);
+            var ends = Signal("IntroEnds");
+            var disableAll = Signal("IntroDisableAll");
+
+            var intro = Obj("Intro", go);
+            Director(intro, 20, ends, disableAll);
+            Director(Obj("SkipIntroTimeline", intro), 2, ends, disableAll);
+            // The logo text is shown by the timeline art only; hidden, so the intro may be skipped.
+            Obj("Logo", Obj("DemeoLogoSeperated", intro), false);
+            Obj("LogoRoot", Obj("ChapelObjects", intro));
+
+            var avatar = Obj("PlayerIntro", go);
+            Add(avatar, "Boardgame.Intro.IntroAvatar");
+            var hands = Obj("Hands", avatar);
+            Avatars.Hand(hands, "Left", true);
+            Avatars.Hand(hands, "Right", true);
+
+            var news = Add(go, "NewsFlash.NewsFlashInitializer");
+            Set(news, "newsProviderSettings", GameData.Find("CloudStoreNewsProviderSettings"));
+            Set(news, "fontCreationSettings", GameData.Find("NewsFlashFontAssetCreationSettings"));
+
+            var controller = Add(go, "Boardgame.Intro.IntroController");
+            Set(controller, "laserPointerConfig", GameData.Find("LaserPointerConfig"));
+            Set(controller, "introEnds", ends);
+            Set(controller, "introDisableAll", disableAll);
+            Set(controller, "chapelSurroundings", Obj("ChapelSurroundings"));
+            Set(controller, "loadingText", Add<TMPro.TextMeshPro>(Obj("LoadingText", go)));
+            Set(controller, "gdprPopupPrefab", Popup("IntroGdprPopup", "Boardgame.Intro.IntroGdprPopup", "AcceptButton", null));
+            Set(controller, "internetConnectivityCheckPrefab", Popup("IntroInternetConnectivityPopup", "IntroInternetConnectivityPopup", "OkButton", "okButton"));
+            Set(controller, "cameraFadeView", camera.GetComponent(Type("Boardgame.Rendering.CameraFadeView")));
+            go.SetActive(true);
+        }
+
+        static SignalAsset Signal(string name)
+        {
+            var signal = ScriptableObject.CreateInstance<SignalAsset>();
+            signal.name = name;
+            return signal;
+        }
+
+        static void Director(GameObject go, double length, SignalAsset ends, SignalAsset disableAll)
+        {
+            var director = Add<PlayableDirector>(go);
+            director.playOnAwake = false;
+            var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
+            timeline.name = go.name;
+            timeline.length = length;
+            timeline.markers.Add(new SignalEmitter { time = length - 0.5, asset = disableAll });
+            timeline.markers.Add(new SignalEmitter { time = length, asset = ends });
+            director.playableAsset = timeline;
+            var receiver = Add<SignalReceiver>(go);
+            receiver.AddReaction(ends, new UnityEvent());
+            receiver.AddReaction(disableAll, new UnityEvent());
+        }
+
+        /// <summary>An intro popup (the consent, the no-internet notice): its button is a ClickableButton on a collider the laser can hit.</summary>
+        static GameObject Popup(string name, string type, string buttonName, string buttonField)
+        {
+            var root = PrefabRoot(name);
+            var popup = Add(root, type);
+            var button = Obj(buttonName, root);
+            Add<BoxCollider>(button).size = new Vector3(0.3f, 0.1f, 0.02f);
+            Add<TMPro.TextMeshPro>(Obj("Text", button));
+            var clickable = Add(button, "ClickableButton");
+            if (buttonField != null) Set(popup, buttonField, clickable);
+            return Prefab(root);
+        }
+
+        /// <summary>
+        /// The VR lobby ("Lobby"): the lobby scene's objects as on desktop, with GameStartup's prefab registry holding the
+        /// VR lobby menu and the interaction UIs that only VR instantiates.
+        /// </summary>
+        public static void LobbyScene(Scene scene)
+        {
+            Lobby.LobbyScene(scene);
+            var startup = Object.FindObjectOfType(Type("Boardgame.GameStartup"));
+            Set(startup, "prefabRegistryPrefab", GameData.Find("VrPrefabRegistry"));
+        }
+
+        public static void RegisterPrefabs()
+        {
+            GameData.Built["VrPrefabRegistry"] = VrPrefabRegistry;
+            GameData.Built["QuickActionMenu"] = QuickActionMenu;
+            GameData.Built["WinScreen"] = WinScreen;
+            GameData.Built["VrHapticRegistry"] = () => PrefabOf("VrHapticRegistry", "Boardgame.Haptic.HapticRegistry");
+        }
+
+        /// <summary>The VR debug menu of console commands (InputConsoleMenu): a ClickableButton with its label for each command.</summary>
+        public static GameObject InputConsoleMenu()
+        {
+            var root = PrefabRoot("InputConsoleMenu");
+            var menu = Add(root, "InputConsoleMenu");
+            var button = PrefabRoot("InputConsoleButton");
+            Add<BoxCollider>(button).size = new Vector3(2f, 1f, 0.1f);
+            Add<TMPro.TextMeshPro>(Obj("Label", button));
+            Add(button, "ClickableButton");
+            Set(menu, "inputConsoleButton", Prefab(button));
+            return Prefab(root);
+        }
+
+        /// <summary>The radial VR debug menu (QuickActionMenu): its item (label, background, text background) and help text prefabs.</summary>
+        static GameObject QuickActionMenu()
+        {
+            var root = PrefabRoot("QuickActionMenu");
+            var menu = Add(root, "QuickActionMenu");
+            var item = PrefabRoot("QuickActionMenuItem");
+            Add<TMPro.TextMeshPro>(Obj("Label", item));
+            Obj("Background", item);
+            Add<MeshRenderer>(Obj("TextBg", item)).sharedMaterial = Blank("TextBg");
+            Set(menu, "quickActionMenuItem", Prefab(item));
+            var help = PrefabRoot("QuickActionMenuHelpText");
+            Add<TMPro.TextMeshPro>(help);
+            Set(menu, "quickActionMenuHelpText", Prefab(help));
+            return Prefab(root);
+        }
+
+        static Object VrPrefabRegistry()
+        {
+            var registry = Lobby.PrefabRegistry();
+            Set(registry, "lobbyMenuPrefab", VrLobbyMenu.Prefab());
+            Set(registry, "reconnectMenuPrefab", ReconnectMenu());
+            Set(registry, "cardHandViewPrefab", CardHandView());
+            const string Button = "ClickableButton", Text = "Fidelity.Localization.LocalizedText";
+            var merchant = new System.Collections.Generic.List<(string, string)> { ("ShopBG/ExitButton", Button), ("ShopBG/TradeBox", null), ("ShopBG/CardSlotRequestedAnchor", null) };
+            for (int i = 0; i < 10; i++)
+            {
+                merchant.Add(("ShopBG/CardSlotOfferedAnchor" + i + "/PlayerTag/PlayerPortraitFrame/PlayerPortrait", "UnityEngine.SpriteRenderer"));
+                merchant.Add(("ShopBG/CardSlotOfferedAnchor" + i + "/PlayerTag/PlayerPortraitFrame/Color", "UnityEngine.SpriteRenderer"));
+            }
+            Set(registry, "merchantTradeUIPrefab", InteractionUI("MerchantTradeUI", "Boardgame.MerchantTradeUI", merchant.ToArray()));
+            Set(registry, "sellswordInteractionUIPrefab", InteractionUI("SellswordInteractionUI", "SellswordInteractionUI",
+                ("ShopBG/ExitButton", Button), ("ShopBG/HireButton", Button), ("Description", Text), ("ShopBG/HireButton/ButtonText", Text), ("NoGold", null)));
+            Set(registry, "beggarInteractionUIPrefab", InteractionUI("BeggarInteractionUI", "BeggarInteractionUI",
+                ("ShopBG/ExitButton", Button), ("ShopBG/ConfirmButton", Button), ("ShopBG/CardSlotTradeAnchor", null), ("ShopBG/TradeBox", null),
+                ("DialogueSide", Text), ("DialogueCentered", Text), ("ShopBG/CardReceivedLabel", null), ("ShopBG/RewardCardAnchor", null)));
+            Set(registry, "villagerInteractionUIPrefab", InteractionUI("VillagerInteractionUI", "VillagerInteractionUI",
+                ("ShopBG/ExitButton", Button), ("ShopBG/HireButton", Button), ("NpcName", Text), ("Description", Text)));
+            Set(registry, "loreDispenserInteractionUIPrefab", InteractionUI("LoreDispenserInteractionUI", "LoreDispenserInteractionUI",
+                ("ShopBG/ExitButton", Button), ("NpcName", Text), ("NpcSubtitle", Text), ("Dialogue", Text)));
+            return registry;
+        }
+
+        /// <summary>A VR interaction panel: its component on the root and the children its Init finds by path, each with the named component.</summary>
+        static GameObject InteractionUI(string name, string type, params (string path, string component)[] children)
+        {
+            var root = PrefabRoot(name);
+            Add(root, type);
+            Paths(root, children);
+            return Prefab(root);
+        }
+
+        /// <summary>Children found by path ("A/B/C"), each with the named component (a button with its collider, texts with their text mesh).</summary>
+        static void Paths(GameObject root, params (string path, string component)[] children)
+        {
+            foreach (var (path, component) in children)
+            {
+                var at = root;
+                foreach (var part in path.Split('/')) at = at.transform.Find(part)?.gameObject ?? Obj(part, at);
+                if (component == null) continue;
+                Add(at, component);
+                if (component == "ClickableButton") Add<BoxCollider>(at);
+                if (component.EndsWith("LocalizedText") || component == "ClickableButton") Add<TMPro.TextMeshPro>(at.transform.Find("Text")?.gameObject ?? Obj("Text", at));
+            }
+        }
+
+        /// <summary>The VR win screen (WinScreenView): its texts, buttons (named after their fields), pages, progress bar and podiums as blank parts.</summary>
+        static GameObject WinScreen()
+        {
+            var root = PrefabRoot("WinScreen");
+            VrLobbyMenu.FillParts(Add(root, "WinScreenView"), root, 4);
+            return Prefab(root);
+        }
+
+        /// <summary>The VR card hand (CardHandView): its anchors, the hero buttons, the trash box collider and its blank parts.</summary>
+        static GameObject CardHandView()
+        {
+            var root = PrefabRoot("CardHandView");
+            var view = Add(root, "CardHandView");
+            foreach (var anchor in new[] { "cardTrashTransform", "heroSelectTransform", "heroTurnMarkerTransform", "menuButtonTransform", "actionPointsTransform" })
+                Set(view, anchor, Obj(anchor, root).transform);
+            Add<BoxCollider>(((Transform)Get(view, "cardTrashTransform")).gameObject);
+            var heroes = ((Transform)Get(view, "heroSelectTransform")).gameObject;
+            for (int i = 0; i < 4; i++) VrLobbyMenu.FillParts(Add(Obj("HeroButton" + i, heroes), "CardHandHeroButton"), null, 1);
+            VrLobbyMenu.FillParts(view, root, 3);
+            Add<BoxCollider>(((Component)Get(view, "showHandMenuButton")).gameObject);
+            Paths(((Component)Get(view, "cardManaUI")).gameObject, ("FillScaler", null), ("PreviewFillScaler", null), ("CardElements/ManaFrame/ManaText", "TMPro.TextMeshPro"),
+                ("CardElements/PlusIcon", null), ("CardElements/ManaPreviewText", "TMPro.TextMeshPro"), ("CardElements/DiscardCardText", null));
+            return Prefab(root);
+        }
+
+        /// <summary>The VR reconnect menu (ReconnectMenu): the panel with its status text and the reconnect and leave buttons.</summary>
+        static GameObject ReconnectMenu()
+        {
+            var root = PrefabRoot("ReconnectMenu");
+            var menu = Add(root, "ReconnectMenu");
+            var panel = Go(Part(menu, "reonnectMenu"));
+            Part(menu, "statusText", "TMPro.TextMeshPro", panel);
+            foreach (var button in new[] { "reconnectButton", "leaveGameButton" })
+            {
+                var b = (Component)Part(menu, button, null, panel);
+                Add<BoxCollider>(b.gameObject);
+                Add<TMPro.TextMeshPro>(Obj("Text", b.gameObject));
+            }
+            return Prefab(root);
+        }
+    }
+}
