@@ -39,7 +39,7 @@ namespace Player
 
         /// <summary>
         /// A two-tile door of the level's environment (the static piece the grid names by its position): the board piece's
-        /// parts, the door interactable with a tile marker on each of its tiles (tile x, y0 and x, y0 + 1). Built inactive and
+        /// parts, the door interactable (with its animator) with a tile marker on each of its tiles (tile x, y0 and x, y0 + 1). Built inactive and
         /// woken whole, as a loaded scene is.
         /// </summary>
         static void Door(GameObject environment, LevelGrid grid, int x, int y0)
@@ -52,6 +52,7 @@ namespace Player
             var interactable = Add(door, "Boardgame.Interactable");
             Set(interactable, "type", "Door");
             Set(interactable, "blocksVisibility", true);
+            Add<Animator>(Tag(door, "InteractableAnimator"));
             var wobble = Tag(door, "WobbleAnimator");
             Add<Animator>(wobble);
             Add<MeshRenderer>(Tag(wobble, "BodyRenderer")).sharedMaterial = Blank("Door");
