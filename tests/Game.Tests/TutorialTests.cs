@@ -39,6 +39,14 @@ namespace Game.Tests
             }
             Assert.Equal("moveWASD", TutorialState());
 
+            // Its prompt, then the goal: dragging with the middle mouse button moves the view far enough for the next step.
+            GamePlayer.Input.Type("!key Return");
+            GamePlayer.RunUntil(null, 60);
+            foreach (var line in new[] { "!point 6 7", "!press middle", "!point 2 2", "!point 20 8", "!point 2 2", "!point 20 8", "!release middle" })
+                GamePlayer.Input.Type(line);
+            GamePlayer.RunUntil(() => TutorialState() == "zoomScrollWheel", 60 * 10);
+            Assert.Equal("zoomScrollWheel", TutorialState());
+
             // The tutorial's exit button leaves the game for the lobby menu.
             GamePlayer.Input.Type("!click exitTutorialButton");
             GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 60);
