@@ -145,6 +145,10 @@ namespace Player
             Add(skin, "FigureTransforms");
             Prefab(skin);
             var blank = Prefab("Cosmetic");
+            // A mask replaces the avatar's mask mesh, so it is a mesh too (blank).
+            var maskRoot = PrefabRoot("MaskCosmetic");
+            Add<MeshRenderer>(maskRoot).sharedMaterial = Blank("Mask");
+            var mask = Prefab(maskRoot);
             foreach (var (field, mapType, ids, prefabs) in new[]
             {
                 ("guardianSkinMap", "GuardianSkin", "GuardianCosmetic", new[] { "skinPrefab" }), ("hunterSkinMap", "HunterSkin", "HunterCosmetic", new[] { "skinPrefab" }),
@@ -161,7 +165,7 @@ namespace Player
                 {
                     var map = System.Activator.CreateInstance(Type(mapType));
                     Set(map, "cosmeticID", values[i]);
-                    foreach (var prefab in prefabs) Set(map, prefab, field.EndsWith("SkinMap") && prefabs[0] == "skinPrefab" ? skin : blank);
+                    foreach (var prefab in prefabs) Set(map, prefab, field.EndsWith("SkinMap") && prefabs[0] == "skinPrefab" ? skin : prefab == "maskPrefab" ? mask : blank);
                     maps.SetValue(map, i);
                 }
                 Set(registry, field, maps);

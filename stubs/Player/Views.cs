@@ -541,7 +541,9 @@ namespace Player
         static void GroupView(Component group)
         {
             var go = group.gameObject;
+            // The frames stand one below the other, as the view's layout places them.
             Set(group, "playerFrames", Enumerable.Range(1, 4).Select(i => PlayerFrame(UiObj("GroupFrame" + i, go), Ui + "NonVrGroupFrame")).ToArray());
+            for (int i = 0; i < 4; i++) go.transform.Find("GroupFrame" + (i + 1)).localPosition = new Vector3(0, -120 * i, 0);
             foreach (var f in new[] { "enemyFrame", "friendFrame" }) Fields(P(group, f), "turnMeterArrowPosition");
             Fields(group, "turnMeterArrow", "controlPromptsHolder", "controlPrompts");
             var switcher = P(group, "statusControlPromptSwitcher");

@@ -20,8 +20,8 @@ namespace Game.Tests
         [Fact]
         public void SinglePlayerGameFromTheLobbyReachesTheEnemiesTurn()
         {
-            // From the lobby menu: the two offline notices, the skirmish page, the first hero into its slot, start.
-            foreach (var line in new[] { "!click CloseErrorButton", "!click CloseErrorButton", "!click SkirmishButton", "!key Return", "!click ConfirmSkirmishButton" })
+            // From the lobby menu: the skirmish page, the first hero into its slot, start.
+            foreach (var line in new[] { "!click SkirmishButton", "!key Return", "!click ConfirmSkirmishButton" })
                 GamePlayer.Input.Type(line);
             GamePlayer.RunUntil(() => Turns()?.CurrentPiece?.IsPlayer() == true, 60 * 120);
             var hero = Turns().CurrentPiece;

@@ -24,7 +24,7 @@ namespace Game.Tests
         [Fact]
         public void TutorialFromThePlayPageTeachesItsFirstStepsAndLeavesToTheLobby()
         {
-            foreach (var line in new[] { "!click CloseErrorButton", "!click CloseErrorButton", "!click TutorialButton" })
+            foreach (var line in new[] { "!click TutorialButton" })
                 GamePlayer.Input.Type(line);
             GamePlayer.RunUntil(() => TutorialState() != null, 60 * 120);
             Assert.True(GameHub.IsOnboarding);
