@@ -2,7 +2,8 @@
 # Two Players against the room server on this machine (stubs/RoomServer): the first runs HOST_SCRIPT; once the
 # server's log shows its room, the second runs GUEST_SCRIPT, where a line "!code" types the room's code on the
 # join page's numpad. Each Player has its own data folder (PLAYER1_DATA, PLAYER2_DATA) and Steam user.
-# Usage: stubs/Player/two-players.sh HOST_SCRIPT GUEST_SCRIPT   (logs: player1.log, player2.log, server.log in $LOGS)
+# Usage: stubs/Player/two-players.sh HOST_SCRIPT GUEST_SCRIPT   (logs: player1.log, player2.log, server.log in $LOGS;
+# a line written to $LOGS/server.in reaches the server, e.g. "drop ROOM 2" drops the guest's connection)
 set -e
 cd "$(dirname "$0")/../.."
 LOGS=${LOGS:-.}
@@ -10,8 +11,9 @@ export PHOTON_SERVER=${PHOTON_SERVER:-127.0.0.1:5055}
 dotnet build stubs/Player/Player.csproj -v q -nologo >/dev/null
 dotnet build stubs/RoomServer/RoomServer.csproj -v q -nologo >/dev/null
 bin() { ls "${BUILD_ROOT:-stubs}"/$1/bin/Debug/net10.0/$1.dll 2>/dev/null || ls stubs/$1/bin/Debug/net10.0/$1.dll; }
-dotnet "$(bin RoomServer)" > "$LOGS/server.log" 2>&1 & SERVER=$!
-trap 'kill $SERVER 2>/dev/null' EXIT
+rm -f "$LOGS/server.in"; mkfifo "$LOGS/server.in"
+tail -f "$LOGS/server.in" | dotnet "$(bin RoomServer)" > "$LOGS/server.log" 2>&1 & SERVER=$!
+trap 'kill $SERVER $(jobs -p) 2>/dev/null' EXIT
 sleep 1
 GAME_PERSISTENT_DATA_PATH=$PLAYER1_DATA STEAM_USER_ID=76561197960265729 STEAM_USER_NAME=Host \
   dotnet "$(bin Player)" -nonvr --realtime < "$1" > "$LOGS/player1.log" 2>&1 & HOST=$!

@@ -8,14 +8,18 @@ namespace Game.Tests
     [Collection("Player")]
     public class HostGameTests
     {
-        public HostGameTests(GameSession session) { }
+        /// <summary>A test before may have left a game running: the pause menu's exit takes it back to the lobby menu first.</summary>
+        public HostGameTests(GameSession session)
+        {
+            if (GamePlayer.GameState() != "MenuState") Leave();
+        }
 
         static readonly string[] HostPrivate = { "!click HostGameButton", "!click HostNextButton", "!click overlayButton", "!click StartPrivateHostButton", "!click HeroGuardian", "!click selectButton" };
 
         static void Host()
         {
             foreach (var line in HostPrivate) GamePlayer.Input.Type(line);
-            GamePlayer.RunUntil(() => GamePlayer.GameState() == "PlayingState" && PhotonNetwork.InRoom, 60 * 120);
+            GamePlayer.RunUntil(() => GamePlayer.GameState() == "PlayingState" && PhotonNetwork.InRoom && !PhotonNetwork.OfflineMode, 60 * 120);
             Assert.Equal("PlayingState", GamePlayer.GameState());
         }
 

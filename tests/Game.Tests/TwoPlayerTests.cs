@@ -19,6 +19,13 @@ namespace Game.Tests
 
         static string[] Digits(string code) => code.Select(d => "!click Numpad" + d).ToArray();
 
+        static void Join(ChildPlayer guest, string code)
+        {
+            guest.Type("!click JoinGameButton");
+            guest.Type(Digits(code));
+            guest.Type("!click JoinButton");
+        }
+
         [Fact]
         public void JoinByRoomCodePutsTheSecondPlayerIntoTheHostsGame()
         {
@@ -38,6 +45,24 @@ namespace Game.Tests
             // The host's hero walks; the guest's game moves it too.
             host.Type("move 1 1 3 1");
             guest.WaitFor("HeroGuardian, pos:  [IntPoint2D[x=1, y=1]] , spawnCounter: 1 to pos -> [IntPoint2D[x=3, y=1]]", Step);
+        }
+
+        [Fact]
+        public void AKickedAndBannedPlayerIsKickedAgainWhenRejoining()
+        {
+            using var server = ChildPlayer.RoomServer(out var address);
+            using var guest = ChildPlayer.Desktop(address, 2, "Guest");
+            using var host = HostPrivateGame(server, address, out var code);
+            Join(guest, code);
+            guest.Type("!click HeroSorcerer", "!click selectButton");
+            host.WaitFor("DoInstantiate HeroSorcerer", Step);
+
+            // The guest's portrait in the party frames opens its popup; its kick button opens the kick dialog.
+            host.Type("!click GroupFrame2/muteToggleButton", "!click popupElements/kickButton", "!click dialogMainView/kickAndBanButton");
+            guest.WaitFor("You were removed from the game.", Step);
+
+            Join(guest, code);
+            host.WaitFor("Joining player is on banned list! Kick!", Step);
         }
     }
 }
