@@ -28,6 +28,9 @@ namespace Player
             var sideButtons = (Component)Get(view, "sideButtons");
             FillParts(sideButtons, sideButtons.gameObject, 1);
 
+            // The news page shown over the menu (NewsFlashView), hidden until news are opened.
+            FillParts(Add(Obj("NewsFlash", root, false), "NewsFlash.NewsFlashView"), null, 1);
+
             var ids = Enum.GetValues(Type(Menu + "LobbyMenu+ButtonId"));
             int i = 0;
             foreach (var id in ids)
@@ -47,7 +50,7 @@ namespace Player
 
         /// <summary>
         /// Each serialized field of an engine-object type that holds nothing gets a blank child part (arrays: count parts);
-        /// the game's own components made so get their parts the same way, one level down.
+        /// the game's own components made so get their parts the same way, two levels down.
         /// </summary>
         public static void FillParts(Component owner, GameObject parent, int count, int depth = 0)
         {
@@ -60,6 +63,7 @@ namespace Player
                     // Abstract fields take the 3D kind the VR views use: text meshes, the VR progress bar.
                     if (ft == typeof(TMPro.TMP_Text)) ft = typeof(TMPro.TextMeshPro);
                     if (ft.Name == "ProgressBarControllerBase") ft = Type("ProgressBarController");
+                    if (ft.Name == "BasePlayerPartyView") ft = Type("VrPlayerPartyShopView");
                     if (!(typeof(Component).IsAssignableFrom(ft) || ft == typeof(GameObject)) || ft.IsAbstract) continue;
                     var value = f.GetValue(owner);
                     if (value != null && !(value is Array a && a.Length == 0)) continue;
@@ -71,7 +75,7 @@ namespace Player
                         Fill(c);
                         // A button is pressed by the laser hitting its collider.
                         if (ft.Name == "ClickableButton") go.AddComponent<BoxCollider>();
-                        if (depth < 1 && ft.Assembly == Game) FillParts(c, go, count, depth + 1);
+                        if (depth < 2 && ft.Assembly == Game) FillParts(c, go, count, depth + 1);
                         return c;
                     }).ToList();
                     Set(owner, f.Name, f.FieldType.IsArray ? items : items[0]);

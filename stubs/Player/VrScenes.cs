@@ -142,6 +142,8 @@ namespace Player
             Set(registry, "lobbyMenuPrefab", VrLobbyMenu.Prefab());
             Set(registry, "reconnectMenuPrefab", ReconnectMenu());
             Set(registry, "cardHandViewPrefab", CardHandView());
+            Set(registry, "cancelControllerGUI", View("CancelController", "CancelMoveView"));
+            Set(registry, "CardShopGUI", CardShop());
             const string Button = "ClickableButton", Text = "Fidelity.Localization.LocalizedText";
             var merchant = new System.Collections.Generic.List<(string, string)> { ("ShopBG/ExitButton", Button), ("ShopBG/TradeBox", null), ("ShopBG/CardSlotRequestedAnchor", null) };
             for (int i = 0; i < 10; i++)
@@ -186,10 +188,31 @@ namespace Player
         }
 
         /// <summary>The VR win screen (WinScreenView): its texts, buttons (named after their fields), pages, progress bar and podiums as blank parts.</summary>
-        static GameObject WinScreen()
+        static GameObject WinScreen() => View("WinScreen", "WinScreenView", 4);
+
+        /// <summary>A VR view prefab: the view's component on the root and its serialized parts as blank children (buttons named after their fields).</summary>
+        static GameObject View(string name, string type, int count = 1)
         {
-            var root = PrefabRoot("WinScreen");
-            VrLobbyMenu.FillParts(Add(root, "WinScreenView"), root, 4);
+            var root = PrefabRoot(name);
+            VrLobbyMenu.FillParts(Add(root, type), root, count);
+            return Prefab(root);
+        }
+
+        /// <summary>The VR card shop (CardShopView): its cost sign, buy button, can't-afford and particle prefabs, and its blank parts.</summary>
+        static GameObject CardShop()
+        {
+            var root = PrefabRoot("CardShop");
+            var view = Add(root, "CardShopView");
+            Set(view, "costSignPrefab", View("CostSign", "CardShopCostSign"));
+            // The buy button is pressed on its own object (the card slot listens to the touch of its Grabbable).
+            var buy = PrefabRoot("CardBuyButton");
+            Add<BoxCollider>(buy);
+            Set(Add(buy, "CardShopBuyButton"), "clickableButton", Add(buy, "ClickableButton"));
+            VrLobbyMenu.FillParts(buy.GetComponent(Type("CardShopBuyButton")), buy, 1);
+            Set(view, "cardBuyButton", Prefab(buy));
+            Set(view, "cantAffordPrefab", Prefab("CantAfford"));
+            Set(view, "cardBuyParticles", Prefab("CardBuyParticles", "UnityEngine.ParticleSystem"));
+            VrLobbyMenu.FillParts(view, root, 4);
             return Prefab(root);
         }
 
