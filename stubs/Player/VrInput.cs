@@ -77,14 +77,22 @@ namespace Player
             return (instance as Component)?.transform;
         }
 
-        /// <summary>The active object of that name: the centre of its collider, else its position.</summary>
+        /// <summary>The active object of that name (or path end, "Parent/Child"): the centre of its collider, else its position.</summary>
         static Vector3? Named(string name)
         {
             var go = UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
-                .Where(g => g.name == name && g.activeInHierarchy).OrderBy(g => g.GetComponent<Collider>() == null).FirstOrDefault();
+                .Where(g => g.activeInHierarchy && EndsWith(g.transform, name)).OrderBy(g => g.GetComponent<Collider>() == null).FirstOrDefault();
             if (go == null) return null;
             var collider = go.GetComponent<Collider>();
             return collider != null ? collider.bounds.center : go.transform.position;
+        }
+
+        static bool EndsWith(Transform t, string path)
+        {
+            var names = path.Split('/');
+            for (int i = names.Length - 1; i >= 0; i--, t = t.parent)
+                if (t == null || t.name != names[i]) return false;
+            return true;
         }
 
         /// <summary>A board tile's centre in the world: the board model's local tile position, in the space of the level's pieces.</summary>

@@ -104,6 +104,7 @@ namespace Player
             GameData.Built["VrPrefabRegistry"] = VrPrefabRegistry;
             GameData.Built["QuickActionMenu"] = QuickActionMenu;
             GameData.Built["WinScreen"] = WinScreen;
+            GameData.Built["HighlightArrow"] = () => Prefab("HighlightArrow");
             GameData.Built["VrHapticRegistry"] = () => PrefabOf("VrHapticRegistry", "Boardgame.Haptic.HapticRegistry");
         }
 
@@ -144,6 +145,7 @@ namespace Player
             Set(registry, "cardHandViewPrefab", CardHandView());
             Set(registry, "cancelControllerGUI", View("CancelController", "CancelMoveView"));
             Set(registry, "CardShopGUI", CardShop());
+            Set(registry, "characterSelection", CharacterSelection());
             const string Button = "ClickableButton", Text = "Fidelity.Localization.LocalizedText";
             var merchant = new System.Collections.Generic.List<(string, string)> { ("ShopBG/ExitButton", Button), ("ShopBG/TradeBox", null), ("ShopBG/CardSlotRequestedAnchor", null) };
             for (int i = 0; i < 10; i++)
@@ -195,6 +197,30 @@ namespace Player
         {
             var root = PrefabRoot(name);
             VrLobbyMenu.FillParts(Add(root, type), root, count);
+            return Prefab(root);
+        }
+
+        /// <summary>
+        /// The VR hero picker on the table (CharacterSelectView): per hero class "Pivot/CLASS" (the figure, a button),
+        /// "Pivot/Canvas/InfoCLASS/ButtonSelect|ButtonClose" and "Pivot/Canvas/DisabledCLASS"; the hero holders it swaps
+        /// skins on, the selection order banners and its config with class defaults.
+        /// </summary>
+        static GameObject CharacterSelection()
+        {
+            var root = PrefabRoot("CharacterSelection");
+            var view = Add(root, "CharacterSelectView");
+            foreach (var name in new[] { "Guardian", "Sorcerer", "Assassin", "Hunter", "Bard", "Warlock", "Barbarian" })
+                Paths(root, ("Pivot/" + name, "ClickableButton"), ("Pivot/Canvas/Info" + name + "/ButtonSelect", "ClickableButton"),
+                    ("Pivot/Canvas/Info" + name + "/ButtonClose", "ClickableButton"), ("Pivot/Canvas/Disabled" + name, null));
+            // Spread out, so the laser can tell the buttons apart.
+            int i = 0;
+            foreach (Transform info in root.transform.Find("Pivot/Canvas")) info.localPosition = new Vector3(-0.9f + 0.3f * (i / 2), i++ % 2 * 0.3f, 0f);
+            var banners = Obj("SelectHeroText", root, false);
+            for (int n = 0; n < 5; n++) Obj("Order" + n, banners, false);
+            Set(view, "selectHeroTextContainer", banners);
+            Set(view, "ghostMaterial", Blank("Ghost"));
+            Set(view, "characterSelectViewConfig", Asset("CharacterSelectViewConfig"));
+            VrLobbyMenu.FillParts(view, root, 1);
             return Prefab(root);
         }
 
