@@ -18,8 +18,6 @@ namespace Game.Tests
     [Collection("Player")]
     public class LobbyMenuTests
     {
-        public LobbyMenuTests(GameSession session) => session.Ready();
-
         static GameContext Context() => Build.Get(UnityEngine.Object.FindObjectOfType<GameStartup>(), "gameContext") as GameContext;
 
         /// <summary>
@@ -28,12 +26,13 @@ namespace Game.Tests
         /// </summary>
         public LobbyMenuTests(GameSession session)
         {
-            if (GamePlayer.GameState() == "MenuState") return;
+            if (GamePlayer.GameState() == "MenuState") { session.Ready(); return; }
             GamePlayer.Input.Type("endLevel");
             GamePlayer.RunUntil(() => GamePlayer.GameState() == "PostGameState", 60 * 60);
             GamePlayer.Input.Type("!click mainMenuButton");
             GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 60);
             GamePlayer.RunUntil(null, 60);
+            session.Ready();
         }
 
         static void Click(params string[] names)
