@@ -37,7 +37,7 @@ namespace Game.Tests
 
         static void Click(params string[] names)
         {
-            SettingsByMouseTests.CloseNotices();
+            GameSession.CloseNotices();
             foreach (var name in names) GamePlayer.Input.Type("!click " + name);
         }
 
