@@ -135,7 +135,7 @@ namespace Player
 
         /// <summary>
         /// The cosmetics registry: for every cosmetic id (None aside) of each hero, the dice, the mask, the gloves and the
-        /// base plate, a blank prefab (a hero skin holds the animator and figure transforms its swapper reads).
+        /// base plate, a blank prefab (a mask holds its mesh renderer; a hero skin holds the animator and figure transforms its swapper reads).
         /// </summary>
         static Object CosmeticsRegistry()
         {
@@ -145,6 +145,10 @@ namespace Player
             Add(skin, "FigureTransforms");
             Prefab(skin);
             var blank = Prefab("Cosmetic");
+            // A mask is a mesh the avatar's swapper reads the renderer of (its shader changes while the mask animates).
+            var mask = PrefabRoot("MaskCosmetic");
+            Add<MeshRenderer>(mask).sharedMaterial = Blank("MaskCosmetic");
+            Prefab(mask);
             foreach (var (field, mapType, ids, prefabs) in new[]
             {
                 ("guardianSkinMap", "GuardianSkin", "GuardianCosmetic", new[] { "skinPrefab" }), ("hunterSkinMap", "HunterSkin", "HunterCosmetic", new[] { "skinPrefab" }),
@@ -161,7 +165,7 @@ namespace Player
                 {
                     var map = System.Activator.CreateInstance(Type(mapType));
                     Set(map, "cosmeticID", values[i]);
-                    foreach (var prefab in prefabs) Set(map, prefab, field.EndsWith("SkinMap") && prefabs[0] == "skinPrefab" ? skin : blank);
+                    foreach (var prefab in prefabs) Set(map, prefab, field.EndsWith("SkinMap") && prefabs[0] == "skinPrefab" ? skin : prefab == "maskPrefab" ? mask : blank);
                     maps.SetValue(map, i);
                 }
                 Set(registry, field, maps);
