@@ -421,6 +421,7 @@ namespace Boardgame.BoardgameActions
             {
                 yield return null;
             }
+            gameContext.levelManager.currentlyLoadedScene = "";
         }
 
         /// <summary>
