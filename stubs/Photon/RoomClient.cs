@@ -1,12 +1,13 @@
 // Stand-in for the Photon client's connection to its room server: the room host in this process, or the room
 // server program (stubs/RoomServer) over TCP at the address of the setting PHOTON_SERVER (or the connection's
-// AppSettings.Server/Port); messages from the server are queued and handled on the frame loop. Also the Photon
+// AppSettings.Server/Port, loopback only); messages from the server are queued and handled on the frame loop. Also the Photon
 // wire format of the values the game sends (primitives, strings, arrays, Hashtable, Vector2/3, Quaternion and
 // the custom types registered with PhotonPeer.RegisterType), written with their registered serializers.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -54,8 +55,12 @@ namespace Photon.Realtime
             try
             {
                 int colon = address.LastIndexOf(':');
+                var host = address.Substring(0, colon);
+                // The room server runs on this machine: only loopback addresses are reached.
+                var ip = Array.Find(Dns.GetHostAddresses(host), IPAddress.IsLoopback);
+                if (ip == null) throw new InvalidOperationException($"{host} is not an address of this machine (loopback).");
                 client.socket = new TcpClient();
-                client.socket.Connect(address.Substring(0, colon), int.Parse(address.Substring(colon + 1)));
+                client.socket.Connect(ip, int.Parse(address.Substring(colon + 1)));
                 var stream = client.socket.GetStream();
                 client.writer = new StreamWriter(stream, new UTF8Encoding(false)) { AutoFlush = true };
                 new Thread(() => client.ReadLoop(new StreamReader(stream, Encoding.UTF8))) { IsBackground = true, Name = "Photon room client" }.Start();
