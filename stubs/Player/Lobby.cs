@@ -109,7 +109,7 @@ namespace Player
             // Network-instantiated by VoiceSettings for each seat: the player's voice (PhotonVoicePrefabVoice1..4).
             for (int i = 1; i <= 4; i++)
                 Resources.Register("PhotonVoicePrefabVoice" + i, Prefab("PhotonVoicePrefabVoice" + i, "Photon.Pun.PhotonView", "Photon.Voice.Unity.Recorder", "Photon.Voice.PUN.PhotonVoiceView"));
-            GameData.Built["InputConsoleMenu"] = () => Prefab("InputConsoleMenu", "InputConsoleMenu");
+            GameData.Built["InputConsoleMenu"] = VrScenes.InputConsoleMenu;
         }
     
         /// <summary>The effects (VFXMappings): a blank particle effect for every effect id the game plays.</summary>
@@ -207,7 +207,7 @@ namespace Player
         }
 
         /// <summary>The registry of the prefabs GameStartup instantiates on the way to the lobby menu.</summary>
-        static Object PrefabRegistry()
+        public static Object PrefabRegistry()
         {
             var registry = PrefabOf("PrefabRegistry", "Boardgame.PrefabRegistries.PrefabRegistry");
             Set(registry, "lobbyMenuPrefab", LobbyMenu());
@@ -609,12 +609,16 @@ namespace Player
                 P(card, "emptySlot");
                 var face = P(card, "card") as Component;
                 Ps(face, null, "categoryImageHolderSingle", "categoryImageSingle", "categoryImageDouble", "concealedOverlay", "unlockAnimator");
-                Set(face, "cosmeticItem", Tile(Rect("cosmeticItem", face.gameObject), "NonVrCosmeticItem"));
+                var item = Tile(Rect("cosmeticItem", face.gameObject), "NonVrCosmeticItem");
+                Set(face, "cosmeticItem", item);
+                ((Component)Get(item, "toggleButton")).name = "RewardCard" + i + "Button";
                 list.Add(card);
             }
             Set(bar, "winScreenCosmeticCards", list);
             var equip = Go(P(bar, "equipPage", null, null, false));
             Ps(bar, equip, "equipButton", "cancelEquipButton", "equipImage");
+            ((Component)Get(bar, "equipButton")).name = "EquipRewardButton";
+            ((Component)Get(bar, "cancelEquipButton")).name = "CancelEquipRewardButton";
             Localized(bar, "equipTitleLocalizer", equip);
             Localized(bar, "equipDescriptionLocalizer", equip);
             Selector(bar, "defaultSelector", Get(bar, "leftProgressButton"));
@@ -758,31 +762,6 @@ namespace Player
             ["musicVolumeSetting"] = "VRUserSetting_VolumeMusic", ["sfxVolumeSetting"] = "VRUserSetting_VolumeSfx",
             ["voiceChatVolumeSetting"] = "VRUserSetting_VolumeVoiceChat",
         };
-
-        /// <summary>
-        /// A dropdown's caption label and list template (inactive, copied when the list opens): Template/Viewport/Content/Item,
-        /// the item with its toggle and its label; the caption and each item label carry the game's content item marker with
-        /// a localized text (the game gives each option row its language's font; the caption is the first marker found).
-        /// </summary>
-        static void DropdownTemplate(TMPro.TMP_Dropdown dropdown)
-        {
-            var caption = Rect("Label", dropdown.gameObject);
-            var captionText = ContentItem(caption, caption);
-            if (dropdown.captionText == null) dropdown.captionText = captionText;
-            var template = Rect("Template", dropdown.gameObject, false);
-            var item = Rect("Item", Rect("Content", Rect("Viewport", template)));
-            Add<UnityEngine.UI.Toggle>(item);
-            dropdown.itemText = ContentItem(item, Rect("Item Label", item));
-            dropdown.template = template.GetComponent<RectTransform>();
-        }
-
-        /// <summary>The content item marker on the object, its localized text (with the text) on the label.</summary>
-        static TMPro.TMP_Text ContentItem(GameObject go, GameObject label)
-        {
-            var text = Add<TMPro.TextMeshProUGUI>(label);
-            Set(Add(go, "NonVrDropdownContentItem"), "localizedText", Add(label, Loc));
-            return text;
-        }
 
         /// <summary>Part for each serialized component or GameObject field of the owner that holds nothing yet (text fields get TextMeshProUGUI).</summary>
         static List<Object> FieldParts(Component owner)

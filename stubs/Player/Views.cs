@@ -96,6 +96,20 @@ namespace Player
             return Prefab(root);
         }
 
+        /// <summary>A card shown in the received-cards popup (PlayerReceivedCardView): its canvas group, the receiver's name, the hand-full label and the 2D card face.</summary>
+        static Component ReceivedCard()
+        {
+            var root = PrefabRoot("PlayerReceivedCardView");
+            Add<RectTransform>(root);
+            var view = Add(root, "Boardgame.NonVR.Cards.PlayerReceivedCardView");
+            Set(view, "canvasGroup", Add<CanvasGroup>(root));
+            Set(view, "userName", Add<TMPro.TextMeshProUGUI>(Obj("userName", root)));
+            Set(view, "cardHandFull", Add<TMPro.TextMeshProUGUI>(Obj("cardHandFull", root)));
+            Set(view, "cardUI", Cards.Card2D(root));
+            Prefab(root);
+            return view;
+        }
+
         /// <summary>A UI view prefab: a rect transform root holding the named components.</summary>
         public static GameObject View(string name, params string[] components)
         {
@@ -400,7 +414,7 @@ namespace Player
             else if (t.StartsWith("NonVrSettingDropdown"))
             {
                 var dd = P(row, "dropdown", go, typeof(TMP_Dropdown).FullName);
-                if (dd != null) Add<TextMeshProUGUI>(UiObj("Caption", dd.gameObject));
+                if (dd is TMP_Dropdown dropdown) DropdownTemplate(dropdown);
                 Tmp(row, "currentItem");
                 Tmp(row, "customCaptionText");
                 if (t == "NonVrSettingDropdown") P(row, "widthControl");
@@ -473,6 +487,7 @@ namespace Player
             Fields(received, "view", "cardsParent", "gridParent", "titleLocalizer");
             Btn(received, "continueButton", received.gameObject, true);
             Set(received, "receivedCardSlotPrefab", View("ReceivedCardSlot").GetComponent<RectTransform>());
+            Set(received, "cardPrefab", ReceivedCard());
             var dice = P(hud, "diceOutcomeView", root);
             Add<Animator>(dice.gameObject);
             Fields(dice, "particlesParent");
@@ -580,12 +595,13 @@ namespace Player
             Set(info, "statusEffectPanelPrefab", c);
         }
 
-        /// <summary>NonVrPlayerHealthBar: the pivot, the state element groups, fill image, numbers and the armour backgrounds.</summary>
+        /// <summary>NonVrPlayerHealthBar: the pivot, the state element groups, fill image, numbers, the armour backgrounds and the minion experience meter.</summary>
         static void HealthBar(Component bar)
         {
             Fields(bar, "healthBarPivot", "aliveHealthBarElements", "aliveIndependentElements", "downedElements", "deadElements", "healthFillImage", "healthNumbersText",
                 "unarmoredBackground", "armorGoneBackground", "armorRemainingBackground", "magicArmorBackground", "magicAndNormalArmorBackground", "magicArmorOverlay",
                 "barkArmorBackground", "barkArmorOverlay");
+            Fields(P(bar, "minionExperienceMeter"), "fillImage", "fillPreviewImage", "defaultFractionText", "currentLevelIcon", "nextLevelIcon", "meterGroup");
         }
 
         /// <summary>

@@ -12,6 +12,7 @@ namespace Game.Tests
         public HostGameTests(GameSession session)
         {
             if (GamePlayer.GameState() != "MenuState") Leave();
+            session.Ready();
         }
 
         static readonly string[] HostPrivate = { "!click HostGameButton", "!click HostNextButton", "!click overlayButton", "!click StartPrivateHostButton", "!click HeroGuardian", "!click selectButton" };
