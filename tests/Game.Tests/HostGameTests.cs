@@ -8,12 +8,7 @@ namespace Game.Tests
     [Collection("Player")]
     public class HostGameTests
     {
-        /// <summary>A test before may have left a game running: the pause menu's exit takes it back to the lobby menu first.</summary>
-        public HostGameTests(GameSession session)
-        {
-            if (GamePlayer.GameState() != "MenuState") Leave();
-            session.Ready();
-        }
+        public HostGameTests(GameSession session) => session.Ready();
 
         static readonly string[] HostPrivate = { "!click HostGameButton", "!click HostNextButton", "!click overlayButton", "!click StartPrivateHostButton", "!click HeroGuardian", "!click selectButton" };
 
