@@ -97,6 +97,13 @@ namespace Player
             Lobby.LobbyScene(scene);
             var startup = Object.FindObjectOfType(Type("Boardgame.GameStartup"));
             Set(startup, "prefabRegistryPrefab", GameData.Find("VrPrefabRegistry"));
+            Set(startup, "arAbstractionManagerData", GameData.Find("ARAbstractionManagerData"));
+            // The table lid's bounds (BoundsCollision): a trigger volume the VR head leaves when the table tilts.
+            var lid = Object.FindObjectsOfType<Transform>().First(t => t.name == "BoardGameTableLid").gameObject;
+            var bounds = Add<BoxCollider>(lid);
+            bounds.isTrigger = true;
+            lid.layer = LayerMask.NameToLayer("Ignore Raycast");
+            Set(lid.GetComponent(Type("BoundsCollision")), "boundsCollider", bounds);
         }
 
         public static void RegisterPrefabs()
@@ -105,6 +112,9 @@ namespace Player
             GameData.Built["QuickActionMenu"] = QuickActionMenu;
             GameData.Built["WinScreen"] = WinScreen;
             GameData.Built["HighlightArrow"] = () => Prefab("HighlightArrow");
+            GameData.Built["ARContentCamera"] = ARContentCamera;
+            GameData.Built["ARBackendStandalone"] = ARBackendStandalone;
+            GameData.Built["EnemyProps"] = () => Prefab("EnemyProps", "EnemyProps");
             GameData.Built["VrHapticRegistry"] = () => PrefabOf("VrHapticRegistry", "Boardgame.Haptic.HapticRegistry");
         }
 
@@ -187,6 +197,37 @@ namespace Player
                 if (component == "ClickableButton") Add<BoxCollider>(at);
                 if (component.EndsWith("LocalizedText") || component == "ClickableButton") Add<TMPro.TextMeshPro>(at.transform.Find("Text")?.gameObject ?? Obj("Text", at));
             }
+        }
+
+        /// <summary>The AR content camera (ARContentCamera): the scaled camera that renders the board in the room.</summary>
+        static GameObject ARContentCamera()
+        {
+            var root = PrefabRoot("ARContentCamera");
+            var camera = Add<Camera>(Obj("ScaledContentCamera", root));
+            camera.enabled = false;
+            Add<AudioListener>(camera.gameObject);
+            Set(Add(root, "ARContentCamera"), "scaledContentCamera", camera);
+            return Prefab(root);
+        }
+
+        /// <summary>
+        /// The AR backend without a device (ARBackendStandalone): the physical camera, the content camera prefab, and the
+        /// standalone space aligner with one mapped surface (the floor: a mesh collider and renderer).
+        /// </summary>
+        static GameObject ARBackendStandalone()
+        {
+            var root = PrefabRoot("ARBackendStandalone");
+            var floor = Obj("Floor", root);
+            Add<MeshCollider>(floor);
+            Add<MeshRenderer>(floor).sharedMaterial = Blank("Floor");
+            Set(Add(root, "StandalonePhysicalSpaceAligner"), "surfaces", new[] { floor });
+            var camera = Add<Camera>(Obj("PhysicalCamera", root));
+            camera.enabled = false;
+            Add<AudioListener>(camera.gameObject);
+            var backend = Add(root, "ARBackendStandalone");
+            Set(backend, "physicalCamera", camera);
+            Set(backend, "contentCameraPrefab", GameData.Find("ARContentCamera"));
+            return Prefab(root);
         }
 
         /// <summary>The VR win screen (WinScreenView): its texts, buttons (named after their fields), pages, progress bar and podiums as blank parts.</summary>
