@@ -64,6 +64,8 @@ namespace Player
             var assets = Add(root, "DiceAssets");
             Set(assets, "diceDisplayPrefab", display);
             Part(assets, "diceSkin");
+            // The outcome effects the VR die plays where it lands.
+            Parts(assets, "hitParticle", "critParticle", "missParticle");
             for (int i = 0; i < normals.Length; i++)
             {
                 var face = Obj("Face" + (i + 1), root);

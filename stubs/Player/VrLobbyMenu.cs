@@ -10,6 +10,7 @@ namespace Player
 {
     public static class VrLobbyMenu
     {
+        static int s_Buttons;
         const string Menu = "Boardgame.Ui.LobbyMenu.";
 
         /// <summary>
@@ -50,7 +51,8 @@ namespace Player
 
         /// <summary>
         /// Each serialized field of an engine-object type that holds nothing gets a blank child part (arrays: count parts);
-        /// the game's own components made so get their parts the same way, two levels down.
+        /// the game's own components made so get their parts the same way, three levels down. Buttons are
+        /// spread out on a grid, so the laser can tell them apart.
         /// </summary>
         public static void FillParts(Component owner, GameObject parent, int count, int depth = 0)
         {
@@ -74,8 +76,13 @@ namespace Player
                         var c = go.GetComponent(ft) ?? go.AddComponent(ft);
                         Fill(c);
                         // A button is pressed by the laser hitting its collider.
-                        if (ft.Name == "ClickableButton") go.AddComponent<BoxCollider>();
-                        if (depth < 2 && ft.Assembly == Game) FillParts(c, go, count, depth + 1);
+                        if (ft.Name == "ClickableButton")
+                        {
+                            go.AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.08f, 0.02f);
+                            go.transform.localPosition = new Vector3(0.25f * (s_Buttons % 8), 0.12f * (s_Buttons / 8 % 8) + 0.5f, 0f);
+                            s_Buttons++;
+                        }
+                        if (depth < 3 && ft.Assembly == Game) FillParts(c, go, count, depth + 1);
                         return c;
                     }).ToList();
                     Set(owner, f.Name, f.FieldType.IsArray ? items : items[0]);

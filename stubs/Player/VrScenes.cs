@@ -231,7 +231,19 @@ namespace Player
         }
 
         /// <summary>The VR win screen (WinScreenView): its texts, buttons (named after their fields), pages, progress bar and podiums as blank parts.</summary>
-        static GameObject WinScreen() => View("WinScreen", "WinScreenView", 4);
+        static GameObject WinScreen()
+        {
+            var root = PrefabRoot("WinScreen");
+            VrLobbyMenu.FillParts(Add(root, "WinScreenView"), root, 4);
+            // The rank cards of the progress bar (WinScreenCosmeticCard): the cosmetics card beside each, its card mesh and collider.
+            foreach (var card in root.GetComponentsInChildren(Type("WinScreenCosmeticCard"), true))
+            {
+                VrLobbyMenu.FillParts(Add(card.gameObject, "CosmeticsCard"), null, 1);
+                Add<MeshRenderer>((GameObject)Get(card, "card"));
+                Add<BoxCollider>((GameObject)Get(card, "card"));
+            }
+            return Prefab(root);
+        }
 
         /// <summary>A VR view prefab: the view's component on the root and its serialized parts as blank children (buttons named after their fields).</summary>
         static GameObject View(string name, string type, int count = 1)
