@@ -106,6 +106,9 @@ namespace Player
             VfxMappings();
             // Loaded by VoiceSettings from Resources: the voice connection and the local recorder.
             Resources.Register("PhotonVoiceNetworkPrefab", Prefab("PhotonVoiceNetworkPrefab", "Photon.Voice.PUN.PhotonVoiceNetwork", "Photon.Voice.Unity.Recorder"));
+            // Network-instantiated by VoiceSettings for each seat: the player's voice (PhotonVoicePrefabVoice1..4).
+            for (int i = 1; i <= 4; i++)
+                Resources.Register("PhotonVoicePrefabVoice" + i, Prefab("PhotonVoicePrefabVoice" + i, "Photon.Pun.PhotonView", "Photon.Voice.Unity.Recorder", "Photon.Voice.PUN.PhotonVoiceView"));
             GameData.Built["InputConsoleMenu"] = VrScenes.InputConsoleMenu;
         }
     
@@ -142,6 +145,10 @@ namespace Player
             Add(skin, "FigureTransforms");
             Prefab(skin);
             var blank = Prefab("Cosmetic");
+            // A mask replaces the avatar's mask mesh, so it is a mesh too (blank).
+            var maskRoot = PrefabRoot("MaskCosmetic");
+            Add<MeshRenderer>(maskRoot).sharedMaterial = Blank("Mask");
+            var mask = Prefab(maskRoot);
             foreach (var (field, mapType, ids, prefabs) in new[]
             {
                 ("guardianSkinMap", "GuardianSkin", "GuardianCosmetic", new[] { "skinPrefab" }), ("hunterSkinMap", "HunterSkin", "HunterCosmetic", new[] { "skinPrefab" }),
@@ -158,7 +165,7 @@ namespace Player
                 {
                     var map = System.Activator.CreateInstance(Type(mapType));
                     Set(map, "cosmeticID", values[i]);
-                    foreach (var prefab in prefabs) Set(map, prefab, field.EndsWith("SkinMap") && prefabs[0] == "skinPrefab" ? skin : blank);
+                    foreach (var prefab in prefabs) Set(map, prefab, field.EndsWith("SkinMap") && prefabs[0] == "skinPrefab" ? skin : prefab == "maskPrefab" ? mask : blank);
                     maps.SetValue(map, i);
                 }
                 Set(registry, field, maps);
@@ -377,13 +384,13 @@ namespace Player
             return selector;
         }
 
-        /// <summary>One version info: the version text (VersionText with its LocalizedText), the news link and the unread news marker.</summary>
+        /// <summary>One version info: the version text (VersionText with its LocalizedText and the version template's key), the news link and the unread news marker.</summary>
         static void VersionInfo(Component view, GameObject holder)
         {
             var info = System.Activator.CreateInstance(Type("DesktopLobbyMenuView+VersionInfo"));
             var text = Rect("VersionText", holder);
             Add<TMPro.TextMeshProUGUI>(text);
-            Add(text, Loc);
+            Set(Add(text, Loc), "stringID", "Ui/versionControl/versionText");
             Set(info, "text", Add(text, "VersionText"));
             var link = Rect("NewsLink", holder);
             Set(info, "link", Add(link, Ui + "TextLinkController"));
@@ -602,12 +609,16 @@ namespace Player
                 P(card, "emptySlot");
                 var face = P(card, "card") as Component;
                 Ps(face, null, "categoryImageHolderSingle", "categoryImageSingle", "categoryImageDouble", "concealedOverlay", "unlockAnimator");
-                Set(face, "cosmeticItem", Tile(Rect("cosmeticItem", face.gameObject), "NonVrCosmeticItem"));
+                var item = Tile(Rect("cosmeticItem", face.gameObject), "NonVrCosmeticItem");
+                Set(face, "cosmeticItem", item);
+                ((Component)Get(item, "toggleButton")).name = "RewardCard" + i + "Button";
                 list.Add(card);
             }
             Set(bar, "winScreenCosmeticCards", list);
             var equip = Go(P(bar, "equipPage", null, null, false));
             Ps(bar, equip, "equipButton", "cancelEquipButton", "equipImage");
+            ((Component)Get(bar, "equipButton")).name = "EquipRewardButton";
+            ((Component)Get(bar, "cancelEquipButton")).name = "CancelEquipRewardButton";
             Localized(bar, "equipTitleLocalizer", equip);
             Localized(bar, "equipDescriptionLocalizer", equip);
             Selector(bar, "defaultSelector", Get(bar, "leftProgressButton"));
@@ -751,31 +762,6 @@ namespace Player
             ["musicVolumeSetting"] = "VRUserSetting_VolumeMusic", ["sfxVolumeSetting"] = "VRUserSetting_VolumeSfx",
             ["voiceChatVolumeSetting"] = "VRUserSetting_VolumeVoiceChat",
         };
-
-        /// <summary>
-        /// A dropdown's caption label and list template (inactive, copied when the list opens): Template/Viewport/Content/Item,
-        /// the item with its toggle and its label; the caption and each item label carry the game's content item marker with
-        /// a localized text (the game gives each option row its language's font; the caption is the first marker found).
-        /// </summary>
-        static void DropdownTemplate(TMPro.TMP_Dropdown dropdown)
-        {
-            var caption = Rect("Label", dropdown.gameObject);
-            var captionText = ContentItem(caption, caption);
-            if (dropdown.captionText == null) dropdown.captionText = captionText;
-            var template = Rect("Template", dropdown.gameObject, false);
-            var item = Rect("Item", Rect("Content", Rect("Viewport", template)));
-            Add<UnityEngine.UI.Toggle>(item);
-            dropdown.itemText = ContentItem(item, Rect("Item Label", item));
-            dropdown.template = template.GetComponent<RectTransform>();
-        }
-
-        /// <summary>The content item marker on the object, its localized text (with the text) on the label.</summary>
-        static TMPro.TMP_Text ContentItem(GameObject go, GameObject label)
-        {
-            var text = Add<TMPro.TextMeshProUGUI>(label);
-            Set(Add(go, "NonVrDropdownContentItem"), "localizedText", Add(label, Loc));
-            return text;
-        }
 
         /// <summary>Part for each serialized component or GameObject field of the owner that holds nothing yet (text fields get TextMeshProUGUI).</summary>
         static List<Object> FieldParts(Component owner)

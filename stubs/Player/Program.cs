@@ -33,6 +33,7 @@ namespace Player
             Lobby.RegisterPrefabs();
             Registry.RegisterPrefabs();
             Level.RegisterPrefabs();
+            Onboarding.RegisterPrefabs();
             VrScenes.RegisterPrefabs();
             GameData.Link();
             Scenes.RegisterAll();

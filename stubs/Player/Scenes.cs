@@ -26,7 +26,7 @@ namespace Player
             SceneManager.RegisterBuildScene(Root + "Intro.unity", VrScenes.IntroScene);
             SceneManager.RegisterBuildScene(Root + "Lobby.unity", VrScenes.LobbyScene);
             // Other scenes of the build list that the game names (no start objects are read from them on the way to the menu).
-            SceneManager.RegisterBuildScene(Root + "Onboarding.unity", null);
+            SceneManager.RegisterBuildScene(Root + "Onboarding.unity", Onboarding.Scene);
             foreach (var level in Lobby.LevelSceneNames())
                 SceneManager.RegisterBuildScene(Root + "Levels-Rift/" + level + ".unity", Level.LevelScene);
         }

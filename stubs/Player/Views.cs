@@ -29,7 +29,7 @@ namespace Player
             Set(registry, "backgroundView", View("NonVrBackgroundView"));
             Set(registry, "fpsView", FpsView());
             Set(registry, "tutorialView", TutorialView());
-            Set(registry, "tutorialHighlightTile", Prefab("TutorialHighlightTile"));
+            Set(registry, "tutorialHighlightTile", Onboarding.HighlightTile());
             Set(registry, "settingButtonLeftRight", SettingPrefab("LeftRight", Settings + "NonVrSettingLeftRight"));
             Set(registry, "settingButtonDropDown", SettingPrefab("DropDown", Settings + "NonVrSettingDropdown"));
             Set(registry, "settingButtonSlider", SettingPrefab("Slider", Settings + "NonVrSettingSlider"));
@@ -94,6 +94,20 @@ namespace Player
             foreach (var s in root.GetComponentsInChildren<Selectable>(true))
                 if (s.GetType().Namespace == "Boardgame.NonVR.Ui") Add<Animator>(s.gameObject);
             return Prefab(root);
+        }
+
+        /// <summary>A card shown in the received-cards popup (PlayerReceivedCardView): its canvas group, the receiver's name, the hand-full label and the 2D card face.</summary>
+        static Component ReceivedCard()
+        {
+            var root = PrefabRoot("PlayerReceivedCardView");
+            Add<RectTransform>(root);
+            var view = Add(root, "Boardgame.NonVR.Cards.PlayerReceivedCardView");
+            Set(view, "canvasGroup", Add<CanvasGroup>(root));
+            Set(view, "userName", Add<TMPro.TextMeshProUGUI>(Obj("userName", root)));
+            Set(view, "cardHandFull", Add<TMPro.TextMeshProUGUI>(Obj("cardHandFull", root)));
+            Set(view, "cardUI", Cards.Card2D(root));
+            Prefab(root);
+            return view;
         }
 
         /// <summary>A UI view prefab: a rect transform root holding the named components.</summary>
@@ -227,7 +241,7 @@ namespace Player
             Loc(view, "floorNameLocalizer", main);
             Loc(view, "floorNumberLocalizer", main);
             var version = P(view, "versionNumber", main);
-            if (version != null) { Add<TextMeshProUGUI>(version.gameObject); Add(version.gameObject, Localized); }
+            if (version != null) { Add<TextMeshProUGUI>(version.gameObject); Set(Add(version.gameObject, Localized), "stringID", "Ui/versionControl/versionText"); }
 
             var cosmetics = UiObj("CosmeticsPage", root, false);
             Set(view, "cosmeticsViewController", CosmeticsView(cosmetics));
@@ -400,7 +414,7 @@ namespace Player
             else if (t.StartsWith("NonVrSettingDropdown"))
             {
                 var dd = P(row, "dropdown", go, typeof(TMP_Dropdown).FullName);
-                if (dd != null) Add<TextMeshProUGUI>(UiObj("Caption", dd.gameObject));
+                if (dd is TMP_Dropdown dropdown) DropdownTemplate(dropdown);
                 Tmp(row, "currentItem");
                 Tmp(row, "customCaptionText");
                 if (t == "NonVrSettingDropdown") P(row, "widthControl");
@@ -473,6 +487,7 @@ namespace Player
             Fields(received, "view", "cardsParent", "gridParent", "titleLocalizer");
             Btn(received, "continueButton", received.gameObject, true);
             Set(received, "receivedCardSlotPrefab", View("ReceivedCardSlot").GetComponent<RectTransform>());
+            Set(received, "cardPrefab", ReceivedCard());
             var dice = P(hud, "diceOutcomeView", root);
             Add<Animator>(dice.gameObject);
             Fields(dice, "particlesParent");
@@ -541,7 +556,9 @@ namespace Player
         static void GroupView(Component group)
         {
             var go = group.gameObject;
+            // The frames stand one below the other, as the view's layout places them.
             Set(group, "playerFrames", Enumerable.Range(1, 4).Select(i => PlayerFrame(UiObj("GroupFrame" + i, go), Ui + "NonVrGroupFrame")).ToArray());
+            for (int i = 0; i < 4; i++) go.transform.Find("GroupFrame" + (i + 1)).localPosition = new Vector3(0, -120 * i, 0);
             foreach (var f in new[] { "enemyFrame", "friendFrame" }) Fields(P(group, f), "turnMeterArrowPosition");
             Fields(group, "turnMeterArrow", "controlPromptsHolder", "controlPrompts");
             var switcher = P(group, "statusControlPromptSwitcher");
@@ -578,12 +595,13 @@ namespace Player
             Set(info, "statusEffectPanelPrefab", c);
         }
 
-        /// <summary>NonVrPlayerHealthBar: the pivot, the state element groups, fill image, numbers and the armour backgrounds.</summary>
+        /// <summary>NonVrPlayerHealthBar: the pivot, the state element groups, fill image, numbers, the armour backgrounds and the minion experience meter.</summary>
         static void HealthBar(Component bar)
         {
             Fields(bar, "healthBarPivot", "aliveHealthBarElements", "aliveIndependentElements", "downedElements", "deadElements", "healthFillImage", "healthNumbersText",
                 "unarmoredBackground", "armorGoneBackground", "armorRemainingBackground", "magicArmorBackground", "magicAndNormalArmorBackground", "magicArmorOverlay",
                 "barkArmorBackground", "barkArmorOverlay");
+            Fields(P(bar, "minionExperienceMeter"), "fillImage", "fillPreviewImage", "defaultFractionText", "currentLevelIcon", "nextLevelIcon", "meterGroup");
         }
 
         /// <summary>
@@ -595,7 +613,7 @@ namespace Player
         {
             var root = PrefabRoot("NonVrTutorialView");
             Add<RectTransform>(root);
-            Add(root, "Onboarding.DesktopTutorialView");
+            var tutorial = Add(root, "Onboarding.DesktopTutorialView");
             var textBox = UiObj("Textbox", root);
             Text(textBox, "Text");
             UiObj("NextArrow", textBox, false);
@@ -607,8 +625,13 @@ namespace Player
             var glyphs = Add(UiObj("GlyphManager", root), Ui + "DesktopTutorialGlyphManager");
             var goal = Add(UiObj("CurrentGoal", root), "Boardgame.NonVR.DesktopTutorialCurrentGoalDisplay");
             Set(goal, "glyphManager", glyphs);
-            Fields(goal, "textLocalizer", "headline", "image");
+            Fields(goal, "textLocalizer", "headline", "image", "gamepadControlPrompts");
             Btn(goal, "button", goal.gameObject, true);
+            // The skip prompt (hold the skip key), the exit button and the hidden gamepad notice; the skip view under the view.
+            Fields(P(tutorial, "skipOnboardingInfo"), "canvasGroup", "holdButtonToLeaveLocalizedText");
+            P(tutorial, "gamepadDisconnectPopup", null, null, false);
+            Btn(tutorial, "exitTutorialButton", root, true);
+            Fields(Add(UiObj("SkipOnboarding", root), "Boardgame.Onboarding.SkipOnboardingView"), "canvasGroup", "skipPromptText", "skipProcessText", "buttonCancel");
             return UiPrefab(root);
         }
 
