@@ -29,6 +29,7 @@ namespace Player
             SceneManager.RegisterBuildScene(Root + "Onboarding.unity", Onboarding.Scene);
             foreach (var level in Lobby.LevelSceneNames())
                 SceneManager.RegisterBuildScene(Root + "Levels-Rift/" + level + ".unity", Level.LevelScene);
+            BrainTests.RegisterAll();
         }
 
         /// <summary>

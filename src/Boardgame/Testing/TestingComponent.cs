@@ -230,6 +230,8 @@ namespace Boardgame.Testing
             pv = gameContext.photonView;
             levelManager = gameContext.levelManager;
             serializableEventQueue = gameContext.serializableEventQueue;
+            BrainTest.gameContext = gameContext;
+            RegisterTestCommands();
         }
 
         /// <summary>
