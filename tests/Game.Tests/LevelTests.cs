@@ -77,7 +77,7 @@ namespace Game.Tests
             Assert.False(Context().boardModel.tileSet.GetTile(6, 1).BlocksView());
             Assert.True(gold.IsVisible);
 
-            Type("endLevel");
+            Type("endGame");
             GamePlayer.RunUntil(() => GamePlayer.GameState() == "PostGameState", 60 * 30);
             Type("!click mainMenuButton");
             GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 30);
