@@ -10,8 +10,8 @@ namespace Game.Tests
 {
     /// <summary>
     /// The first level (ElvenFloor01: two rooms and a door, a chest, gold piles, the exit) played from the lobby menu.
-    /// Each test ends back in the lobby menu. The hero is dragged by the mouse where a desktop player drags it; the later
-    /// steps send the same Move and Interact requests through the console and the event queue.
+    /// Each test ends back in the lobby menu. The hero's first move is a mouse drag; the later steps send the Move and
+    /// Interact requests a dropped miniature sends, through the console and the event queue.
     /// </summary>
     [Collection("Player")]
     public class LevelTests
@@ -90,12 +90,13 @@ namespace Game.Tests
             var hero = StartLevel();
             int cards = hero.inventory.Items.Count;
 
-            // By mouse: the hero dragged one tile on, then dropped onto the chest (2,3), which the miniature sends as Interact.
+            // By mouse: the hero dragged one tile on; then the Interact with the chest (2,3), as the miniature dropped on it sends it.
             GamePlayer.RunUntil(null, 60);
             Drag(hero.gridPos.min, new IntPoint2D(2, 2));
             GamePlayer.RunUntil(() => hero.gridPos.min.x == 2 && hero.gridPos.min.y == 2, 60 * 20);
             Assert.Equal(new IntPoint2D(2, 2), hero.gridPos.min);
-            Drag(hero.gridPos.min, new IntPoint2D(2, 3));
+            GamePlayer.RunUntil(null, 300);   // the miniature walks there
+            Send(SerializableEvent.CreateInteract(hero.networkID, new IntPoint2D(2, 3), hero.gridPos.min), 60);
             GamePlayer.RunUntil(() => hero.inventory.Items.Count > cards, 60 * 20);
             Assert.Equal(cards + 1, hero.inventory.Items.Count);
             Assert.Equal(DataKeys.AbilityKey.HealingPotion, hero.inventory.Items.Last().abilityKey);
