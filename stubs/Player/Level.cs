@@ -37,8 +37,8 @@ namespace Player
             GameData.Built["Piece_HeroBarbarian"] = () => Piece("HeroBarbarian", hero: true);
             GameData.Built["Piece_Rat"] = () => Piece("Rat");
             GameData.Built["Piece_WarlockMinion"] = () => Piece("WarlockMinion");
-            GameData.Built["Piece_ElvenQueen"] = () => Piece("ElvenQueen");
-            GameData.Built["Piece_EndLevelChest"] = () => Piece("EndLevelChest", root => Add<Animator>(Tag(root, "InteractableAnimator")));
+            foreach (var id in new[] { "ElvenQueen", "TheUnspoken", "TheUnheard" }) GameData.Built["Piece_" + id] = () => Piece(id);
+            GameData.Built["Piece_EndLevelChest"] = () => Piece("EndLevelChest", root => Interactable(root, "None"));
             GameData.Built["Piece_LevelEntrance"] = () => Piece("LevelEntrance", LevelEntrance);
             GameData.Built["Piece_LevelExit"] = () => Piece("LevelExit", LevelExit);
             GameData.Built["Piece_AltarOfBlessing"] = () => Piece("AltarOfBlessing", Poi);

@@ -77,7 +77,7 @@ namespace Game.Tests
             Assert.False(Context().boardModel.tileSet.GetTile(6, 1).BlocksView());
             Assert.True(gold.IsVisible);
 
-            Type("endLevel");
+            Type("endGame");
             GamePlayer.RunUntil(() => GamePlayer.GameState() == "PostGameState", 60 * 30);
             Type("!click mainMenuButton");
             GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 30);
@@ -112,9 +112,10 @@ namespace Game.Tests
             Type("move 5 1 11 2");
             GamePlayer.RunUntil(() => hero.gridPos.min.x == 11, 60 * 20);
             Send(SerializableEvent.CreateInteract(hero.networkID, new IntPoint2D(12, 2), hero.gridPos.min), 60);
-            GamePlayer.RunUntil(() => GamePlayer.GameState() == "PostGameState", 60 * 30);
-            Assert.Equal("PostGameState", GamePlayer.GameState());
+            GamePlayer.RunUntil(() => GamePlayer.GameState() == "ShoppingState", 60 * 30);
+            Assert.Equal("ShoppingState", GamePlayer.GameState());
 
+            Type("endGame");
             Type("!click mainMenuButton");
             GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 30);
             Assert.Equal("MenuState", GamePlayer.GameState());

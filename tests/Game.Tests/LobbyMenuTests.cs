@@ -27,7 +27,7 @@ namespace Game.Tests
         public LobbyMenuTests(GameSession session)
         {
             if (GamePlayer.GameState() == "MenuState") { session.Ready(); return; }
-            GamePlayer.Input.Type("endLevel");
+            GamePlayer.Input.Type("endGame");
             GamePlayer.RunUntil(() => GamePlayer.GameState() == "PostGameState", 60 * 60);
             GamePlayer.Input.Type("!click mainMenuButton");
             GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 60);

@@ -36,7 +36,7 @@ namespace Game.Tests
             Assert.Equal(start.y, hero.gridPos.min.y);
 
             // Back to the lobby menu for the tests that follow.
-            GamePlayer.Input.Type("endLevel");
+            GamePlayer.Input.Type("endGame");
             GamePlayer.Input.Type("!click mainMenuButton");
             GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 60);
             Assert.Equal("MenuState", GamePlayer.GameState());

@@ -42,7 +42,7 @@ namespace Game.Tests
             Assert.True(hero.GetHealth() < health);
 
             // Back to the lobby menu for the tests that follow.
-            foreach (var line in new[] { "endLevel", "!click mainMenuButton" }) GamePlayer.Input.Type(line);
+            foreach (var line in new[] { "endGame", "!click mainMenuButton" }) GamePlayer.Input.Type(line);
             GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 60);
         }
     }
