@@ -1,0 +1,103 @@
+using System.Linq;
+using Boardgame;
+using Boardgame.BoardEntities;
+using Player;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The adventure over several floors (ElvenFloor01, the shop ElvenShop01, the boss floor ElvenFloor02) played from
+    /// the lobby menu. Each test ends back in the lobby menu (the console's endGame, the win screen's main menu button).
+    /// </summary>
+    [Collection("Player")]
+    public class AdventureTests
+    {
+        public AdventureTests(GameSession session) => session.Ready();
+
+        static GameContext Context() => Build.Get(UnityEngine.Object.FindObjectOfType<GameStartup>(), "gameContext") as GameContext;
+        static PieceAndTurnController Turns() => Context()?.pieceAndTurnController;
+
+        static void Type(params string[] lines)
+        {
+            foreach (var line in lines) GamePlayer.Input.Type(line);
+        }
+
+        static Piece StartLevel()
+        {
+            Type("!click SkirmishButton", "!key Return", "!click ConfirmSkirmishButton");
+            GamePlayer.RunUntil(() => GamePlayer.GameState() == "PlayingState", 60 * 120);
+            GamePlayer.RunUntil(() => Turns()?.CurrentPiece?.IsPlayer() == true, 60 * 120);
+            Assert.Equal("PlayingState", GamePlayer.GameState());
+            return Turns().CurrentPiece;
+        }
+
+        static Piece MyHero() => Turns().GetPlayerPieces().FirstOrDefault();
+
+        static void BackToMenu()
+        {
+            Type("endGame", "!click mainMenuButton");
+            GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 60);
+            Assert.Equal("MenuState", GamePlayer.GameState());
+        }
+
+        [Fact]
+        public void TheHeroCarriesOverThroughTheShopToTheNextFloor()
+        {
+            var hero = StartLevel();
+            int cards = hero.inventory.Items.Count;
+
+            Type("endLevel");
+            GamePlayer.RunUntil(() => GamePlayer.GameState() == "ShoppingState", 60 * 60);
+            Assert.Equal("ShoppingState", GamePlayer.GameState());
+            Assert.Equal("ElvenShop01", Context().levelManager.currentlyLoadedScene);
+            Assert.Equal(DataKeys.BoardPieceId.HeroGuardian, MyHero()?.boardPieceId);
+
+            Type("!click readyToExitButton");
+            GamePlayer.RunUntil(() => GamePlayer.GameState() == "PlayingState" && Context().levelManager.currentlyLoadedScene == "ElvenFloor02" && MyHero() != null, 60 * 60);
+            Assert.Equal("ElvenFloor02", Context().levelManager.currentlyLoadedScene);
+            var carried = MyHero();
+            Assert.Equal(DataKeys.BoardPieceId.HeroGuardian, carried.boardPieceId);
+            Assert.Equal(cards, carried.inventory.Items.Count);
+            // On the entrance's start tile (the entrance stands on (0, 2)).
+            Assert.Equal(1, carried.gridPos.min.x);
+            Assert.Equal(2, carried.gridPos.min.y);
+            BackToMenu();
+        }
+
+        [Fact]
+        public void ACardBoughtInTheShopCostsItsPrice()
+        {
+            var hero = StartLevel();
+            // The gold pile beside the entrance (1, 3).
+            Type($"move {hero.gridPos.min.x} {hero.gridPos.min.y} 1 3");
+            GamePlayer.RunUntil(() => MyHero()?.GetGoldAmount() > 0, 60 * 20);
+            int gold = MyHero().GetGoldAmount();
+            Assert.True(gold >= 20);
+
+            Type("endLevel");
+            GamePlayer.RunUntil(() => GamePlayer.GameState() == "ShoppingState", 60 * 60);
+            GamePlayer.RunUntil(null, 120);
+            var buyer = MyHero();
+            int cards = buyer.inventory.Items.Count;
+            // By keys: up to the shop's cards, Return buys the selected one (the healing potion, 20 gold).
+            Type("!key Up", "!wait 30", "!key Return");
+            GamePlayer.RunUntil(() => buyer.inventory.Items.Count > cards, 60 * 20);
+            Assert.Equal(cards + 1, buyer.inventory.Items.Count);
+            Assert.Equal(gold - 20, buyer.GetGoldAmount());
+            BackToMenu();
+        }
+
+        [Fact]
+        public void RestartLevelLoadsTheLevelAgain()
+        {
+            StartLevel();
+            Type("restartLevel");
+            GamePlayer.RunUntil(() => Context().levelManager.currentlyLoadedScene == "", 60 * 30);
+            GamePlayer.RunUntil(() => Context().levelManager.currentlyLoadedScene == "ElvenFloor01" && MyHero()?.GameObject != null, 60 * 60);
+            Assert.Equal("ElvenFloor01", Context().levelManager.currentlyLoadedScene);
+            Assert.NotNull(MyHero()?.GameObject);
+            BackToMenu();
+        }
+    }
+}
