@@ -112,6 +112,7 @@ namespace Player
             GameData.Built["QuickActionMenu"] = QuickActionMenu;
             GameData.Built["WinScreen"] = WinScreen;
             GameData.Built["HighlightArrow"] = () => Prefab("HighlightArrow");
+            GameData.Built["TutorialTextBox"] = TutorialTextBox;
             GameData.Built["ARContentCamera"] = ARContentCamera;
             GameData.Built["ARBackendStandalone"] = ARBackendStandalone;
             GameData.Built["EnemyProps"] = () => Prefab("EnemyProps", "EnemyProps");
@@ -197,6 +198,17 @@ namespace Player
                 if (component == "ClickableButton") Add<BoxCollider>(at);
                 if (component.EndsWith("LocalizedText") || component == "ClickableButton") Add<TMPro.TextMeshPro>(at.transform.Find("Text")?.gameObject ?? Obj("Text", at));
             }
+        }
+
+        /// <summary>The VR tutorial's text box (TutorialTextBox is added to it): the parts its Awake finds by path.</summary>
+        static GameObject TutorialTextBox()
+        {
+            var root = PrefabRoot("TutorialTextBox");
+            Paths(root, ("SmallBackground", null), ("Background", null), ("TextBox/Canvas/Text", "TMPro.TextMeshProUGUI"), ("TextBox/Canvas/SmallText", "TMPro.TextMeshProUGUI"),
+                ("TextBox/Canvas/ButtonText", "TMPro.TextMeshProUGUI"), ("TextBox/Canvas/Image", "UnityEngine.UI.Image"), ("TileHighlight", null),
+                ("Button", "ClickableButton"), ("SkipOnboardingInfo", "Boardgame.Onboarding.SkipOnboardingInfo"), ("TargetPointer", "CardTargetPointer"));
+            foreach (var text in new[] { "Text", "SmallText" }) Add(root.transform.Find("TextBox/Canvas/" + text).gameObject, "Fidelity.Localization.LocalizedText");
+            return Prefab(root);
         }
 
         /// <summary>The AR content camera (ARContentCamera): the scaled camera that renders the board in the room.</summary>
