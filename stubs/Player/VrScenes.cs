@@ -97,6 +97,7 @@ namespace Player
             Lobby.LobbyScene(scene);
             var startup = Object.FindObjectOfType(Type("Boardgame.GameStartup"));
             Set(startup, "prefabRegistryPrefab", GameData.Find("VrPrefabRegistry"));
+            DebugTools.VrLobby();
         }
 
         public static void RegisterPrefabs()
