@@ -135,7 +135,7 @@ namespace Player
 
         /// <summary>
         /// The cosmetics registry: for every cosmetic id (None aside) of each hero, the dice, the mask, the gloves and the
-        /// base plate, a blank prefab (a hero skin holds the animator and figure transforms its swapper reads).
+        /// base plate, a blank prefab (a mask holds its mesh renderer; a hero skin holds the animator and figure transforms its swapper reads).
         /// </summary>
         static Object CosmeticsRegistry()
         {
