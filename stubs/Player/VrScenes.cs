@@ -104,6 +104,7 @@ namespace Player
             bounds.isTrigger = true;
             lid.layer = LayerMask.NameToLayer("Ignore Raycast");
             Set(lid.GetComponent(Type("BoundsCollision")), "boundsCollider", bounds);
+            DebugTools.VrLobby();
         }
 
         public static void RegisterPrefabs()
