@@ -23,7 +23,7 @@ namespace Player
             },
             ["FocusCamera"] = new[]
             {
-                V("Move", "<Gamepad>/leftStick"), V("MouseMove", "<Mouse>/delta"), A("EnableMouseMove", "<Mouse>/middleButton"), V("Rotate", "<Gamepad>/rightStick/x"), V("RotateMouse", "<Mouse>/delta"),
+                V("Move", "<Gamepad>/leftStick"), V("MouseMove", "<Mouse>/delta"), A("EnableMouseMove", "<Mouse>/middleButton"), V("Rotate", "<Gamepad>/rightStick/x"), V("RotateMouse", "<Mouse>/delta/x"),
                 A("EnableRotateMouse", "<Mouse>/rightButton"), V("Distance", "<Gamepad>/rightStick/y", "<Mouse>/scroll/y"), V("UpDown"), A("NextTarget"), A("PreviousTarget"),
                 A("RefocusTarget"), A("SwitchBehaviour"), A("SlowDownInput", "<Keyboard>/leftShift"),
                 A("HeroSlot1", "<Keyboard>/1"), A("HeroSlot2", "<Keyboard>/2"), A("HeroSlot3", "<Keyboard>/3"), A("HeroSlot4", "<Keyboard>/4"),

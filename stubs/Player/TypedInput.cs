@@ -25,6 +25,7 @@ namespace Player
     ///   !pointat NAME  moves the mouse over the named object (the centre of its collider's or renderer's bounds)
     ///   !press [left|right], !release [left|right]   presses or releases a mouse button where the mouse is
     ///   !mouseclick [left|right]   presses a mouse button for one frame and releases it on the next
+    ///   !scroll N      turns the mouse wheel N lines (positive away from the user, zooming in; negative towards)
     ///   !wait N        lets N frames pass
     ///   !quit          quits as Application.Quit does
     ///   !vrpoint, !vrpress, !vrrelease   the simulated VR controllers (see VrInput)
@@ -125,6 +126,7 @@ namespace Player
                     case "press": MouseButton(arg, true); return;
                     case "release": MouseButton(arg, false); return;
                     case "mouseclick": MouseButton(arg, true); MouseButton(arg, false); return;
+                    case "scroll": Scroll(arg); return;
                     case "wait": for (int i = int.TryParse(arg, out var n) ? n : 1; i > 0; i--) Step(() => { }); return;
                     case "quit": Step(() => Application.Quit()); return;
                     case "vrpoint": VrInput.Point(this, arg); return;
@@ -286,6 +288,17 @@ namespace Player
                 var renderer = target.GetComponentInChildren<Renderer>();
                 var centre = collider != null ? collider.bounds.center : renderer != null ? renderer.bounds.center : target.transform.position;
                 MoveMouseOver(centre, name);
+            });
+        }
+
+        /// <summary>One wheel line is 1 for the legacy Input and 120 for the input system's mouse (the desktop wheel's notch).</summary>
+        void Scroll(string arg)
+        {
+            float lines = float.TryParse(arg, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var n) ? n : 1f;
+            Step(() =>
+            {
+                Input.SetMouseScroll(new Vector2(0f, lines));
+                NewMouse.current?.AddScroll(new Vector2(0f, lines * 120f));
             });
         }
 
