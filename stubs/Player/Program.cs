@@ -12,6 +12,7 @@ namespace Player
     ///   -nonvr       the game's own switch: BootSelector opens the desktop boot scene
     ///   --frames N   stops after N frames (a bounded run)
     ///   --scene NAME opens that scene of the build list first instead of scene 0 (e.g. StartupDesktop)
+    ///   --lounge     opens the lounge's lobby scene (BowserLobby, MotherbrainBowserAPIIntegration) first
     ///   --realtime   paces frames to the wall clock (the default when standard input is a terminal)
     ///   --brain-tests runs the game's brain tests as its play-mode test runner starts them (BrainTests.Request)
     /// Lines on standard input are typed into the game (see TypedInput); end of input quits as Application.Quit does.
@@ -98,6 +99,7 @@ namespace Player
                 if (args[i] == "--frames" && i + 1 < args.Length) frames = int.Parse(args[++i]);
                 else if (args[i] == "--scene" && i + 1 < args.Length) scene = args[++i];
                 else if (args[i] == "--realtime") realtime = true;
+                else if (args[i] == "--lounge") scene = "BowserLobby";
                 else if (args[i] == "--brain-tests") BrainTests.Request();
             }
             Boot(scene, Console.In);

@@ -1,0 +1,136 @@
+// Engine run-time part (the lounge's scenes): the lounge's lobby scene (MotherbrainBowserAPIIntegration), the scene
+// `Bowser` (Entrypoint) and the scene `BowserHobbyShop` (GameStateHobbyShopData), with each part's references as blank art.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using static Player.Build;
+using Object = UnityEngine.Object;
+
+namespace Player
+{
+    public static class Lounge
+    {
+        /// <summary>The lounge's lobby scene (its name in the build list is made up; it is the lounge's `returnScene`).</summary>
+        public const string LobbyScene = Scenes.Root + "BowserLobby.unity";
+        static Object s_Integration;
+
+        public static void RegisterAll()
+        {
+            SceneManager.RegisterBuildScene(LobbyScene, Lobby);
+            SceneManager.RegisterBuildScene(Scenes.Root + "Bowser.unity", Bowser);
+            SceneManager.RegisterBuildScene(Scenes.Root + "BowserHobbyShop.unity", HobbyShop);
+        }
+
+        /// <summary>The one BowserIntegration asset the lobby and the lounge share.</summary>
+        static Object Integration() => s_Integration ??= Make(FieldType("Bowser.GameIntegration.Entrypoint", "bowserIntegration"), "BowserIntegration", null, 0);
+
+        static Type FieldType(string typeName, string field) => Type(typeName).GetField(field).FieldType;
+
+        /// <summary>The lobby: the menu component with its buttons (named for `!click`), the ten digit buttons and the scene settings.</summary>
+        static void Lobby(Scene scene)
+        {
+            Scenes.Camera();
+            var go = Obj("BowserAPIIntegration", null, false);
+            var menu = Add(go, "Bowser.GameIntegration.MotherbrainBowserAPIIntegration");
+            var settings = Make(FieldType("Bowser.GameIntegration.MotherbrainBowserAPIIntegration", "sceneSettings"), "SceneSettings", null, 0);
+            Set(Get(settings, "integration"), "Name", "BowserLobby");
+            Set(menu, "sceneSettings", settings);
+            Set(menu, "bowserIntegration", Integration());
+            var buttons = new List<UnityEngine.UI.Button>();
+            for (int i = 0; i < 10; i++) buttons.Add(Button(go, "AddNumberButton" + i));
+            Set(menu, "addNumberToRoomCodeButtons", buttons.ToArray());
+            var rooms = new List<UnityEngine.UI.Button>();
+            for (int i = 0; i < 4; i++) rooms.Add(Button(go, "JoinPublicRoomButton" + i));
+            Set(menu, "joinPublicRoomButtons", rooms.ToArray());
+            Set(menu, "createPublicRoomButton", Button(go, "CreatePublicRoomButton"));
+            Set(menu, "createPrivateRoomButton", Button(go, "CreatePrivateRoomButton"));
+            Set(menu, "joinPrivateRoomButton", Button(go, "JoinPrivateRoomButton"));
+            Set(menu, "clearRoomCodeButton", Button(go, "ClearRoomCodeButton"));
+            Deep(menu, go, 0);
+            go.SetActive(true);
+        }
+
+        static UnityEngine.UI.Button Button(GameObject parent, string name)
+        {
+            var go = Rect(name, parent);
+            var button = Add<UnityEngine.UI.Button>(go);
+            Add<TMPro.TextMeshProUGUI>(Rect("Text", go));
+            return button;
+        }
+
+        /// <summary>Scene `Bowser`: the Entrypoint and its data, under a camera rig.</summary>
+        static void Bowser(Scene scene)
+        {
+            var rig = Obj("XRRig");
+            var camera = Scenes.Camera();
+            camera.transform.SetParent(rig.transform, false);
+            var go = Obj("Entrypoint", null, false);
+            var entry = Add(go, "Bowser.GameIntegration.Entrypoint");
+            Set(entry, "bowserIntegration", Integration());
+            Deep(entry, go, 0);
+            go.SetActive(true);
+        }
+
+        /// <summary>Scene `BowserHobbyShop`: the root object holding GameStateHobbyShopData with every part's references.</summary>
+        static void HobbyShop(Scene scene)
+        {
+            var go = Obj("HobbyShop", null, false);
+            var data = Add(go, "Bowser.GameIntegration.GameStateHobbyShopData");
+            Deep(data, go, 0);
+            go.SetActive(true);
+        }
+
+        /// <summary>
+        /// Every reference a scene's serialized fields hold, as blank art: a GameObject field a child object, a component
+        /// field a child holding that component, an asset field a new asset of its type, a [Serializable] class its fields
+        /// filled the same way (up to a depth).
+        /// </summary>
+        public static void Deep(object target, GameObject owner, int depth)
+        {
+            if (target == null || depth > 5) return;
+            Fill(target);
+            for (var t = target.GetType(); t != null && t != typeof(Object) && t != typeof(object) && t != typeof(MonoBehaviour); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsInitOnly || f.IsNotSerialized) continue;
+                    if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+                    var ft = f.FieldType;
+                    var value = f.GetValue(target);
+                    if (typeof(Object).IsAssignableFrom(ft))
+                    {
+                        if (value is Object o && o != null) continue;
+                        var made = Make(ft, f.Name, owner, depth);
+                        if (made != null) f.SetValue(target, made);
+                    }
+                    else if (value != null && ft.IsClass && ft != typeof(string) && !ft.IsArray && !typeof(System.Collections.IEnumerable).IsAssignableFrom(ft) && ft.IsSerializable)
+                        Deep(value, owner, depth + 1);
+                }
+        }
+
+        static Object Make(Type ft, string name, GameObject owner, int depth)
+        {
+            if (ft == typeof(GameObject) || ft == typeof(Object)) return Obj(name, owner);
+            if (ft == typeof(Transform)) return Obj(name, owner).transform;
+            if (ft.IsAbstract || ft.IsInterface) return null;
+            if (typeof(Component).IsAssignableFrom(ft))
+            {
+                var child = Obj(name, owner, false);
+                var c = child.GetComponent(ft) ?? child.AddComponent(ft);
+                Deep(c, child, depth + 1);
+                child.SetActive(true);
+                return c;
+            }
+            if (typeof(ScriptableObject).IsAssignableFrom(ft))
+            {
+                var so = ScriptableObject.CreateInstance(ft);
+                so.name = name;
+                Deep(so, owner, depth + 1);
+                return so;
+            }
+            if (ft == typeof(Material)) return Blank(name);
+            try { var o = (Object)Activator.CreateInstance(ft); o.name = name; return o; } catch { return null; }
+        }
+    }
+}
