@@ -50,6 +50,13 @@ namespace Player
             Set(menu, "clearRoomCodeButton", Button(go, "ClearRoomCodeButton"));
             Deep(menu, go, 0);
             go.SetActive(true);
+            // The host game's settings the lounge reads (BowserIntegration.GetSettings) live on beside the lounge.
+            if (Object.FindObjectOfType(Type("MotherbrainToBowserMenuController")) == null)
+            {
+                var host = Obj("MotherbrainToBowserMenu");
+                Set(Add(host, "MotherbrainToBowserMenuController"), "bowserIntegration", Integration());
+                Object.DontDestroyOnLoad(host);
+            }
         }
 
         static UnityEngine.UI.Button Button(GameObject parent, string name)
