@@ -85,6 +85,18 @@ namespace Player
         {
             var go = Obj("HobbyShop", null, false);
             var data = Add(go, "Bowser.GameIntegration.GameStateHobbyShopData");
+            // The visitor's avatar: a networked prefab of the shop's Photon prefab pool.
+            var avatar = PrefabRoot("BowserAvatar");
+            Add<Photon.Pun.PhotonView>(avatar);
+            var entry = Add<global::Bowser.BowserPhotonPrefabPoolEntry>(avatar);
+            var player = Add<global::Bowser.Core.PlayerData>(avatar);
+            Deep(player, avatar, 1);
+            var avatars = Add<global::Bowser.Core.AvatarHandlerData>(Obj("AvatarHandlerData", go));
+            avatars.avatarPrefab = player;
+            Set(data, "avatarHandlerData", avatars);
+            var pool = Add<global::Bowser.BowserPhotonPrefabPoolData>(Obj("PrefabPoolData", go));
+            pool.pools = new[] { new global::Bowser.BowserPhotonPrefabPoolData.PoolDefinition { prefab = entry, size = 2 } };
+            Set(data, "prefabPoolData", pool);
             Deep(data, go, 0);
             go.SetActive(true);
         }
