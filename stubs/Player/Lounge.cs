@@ -87,9 +87,13 @@ namespace Player
             var data = Add(go, "Bowser.GameIntegration.GameStateHobbyShopData");
             // The visitor's avatar: a networked prefab of the shop's Photon prefab pool.
             var avatar = PrefabRoot("BowserAvatar");
-            Add<Photon.Pun.PhotonView>(avatar);
+            var view = Add<Photon.Pun.PhotonView>(avatar);
             var entry = Add<global::Bowser.BowserPhotonPrefabPoolEntry>(avatar);
             var player = Add<global::Bowser.Core.PlayerData>(avatar);
+            var visuals = (global::Bowser.Core.BowserAvatarVisualsData)Add(avatar, "Bowser.GameIntegration.BowserMotherbrainAvatarVisualsData");
+            visuals.photonView = view;
+            Deep(visuals, avatar, 1);
+            player.visualsData = visuals;
             Deep(player, avatar, 1);
             var avatars = Add<global::Bowser.Core.AvatarHandlerData>(Obj("AvatarHandlerData", go));
             avatars.avatarPrefab = player;
