@@ -101,6 +101,10 @@ namespace Player
             var pool = Add<global::Bowser.BowserPhotonPrefabPoolData>(Obj("PrefabPoolData", go));
             pool.pools = new[] { new global::Bowser.BowserPhotonPrefabPoolData.PoolDefinition { prefab = entry, size = 2 } };
             Set(data, "prefabPoolData", pool);
+            // The shop instantiates the game's cosmetics registry (the lobby's, blank art).
+            var cosmetics = Go(GameData.Find("CosmeticsRegistry"));
+            Set(data, "pcCosmeticsRegistry", cosmetics);
+            Set(data, "androidCosmeticsRegistry", cosmetics);
             Deep(data, go, 0);
             go.SetActive(true);
         }
