@@ -148,6 +148,7 @@ namespace Player
             // A mask replaces the avatar's mask mesh, so it is a mesh too (blank).
             var maskRoot = PrefabRoot("MaskCosmetic");
             Add<MeshRenderer>(maskRoot).sharedMaterial = Blank("Mask");
+            Lounge.Deep(Add(maskRoot, "MaskSkinSwap"), maskRoot, 1);
             var mask = Prefab(maskRoot);
             foreach (var (field, mapType, ids, prefabs) in new[]
             {
