@@ -150,6 +150,9 @@ namespace Player
             Add<MeshRenderer>(maskRoot).sharedMaterial = Blank("Mask");
             Lounge.Deep(Add(maskRoot, "MaskSkinSwap"), maskRoot, 1);
             var mask = Prefab(maskRoot);
+            var gloveRoot = PrefabRoot("GloveCosmetic");
+            Lounge.Deep(Add(gloveRoot, "GloveSkinSwap"), gloveRoot, 1);
+            var glove = Prefab(gloveRoot);
             foreach (var (field, mapType, ids, prefabs) in new[]
             {
                 ("guardianSkinMap", "GuardianSkin", "GuardianCosmetic", new[] { "skinPrefab" }), ("hunterSkinMap", "HunterSkin", "HunterCosmetic", new[] { "skinPrefab" }),
@@ -166,7 +169,7 @@ namespace Player
                 {
                     var map = System.Activator.CreateInstance(Type(mapType));
                     Set(map, "cosmeticID", values[i]);
-                    foreach (var prefab in prefabs) Set(map, prefab, field.EndsWith("SkinMap") && prefabs[0] == "skinPrefab" ? skin : prefab == "maskPrefab" ? mask : blank);
+                    foreach (var prefab in prefabs) Set(map, prefab, field.EndsWith("SkinMap") && prefabs[0] == "skinPrefab" ? skin : prefab == "maskPrefab" ? mask : field == "gloveSkinMap" ? glove : blank);
                     maps.SetValue(map, i);
                 }
                 Set(registry, field, maps);
