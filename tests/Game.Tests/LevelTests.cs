@@ -101,7 +101,8 @@ namespace Game.Tests
             Assert.Equal(cards + 1, hero.inventory.Items.Count);
             Assert.Equal(DataKeys.AbilityKey.HealingPotion, hero.inventory.Items.Last().abilityKey);
 
-            // The gold pile (1,3): walked onto, picked up.
+            // Next turn (the rats move and bite), the gold pile (1,3): walked onto, picked up.
+            NextHeroTurn(hero);
             Type("move 2 2 1 3");
             GamePlayer.RunUntil(() => hero.GetGoldAmount() > 0, 60 * 20);
             Assert.True(hero.GetGoldAmount() > 0);
