@@ -10,6 +10,7 @@ namespace Player
 {
     public static class VrLobbyMenu
     {
+        static int s_Buttons;
         const string Menu = "Boardgame.Ui.LobbyMenu.";
 
         /// <summary>
@@ -27,6 +28,9 @@ namespace Player
             FillParts(view, parts, 6);
             var sideButtons = (Component)Get(view, "sideButtons");
             FillParts(sideButtons, sideButtons.gameObject, 1);
+
+            // The news page shown over the menu (NewsFlashView), hidden until news are opened.
+            FillParts(Add(Obj("NewsFlash", root, false), "NewsFlash.NewsFlashView"), null, 1);
 
             var ids = Enum.GetValues(Type(Menu + "LobbyMenu+ButtonId"));
             int i = 0;
@@ -47,7 +51,8 @@ namespace Player
 
         /// <summary>
         /// Each serialized field of an engine-object type that holds nothing gets a blank child part (arrays: count parts);
-        /// the game's own components made so get their parts the same way, one level down.
+        /// the game's own components made so get their parts the same way, three levels down. Buttons are
+        /// spread out on a grid, so the laser can tell them apart.
         /// </summary>
         public static void FillParts(Component owner, GameObject parent, int count, int depth = 0)
         {
@@ -60,6 +65,7 @@ namespace Player
                     // Abstract fields take the 3D kind the VR views use: text meshes, the VR progress bar.
                     if (ft == typeof(TMPro.TMP_Text)) ft = typeof(TMPro.TextMeshPro);
                     if (ft.Name == "ProgressBarControllerBase") ft = Type("ProgressBarController");
+                    if (ft.Name == "BasePlayerPartyView") ft = Type("VrPlayerPartyShopView");
                     if (!(typeof(Component).IsAssignableFrom(ft) || ft == typeof(GameObject)) || ft.IsAbstract) continue;
                     var value = f.GetValue(owner);
                     if (value != null && !(value is Array a && a.Length == 0)) continue;
@@ -70,8 +76,13 @@ namespace Player
                         var c = go.GetComponent(ft) ?? go.AddComponent(ft);
                         Fill(c);
                         // A button is pressed by the laser hitting its collider.
-                        if (ft.Name == "ClickableButton") go.AddComponent<BoxCollider>();
-                        if (depth < 1 && ft.Assembly == Game) FillParts(c, go, count, depth + 1);
+                        if (ft.Name == "ClickableButton")
+                        {
+                            go.AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.08f, 0.02f);
+                            go.transform.localPosition = new Vector3(0.25f * (s_Buttons % 8), 0.12f * (s_Buttons / 8 % 8) + 0.5f, 0f);
+                            s_Buttons++;
+                        }
+                        if (depth < 3 && ft.Assembly == Game) FillParts(c, go, count, depth + 1);
                         return c;
                     }).ToList();
                     Set(owner, f.Name, f.FieldType.IsArray ? items : items[0]);

@@ -97,6 +97,14 @@ namespace Player
             Lobby.LobbyScene(scene);
             var startup = Object.FindObjectOfType(Type("Boardgame.GameStartup"));
             Set(startup, "prefabRegistryPrefab", GameData.Find("VrPrefabRegistry"));
+            Set(startup, "arAbstractionManagerData", GameData.Find("ARAbstractionManagerData"));
+            // The table lid's bounds (BoundsCollision): a trigger volume the VR head leaves when the table tilts.
+            var lid = Object.FindObjectsOfType<Transform>().First(t => t.name == "BoardGameTableLid").gameObject;
+            var bounds = Add<BoxCollider>(lid);
+            bounds.isTrigger = true;
+            lid.layer = LayerMask.NameToLayer("Ignore Raycast");
+            Set(lid.GetComponent(Type("BoundsCollision")), "boundsCollider", bounds);
+            DebugTools.VrLobby();
         }
 
         public static void RegisterPrefabs()
@@ -104,6 +112,11 @@ namespace Player
             GameData.Built["VrPrefabRegistry"] = VrPrefabRegistry;
             GameData.Built["QuickActionMenu"] = QuickActionMenu;
             GameData.Built["WinScreen"] = WinScreen;
+            GameData.Built["HighlightArrow"] = () => Prefab("HighlightArrow");
+            GameData.Built["TutorialTextBox"] = TutorialTextBox;
+            GameData.Built["ARContentCamera"] = ARContentCamera;
+            GameData.Built["ARBackendStandalone"] = ARBackendStandalone;
+            GameData.Built["EnemyProps"] = () => Prefab("EnemyProps", "EnemyProps");
             GameData.Built["VrHapticRegistry"] = () => PrefabOf("VrHapticRegistry", "Boardgame.Haptic.HapticRegistry");
         }
 
@@ -142,6 +155,9 @@ namespace Player
             Set(registry, "lobbyMenuPrefab", VrLobbyMenu.Prefab());
             Set(registry, "reconnectMenuPrefab", ReconnectMenu());
             Set(registry, "cardHandViewPrefab", CardHandView());
+            Set(registry, "cancelControllerGUI", View("CancelController", "CancelMoveView"));
+            Set(registry, "CardShopGUI", CardShop());
+            Set(registry, "characterSelection", CharacterSelection());
             const string Button = "ClickableButton", Text = "Fidelity.Localization.LocalizedText";
             var merchant = new System.Collections.Generic.List<(string, string)> { ("ShopBG/ExitButton", Button), ("ShopBG/TradeBox", null), ("ShopBG/CardSlotRequestedAnchor", null) };
             for (int i = 0; i < 10; i++)
@@ -185,11 +201,110 @@ namespace Player
             }
         }
 
+        /// <summary>The VR tutorial's text box (TutorialTextBox is added to it): the parts its Awake finds by path.</summary>
+        static GameObject TutorialTextBox()
+        {
+            var root = PrefabRoot("TutorialTextBox");
+            Paths(root, ("SmallBackground", null), ("Background", null), ("TextBox/Canvas/Text", "TMPro.TextMeshProUGUI"), ("TextBox/Canvas/SmallText", "TMPro.TextMeshProUGUI"),
+                ("TextBox/Canvas/ButtonText", "TMPro.TextMeshProUGUI"), ("TextBox/Canvas/Image", "UnityEngine.UI.Image"), ("TileHighlight", null),
+                ("Button", "ClickableButton"), ("SkipOnboardingInfo", "Boardgame.Onboarding.SkipOnboardingInfo"), ("TargetPointer", "CardTargetPointer"));
+            foreach (var text in new[] { "Text", "SmallText" }) Add(root.transform.Find("TextBox/Canvas/" + text).gameObject, "Fidelity.Localization.LocalizedText");
+            return Prefab(root);
+        }
+
+        /// <summary>The AR content camera (ARContentCamera): the scaled camera that renders the board in the room.</summary>
+        static GameObject ARContentCamera()
+        {
+            var root = PrefabRoot("ARContentCamera");
+            var camera = Add<Camera>(Obj("ScaledContentCamera", root));
+            camera.enabled = false;
+            Add<AudioListener>(camera.gameObject);
+            Set(Add(root, "ARContentCamera"), "scaledContentCamera", camera);
+            return Prefab(root);
+        }
+
+        /// <summary>
+        /// The AR backend without a device (ARBackendStandalone): the physical camera, the content camera prefab, and the
+        /// standalone space aligner with one mapped surface (the floor: a mesh collider and renderer).
+        /// </summary>
+        static GameObject ARBackendStandalone()
+        {
+            var root = PrefabRoot("ARBackendStandalone");
+            var floor = Obj("Floor", root);
+            Add<MeshCollider>(floor);
+            Add<MeshRenderer>(floor).sharedMaterial = Blank("Floor");
+            Set(Add(root, "StandalonePhysicalSpaceAligner"), "surfaces", new[] { floor });
+            var camera = Add<Camera>(Obj("PhysicalCamera", root));
+            camera.enabled = false;
+            Add<AudioListener>(camera.gameObject);
+            var backend = Add(root, "ARBackendStandalone");
+            Set(backend, "physicalCamera", camera);
+            Set(backend, "contentCameraPrefab", GameData.Find("ARContentCamera"));
+            return Prefab(root);
+        }
+
         /// <summary>The VR win screen (WinScreenView): its texts, buttons (named after their fields), pages, progress bar and podiums as blank parts.</summary>
         static GameObject WinScreen()
         {
             var root = PrefabRoot("WinScreen");
             VrLobbyMenu.FillParts(Add(root, "WinScreenView"), root, 4);
+            // The rank cards of the progress bar (WinScreenCosmeticCard): the cosmetics card beside each, its card mesh and collider.
+            foreach (var card in root.GetComponentsInChildren(Type("WinScreenCosmeticCard"), true))
+            {
+                VrLobbyMenu.FillParts(Add(card.gameObject, "CosmeticsCard"), null, 1);
+                Add<MeshRenderer>((GameObject)Get(card, "card"));
+                Add<BoxCollider>((GameObject)Get(card, "card"));
+            }
+            return Prefab(root);
+        }
+
+        /// <summary>A VR view prefab: the view's component on the root and its serialized parts as blank children (buttons named after their fields).</summary>
+        static GameObject View(string name, string type, int count = 1)
+        {
+            var root = PrefabRoot(name);
+            VrLobbyMenu.FillParts(Add(root, type), root, count);
+            return Prefab(root);
+        }
+
+        /// <summary>
+        /// The VR hero picker on the table (CharacterSelectView): per hero class "Pivot/CLASS" (the figure, a button),
+        /// "Pivot/Canvas/InfoCLASS/ButtonSelect|ButtonClose" and "Pivot/Canvas/DisabledCLASS"; the hero holders it swaps
+        /// skins on, the selection order banners and its config with class defaults.
+        /// </summary>
+        static GameObject CharacterSelection()
+        {
+            var root = PrefabRoot("CharacterSelection");
+            var view = Add(root, "CharacterSelectView");
+            foreach (var name in new[] { "Guardian", "Sorcerer", "Assassin", "Hunter", "Bard", "Warlock", "Barbarian" })
+                Paths(root, ("Pivot/" + name, "ClickableButton"), ("Pivot/Canvas/Info" + name + "/ButtonSelect", "ClickableButton"),
+                    ("Pivot/Canvas/Info" + name + "/ButtonClose", "ClickableButton"), ("Pivot/Canvas/Disabled" + name, null));
+            // Spread out, so the laser can tell the buttons apart.
+            int i = 0;
+            foreach (Transform info in root.transform.Find("Pivot/Canvas")) info.localPosition = new Vector3(-0.9f + 0.3f * (i / 2), i++ % 2 * 0.3f, 0f);
+            var banners = Obj("SelectHeroText", root, false);
+            for (int n = 0; n < 5; n++) Obj("Order" + n, banners, false);
+            Set(view, "selectHeroTextContainer", banners);
+            Set(view, "ghostMaterial", Blank("Ghost"));
+            Set(view, "characterSelectViewConfig", Asset("CharacterSelectViewConfig"));
+            VrLobbyMenu.FillParts(view, root, 1);
+            return Prefab(root);
+        }
+
+        /// <summary>The VR card shop (CardShopView): its cost sign, buy button, can't-afford and particle prefabs, and its blank parts.</summary>
+        static GameObject CardShop()
+        {
+            var root = PrefabRoot("CardShop");
+            var view = Add(root, "CardShopView");
+            Set(view, "costSignPrefab", View("CostSign", "CardShopCostSign"));
+            // The buy button is pressed on its own object (the card slot listens to the touch of its Grabbable).
+            var buy = PrefabRoot("CardBuyButton");
+            Add<BoxCollider>(buy);
+            Set(Add(buy, "CardShopBuyButton"), "clickableButton", Add(buy, "ClickableButton"));
+            VrLobbyMenu.FillParts(buy.GetComponent(Type("CardShopBuyButton")), buy, 1);
+            Set(view, "cardBuyButton", Prefab(buy));
+            Set(view, "cantAffordPrefab", Prefab("CantAfford"));
+            Set(view, "cardBuyParticles", Prefab("CardBuyParticles", "UnityEngine.ParticleSystem"));
+            VrLobbyMenu.FillParts(view, root, 4);
             return Prefab(root);
         }
 

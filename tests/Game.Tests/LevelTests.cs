@@ -16,7 +16,7 @@ namespace Game.Tests
     [Collection("Player")]
     public class LevelTests
     {
-        public LevelTests(GameSession session) { }
+        public LevelTests(GameSession session) => session.Ready();
 
         static GameContext Context() => Build.Get(UnityEngine.Object.FindObjectOfType<GameStartup>(), "gameContext") as GameContext;
         static PieceAndTurnController Turns() => Context()?.pieceAndTurnController;
@@ -77,7 +77,7 @@ namespace Game.Tests
             Assert.False(Context().boardModel.tileSet.GetTile(6, 1).BlocksView());
             Assert.True(gold.IsVisible);
 
-            Type("endLevel");
+            Type("endGame");
             GamePlayer.RunUntil(() => GamePlayer.GameState() == "PostGameState", 60 * 30);
             Type("!click mainMenuButton");
             GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 30);
@@ -114,9 +114,10 @@ namespace Game.Tests
             Type("move 5 1 11 2");
             GamePlayer.RunUntil(() => hero.gridPos.min.x == 11, 60 * 20);
             Send(SerializableEvent.CreateInteract(hero.networkID, new IntPoint2D(12, 2), hero.gridPos.min), 60);
-            GamePlayer.RunUntil(() => GamePlayer.GameState() == "PostGameState", 60 * 30);
-            Assert.Equal("PostGameState", GamePlayer.GameState());
+            GamePlayer.RunUntil(() => GamePlayer.GameState() == "ShoppingState", 60 * 30);
+            Assert.Equal("ShoppingState", GamePlayer.GameState());
 
+            Type("endGame");
             Type("!click mainMenuButton");
             GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 30);
             Assert.Equal("MenuState", GamePlayer.GameState());

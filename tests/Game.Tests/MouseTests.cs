@@ -7,7 +7,7 @@ namespace Game.Tests
     [Collection("Player")]
     public class MouseTests
     {
-        public MouseTests(GameSession session) { }
+        public MouseTests(GameSession session) => session.Ready();
 
         static PieceAndTurnController Turns()
         {
@@ -15,10 +15,12 @@ namespace Game.Tests
             return (Build.Get(startup, "gameContext") as GameContext)?.pieceAndTurnController;
         }
 
+        static bool Shown(string button) => System.Linq.Enumerable.Any(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Selectable>(), s => s.name == button && s.isActiveAndEnabled);
+
         [Fact]
         public void HeroDraggedByMouseOntoATileWalksThere()
         {
-            foreach (var line in new[] { "!click CloseErrorButton", "!click CloseErrorButton", "!click SkirmishButton", "!key Return", "!click ConfirmSkirmishButton" })
+            foreach (var line in new[] { "!click SkirmishButton", "!key Return", "!click ConfirmSkirmishButton" })
                 GamePlayer.Input.Type(line);
             GamePlayer.RunUntil(() => Turns()?.CurrentPiece?.IsPlayer() == true, 60 * 120);
             var hero = Turns().CurrentPiece;
@@ -34,7 +36,7 @@ namespace Game.Tests
             Assert.Equal(start.y, hero.gridPos.min.y);
 
             // Back to the lobby menu for the tests that follow.
-            GamePlayer.Input.Type("endLevel");
+            GamePlayer.Input.Type("endGame");
             GamePlayer.Input.Type("!click mainMenuButton");
             GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 60);
             Assert.Equal("MenuState", GamePlayer.GameState());

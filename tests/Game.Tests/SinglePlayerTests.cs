@@ -9,7 +9,7 @@ namespace Game.Tests
     [Collection("Player")]
     public class SinglePlayerTests
     {
-        public SinglePlayerTests(GameSession session) { }
+        public SinglePlayerTests(GameSession session) => session.Ready();
 
         static PieceAndTurnController Turns()
         {
@@ -21,7 +21,7 @@ namespace Game.Tests
         public void SinglePlayerGameFromTheLobbyReachesTheEnemiesTurn()
         {
             // From the lobby menu: the offline notices (when still shown), the skirmish page, the first hero into its slot, start.
-            SettingsByMouseTests.CloseNotices();
+            GameSession.CloseNotices();
             foreach (var line in new[] { "!click SkirmishButton", "!key Return", "!click ConfirmSkirmishButton" })
                 GamePlayer.Input.Type(line);
             GamePlayer.RunUntil(() => Turns()?.CurrentPiece?.IsPlayer() == true, 60 * 120);
@@ -42,7 +42,7 @@ namespace Game.Tests
             Assert.True(hero.GetHealth() < health);
 
             // Back to the lobby menu for the tests that follow.
-            foreach (var line in new[] { "endLevel", "!click mainMenuButton" }) GamePlayer.Input.Type(line);
+            foreach (var line in new[] { "endGame", "!click mainMenuButton" }) GamePlayer.Input.Type(line);
             GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 60);
         }
     }

@@ -8,7 +8,7 @@ namespace Game.Tests
     [Collection("Player")]
     public class TutorialTests
     {
-        public TutorialTests(GameSession session) { }
+        public TutorialTests(GameSession session) => session.Ready();
 
         static GameContext Context() => Build.Get(Object.FindObjectOfType<GameStartup>(), "gameContext") as GameContext;
 
@@ -24,8 +24,7 @@ namespace Game.Tests
         [Fact]
         public void TutorialFromThePlayPageTeachesItsFirstStepsAndLeavesToTheLobby()
         {
-            foreach (var line in new[] { "!click CloseErrorButton", "!click CloseErrorButton", "!click TutorialButton" })
-                GamePlayer.Input.Type(line);
+            GamePlayer.Input.Type("!click TutorialButton");
             GamePlayer.RunUntil(() => TutorialState() != null, 60 * 120);
             Assert.True(GameHub.IsOnboarding);
             Assert.Equal("intro", TutorialState());
@@ -39,6 +38,14 @@ namespace Game.Tests
                 GamePlayer.RunUntil(null, 60);
             }
             Assert.Equal("moveWASD", TutorialState());
+
+            // Its prompt, then the goal: dragging with the middle mouse button moves the view far enough for the next step.
+            GamePlayer.Input.Type("!key Return");
+            GamePlayer.RunUntil(null, 60);
+            foreach (var line in new[] { "!point 6 7", "!press middle", "!point 2 2", "!point 20 8", "!point 2 2", "!point 20 8", "!release middle" })
+                GamePlayer.Input.Type(line);
+            GamePlayer.RunUntil(() => TutorialState() == "zoomScrollWheel", 60 * 10);
+            Assert.Equal("zoomScrollWheel", TutorialState());
 
             // The tutorial's exit button leaves the game for the lobby menu.
             GamePlayer.Input.Type("!click exitTutorialButton");
