@@ -68,10 +68,10 @@ namespace Game.Tests
         [Fact]
         public void ACardBoughtInTheShopCostsItsPrice()
         {
-            var hero = StartLevel();
-            // The gold pile beside the entrance (1, 3).
-            Type($"move {hero.gridPos.min.x} {hero.gridPos.min.y} 1 3");
-            GamePlayer.RunUntil(() => MyHero()?.GetGoldAmount() > 0, 60 * 20);
+            StartLevel();
+            // The console's gold (500), as the gold piles give a random amount.
+            Type("gold");
+            GamePlayer.RunUntil(() => MyHero()?.GetGoldAmount() >= 500, 60 * 20);
             int gold = MyHero().GetGoldAmount();
             Assert.True(gold >= 20);
 
@@ -94,9 +94,10 @@ namespace Game.Tests
             StartLevel();
             Type("restartLevel");
             GamePlayer.RunUntil(() => Context().levelManager.currentlyLoadedScene == "", 60 * 30);
-            GamePlayer.RunUntil(() => Context().levelManager.currentlyLoadedScene == "ElvenFloor01" && MyHero()?.GameObject != null, 60 * 60);
+            GamePlayer.RunUntil(() => Context().levelManager.currentlyLoadedScene == "ElvenFloor01" && MyHero() != null, 60 * 60);
             Assert.Equal("ElvenFloor01", Context().levelManager.currentlyLoadedScene);
-            Assert.NotNull(MyHero()?.GameObject);
+            // The hero is placed again on the reloaded level's entrance.
+            Assert.Equal(1, MyHero().gridPos.min.x);
             BackToMenu();
         }
     }
