@@ -9,8 +9,8 @@ namespace Game.Tests
 {
     /// <summary>
     /// The VR game in its own player process (the built Player.dll started without -nonvr, typed input on its standard
-    /// input, its own GAME_PERSISTENT_DATA_PATH): the first boot accepts the consent and the no-internet notice with the
-    /// simulated right controller's laser and trigger, skips the intro with A and reaches the VR lobby's menu.
+    /// input, its own GAME_PERSISTENT_DATA_PATH): the first boot accepts the consent with the simulated right controller's
+    /// laser and trigger, skips the intro with A and reaches the VR lobby's menu.
     /// </summary>
     public sealed class VrSession : IDisposable
     {
@@ -18,7 +18,7 @@ namespace Game.Tests
         public string BootLog { get; }
 
         const string Press = "!vrpress right trigger\n!wait 3\n!vrrelease right trigger\n";
-        public const string Boot = "!wait 400\n!vrpoint right AcceptButton\n" + Press + "!wait 30\n!vrpoint right OkButton\n" + Press
+        public const string Boot = "!wait 400\n!vrpoint right AcceptButton\n" + Press
             + "!wait 100\n!vrpress right a\n!wait 3\n!vrrelease right a\n!wait 1200\n";
 
         public VrSession()
@@ -86,7 +86,7 @@ namespace Game.Tests
         public void ControllersMoveTheHero()
         {
             const string Press = "!vrpress right trigger\n!wait 3\n!vrrelease right trigger\n";
-            var script = "!wait 400\n!vrpoint right OkButton\n" + Press + "!wait 100\n!vrpress right a\n!wait 3\n!vrrelease right a\n!wait 600\n"
+            var script = "!wait 400\n!vrpress right a\n!wait 3\n!vrrelease right a\n!wait 600\n"
                 + "!vrpoint right StartSinglePlayer1\n" + Press + "!wait 900\n!vrpoint right InfoGuardian/ButtonSelect\n" + Press + "!wait 300\n"
                 + "!vrpoint right 1 1\n!wait 5\n!vrpress right trigger\n!wait 20\n!vrpoint right 2 1\n!wait 20\n!vrrelease right trigger\n!wait 300\n";
             var log = VrSession.Run(m_Session.Data, script, "BoardgameActionPlayerPieceMove");
