@@ -39,7 +39,7 @@ namespace Player
         }
 
         /// <summary>Several children named NAME_i holding the field's element type, set as the array or list field.</summary>
-        static List<Object> Many(Component owner, string field, int count, GameObject parent = null, string type = null, bool active = true)
+        internal static List<Object> Many(Component owner, string field, int count, GameObject parent = null, string type = null, bool active = true)
         {
             var items = new List<Object>();
             for (int i = 0; i < count; i++)
@@ -277,7 +277,7 @@ namespace Player
         }
 
         /// <summary>A card of the customer's hand in the shop (NonVrCardShopCustomerCard): visual elements with the Card2DGUI, and the sell button.</summary>
-        static Component CustomerCard(Component owner, string field, GameObject parent)
+        internal static Component CustomerCard(Component owner, string field, GameObject parent)
         {
             var card = P(owner, field, null, parent) as Component;
             Sized(card.gameObject);
@@ -301,7 +301,7 @@ namespace Player
         }
 
         /// <summary>A buyable shop slot (NonVrCardShopCardSlot): canvas group, visual elements with the Card2DGUI, cost sign, buy button.</summary>
-        static void ShopCardSlot(Component slot)
+        internal static void ShopCardSlot(Component slot)
         {
             Sized(slot.gameObject);
             P(slot, "canvasGroup");

@@ -50,6 +50,7 @@ namespace Player
             Set(startup, "demoVersionConfiguration", GameData.Find("DemoVersionConfiguration"));
             Set(startup, "nonVrSettings", GameData.Find("NonVrSettings"));
             Set(startup, "nonVrPrefabRegistryPrefab", GameData.Find("NonVrPrefabRegistry"));
+            Set(startup, "pvpConfiguration", Pvp.Configuration(scene));
         }
 
         /// <summary>
@@ -219,7 +220,7 @@ namespace Player
             return registry;
         }
 
-        const string Ui = "Boardgame.NonVR.Ui.", Cos = "Boardgame.NonVR.Ui.Cosmetics.", Menu = "Boardgame.Ui.LobbyMenu.",
+        internal const string Ui = "Boardgame.NonVR.Ui.", Cos = "Boardgame.NonVR.Ui.Cosmetics.", Menu = "Boardgame.Ui.LobbyMenu.",
             Loc = "Fidelity.Localization.LocalizedText", MenuButtonType = Ui + "DesktopMenuButton";
         static readonly string[] Adventures = { "ElvenQueen", "RatKing", "Forest", "Desert", "Town" };
         static readonly string[] Heroes = { "HeroGuardian", "HeroHunter", "HeroRogue", "HeroSorcerer", "HeroBard", "HeroWarlock", "HeroBarbarian" };
@@ -231,7 +232,7 @@ namespace Player
         /// Inventory with the cosmetics view, Shop, Help, Settings with the settings view, QuitGame, Loading, Error) and
         /// the popups (error, doubles explanation, news flash). Buttons are named after what they do, for `!click`.
         /// </summary>
-        static GameObject LobbyMenu()
+        internal static GameObject LobbyMenu()
         {
             var root = PrefabRoot("DesktopLobbyMenu");
             Add<RectTransform>(root);
@@ -764,7 +765,7 @@ namespace Player
         };
 
         /// <summary>Part for each serialized component or GameObject field of the owner that holds nothing yet (text fields get TextMeshProUGUI).</summary>
-        static List<Object> FieldParts(Component owner)
+        internal static List<Object> FieldParts(Component owner)
         {
             var parts = new List<Object>();
             for (var t = owner.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)

@@ -8,8 +8,9 @@ using UnityEngine.SceneManagement;
 namespace Player
 {
     /// <summary>
-    /// usage: Player [-nonvr] [--frames N] [--scene NAME] [--realtime]
+    /// usage: Player [-nonvr] [-pvp] [--frames N] [--scene NAME] [--realtime]
     ///   -nonvr       the game's own switch: BootSelector opens the desktop boot scene
+    ///   -pvp         boots as the PVP build's start scene does (the boot component's isRunningPVP set)
     ///   --frames N   stops after N frames (a bounded run)
     ///   --scene NAME opens that scene of the build list first instead of scene 0 (e.g. StartupDesktop)
     ///   --realtime   paces frames to the wall clock (the default when standard input is a terminal)
@@ -35,6 +36,7 @@ namespace Player
             Level.RegisterPrefabs();
             Onboarding.RegisterPrefabs();
             VrScenes.RegisterPrefabs();
+            Pvp.RegisterPrefabs();
             GameData.Link();
             Scenes.RegisterAll();
             Input = new TypedInput { ConsoleReady = ConsoleReady };

@@ -29,6 +29,7 @@ namespace Player
             SceneManager.RegisterBuildScene(Root + "Onboarding.unity", Onboarding.Scene);
             foreach (var level in Lobby.LevelSceneNames())
                 SceneManager.RegisterBuildScene(Root + "Levels-Rift/" + level + ".unity", Level.LevelScene);
+            Pvp.RegisterScenes();
         }
 
         /// <summary>
@@ -41,6 +42,7 @@ namespace Player
             var go = Obj("Boot");
             var boot = Add(go, "Boot");
             if (boot is Behaviour b) b.enabled = false;
+            Pvp.Boot(boot);
             Set(boot, "platformEnvironmentSetup", Prefab("SteamVREnvironmentSetup", "Boardgame.SteamVREnvironmentSetup"));
             Set(boot, "notificationPromptPrefab", GameData.Find("NotificationPrompt"));
             var selector = Add(go, "BootSelector");
@@ -60,6 +62,7 @@ namespace Player
 
             var go = Obj("NonVrBoot");
             var boot = Add(go, "Boardgame.NonVR.NonVrBoot");
+            Pvp.Boot(boot);
             var audio = Add(go, "Boardgame.Audio.StartupSceneAudioSetup");
             Set(audio, "soundConfig", GameData.Find("MotherbrainSoundConfig"));
             var video = Add<UnityEngine.Video.VideoPlayer>(Obj("BootVideo", go));

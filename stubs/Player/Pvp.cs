@@ -1,0 +1,128 @@
+// Engine run-time part (the PVP build's scenes): the -pvp start option, the PVP desktop lobby scene and the prefabs PVPConfiguration names.
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using static Player.Build;
+using Object = UnityEngine.Object;
+
+namespace Player
+{
+    /// <summary>
+    /// The PVP build starts from the same boot scene with the boot component's isRunningPVP set; the game then loads its
+    /// PVP scenes (RG/PVP/Scenes/...PVP), whose GameStartup holds the PVP configuration (data asset PVPConfiguration).
+    /// </summary>
+    public static class Pvp
+    {
+        /// <summary>The Player option -pvp: boots as the PVP build's start scene does.</summary>
+        public static bool Requested => Environment.GetCommandLineArgs().Contains("-pvp");
+
+        /// <summary>Sets the boot component's isRunningPVP on -pvp, and nothing else.</summary>
+        public static void Boot(Component boot) { if (Requested) Set(boot, "isRunningPVP", true); }
+
+        /// <summary>The PVP configuration a lobby scene's GameStartup holds: the PVP lobby scenes' only (null elsewhere).</summary>
+        public static Object Configuration(Scene scene) => scene.name.EndsWith("PVP") ? GameData.Find("PVPConfiguration") : null;
+
+        public static void RegisterScenes()
+        {
+            SceneManager.RegisterBuildScene("Assets/RG/PVP/Scenes/LobbyDesktopPVP.unity", Lobby.LobbyScene);
+        }
+
+        public static void RegisterPrefabs()
+        {
+            GameData.Built["PVPLobbyMenu"] = LobbyMenu;
+            GameData.Built["PVPShopGUI"] = ShopGui;
+            GameData.Built["PVPPostGameGUI"] = () => View("PVPPostGameGUI", "NonVrPVPPostGameView");
+            GameData.Built["TeamSelectView"] = () => View("TeamSelectView", "TeamSelectViewNonVR");
+            GameData.Built["NonVRPVPScoreBoard"] = () => View("NonVRPVPScoreBoard", "Boardgame.NonVR.Ui.NonVRPVPScoreBoard");
+            GameData.Built["PVPTableScoreBoard"] = TableScoreBoard;
+            GameData.Built["PVPTurnTimerGUI"] = () => View("PVPTurnTimerGUI", "NonVRPVPTurnTimerView");
+            GameData.Built["MapVoteView"] = () => View("MapVoteView", "Boardgame.PVP.MapVote.MapVoteViewDesktop");
+            GameData.Built["PVPTutorialSelectionView"] = () => View("PVPTutorialSelectionView", "Boardgame.NonVR.Ui.PVPTutorialSelectionViewNonVR");
+        }
+
+        /// <summary>A UI prefab whose root holds the view, with a part for each of its serialized fields.</summary>
+        static GameObject View(string name, string type)
+        {
+            var root = PrefabRoot(name);
+            Add<RectTransform>(root);
+            Parts(Add(root, type));
+            return Prefab(root);
+        }
+
+        /// <summary>
+        /// A part for each serialized GameObject or component field (one element for arrays and lists) that holds nothing
+        /// yet, and the same for the parts' own fields, a few levels down (text fields get TextMeshProUGUI).
+        /// </summary>
+        static void Parts(Component owner, int depth = 0)
+        {
+            if (owner == null || depth > 3) return;
+            for (var t = owner.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
+                foreach (var f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsStatic || f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttributes(typeof(SerializeField), false).Length == 0)) continue;
+                    var value = f.GetValue(owner);
+                    if (value as Object != null || (value is System.Collections.ICollection c && c.Count > 0)) continue;
+                    var ft = f.FieldType.IsArray ? f.FieldType.GetElementType()
+                        : f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>) ? f.FieldType.GetGenericArguments()[0] : f.FieldType;
+                    string type = ft == typeof(TMPro.TMP_Text) || ft == typeof(TMPro.TextMeshProUGUI) ? "TMPro.TextMeshProUGUI"
+                        : ft == typeof(GameObject) || (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract) ? ft.FullName : null;
+                    if (type == null) continue;
+                    var go = Rect(f.Name, owner.gameObject);
+                    Object part = ft == typeof(GameObject) ? go : (Object)(go.GetComponent(Type(type) ?? ft) ?? go.AddComponent(Type(type) ?? ft));
+                    if (part is Component pc) { Fill(pc); Parts(pc, depth + 1); }
+                    Set(owner, f.Name, f.FieldType == ft ? (object)part : new System.Collections.Generic.List<Object> { part });
+                }
+        }
+
+        /// <summary>The score board on the table (PVPScoreBoard): five round dots, each a mesh under its own holder.</summary>
+        static GameObject TableScoreBoard()
+        {
+            var root = PrefabRoot("PVPTableScoreBoard");
+            var board = Add(root, "PVPScoreBoard");
+            Set(board, "roundsGameObjects", Enumerable.Range(1, 5).Select(i =>
+            {
+                var dot = Obj("Round" + i, Obj("RoundHolder" + i, root));
+                dot.transform.localPosition = new Vector3(i, 0, 0);
+                Add<MeshRenderer>(dot).sharedMaterial = Blank("Round" + i);
+                return dot;
+            }).ToList());
+            Parts(board);
+            return Prefab(root);
+        }
+
+        /// <summary>The desktop PVP shop (NonVrPVPShopView) with its shop and place-units timers.</summary>
+        static GameObject ShopGui()
+        {
+            var root = PrefabRoot("PVPShopGUI");
+            Add<RectTransform>(root);
+            var view = Add(root, "NonVrPVPShopView");
+            P(view, "shopTimerView", "NonVRPVPTimerView");
+            P(view, "placeUnitsTimerView", "NonVRPVPTimerView");
+            var elements = Go(P(view, "cardShopElements"));
+            Cards.CustomerCard(view, "closeUpCard", elements);
+            foreach (Component slot in Cards.Many(view, "cardSlots", 6, elements, "Boardgame.NonVR.CardShop.NonVrCardShopCardSlot")) Cards.ShopCardSlot(slot);
+            Cards.ShopCardSlot(P(view, "limitedCardSlot", null, elements) as Component);
+            Parts(view);
+            return Prefab(root);
+        }
+
+        /// <summary>
+        /// The desktop PVP lobby menu: the desktop lobby menu whose play page offers the PVP games (quick play, host a
+        /// private or a public game) in place of the adventure ones.
+        /// </summary>
+        static GameObject LobbyMenu()
+        {
+            var menu = Lobby.LobbyMenu();
+            menu.name = "PVPLobbyMenu";
+            var play = menu.GetComponentsInChildren<Transform>(true).First(t => t.name == "PlayPage").gameObject;
+            foreach (var (button, id) in new[] { ("QuickPlayButton", "PVPQuickPlay"), ("HostGameButton", "PVPHostPrivate") })
+                Set(play.transform.Find(button).GetComponent(Type(Lobby.MenuButtonType)), "buttonId", id);
+            var host = play.transform.Find("HostGameButton").gameObject;
+            host.name = "PVPHostPrivateButton";
+            play.transform.Find("QuickPlayButton").name = "PVPQuickPlayButton";
+            Set(Add(Rect("PVPHostPublicButton", play), Lobby.MenuButtonType), "buttonId", "PVPHostPublic");
+            return menu;
+        }
+    }
+}
