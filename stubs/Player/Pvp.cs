@@ -60,7 +60,7 @@ namespace Player
             for (var t = owner.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
                 foreach (var f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsStatic || f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttributes(typeof(SerializeField), false).Length == 0)) continue;
+                    if (f.IsStatic || (f.Attributes & System.Reflection.FieldAttributes.NotSerialized) != 0 || (!f.IsPublic && f.GetCustomAttributes(typeof(SerializeField), false).Length == 0)) continue;
                     var value = f.GetValue(owner);
                     if (value as Object != null || (value is System.Collections.ICollection c && c.Count > 0)) continue;
                     var ft = f.FieldType.IsArray ? f.FieldType.GetElementType()

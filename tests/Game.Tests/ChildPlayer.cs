@@ -64,6 +64,14 @@ namespace Game.Tests
             return player;
         }
 
+        /// <summary>A desktop player with the arguments and its own fresh data folder (a first boot: the consent comes first).</summary>
+        public static ChildPlayer FirstBoot(string args)
+        {
+            var data = Path.Combine(Path.GetTempPath(), "game-child-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            return new ChildPlayer("Player.dll", args, new Dictionary<string, string> { ["GAME_PERSISTENT_DATA_PATH"] = data }, data);
+        }
+
         public void Type(params string[] lines)
         {
             foreach (var line in lines) m_Process.StandardInput.WriteLine(line);
