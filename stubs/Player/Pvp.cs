@@ -33,7 +33,7 @@ namespace Player
             GameData.Built["PVPLobbyMenu"] = LobbyMenu;
             GameData.Built["PVPShopGUI"] = ShopGui;
             GameData.Built["PVPPostGameGUI"] = () => View("PVPPostGameGUI", "NonVrPVPPostGameView");
-            GameData.Built["TeamSelectView"] = () => View("TeamSelectView", "TeamSelectViewNonVR");
+            GameData.Built["TeamSelectView"] = TeamSelectView;
             GameData.Built["NonVRPVPScoreBoard"] = () => View("NonVRPVPScoreBoard", "Boardgame.NonVR.Ui.NonVRPVPScoreBoard");
             GameData.Built["PVPTableScoreBoard"] = TableScoreBoard;
             GameData.Built["PVPTurnTimerGUI"] = () => View("PVPTurnTimerGUI", "NonVRPVPTurnTimerView");
@@ -73,6 +73,22 @@ namespace Player
                     if (part is Component pc) { Fill(pc); Parts(pc, depth + 1); }
                     Set(owner, f.Name, f.FieldType == ft ? (object)part : new System.Collections.Generic.List<Object> { part });
                 }
+        }
+
+        /// <summary>
+        /// The desktop team select (TeamSelectViewNonVR): the team one, team two and spectator columns (each a NonVrButton
+        /// too), the add-AI buttons of team one and team two, and its other buttons named after their fields.
+        /// </summary>
+        static GameObject TeamSelectView()
+        {
+            var root = PrefabRoot("TeamSelectView");
+            Add<RectTransform>(root);
+            var view = Add(root, "TeamSelectViewNonVR");
+            foreach (var team in new[] { "team1Button", "team2Button", "spectatorButton" })
+                Add(Go(P(view, team)), "Boardgame.NonVR.Ui.NonVrButton");
+            Set(view, "addAiButtons", new[] { "AddAiTeam1Button", "AddAiTeam2Button" }.Select(n => Add(Rect(n, root), "Boardgame.NonVR.Ui.NonVrButton")).ToList());
+            Parts(view);
+            return Prefab(root);
         }
 
         /// <summary>The score board on the table (PVPScoreBoard): five round dots, each a mesh under its own holder.</summary>
