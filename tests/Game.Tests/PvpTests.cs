@@ -17,5 +17,16 @@ namespace Game.Tests
             player.WaitFor("GlobalCanvas/Lobby/PVPLobbyMenu(Clone)/", 30);
             Assert.DoesNotContain(player.Log, l => l.StartsWith("[Exception]"));
         }
+
+        [Fact]
+        public void HostingFromThePvpLobbyMenuReachesTheTeamSelectFloor()
+        {
+            using var player = ChildPlayer.FirstBoot("-nonvr -pvp");
+            player.Type("!click AcceptButton", "!wait 400", "!click PVPHostPrivateButton");
+            // The PVP level sequence starts with the team select floor, a level from data.
+            player.WaitFor("scene loaded: TeamSelectFloor (Assets/RG/PVP/Scenes/TeamSelectFloor.unity)", 180);
+            player.WaitFor("game state: TeamSelectState", 30);
+            Assert.DoesNotContain(player.Log, l => l.StartsWith("[Exception]"));
+        }
     }
 }
