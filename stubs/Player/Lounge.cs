@@ -105,6 +105,16 @@ namespace Player
             var cosmetics = Go(GameData.Find("CosmeticsRegistry"));
             Set(data, "pcCosmeticsRegistry", cosmetics);
             Set(data, "androidCosmeticsRegistry", cosmetics);
+            // The arcade's game: its network controller is the Photon one, on the arcade's networked object.
+            var arcade = Obj("HauntletGame", go, false);
+            var arcadeView = Add<Photon.Pun.PhotonView>(arcade);
+            var network = Add<global::Bowser.NeoRetroBox.PhotonPUN2NetworkCommunicationController>(arcade);
+            network.photonView = arcadeView;
+            var game = Add<global::Bowser.NeoRetroBox.GameData>(arcade);
+            game.networkCommunicationController = network;
+            Deep(game, arcade, 1);
+            arcade.SetActive(true);
+            Set(data, "hauntletGameData", game);
             Deep(data, go, 0);
             go.SetActive(true);
         }
