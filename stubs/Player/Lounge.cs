@@ -112,6 +112,7 @@ namespace Player
             network.photonView = arcadeView;
             var game = Add<global::Bowser.NeoRetroBox.GameData>(arcade);
             game.networkCommunicationController = network;
+            game.gameCode = (global::Bowser.NeoRetroBox.GameCode)Add(arcade, "Bowser.NeoRetroBox.Hauntlet.HauntletGameCode");
             Deep(game, arcade, 1);
             arcade.SetActive(true);
             Set(data, "hauntletGameData", game);
