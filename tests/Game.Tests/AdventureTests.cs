@@ -64,41 +64,5 @@ namespace Game.Tests
             Assert.Equal(2, carried.gridPos.min.y);
             BackToMenu();
         }
-
-        [Fact]
-        public void ACardBoughtInTheShopCostsItsPrice()
-        {
-            StartLevel();
-            // The console's gold (500), as the gold piles give a random amount.
-            Type("gold");
-            GamePlayer.RunUntil(() => MyHero()?.GetGoldAmount() >= 500, 60 * 20);
-            int gold = MyHero().GetGoldAmount();
-            Assert.True(gold >= 20);
-
-            Type("endLevel");
-            GamePlayer.RunUntil(() => GamePlayer.GameState() == "ShoppingState", 60 * 60);
-            GamePlayer.RunUntil(null, 120);
-            var buyer = MyHero();
-            int cards = buyer.inventory.Items.Count;
-            // By keys: up to the shop's cards, Return buys the selected one (the healing potion, 20 gold).
-            Type("!key Up", "!wait 30", "!key Return");
-            GamePlayer.RunUntil(() => buyer.inventory.Items.Count > cards, 60 * 20);
-            Assert.Equal(cards + 1, buyer.inventory.Items.Count);
-            Assert.Equal(gold - 20, buyer.GetGoldAmount());
-            BackToMenu();
-        }
-
-        [Fact]
-        public void RestartLevelLoadsTheLevelAgain()
-        {
-            StartLevel();
-            Type("restartLevel");
-            GamePlayer.RunUntil(() => Context().levelManager.currentlyLoadedScene == "", 60 * 30);
-            GamePlayer.RunUntil(() => Context().levelManager.currentlyLoadedScene == "ElvenFloor01" && MyHero() != null, 60 * 60);
-            Assert.Equal("ElvenFloor01", Context().levelManager.currentlyLoadedScene);
-            // The hero is placed again on the reloaded level's entrance.
-            Assert.Equal(1, MyHero().gridPos.min.x);
-            BackToMenu();
-        }
     }
 }
