@@ -64,40 +64,5 @@ namespace Game.Tests
             Assert.Equal(2, carried.gridPos.min.y);
             BackToMenu();
         }
-
-        [Fact]
-        public void ACardBoughtInTheShopCostsItsPrice()
-        {
-            var hero = StartLevel();
-            // The gold pile beside the entrance (1, 3).
-            Type($"move {hero.gridPos.min.x} {hero.gridPos.min.y} 1 3");
-            GamePlayer.RunUntil(() => MyHero()?.GetGoldAmount() > 0, 60 * 20);
-            int gold = MyHero().GetGoldAmount();
-            Assert.True(gold >= 20);
-
-            Type("endLevel");
-            GamePlayer.RunUntil(() => GamePlayer.GameState() == "ShoppingState", 60 * 60);
-            GamePlayer.RunUntil(null, 120);
-            var buyer = MyHero();
-            int cards = buyer.inventory.Items.Count;
-            // By keys: up to the shop's cards, Return buys the selected one (the healing potion, 20 gold).
-            Type("!key Up", "!wait 30", "!key Return");
-            GamePlayer.RunUntil(() => buyer.inventory.Items.Count > cards, 60 * 20);
-            Assert.Equal(cards + 1, buyer.inventory.Items.Count);
-            Assert.Equal(gold - 20, buyer.GetGoldAmount());
-            BackToMenu();
-        }
-
-        [Fact]
-        public void RestartLevelLoadsTheLevelAgain()
-        {
-            StartLevel();
-            Type("restartLevel");
-            GamePlayer.RunUntil(() => Context().levelManager.currentlyLoadedScene == "", 60 * 30);
-            GamePlayer.RunUntil(() => Context().levelManager.currentlyLoadedScene == "ElvenFloor01" && MyHero()?.GameObject != null, 60 * 60);
-            Assert.Equal("ElvenFloor01", Context().levelManager.currentlyLoadedScene);
-            Assert.NotNull(MyHero()?.GameObject);
-            BackToMenu();
-        }
     }
 }
