@@ -18,11 +18,7 @@ namespace Player
             go.transform.localPosition = new Vector3(-46f, 20f, -28f);
             Add(go, "DebugTag");
             var menu = Add(go, "CardDebugMenu");
-            var button = PrefabRoot("CardDebugButton");
-            Add<BoxCollider>(button).size = new Vector3(2.8f, 1.5f, 0.1f);
-            Add<TMPro.TextMeshPro>(Obj("Label", button));
-            Add(button, "ClickableButton");
-            Set(menu, "cardDebugButton", Prefab(button));
+            Set(menu, "cardDebugButton", VrScenes.ClickableButton("CardDebugButton", new Vector3(2.8f, 1.5f, 0.1f)));
             Set(menu, "buttonParent", Obj("Buttons", go).transform);
         }
     }

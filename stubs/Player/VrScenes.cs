@@ -125,12 +125,18 @@ namespace Player
         {
             var root = PrefabRoot("InputConsoleMenu");
             var menu = Add(root, "InputConsoleMenu");
-            var button = PrefabRoot("InputConsoleButton");
-            Add<BoxCollider>(button).size = new Vector3(2f, 1f, 0.1f);
+            Set(menu, "inputConsoleButton", ClickableButton("InputConsoleButton", new Vector3(2f, 1f, 0.1f)));
+            return Prefab(root);
+        }
+
+        /// <summary>A VR button prefab the laser can press: a box collider of the given size, a label and a ClickableButton.</summary>
+        public static GameObject ClickableButton(string name, Vector3 size)
+        {
+            var button = PrefabRoot(name);
+            Add<BoxCollider>(button).size = size;
             Add<TMPro.TextMeshPro>(Obj("Label", button));
             Add(button, "ClickableButton");
-            Set(menu, "inputConsoleButton", Prefab(button));
-            return Prefab(root);
+            return Prefab(button);
         }
 
         /// <summary>The radial VR debug menu (QuickActionMenu): its item (label, background, text background) and help text prefabs.</summary>

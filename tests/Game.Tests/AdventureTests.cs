@@ -15,22 +15,10 @@ namespace Game.Tests
     {
         public AdventureTests(GameSession session) => session.Ready();
 
-        static GameContext Context() => Build.Get(UnityEngine.Object.FindObjectOfType<GameStartup>(), "gameContext") as GameContext;
-        static PieceAndTurnController Turns() => Context()?.pieceAndTurnController;
-
-        static void Type(params string[] lines)
-        {
-            foreach (var line in lines) GamePlayer.Input.Type(line);
-        }
-
-        static Piece StartLevel()
-        {
-            Type("!click SkirmishButton", "!key Return", "!click ConfirmSkirmishButton");
-            GamePlayer.RunUntil(() => GamePlayer.GameState() == "PlayingState", 60 * 120);
-            GamePlayer.RunUntil(() => Turns()?.CurrentPiece?.IsPlayer() == true, 60 * 120);
-            Assert.Equal("PlayingState", GamePlayer.GameState());
-            return Turns().CurrentPiece;
-        }
+        static GameContext Context() => LevelTests.Context();
+        static PieceAndTurnController Turns() => LevelTests.Turns();
+        static void Type(params string[] lines) => LevelTests.Type(lines);
+        static Piece StartLevel() => LevelTests.StartLevel();
 
         static Piece MyHero() => Turns().GetPlayerPieces().FirstOrDefault();
 

@@ -18,16 +18,16 @@ namespace Game.Tests
     {
         public LevelTests(GameSession session) => session.Ready();
 
-        static GameContext Context() => Build.Get(UnityEngine.Object.FindObjectOfType<GameStartup>(), "gameContext") as GameContext;
-        static PieceAndTurnController Turns() => Context()?.pieceAndTurnController;
+        internal static GameContext Context() => Build.Get(UnityEngine.Object.FindObjectOfType<GameStartup>(), "gameContext") as GameContext;
+        internal static PieceAndTurnController Turns() => Context()?.pieceAndTurnController;
 
-        static void Type(params string[] lines)
+        internal static void Type(params string[] lines)
         {
             foreach (var line in lines) GamePlayer.Input.Type(line);
         }
 
         /// <summary>From the lobby menu into the first level; returns the hero once its turn has come.</summary>
-        static Piece StartLevel()
+        internal static Piece StartLevel()
         {
             Type("!click SkirmishButton", "!key Return", "!click ConfirmSkirmishButton");
             // The new game's controllers replace the last game's, whose hero may still be current.
