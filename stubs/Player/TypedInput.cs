@@ -22,8 +22,9 @@ namespace Player
     ///                  NAME may be a path "Parent/Child" (the end of the object's transform path) when names repeat
     ///   !drag NAME F   presses the mouse on the named slider at F (0..1) of its length from its left (bottom) end, drags, releases
     ///   !point X Y     moves the mouse over board tile (X, Y) of the level (through the main camera)
-    ///   !pointat NAME  moves the mouse over the named object (the centre of its collider's or renderer's bounds)
-    ///   !press [left|right], !release [left|right]   presses or releases a mouse button where the mouse is
+    ///   !pointat NAME  moves the mouse over the named object (the centre of its collider's or renderer's bounds, or of an on-screen control's rect)
+    ///   !press [left|right], !release [left|right]   presses or releases a mouse button where the mouse is (the left button's press
+    ///                  goes to the on-screen control under the mouse, its release to that control)
     ///   !mouseclick [left|right]   presses a mouse button for one frame and releases it on the next
     ///   !scroll N      turns the mouse wheel N lines (positive away from the user, zooming in; negative towards)
     ///   !wait N        lets N frames pass
@@ -287,6 +288,15 @@ namespace Player
                 var collider = target.GetComponentInChildren<Collider>();
                 var renderer = target.GetComponentInChildren<Renderer>();
                 var centre = collider != null ? collider.bounds.center : renderer != null ? renderer.bounds.center : target.transform.position;
+                // An on-screen control (an overlay canvas's rect) is already in screen pixels: its rect's centre.
+                if (collider == null && renderer == null && target.transform is RectTransform rt)
+                {
+                    Vector2 pos = rt.TransformPoint(rt.rect.center);
+                    Input.SetMousePosition(pos);
+                    NewMouse.current?.SetPosition(pos);
+                    Debug.Log($"[Player] mouse at ({pos.x:0}, {pos.y:0}) over {name}");
+                    return;
+                }
                 MoveMouseOver(centre, name);
             });
         }
@@ -311,7 +321,17 @@ namespace Player
             {
                 Input.SetMouseButton((int)button, pressed);
                 NewMouse.current?.SetButton(button, pressed);
+                if (button != UnityEngine.InputSystem.MouseButton.Left) return;
+                // The event system's part: a press goes to the on-screen control under the mouse, its release to the same control.
+                var data = new PointerEventData(EventSystem.current) { position = Input.mousePosition, button = PointerEventData.InputButton.Left };
+                if (pressed) m_Pressed = UnityEngine.Object.FindObjectsOfType<Selectable>().LastOrDefault(s => s.isActiveAndEnabled && s.IsInteractable()
+                    && s.transform is RectTransform rt && RectTransformUtility.RectangleContainsScreenPoint(rt, data.position))?.gameObject;
+                if (m_Pressed == null) return;
+                if (pressed) { Debug.Log("[Player] mouse pressed on " + m_Pressed.name); ExecuteEvents.Execute(m_Pressed, data, ExecuteEvents.pointerDownHandler); }
+                else { ExecuteEvents.Execute(m_Pressed, data, ExecuteEvents.pointerUpHandler); m_Pressed = null; }
             });
         }
+
+        GameObject m_Pressed;
     }
 }
