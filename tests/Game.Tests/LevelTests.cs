@@ -10,8 +10,8 @@ namespace Game.Tests
 {
     /// <summary>
     /// The first level (ElvenFloor01: two rooms and a door, a chest, gold piles, the exit) played from the lobby menu.
-    /// Each test ends back in the lobby menu. The hero's first move is a mouse drag; the later steps send the Move and
-    /// Interact requests a dropped miniature sends, through the console and the event queue.
+    /// Each test ends back in the lobby menu. A card is played and the hero moved and dropped onto the chest by mouse; the
+    /// later steps send the Move and Interact requests a dropped miniature sends, through the console and the event queue.
     /// </summary>
     [Collection("Player")]
     public class LevelTests
@@ -37,7 +37,7 @@ namespace Game.Tests
             return Turns().CurrentPiece;
         }
 
-        static Piece PieceAt(int x, int y) => Turns().FindPieceWithPosition(new IntPoint2D(x, y), PieceAndTurnController.SearchPiece.All);
+        internal static Piece PieceAt(int x, int y) => Turns().FindPieceWithPosition(new IntPoint2D(x, y), PieceAndTurnController.SearchPiece.All);
 
         /// <summary>Waits until it is the hero's turn again (holding the skip-turn key ends the hero's turn first).</summary>
         static void NextHeroTurn(Piece hero)
@@ -53,35 +53,16 @@ namespace Game.Tests
             Type($"!point {from.x} {from.y}", "!wait 5", "!press left", "!wait 10", $"!point {to.x} {to.y}", "!wait 10", "!release left");
         }
 
-        static void Send(SerializableEvent e, int frames = 240)
+        /// <summary>The mouse over the hand's card, the left button down, over the target tile, released there.</summary>
+        static void PlayCard(int index, IntPoint2D on)
+        {
+            Type($"!pointat Card_{index}", "!wait 5", "!press left", "!wait 10", $"!point {on.x} {on.y}", "!wait 30", "!release left");
+        }
+
+        internal static void Send(SerializableEvent e, int frames = 240)
         {
             SerializableEventQueue.GetInstance().SendEventRequest(e);
             GamePlayer.RunUntil(null, frames);
-        }
-
-        [Fact]
-        public void DoorOpenedByTheHeroRevealsTheRoomBeyond()
-        {
-            var hero = StartLevel();
-            var door = PieceAt(6, 1);
-            Assert.Equal(DataKeys.BoardPieceId.Door1x1Tile, door.boardPieceId);
-            var gold = PieceAt(9, 2).GetPieceFogOfWar();
-            Assert.True(Context().boardModel.tileSet.GetTile(6, 1).BlocksView());
-            Assert.False(gold.IsVisible);
-
-            Type("move 1 1 5 1");
-            GamePlayer.RunUntil(() => hero.gridPos.min.x == 5, 60 * 20);
-            Send(SerializableEvent.CreateInteract(hero.networkID, door.gridPos.min, hero.gridPos.min), 300);
-
-            Assert.True(door.PieceVisualState.HasFlag(Boardgame.BoardPiece.PieceVisualStateFlag.InteractableInteracted));
-            Assert.False(Context().boardModel.tileSet.GetTile(6, 1).BlocksView());
-            Assert.True(gold.IsVisible);
-
-            Type("endGame");
-            GamePlayer.RunUntil(() => GamePlayer.GameState() == "PostGameState", 60 * 30);
-            Type("!click mainMenuButton");
-            GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 30);
-            Assert.Equal("MenuState", GamePlayer.GameState());
         }
 
         [Fact]
@@ -90,19 +71,25 @@ namespace Game.Tests
             var hero = StartLevel();
             int cards = hero.inventory.Items.Count;
 
-            // By mouse: the hero dragged one tile on; then the Interact with the chest (2,3), as the miniature dropped on it sends it.
+            // By mouse: the hand's healing potion (its first card) played on the hero, then the hero dragged one tile on.
             GamePlayer.RunUntil(null, 60);
+            PlayCard(0, hero.gridPos.min);
+            GamePlayer.RunUntil(() => hero.inventory.Items.Count < cards, 60 * 20);
+            Assert.Equal(cards - 1, hero.inventory.Items.Count);
+            GamePlayer.RunUntil(null, 300);   // the camera turns to where the card was played
             Drag(hero.gridPos.min, new IntPoint2D(2, 2));
             GamePlayer.RunUntil(() => hero.gridPos.min.x == 2 && hero.gridPos.min.y == 2, 60 * 20);
             Assert.Equal(new IntPoint2D(2, 2), hero.gridPos.min);
-            GamePlayer.RunUntil(null, 300);   // the miniature walks there
-            Send(SerializableEvent.CreateInteract(hero.networkID, new IntPoint2D(2, 3), hero.gridPos.min), 60);
-            GamePlayer.RunUntil(() => hero.inventory.Items.Count > cards, 60 * 20);
-            Assert.Equal(cards + 1, hero.inventory.Items.Count);
+
+            // Next turn (the rats move and bite), the hero dropped onto the chest (2,3): it gives a card.
+            NextHeroTurn(hero);
+            Drag(hero.gridPos.min, new IntPoint2D(2, 3));
+            GamePlayer.RunUntil(() => hero.inventory.Items.Count == cards, 60 * 20);
+            Assert.Equal(cards, hero.inventory.Items.Count);
             Assert.Equal(DataKeys.AbilityKey.HealingPotion, hero.inventory.Items.Last().abilityKey);
 
-            // Next turn (the rats move and bite), the gold pile (1,3): walked onto, picked up.
-            NextHeroTurn(hero);
+            // The gold pile (1,3): walked onto, picked up.
+            GamePlayer.RunUntil(null, 120);
             Type("move 2 2 1 3");
             GamePlayer.RunUntil(() => hero.GetGoldAmount() > 0, 60 * 20);
             Assert.True(hero.GetGoldAmount() > 0);
