@@ -144,6 +144,8 @@ namespace Boardgame
             get
             {
                 LevelSequence levelSequence = SaveGameManager.instance.GetLevelSequenceConfiguration().GetNewLevelSequence(levelSequenceRandomSeed, gameType, controlType);
+                // A skirmish save continues in single player; its extra heroes are the player's own pieces.
+                levelSequence.SetIsSinglePlayerExperience(gameHubDataV1.gameMode == GameMode.Skirmish ? players.Length - 1 : -1);
                 // The sequence is rebuilt from the saved seed and then advanced currentLevelIndex
                 // times. For example, index 2 means two MoveNext calls, which lands on the third
                 // level. The seed, gameType and controlType must match what was used when saving,

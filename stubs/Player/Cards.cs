@@ -348,7 +348,7 @@ namespace Player
         /// leaflet with one leaflet and background image per adventure (5), the slot texts, party member rows (4), and the
         /// save and overwrite buttons.
         /// </summary>
-        static void SaveSlot(Component slot)
+        internal static void SaveSlot(Component slot)
         {
             Set(slot, "slotRectTransform", slot.transform);
             var vacant = Go(P(slot, "vacantSlotElements"));

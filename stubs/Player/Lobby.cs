@@ -406,7 +406,8 @@ namespace Player
 
         /// <summary>
         /// A save/load query (NonVrLoadQueryViewController) on the view's field: the query, new game and resume panels with
-        /// their buttons, the load view with its save slot picker (for the game mode) and slot view; returns the new game panel.
+        /// their buttons, the load view with its save slot picker (for the game mode) and slot view (built as the shop's save
+        /// slots are, with its adventure, floor and party texts); returns the new game panel.
         /// </summary>
         static GameObject LoadQuery(Component view, string field, GameObject parent, string mode)
         {
@@ -425,11 +426,7 @@ namespace Player
             Set(picker, "gameMode", mode);
             P(load, "loadSelectedSaveSlotButton");
             Ps(picker, null, "previousSaveSlotButton", "nextSaveSlotButton");
-            var slot = P(picker, "saveSlotView") as Component;
-            Set(slot, "slotRectTransform", slot.GetComponent<RectTransform>());
-            Ps(slot, null, "vacantSlotElements", "occupiedSlotElements", "vacantSlotHoverElements", "occupiedSlotHoverElements", "adventureLeaflet");
-            Localized(slot, "slotTitleLocalizedText");
-            Localized(slot, "slotPlayTimeLocalizedText");
+            Cards.SaveSlot(P(picker, "saveSlotView") as Component);
             return fresh;
         }
 
