@@ -97,6 +97,14 @@ namespace Player
             Set(entry, "config", GameData.Find("OnboardingConfig"));
             Set(entry, "debug", Add(go, "OBS_Debug"));
 
+            // The VR hold-to-skip view (SkipOnboardingView, isVR): its canvas group, the prompt and countdown texts and the cancel button.
+            var skip = Add(Obj("SkipOnboardingViewVR", go), "Boardgame.Onboarding.SkipOnboardingView");
+            Set(skip, "isVR", true);
+            var canvas = Go(Part(skip, "canvasGroup"));
+            foreach (var text in new[] { "skipPromptText", "skipProcessText" }) Add<TMPro.TextMeshPro>(Go(Part(skip, text, null, canvas)));
+            Add<BoxCollider>(Go(Part(skip, "buttonCancel", null, Obj("CancelPanel", canvas))));
+            Set(entry, "skipOnboardingViewForVR", skip);
+
             var environment = GameObject.Find("Environment");
             var grid = GameData.Find("LevelGrid_Onboarding") as LevelGrid;
             Door(environment, grid, 11, 7);

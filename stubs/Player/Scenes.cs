@@ -14,7 +14,8 @@ namespace Player
     public static class Scenes
     {
         public const string Root = "Assets/RG/Scenes/";
-        public const string Startup = Root + "Startup.unity";
+        /// <summary>The PC VR build's start scene: the Steam build's (its name gives the platform, MotherbrainSceneUtil.TryFigureOutPlatform).</summary>
+        public const string Startup = Root + "StartupSteamVR.unity";
         public const string StartupDesktop = Root + "StartupDesktop.unity";
         public const string LobbyDesktop = Root + "LobbyDesktop.unity";
 
@@ -24,7 +25,7 @@ namespace Player
             SceneManager.RegisterBuildScene(StartupDesktop, DesktopBootScene);
             SceneManager.RegisterBuildScene(LobbyDesktop, Lobby.LobbyScene);
             SceneManager.RegisterBuildScene(Root + "Intro.unity", VrScenes.IntroScene);
-            SceneManager.RegisterBuildScene(Root + "Lobby.unity", VrScenes.LobbyScene);
+            SceneManager.RegisterBuildScene(Root + "LobbySteamVR.unity", VrScenes.LobbyScene);
             // Other scenes of the build list that the game names (no start objects are read from them on the way to the menu).
             SceneManager.RegisterBuildScene(Root + "Onboarding.unity", Onboarding.Scene);
             foreach (var level in Lobby.LevelSceneNames())

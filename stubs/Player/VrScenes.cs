@@ -89,7 +89,7 @@ namespace Player
         }
 
         /// <summary>
-        /// The VR lobby ("Lobby"): the lobby scene's objects as on desktop, with GameStartup's prefab registry holding the
+        /// The VR lobby ("LobbySteamVR", the Steam build's): the lobby scene's objects as on desktop, with GameStartup's prefab registry holding the
         /// VR lobby menu and the interaction UIs that only VR instantiates.
         /// </summary>
         public static void LobbyScene(Scene scene)
@@ -105,6 +105,42 @@ namespace Player
             lid.layer = LayerMask.NameToLayer("Ignore Raycast");
             Set(lid.GetComponent(Type("BoundsCollision")), "boundsCollider", bounds);
             DebugTools.VrLobby();
+            GameMaster();
+        }
+
+        /// <summary>
+        /// The tutorial's host (GameMasterAnimator): its skin, light switch, animator and vanish effect, and the pull clip's
+        /// animation events (GameMasterPull), which the engine would send as the clip plays.
+        /// </summary>
+        static void GameMaster()
+        {
+            var go = Obj("GameMaster", null, false);
+            var master = Add(go, "Onboarding.GameMasterAnimator");
+            Part(master, "gameMasterSkin");
+            Part(master, "lightSwitch");
+            Part(master, "disappearVfx");
+            Add<GameMasterPull>(go).animator = (Animator)Part(master, "animator");
+            go.SetActive(true);
+        }
+
+        /// <summary>
+        /// The pull clip's animation events at made-up times after the animator's PullTrigger is set: the light switch at
+        /// 1 s, the vanish effect at 2 s, the end at 3 s (sent to the game master as Unity sends animation events).
+        /// </summary>
+        sealed class GameMasterPull : MonoBehaviour
+        {
+            public Animator animator;
+            float pulledAt = -1f;
+            int sent;
+            static readonly (float time, string function)[] Events = { (1f, "SwitchLightEvent"), (2f, "PlayVfxEvent"), (3f, "FinishedEvent") };
+
+            void Update()
+            {
+                var triggers = (System.Collections.Generic.HashSet<int>)Get(animator, "triggers");
+                if (triggers.Remove(Animator.StringToHash("PullTrigger"))) { pulledAt = Time.time; sent = 0; }
+                while (pulledAt >= 0f && sent < Events.Length && Time.time - pulledAt >= Events[sent].time)
+                    SendMessage(Events[sent++].function);
+            }
         }
 
         public static void RegisterPrefabs()
@@ -179,6 +215,8 @@ namespace Player
                 ("DialogueSide", Text), ("DialogueCentered", Text), ("ShopBG/CardReceivedLabel", null), ("ShopBG/RewardCardAnchor", null)));
             Set(registry, "villagerInteractionUIPrefab", InteractionUI("VillagerInteractionUI", "VillagerInteractionUI",
                 ("ShopBG/ExitButton", Button), ("ShopBG/HireButton", Button), ("NpcName", Text), ("Description", Text)));
+            // The countdown in front of the camera while A is held to end the turn (EndTurnCameraOverlay: its text field by path).
+            Set(registry, "EndTurnCameraOverlayPrefab", InteractionUI("EndTurnCameraOverlay", "EndTurnCameraOverlay", ("Canvas/Panel/TextField", Text)));
             Set(registry, "loreDispenserInteractionUIPrefab", InteractionUI("LoreDispenserInteractionUI", "LoreDispenserInteractionUI",
                 ("ShopBG/ExitButton", Button), ("NpcName", Text), ("NpcSubtitle", Text), ("Dialogue", Text)));
             return registry;
@@ -215,6 +253,9 @@ namespace Player
                 ("TextBox/Canvas/ButtonText", "TMPro.TextMeshProUGUI"), ("TextBox/Canvas/Image", "UnityEngine.UI.Image"), ("TileHighlight", null),
                 ("Button", "ClickableButton"), ("SkipOnboardingInfo", "Boardgame.Onboarding.SkipOnboardingInfo"), ("TargetPointer", "CardTargetPointer"));
             foreach (var text in new[] { "Text", "SmallText" }) Add(root.transform.Find("TextBox/Canvas/" + text).gameObject, "Fidelity.Localization.LocalizedText");
+            // The hold-to-leave hint (SkipOnboardingInfo): its fading canvas group and its text.
+            var info = root.transform.Find("SkipOnboardingInfo").GetComponent(Type("Boardgame.Onboarding.SkipOnboardingInfo"));
+            Add<TMPro.TextMeshPro>(Go(Part(info, "holdButtonToLeaveLocalizedText", null, Go(Part(info, "canvasGroup")))));
             return Prefab(root);
         }
 

@@ -1,12 +1,14 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Prototyping;
+using Valve.VR;
 
 namespace Boardgame.SteamVR
 {
     /// <summary>
-    /// Init, Tick, Reset and SetHandGestureAsButtonPress do nothing. GetButton always returns
-    /// false, so this module never reports a button press.
+    /// Reads each button's SteamVR action for its hand while an XR device is present, and its
+    /// editor key otherwise, as one bitmask per frame. Init and SetHandGestureAsButtonPress do
+    /// nothing.
     /// </summary>
     public class SteamVRInput : IRGInputModule, RGInput
     {
@@ -135,10 +137,37 @@ namespace Boardgame.SteamVR
 
         public void Tick()
         {
+            if (Time.frameCount != currButtonFrame)
+                ReadButtons();
         }
 
         public void Reset()
         {
+            lastButtonPress = 0;
+            currButtonPress = 0;
+        }
+
+        /// <summary>
+        /// The previous mask is saved first, since Began and Released compare the two frames.
+        /// </summary>
+        private void ReadButtons()
+        {
+            lastButtonPress = currButtonPress;
+            currButtonFrame = Time.frameCount;
+            currButtonPress = 0;
+            buttonForceMap.Clear();
+
+            bool vr = XRDeviceIsPresent();
+            foreach (var mapping in buttonMappings)
+            {
+                var source = leftHandButtons.Contains(mapping.Key) ? SteamVR_Input_Sources.LeftHand
+                    : rightHandButtons.Contains(mapping.Key) ? SteamVR_Input_Sources.RightHand : SteamVR_Input_Sources.Any;
+                bool isDown = vr ? SteamVR_Input.GetBooleanAction(mapping.Value.unityInputName).GetState(source)
+                    : Input.GetKey(mapping.Value.editorKeyCode);
+                buttonForceMap[mapping.Key] = isDown ? 1f : 0f;
+                if (isDown)
+                    currButtonPress |= (int)mapping.Key;
+            }
         }
 
         public void SetHandGestureAsButtonPress(int handGestureInputAsButtons)
@@ -148,6 +177,19 @@ namespace Boardgame.SteamVR
 
         public bool GetButton(Button button, ButtonPhase phase)
         {
+            if (!isEnabled)
+                return false;
+            if (Time.frameCount != currButtonFrame)
+                ReadButtons();
+            bool pressed = (currButtonPress & (int)button) > 0;
+            bool lPressed = (lastButtonPress & (int)button) > 0;
+
+            if (phase == ButtonPhase.Began)
+                return pressed && !lPressed;
+            else if (phase == ButtonPhase.Holding)
+                return pressed;
+            else if (phase == ButtonPhase.Released)
+                return lPressed && !pressed;
             return false;
         }
 
