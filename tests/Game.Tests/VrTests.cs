@@ -73,8 +73,9 @@ namespace Game.Tests
         {
             var log = m_Session.BootLog;
             Assert.Contains("XRDeviceIsPresent() => true", log);
+            Assert.Contains("~~~RUNNING PLATFORM SteamVR~~~", log);
             Assert.Contains("[Player] scene loaded: Intro", log);
-            Assert.Contains("[Player] scene loaded: Lobby (Assets/RG/Scenes/Lobby.unity)", log);
+            Assert.Contains("[Player] scene loaded: LobbySteamVR (Assets/RG/Scenes/LobbySteamVR.unity)", log);
             Assert.Contains("Gamestate: enter state MenuState", log);
         }
 
