@@ -21,7 +21,7 @@ namespace Player
 
         public static void RegisterAll()
         {
-            SceneManager.RegisterBuildScene(Startup, BootSelectorScene);
+            SceneManager.RegisterBuildScene(Startup, scene => BootSelectorScene("SteamVREnvironmentSetup"));
             SceneManager.RegisterBuildScene(StartupDesktop, DesktopBootScene);
             SceneManager.RegisterBuildScene(LobbyDesktop, Lobby.LobbyScene);
             SceneManager.RegisterBuildScene(Root + "Intro.unity", VrScenes.IntroScene);
@@ -33,20 +33,22 @@ namespace Player
             Pvp.RegisterScenes();
             BrainTests.RegisterAll();
             Lounge.RegisterAll();
+            // The Rift build's start scene (the code loads "Startup" by name: the brain tests' boot), with its entitlement check.
+            SceneManager.RegisterBuildScene(Root + "Startup.unity", scene => BootSelectorScene("RiftEnvironmentSetup"));
         }
 
         /// <summary>
-        /// The first scene: BootSelector picks the desktop boot scene on -nonvr, else it starts XR and enables the VR Boot,
-        /// whose platform setup is the Steam build's (SteamVREnvironmentSetup).
+        /// A VR build's start scene: BootSelector picks the desktop boot scene on -nonvr, else it starts XR and enables the
+        /// VR Boot with the build's platform setup (Boardgame.SETUP).
         /// </summary>
-        static void BootSelectorScene(Scene scene)
+        static void BootSelectorScene(string setup)
         {
             Camera();
             var go = Obj("Boot");
             var boot = Add(go, "Boot");
             if (boot is Behaviour b) b.enabled = false;
             Pvp.Boot(boot);
-            Set(boot, "platformEnvironmentSetup", Prefab("SteamVREnvironmentSetup", "Boardgame.SteamVREnvironmentSetup"));
+            Set(boot, "platformEnvironmentSetup", Prefab(setup, "Boardgame." + setup));
             Set(boot, "notificationPromptPrefab", GameData.Find("NotificationPrompt"));
             var selector = Add(go, "BootSelector");
             Set(selector, "vrBootComponent", boot);
