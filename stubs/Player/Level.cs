@@ -38,7 +38,7 @@ namespace Player
             GameData.Built["Piece_Rat"] = () => Piece("Rat");
             GameData.Built["Piece_WarlockMinion"] = () => Piece("WarlockMinion");
             foreach (var id in new[] { "ElvenQueen", "TheUnspoken", "TheUnheard" }) GameData.Built["Piece_" + id] = () => Piece(id);
-            GameData.Built["Piece_EndLevelChest"] = () => Piece("EndLevelChest", root => Interactable(root, "None"));
+            GameData.Built["Piece_EndLevelChest"] = () => Piece("EndLevelChest", EndLevelChest);
             GameData.Built["Piece_LevelEntrance"] = () => Piece("LevelEntrance", LevelEntrance);
             GameData.Built["Piece_LevelExit"] = () => Piece("LevelExit", LevelExit);
             GameData.Built["Piece_AltarOfBlessing"] = () => Piece("AltarOfBlessing", Poi);
@@ -157,6 +157,19 @@ namespace Player
             Set(exit, "showPoiArrow", true);
         }
 
+        /// <summary>
+        /// The end-level chest: an interactable, and the chest the final boss's key flies into (EndGameChest, with the
+        /// PlayableDirector of its blank opening timeline and one lock on its lid).
+        /// </summary>
+        static void EndLevelChest(GameObject root)
+        {
+            Interactable(root, "None");
+            Add<UnityEngine.Playables.PlayableDirector>(root).playOnAwake = false;
+            var lockTransform = Obj("Lock", root);
+            lockTransform.transform.localPosition = new Vector3(0, 0.5f, 0);
+            Set(Add(root, "Boardgame.EndGameChest"), "lockPositionTransforms", new[] { lockTransform.transform });
+        }
+
         /// <summary>The views of the tile effects (gas, acid, web, water, ...): one blank tile overlay prefab for each.</summary>
         static GameObject TileEffectsRegistry()
         {
@@ -233,7 +246,10 @@ namespace Player
             var key = Add(keyView, "Boardgame.Ui.StatusEffectKeyView");
             Add(keyView, Stacked);
             Set(key, "regularKey", Obj("RegularKey", keyView));
-            Set(key, "endChestKey", Obj("EndChestKey", keyView));
+            // The final boss's key (EndGameKeyObject): it leaves the boss when the boss dies and flies into the end chest.
+            var endChestKey = Obj("EndChestKey", keyView);
+            Add(endChestKey, "EndGameKeyObject");
+            Set(key, "endChestKey", endChestKey);
             Prefab(keyView);
             var keyConfig = ScriptableObject.CreateInstance(Type("Boardgame.Ui.AbovePieceInfoKeyConfig"));
             Set(keyConfig, "keyStatusEffectKeyViewGO", keyView);
