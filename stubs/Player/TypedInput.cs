@@ -22,8 +22,10 @@ namespace Player
     ///                  NAME may be a path "Parent/Child" (the end of the object's transform path) when names repeat
     ///   !drag NAME F   presses the mouse on the named slider at F (0..1) of its length from its left (bottom) end, drags, releases
     ///   !point X Y     moves the mouse over board tile (X, Y) of the level (through the main camera)
-    ///   !pointat NAME  moves the mouse over the named object (the centre of its collider's or renderer's bounds)
-    ///   !press [left|right], !release [left|right]   presses or releases a mouse button where the mouse is
+    ///   !pointat NAME  moves the mouse over the named object (the centre of its collider's or renderer's bounds; an on-screen
+    ///                  UI object: the centre of its rect)
+    ///   !press [left|right], !release [left|right]   presses or releases a mouse button where the mouse is (a UI object
+    ///                  pointed at gets the press, and the object that got the press gets the release, as the event system does)
     ///   !mouseclick [left|right]   presses a mouse button for one frame and releases it on the next
     ///   !scroll N      turns the mouse wheel N lines (positive away from the user, zooming in; negative towards)
     ///   !wait N        lets N frames pass
@@ -270,6 +272,7 @@ namespace Player
             WaitFor(() => Board()?.tileSet != null, "a level's board");
             Step(() =>
             {
+                m_PointedUi = null;
                 var board = Board();
                 if (board?.tileSet == null) return;
                 if (!board.TileExist(tile)) { Debug.LogWarning($"[Player] the board has no tile ({x}, {y})"); return; }
@@ -277,13 +280,26 @@ namespace Player
             });
         }
 
+        /// <summary>The UI object the mouse was last put over by !pointat, and the one that got the last press.</summary>
+        GameObject m_PointedUi, m_PressedUi;
+
         void PointAt(string name)
         {
             GameObject target = null;
             WaitFor(() => (target = GameObject.Find(name)) != null, "an object named " + name);
             Step(() =>
             {
+                m_PointedUi = null;
                 if (target == null) return;
+                if (target.transform is RectTransform rect && target.GetComponentInParent<Canvas>() != null)
+                {
+                    Vector2 pos = rect.TransformPoint(rect.rect.center);
+                    Input.SetMousePosition(pos);
+                    NewMouse.current?.SetPosition(pos);
+                    m_PointedUi = target;
+                    Debug.Log($"[Player] mouse at ({pos.x:0}, {pos.y:0}) over {name}");
+                    return;
+                }
                 var collider = target.GetComponentInChildren<Collider>();
                 var renderer = target.GetComponentInChildren<Renderer>();
                 var centre = collider != null ? collider.bounds.center : renderer != null ? renderer.bounds.center : target.transform.position;
@@ -311,6 +327,13 @@ namespace Player
             {
                 Input.SetMouseButton((int)button, pressed);
                 NewMouse.current?.SetButton(button, pressed);
+                if (button != UnityEngine.InputSystem.MouseButton.Left) return;
+                var target = pressed ? m_PressedUi = m_PointedUi : m_PressedUi;
+                if (target == null) return;
+                var data = new PointerEventData(EventSystem.current) { position = Input.mousePosition, button = PointerEventData.InputButton.Left };
+                if (pressed) ExecuteEvents.Execute(target, data, ExecuteEvents.pointerDownHandler);
+                else ExecuteEvents.Execute(target, data, ExecuteEvents.pointerUpHandler);
+                if (!pressed) m_PressedUi = null;
             });
         }
     }

@@ -475,6 +475,8 @@ namespace Player
             GroupView(P(hud, "groupView", topLeft));
 
             var bottomRight = Go(hud, "bottomRight", root);
+            // The group sits in the screen's bottom right corner (the powder bar's discard zone away from the card hand).
+            bottomRight.transform.localPosition = new Vector3(Screen.width - 200, 150, 0);
             Btn(hud, "showPauseMenuButton", bottomRight);
             Btn(hud, "concedeButton", bottomRight, true);
             Fields(P(hud, "powderBar", bottomRight), "fillImage", "fillPreviewImage", "defaultFractionText", "discardFractionText", "defaultGroup", "discardGroup", "discardTargetRect");

@@ -76,6 +76,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ACardDraggedFromTheHandOntoThePowderBarIsTrashed()
+        {
+            var hero = LevelTests.StartLevel();
+            var held = hero.inventory.Items.Select(i => i.abilityKey).ToList();
+            // The first card of the hand, pressed with the mouse and dropped onto the powder bar's discard zone.
+            Type("!pointat Card_0", "!wait 10", "!press left", "!wait 10", "!pointat discardTargetRect", "!wait 120", "!release left");
+            GamePlayer.RunUntil(() => hero.inventory.Items.Count < held.Count, 60 * 20);
+            Assert.Equal(held.Count - 1, hero.inventory.Items.Count);
+            BackToMenu();
+        }
+
+        [Fact]
         public void TheQueensKeyOpensTheEndChestAndTheGameIsWon()
         {
             ToTheShop();
