@@ -117,7 +117,24 @@ namespace Player
                 }
                 Set(Add(go, "TestTag"), "tag", tag);
             }
-            if (testClass != null) Obj(testClass.Name, assets).AddComponent(testClass);
+            if (testClass != null) MarkerPrefabs(Obj(testClass.Name, assets).AddComponent(testClass));
+        }
+
+        /// <summary>
+        /// The debug marker prefabs a test class's scene sets (TestHeatmapGeneration's visualizeHeatmapPrefab and
+        /// visualizePathPrefab, TestCriticalFails' debugTileMarker): a blank tile label, a TileMarker with its child "Text".
+        /// </summary>
+        static void MarkerPrefabs(Component test)
+        {
+            foreach (var f in test.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+            {
+                if (f.FieldType != typeof(GameObject) && f.FieldType.Name != "TileMarker") continue;
+                var root = PrefabRoot("TileMarker");
+                var marker = Add(root, "TileMarker");
+                Add<TMPro.TextMeshPro>(Obj("Text", root));
+                Prefab(root);
+                f.SetValue(test, f.FieldType == typeof(GameObject) ? (object)root : marker);
+            }
         }
     }
 }
