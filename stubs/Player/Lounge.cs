@@ -89,6 +89,7 @@ namespace Player
             var avatar = PrefabRoot("BowserAvatar");
             var view = Add<Photon.Pun.PhotonView>(avatar);
             var entry = Add<global::Bowser.BowserPhotonPrefabPoolEntry>(avatar);
+            Add<Photon.Voice.Unity.Recorder>(avatar);
             var player = Add<global::Bowser.Core.PlayerData>(avatar);
             var visuals = (global::Bowser.Core.BowserAvatarVisualsData)Add(avatar, "Bowser.GameIntegration.BowserMotherbrainAvatarVisualsData");
             visuals.photonView = view;
@@ -116,8 +117,96 @@ namespace Player
             Deep(game, arcade, 1);
             arcade.SetActive(true);
             Set(data, "hauntletGameData", game);
+            // The group launch modules: one per module type.
+            var moduleType = Type("Bowser.GameIntegration.GroupLaunchModuleData+ModuleType");
+            var modules = Array.CreateInstance(Type("Bowser.GameIntegration.GroupLaunchModuleData"), Enum.GetValues(moduleType).Length);
+            foreach (var type in Enum.GetValues(moduleType))
+            {
+                var module = Add(Obj("Module" + type, go, false), "Bowser.GameIntegration.GroupLaunchModuleData");
+                Set(module, "moduleType", type);
+                Deep(module, module.gameObject, 1);
+                module.gameObject.SetActive(true);
+                modules.SetValue(module, (int)type);
+            }
+            Set(data, "groupLaunchModules", modules);
+            // The player menu's pages: the player list, the tutorial and the settings, each with its side button.
+            var menu = PrefabRoot("PlayerMenu");
+            var menuData = Add(menu, "Bowser.GameIntegration.MotherbrainPlayerMenuData");
+            var pages = new List<GameObject>();
+            foreach (var page in new[] { "PlayerListMenuPageData", "TutorialMenuPageData", "SettingsMenuPageData" })
+            {
+                var pageObject = Obj(page, menu, false);
+                var pageData = Add(pageObject, "Bowser.GameIntegration." + page);
+                // The player list: an entry per player the room holds.
+                if (page == "PlayerListMenuPageData") Many(pageData, "playerEntries", global::Bowser.BowserRouting.MaxPlayersPerRoom, pageData);
+                // The tutorial: its pages (made up: the text keys; blank images).
+                if (page == "TutorialMenuPageData") Set(pageData, "tutorialPageContents", Pages(Type("Bowser.GameIntegration.TutorialMenuPageData+TutorialPageContent"), "Parea/Tutorial/Movement", "Parea/Tutorial/WristMenu", "Parea/Tutorial/EmoteWheel"));
+                Deep(pageData, pageObject, 1);
+                pageObject.SetActive(true);
+                pages.Add(pageObject);
+            }
+            Set(menuData, "pageData", pages.ToArray());
+            Many(menuData, "pageButtons", pages.Count, menuData);
+            Deep(menuData, menu, 1);
+            Prefab(menu);
+            Set(data, "playerMenuPrefab", menuData);
             Deep(data, go, 0);
+            // The group launch table: its join colliders, banners, names, kick buttons and leader symbols, one per party slot.
+            var table = Get(data, "groupLaunchTableData");
+            var ui = Get(table, "uiData");
+            Many(ui, "gameModeSideButtons", Enum.GetValues(Type("Boardgame.LevelSequence+ControlType")).Length, (Component)ui);
+            foreach (var part in new[] { table, Get(table, "tableVisualsData"), ui }) Slots(part, global::Bowser.GroupLaunchParty.GroupLaunchParty.SLOT_COUNT);
+            // The shop's layout (made up): the visitor spawns at the centre, the exit door is 6 m behind, the changing room's door
+            // 6 m to the right.
+            ((Component)Get(data, "hobbyShopExitData")).transform.position = new Vector3(0f, 0f, -6f);
+            ((Component)Get(data, "hobbyShopChangeRoomData")).transform.position = new Vector3(6f, 0f, 0f);
+            // The archery scoreboard: an arrow count and a score per bow.
+            Slots(Get(data, "archeryMinigameData"), 4);
+            // The boombox: one cassette (a blank song), played on the shop's playlist controller; the shop's music playlists
+            // (made up: the ambience `HobbyShop` the shop starts, and `Boombox` with the cassettes' songs).
+            var boombox = (global::Bowser.BoomboxData)Get(data, "boomboxData");
+            var cassette = (global::Bowser.CassetteData)Make(typeof(global::Bowser.CassetteData), "Cassette0", go, 1);
+            cassette.song = AudioClip.Create("Cassette0Song", 44100 * 60, 2, 44100, false);
+            boombox.activeCassettes.Add(cassette);
+            boombox.defaultPlaylistName = "HobbyShop";
+            var audio = Add<DarkTonic.MasterAudio.MasterAudio>(Obj("MasterAudio", go));
+            audio.musicPlaylists.Add(new DarkTonic.MasterAudio.MasterAudio.Playlist { playlistName = "HobbyShop" });
+            var songs = new DarkTonic.MasterAudio.MasterAudio.Playlist { playlistName = "Boombox" };
+            songs.MusicSettings.Add(new DarkTonic.MasterAudio.MusicSetting { songName = cassette.song.name, clip = cassette.song });
+            audio.musicPlaylists.Add(songs);
             go.SetActive(true);
+        }
+
+        static Array Pages(Type content, params string[] textKeys)
+        {
+            var pages = Array.CreateInstance(content, textKeys.Length);
+            for (int i = 0; i < textKeys.Length; i++)
+            {
+                var page = Activator.CreateInstance(content);
+                Fill(page);
+                Set(page, "textKey", textKeys[i]);
+                pages.SetValue(page, i);
+            }
+            return pages;
+        }
+
+        /// <summary>Gives every empty array of references of a part n entries.</summary>
+        static void Slots(object part, int n)
+        {
+            foreach (var f in part.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+                if (f.FieldType.IsArray && typeof(Object).IsAssignableFrom(f.FieldType.GetElementType()) && ((Array)f.GetValue(part)).Length == 0)
+                    Many(part, f.Name, n, (Component)part);
+        }
+
+        /// <summary>Fills an array field with n entries, each made as Deep makes a single reference (named FIELD0, FIELD1, ...).</summary>
+        static void Many(object target, string field, int n, Component owner) => Many(target, field, n, owner.gameObject, 1);
+
+        static void Many(object target, string field, int n, GameObject owner, int depth)
+        {
+            var f = target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            var items = Array.CreateInstance(f.FieldType.GetElementType(), n);
+            for (int i = 0; i < n; i++) items.SetValue(Make(f.FieldType.GetElementType(), field + i, owner, depth), i);
+            f.SetValue(target, items);
         }
 
         /// <summary>
@@ -152,6 +241,9 @@ namespace Player
             if (ft == typeof(GameObject) || ft == typeof(Object)) return Obj(name, owner);
             if (ft == typeof(Transform)) return Obj(name, owner).transform;
             if (ft.IsAbstract || ft.IsInterface) return null;
+            // A networked part's PhotonView (and its observable proxy) sit on the part's own object, where its RPCs are.
+            if ((ft == typeof(Photon.Pun.PhotonView) || ft == typeof(global::Bowser.PhotonObservableProxy)) && owner != null)
+                return owner.GetComponent(ft) ?? owner.AddComponent(ft);
             if (typeof(Component).IsAssignableFrom(ft))
             {
                 var child = Obj(name, owner, false);
