@@ -64,6 +64,21 @@ namespace Game.Tests
             return player;
         }
 
+        /// <summary>A player started in the lounge's lobby (`--lounge`, real time) with its own data folder and Steam user; server null: rooms in the player.</summary>
+        public static ChildPlayer Lounge(string server, int user, string name)
+        {
+            var data = Path.Combine(Path.GetTempPath(), "game-child-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            var env = new Dictionary<string, string>
+            {
+                ["GAME_PERSISTENT_DATA_PATH"] = data, ["STEAM_USER_ID"] = (76561197960265728L + user).ToString(), ["STEAM_USER_NAME"] = name,
+            };
+            if (server != null) env["PHOTON_SERVER"] = server;
+            var player = new ChildPlayer("Player.dll", "--lounge --realtime", env, data);
+            player.WaitFor("scene loaded: BowserLobby", 120);
+            return player;
+        }
+
         /// <summary>A desktop player with the arguments and its own fresh data folder (a first boot: the consent comes first).</summary>
         public static ChildPlayer FirstBoot(string args)
         {

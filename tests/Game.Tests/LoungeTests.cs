@@ -1,0 +1,39 @@
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The lounge (`--lounge`): its lobby's rooms bring the visitors into the hobby shop (child players).</summary>
+    public class LoungeTests
+    {
+        const int Step = 120;
+
+        [Fact]
+        public void CreatingAPublicRoomEntersTheHobbyShop()
+        {
+            using var player = ChildPlayer.Lounge(null, 1, "Visitor");
+            player.Type("!click CreatePublicRoomButton");
+            player.WaitFor("scene loaded: BowserHobbyShop", Step);
+            player.WaitFor("[HobbyShopGame] inside room", Step);
+            player.WaitFor("[GameStateHobbyShop] started", Step);
+        }
+
+        [Fact]
+        public void APrivateRoomIsJoinedByItsCodeFromASecondPlayer()
+        {
+            using var server = ChildPlayer.RoomServer(out var address);
+            using var host = ChildPlayer.Lounge(address, 1, "Host");
+            using var guest = ChildPlayer.Lounge(address, 2, "Guest");
+            host.Type("!click CreatePrivateRoomButton");
+            var code = Regex.Match(server.WaitFor("created (hidden", Step), @"room '(\d+)'").Groups[1].Value;
+            host.WaitFor("[GameStateHobbyShop] started", Step);
+            // The code is shown on the host's player menu.
+            host.WaitFor("roomText: Parea/PrivateRoom " + code, Step);
+
+            foreach (var digit in code) guest.Type("!click AddNumberButton" + digit);
+            guest.Type("!click JoinPrivateRoomButton");
+            guest.WaitFor("[HobbyShopGame] inside room " + code, Step);
+            guest.WaitFor("[GameStateHobbyShop] started", Step);
+        }
+    }
+}
