@@ -1,4 +1,5 @@
-// Stand-in for the studio lounge framework (Bowser.Interaction and grabbing in Bowser.Core): plain working replacement; pointers and hands sense nothing.
+// Stand-in for the studio lounge framework (Bowser.Interaction and grabbing in Bowser.Core): plain working replacement; a pointer is a ray from its
+// controller that hovers and clicks (on a trigger press) the Selectable3D whose collider it hits first.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -132,6 +133,9 @@ namespace Bowser.Interaction
         public void End() => pointers.Clear();
         public void Register(PointerData pointer) { if (!pointers.Contains(pointer)) pointers.Add(pointer); }
 
+        private readonly Dictionary<PointerData, Selectable3D> hovered = new Dictionary<PointerData, Selectable3D>();
+        private readonly Dictionary<PointerData, bool> wasPressed = new Dictionary<PointerData, bool>();
+
         public void FixedTick()
         {
             foreach (var pointer in pointers)
@@ -144,6 +148,22 @@ namespace Bowser.Interaction
                 state.hasTarget = hit.HasValue;
                 state.targetCollider = hit?.collider;
                 state.hitWorldPosition = hit?.point ?? Vector3.zero;
+
+                var selectable = hit.HasValue ? hit.Value.collider.GetComponentInParent<Selectable3D>() : null;
+                hovered.TryGetValue(pointer, out var before);
+                if (before != selectable)
+                {
+                    if (before != null) before.TriggerHoverExit(new HoverExitEventArgs { pointer = pointer });
+                    if (selectable != null) selectable.TriggerHoverEnter(new HoverEnterEventArgs { pointer = pointer });
+                    hovered[pointer] = selectable;
+                }
+                wasPressed.TryGetValue(pointer, out bool was);
+                if (state.isPressed && !was && selectable != null && pointer.IsActive(PointerInteractionType.Click))
+                {
+                    Debug.Log($"[Pointer] {pointer.pointerDeviceType} clicks {selectable.name}");
+                    selectable.TriggerClick(new ClickEventArgs { pointer = pointer });
+                }
+                wasPressed[pointer] = state.isPressed;
             }
         }
     }
@@ -166,8 +186,8 @@ namespace Bowser.Interaction
         public void End() { }
         public void Tick()
         {
-            if (left != null) left.rotation = BowserXR.GetDeviceQuaternion(RGXR_Device.Left);
-            if (right != null) right.rotation = BowserXR.GetDeviceQuaternion(RGXR_Device.Right);
+            if (left != null) left.SetPositionAndRotation(BowserXR.GetDeviceVector3(RGXR_Device.Left), BowserXR.GetDeviceQuaternion(RGXR_Device.Left));
+            if (right != null) right.SetPositionAndRotation(BowserXR.GetDeviceVector3(RGXR_Device.Right), BowserXR.GetDeviceQuaternion(RGXR_Device.Right));
         }
     }
 

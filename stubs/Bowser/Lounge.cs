@@ -136,9 +136,10 @@ namespace Bowser.Menus
             if (view.IsVisible) view.Hide();
         }
 
+        /// <summary>The trigger's visibility; the menu button (B/Y, the secondary button) of a hand whose trigger shows opens the menu on that wrist (its close button closes it).</summary>
         public void Tick()
         {
-            foreach (var trigger in new[] { left, right })
+            foreach (var (trigger, hand) in new[] { (left, Handedness.Left), (right, Handedness.Right) })
             {
                 if (trigger == null) continue;
                 bool visible = !blocker.IsBlocked && trigger.gameObject.activeInHierarchy;
@@ -147,8 +148,15 @@ namespace Bowser.Menus
                     triggerVisible[trigger] = visible;
                     OnWristMenuTriggerVisibilityChanged?.Invoke(trigger, visible);
                 }
+                var device = HandednessUtil.ToDevice(hand);
+                bool pressed = BowserXR.GetDeviceBool(device, RGXR_Bool.SecondaryButton);
+                menuButton.TryGetValue(device, out bool wasPressed);
+                menuButton[device] = pressed;
+                if (pressed && !wasPressed && visible && !view.IsVisible) OpenMenu(hand);
             }
         }
+
+        private readonly Dictionary<RGXR_Device, bool> menuButton = new Dictionary<RGXR_Device, bool>();
     }
 
 }

@@ -236,6 +236,16 @@ namespace Player
                 }
         }
 
+        /// <summary>A world-space button: a small box a pointer's ray hits, each button at its own place beside its parent (made up).</summary>
+        static void Selectable(GameObject button)
+        {
+            Add<BoxCollider>(button).size = Vector3.one * 0.05f;
+            button.transform.localPosition = new Vector3(0.1f * (1 + s_Buttons % 20), 0.1f * (1 + s_Buttons / 20 % 20), 0f);
+            s_Buttons++;
+        }
+
+        static int s_Buttons;
+
         static Object Make(Type ft, string name, GameObject owner, int depth)
         {
             if (ft == typeof(GameObject) || ft == typeof(Object)) return Obj(name, owner);
@@ -248,6 +258,7 @@ namespace Player
             {
                 var child = Obj(name, owner, false);
                 var c = child.GetComponent(ft) ?? child.AddComponent(ft);
+                if (c is global::Bowser.Interaction.Selectable3D) Selectable(child);
                 Deep(c, child, depth + 1);
                 child.SetActive(true);
                 return c;

@@ -66,15 +66,19 @@ namespace Player
             }
         }
 
-        /// <summary>The hand the game's hand tracking module drives for that side (RG.GetHandTracking().GetHandInstance).</summary>
+        /// <summary>
+        /// The hand the game's hand tracking module drives for that side (RG.GetHandTracking().GetHandInstance); in the lounge,
+        /// the controller its XR layer puts under the camera rig (LeftController, RightController).
+        /// </summary>
         static Transform Hand(string side)
         {
             var rg = Type("Prototyping.RG");
             var tracking = rg?.GetMethod("GetHandTracking")?.Invoke(null, null);
             var get = tracking?.GetType().GetMethod("GetHandInstance");
-            if (get == null) return null;
-            var instance = get.Invoke(tracking, new[] { Enum.Parse(get.GetParameters()[0].ParameterType, side, true) });
-            return (instance as Component)?.transform;
+            var instance = get?.Invoke(tracking, new[] { Enum.Parse(get.GetParameters()[0].ParameterType, side, true) }) as Component;
+            if (instance != null) return instance.transform;
+            var controller = GameObject.Find(side == "left" ? "LeftController" : "RightController");
+            return controller != null ? controller.transform : null;
         }
 
         /// <summary>The active object of that name (or path end, "Parent/Child"): the centre of its collider, else its position.</summary>

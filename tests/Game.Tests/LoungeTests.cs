@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -16,6 +17,24 @@ namespace Game.Tests
             player.WaitFor("scene loaded: BowserHobbyShop", Step);
             player.WaitFor("[HobbyShopGame] inside room", Step);
             player.WaitFor("[GameStateHobbyShop] started", Step);
+        }
+
+        [Fact]
+        public void LeavingByTheWristMenuReturnsToTheLobby()
+        {
+            using var player = ChildPlayer.Lounge(null, 1, "Visitor");
+            player.Type("!click CreatePublicRoomButton");
+            player.WaitFor("[GameStateHobbyShop] started", Step);
+            // The menu button opens the wrist menu; its exit button asks, yes leaves.
+            player.Type("!vrpress left y", "!wait 5", "!vrrelease left y", "!wait 10");
+            player.Type("!vrpoint right exitSelectable", "!vrpress right trigger", "!wait 5", "!vrrelease right trigger", "!wait 10");
+            player.Type("!vrpoint right exitPopupYesSelectable", "!vrpress right trigger", "!wait 5", "!vrrelease right trigger");
+            player.WaitFor("Exit Bowser ReturnToHobbyShop", Step);
+            player.WaitFor("Stopping Lobby Game state", Step);
+            // Back in the lobby scene, the lounge's returnScene, a second time.
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (player.Log.Count(l => l.Contains("scene loaded: BowserLobby")) < 2 && clock.Elapsed.TotalSeconds < Step) System.Threading.Thread.Sleep(100);
+            Assert.Equal(2, player.Log.Count(l => l.Contains("scene loaded: BowserLobby")));
         }
 
         [Fact]
