@@ -161,7 +161,43 @@ namespace Bowser.Core
 
         public bool IsHoldingAny(RGXR_Device device) => grabbables.Keys.Any(g => g != null && g.IsLocallyGrabbed && (g.localInputDevice == device || g.localInputSecondHandDevice == device));
 
-        public void Tick() { }
+        private LocalPlayer localPlayer;
+        private readonly Dictionary<RGXR_Device, bool> gripWas = new Dictionary<RGXR_Device, bool>();
+        private readonly Dictionary<GrabbableData, Pose> holdOffsets = new Dictionary<GrabbableData, Pose>();
+
+        internal void SetLocalPlayer(LocalPlayer player) => localPlayer = player;
+
+        /// <summary>
+        /// Grabbing with the controllers: pressing the grip grabs the registered grabbable the controller's ray hits first
+        /// (a distance grab), which then follows the controller keeping its offset; letting go of the grip drops it.
+        /// </summary>
+        public void Tick()
+        {
+            if (localPlayer == null) return;
+            foreach (var device in new[] { RGXR_Device.Left, RGXR_Device.Right })
+            {
+                Vector3 handPosition = BowserXR.GetDeviceVector3(device);
+                Quaternion handRotation = BowserXR.GetDeviceQuaternion(device);
+                bool grip = BowserXR.GetDeviceFloat(device, RGXR_Float.PrimaryGrip) > 0.5f;
+                gripWas.TryGetValue(device, out bool was);
+                gripWas[device] = grip;
+                if (grip && !was)
+                {
+                    var target = Physics.RaycastAll(new Ray(handPosition, handRotation * Vector3.forward)).OrderBy(h => h.distance)
+                        .Select(h => h.collider.GetComponentInParent<GrabbableData>()).FirstOrDefault(g => g != null && grabbables.ContainsKey(g) && !g.IsGrabbed);
+                    if (target != null && localPlayer.TryGrabbing(device, target))
+                    {
+                        var inverse = Quaternion.Inverse(handRotation);
+                        holdOffsets[target] = new Pose(inverse * (target.transform.position - handPosition), inverse * target.transform.rotation);
+                        Debug.Log($"[Grab] {device} grabs {target.name}");
+                    }
+                }
+                else if (!grip && was) localPlayer.DropGrabbableInHand(device);
+                foreach (var held in grabbables.Keys.Where(g => g != null && g.IsLocallyGrabbed && g.localInputDevice == device && holdOffsets.ContainsKey(g)))
+                    held.transform.SetPositionAndRotation(handPosition + handRotation * holdOffsets[held].position, handRotation * holdOffsets[held].rotation);
+            }
+        }
+
         public void LateTick() { }
         public void Stop()
         {
@@ -289,6 +325,7 @@ namespace Bowser
                 Quaternion rotation = spawnPoint != null ? spawnPoint.rotation : Quaternion.identity;
                 avatar = networked && PhotonNetwork.InRoom ? PhotonNetwork.Instantiate(avatarPrefab.name, position, rotation) : Object.Instantiate(avatarPrefab, position, rotation);
             }
+            grabbableHandler?.SetLocalPlayer(this);
             PlayerData = avatar != null ? avatar.GetComponent<PlayerData>() : null;
             if (PlayerData != null)
             {

@@ -142,8 +142,9 @@ namespace Bowser.Interaction
             {
                 if (pointer == null) continue;
                 var state = pointer.currentState;
+                // The pointer's targets are the world buttons.
                 var hit = pointer.IsActive(PointerInteractionType.Hover)
-                    ? processor.Process(Physics.RaycastAll(new Ray(pointer.transform.position, pointer.transform.forward)))
+                    ? processor.Process(Physics.RaycastAll(new Ray(pointer.transform.position, pointer.transform.forward)).Where(h => h.collider.GetComponentInParent<Selectable3D>() != null))
                     : null;
                 state.hasTarget = hit.HasValue;
                 state.targetCollider = hit?.collider;

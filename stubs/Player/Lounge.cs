@@ -2,6 +2,7 @@
 // `Bowser` (Entrypoint) and the scene `BowserHobbyShop` (GameStateHobbyShopData), with each part's references as blank art.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -83,6 +84,8 @@ namespace Player
         /// <summary>Scene `BowserHobbyShop`: the root object holding GameStateHobbyShopData with every part's references.</summary>
         static void HobbyShop(Scene scene)
         {
+            s_HandPoses.Clear();
+            s_HandPoseLists.Clear();
             var go = Obj("HobbyShop", null, false);
             var data = Add(go, "Bowser.GameIntegration.GameStateHobbyShopData");
             // The visitor's avatar: a networked prefab of the shop's Photon prefab pool.
@@ -160,6 +163,8 @@ namespace Player
             // 6 m to the right.
             ((Component)Get(data, "hobbyShopExitData")).transform.position = new Vector3(0f, 0f, -6f);
             ((Component)Get(data, "hobbyShopChangeRoomData")).transform.position = new Vector3(6f, 0f, 0f);
+            // One photo camera.
+            Many(data, "photoCameraData", 1, go, 1);
             // The archery scoreboard: an arrow count and a score per bow.
             Slots(Get(data, "archeryMinigameData"), 4);
             // The boombox: one cassette (a blank song), played on the shop's playlist controller; the shop's music playlists
@@ -174,6 +179,8 @@ namespace Player
             var songs = new DarkTonic.MasterAudio.MasterAudio.Playlist { playlistName = "Boombox" };
             songs.MusicSettings.Add(new DarkTonic.MasterAudio.MusicSetting { songName = cassette.song.name, clip = cassette.song });
             audio.musicPlaylists.Add(songs);
+            // The hands know every hand pose the shop's parts ask for.
+            foreach (var list in s_HandPoseLists) list.handPoses.AddRange(s_HandPoses.Where(p => !list.handPoses.Contains(p)));
             go.SetActive(true);
         }
 
@@ -236,15 +243,17 @@ namespace Player
                 }
         }
 
-        /// <summary>A world-space button: a small box a pointer's ray hits, each button at its own place beside its parent (made up).</summary>
-        static void Selectable(GameObject button)
+        /// <summary>A world-space button or grabbable: a small box a ray hits, each at its own place beside its parent (made up).</summary>
+        static void Selectable(GameObject button, float size)
         {
-            Add<BoxCollider>(button).size = Vector3.one * 0.05f;
+            Add<BoxCollider>(button).size = Vector3.one * size;
             button.transform.localPosition = new Vector3(0.1f * (1 + s_Buttons % 20), 0.1f * (1 + s_Buttons / 20 % 20), 0f);
             s_Buttons++;
         }
 
         static int s_Buttons;
+        static readonly List<global::Bowser.Core.HandPoseDefinition> s_HandPoses = new List<global::Bowser.Core.HandPoseDefinition>();
+        static readonly List<global::Bowser.Core.HandPoseList> s_HandPoseLists = new List<global::Bowser.Core.HandPoseList>();
 
         static Object Make(Type ft, string name, GameObject owner, int depth)
         {
@@ -258,7 +267,8 @@ namespace Player
             {
                 var child = Obj(name, owner, false);
                 var c = child.GetComponent(ft) ?? child.AddComponent(ft);
-                if (c is global::Bowser.Interaction.Selectable3D) Selectable(child);
+                if (c is global::Bowser.Interaction.Selectable3D) Selectable(child, 0.05f);
+                if (c is global::Bowser.Core.GrabbableData) Selectable(child, 0.08f);
                 Deep(c, child, depth + 1);
                 child.SetActive(true);
                 return c;
@@ -267,6 +277,8 @@ namespace Player
             {
                 var so = ScriptableObject.CreateInstance(ft);
                 so.name = name;
+                if (so is global::Bowser.Core.HandPoseDefinition pose) s_HandPoses.Add(pose);
+                if (so is global::Bowser.Core.HandPoseList list) s_HandPoseLists.Add(list);
                 Deep(so, owner, depth + 1);
                 return so;
             }
