@@ -97,6 +97,11 @@ namespace Player
             var visuals = (global::Bowser.Core.BowserAvatarVisualsData)Add(avatar, "Bowser.GameIntegration.BowserMotherbrainAvatarVisualsData");
             visuals.photonView = view;
             Deep(visuals, avatar, 1);
+            // The avatar's customization options (made up: four shirt colours, two materials, two bodies; blank art).
+            var options = (global::Bowser.GameIntegration.ChestCustomizationOptions)Get(visuals, "customizationOptions");
+            options.colors = new[] { Color.red, Color.green, Color.blue, Color.yellow };
+            options.materials = new[] { Blank("ShirtMaterial0"), Blank("ShirtMaterial1") };
+            options.bodies = new[] { new Mesh { name = "Body0" }, new Mesh { name = "Body1" } };
             player.visualsData = visuals;
             Deep(player, avatar, 1);
             var avatars = Add<global::Bowser.Core.AvatarHandlerData>(Obj("AvatarHandlerData", go));
@@ -163,6 +168,11 @@ namespace Player
             // 6 m to the right.
             ((Component)Get(data, "hobbyShopExitData")).transform.position = new Vector3(0f, 0f, -6f);
             ((Component)Get(data, "hobbyShopChangeRoomData")).transform.position = new Vector3(6f, 0f, 0f);
+            // The changing room: a button per option of the avatar's customization (Color0.., Material0.., Body0..).
+            var changingRoom = (global::Bowser.GameIntegration.ChangingRoomData)Get(data, "changingRoomData");
+            Options(changingRoom.clothingColorSelectables, "Color", options.colors.Length);
+            Options(changingRoom.clothingMaterialSelectables, "Material", options.materials.Length);
+            Options(changingRoom.bodyShapeSelectables, "Body", options.bodies.Length);
             // One photo camera.
             Many(data, "photoCameraData", 1, go, 1);
             // The archery scoreboard: an arrow count and a score per bow.
@@ -182,6 +192,18 @@ namespace Player
             // The hands know every hand pose the shop's parts ask for.
             foreach (var list in s_HandPoseLists) list.handPoses.AddRange(s_HandPoses.Where(p => !list.handPoses.Contains(p)));
             go.SetActive(true);
+        }
+
+        static void Options(global::Bowser.GameIntegration.ChangingRoomSelectablesData selector, string name, int n)
+        {
+            selector.entries = new global::Bowser.GameIntegration.ChangingRoomSelectablesData.Entry[n];
+            for (int i = 0; i < n; i++)
+            {
+                var button = (global::Bowser.Interaction.Selectable3D)Make(typeof(global::Bowser.Interaction.Selectable3D), name + i, selector.gameObject, 1);
+                var renderer = Add<MeshRenderer>(button.gameObject);
+                Add<global::Bowser.Interactables.States.SelectableAnimator>(button.gameObject);
+                selector.entries[i] = new global::Bowser.GameIntegration.ChangingRoomSelectablesData.Entry { selectable = button, renderer = renderer };
+            }
         }
 
         static Array Pages(Type content, params string[] textKeys)

@@ -95,6 +95,9 @@ namespace Game.Tests
 
         public string[] Log { get { lock (m_Log) return m_Log.ToArray(); } }
 
+        /// <summary>The player's data folder (GAME_PERSISTENT_DATA_PATH).</summary>
+        public string DataPath => m_Data;
+
         /// <summary>Waits until a log line contains the text; fails after the time.</summary>
         public string WaitFor(string text, int seconds)
         {

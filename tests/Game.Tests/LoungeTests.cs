@@ -38,6 +38,33 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AShirtColourPickedInTheChangingRoomIsKept()
+        {
+            using var player = ChildPlayer.Lounge(null, 1, "Visitor");
+            player.Type("!click CreatePublicRoomButton");
+            player.WaitFor("[GameStateHobbyShop] started", Step);
+            foreach (var colour in new[] { 1, 3 })
+            {
+                player.Type($"!vrpoint right Color{colour}", "!vrpress right trigger", "!wait 5", "!vrrelease right trigger");
+                player.WaitFor($"clicks Color{colour}", Step);
+                var clock = System.Diagnostics.Stopwatch.StartNew();
+                while (ColourKept(player) != colour && clock.Elapsed.TotalSeconds < 30) System.Threading.Thread.Sleep(100);
+                Assert.Equal(colour, ColourKept(player));
+            }
+        }
+
+        /// <summary>The shirt colour the avatar keeps in the player's saved preferences.</summary>
+        static int? ColourKept(ChildPlayer player)
+        {
+            try
+            {
+                var prefs = Newtonsoft.Json.Linq.JObject.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(player.DataPath, "PlayerPrefs.json")));
+                return (int?)prefs["BowserCustomColorOption"]?["value"];
+            }
+            catch (System.Exception e) when (e is System.IO.IOException || e is Newtonsoft.Json.JsonException) { return null; }
+        }
+
+        [Fact]
         public void APrivateRoomIsJoinedByItsCodeFromASecondPlayer()
         {
             using var server = ChildPlayer.RoomServer(out var address);
