@@ -386,6 +386,9 @@ namespace Bowser
 
         public void Tick()
         {
+            // The hands follow the controllers.
+            if (LeftHand != null) LeftHand.SetPositionAndRotation(BowserXR.GetDeviceVector3(RGXR_Device.Left), BowserXR.GetDeviceQuaternion(RGXR_Device.Left));
+            if (RightHand != null) RightHand.SetPositionAndRotation(BowserXR.GetDeviceVector3(RGXR_Device.Right), BowserXR.GetDeviceQuaternion(RGXR_Device.Right));
             if (PlayerData == null || outOfBounds == null || spawnPoint == null) return;
             if (PlayerData.transform.position.y < outOfBounds.minimumHeight)
             {
@@ -419,6 +422,22 @@ namespace Bowser
         private Collider Own => proxyCollider != null ? proxyCollider : proxyCollider = GetComponent<Collider>();
         private void OnTriggerEnter(Collider other) => onTriggerEnter?.Invoke(Own, other);
         private void OnTriggerExit(Collider other) => onTriggerExit?.Invoke(Own, other);
+
+        // The engine stand-in reports no trigger contacts, so the proxy finds them itself: each frame, the colliders whose
+        // bounds overlap its collider's enter, those that no longer do exit.
+        private readonly List<Collider> inside = new List<Collider>();
+
+        private void Update()
+        {
+            var own = Own;
+            if (own == null || !own.enabled) return;
+            var bounds = own.bounds;
+            var now = FindObjectsOfType<Collider>().Where(c => c != own && c.enabled && c.bounds.Intersects(bounds)).ToList();
+            foreach (var c in now.Where(c => !inside.Contains(c)).ToList()) { inside.Add(c); OnTriggerEnter(c); }
+            foreach (var c in inside.Where(c => c == null || !now.Contains(c)).ToList()) { inside.Remove(c); if (c != null) OnTriggerExit(c); }
+        }
+
+        private void OnDisable() => inside.Clear();
         private void OnCollisionEnter(Collision collision) => onCollisionEnter?.Invoke(collision);
 
         public void Stop()

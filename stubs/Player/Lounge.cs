@@ -104,6 +104,9 @@ namespace Player
             options.bodies = new[] { new Mesh { name = "Body0" }, new Mesh { name = "Body1" } };
             player.visualsData = visuals;
             Deep(player, avatar, 1);
+            // Each hand's collider (named as the group launch table finds hands).
+            Add<BoxCollider>(Obj("LeftHand", player.leftHandReferences.gameObject)).size = Vector3.one * 0.1f;
+            Add<BoxCollider>(Obj("RightHand", player.rightHandReferences.gameObject)).size = Vector3.one * 0.1f;
             var avatars = Add<global::Bowser.Core.AvatarHandlerData>(Obj("AvatarHandlerData", go));
             avatars.avatarPrefab = player;
             Set(data, "avatarHandlerData", avatars);
@@ -132,6 +135,11 @@ namespace Player
             {
                 var module = Add(Obj("Module" + type, go, false), "Bowser.GameIntegration.GroupLaunchModuleData");
                 Set(module, "moduleType", type);
+                // The module is grabbed as a whole: its grabbable and collider are on its own object.
+                var grabbable = Add<global::Bowser.Core.GrabbableData>(module.gameObject);
+                Deep(grabbable, module.gameObject, 2);
+                Set(module, "grabbable", grabbable);
+                Selectable(module.gameObject, 0.08f);
                 Deep(module, module.gameObject, 1);
                 module.gameObject.SetActive(true);
                 modules.SetValue(module, (int)type);
@@ -164,6 +172,19 @@ namespace Player
             var ui = Get(table, "uiData");
             Many(ui, "gameModeSideButtons", Enum.GetValues(Type("Boardgame.LevelSequence+ControlType")).Length, (Component)ui);
             foreach (var part in new[] { table, Get(table, "tableVisualsData"), ui }) Slots(part, global::Bowser.GroupLaunchParty.GroupLaunchParty.SLOT_COUNT);
+            // The table stands 2 m ahead; a join collider at each of its four sides, half a metre from its centre.
+            ((Component)table).transform.position = new Vector3(0f, 0f, 2f);
+            ((Transform)Get(table, "attachRangeCenterPoint")).localPosition = Vector3.zero;
+            var sides = new[] { Vector3.left, Vector3.back, Vector3.right, Vector3.forward };
+            var slotColliders = (global::Bowser.ColliderProxy[])Get(table, "tableSlotColliders");
+            for (int i = 0; i < slotColliders.Length; i++)
+            {
+                slotColliders[i].transform.localPosition = sides[i] * 0.5f;
+                var box = Add<BoxCollider>(slotColliders[i].gameObject);
+                box.size = Vector3.one * 0.3f;
+                box.isTrigger = true;
+                slotColliders[i].proxyCollider = box;
+            }
             // The shop's layout (made up): the visitor spawns at the centre, the exit door is 6 m behind, the changing room's door
             // 6 m to the right.
             ((Component)Get(data, "hobbyShopExitData")).transform.position = new Vector3(0f, 0f, -6f);

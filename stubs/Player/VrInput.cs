@@ -11,6 +11,7 @@ namespace Player
     /// Typed lines for the simulated controllers (read by the game through UnityEngine.XR as a headset's are):
     ///   !vrpoint left|right NAME   aims the controller's laser at the active object of that name (at its collider)
     ///   !vrpoint left|right X Y    aims it at board tile (X, Y) of the level on the table
+    ///   !vrtouch left|right NAME   puts the controller itself at the object (a hand reaching into it)
     ///   !vrpress left|right BUTTON presses and holds trigger, grip, a, b, x, y or stick (released by !vrrelease)
     ///   !vrrelease left|right BUTTON
     /// Aiming places the controller Reach metres back from the target along a fixed downward-forward line and turns it
@@ -22,7 +23,7 @@ namespace Player
         const float Reach = 0.6f;
         static readonly Vector3 Line = new Vector3(0f, -1f, 1f).normalized;
 
-        public static void Point(TypedInput input, string arg)
+        public static void Point(TypedInput input, string arg, float reach = Reach)
         {
             var parts = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             var device = Device(parts.FirstOrDefault());
@@ -36,8 +37,8 @@ namespace Player
                 var at = target();
                 var hand = Hand(parts[0]);
                 if (at == null || hand == null) return;
-                Aim(device, hand, at.Value);
-                Debug.Log($"[Player] {parts[0]} controller aims at {string.Join(" ", parts.Skip(1))} {at.Value}");
+                Aim(device, hand, at.Value, reach);
+                Debug.Log($"[Player] {parts[0]} controller {(reach > 0f ? "aims at" : "touches")} {string.Join(" ", parts.Skip(1))} {at.Value}");
             });
         }
 
@@ -113,9 +114,9 @@ namespace Player
         }
 
         /// <summary>Sets the controller's tracked pose (in the space of the hand's parent) so the hand stands Reach back from the target, facing it.</summary>
-        static void Aim(XRSimulation.Device device, Transform hand, Vector3 target)
+        static void Aim(XRSimulation.Device device, Transform hand, Vector3 target, float reach)
         {
-            var position = target - Line * Reach;
+            var position = target - Line * reach;
             var rotation = Quaternion.LookRotation(Line, Vector3.up);
             var space = hand.parent;
             device.position = space == null ? position : space.InverseTransformPoint(position);
