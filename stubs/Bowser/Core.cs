@@ -55,7 +55,12 @@ namespace Bowser
         public static T Get<T>() => services.TryGetValue(typeof(T), out var service) ? (T)service : default;
     }
 
-    public interface IExitBowserAPI { }
+    /// <summary>What the host game reads from the lounge when it is back: the payloads the lounge left for it.</summary>
+    public interface IExitBowserAPI
+    {
+        IReadOnlyList<IPayloadFromBowser> GetPayloadsForHostGame();
+        void ClearPayloadsForHostGame();
+    }
 
     public interface IBowserNetworkParameters { }
     public interface IBowserPlayerParameters { PlayerParameters GetPlayerParameters(); }
@@ -82,7 +87,7 @@ namespace Bowser
     }
 
     /// <summary>Data shared by the host game and the lounge: settings, the room to open, failures and payloads going back.</summary>
-    public class BowserIntegration : ScriptableObject
+    public class BowserIntegration : ScriptableObject, IExitBowserAPI
     {
         public enum RoomRequestType { None, CreatePublic, CreatePrivate, JoinPublic, JoinPrivate, DeepLink }
         public string bowserSceneName = "Bowser";

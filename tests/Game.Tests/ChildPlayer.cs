@@ -64,11 +64,16 @@ namespace Game.Tests
             return player;
         }
 
-        /// <summary>A player started in the lounge's lobby (`--lounge`, real time) with its own data folder and Steam user; server null: rooms in the player.</summary>
+        /// <summary>
+        /// A player started in the lounge's lobby (`--lounge`, real time) with its own data folder (the game's consent and
+        /// tutorial already seen) and Steam user; server null: rooms in the player.
+        /// </summary>
         public static ChildPlayer Lounge(string server, int user, string name)
         {
             var data = Path.Combine(Path.GetTempPath(), "game-child-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
+            File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"),
+                "{\"GdprAccepted\":{\"type\":\"int\",\"value\":1},\"IntroTutorialPassed\":{\"type\":\"int\",\"value\":1}}");
             var env = new Dictionary<string, string>
             {
                 ["GAME_PERSISTENT_DATA_PATH"] = data, ["STEAM_USER_ID"] = (76561197960265728L + user).ToString(), ["STEAM_USER_NAME"] = name,

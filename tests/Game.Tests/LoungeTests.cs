@@ -37,6 +37,27 @@ namespace Game.Tests
             Assert.Equal(2, player.Log.Count(l => l.Contains("scene loaded: BowserLobby")));
         }
 
+        /// <summary>
+        /// A module carried onto the group launch table, a hand in a join place, the start button: the lounge hands the
+        /// launch to the host game, which boots (BootFromParea) and takes it as a join to the module's adventure.
+        /// </summary>
+        [Fact]
+        public void AGroupLaunchFromTheTableIsJoinedByTheHostGame()
+        {
+            using var player = ChildPlayer.Lounge(null, 1, "Visitor");
+            player.Type("!click CreatePublicRoomButton");
+            player.WaitFor("[GameStateHobbyShop] started", Step);
+            player.Type("!vrpoint right ModuleRatKing", "!vrpress right grip", "!wait 10", "!vrpoint right attachRangeCenterPoint", "!wait 10", "!vrrelease right grip", "!wait 30");
+            player.Type("!vrtouch left tableSlotColliders0", "!wait 120");
+            player.Type("!vrpoint right startButton", "!vrpress right trigger", "!wait 5", "!vrrelease right trigger");
+            player.WaitFor("Exit Bowser GroupLaunch", Step);
+            player.WaitFor("scene loaded: Intro", Step);
+            player.Type("!wait 200", "!vrpress right a", "!wait 3", "!vrrelease right a");
+            player.WaitFor("scene loaded: Lobby (Assets/RG/Scenes/Lobby.unity)", Step);
+            player.WaitFor("[SocialHub] Join received: destination RealmOfTheRatKing", Step);
+            player.WaitFor("game state: MenuState", Step);
+        }
+
         [Fact]
         public void AShirtColourPickedInTheChangingRoomIsKept()
         {

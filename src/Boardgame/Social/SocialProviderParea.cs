@@ -24,8 +24,27 @@ namespace Boardgame.Social
 		{
 		}
 
+		/// <summary>
+		/// A group launched in the lounge leaves a join payload for the host game; it is taken as a join request.
+		/// </summary>
 		public void Tick()
 		{
+			motherbrainToBowserMenuController ??= UnityEngine.Object.FindObjectOfType<MotherbrainToBowserMenuController>();
+			exitBowserAPI ??= motherbrainToBowserMenuController?.bowserIntegration;
+			if (exitBowserAPI == null || exitBowserAPI.GetPayloadsForHostGame().Count == 0)
+			{
+				return;
+			}
+
+			foreach (var payload in exitBowserAPI.GetPayloadsForHostGame())
+			{
+				if (payload is Bowser.GameIntegration.SendOnJoinStruct join)
+				{
+					onJoinReceived(this, new JoinParameters { groupId = join.groupId, destination = (PlayWithFriendsController.Destination)Enum.Parse(typeof(PlayWithFriendsController.Destination), join.destination), IsMultiplayer = true });
+				}
+			}
+
+			exitBowserAPI.ClearPayloadsForHostGame();
 		}
 
 		public bool IsReady()

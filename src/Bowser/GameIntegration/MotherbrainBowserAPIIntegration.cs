@@ -94,6 +94,17 @@ namespace Bowser.GameIntegration
                         break;
                 }
             }
+            // A group launched in the lounge boots the host game, which takes the launch's payload (SocialProviderParea).
+            foreach (var payload in bowserIntegration.GetPayloadsForHostGame())
+            {
+                if (payload is SendOnJoinStruct)
+                {
+                    MotherbrainGlobalVars.BootFromParea = true;
+                    UnityEngine.SceneManagement.SceneManager.LoadScene(0);
+                    return;
+                }
+            }
+
             // Cleared after the failure check so the reason above is read first.
             bowserIntegration.ClearPayloadsForHostGame();
         }
