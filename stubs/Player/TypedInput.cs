@@ -22,14 +22,15 @@ namespace Player
     ///                  NAME may be a path "Parent/Child" (the end of the object's transform path) when names repeat
     ///   !drag NAME F   presses the mouse on the named slider at F (0..1) of its length from its left (bottom) end, drags, releases
     ///   !point X Y     moves the mouse over board tile (X, Y) of the level (through the main camera)
-    ///   !pointat NAME  moves the mouse over the named object (the centre of its collider's or renderer's bounds, or of an on-screen control's rect)
-    ///   !press [left|right], !release [left|right]   presses or releases a mouse button where the mouse is (the left button's press
-    ///                  goes to the on-screen control under the mouse, its release to that control)
+    ///   !pointat NAME  moves the mouse over the named object (the centre of its collider's or renderer's bounds; an on-screen
+    ///                  UI object: the centre of its rect)
+    ///   !press [left|right], !release [left|right]   presses or releases a mouse button where the mouse is (a UI object
+    ///                  pointed at gets the press, and the object that got the press gets the release, as the event system does)
     ///   !mouseclick [left|right]   presses a mouse button for one frame and releases it on the next
     ///   !scroll N      turns the mouse wheel N lines (positive away from the user, zooming in; negative towards)
     ///   !wait N        lets N frames pass
     ///   !quit          quits as Application.Quit does
-    ///   !vrpoint, !vrpress, !vrrelease   the simulated VR controllers (see VrInput)
+    ///   !vrpoint, !vrtouch, !vrpress, !vrrelease   the simulated VR controllers (see VrInput)
     ///   anything else  a line for the game's input console: its hotkey F2, then the text and Enter
     /// Each step is delivered on its own frame. A console line waits until the game's console is there (ConsoleReady),
     /// a click until its button is on screen, each at most WaitLimitFrames. End of input quits the game once everything
@@ -131,6 +132,7 @@ namespace Player
                     case "wait": for (int i = int.TryParse(arg, out var n) ? n : 1; i > 0; i--) Step(() => { }); return;
                     case "quit": Step(() => Application.Quit()); return;
                     case "vrpoint": VrInput.Point(this, arg); return;
+                    case "vrtouch": VrInput.Point(this, arg, 0f); return;
                     case "vrpress": VrInput.Press(this, arg, true); return;
                     case "vrrelease": VrInput.Press(this, arg, false); return;
                     default: Debug.LogWarning("[Player] unknown input command: " + line); return;
@@ -271,6 +273,7 @@ namespace Player
             WaitFor(() => Board()?.tileSet != null, "a level's board");
             Step(() =>
             {
+                m_PointedUi = null;
                 var board = Board();
                 if (board?.tileSet == null) return;
                 if (!board.TileExist(tile)) { Debug.LogWarning($"[Player] the board has no tile ({x}, {y})"); return; }
@@ -278,25 +281,29 @@ namespace Player
             });
         }
 
+        /// <summary>The UI object the mouse was last put over by !pointat, and the one that got the last press.</summary>
+        GameObject m_PointedUi, m_PressedUi;
+
         void PointAt(string name)
         {
             GameObject target = null;
             WaitFor(() => (target = GameObject.Find(name)) != null, "an object named " + name);
             Step(() =>
             {
+                m_PointedUi = null;
                 if (target == null) return;
-                var collider = target.GetComponentInChildren<Collider>();
-                var renderer = target.GetComponentInChildren<Renderer>();
-                var centre = collider != null ? collider.bounds.center : renderer != null ? renderer.bounds.center : target.transform.position;
-                // An on-screen control (an overlay canvas's rect) is already in screen pixels: its rect's centre.
-                if (collider == null && renderer == null && target.transform is RectTransform rt)
+                if (target.transform is RectTransform rect && target.GetComponentInParent<Canvas>() != null)
                 {
-                    Vector2 pos = rt.TransformPoint(rt.rect.center);
+                    Vector2 pos = rect.TransformPoint(rect.rect.center);
                     Input.SetMousePosition(pos);
                     NewMouse.current?.SetPosition(pos);
+                    m_PointedUi = target;
                     Debug.Log($"[Player] mouse at ({pos.x:0}, {pos.y:0}) over {name}");
                     return;
                 }
+                var collider = target.GetComponentInChildren<Collider>();
+                var renderer = target.GetComponentInChildren<Renderer>();
+                var centre = collider != null ? collider.bounds.center : renderer != null ? renderer.bounds.center : target.transform.position;
                 MoveMouseOver(centre, name);
             });
         }
@@ -322,16 +329,13 @@ namespace Player
                 Input.SetMouseButton((int)button, pressed);
                 NewMouse.current?.SetButton(button, pressed);
                 if (button != UnityEngine.InputSystem.MouseButton.Left) return;
-                // The event system's part: a press goes to the on-screen control under the mouse, its release to the same control.
+                var target = pressed ? m_PressedUi = m_PointedUi : m_PressedUi;
+                if (target == null) return;
                 var data = new PointerEventData(EventSystem.current) { position = Input.mousePosition, button = PointerEventData.InputButton.Left };
-                if (pressed) m_Pressed = UnityEngine.Object.FindObjectsOfType<Selectable>().LastOrDefault(s => s.isActiveAndEnabled && s.IsInteractable()
-                    && s.transform is RectTransform rt && RectTransformUtility.RectangleContainsScreenPoint(rt, data.position))?.gameObject;
-                if (m_Pressed == null) return;
-                if (pressed) { Debug.Log("[Player] mouse pressed on " + m_Pressed.name); ExecuteEvents.Execute(m_Pressed, data, ExecuteEvents.pointerDownHandler); }
-                else { ExecuteEvents.Execute(m_Pressed, data, ExecuteEvents.pointerUpHandler); m_Pressed = null; }
+                if (pressed) ExecuteEvents.Execute(target, data, ExecuteEvents.pointerDownHandler);
+                else ExecuteEvents.Execute(target, data, ExecuteEvents.pointerUpHandler);
+                if (!pressed) m_PressedUi = null;
             });
         }
-
-        GameObject m_Pressed;
     }
 }
