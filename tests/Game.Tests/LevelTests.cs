@@ -83,6 +83,7 @@ namespace Game.Tests
 
             // Next turn (the rats move and bite), the hero dropped onto the chest (2,3): it gives a card.
             NextHeroTurn(hero);
+            GamePlayer.RunUntil(null, 300);   // the camera turns to the hero
             Drag(hero.gridPos.min, new IntPoint2D(2, 3));
             GamePlayer.RunUntil(() => hero.inventory.Items.Count == cards, 60 * 20);
             Assert.Equal(cards, hero.inventory.Items.Count);
