@@ -27,7 +27,7 @@ namespace Player
         {
             SceneManager.RegisterBuildScene("Assets/RG/PVP/Scenes/LobbyDesktopPVP.unity", Lobby.LobbyScene);
             // The floor the players pick their teams on: a level scene holding its grid (LevelGrid_TeamSelectFloor).
-            SceneManager.RegisterBuildScene("Assets/RG/PVP/Scenes/TeamSelectFloor.unity", Level.LevelScene);
+            SceneManager.RegisterBuildScene("Assets/RG/PVP/Scenes/TeamSelectFloor.unity", PvpModes.TeamSelectFloor);
         }
 
         public static void RegisterPrefabs()
@@ -115,8 +115,8 @@ namespace Player
             var root = PrefabRoot("PVPShopGUI");
             Add<RectTransform>(root);
             var view = Add(root, "NonVrPVPShopView");
-            P(view, "shopTimerView", "NonVRPVPTimerView");
-            P(view, "placeUnitsTimerView", "NonVRPVPTimerView");
+            Parts(P(view, "shopTimerView", "NonVRPVPTimerView") as Component);
+            Parts(P(view, "placeUnitsTimerView", "NonVRPVPTimerView") as Component);
             var elements = Go(P(view, "cardShopElements"));
             Cards.CustomerCard(view, "closeUpCard", elements);
             foreach (Component slot in Cards.Many(view, "cardSlots", 6, elements, "Boardgame.NonVR.CardShop.NonVrCardShopCardSlot")) Cards.ShopCardSlot(slot);

@@ -90,7 +90,9 @@ namespace Boardgame.NonVR.Ui
 
         public void SelectCharacter(BoardPieceId piece)
         {
-            Debug.LogException(new NotImplementedException("NonVrCharacterSelectController.SelectCharacter"));
+            StopTimerAndUnsubscribe();
+            gameContext.pieceAndTurnController.RequestPlacePlayerPiece(PlayerHub.MyPlayerID, piece);
+            CameraMoveAndScaleControl.instance.AutoTeleportAvatar();
         }
 
         public void ShowCharacterSelect(IntPoint2D spawnTile,
