@@ -27,7 +27,7 @@ namespace Player
         {
             SceneManager.RegisterBuildScene("Assets/RG/PVP/Scenes/LobbyDesktopPVP.unity", Lobby.LobbyScene);
             // The floor the players pick their teams on: a level scene holding its grid (LevelGrid_TeamSelectFloor).
-            SceneManager.RegisterBuildScene("Assets/RG/PVP/Scenes/TeamSelectFloor.unity", PvpModes.TeamSelectFloor);
+            SceneManager.RegisterBuildScene("Assets/RG/PVP/Scenes/TeamSelectFloor.unity", Level.LevelScene);
         }
 
         public static void RegisterPrefabs()

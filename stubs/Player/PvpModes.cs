@@ -9,6 +9,10 @@ namespace Player
 {
     public static class PvpModes
     {
+        /// <summary>After Pvp.RegisterScenes: the team select floor with its spawn points.</summary>
+        public static void RegisterScenes() =>
+            SceneManager.RegisterBuildScene("Assets/RG/PVP/Scenes/TeamSelectFloor.unity", TeamSelectFloor);
+
         /// <summary>
         /// The team select floor: a level scene (Level.LevelScene) whose LevelAssets hold, per team, a TeamSpawnPoint (where
         /// a hero picked on it stands, BoardGameActionSelectHero in PVP) and a PVPUnitSpawner (the team's starting tiles).

@@ -30,6 +30,7 @@ namespace Player
             foreach (var level in Lobby.LevelSceneNames())
                 SceneManager.RegisterBuildScene(Root + "Levels-Rift/" + level + ".unity", Level.LevelScene);
             Pvp.RegisterScenes();
+            PvpModes.RegisterScenes();
             BrainTests.RegisterAll();
             Lounge.RegisterAll();
         }
