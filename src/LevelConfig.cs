@@ -91,8 +91,11 @@ public struct LevelDefinition
 	public override int GetHashCode()
 	{
 		// Hashes the same fields as Equals except isBossCompatible, so equal values always hash
-		// equally. Throws if sceneName is null.
-		return sceneName.GetHashCode() ^ size.GetHashCode() ^ type.GetHashCode() ^ theme.GetHashCode() ^ isEnabled.GetHashCode();
+		// equally. Throws if sceneName is null. Clients compare these hashes (the map vote's level ids), so the
+		// scene name is hashed here: string.GetHashCode differs from process to process on .NET.
+		int sceneHash = 17;
+		foreach (char c in sceneName) sceneHash = sceneHash * 31 + c;
+		return sceneHash ^ size.GetHashCode() ^ type.GetHashCode() ^ theme.GetHashCode() ^ isEnabled.GetHashCode();
 	}
 }
 

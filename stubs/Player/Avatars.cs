@@ -61,8 +61,8 @@ namespace Player
             }
             Set(skin, "mask", mask.gameObject);
             Set(skin, "maskMeshRenderer", mask);
-            Child(head, "TeamChatInfo", "AvatarTeamChatInfo");
-            Child(head, "HUDTeamChatInfo", "AvatarHUDTeamChatInfo");
+            Parts(Child(head, "TeamChatInfo", "AvatarTeamChatInfo"), "icon");
+            Parts(Child(head, "HUDTeamChatInfo", "AvatarHUDTeamChatInfo"), "onOffText");
             Child(tilt, "NetworkedHandTracking", "NetworkedHandTracking");
         }
 
@@ -88,7 +88,7 @@ namespace Player
             Add(anchor, "AnchorsWhenMoving");
             Obj("Glove" + side, visuals);
             Add<UnityEngine.UI.Image>(Obj("Image", Obj("HiddenHand", visuals)));
-            Child(hand, "TeamChatInfo", "WristTeamChatInfo");
+            Parts(Child(hand, "TeamChatInfo", "WristTeamChatInfo"), "onOffText", "icon");
             if (side != "Left") return;
             // The turn order bracelet on the left wrist (HandTurnIndicator): the name tag template, turn and hover texts.
             var turn = Add(Obj("HandTurnIndicator", hand), "HandTurnIndicator");

@@ -10,9 +10,9 @@ namespace Player
     public static class Lobby
     {
         /// <summary>The level scenes the level sequence configuration names (they are in the build list under Levels-Rift).</summary>
-        public static IEnumerable<string> LevelSceneNames()
+        public static IEnumerable<string> LevelSceneNames(string configuration = "LevelSequenceConfiguration")
         {
-            var config = GameData.Find("LevelSequenceConfiguration");
+            var config = GameData.Find(configuration);
             if (!(Get(config, "levelDefinitionsList") is System.Collections.IEnumerable levels)) return Enumerable.Empty<string>();
             return levels.Cast<object>().Select(l => Get(l, "sceneName") as string).Where(n => !string.IsNullOrEmpty(n)).Distinct().ToList();
         }

@@ -28,6 +28,31 @@ namespace Player
             SceneManager.RegisterBuildScene("Assets/RG/PVP/Scenes/LobbyDesktopPVP.unity", Lobby.LobbyScene);
             // The floor the players pick their teams on: a level scene holding its grid (LevelGrid_TeamSelectFloor).
             SceneManager.RegisterBuildScene("Assets/RG/PVP/Scenes/TeamSelectFloor.unity", Level.LevelScene);
+            // The PVP maps the PVP level sequence names: level scenes with a unit spawner per team.
+            foreach (var map in Lobby.LevelSceneNames("PVPLevelSequenceConfiguration"))
+                SceneManager.RegisterBuildScene("Assets/RG/PVP/Scenes/" + map + ".unity", MapScene);
+        }
+
+        /// <summary>
+        /// A PVP map: a level scene (its grid LevelGrid_NAME) whose LevelAssets hold the two teams' unit spawners
+        /// (PVPUnitSpawner), team one on the grid's two left columns, team two on its two right ones.
+        /// </summary>
+        static void MapScene(Scene scene)
+        {
+            Level.LevelScene(scene);
+            var grid = GameData.Find("LevelGrid_" + scene.name) as LevelGrid;
+            var assets = Object.FindObjectsOfType<Transform>(true).First(t => t.name == "LevelAssets" && t.gameObject.scene == scene).gameObject;
+            foreach (var (team, x) in new[] { ("One", 0), ("Two", grid.sizeX - 2) })
+            {
+                var corner = grid.tilesArray.First(t => t.gridPos.x == x && t.gridPos.y == 0);
+                var spawner = Add(Obj("PVPUnitSpawner" + team, assets), "PVPUnitSpawner");
+                spawner.transform.localPosition = corner.localPos;
+                Set(spawner, "team", team);
+                Set(spawner, "width", 2);
+                Set(spawner, "height", grid.sizeY);
+                Set(spawner, "focusTile", new Boardgame.Data.IntPoint2D(x, grid.sizeY / 2));
+                Set(spawner, "distance", 8f);
+            }
         }
 
         public static void RegisterPrefabs()
@@ -115,8 +140,8 @@ namespace Player
             var root = PrefabRoot("PVPShopGUI");
             Add<RectTransform>(root);
             var view = Add(root, "NonVrPVPShopView");
-            P(view, "shopTimerView", "NonVRPVPTimerView");
-            P(view, "placeUnitsTimerView", "NonVRPVPTimerView");
+            Parts(P(view, "shopTimerView", "NonVRPVPTimerView") as Component);
+            Parts(P(view, "placeUnitsTimerView", "NonVRPVPTimerView") as Component);
             var elements = Go(P(view, "cardShopElements"));
             Cards.CustomerCard(view, "closeUpCard", elements);
             foreach (Component slot in Cards.Many(view, "cardSlots", 6, elements, "Boardgame.NonVR.CardShop.NonVrCardShopCardSlot")) Cards.ShopCardSlot(slot);

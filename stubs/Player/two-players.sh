@@ -16,12 +16,12 @@ tail -f "$LOGS/server.in" | dotnet "$(bin RoomServer)" > "$LOGS/server.log" 2>&1
 trap 'kill $SERVER $(jobs -p) 2>/dev/null' EXIT
 sleep 1
 GAME_PERSISTENT_DATA_PATH=$PLAYER1_DATA STEAM_USER_ID=76561197960265729 STEAM_USER_NAME=Host \
-  dotnet "$(bin Player)" -nonvr --realtime < "$1" > "$LOGS/player1.log" 2>&1 & HOST=$!
+  dotnet "$(bin Player)" -nonvr --realtime $PLAYER_ARGS < "$1" > "$LOGS/player1.log" 2>&1 & HOST=$!
 for i in $(seq 1 120); do grep -q "created" "$LOGS/server.log" && break; sleep 1; done
 CODE=$(grep -o "room '[0-9]*' created" "$LOGS/server.log" | head -1 | grep -o "[0-9][0-9]*")
 echo "room code: $CODE"
 while read -r line; do
   if [ "$line" = "!code" ]; then for d in $(echo "$CODE" | grep -o .); do echo "!click Numpad$d"; done; else echo "$line"; fi
 done < "$2" | GAME_PERSISTENT_DATA_PATH=$PLAYER2_DATA STEAM_USER_ID=76561197960265730 STEAM_USER_NAME=Guest \
-  dotnet "$(bin Player)" -nonvr --realtime > "$LOGS/player2.log" 2>&1
+  dotnet "$(bin Player)" -nonvr --realtime $PLAYER_ARGS > "$LOGS/player2.log" 2>&1
 wait $HOST
