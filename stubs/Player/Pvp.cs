@@ -35,7 +35,8 @@ namespace Player
 
         /// <summary>
         /// A PVP map: a level scene (its grid LevelGrid_NAME) whose LevelAssets hold the two teams' unit spawners
-        /// (PVPUnitSpawner), team one on the grid's two left columns, team two on its two right ones.
+        /// (PVPUnitSpawner), team one on the grid's two left columns, team two on its two right ones, and their heroes'
+        /// spawn points (TeamSpawnPoint).
         /// </summary>
         static void MapScene(Scene scene)
         {
@@ -52,6 +53,11 @@ namespace Player
                 Set(spawner, "height", grid.sizeY);
                 Set(spawner, "focusTile", new Boardgame.Data.IntPoint2D(x, grid.sizeY / 2));
                 Set(spawner, "distance", 8f);
+                // Where the team's heroes are placed when picked (TeamSpawnPoint): the middle of the team's outer column.
+                var edge = team == "One" ? 0 : grid.sizeX - 1;
+                var point = Add(Obj("TeamSpawnPoint" + team, assets), "TeamSpawnPoint");
+                point.transform.localPosition = grid.tilesArray.First(t => t.gridPos.x == edge && t.gridPos.y == grid.sizeY / 2).localPos;
+                Set(point, "team", team);
             }
         }
 
@@ -144,9 +150,27 @@ namespace Player
             Parts(P(view, "placeUnitsTimerView", "NonVRPVPTimerView") as Component);
             var elements = Go(P(view, "cardShopElements"));
             Cards.CustomerCard(view, "closeUpCard", elements);
-            foreach (Component slot in Cards.Many(view, "cardSlots", 6, elements, "Boardgame.NonVR.CardShop.NonVrCardShopCardSlot")) Cards.ShopCardSlot(slot);
-            Cards.ShopCardSlot(P(view, "limitedCardSlot", null, elements) as Component);
+            var slots = Cards.Many(view, "cardSlots", 6, elements, "Boardgame.NonVR.CardShop.NonVrCardShopCardSlot").Cast<Component>().ToList();
+            slots.Add(P(view, "limitedCardSlot", null, elements) as Component);
+            // Each card slot with its lock button (the PVP shop locks cards between shuffles).
+            foreach (var slot in slots) { Cards.ShopCardSlot(slot); Parts(P(slot, "lockButton", "NonVrCardShopLockButton") as Component); }
+            // The units for sale (PVPShopController's five): MonsterButton0..4, each with its buy button (priced by a
+            // NonVrCardShopButton on it) and lock button.
+            for (int i = 0; i < 5; i++)
+            {
+                var unit = Add(Rect("MonsterButton" + i, elements), "NonVrMonsterButton");
+                Parts(unit);
+                var buy = Get(unit, "buyButton") as Component;
+                // Both buttons are animated (the shop sets their Disabled flag).
+                Add<Animator>(buy.gameObject);
+                Add<Animator>((Get(Get(unit, "lockButton"), "button") as Component).gameObject);
+                var price = Add(buy.gameObject, "Boardgame.NonVR.CardShop.NonVrCardShopButton");
+                Set(price, "button", buy);
+                Parts(price);
+            }
             Parts(view);
+            // The cards-in-hand count is a localized template ("{0}/{1}").
+            Add((Get(view, "cardsInHandText") as Component).gameObject, "Fidelity.Localization.LocalizedText");
             return Prefab(root);
         }
 
