@@ -28,6 +28,8 @@ namespace Player
             SceneManager.RegisterBuildScene("Assets/RG/PVP/Scenes/LobbyDesktopPVP.unity", Lobby.LobbyScene);
             // The floor the players pick their teams on: a level scene holding its grid (LevelGrid_TeamSelectFloor).
             SceneManager.RegisterBuildScene("Assets/RG/PVP/Scenes/TeamSelectFloor.unity", Level.LevelScene);
+            // The scene the match ends in (the desktop win screen is a view of the global canvas).
+            SceneManager.RegisterBuildScene("Assets/RG/PVP/Scenes/PVPWinscreen.unity", scene => { });
             // The PVP maps the PVP level sequence names: level scenes with a unit spawner per team.
             foreach (var map in Lobby.LevelSceneNames("PVPLevelSequenceConfiguration"))
                 SceneManager.RegisterBuildScene("Assets/RG/PVP/Scenes/" + map + ".unity", MapScene);

@@ -49,13 +49,13 @@ namespace Game.Tests
         }
 
         /// <summary>A desktop player in real time with its own data folder (consent and tutorial already seen) and Steam user, in the lobby menu.</summary>
-        public static ChildPlayer Desktop(string server, int user, string name)
+        public static ChildPlayer Desktop(string server, int user, string name, string args = "-nonvr --realtime")
         {
             var data = Path.Combine(Path.GetTempPath(), "game-child-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
             File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"),
                 "{\"GdprAccepted\":{\"type\":\"int\",\"value\":1},\"IntroTutorialPassed\":{\"type\":\"int\",\"value\":1}}");
-            var player = new ChildPlayer("Player.dll", "-nonvr --realtime", new Dictionary<string, string>
+            var player = new ChildPlayer("Player.dll", args, new Dictionary<string, string>
             {
                 ["GAME_PERSISTENT_DATA_PATH"] = data, ["PHOTON_SERVER"] = server,
                 ["STEAM_USER_ID"] = (76561197960265728L + user).ToString(), ["STEAM_USER_NAME"] = name,

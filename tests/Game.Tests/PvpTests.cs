@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Game.Tests
@@ -27,6 +28,71 @@ namespace Game.Tests
             player.WaitFor("scene loaded: TeamSelectFloor (Assets/RG/PVP/Scenes/TeamSelectFloor.unity)", 180);
             player.WaitFor("game state: TeamSelectState", 30);
             Assert.DoesNotContain(player.Log, l => l.StartsWith("[Exception]"));
+        }
+
+        const int Step = 120;
+
+        /// <summary>
+        /// Two PVP players against the room server: the host hosts a private game and takes team one, the guest joins by
+        /// the room code and takes team two; both get ready, vote the map, pick their two heroes and are in the PVP shop.
+        /// </summary>
+        static (ChildPlayer host, ChildPlayer guest) TwoTeamsInTheShop(ChildPlayer server, string address)
+        {
+            var guest = ChildPlayer.Desktop(address, 2, "Guest", "-nonvr -pvp --realtime");
+            var host = ChildPlayer.Desktop(address, 1, "Host", "-nonvr -pvp --realtime");
+            host.Type("!click PVPHostPrivateButton", "!click team1Button");
+            var code = Regex.Match(server.WaitFor("created", Step), @"room '(\d+)'").Groups[1].Value;
+            guest.Type("!click JoinGameButton");
+            guest.Type(code.Select(d => "!click Numpad" + d).ToArray());
+            guest.Type("!click JoinButton", "!click team2Button");
+            host.WaitFor("SETTING PLAYER PlayerId{ 2 } TEAM TO Two", Step);
+            host.Type("!click startGameButton");
+            foreach (var player in new[] { host, guest })
+                player.Type("!click readyButton", "!click optionPrefab(Clone)/selectButton", "!click HeroGuardian", "!click selectButton", "!click HeroSorcerer", "!click selectButton");
+            foreach (var player in new[] { host, guest })
+                player.WaitFor("[screen] GlobalCanvas/PVPShop/PVPShopGUI(Clone)/moneySign: 1500", Step);
+            return (host, guest);
+        }
+
+        [Fact]
+        public void BuyingAUnitInThePvpShopSpawnsItOnTheBuyersSideForItsPrice()
+        {
+            using var server = ChildPlayer.RoomServer(out var address);
+            var (host, guest) = TwoTeamsInTheShop(server, address);
+            using (host) using (guest)
+            {
+                host.Type("!click MonsterButton0/buyButton");
+                var unit = host.WaitFor("Bought enemy ", Step).Substring("Bought enemy ".Length);
+                // BoardGameActionBuyPVPUnit: the unit spawns in team one's spawn area (the map's two left columns), on both
+                // players' boards, and the buyer's gold drops by the unit's price from the data.
+                var cost = new System.Collections.Generic.Dictionary<string, int> { ["Rat"] = 100, ["Spider"] = 150, ["Slimeling"] = 200, ["GoblinRanger"] = 250 }[unit];
+                var spawned = host.WaitFor($") {unit}, pos:  [IntPoint2D[x=", Step);
+                Assert.Matches(@"x=[01], y=\d\]", spawned);
+                guest.WaitFor(spawned.Substring(spawned.IndexOf("piece:")), Step);
+                host.WaitFor($"[screen] GlobalCanvas/PVPShop/PVPShopGUI(Clone)/moneySign: {1500 - cost}", Step);
+                Assert.DoesNotContain(host.Log, l => l.StartsWith("[Exception]"));
+            }
+        }
+
+        [Fact]
+        public void TheCoinFlipDecidesTheTeamThatTakesTheFirstTurn()
+        {
+            using var server = ChildPlayer.RoomServer(out var address);
+            var (host, guest) = TwoTeamsInTheShop(server, address);
+            using (host) using (guest)
+            {
+                // Both done with both heroes' shopping and ready: the master client flips the coin (PVPShopController).
+                foreach (var player in new[] { host, guest })
+                    player.Type("!click doneShoppingButton", "!wait 150", "!click doneShoppingButton", "!click readyToExitButton");
+                host.WaitFor("type: PVPCoinFlipStartMatch", Step);
+                host.WaitFor("game state: PlayingState", Step);
+                // The team that does not start gets the initial lead; the first turn is the starting team's (host: team
+                // one, guest: team two): the other player's turn indicator names the starting player.
+                var lead = Regex.Match(host.WaitFor("SyncGameStats 0-0 InLead:", Step), @"InLead:(\w+)").Groups[1].Value;
+                var (starter, other) = lead == "One" ? ("Guest", host) : ("Host", guest);
+                Assert.StartsWith("[HandTurnIndicator] Current turn player name " + starter, other.WaitFor("[HandTurnIndicator] Current turn player name", Step));
+                Assert.DoesNotContain(host.Log, l => l.StartsWith("[Exception]"));
+            }
         }
     }
 }
