@@ -40,13 +40,15 @@ namespace Game.Tests
         {
             var guest = ChildPlayer.Desktop(address, 2, "Guest", "-nonvr -pvp --realtime");
             var host = ChildPlayer.Desktop(address, 1, "Host", "-nonvr -pvp --realtime");
-            host.Type("!click PVPHostPrivateButton", "!click team1Button");
+            host.Type("!click PVPHostPrivateButton");
             var code = Regex.Match(server.WaitFor("created", Step), @"room '(\d+)'").Groups[1].Value;
             guest.Type("!click JoinGameButton");
             guest.Type(code.Select(d => "!click Numpad" + d).ToArray());
-            guest.Type("!click JoinButton", "!click team2Button");
-            host.WaitFor("SETTING PLAYER PlayerId{ 2 } TEAM TO Two", Step);
-            host.Type("!click startGameButton");
+            guest.Type("!click JoinButton");
+            // The teams are picked once the guest's team select has sent the teams it knows (TeamSelectController.Show).
+            guest.WaitFor("game state: TeamSelectState", Step);
+            guest.Type("!wait 120", "!click team2Button");
+            host.Type("!wait 120", "!click team1Button", "!click startGameButton");
             foreach (var player in new[] { host, guest })
                 player.Type("!click readyButton", "!click optionPrefab(Clone)/selectButton", "!click HeroGuardian", "!click selectButton", "!click HeroSorcerer", "!click selectButton");
             foreach (var player in new[] { host, guest })
