@@ -14,17 +14,18 @@ namespace Player
     public static class Scenes
     {
         public const string Root = "Assets/RG/Scenes/";
-        public const string Startup = Root + "Startup.unity";
+        /// <summary>The PC VR build's start scene: the Steam build's (its name gives the platform, MotherbrainSceneUtil.TryFigureOutPlatform).</summary>
+        public const string Startup = Root + "StartupSteamVR.unity";
         public const string StartupDesktop = Root + "StartupDesktop.unity";
         public const string LobbyDesktop = Root + "LobbyDesktop.unity";
 
         public static void RegisterAll()
         {
-            SceneManager.RegisterBuildScene(Startup, BootSelectorScene);
+            SceneManager.RegisterBuildScene(Startup, scene => BootSelectorScene("SteamVREnvironmentSetup"));
             SceneManager.RegisterBuildScene(StartupDesktop, DesktopBootScene);
             SceneManager.RegisterBuildScene(LobbyDesktop, Lobby.LobbyScene);
             SceneManager.RegisterBuildScene(Root + "Intro.unity", VrScenes.IntroScene);
-            SceneManager.RegisterBuildScene(Root + "Lobby.unity", VrScenes.LobbyScene);
+            SceneManager.RegisterBuildScene(Root + "LobbySteamVR.unity", VrScenes.LobbyScene);
             // Other scenes of the build list that the game names (no start objects are read from them on the way to the menu).
             SceneManager.RegisterBuildScene(Root + "Onboarding.unity", Onboarding.Scene);
             foreach (var level in Lobby.LevelSceneNames())
@@ -32,20 +33,22 @@ namespace Player
             Pvp.RegisterScenes();
             BrainTests.RegisterAll();
             Lounge.RegisterAll();
+            // The Rift build's start scene (the code loads "Startup" by name: the brain tests' boot), with its entitlement check.
+            SceneManager.RegisterBuildScene(Root + "Startup.unity", scene => BootSelectorScene("RiftEnvironmentSetup"));
         }
 
         /// <summary>
-        /// The first scene: BootSelector picks the desktop boot scene on -nonvr, else it starts XR and enables the VR Boot,
-        /// whose platform setup is the Steam build's (SteamVREnvironmentSetup).
+        /// A VR build's start scene: BootSelector picks the desktop boot scene on -nonvr, else it starts XR and enables the
+        /// VR Boot with the build's platform setup (Boardgame.SETUP).
         /// </summary>
-        static void BootSelectorScene(Scene scene)
+        static void BootSelectorScene(string setup)
         {
             Camera();
             var go = Obj("Boot");
             var boot = Add(go, "Boot");
             if (boot is Behaviour b) b.enabled = false;
             Pvp.Boot(boot);
-            Set(boot, "platformEnvironmentSetup", Prefab("SteamVREnvironmentSetup", "Boardgame.SteamVREnvironmentSetup"));
+            Set(boot, "platformEnvironmentSetup", Prefab(setup, "Boardgame." + setup));
             Set(boot, "notificationPromptPrefab", GameData.Find("NotificationPrompt"));
             var selector = Add(go, "BootSelector");
             Set(selector, "vrBootComponent", boot);
