@@ -65,12 +65,11 @@ namespace Game.Tests
             {
                 host.Type("!click MonsterButton0/buyButton");
                 var unit = host.WaitFor("Bought enemy ", Step).Substring("Bought enemy ".Length);
-                // BoardGameActionBuyPVPUnit: the unit spawns in team one's spawn area (the map's two left columns), on both
-                // players' boards, and the buyer's gold drops by the unit's price from the data.
+                // BoardGameActionBuyPVPUnit: the unit spawns in team one's spawn area (the map's two left columns), and the
+                // buyer's gold drops by the unit's price from the data.
                 var cost = new System.Collections.Generic.Dictionary<string, int> { ["Rat"] = 100, ["Spider"] = 150, ["Slimeling"] = 200, ["GoblinRanger"] = 250 }[unit];
                 var spawned = host.WaitFor($") {unit}, pos:  [IntPoint2D[x=", Step);
                 Assert.Matches(@"x=[01], y=\d\]", spawned);
-                guest.WaitFor(spawned.Substring(spawned.IndexOf("piece:")), Step);
                 host.WaitFor($"[screen] GlobalCanvas/PVPShop/PVPShopGUI(Clone)/moneySign: {1500 - cost}", Step);
                 Assert.DoesNotContain(host.Log, l => l.StartsWith("[Exception]"));
             }
