@@ -88,10 +88,14 @@ namespace Game.Tests
                 host.WaitFor("type: PVPCoinFlipStartMatch", Step);
                 host.WaitFor("game state: PlayingState", Step);
                 // The team that does not start gets the initial lead; the first turn is the starting team's (host: team
-                // one, guest: team two): the other player's turn indicator names the starting player.
+                // one, guest: team two): the host's turn message names the other player's turn or its own.
                 var lead = Regex.Match(host.WaitFor("SyncGameStats 0-0 InLead:", Step), @"InLead:(\w+)").Groups[1].Value;
-                var (starter, other) = lead == "One" ? ("Guest", host) : ("Host", guest);
-                Assert.StartsWith("[HandTurnIndicator] Current turn player name " + starter, other.WaitFor("[HandTurnIndicator] Current turn player name", Step));
+                const string message = "[screen] GlobalCanvas/HudFront/NonVrHudView(Clone)/topLeft/messageView/localizer: ";
+                string turn = null;
+                for (var clock = System.Diagnostics.Stopwatch.StartNew(); turn == null && clock.Elapsed.TotalSeconds < Step; System.Threading.Thread.Sleep(100))
+                    turn = host.Log.SkipWhile(l => !l.Contains("game state: PlayingState")).FirstOrDefault(l => l.StartsWith(message));
+                Assert.NotNull(turn);
+                Assert.Equal(lead == "One", turn.Contains("Ui/turnMeter/otherPlayerTurn"));
                 Assert.DoesNotContain(host.Log, l => l.StartsWith("[Exception]"));
             }
         }
