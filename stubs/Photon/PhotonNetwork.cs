@@ -481,6 +481,8 @@ namespace Photon.Pun
                     var left = room?.GetPlayer((int)m["actor"]);
                     if (left == null || left.IsLocal) break;
                     room.Players.Remove(left.ActorNumber);
+                    // As Photon's client does, a master client that left is followed at once by the remaining actor with the lowest number.
+                    if (room.MasterClientId == left.ActorNumber && room.Players.Count > 0) room.MasterClientId = room.Players.Keys.Min();
                     foreach (var instance in instantiated.Where(i => i != null && i.GetComponent<PhotonView>()?.CreatorActorNr == left.ActorNumber).ToArray())
                     {
                         instantiated.Remove(instance);
