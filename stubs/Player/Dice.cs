@@ -19,6 +19,13 @@ namespace Player
         /// </summary>
         static readonly string[] D12Faces = { "Crit", "Hit", "Hit", "Miss", "Hit", "Hit", "Hit", "Hit", "Miss", "Hit", "Hit", "Hit" };
 
+        /// <summary>
+        /// The onboarding die's faces: every face a Hit. The tutorial swaps it in for a lone player's rolls
+        /// (DiceRollingController) and for the forced attack, whose die "can only hit the opponent" (OverrideMovePiece);
+        /// its steps wait for each attacked enemy to die with no retry after a miss.
+        /// </summary>
+        static readonly string[] D12OnboardingFaces = Enumerable.Repeat("Hit", 12).ToArray();
+
         /// <summary>The faces' outward normals of a regular dodecahedron (the vertex directions of an icosahedron).</summary>
         static IEnumerable<Vector3> D12Normals()
         {
@@ -42,7 +49,7 @@ namespace Player
             {
                 var map = Activator.CreateInstance(mapType);
                 Set(map, "diceType", t);
-                Set(map, "gameObject", Die(t, D12Normals().ToArray(), D12Faces, display));
+                Set(map, "gameObject", Die(t, D12Normals().ToArray(), t == "D12Onboarding" ? D12OnboardingFaces : D12Faces, display));
                 return map;
             }).ToList();
             Set(registry, "diceMapping", maps);

@@ -25,6 +25,8 @@ namespace Player
     ///   !pointat NAME  moves the mouse over the named object (the centre of its collider's or renderer's bounds)
     ///   !press [left|right], !release [left|right]   presses or releases a mouse button where the mouse is
     ///   !mouseclick [left|right]   presses a mouse button for one frame and releases it on the next
+    ///   !pressat NAME  moves the mouse onto the named on-screen control and presses the left button on it (held: the control
+    ///                  gets its pointer up at the next !release left, wherever the mouse is then, as a dragged card does)
     ///   !scroll N      turns the mouse wheel N lines (positive away from the user, zooming in; negative towards)
     ///   !wait N        lets N frames pass
     ///   !quit          quits as Application.Quit does
@@ -126,6 +128,7 @@ namespace Player
                     case "press": MouseButton(arg, true); return;
                     case "release": MouseButton(arg, false); return;
                     case "mouseclick": MouseButton(arg, true); MouseButton(arg, false); return;
+                    case "pressat": PressAt(arg); return;
                     case "scroll": Scroll(arg); return;
                     case "wait": for (int i = int.TryParse(arg, out var n) ? n : 1; i > 0; i--) Step(() => { }); return;
                     case "quit": Step(() => Application.Quit()); return;
@@ -238,6 +241,30 @@ namespace Player
             });
         }
 
+        /// <summary>The control a !pressat pressed, until the left button is released.</summary>
+        GameObject m_PressedControl;
+
+        void PressAt(string name)
+        {
+            Selectable target = null;
+            WaitFor(() => (target = UnityEngine.Object.FindObjectsOfType<Selectable>().FirstOrDefault(s => IsNamed(s.transform, name) && s.isActiveAndEnabled && s.IsInteractable())) != null, "a control named " + name);
+            Step(() =>
+            {
+                if (target == null) return;
+                Vector2 pos = target.transform.position;
+                Input.SetMousePosition(pos);
+                NewMouse.current?.SetPosition(pos);
+            });
+            Step(() =>
+            {
+                if (target == null) return;
+                m_PressedControl = target.gameObject;
+                Input.SetMouseButton(0, true);
+                NewMouse.current?.SetButton(UnityEngine.InputSystem.MouseButton.Left, true);
+                ExecuteEvents.Execute(m_PressedControl, new PointerEventData(EventSystem.current) { position = Input.mousePosition, button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerDownHandler);
+            });
+        }
+
         /// <summary>The board of the level being played (the game's own BoardModel), or null outside a level.</summary>
         static Boardgame.BoardModel Board()
         {
@@ -311,6 +338,11 @@ namespace Player
             {
                 Input.SetMouseButton((int)button, pressed);
                 NewMouse.current?.SetButton(button, pressed);
+                if (!pressed && button == UnityEngine.InputSystem.MouseButton.Left && m_PressedControl != null)
+                {
+                    ExecuteEvents.Execute(m_PressedControl, new PointerEventData(EventSystem.current) { position = Input.mousePosition, button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerUpHandler);
+                    m_PressedControl = null;
+                }
             });
         }
     }
