@@ -2,6 +2,7 @@
 // `Bowser` (Entrypoint) and the scene `BowserHobbyShop` (GameStateHobbyShopData), with each part's references as blank art.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -83,18 +84,29 @@ namespace Player
         /// <summary>Scene `BowserHobbyShop`: the root object holding GameStateHobbyShopData with every part's references.</summary>
         static void HobbyShop(Scene scene)
         {
+            s_HandPoses.Clear();
+            s_HandPoseLists.Clear();
             var go = Obj("HobbyShop", null, false);
             var data = Add(go, "Bowser.GameIntegration.GameStateHobbyShopData");
             // The visitor's avatar: a networked prefab of the shop's Photon prefab pool.
             var avatar = PrefabRoot("BowserAvatar");
             var view = Add<Photon.Pun.PhotonView>(avatar);
             var entry = Add<global::Bowser.BowserPhotonPrefabPoolEntry>(avatar);
+            Add<Photon.Voice.Unity.Recorder>(avatar);
             var player = Add<global::Bowser.Core.PlayerData>(avatar);
             var visuals = (global::Bowser.Core.BowserAvatarVisualsData)Add(avatar, "Bowser.GameIntegration.BowserMotherbrainAvatarVisualsData");
             visuals.photonView = view;
             Deep(visuals, avatar, 1);
+            // The avatar's customization options (made up: four shirt colours, two materials, two bodies; blank art).
+            var options = (global::Bowser.GameIntegration.ChestCustomizationOptions)Get(visuals, "customizationOptions");
+            options.colors = new[] { Color.red, Color.green, Color.blue, Color.yellow };
+            options.materials = new[] { Blank("ShirtMaterial0"), Blank("ShirtMaterial1") };
+            options.bodies = new[] { new Mesh { name = "Body0" }, new Mesh { name = "Body1" } };
             player.visualsData = visuals;
             Deep(player, avatar, 1);
+            // Each hand's collider (named as the group launch table finds hands).
+            Add<BoxCollider>(Obj("LeftHand", player.leftHandReferences.gameObject)).size = Vector3.one * 0.1f;
+            Add<BoxCollider>(Obj("RightHand", player.rightHandReferences.gameObject)).size = Vector3.one * 0.1f;
             var avatars = Add<global::Bowser.Core.AvatarHandlerData>(Obj("AvatarHandlerData", go));
             avatars.avatarPrefab = player;
             Set(data, "avatarHandlerData", avatars);
@@ -116,8 +128,135 @@ namespace Player
             Deep(game, arcade, 1);
             arcade.SetActive(true);
             Set(data, "hauntletGameData", game);
+            // The group launch modules: one per module type.
+            var moduleType = Type("Bowser.GameIntegration.GroupLaunchModuleData+ModuleType");
+            var modules = Array.CreateInstance(Type("Bowser.GameIntegration.GroupLaunchModuleData"), Enum.GetValues(moduleType).Length);
+            foreach (var type in Enum.GetValues(moduleType))
+            {
+                var module = Add(Obj("Module" + type, go, false), "Bowser.GameIntegration.GroupLaunchModuleData");
+                Set(module, "moduleType", type);
+                // The module is grabbed as a whole: its grabbable and collider are on its own object.
+                var grabbable = Add<global::Bowser.Core.GrabbableData>(module.gameObject);
+                Deep(grabbable, module.gameObject, 2);
+                Set(module, "grabbable", grabbable);
+                Selectable(module.gameObject, 0.08f);
+                Deep(module, module.gameObject, 1);
+                module.gameObject.SetActive(true);
+                modules.SetValue(module, (int)type);
+            }
+            Set(data, "groupLaunchModules", modules);
+            // The player menu's pages: the player list, the tutorial and the settings, each with its side button.
+            var menu = PrefabRoot("PlayerMenu");
+            var menuData = Add(menu, "Bowser.GameIntegration.MotherbrainPlayerMenuData");
+            var pages = new List<GameObject>();
+            foreach (var page in new[] { "PlayerListMenuPageData", "TutorialMenuPageData", "SettingsMenuPageData" })
+            {
+                var pageObject = Obj(page, menu, false);
+                var pageData = Add(pageObject, "Bowser.GameIntegration." + page);
+                // The player list: an entry per player the room holds.
+                if (page == "PlayerListMenuPageData") Many(pageData, "playerEntries", global::Bowser.BowserRouting.MaxPlayersPerRoom, pageData);
+                // The tutorial: its pages (made up: the text keys; blank images).
+                if (page == "TutorialMenuPageData") Set(pageData, "tutorialPageContents", Pages(Type("Bowser.GameIntegration.TutorialMenuPageData+TutorialPageContent"), "Parea/Tutorial/Movement", "Parea/Tutorial/WristMenu", "Parea/Tutorial/EmoteWheel"));
+                Deep(pageData, pageObject, 1);
+                pageObject.SetActive(true);
+                pages.Add(pageObject);
+            }
+            Set(menuData, "pageData", pages.ToArray());
+            Many(menuData, "pageButtons", pages.Count, menuData);
+            Deep(menuData, menu, 1);
+            Prefab(menu);
+            Set(data, "playerMenuPrefab", menuData);
             Deep(data, go, 0);
+            // The group launch table: its join colliders, banners, names, kick buttons and leader symbols, one per party slot.
+            var table = Get(data, "groupLaunchTableData");
+            var ui = Get(table, "uiData");
+            Many(ui, "gameModeSideButtons", Enum.GetValues(Type("Boardgame.LevelSequence+ControlType")).Length, (Component)ui);
+            foreach (var part in new[] { table, Get(table, "tableVisualsData"), ui }) Slots(part, global::Bowser.GroupLaunchParty.GroupLaunchParty.SLOT_COUNT);
+            // The table stands 2 m ahead; a join collider at each of its four sides, half a metre from its centre.
+            ((Component)table).transform.position = new Vector3(0f, 0f, 2f);
+            ((Transform)Get(table, "attachRangeCenterPoint")).localPosition = Vector3.zero;
+            var sides = new[] { Vector3.left, Vector3.back, Vector3.right, Vector3.forward };
+            var slotColliders = (global::Bowser.ColliderProxy[])Get(table, "tableSlotColliders");
+            for (int i = 0; i < slotColliders.Length; i++)
+            {
+                slotColliders[i].transform.localPosition = sides[i] * 0.5f;
+                var box = Add<BoxCollider>(slotColliders[i].gameObject);
+                box.size = Vector3.one * 0.3f;
+                box.isTrigger = true;
+                slotColliders[i].proxyCollider = box;
+            }
+            // The shop's layout (made up): the visitor spawns at the centre, the exit door is 6 m behind, the changing room's door
+            // 6 m to the right.
+            ((Component)Get(data, "hobbyShopExitData")).transform.position = new Vector3(0f, 0f, -6f);
+            ((Component)Get(data, "hobbyShopChangeRoomData")).transform.position = new Vector3(6f, 0f, 0f);
+            // The changing room: a button per option of the avatar's customization (Color0.., Material0.., Body0..).
+            var changingRoom = (global::Bowser.GameIntegration.ChangingRoomData)Get(data, "changingRoomData");
+            Options(changingRoom.clothingColorSelectables, "Color", options.colors.Length);
+            Options(changingRoom.clothingMaterialSelectables, "Material", options.materials.Length);
+            Options(changingRoom.bodyShapeSelectables, "Body", options.bodies.Length);
+            // One photo camera.
+            Many(data, "photoCameraData", 1, go, 1);
+            // The archery scoreboard: an arrow count and a score per bow.
+            Slots(Get(data, "archeryMinigameData"), 4);
+            // The boombox: one cassette (a blank song), played on the shop's playlist controller; the shop's music playlists
+            // (made up: the ambience `HobbyShop` the shop starts, and `Boombox` with the cassettes' songs).
+            var boombox = (global::Bowser.BoomboxData)Get(data, "boomboxData");
+            var cassette = (global::Bowser.CassetteData)Make(typeof(global::Bowser.CassetteData), "Cassette0", go, 1);
+            cassette.song = AudioClip.Create("Cassette0Song", 44100 * 60, 2, 44100, false);
+            boombox.activeCassettes.Add(cassette);
+            boombox.defaultPlaylistName = "HobbyShop";
+            var audio = Add<DarkTonic.MasterAudio.MasterAudio>(Obj("MasterAudio", go));
+            audio.musicPlaylists.Add(new DarkTonic.MasterAudio.MasterAudio.Playlist { playlistName = "HobbyShop" });
+            var songs = new DarkTonic.MasterAudio.MasterAudio.Playlist { playlistName = "Boombox" };
+            songs.MusicSettings.Add(new DarkTonic.MasterAudio.MusicSetting { songName = cassette.song.name, clip = cassette.song });
+            audio.musicPlaylists.Add(songs);
+            // The hands know every hand pose the shop's parts ask for.
+            foreach (var list in s_HandPoseLists) list.handPoses.AddRange(s_HandPoses.Where(p => !list.handPoses.Contains(p)));
             go.SetActive(true);
+        }
+
+        static void Options(global::Bowser.GameIntegration.ChangingRoomSelectablesData selector, string name, int n)
+        {
+            selector.entries = new global::Bowser.GameIntegration.ChangingRoomSelectablesData.Entry[n];
+            for (int i = 0; i < n; i++)
+            {
+                var button = (global::Bowser.Interaction.Selectable3D)Make(typeof(global::Bowser.Interaction.Selectable3D), name + i, selector.gameObject, 1);
+                var renderer = Add<MeshRenderer>(button.gameObject);
+                Add<global::Bowser.Interactables.States.SelectableAnimator>(button.gameObject);
+                selector.entries[i] = new global::Bowser.GameIntegration.ChangingRoomSelectablesData.Entry { selectable = button, renderer = renderer };
+            }
+        }
+
+        static Array Pages(Type content, params string[] textKeys)
+        {
+            var pages = Array.CreateInstance(content, textKeys.Length);
+            for (int i = 0; i < textKeys.Length; i++)
+            {
+                var page = Activator.CreateInstance(content);
+                Fill(page);
+                Set(page, "textKey", textKeys[i]);
+                pages.SetValue(page, i);
+            }
+            return pages;
+        }
+
+        /// <summary>Gives every empty array of references of a part n entries.</summary>
+        static void Slots(object part, int n)
+        {
+            foreach (var f in part.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+                if (f.FieldType.IsArray && typeof(Object).IsAssignableFrom(f.FieldType.GetElementType()) && ((Array)f.GetValue(part)).Length == 0)
+                    Many(part, f.Name, n, (Component)part);
+        }
+
+        /// <summary>Fills an array field with n entries, each made as Deep makes a single reference (named FIELD0, FIELD1, ...).</summary>
+        static void Many(object target, string field, int n, Component owner) => Many(target, field, n, owner.gameObject, 1);
+
+        static void Many(object target, string field, int n, GameObject owner, int depth)
+        {
+            var f = target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            var items = Array.CreateInstance(f.FieldType.GetElementType(), n);
+            for (int i = 0; i < n; i++) items.SetValue(Make(f.FieldType.GetElementType(), field + i, owner, depth), i);
+            f.SetValue(target, items);
         }
 
         /// <summary>
@@ -147,15 +286,32 @@ namespace Player
                 }
         }
 
+        /// <summary>A world-space button or grabbable: a small box a ray hits, each at its own place beside its parent (made up).</summary>
+        static void Selectable(GameObject button, float size)
+        {
+            Add<BoxCollider>(button).size = Vector3.one * size;
+            button.transform.localPosition = new Vector3(0.1f * (1 + s_Buttons % 20), 0.1f * (1 + s_Buttons / 20 % 20), 0f);
+            s_Buttons++;
+        }
+
+        static int s_Buttons;
+        static readonly List<global::Bowser.Core.HandPoseDefinition> s_HandPoses = new List<global::Bowser.Core.HandPoseDefinition>();
+        static readonly List<global::Bowser.Core.HandPoseList> s_HandPoseLists = new List<global::Bowser.Core.HandPoseList>();
+
         static Object Make(Type ft, string name, GameObject owner, int depth)
         {
             if (ft == typeof(GameObject) || ft == typeof(Object)) return Obj(name, owner);
             if (ft == typeof(Transform)) return Obj(name, owner).transform;
             if (ft.IsAbstract || ft.IsInterface) return null;
+            // A networked part's PhotonView (and its observable proxy) sit on the part's own object, where its RPCs are.
+            if ((ft == typeof(Photon.Pun.PhotonView) || ft == typeof(global::Bowser.PhotonObservableProxy)) && owner != null)
+                return owner.GetComponent(ft) ?? owner.AddComponent(ft);
             if (typeof(Component).IsAssignableFrom(ft))
             {
                 var child = Obj(name, owner, false);
                 var c = child.GetComponent(ft) ?? child.AddComponent(ft);
+                if (c is global::Bowser.Interaction.Selectable3D) Selectable(child, 0.05f);
+                if (c is global::Bowser.Core.GrabbableData) Selectable(child, 0.08f);
                 Deep(c, child, depth + 1);
                 child.SetActive(true);
                 return c;
@@ -164,6 +320,8 @@ namespace Player
             {
                 var so = ScriptableObject.CreateInstance(ft);
                 so.name = name;
+                if (so is global::Bowser.Core.HandPoseDefinition pose) s_HandPoses.Add(pose);
+                if (so is global::Bowser.Core.HandPoseList list) s_HandPoseLists.Add(list);
                 Deep(so, owner, depth + 1);
                 return so;
             }

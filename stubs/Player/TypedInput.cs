@@ -22,15 +22,15 @@ namespace Player
     ///                  NAME may be a path "Parent/Child" (the end of the object's transform path) when names repeat
     ///   !drag NAME F   presses the mouse on the named slider at F (0..1) of its length from its left (bottom) end, drags, releases
     ///   !point X Y     moves the mouse over board tile (X, Y) of the level (through the main camera)
-    ///   !pointat NAME  moves the mouse over the named object (the centre of its collider's or renderer's bounds)
-    ///   !press [left|right], !release [left|right]   presses or releases a mouse button where the mouse is
+    ///   !pointat NAME  moves the mouse over the named object (the centre of its collider's or renderer's bounds; an on-screen
+    ///                  UI object: the centre of its rect)
+    ///   !press [left|right], !release [left|right]   presses or releases a mouse button where the mouse is (a UI object
+    ///                  pointed at gets the press, and the object that got the press gets the release, as the event system does)
     ///   !mouseclick [left|right]   presses a mouse button for one frame and releases it on the next
-    ///   !pressat NAME  moves the mouse onto the named on-screen control and presses the left button on it (held: the control
-    ///                  gets its pointer up at the next !release left, wherever the mouse is then, as a dragged card does)
     ///   !scroll N      turns the mouse wheel N lines (positive away from the user, zooming in; negative towards)
     ///   !wait N        lets N frames pass
     ///   !quit          quits as Application.Quit does
-    ///   !vrpoint, !vrpress, !vrrelease   the simulated VR controllers (see VrInput)
+    ///   !vrpoint, !vrtouch, !vrpress, !vrrelease   the simulated VR controllers (see VrInput)
     ///   anything else  a line for the game's input console: its hotkey F2, then the text and Enter
     /// Each step is delivered on its own frame. A console line waits until the game's console is there (ConsoleReady),
     /// a click until its button is on screen, each at most WaitLimitFrames. End of input quits the game once everything
@@ -128,11 +128,11 @@ namespace Player
                     case "press": MouseButton(arg, true); return;
                     case "release": MouseButton(arg, false); return;
                     case "mouseclick": MouseButton(arg, true); MouseButton(arg, false); return;
-                    case "pressat": PressAt(arg); return;
                     case "scroll": Scroll(arg); return;
                     case "wait": for (int i = int.TryParse(arg, out var n) ? n : 1; i > 0; i--) Step(() => { }); return;
                     case "quit": Step(() => Application.Quit()); return;
                     case "vrpoint": VrInput.Point(this, arg); return;
+                    case "vrtouch": VrInput.Point(this, arg, 0f); return;
                     case "vrpress": VrInput.Press(this, arg, true); return;
                     case "vrrelease": VrInput.Press(this, arg, false); return;
                     default: Debug.LogWarning("[Player] unknown input command: " + line); return;
@@ -241,30 +241,6 @@ namespace Player
             });
         }
 
-        /// <summary>The control a !pressat pressed, until the left button is released.</summary>
-        GameObject m_PressedControl;
-
-        void PressAt(string name)
-        {
-            Selectable target = null;
-            WaitFor(() => (target = UnityEngine.Object.FindObjectsOfType<Selectable>().FirstOrDefault(s => IsNamed(s.transform, name) && s.isActiveAndEnabled && s.IsInteractable())) != null, "a control named " + name);
-            Step(() =>
-            {
-                if (target == null) return;
-                Vector2 pos = target.transform.position;
-                Input.SetMousePosition(pos);
-                NewMouse.current?.SetPosition(pos);
-            });
-            Step(() =>
-            {
-                if (target == null) return;
-                m_PressedControl = target.gameObject;
-                Input.SetMouseButton(0, true);
-                NewMouse.current?.SetButton(UnityEngine.InputSystem.MouseButton.Left, true);
-                ExecuteEvents.Execute(m_PressedControl, new PointerEventData(EventSystem.current) { position = Input.mousePosition, button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerDownHandler);
-            });
-        }
-
         /// <summary>The board of the level being played (the game's own BoardModel), or null outside a level.</summary>
         static Boardgame.BoardModel Board()
         {
@@ -297,6 +273,7 @@ namespace Player
             WaitFor(() => Board()?.tileSet != null, "a level's board");
             Step(() =>
             {
+                m_PointedUi = null;
                 var board = Board();
                 if (board?.tileSet == null) return;
                 if (!board.TileExist(tile)) { Debug.LogWarning($"[Player] the board has no tile ({x}, {y})"); return; }
@@ -304,13 +281,26 @@ namespace Player
             });
         }
 
+        /// <summary>The UI object the mouse was last put over by !pointat, and the one that got the last press.</summary>
+        GameObject m_PointedUi, m_PressedUi;
+
         void PointAt(string name)
         {
             GameObject target = null;
             WaitFor(() => (target = GameObject.Find(name)) != null, "an object named " + name);
             Step(() =>
             {
+                m_PointedUi = null;
                 if (target == null) return;
+                if (target.transform is RectTransform rect && target.GetComponentInParent<Canvas>() != null)
+                {
+                    Vector2 pos = rect.TransformPoint(rect.rect.center);
+                    Input.SetMousePosition(pos);
+                    NewMouse.current?.SetPosition(pos);
+                    m_PointedUi = target;
+                    Debug.Log($"[Player] mouse at ({pos.x:0}, {pos.y:0}) over {name}");
+                    return;
+                }
                 var collider = target.GetComponentInChildren<Collider>();
                 var renderer = target.GetComponentInChildren<Renderer>();
                 var centre = collider != null ? collider.bounds.center : renderer != null ? renderer.bounds.center : target.transform.position;
@@ -338,11 +328,13 @@ namespace Player
             {
                 Input.SetMouseButton((int)button, pressed);
                 NewMouse.current?.SetButton(button, pressed);
-                if (!pressed && button == UnityEngine.InputSystem.MouseButton.Left && m_PressedControl != null)
-                {
-                    ExecuteEvents.Execute(m_PressedControl, new PointerEventData(EventSystem.current) { position = Input.mousePosition, button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerUpHandler);
-                    m_PressedControl = null;
-                }
+                if (button != UnityEngine.InputSystem.MouseButton.Left) return;
+                var target = pressed ? m_PressedUi = m_PointedUi : m_PressedUi;
+                if (target == null) return;
+                var data = new PointerEventData(EventSystem.current) { position = Input.mousePosition, button = PointerEventData.InputButton.Left };
+                if (pressed) ExecuteEvents.Execute(target, data, ExecuteEvents.pointerDownHandler);
+                else ExecuteEvents.Execute(target, data, ExecuteEvents.pointerUpHandler);
+                if (!pressed) m_PressedUi = null;
             });
         }
     }

@@ -64,6 +64,26 @@ namespace Game.Tests
             return player;
         }
 
+        /// <summary>
+        /// A player started in the lounge's lobby (`--lounge`, real time) with its own data folder (the game's consent and
+        /// tutorial already seen) and Steam user; server null: rooms in the player.
+        /// </summary>
+        public static ChildPlayer Lounge(string server, int user, string name)
+        {
+            var data = Path.Combine(Path.GetTempPath(), "game-child-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"),
+                "{\"GdprAccepted\":{\"type\":\"int\",\"value\":1},\"IntroTutorialPassed\":{\"type\":\"int\",\"value\":1}}");
+            var env = new Dictionary<string, string>
+            {
+                ["GAME_PERSISTENT_DATA_PATH"] = data, ["STEAM_USER_ID"] = (76561197960265728L + user).ToString(), ["STEAM_USER_NAME"] = name,
+            };
+            if (server != null) env["PHOTON_SERVER"] = server;
+            var player = new ChildPlayer("Player.dll", "--lounge --realtime", env, data);
+            player.WaitFor("scene loaded: BowserLobby", 120);
+            return player;
+        }
+
         /// <summary>A desktop player with the arguments and its own fresh data folder (a first boot: the consent comes first).</summary>
         public static ChildPlayer FirstBoot(string args)
         {
@@ -79,6 +99,9 @@ namespace Game.Tests
         }
 
         public string[] Log { get { lock (m_Log) return m_Log.ToArray(); } }
+
+        /// <summary>The player's data folder (GAME_PERSISTENT_DATA_PATH).</summary>
+        public string DataPath => m_Data;
 
         /// <summary>Waits until a log line contains the text; fails after the time.</summary>
         public string WaitFor(string text, int seconds)
