@@ -31,6 +31,7 @@ namespace Player
             foreach (var level in Lobby.LevelSceneNames())
                 SceneManager.RegisterBuildScene(Root + "Levels-Rift/" + level + ".unity", Level.LevelScene);
             Pvp.RegisterScenes();
+            PvpModes.RegisterScenes();
             BrainTests.RegisterAll();
             Lounge.RegisterAll();
             // The Rift build's start scene (the code loads "Startup" by name: the brain tests' boot), with its entitlement check.

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Game.Tests
@@ -27,6 +28,76 @@ namespace Game.Tests
             player.WaitFor("scene loaded: TeamSelectFloor (Assets/RG/PVP/Scenes/TeamSelectFloor.unity)", 180);
             player.WaitFor("game state: TeamSelectState", 30);
             Assert.DoesNotContain(player.Log, l => l.StartsWith("[Exception]"));
+        }
+
+        const int Step = 120;
+
+        /// <summary>
+        /// Two PVP players against the room server: the host hosts a private game and takes team one, the guest joins by
+        /// the room code and takes team two; both get ready, vote the map, pick their two heroes and are in the PVP shop.
+        /// </summary>
+        static (ChildPlayer host, ChildPlayer guest) TwoTeamsInTheShop(ChildPlayer server, string address)
+        {
+            var guest = ChildPlayer.Desktop(address, 2, "Guest", "-nonvr -pvp --realtime");
+            var host = ChildPlayer.Desktop(address, 1, "Host", "-nonvr -pvp --realtime");
+            host.Type("!click PVPHostPrivateButton");
+            var code = Regex.Match(server.WaitFor("created", Step), @"room '(\d+)'").Groups[1].Value;
+            guest.Type("!click JoinGameButton");
+            guest.Type(code.Select(d => "!click Numpad" + d).ToArray());
+            guest.Type("!click JoinButton");
+            // The teams are picked once the guest's team select has sent the teams it knows (TeamSelectController.Show).
+            guest.WaitFor("game state: TeamSelectState", Step);
+            guest.Type("!wait 120", "!click team2Button");
+            host.Type("!wait 120", "!click team1Button", "!click startGameButton");
+            foreach (var player in new[] { host, guest })
+                player.Type("!click readyButton", "!click optionPrefab(Clone)/selectButton", "!click HeroGuardian", "!click selectButton", "!click HeroSorcerer", "!click selectButton");
+            foreach (var player in new[] { host, guest })
+                player.WaitFor("[screen] GlobalCanvas/PVPShop/PVPShopGUI(Clone)/moneySign: 1500", Step);
+            return (host, guest);
+        }
+
+        [Fact]
+        public void BuyingAUnitInThePvpShopSpawnsItOnTheBuyersSideForItsPrice()
+        {
+            using var server = ChildPlayer.RoomServer(out var address);
+            var (host, guest) = TwoTeamsInTheShop(server, address);
+            using (host) using (guest)
+            {
+                host.Type("!click MonsterButton0/buyButton");
+                var unit = host.WaitFor("Bought enemy ", Step).Substring("Bought enemy ".Length);
+                // BoardGameActionBuyPVPUnit: the unit spawns in team one's spawn area (the map's two left columns), and the
+                // buyer's gold drops by the unit's price from the data.
+                var cost = new System.Collections.Generic.Dictionary<string, int> { ["Rat"] = 100, ["Spider"] = 150, ["Slimeling"] = 200, ["GoblinRanger"] = 250 }[unit];
+                var spawned = host.WaitFor($") {unit}, pos:  [IntPoint2D[x=", Step);
+                Assert.Matches(@"x=[01], y=\d\]", spawned);
+                host.WaitFor($"[screen] GlobalCanvas/PVPShop/PVPShopGUI(Clone)/moneySign: {1500 - cost}", Step);
+                Assert.DoesNotContain(host.Log, l => l.StartsWith("[Exception]"));
+            }
+        }
+
+        [Fact]
+        public void TheCoinFlipDecidesTheTeamThatTakesTheFirstTurn()
+        {
+            using var server = ChildPlayer.RoomServer(out var address);
+            var (host, guest) = TwoTeamsInTheShop(server, address);
+            using (host) using (guest)
+            {
+                // Both done with both heroes' shopping and ready: the master client flips the coin (PVPShopController).
+                foreach (var player in new[] { host, guest })
+                    player.Type("!click doneShoppingButton", "!wait 150", "!click doneShoppingButton", "!click readyToExitButton");
+                host.WaitFor("type: PVPCoinFlipStartMatch", Step);
+                host.WaitFor("game state: PlayingState", Step);
+                // The team that does not start gets the initial lead; the first turn is the starting team's (host: team
+                // one, guest: team two): the host's turn message names the other player's turn or its own.
+                var lead = Regex.Match(host.WaitFor("SyncGameStats 0-0 InLead:", Step), @"InLead:(\w+)").Groups[1].Value;
+                const string message = "[screen] GlobalCanvas/HudFront/NonVrHudView(Clone)/topLeft/messageView/localizer: ";
+                string turn = null;
+                for (var clock = System.Diagnostics.Stopwatch.StartNew(); turn == null && clock.Elapsed.TotalSeconds < Step; System.Threading.Thread.Sleep(100))
+                    turn = host.Log.SkipWhile(l => !l.Contains("game state: PlayingState")).FirstOrDefault(l => l.StartsWith(message));
+                Assert.NotNull(turn);
+                Assert.Equal(lead == "One", turn.Contains("Ui/turnMeter/otherPlayerTurn"));
+                Assert.DoesNotContain(host.Log, l => l.StartsWith("[Exception]"));
+            }
         }
     }
 }
