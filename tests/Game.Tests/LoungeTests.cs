@@ -53,7 +53,7 @@ namespace Game.Tests
             player.WaitFor("Exit Bowser GroupLaunch", Step);
             player.WaitFor("scene loaded: Intro", Step);
             player.Type("!wait 200", "!vrpress right a", "!wait 3", "!vrrelease right a");
-            player.WaitFor("scene loaded: Lobby (Assets/RG/Scenes/Lobby.unity)", Step);
+            player.WaitFor("scene loaded: LobbySteamVR (Assets/RG/Scenes/LobbySteamVR.unity)", Step);
             player.WaitFor("[SocialHub] Join received: destination RealmOfTheRatKing", Step);
             player.WaitFor("game state: MenuState", Step);
         }
