@@ -31,6 +31,12 @@ namespace Types
         /// </summary>
         public int useOnDissipate; // Dissapate value is how many damages affects this unit has. When the value is exhausted then the status effect is removed
 
+        /// <summary>
+        /// The config table's entries are object initializers; this keeps their unset follow-up effect
+        /// Undefined (none) rather than the enum's 0, Diseased.
+        /// </summary>
+        public StatusEffectData() : this(EffectStateType.Undefined, 0, default, null) { }
+
         public StatusEffectData(
             EffectStateType effectStateType,
             int durationTurns, 
