@@ -1,4 +1,4 @@
-// Stand-in for the studio lounge framework (Legacy buttons, menus, emotes, interactable feedback, seats, photo camera, Discord, voice, platform): plain working replacement.
+// Stand-in for the studio lounge framework (Legacy buttons, menus, emotes, interactable feedback, seats, photo camera, voice, platform): plain working replacement.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -645,37 +645,6 @@ namespace Bowser.PhotoCamera
         }
 
         public void Stop() { }
-    }
-}
-
-namespace Bowser.Discord
-{
-    public enum UploadStatus { Idle, Uploading, Done, Failed }
-
-    public class BowserDiscordData : MonoBehaviour
-    {
-        public string channelName;
-    }
-
-    /// <summary>Posts lounge photos to the studio's Discord through its upload service; no service is reachable here, so uploads fail.</summary>
-    public class BowserDiscord
-    {
-        private readonly string uploadUrl;
-        private UploadStatus status = UploadStatus.Idle;
-
-        public BowserDiscord(BowserDiscordData data, Camera camera, Fidelity.Authentication.AuthenticationService authentication, ExponentialBackoffStrategy backoff, string uploadUrl, string socketUrl)
-        {
-            this.uploadUrl = uploadUrl;
-        }
-
-        public UploadStatus GetUploadStatus() => status;
-
-        public void UploadPicture(Texture2D picture, string playerName, string message, bool productionMode)
-        {
-            status = UploadStatus.Failed;
-        }
-
-        public void Stop() => status = UploadStatus.Idle;
     }
 }
 

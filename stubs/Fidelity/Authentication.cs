@@ -1,4 +1,6 @@
 // Stand-in for the studio library's HTTP and sign-in services (Fidelity.Authentication): requests go through the engine's UnityWebRequest.
+// The platform sign-in is a plain stand-in: the signed-in platform account is this machine's local Steam user (STEAM_USER_ID,
+// STEAM_USER_NAME, as the Steamworks stand-in has it), whose credentials are traded for an access token at the token service.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -96,7 +98,7 @@ namespace Fidelity.Authentication
 
         internal async Task<string> RequestToken(AuthenticationService.PlatformCredentials credentials)
         {
-            string body = "{\"platform\":\"" + Escape(credentials.platform) + "\",\"userId\":\"" + Escape(credentials.userId) + "\",\"ticket\":\"" + Escape(credentials.ticket) + "\"}";
+            string body = "{\"platform\":\"" + Escape(credentials.platform) + "\",\"userId\":\"" + Escape(credentials.userId) + "\",\"displayName\":\"" + Escape(credentials.displayName) + "\",\"ticket\":\"" + Escape(credentials.ticket) + "\"}";
             string answer = await m_Http.DoPost(m_Url, body);
             var token = Newtonsoft.Json.Linq.JObject.Parse(answer)["token"]?.ToString();
             if (string.IsNullOrEmpty(token)) throw new InvalidOperationException("The token service gave no token.");
@@ -115,16 +117,25 @@ namespace Fidelity.Authentication
         {
             public string platform;
             public string userId;
+            public string displayName;
             public string ticket;
         }
 
-        /// <summary>The signed-in platform account's credentials; none when no platform account is signed in.</summary>
+        /// <summary>The signed-in platform account's credentials: the local Steam user (the sign-in stand-in).</summary>
         public class PlatformCredentialsProvider
         {
             public virtual bool TryGetCredentials(out PlatformCredentials credentials)
             {
-                credentials = default;
-                return false;
+                var id = Environment.GetEnvironmentVariable("STEAM_USER_ID");
+                var name = Environment.GetEnvironmentVariable("STEAM_USER_NAME");
+                credentials = new PlatformCredentials
+                {
+                    platform = "steam",
+                    userId = ulong.TryParse(id, out var number) && number != 0 ? id : "76561197960265729",
+                    displayName = string.IsNullOrEmpty(name) ? "Player" : name,
+                    ticket = "local",
+                };
+                return true;
             }
         }
 

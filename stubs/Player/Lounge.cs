@@ -196,6 +196,8 @@ namespace Player
             Options(changingRoom.bodyShapeSelectables, "Body", options.bodies.Length);
             // One photo camera.
             Many(data, "photoCameraData", 1, go, 1);
+            LoungeArcade.UploadPanels((Component)data, go);
+            LoungeArcade.Arcade((Component)data);
             // The archery scoreboard: an arrow count and a score per bow.
             Slots(Get(data, "archeryMinigameData"), 4);
             // The boombox: one cassette (a blank song), played on the shop's playlist controller; the shop's music playlists

@@ -5,6 +5,7 @@
 //   GET  title-selector.example/GAME/VERSION     the title and version check (PlayFabTitleIdComponent): Data/versions.json
 //   PUT  log-storage.example/logs/...           log files (saveLog, the pause menu's bug report, saveState: RGLogging.SaveLogFile)
 //                                                 stored under the store folder at the same path
+//   the lounge's sign-in, leaderboards and photo uploads: see Lounge.cs
 // Options: --port N (0 picks a free one; default 8765), --data DIR (default: Data beside the executable), --store DIR
 // (default: Uploads beside the executable).
 using System;
@@ -18,7 +19,7 @@ using System.Threading.Tasks;
 
 namespace WebServices
 {
-    public sealed class GameServices : IDisposable
+    public sealed partial class GameServices : IDisposable
     {
         readonly string m_Data;
         readonly HttpListener m_Listener = new HttpListener();
@@ -95,6 +96,8 @@ namespace WebServices
                 Reply(context, 200, "application/json", TitleSelection(path[0], path[1]));
             else if (host == "log-storage.example" && method == "PUT" && path.Length >= 2 && path[0] == "logs")
                 Reply(context, StoreUpload(path, request), "text/plain", "");
+            else if (IsLoungeHost(host))
+                AnswerLounge(context, host, path);
             else
                 Reply(context, 404, "text/plain", "Not found");
         }

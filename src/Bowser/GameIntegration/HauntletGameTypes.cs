@@ -20,9 +20,10 @@ namespace Bowser.NeoRetroBox.Hauntlet
 
     /// <summary>
     /// Hauntlet's game code: levels, lives, score and the idle reset countdown. Losing the last
-    /// life ends the game and submits the score through OnSubmitScore.
+    /// life ends the game and submits the score through OnSubmitScore. The play itself is in
+    /// HauntletGamePlay.cs.
     /// </summary>
-    public class HauntletGameCode : GameCode
+    public partial class HauntletGameCode : GameCode
     {
         public float resetCountdownTime = 30f;
         public int startLives = 3;
@@ -62,6 +63,7 @@ namespace Bowser.NeoRetroBox.Hauntlet
 
         public override void Tick(float deltaTime)
         {
+            TickPlay(deltaTime);
             if (ResetCountdown < 0f) return;
             ResetCountdown -= deltaTime;
             if (ResetCountdown <= 0f)
@@ -77,6 +79,7 @@ namespace Bowser.NeoRetroBox.Hauntlet
             Score = 0;
             Lives = startLives;
             IsGameOver = false;
+            ResetPlay();
         }
     }
 
