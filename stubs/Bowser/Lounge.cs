@@ -567,6 +567,10 @@ namespace Bowser.PhotoCamera
         internal MeshRenderer localRenderer;
         internal MeshRenderer remoteRenderer;
         internal bool pressed;
+        internal PhotoCameraHandler handler;
+
+        /// <summary>The camera panel's reset, sent to every client through the camera's PhotonView.</summary>
+        [PunRPC] private void BowserResetCameraUIRPC() => handler?.BowserResetCameraUIRPC();
     }
 
     /// <summary>The lounge's photo cameras: grabbing, taking pictures and resetting.</summary>
@@ -600,6 +604,7 @@ namespace Bowser.PhotoCamera
             {
                 int index = i;
                 var camera = cameras[i];
+                camera.handler = this;
                 if (camera.grabbable != null)
                 {
                     grabbableHandler.RegisterGrabbableInstance(camera.grabbable);

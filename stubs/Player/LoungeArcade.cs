@@ -46,7 +46,7 @@ namespace Player
         /// The photo camera's upload panel (UploadPictureUIData), one per camera: the picture's frame (a renderer), the
         /// preview with its question and the Yes and No buttons, the uploading page with its spinning wheel, the uploaded page
         /// with its Return button. Made up: the buttons' names (`YesButton`, `NoButton`, `ReturnButton`), the text keys
-        /// (`Parea/Photo/...`) and the channel names.
+        /// (`Parea/Photo/...`) and the channel names (the Discord upload's `lounge-photos`).
         /// </summary>
         public static void UploadPanels(Component shopData, GameObject owner)
         {
@@ -89,6 +89,7 @@ namespace Player
                 panels.SetValue(data, i);
             }
             Set(shopData, "uploadPictureUIData", panels);
+            Set(Get(shopData, "discordData"), "channelName", "lounge-photos");
         }
 
         /// <summary>A world button of the panel: a small box the laser hits, side by side under its page.</summary>
