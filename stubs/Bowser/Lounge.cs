@@ -392,7 +392,8 @@ namespace Bowser.SeatSystem
         }
 
         public int GetSeatsCount(int group) => data != null && group >= 0 && group < data.groups.Length ? data.groups[group].seats.Length : 0;
-        private Transform Seat(int group, int slot) => slot >= 0 && slot < GetSeatsCount(group) ? data.groups[group].seats[slot] : null;
+        internal int GroupCount => data != null ? data.groups.Length : 0;
+        internal Transform Seat(int group, int slot) => slot >= 0 && slot < GetSeatsCount(group) ? data.groups[group].seats[slot] : null;
 
         public void SitDown(int group, int slot)
         {
@@ -448,6 +449,14 @@ namespace Bowser.SeatSystem
             this.playerManager = playerManager;
             this.seats = seats;
             if (data != null) data.manager = this;
+            // A seat that is a world button is taken by clicking it.
+            for (int g = 0; g < seats.GroupCount; g++)
+                for (int i = 0; i < seats.GetSeatsCount(g); i++)
+                {
+                    int group = g, slot = i;
+                    var button = seats.Seat(g, i) != null ? seats.Seat(g, i).GetComponent<Selectable3D>() : null;
+                    if (button != null) button.OnClicked += _ => TryClaimSlot(group, slot);
+                }
         }
 
         private int[] Group(int group)

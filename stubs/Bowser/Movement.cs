@@ -49,11 +49,34 @@ namespace Bowser.Core
         public event Action<Vector3> OnPlayerTeleported;
         public bool Enabled { get; set; } = true;
 
+        private readonly LayerMask beamLayerMask;
+        private readonly Dictionary<RGXR_Device, bool> stickWas = new Dictionary<RGXR_Device, bool>();
+
         public Teleport(TeleportData data, NavMeshProximityHandler navMesh, DoorTriggerHandler doors, Fade fade, LayerMask teleportBeamLayerMask)
         {
             this.data = data;
             this.doors = doors;
             this.fade = fade;
+            beamLayerMask = teleportBeamLayerMask;
+        }
+
+        /// <summary>
+        /// Teleporting with the controllers: while the stick is pressed the beam runs along the controller's ray; letting the
+        /// stick go moves the player to where the beam hits a (non-trigger) collider of the beam's layers, facing as before.
+        /// </summary>
+        public void Tick()
+        {
+            foreach (var device in new[] { RGXR_Device.Left, RGXR_Device.Right })
+            {
+                bool stick = BowserXR.GetDeviceBool(device, RGXR_Bool.Primary2DAxisClick);
+                stickWas.TryGetValue(device, out bool was);
+                stickWas[device] = stick;
+                if (!Enabled || stick || !was || data == null || data.xrRig == null) continue;
+                var ray = new Ray(BowserXR.GetDeviceVector3(device), BowserXR.GetDeviceQuaternion(device) * Vector3.forward);
+                if (!Physics.Raycast(ray, out var hit, 30f, beamLayerMask, QueryTriggerInteraction.Ignore)) continue;
+                Debug.Log($"[Teleport] {device} to {hit.collider.name} {hit.point}");
+                TeleportTo(hit.point, data.xrRig.transform.rotation);
+            }
         }
 
         public void TeleportTo(Vector3 position, Quaternion rotation)
@@ -151,6 +174,7 @@ namespace Bowser
         public void Tick()
         {
             if (smoothMovement.Enabled) smoothMovement.Tick();
+            teleport.Tick();
         }
     }
 

@@ -22,7 +22,7 @@ namespace Bowser
         DeviceRight = Right,
     }
 
-    public enum RGXR_Bool { PrimaryButton, SecondaryButton }
+    public enum RGXR_Bool { PrimaryButton, SecondaryButton, Primary2DAxisClick }
     public enum RGXR_Float { Trigger, PrimaryTrigger = Trigger, PrimaryGrip }
     public enum RGXR_Vector2 { PrimaryThumbstick }
     public enum RGXR_Vector3 { Position, DevicePosition = Position, CenterEyePosition }
@@ -67,7 +67,8 @@ namespace Bowser
 
         public static bool GetDeviceBool(RGXR_Device device, RGXR_Bool input)
         {
-            var usage = input == RGXR_Bool.PrimaryButton ? UnityEngine.XR.CommonUsages.primaryButton.name : UnityEngine.XR.CommonUsages.secondaryButton.name;
+            var usage = input == RGXR_Bool.PrimaryButton ? UnityEngine.XR.CommonUsages.primaryButton.name
+                : input == RGXR_Bool.Primary2DAxisClick ? UnityEngine.XR.CommonUsages.primary2DAxisClick.name : UnityEngine.XR.CommonUsages.secondaryButton.name;
             return Device(device) != null && Device(device).buttons.TryGetValue(usage, out bool down) && down;
         }
 

@@ -78,6 +78,8 @@ namespace Player
             var entry = Add(go, "Bowser.GameIntegration.Entrypoint");
             Set(entry, "bowserIntegration", Integration());
             Deep(entry, go, 0);
+            // The teleport beam lands on the floors' layer (made up).
+            ((global::Bowser.Core.LayerSettings)Get(entry, "layerSettings")).teleportBeamLayerMask = 1 << LoungePainting.FloorLayer;
             go.SetActive(true);
         }
 
@@ -167,6 +169,7 @@ namespace Player
             Prefab(menu);
             Set(data, "playerMenuPrefab", menuData);
             Deep(data, go, 0);
+            LoungePainting.Build((global::Bowser.PaintingRoom.PaintingRoomData)Get(data, "paintingRoomData"), go);
             // The group launch table: its join colliders, banners, names, kick buttons and leader symbols, one per party slot.
             var table = Get(data, "groupLaunchTableData");
             var ui = Get(table, "uiData");

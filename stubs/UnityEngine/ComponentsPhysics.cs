@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (physics: colliders, rigidbodies, queries): keeps values, simulates no motion; ray, sphere and
-// overlap queries are computed over the enabled colliders (box, sphere, capsule; a mesh collider by its mesh's bounds).
+// overlap queries are computed over the enabled colliders (box, sphere, capsule; a mesh collider by its mesh's bounds, a ray by its
+// triangles: ComponentsPhysicsMesh.cs).
 using System;
 using System.Collections.Generic;
 
@@ -204,7 +205,7 @@ namespace UnityEngine
         }
     }
 
-    public class MeshCollider : Collider
+    public partial class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
         public bool convex { get; set; }
@@ -302,7 +303,7 @@ namespace UnityEngine
             {
                 if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0 || c.isTrigger && !triggers) continue;
                 if (!c.Cast(origin, dir, radius, out float t, out Vector3 normal) || t > maxDistance) continue;
-                hits.Add(new RaycastHit { point = origin + dir * t - normal * radius, normal = normal, distance = t, collider = c });
+                hits.Add(new RaycastHit { point = origin + dir * t - normal * radius, normal = normal, distance = t, collider = c, textureCoord = c is MeshCollider m ? m.hitTextureCoord : default });
             }
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));
             return hits;
