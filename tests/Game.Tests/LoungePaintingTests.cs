@@ -1,0 +1,87 @@
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The lounge's painting room (child players): a stroke painted with the brush is undone, painted again, saved and loaded back.</summary>
+    public class LoungePaintingTests
+    {
+        const int Step = 120;
+        const string File = "PaintingRoom_Plane.txt";
+
+        [Fact]
+        public void APaintingIsSavedToTheDataFolderAndLoadedBack()
+        {
+            byte[] saved;
+            int painted;
+            using (var painter = ChildPlayer.Lounge(null, 1, "Painter"))
+            {
+                EnterAndSit(painter);
+                painter.WaitFor("canvas CanvasData[0] (Plane): 0 pixels painted", Step);
+                painter.Type("!vrpoint right Brush0", "!vrpress right grip", "!wait 10", "!vrpoint right CanvasData[0]", "!wait 5");
+                Stroke(painter);
+                painted = Painted(painter, 1);
+                Assert.True(painted > 0);
+                // The palette's undo button takes the stroke back.
+                painter.Type("!vrpoint left undoButton", "!vrpress left trigger", "!wait 5", "!vrrelease left trigger");
+                Assert.Equal(0, Painted(painter, 2));
+                Stroke(painter);
+                Assert.Equal(painted, Painted(painter, 3));
+                // Leaving the room by its exit saves the canvas: one colour index a pixel, patch after patch.
+                painter.Type("!vrpoint left PaintingRoomExitMat", "!vrpress left stick", "!wait 5", "!vrrelease left stick");
+                painter.WaitFor("CleanupAfterRemotePlayer", Step);
+                var path = Path.Combine(painter.DataPath, File);
+                var clock = System.Diagnostics.Stopwatch.StartNew();
+                do saved = Read(path); while (Count(saved) != painted && clock.Elapsed.TotalSeconds < 30 && Sleep());
+                Assert.Equal(painted, Count(saved));
+            }
+            // Another visit with that file in its data folder: taking the seat loads the painting onto the canvas.
+            using var visitor = ChildPlayer.Lounge(null, 1, "Painter");
+            System.IO.File.WriteAllBytes(Path.Combine(visitor.DataPath, File), saved);
+            EnterAndSit(visitor);
+            visitor.WaitFor($"canvas CanvasData[0] (Plane): {painted} pixels painted", Step);
+        }
+
+        /// <summary>Into the hobby shop, through the painting room's door (a teleport onto its mat) and onto the slot's seat.</summary>
+        static void EnterAndSit(ChildPlayer player)
+        {
+            player.Type("!click CreatePublicRoomButton");
+            player.WaitFor("[GameStateHobbyShop] started", Step);
+            player.Type("!vrpoint right PaintingRoomDoorMat", "!vrpress right stick", "!wait 5", "!vrrelease right stick", "!wait 30");
+            player.WaitFor("[Teleport] Right to PaintingRoomDoorMat", Step);
+            player.Type("!vrpoint right PaintingSeat0", "!vrpress right trigger", "!wait 5", "!vrrelease right trigger");
+        }
+
+        static void Stroke(ChildPlayer player) => player.Type("!vrpress right trigger", "!wait 30", "!vrrelease right trigger", "!wait 10");
+
+        /// <summary>The painted pixel count of the nth change of the canvas after its first (blank) state.</summary>
+        static int Painted(ChildPlayer player, int nth)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (true)
+            {
+                var counts = player.Log.Select(l => Regex.Match(l, @"canvas CanvasData\[0\] \(Plane\): (\d+) pixels painted")).Where(m => m.Success).ToArray();
+                if (counts.Length > nth) return int.Parse(counts[nth].Groups[1].Value);
+                Assert.True(clock.Elapsed.TotalSeconds < Step, "the canvas did not change; the log ends:\n" + string.Join("\n", player.Log.TakeLast(40)));
+                Sleep();
+            }
+        }
+
+        /// <summary>The painted pixels of a saved file: the 16 patches of a 256-pixel canvas not of the canvas colour (248).</summary>
+        static int Count(byte[] file) => file == null ? -1 : file.Take(256 * 256).Count(b => b != 248);
+
+        static byte[] Read(string path)
+        {
+            try { return System.IO.File.ReadAllBytes(path); }
+            catch (IOException) { return null; }
+        }
+
+        static bool Sleep()
+        {
+            System.Threading.Thread.Sleep(100);
+            return true;
+        }
+    }
+}
