@@ -134,8 +134,9 @@ namespace Player
             {
                 var recent = Add<PaletteToolRecentColorData>(Obj("RecentColor" + i, palette.gameObject));
                 recent.transform.localPosition = new Vector3(0.05f * i, 0f, -0.1f);
-                recent.pickCollider = Add<BoxCollider>(recent.gameObject);
-                recent.pickCollider.GetComponent<BoxCollider>().size = Vector3.one * 0.03f;
+                var pick = Add<BoxCollider>(recent.gameObject);
+                pick.size = Vector3.one * 0.03f;
+                recent.pickCollider = pick;
                 Lounge.Deep(recent, recent.gameObject, 2);
                 return recent;
             }).ToArray();

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (physics: colliders, rigidbodies, queries): keeps values, simulates no motion; ray, sphere and
-// overlap queries are computed over the enabled colliders (box, sphere, capsule; a mesh collider by its mesh's bounds, a ray by its
-// triangles: ComponentsPhysicsMesh.cs).
+// overlap queries are computed over the enabled colliders (box, sphere, capsule; a mesh collider by its mesh's bounds, a ray by a
+// non-convex one's triangles: ComponentsPhysicsMesh.cs).
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine (physics: a mesh collider's ray query): a ray against the mesh's front-facing triangles, giving the
-// hit's texture coordinate (UV channel 0) as RaycastHit.textureCoord does.
+// Stand-in for the Unity engine (physics: a mesh collider's ray query): a ray against a (non-convex) mesh's front-facing triangles,
+// giving the hit's texture coordinate (UV channel 0) as RaycastHit.textureCoord does.
 namespace UnityEngine
 {
     public partial class MeshCollider
@@ -11,8 +11,8 @@ namespace UnityEngine
         {
             var mesh = sharedMesh;
             var triangles = mesh != null ? mesh.triangles : null;
-            // A swept sphere, and a mesh without triangles, are tested against the bounds.
-            if (radius > 0f || triangles == null || triangles.Length < 3) return base.Cast(origin, dir, radius, out t, out normal);
+            // A swept sphere, a convex collider (a hull) and a mesh without triangles are tested against the bounds.
+            if (radius > 0f || convex || triangles == null || triangles.Length < 3) return base.Cast(origin, dir, radius, out t, out normal);
             t = float.PositiveInfinity;
             normal = Vector3.zero;
             var vertices = mesh.vertices;
