@@ -1,4 +1,4 @@
-// Stand-in for the studio lounge framework (Legacy buttons, menus, emotes, interactable feedback, seats, photo camera, Discord, voice, platform): plain working replacement.
+// Stand-in for the studio lounge framework (Legacy buttons, menus, emotes, interactable feedback, seats, photo camera, voice, platform): plain working replacement.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -392,7 +392,8 @@ namespace Bowser.SeatSystem
         }
 
         public int GetSeatsCount(int group) => data != null && group >= 0 && group < data.groups.Length ? data.groups[group].seats.Length : 0;
-        private Transform Seat(int group, int slot) => slot >= 0 && slot < GetSeatsCount(group) ? data.groups[group].seats[slot] : null;
+        internal int GroupCount => data != null ? data.groups.Length : 0;
+        internal Transform Seat(int group, int slot) => slot >= 0 && slot < GetSeatsCount(group) ? data.groups[group].seats[slot] : null;
 
         public void SitDown(int group, int slot)
         {
@@ -448,6 +449,14 @@ namespace Bowser.SeatSystem
             this.playerManager = playerManager;
             this.seats = seats;
             if (data != null) data.manager = this;
+            // A seat that is a world button is taken by clicking it.
+            for (int g = 0; g < seats.GroupCount; g++)
+                for (int i = 0; i < seats.GetSeatsCount(g); i++)
+                {
+                    int group = g, slot = i;
+                    var button = seats.Seat(g, i) != null ? seats.Seat(g, i).GetComponent<Selectable3D>() : null;
+                    if (button != null) button.OnClicked += _ => TryClaimSlot(group, slot);
+                }
         }
 
         private int[] Group(int group)
@@ -567,6 +576,10 @@ namespace Bowser.PhotoCamera
         internal MeshRenderer localRenderer;
         internal MeshRenderer remoteRenderer;
         internal bool pressed;
+        internal PhotoCameraHandler handler;
+
+        /// <summary>The camera panel's reset, sent to every client through the camera's PhotonView.</summary>
+        [PunRPC] private void BowserResetCameraUIRPC() => handler?.BowserResetCameraUIRPC();
     }
 
     /// <summary>The lounge's photo cameras: grabbing, taking pictures and resetting.</summary>
@@ -600,6 +613,7 @@ namespace Bowser.PhotoCamera
             {
                 int index = i;
                 var camera = cameras[i];
+                camera.handler = this;
                 if (camera.grabbable != null)
                 {
                     grabbableHandler.RegisterGrabbableInstance(camera.grabbable);
@@ -645,37 +659,6 @@ namespace Bowser.PhotoCamera
         }
 
         public void Stop() { }
-    }
-}
-
-namespace Bowser.Discord
-{
-    public enum UploadStatus { Idle, Uploading, Done, Failed }
-
-    public class BowserDiscordData : MonoBehaviour
-    {
-        public string channelName;
-    }
-
-    /// <summary>Posts lounge photos to the studio's Discord through its upload service; no service is reachable here, so uploads fail.</summary>
-    public class BowserDiscord
-    {
-        private readonly string uploadUrl;
-        private UploadStatus status = UploadStatus.Idle;
-
-        public BowserDiscord(BowserDiscordData data, Camera camera, Fidelity.Authentication.AuthenticationService authentication, ExponentialBackoffStrategy backoff, string uploadUrl, string socketUrl)
-        {
-            this.uploadUrl = uploadUrl;
-        }
-
-        public UploadStatus GetUploadStatus() => status;
-
-        public void UploadPicture(Texture2D picture, string playerName, string message, bool productionMode)
-        {
-            status = UploadStatus.Failed;
-        }
-
-        public void Stop() => status = UploadStatus.Idle;
     }
 }
 
