@@ -55,10 +55,12 @@ namespace Player
                 Set(spawner, "height", grid.sizeY);
                 Set(spawner, "focusTile", new Boardgame.Data.IntPoint2D(x, grid.sizeY / 2));
                 Set(spawner, "distance", 8f);
-                // Where the team's heroes are placed when picked (TeamSpawnPoint): the middle of the team's outer column.
+                // Where the team's heroes are placed when picked (TeamSpawnPoint): the end of the team's outer column on its
+                // players' side of the board (team one's camera looks from the first row, team two's from the last).
                 var edge = team == "One" ? 0 : grid.sizeX - 1;
+                var row = team == "One" ? 0 : grid.sizeY - 1;
                 var point = Add(Obj("TeamSpawnPoint" + team, assets), "TeamSpawnPoint");
-                point.transform.localPosition = grid.tilesArray.First(t => t.gridPos.x == edge && t.gridPos.y == grid.sizeY / 2).localPos;
+                point.transform.localPosition = grid.tilesArray.First(t => t.gridPos.x == edge && t.gridPos.y == row).localPos;
                 Set(point, "team", team);
             }
         }

@@ -29,6 +29,7 @@ namespace Player
     ///   !mouseclick [left|right]   presses a mouse button for one frame and releases it on the next
     ///   !scroll N      turns the mouse wheel N lines (positive away from the user, zooming in; negative towards)
     ///   !wait N        lets N frames pass
+    ///   !until TEXT    waits until the log shows a line holding TEXT (after the line the previous !until found)
     ///   !quit          quits as Application.Quit does
     ///   !vrpoint, !vrtouch, !vrpress, !vrrelease   the simulated VR controllers (see VrInput)
     ///   anything else  a line for the game's input console: its hotkey F2, then the text and Enter
@@ -60,6 +61,7 @@ namespace Player
                 lock (m_Lock) m_Ended = true;
             }) { IsBackground = true, Name = "stdin" };
             t.Start();
+            LogWatch.Start();
             EngineLoop.BeforeUpdate += Tick;
         }
 
@@ -130,6 +132,7 @@ namespace Player
                     case "mouseclick": MouseButton(arg, true); MouseButton(arg, false); return;
                     case "scroll": Scroll(arg); return;
                     case "wait": for (int i = int.TryParse(arg, out var n) ? n : 1; i > 0; i--) Step(() => { }); return;
+                    case "until": WaitFor(() => LogWatch.Next(arg), "a log line with " + arg); return;
                     case "quit": Step(() => Application.Quit()); return;
                     case "vrpoint": VrInput.Point(this, arg); return;
                     case "vrtouch": VrInput.Point(this, arg, 0f); return;
