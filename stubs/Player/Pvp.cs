@@ -55,6 +55,8 @@ namespace Player
                 Set(spawner, "height", grid.sizeY);
                 Set(spawner, "focusTile", new Boardgame.Data.IntPoint2D(x, grid.sizeY / 2));
                 Set(spawner, "distance", 8f);
+                // The desktop camera of the unit placement looks at the board from the team's own side.
+                if (team == "Two") Set(spawner, "yawAngle", 180f);
                 // Where the team's heroes are placed when picked (TeamSpawnPoint): the end of the team's outer column on its
                 // players' side of the board (team one's camera looks from the first row, team two's from the last).
                 var edge = team == "One" ? 0 : grid.sizeX - 1;

@@ -6,33 +6,37 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>A PVP match of two players against the room server, played on to its end.</summary>
+    /// <summary>A PVP match of two players against the room server, to its end and back to the PVP lobby menu.</summary>
     public class PvpMatchTests
     {
         const int Step = 120;
 
         static IEnumerable<string> AfterTheMatch(ChildPlayer player) => player.Log.SkipWhile(l => !l.Contains("game state: PvpPostGameState"));
-        const string MyTurn = "!until Current Turn localized text Ui/turnMeter/myTurn";
 
         [Fact]
-        public void TheMatchEndsAfterItsLastRoundAndBothPlayersGoBackToThePvpLobby()
+        public void AConcededMatchEndsWithTheOtherTeamsWinAndBothPlayersGoBackToThePvpLobby()
         {
             using var server = ChildPlayer.RoomServer(out var address);
             var (host, guest) = PvpTests.TwoTeamsInTheShop(server, address);
             using (host) using (guest)
             {
-                foreach (var player in new[] { host, guest })
-                    player.Type("!click doneShoppingButton", "!wait 150", "!click doneShoppingButton", "!click readyToExitButton");
-                // Each player ends each of its heroes' turns (the skip-turn key) for the match's 8 rounds: the end of the
-                // last round ends the match (EndRoundEventHander: the round limit, the team in the lead wins).
-                foreach (var player in new[] { host, guest })
-                    for (int turn = 0; turn < 16; turn++) player.Type(MyTurn, "!wait 30", "!hold Tab 120");
+                // The host ends its shopping first, then the guest.
                 foreach (var player in new[] { host, guest })
                 {
-                    player.WaitFor("type: PVPGameOver", 4 * Step);
-                    player.WaitFor("game state: PvpPostGameState", Step);
-                    player.WaitFor("/headerText: Ran out of rounds", Step);
+                    player.Type("!click doneShoppingButton", "!wait 150", "!click doneShoppingButton", "!click readyToExitButton");
+                    player.WaitFor("readyToExitButton clicked", Step);
                 }
+                foreach (var player in new[] { host, guest })
+                    player.WaitFor("game state: PlayingState", Step);
+                // The HUD's concede button (PVP only): the guest's team has no other player, so team one wins (ConcedeEventHandler).
+                guest.Type("!click concedeButton");
+                foreach (var player in new[] { host, guest })
+                {
+                    player.WaitFor("type: PVPGameOver", Step);
+                    player.WaitFor("game state: PvpPostGameState", Step);
+                }
+                host.WaitFor("/headerText: Victory!", Step);
+                guest.WaitFor("/headerText: Defeat..", Step);
                 // The post game view's leave button takes each player back to the PVP lobby menu.
                 foreach (var player in new[] { host, guest })
                     player.Type("!click leaveGame");
