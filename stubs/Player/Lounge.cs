@@ -78,6 +78,8 @@ namespace Player
             var entry = Add(go, "Bowser.GameIntegration.Entrypoint");
             Set(entry, "bowserIntegration", Integration());
             Deep(entry, go, 0);
+            // The teleport beam lands on the floors' layer (made up).
+            ((global::Bowser.Core.LayerSettings)Get(entry, "layerSettings")).teleportBeamLayerMask = 1 << LoungePainting.FloorLayer;
             go.SetActive(true);
         }
 
@@ -167,6 +169,7 @@ namespace Player
             Prefab(menu);
             Set(data, "playerMenuPrefab", menuData);
             Deep(data, go, 0);
+            LoungePainting.Build((global::Bowser.PaintingRoom.PaintingRoomData)Get(data, "paintingRoomData"), go);
             // The group launch table: its join colliders, banners, names, kick buttons and leader symbols, one per party slot.
             var table = Get(data, "groupLaunchTableData");
             var ui = Get(table, "uiData");
@@ -196,6 +199,8 @@ namespace Player
             Options(changingRoom.bodyShapeSelectables, "Body", options.bodies.Length);
             // One photo camera.
             Many(data, "photoCameraData", 1, go, 1);
+            LoungeArcade.UploadPanels((Component)data, go);
+            LoungeArcade.Arcade((Component)data);
             // The archery scoreboard: an arrow count and a score per bow.
             Slots(Get(data, "archeryMinigameData"), 4);
             // The boombox: one cassette (a blank song), played on the shop's playlist controller; the shop's music playlists
