@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -17,7 +18,23 @@ namespace Game.Tests
         public void AConcededMatchEndsWithTheOtherTeamsWinAndBothPlayersGoBackToThePvpLobby()
         {
             using var server = ChildPlayer.RoomServer(out var address);
-            var (host, guest) = PvpTests.TwoTeamsInTheShop(server, address);
+            var guest = ChildPlayer.Desktop(address, 2, "Guest", "-nonvr -pvp --realtime");
+            var host = ChildPlayer.Desktop(address, 1, "Host", "-nonvr -pvp --realtime");
+            host.Type("!click PVPHostPrivateButton");
+            var code = Regex.Match(server.WaitFor("created", Step), @"room '(\d+)'").Groups[1].Value;
+            guest.Type("!click JoinGameButton");
+            guest.Type(code.Select(d => "!click Numpad" + d).ToArray());
+            guest.Type("!click JoinButton");
+            guest.WaitFor("game state: TeamSelectState", Step);
+            guest.Type("!wait 120", "!click team2Button");
+            host.Type("!wait 120", "!click team1Button", "!click startGameButton");
+            // The guest picks its heroes after the host's two (as pvp-match-join.txt does).
+            host.Type("!click readyButton", "!click optionPrefab(Clone)/selectButton");
+            guest.Type("!click readyButton", "!click optionPrefab(Clone)/selectButton", "!until piece:Piece (2) HeroSorcerer");
+            foreach (var player in new[] { host, guest })
+                player.Type("!click HeroGuardian", "!click selectButton", "!wait 90", "!click HeroSorcerer", "!click selectButton");
+            foreach (var player in new[] { host, guest })
+                player.WaitFor("[screen] GlobalCanvas/PVPShop/PVPShopGUI(Clone)/moneySign: 1500", Step);
             using (host) using (guest)
             {
                 // The host ends its shopping first, then the guest.

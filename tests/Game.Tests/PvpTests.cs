@@ -36,7 +36,7 @@ namespace Game.Tests
         /// Two PVP players against the room server: the host hosts a private game and takes team one, the guest joins by
         /// the room code and takes team two; both get ready, vote the map, pick their two heroes and are in the PVP shop.
         /// </summary>
-        internal static (ChildPlayer host, ChildPlayer guest) TwoTeamsInTheShop(ChildPlayer server, string address)
+        static (ChildPlayer host, ChildPlayer guest) TwoTeamsInTheShop(ChildPlayer server, string address)
         {
             var guest = ChildPlayer.Desktop(address, 2, "Guest", "-nonvr -pvp --realtime");
             var host = ChildPlayer.Desktop(address, 1, "Host", "-nonvr -pvp --realtime");
