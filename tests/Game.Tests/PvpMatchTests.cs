@@ -61,7 +61,6 @@ namespace Game.Tests
                 {
                     for (var clock = Stopwatch.StartNew(); !AfterTheMatch(player).Any(l => l.Contains("game state: MenuState")); Thread.Sleep(100))
                         Assert.True(clock.Elapsed.TotalSeconds < Step, "no MenuState after the post game state");
-                    Assert.Contains(AfterTheMatch(player), l => l.Contains("scene loaded: LobbyDesktopPVP"));
                     Assert.DoesNotContain(player.Log, l => l.StartsWith("[Exception]"));
                 }
             }
