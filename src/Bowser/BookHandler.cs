@@ -253,7 +253,8 @@ namespace Bowser
 
                             progress += (1 - Mathf.Cos(Mathf.Clamp(angle, 0, 180) * Mathf.Deg2Rad)) / 2;
 
-                            SetPageFlipProgress(bookData, Mathf.Clamp(progress + bookData.currentPage, 0, bookData.pageSpreads - 1));
+                            // A book never set to a page (currentPage -1) shows its first spread, so it turns from there.
+                            SetPageFlipProgress(bookData, Mathf.Clamp(progress + Mathf.Max(bookData.currentPage, 0), 0, bookData.pageSpreads - 1));
                         }
 
                         if (bookData.bookGrabbable.IsGrabbed && bookData.holderAvatarHead != null)

@@ -168,8 +168,9 @@ namespace Bowser.Core
         internal void SetLocalPlayer(LocalPlayer player) => localPlayer = player;
 
         /// <summary>
-        /// Grabbing with the controllers: pressing the grip grabs the registered grabbable the controller's ray hits first
-        /// (a distance grab), which then follows the controller keeping its offset; letting go of the grip drops it.
+        /// Grabbing with the controllers: pressing the grip grabs the grabbable the controller's ray hits first (a distance grab;
+        /// registered or not, as a book's page corners are), which then follows the controller keeping its offset; letting go
+        /// of the grip drops it.
         /// </summary>
         public void Tick()
         {
@@ -184,7 +185,7 @@ namespace Bowser.Core
                 if (grip && !was)
                 {
                     var target = Physics.RaycastAll(new Ray(handPosition, handRotation * Vector3.forward)).OrderBy(h => h.distance)
-                        .Select(h => h.collider.GetComponentInParent<GrabbableData>()).FirstOrDefault(g => g != null && grabbables.ContainsKey(g) && !g.IsGrabbed);
+                        .Select(h => h.collider.GetComponentInParent<GrabbableData>()).FirstOrDefault(g => g != null && !g.IsGrabbed);
                     if (target != null && localPlayer.TryGrabbing(device, target))
                     {
                         var inverse = Quaternion.Inverse(handRotation);
@@ -193,7 +194,7 @@ namespace Bowser.Core
                     }
                 }
                 else if (!grip && was) localPlayer.DropGrabbableInHand(device);
-                foreach (var held in grabbables.Keys.Where(g => g != null && g.IsLocallyGrabbed && g.localInputDevice == device && holdOffsets.ContainsKey(g)))
+                foreach (var held in holdOffsets.Keys.Where(g => g != null && g.IsLocallyGrabbed && g.localInputDevice == device))
                     held.transform.SetPositionAndRotation(handPosition + handRotation * holdOffsets[held].position, handRotation * holdOffsets[held].rotation);
             }
         }
@@ -386,7 +387,8 @@ namespace Bowser
 
         public void Tick()
         {
-            // The hands follow the controllers.
+            // The hands follow the controllers, the head the headset (the main camera).
+            if (PlayerData?.headset != null) PlayerData.headset.SetPositionAndRotation(BowserXR.GetDeviceVector3(RGXR_Device.None, RGXR_Vector3.CenterEyePosition), BowserXR.GetDeviceQuaternion(RGXR_Device.None));
             if (LeftHand != null) LeftHand.SetPositionAndRotation(BowserXR.GetDeviceVector3(RGXR_Device.Left), BowserXR.GetDeviceQuaternion(RGXR_Device.Left));
             if (RightHand != null) RightHand.SetPositionAndRotation(BowserXR.GetDeviceVector3(RGXR_Device.Right), BowserXR.GetDeviceQuaternion(RGXR_Device.Right));
             if (PlayerData == null || outOfBounds == null || spawnPoint == null) return;

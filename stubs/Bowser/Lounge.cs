@@ -50,11 +50,11 @@ namespace Bowser.Legacy
             button.RaisePressed();
         }
 
+        /// <summary>Replays another player's press: the button's sound, not its pressed event (that ran on the presser's side).</summary>
         public void TryToPressFromRemote(BowserButtonData button)
         {
             if (!buttons.Contains(button)) return;
             triggerHandler?.OnButtonClicked(button.transform.position, button.pressSound);
-            button.RaisePressed();
         }
 
         public BowserButtonData FindButtonAt(Vector3 position, float radius) => buttons.FirstOrDefault(b => b != null && Vector3.Distance(b.transform.position, position) <= radius);

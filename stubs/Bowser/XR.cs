@@ -37,7 +37,8 @@ namespace Bowser
     /// <summary>
     /// Reads XR device state from the simulated devices: buttons and axes as they are set, controller poses in the space of the
     /// camera rig (the main camera's parent). Without a device, buttons read released, axes zero and poses at the head.
-    /// Each frame the rig's children "LeftController" and "RightController" are put at the controllers' poses.
+    /// Each frame the rig's children "LeftController" and "RightController" are put at the controllers' poses, and the head (the
+    /// main camera) at the headset's, as the engine's XR camera tracking does.
     /// </summary>
     public class BowserXR
     {
@@ -114,6 +115,8 @@ namespace Bowser
                 }
                 controller.SetPositionAndRotation(GetDeviceVector3(device), GetDeviceQuaternion(device));
             }
+            if (head != null && UnityEngine.XR.XRSimulation.Connected)
+                head.transform.SetPositionAndRotation(rig.TransformPoint(UnityEngine.XR.XRSimulation.Head.position), rig.rotation * UnityEngine.XR.XRSimulation.Head.rotation);
         }
 
         public void Stop() { if (instance == this) instance = null; }

@@ -210,6 +210,7 @@ namespace Player
             var songs = new DarkTonic.MasterAudio.MasterAudio.Playlist { playlistName = "Boombox" };
             songs.MusicSettings.Add(new DarkTonic.MasterAudio.MusicSetting { songName = cassette.song.name, clip = cassette.song });
             audio.musicPlaylists.Add(songs);
+            LoungeBooks.Build((global::Bowser.GameIntegration.GameStateHobbyShopData)data, go);
             // The hands know every hand pose the shop's parts ask for.
             foreach (var list in s_HandPoseLists) list.handPoses.AddRange(s_HandPoses.Where(p => !list.handPoses.Contains(p)));
             go.SetActive(true);

@@ -30,7 +30,7 @@ namespace Player
     ///   !scroll N      turns the mouse wheel N lines (positive away from the user, zooming in; negative towards)
     ///   !wait N        lets N frames pass
     ///   !quit          quits as Application.Quit does
-    ///   !vrpoint, !vrtouch, !vrpress, !vrrelease   the simulated VR controllers (see VrInput)
+    ///   !vrpoint, !vrtouch, !vrmove, !vrpress, !vrrelease   the simulated VR controllers (see VrInput)
     ///   anything else  a line for the game's input console: its hotkey F2, then the text and Enter
     /// Each step is delivered on its own frame. A console line waits until the game's console is there (ConsoleReady),
     /// a click until its button is on screen, each at most WaitLimitFrames. End of input quits the game once everything
@@ -133,6 +133,7 @@ namespace Player
                     case "quit": Step(() => Application.Quit()); return;
                     case "vrpoint": VrInput.Point(this, arg); return;
                     case "vrtouch": VrInput.Point(this, arg, 0f); return;
+                    case "vrmove": VrInput.Move(this, arg); return;
                     case "vrpress": VrInput.Press(this, arg, true); return;
                     case "vrrelease": VrInput.Press(this, arg, false); return;
                     default: Debug.LogWarning("[Player] unknown input command: " + line); return;

@@ -12,6 +12,7 @@ namespace Player
     ///   !vrpoint left|right NAME   aims the controller's laser at the active object of that name (at its collider)
     ///   !vrpoint left|right X Y    aims it at board tile (X, Y) of the level on the table
     ///   !vrtouch left|right NAME   puts the controller itself at the object (a hand reaching into it)
+    ///   !vrmove left|right X Y Z   moves the controller by that many metres (x right, y up, z ahead), keeping its aim
     ///   !vrpress left|right BUTTON presses and holds trigger, grip, a, b, x, y or stick (released by !vrrelease)
     ///   !vrrelease left|right BUTTON
     /// Aiming places the controller Reach metres back from the target along a fixed downward-forward line and turns it
@@ -39,6 +40,19 @@ namespace Player
                 if (at == null || hand == null) return;
                 Aim(device, hand, at.Value, reach);
                 Debug.Log($"[Player] {parts[0]} controller {(reach > 0f ? "aims at" : "touches")} {string.Join(" ", parts.Skip(1))} {at.Value}");
+            });
+        }
+
+        public static void Move(TypedInput input, string arg)
+        {
+            var parts = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            var device = Device(parts.FirstOrDefault());
+            var by = parts.Skip(1).Select(p => float.TryParse(p, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : float.NaN).ToArray();
+            if (device == null || by.Length != 3 || by.Any(float.IsNaN)) { Debug.LogWarning("[Player] usage: !vrmove left|right X Y Z"); return; }
+            input.Step(() =>
+            {
+                device.position += new Vector3(by[0], by[1], by[2]);
+                Debug.Log($"[Player] {parts[0]} controller moves by ({by[0]}, {by[1]}, {by[2]})");
             });
         }
 
