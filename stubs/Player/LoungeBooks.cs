@@ -51,7 +51,7 @@ namespace Player
             }).ToArray();
             content.bookReferences = new[] { new BookContentData.BookIdContentData { bookId = id, content = spreads } };
 
-            var go = Obj("Book" + id, shop, false);
+            var go = Obj(id.ToString(), shop, false);
             go.transform.position = new Vector3(-0.4f, 1f, 0.4f);
             var book = Add<BookData>(go);
             book.bookId = id;

@@ -12,7 +12,7 @@ namespace Player
     ///   !vrpoint left|right NAME   aims the controller's laser at the active object of that name (at its collider)
     ///   !vrpoint left|right X Y    aims it at board tile (X, Y) of the level on the table
     ///   !vrtouch left|right NAME   puts the controller itself at the object (a hand reaching into it)
-    ///   !vrmove left|right X Y Z   moves the controller by that many metres (x right, y up, z ahead), keeping its aim
+    ///   !vrmove left|right X Y Z   moves the controller by that many metres in its rig's space (x right, y up, z ahead), keeping its aim
     ///   !vrpress left|right BUTTON presses and holds trigger, grip, a, b, x, y or stick (released by !vrrelease)
     ///   !vrrelease left|right BUTTON
     /// Aiming places the controller Reach metres back from the target along a fixed downward-forward line and turns it

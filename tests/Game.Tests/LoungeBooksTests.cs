@@ -14,10 +14,10 @@ namespace Game.Tests
             using var player = ChildPlayer.Lounge(null, 1, "Reader");
             player.Type("!click CreatePublicRoomButton");
             player.WaitFor("[GameStateHobbyShop] started", Step);
-            player.Type("!vrpoint right BookBookTipsAndTricks", "!vrpress right grip", "!wait 30");
-            player.WaitFor("[book] BookBookTipsAndTricks open, page 1/3: Tips and tricks", Step);
+            player.Type("!vrpoint right BookTipsAndTricks", "!vrpress right grip", "!wait 30");
+            player.WaitFor("[book] BookTipsAndTricks open, page 1/3: Tips and tricks", Step);
             player.Type("!vrpoint left rightCornerGrabbable", "!vrpress left grip", "!wait 10", "!vrmove left -0.5 0 0", "!wait 10", "!vrrelease left grip");
-            player.WaitFor("[book] BookBookTipsAndTricks open, page 2/3: Drop a hero on an enemy to attack it.", Step);
+            player.WaitFor("[book] BookTipsAndTricks open, page 2/3: Drop a hero on an enemy to attack it.", Step);
         }
 
         /// <summary>A cassette carried to the boombox goes in; the play button plays its song, the eject button stops it.</summary>
