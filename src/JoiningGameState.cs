@@ -148,6 +148,14 @@ public class JoiningGameState : GameState
                 return;
             }
 
+            // The group's room code names no room yet: this member hosts it (CreatingGameState takes the group's code).
+            if (gsm.playWithFriendsController.CheckState(out string groupRoomCode) && groupRoomCode == gsm.joinRoomCode && num == ErrorCode.GameDoesNotExist)
+            {
+                gsm.createGameMode = CreateGameMode.Private;
+                gsm.GoToState(gsm.creatingGameState);
+                return;
+            }
+
             gsm.cameraFadeController.FadeIn();
             gsm.onJoinedRoomFailure?.Invoke(num);
             gsm.onCreateGameFailure?.Invoke();

@@ -122,6 +122,13 @@ public class MenuState : GameState
     public override void Update(GameStateMachine gsm)
     {
         gsm.cameraMoveAndScaleControl.Tick();
+        // A group launched in the lounge starts its adventure once its room code is known: the room of that code is
+        // joined, and the first of the group to come hosts it (JoiningGameState.OnJoinRoomFailed).
+        if (MotherbrainGlobalVars.HasAutoStartLoadLevelIntent && gsm.playWithFriendsController.CheckState(out string roomCode))
+        {
+            MotherbrainGlobalVars.HasAutoStartLoadLevelIntent = false;
+            gsm.JoinGame(gsm.playWithFriendsController.GetPendingJoinLevelSequence(), roomCode, null, null);
+        }
     }
 
     /// <summary>

@@ -5,6 +5,7 @@
 //   GET  title-selector.example/GAME/VERSION     the title and version check (PlayFabTitleIdComponent): Data/versions.json
 //   PUT  log-storage.example/logs/...           log files (saveLog, the pause menu's bug report, saveState: RGLogging.SaveLogFile)
 //                                                 stored under the store folder at the same path
+//   POST api.rooms.example/privateRooms/rooms/   a group's private room code (StringToRoomCode): PrivateRooms.cs
 // Options: --port N (0 picks a free one; default 8765), --data DIR (default: Data beside the executable), --store DIR
 // (default: Uploads beside the executable).
 using System;
@@ -22,6 +23,7 @@ namespace WebServices
     {
         readonly string m_Data;
         readonly HttpListener m_Listener = new HttpListener();
+        readonly PrivateRooms m_Rooms;
 
         /// <summary>The folder uploaded files are stored in.</summary>
         public string Store { get; }
@@ -33,6 +35,7 @@ namespace WebServices
         {
             m_Data = Path.GetFullPath(dataFolder);
             Store = Path.GetFullPath(storeFolder);
+            m_Rooms = new PrivateRooms(Store);
         }
 
         public static void Main(string[] args)
@@ -95,6 +98,8 @@ namespace WebServices
                 Reply(context, 200, "application/json", TitleSelection(path[0], path[1]));
             else if (host == "log-storage.example" && method == "PUT" && path.Length >= 2 && path[0] == "logs")
                 Reply(context, StoreUpload(path, request), "text/plain", "");
+            else if (host == PrivateRooms.Host && method == "POST" && path.SequenceEqual(new[] { "privateRooms", "rooms" }))
+                Reply(context, 200, "application/json", m_Rooms.Room(new StreamReader(request.InputStream).ReadToEnd()));
             else
                 Reply(context, 404, "text/plain", "Not found");
         }

@@ -10,5 +10,6 @@ namespace Boardgame.Social
 		public string gameId;
 		public PlayWithFriendsController.Destination destination;
 		public bool IsMultiplayer;
+		public LevelSequence.ControlType controlType;
 	}
 }

@@ -66,6 +66,18 @@ namespace Boardgame.Social
 			return !string.IsNullOrEmpty(roomCode);
 		}
 
+		/// <summary>
+		/// The pending join's adventure: a new level sequence of the destination's game type (the game's
+		/// activity mapping, PS5ActivityManager) for the join's control type.
+		/// </summary>
+		public LevelSequence GetPendingJoinLevelSequence()
+		{
+			var gameType = System.Linq.Enumerable.First(Networking.PS5ActivityManager.GameTypeToActivityID, pair => Networking.PS5ActivityManager.ActivityIDToDestination[pair.Value] == pendingJoin.destination).Key;
+			var levelSequence = gameContext.levelSequenceConfiguration.GetNewLevelSequence(-1, gameType, pendingJoin.controlType);
+			levelSequence.SetIsSinglePlayerExperience(-1);
+			return levelSequence;
+		}
+
 		public void OnDispose()
 		{
 			pendingJoin = null;

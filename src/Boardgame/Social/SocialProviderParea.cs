@@ -40,7 +40,7 @@ namespace Boardgame.Social
 			{
 				if (payload is Bowser.GameIntegration.SendOnJoinStruct join)
 				{
-					onJoinReceived(this, new JoinParameters { groupId = join.groupId, destination = (PlayWithFriendsController.Destination)Enum.Parse(typeof(PlayWithFriendsController.Destination), join.destination), IsMultiplayer = true });
+					onJoinReceived(this, new JoinParameters { groupId = join.groupId, destination = (PlayWithFriendsController.Destination)Enum.Parse(typeof(PlayWithFriendsController.Destination), join.destination), IsMultiplayer = true, controlType = join.controlType });
 				}
 			}
 
