@@ -66,9 +66,9 @@ namespace Game.Tests
 
         /// <summary>
         /// A player started in the lounge's lobby (`--lounge`, real time) with its own data folder (the game's consent and
-        /// tutorial already seen) and Steam user; server null: rooms in the player.
+        /// tutorial already seen) and Steam user; server null: rooms in the player; services: the web services stand-in's URL.
         /// </summary>
-        public static ChildPlayer Lounge(string server, int user, string name)
+        public static ChildPlayer Lounge(string server, int user, string name, string services = null)
         {
             var data = Path.Combine(Path.GetTempPath(), "game-child-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
@@ -79,6 +79,7 @@ namespace Game.Tests
                 ["GAME_PERSISTENT_DATA_PATH"] = data, ["STEAM_USER_ID"] = (76561197960265728L + user).ToString(), ["STEAM_USER_NAME"] = name,
             };
             if (server != null) env["PHOTON_SERVER"] = server;
+            if (services != null) env["GAME_SERVICES_URL"] = services;
             var player = new ChildPlayer("Player.dll", "--lounge --realtime", env, data);
             player.WaitFor("scene loaded: BowserLobby", 120);
             return player;

@@ -39,12 +39,16 @@ namespace Game.Tests
 
         /// <summary>
         /// A module carried onto the group launch table, a hand in a join place, the start button: the lounge hands the
-        /// launch to the host game, which boots (BootFromParea) and takes it as a join to the module's adventure.
+        /// launch to the host game, which boots (BootFromParea) and takes it as a join to the module's adventure; the room
+        /// code service (the web services stand-in) gives the group's room code, and the group's adventure starts in it.
         /// </summary>
         [Fact]
-        public void AGroupLaunchFromTheTableIsJoinedByTheHostGame()
+        public void AGroupLaunchFromTheTableStartsTheAdventureInTheGroupsRoom()
         {
-            using var player = ChildPlayer.Lounge(null, 1, "Visitor");
+            var store = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-rooms-" + System.Guid.NewGuid().ToString("N"));
+            using var services = new WebServices.GameServices(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Data"), store);
+            services.Start(0);
+            using var player = ChildPlayer.Lounge(null, 1, "Visitor", services.Url);
             player.Type("!click CreatePublicRoomButton");
             player.WaitFor("[GameStateHobbyShop] started", Step);
             player.Type("!vrpoint right ModuleRatKing", "!vrpress right grip", "!wait 10", "!vrpoint right attachRangeCenterPoint", "!wait 10", "!vrrelease right grip", "!wait 30");
@@ -54,8 +58,14 @@ namespace Game.Tests
             player.WaitFor("scene loaded: Intro", Step);
             player.Type("!wait 200", "!vrpress right a", "!wait 3", "!vrrelease right a");
             player.WaitFor("scene loaded: LobbySteamVR (Assets/RG/Scenes/LobbySteamVR.unity)", Step);
-            player.WaitFor("[SocialHub] Join received: destination RealmOfTheRatKing", Step);
+            var group = Regex.Match(player.WaitFor("[SocialHub] Join received: destination RealmOfTheRatKing", Step), "group \"(\\w+)\"").Groups[1].Value;
             player.WaitFor("game state: MenuState", Step);
+            // No room has the group's code yet: this member hosts it, on the Rat King adventure's first level.
+            player.WaitFor("OnPhotonJoinRoomFailed err: '32758'", Step);
+            player.WaitFor("game state: PlayingState", Step);
+            Assert.Contains("game_type=RatKing", player.WaitFor("start_game", Step));
+            Assert.Contains(group, System.IO.File.ReadAllText(System.IO.Path.Combine(store, "privateRooms.json")));
+            try { System.IO.Directory.Delete(store, true); } catch (System.IO.IOException) { }
         }
 
         [Fact]
