@@ -384,11 +384,20 @@ namespace Bowser
 
         public void EnableGrabbingDebug() => GrabbingDebug = true;
 
+        private Vector3 sentLeft, sentRight;
+
         public void Tick()
         {
             // The hands follow the controllers.
             if (LeftHand != null) LeftHand.SetPositionAndRotation(BowserXR.GetDeviceVector3(RGXR_Device.Left), BowserXR.GetDeviceQuaternion(RGXR_Device.Left));
             if (RightHand != null) RightHand.SetPositionAndRotation(BowserXR.GetDeviceVector3(RGXR_Device.Right), BowserXR.GetDeviceQuaternion(RGXR_Device.Right));
+            // The other visitors see the hands where they are held: sent when they move.
+            if (LeftHand != null && RightHand != null && PlayerData.isNetworked && PhotonNetwork.InRoom && (LeftHand.position != sentLeft || RightHand.position != sentRight))
+            {
+                sentLeft = LeftHand.position;
+                sentRight = RightHand.position;
+                PlayerData.photonView.RPC("BowserAvatarHandsRPC", RpcTarget.Others, LeftHand.position, LeftHand.rotation, RightHand.position, RightHand.rotation);
+            }
             if (PlayerData == null || outOfBounds == null || spawnPoint == null) return;
             if (PlayerData.transform.position.y < outOfBounds.minimumHeight)
             {

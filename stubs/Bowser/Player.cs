@@ -57,6 +57,14 @@ namespace Bowser.Core
         public bool isNetworked;
         public PhotonView photonView => GetComponent<PhotonView>();
         public HandReferences GetHandReferences(Handedness handedness) => handedness == Handedness.Left ? leftHandReferences : rightHandReferences;
+
+        /// <summary>The avatar's hands as its visitor holds them, sent by the visitor's client (LocalPlayer.Tick) to the others.</summary>
+        [PunRPC]
+        private void BowserAvatarHandsRPC(Vector3 left, Quaternion leftRotation, Vector3 right, Quaternion rightRotation)
+        {
+            leftHandReferences?.transform.SetPositionAndRotation(left, leftRotation);
+            rightHandReferences?.transform.SetPositionAndRotation(right, rightRotation);
+        }
     }
 
     public abstract class BowserAvatarVisualsData : MonoBehaviour
