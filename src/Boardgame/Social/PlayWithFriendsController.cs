@@ -1,3 +1,6 @@
+using System.Linq;
+using Boardgame.Networking;
+
 namespace Boardgame.Social
 {
 	/// <summary>
@@ -72,7 +75,7 @@ namespace Boardgame.Social
 		/// </summary>
 		public LevelSequence GetPendingJoinLevelSequence()
 		{
-			var gameType = System.Linq.Enumerable.First(Networking.PS5ActivityManager.GameTypeToActivityID, pair => Networking.PS5ActivityManager.ActivityIDToDestination[pair.Value] == pendingJoin.destination).Key;
+			var gameType = PS5ActivityManager.GameTypeToActivityID.First(pair => PS5ActivityManager.ActivityIDToDestination[pair.Value] == pendingJoin.destination).Key;
 			var levelSequence = gameContext.levelSequenceConfiguration.GetNewLevelSequence(-1, gameType, pendingJoin.controlType);
 			levelSequence.SetIsSinglePlayerExperience(-1);
 			return levelSequence;
