@@ -6,6 +6,7 @@
 //   PUT  log-storage.example/logs/...           log files (saveLog, the pause menu's bug report, saveState: RGLogging.SaveLogFile)
 //                                                 stored under the store folder at the same path
 //   POST api.rooms.example/privateRooms/rooms/   a group's private room code (StringToRoomCode): PrivateRooms.cs
+//   the lounge's sign-in, leaderboards and photo uploads: see Lounge.cs
 // Options: --port N (0 picks a free one; default 8765), --data DIR (default: Data beside the executable), --store DIR
 // (default: Uploads beside the executable).
 using System;
@@ -19,7 +20,7 @@ using System.Threading.Tasks;
 
 namespace WebServices
 {
-    public sealed class GameServices : IDisposable
+    public sealed partial class GameServices : IDisposable
     {
         readonly string m_Data;
         readonly HttpListener m_Listener = new HttpListener();
@@ -100,6 +101,8 @@ namespace WebServices
                 Reply(context, StoreUpload(path, request), "text/plain", "");
             else if (host == PrivateRooms.Host && method == "POST" && path.SequenceEqual(new[] { "privateRooms", "rooms" }))
                 Reply(context, 200, "application/json", m_Rooms.Room(new StreamReader(request.InputStream).ReadToEnd()));
+            else if (IsLoungeHost(host))
+                AnswerLounge(context, host, path);
             else
                 Reply(context, 404, "text/plain", "Not found");
         }

@@ -66,7 +66,7 @@ namespace Game.Tests
 
         /// <summary>
         /// A player started in the lounge's lobby (`--lounge`, real time) with its own data folder (the game's consent and
-        /// tutorial already seen) and Steam user; server null: rooms in the player; services: the web services stand-in's URL.
+        /// tutorial already seen) and Steam user; server null: rooms in the player; services: the web services' URL, if any.
         /// </summary>
         public static ChildPlayer Lounge(string server, int user, string name, string services = null)
         {
