@@ -1,3 +1,6 @@
+using System.Linq;
+using Boardgame.Networking;
+
 namespace Boardgame.Social
 {
 	/// <summary>
@@ -64,6 +67,18 @@ namespace Boardgame.Social
 		{
 			roomCode = this.roomCode;
 			return !string.IsNullOrEmpty(roomCode);
+		}
+
+		/// <summary>
+		/// The pending join's adventure: a new level sequence of the destination's game type (the game's
+		/// activity mapping, PS5ActivityManager) for the join's control type.
+		/// </summary>
+		public LevelSequence GetPendingJoinLevelSequence()
+		{
+			var gameType = PS5ActivityManager.GameTypeToActivityID.First(pair => PS5ActivityManager.ActivityIDToDestination[pair.Value] == pendingJoin.destination).Key;
+			var levelSequence = gameContext.levelSequenceConfiguration.GetNewLevelSequence(-1, gameType, pendingJoin.controlType);
+			levelSequence.SetIsSinglePlayerExperience(-1);
+			return levelSequence;
 		}
 
 		public void OnDispose()
