@@ -9,7 +9,8 @@ namespace Bowser
     public interface ILogicLifecycle<T> { T Start(); void End(); }
     public interface IDataLifecycle { void Clear(); }
     public interface IBowserPunObservable { void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info, Object instance); }
-    public interface IBowserPhotonPrefabPoolListener { void OnPoolUnload(); }
+    /// <summary>A pooled instance's part told when the pool hands it out (OnPoolInstantiate), takes it back (OnPoolDestroy) and unloads.</summary>
+    public interface IBowserPhotonPrefabPoolListener { void OnPoolInstantiate(); void OnPoolDestroy(); void OnPoolUnload(); }
     public interface IUnloadListener { void OnUnload(); }
     public interface IPayloadFromBowser { }
 

@@ -314,6 +314,7 @@ namespace Bowser
             entry.inUse = true;
             entry.transform.position = position;
             entry.transform.rotation = rotation;
+            foreach (var listener in entry.GetComponents<IBowserPhotonPrefabPoolListener>()) listener.OnPoolInstantiate();
             return entry.gameObject;
         }
 
@@ -324,6 +325,7 @@ namespace Bowser
             if (entry == null || entry.prefabId == null || !pools.TryGetValue(entry.prefabId, out var pool)) { Object.Destroy(gameObject); return; }
             if (!entry.inUse) return;
             entry.inUse = false;
+            foreach (var listener in entry.GetComponents<IBowserPhotonPrefabPoolListener>()) listener.OnPoolDestroy();
             gameObject.SetActive(false);
             pool.free.Push(entry);
         }

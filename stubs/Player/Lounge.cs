@@ -198,6 +198,8 @@ namespace Player
             Many(data, "photoCameraData", 1, go, 1);
             // The archery scoreboard: an arrow count and a score per bow.
             Slots(Get(data, "archeryMinigameData"), 4);
+            // The archery range: the bows, the arrow pool's prefab and the target (stubs/Player/LoungeArchery.cs).
+            LoungeArchery.Build(data, go);
             // The boombox: one cassette (a blank song), played on the shop's playlist controller; the shop's music playlists
             // (made up: the ambience `HobbyShop` the shop starts, and `Boombox` with the cassettes' songs).
             var boombox = (global::Bowser.BoomboxData)Get(data, "boomboxData");

@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine (physics: colliders, rigidbodies, queries): keeps values, simulates no motion; ray, sphere and
-// overlap queries are computed over the enabled colliders (box, sphere, capsule; a mesh collider by its mesh's bounds).
+// Stand-in for the Unity engine (physics: colliders, rigidbodies, queries): each fixed step moves the non-kinematic bodies by
+// their velocity and gravity (no rotation, no bounce: a body stops where it meets a collider, and both get OnCollisionEnter);
+// ray, sphere and overlap queries are computed over the enabled colliders (box, sphere, capsule; a mesh collider by its mesh's bounds).
 using System;
 using System.Collections.Generic;
 
@@ -280,7 +281,7 @@ namespace UnityEngine
         public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 
-    // Nothing moves by itself here; the queries look at the colliders as they stand.
+    // The queries look at the colliders as they stand; Step moves the bodies once per fixed step.
     public static class Physics
     {
         public const int DefaultRaycastLayers = -5;
@@ -380,5 +381,47 @@ namespace UnityEngine
         public static bool GetIgnoreCollision(Collider collider1, Collider collider2) =>
             collider1 != null && collider2 != null && ignoredColliders.Contains(Pair(collider1.GetInstanceID(), collider2.GetInstanceID()));
         public static void Simulate(float step) { }
+
+        static readonly Dictionary<Rigidbody, Collider> contacts = new Dictionary<Rigidbody, Collider>();
+
+        /// <summary>
+        /// One fixed step of the engine's simulation: each awake non-kinematic body takes gravity into its velocity and moves
+        /// by it; where one of its colliders would meet another enabled, non-trigger collider on the way, the body stops
+        /// there (velocity zero) and, when that contact is new, its object and the other collider's get OnCollisionEnter.
+        /// </summary>
+        internal static void Step(float dt)
+        {
+            foreach (var body in Object.FindObjectsOfType<Rigidbody>())
+            {
+                if (body.isKinematic || body.IsSleeping() || !body.gameObject.activeInHierarchy) { contacts.Remove(body); continue; }
+                if (body.useGravity) body.velocity += gravity * dt;
+                var move = body.velocity * dt;
+                float travel = move.magnitude;
+                if (travel < 1e-6f) continue;
+                var dir = move / travel;
+                Collider own = null, other = null;
+                foreach (var c in body.GetComponentsInChildren<Collider>())
+                {
+                    if (!c.enabled || c.isTrigger || c.attachedRigidbody != body) continue;
+                    var b = c.bounds;
+                    // How far the collider reaches from its centre along the motion.
+                    float reach = Mathf.Abs(dir.x) * b.extents.x + Mathf.Abs(dir.y) * b.extents.y + Mathf.Abs(dir.z) * b.extents.z;
+                    foreach (var hit in Cast(b.center, dir, 0f, travel + reach, AllLayers, QueryTriggerInteraction.Ignore))
+                    {
+                        if (hit.collider.attachedRigidbody == body || GetIgnoreCollision(c, hit.collider) ||
+                            GetIgnoreLayerCollision(c.gameObject.layer, hit.collider.gameObject.layer)) continue;
+                        if (hit.distance - reach < travel) { travel = Mathf.Max(0f, hit.distance - reach); own = c; other = hit.collider; }
+                        break;
+                    }
+                }
+                body.position += dir * travel;
+                if (other == null) { contacts.Remove(body); continue; }
+                body.velocity = Vector3.zero;
+                if (contacts.TryGetValue(body, out var last) && last == other) continue;
+                contacts[body] = other;
+                Messages.Send(body.gameObject, "OnCollisionEnter", new Collision(other));
+                Messages.Send(other.gameObject, "OnCollisionEnter", new Collision(own));
+            }
+        }
     }
 }

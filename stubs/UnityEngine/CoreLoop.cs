@@ -301,6 +301,7 @@ namespace UnityEngine
             {
                 Time.BeginFixedStep();
                 foreach (var mb in Ordered(s_Behaviours)) if (Runs(mb)) Messages.Call(mb, "FixedUpdate");
+                Physics.Step(Time.fixedDeltaTime);
                 ResumeCoroutines(Coroutine.Wait.FixedUpdate);
                 Time.EndFixedStep();
             }
