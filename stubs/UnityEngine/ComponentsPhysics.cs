@@ -214,6 +214,11 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
+        /// <summary>Every live body, for the simulation's step.</summary>
+        internal static readonly List<Rigidbody> s_Bodies = new List<Rigidbody>();
+        public Rigidbody() { s_Bodies.Add(this); }
+        internal override void OnDestroyed() => s_Bodies.Remove(this);
+
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
@@ -391,9 +396,9 @@ namespace UnityEngine
         /// </summary>
         internal static void Step(float dt)
         {
-            foreach (var body in Object.FindObjectsOfType<Rigidbody>())
+            foreach (var body in Rigidbody.s_Bodies.ToArray())
             {
-                if (body.isKinematic || body.IsSleeping() || !body.gameObject.activeInHierarchy) { contacts.Remove(body); continue; }
+                if (!body.IsAlive || body.isKinematic || body.IsSleeping() || !body.gameObject.activeInHierarchy) { contacts.Remove(body); continue; }
                 if (body.useGravity) body.velocity += gravity * dt;
                 var move = body.velocity * dt;
                 float travel = move.magnitude;
