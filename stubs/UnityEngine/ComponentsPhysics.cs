@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (physics: colliders, rigidbodies, queries): each fixed step moves the non-kinematic bodies by
 // their velocity and gravity (no rotation, no bounce: a body stops where it meets a collider, and both get OnCollisionEnter);
-// ray, sphere and overlap queries are computed over the enabled colliders (box, sphere, capsule; a mesh collider by its mesh's bounds).
+// ray, sphere and overlap queries are computed over the enabled colliders (box, sphere, capsule; a mesh collider by its mesh's bounds, a
+// ray by a non-convex one's triangles: ComponentsPhysicsMesh.cs).
 using System;
 using System.Collections.Generic;
 
@@ -205,7 +206,7 @@ namespace UnityEngine
         }
     }
 
-    public class MeshCollider : Collider
+    public partial class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
         public bool convex { get; set; }
@@ -308,7 +309,7 @@ namespace UnityEngine
             {
                 if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0 || c.isTrigger && !triggers) continue;
                 if (!c.Cast(origin, dir, radius, out float t, out Vector3 normal) || t > maxDistance) continue;
-                hits.Add(new RaycastHit { point = origin + dir * t - normal * radius, normal = normal, distance = t, collider = c });
+                hits.Add(new RaycastHit { point = origin + dir * t - normal * radius, normal = normal, distance = t, collider = c, textureCoord = c is MeshCollider m ? m.hitTextureCoord : default });
             }
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));
             return hits;
