@@ -174,6 +174,12 @@ public struct TransientBoardState
 		return CreateTransientBoardState(boardModel.tileSet, pieceAndTurnController, currentPiece);
 	}
 
+	/// <summary>A state over a tile set that no piece stands on yet, as a level about to be loaded.</summary>
+	public static TransientBoardState CreateTransientBoardState(TileSet tileSet)
+	{
+		return new TransientBoardState { tileSet = tileSet, pieceLookup = new Dictionary<int, Flag>(400) };
+	}
+
 	public static TransientBoardState CreateTransientBoardState(TileSet tileSet, PieceAndTurnController pieceAndTurnController, int currentPiece = -1)
 	{
 		TransientBoardState result = new TransientBoardState

@@ -164,9 +164,10 @@ namespace Boardgame.BoardgameActions
                 this.gameContext.levelManager.GenerateNetworkIDsForStaticBoardPieces(newLevelGrid);
 
             // gather the pieces to spawn on the next level
-            var nextLevelNumber = gameContext.levelManager.GetLevelSequence().CurrentLevelIndex + 1;
-            // The next level number is the current sequence index plus one in every mode, so it
-            // can differ from the level actually picked for LastShop or SpecificIndex.
+            // A restart computes the spawns of the level it reloads. In the other modes the next
+            // level number is the current sequence index plus one, so it can differ from the level
+            // actually picked for LastShop or SpecificIndex.
+            var nextLevelNumber = gameContext.levelManager.GetLevelSequence().CurrentLevelIndex + (loadMode == LoadMode.Restart ? 0 : 1);
             var floorIdx = gameContext.levelManager.FloorIndexFromLevelIndex(nextLevelNumber);
             bool nextLevelIsBossLevel = gameContext.levelManager.IsBossLevel(nextLevelNumber);
             var piecesToSpawn =  gameContext.levelManager.GetPiecesToSpawnOnNewLevel(

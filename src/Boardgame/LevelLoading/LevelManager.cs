@@ -649,7 +649,8 @@ namespace Boardgame.LevelLoading
         {
             List<PieceSpawnSettings> piecesToSpawnOnNewLevel = new List<PieceSpawnSettings>();
 
-            TransientBoardState boardState = TransientBoardState.CreateTransientBoardState(tileSetForNewLevel, gameContext.pieceAndTurnController);
+            // The new level holds none of the pieces still standing on the level being left.
+            TransientBoardState boardState = TransientBoardState.CreateTransientBoardState(tileSetForNewLevel);
             // The levelRandomSeed config value seeds the level; it defaults to -1 when unset. The
             // same generator then feeds POIs, lamps and enemies in turn, so changing an earlier
             // step shifts later random picks.
