@@ -1,4 +1,4 @@
-// Stand-in for the studio lounge framework (Legacy buttons, menus, emotes, interactable feedback, seats, photo camera, Discord, voice, platform): plain working replacement.
+// Stand-in for the studio lounge framework (Legacy buttons, menus, emotes, interactable feedback, seats, photo camera, voice, platform): plain working replacement.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -50,11 +50,11 @@ namespace Bowser.Legacy
             button.RaisePressed();
         }
 
+        /// <summary>Replays another player's press: the button's sound, not its pressed event (that ran on the presser's side).</summary>
         public void TryToPressFromRemote(BowserButtonData button)
         {
             if (!buttons.Contains(button)) return;
             triggerHandler?.OnButtonClicked(button.transform.position, button.pressSound);
-            button.RaisePressed();
         }
 
         public BowserButtonData FindButtonAt(Vector3 position, float radius) => buttons.FirstOrDefault(b => b != null && Vector3.Distance(b.transform.position, position) <= radius);
@@ -576,6 +576,10 @@ namespace Bowser.PhotoCamera
         internal MeshRenderer localRenderer;
         internal MeshRenderer remoteRenderer;
         internal bool pressed;
+        internal PhotoCameraHandler handler;
+
+        /// <summary>The camera panel's reset, sent to every client through the camera's PhotonView.</summary>
+        [PunRPC] private void BowserResetCameraUIRPC() => handler?.BowserResetCameraUIRPC();
     }
 
     /// <summary>The lounge's photo cameras: grabbing, taking pictures and resetting.</summary>
@@ -609,6 +613,7 @@ namespace Bowser.PhotoCamera
             {
                 int index = i;
                 var camera = cameras[i];
+                camera.handler = this;
                 if (camera.grabbable != null)
                 {
                     grabbableHandler.RegisterGrabbableInstance(camera.grabbable);
@@ -654,37 +659,6 @@ namespace Bowser.PhotoCamera
         }
 
         public void Stop() { }
-    }
-}
-
-namespace Bowser.Discord
-{
-    public enum UploadStatus { Idle, Uploading, Done, Failed }
-
-    public class BowserDiscordData : MonoBehaviour
-    {
-        public string channelName;
-    }
-
-    /// <summary>Posts lounge photos to the studio's Discord through its upload service; no service is reachable here, so uploads fail.</summary>
-    public class BowserDiscord
-    {
-        private readonly string uploadUrl;
-        private UploadStatus status = UploadStatus.Idle;
-
-        public BowserDiscord(BowserDiscordData data, Camera camera, Fidelity.Authentication.AuthenticationService authentication, ExponentialBackoffStrategy backoff, string uploadUrl, string socketUrl)
-        {
-            this.uploadUrl = uploadUrl;
-        }
-
-        public UploadStatus GetUploadStatus() => status;
-
-        public void UploadPicture(Texture2D picture, string playerName, string message, bool productionMode)
-        {
-            status = UploadStatus.Failed;
-        }
-
-        public void Stop() => status = UploadStatus.Idle;
     }
 }
 

@@ -199,6 +199,8 @@ namespace Player
             Options(changingRoom.bodyShapeSelectables, "Body", options.bodies.Length);
             // One photo camera.
             Many(data, "photoCameraData", 1, go, 1);
+            LoungeArcade.UploadPanels((Component)data, go);
+            LoungeArcade.Arcade((Component)data);
             // The archery scoreboard: an arrow count and a score per bow.
             Slots(Get(data, "archeryMinigameData"), 4);
             // The boombox: one cassette (a blank song), played on the shop's playlist controller; the shop's music playlists
@@ -213,6 +215,7 @@ namespace Player
             var songs = new DarkTonic.MasterAudio.MasterAudio.Playlist { playlistName = "Boombox" };
             songs.MusicSettings.Add(new DarkTonic.MasterAudio.MusicSetting { songName = cassette.song.name, clip = cassette.song });
             audio.musicPlaylists.Add(songs);
+            LoungeBooks.Build((global::Bowser.GameIntegration.GameStateHobbyShopData)data, go);
             // The hands know every hand pose the shop's parts ask for.
             foreach (var list in s_HandPoseLists) list.handPoses.AddRange(s_HandPoses.Where(p => !list.handPoses.Contains(p)));
             go.SetActive(true);
