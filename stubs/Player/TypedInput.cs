@@ -31,7 +31,7 @@ namespace Player
     ///   !wait N        lets N frames pass
     ///   !until TEXT    waits until the log shows a line holding TEXT (after the line the previous !until found)
     ///   !quit          quits as Application.Quit does
-    ///   !vrpoint, !vrtouch, !vrpress, !vrrelease   the simulated VR controllers (see VrInput)
+    ///   !vrpoint, !vrtouch, !vrmove, !vrpress, !vrrelease   the simulated VR controllers (see VrInput)
     ///   !vrstick left|right X Y                     a controller's thumbstick (see LoungeArcade)
     ///   anything else  a line for the game's input console: its hotkey F2, then the text and Enter
     /// Each step is delivered on its own frame. A console line waits until the game's console is there (ConsoleReady),
@@ -137,6 +137,7 @@ namespace Player
                     case "quit": Step(() => Application.Quit()); return;
                     case "vrpoint": VrInput.Point(this, arg); return;
                     case "vrtouch": VrInput.Point(this, arg, 0f); return;
+                    case "vrmove": VrInput.Move(this, arg); return;
                     case "vrpress": VrInput.Press(this, arg, true); return;
                     case "vrrelease": VrInput.Press(this, arg, false); return;
                     case "vrstick": LoungeArcade.Stick(this, arg); return;
