@@ -203,6 +203,8 @@ namespace Player
             LoungeArcade.Arcade((Component)data);
             // The archery scoreboard: an arrow count and a score per bow.
             Slots(Get(data, "archeryMinigameData"), 4);
+            // The archery range: the bows, the arrow pool's prefab and the target (stubs/Player/LoungeArchery.cs).
+            LoungeArchery.Build(data, go);
             // The boombox: one cassette (a blank song), played on the shop's playlist controller; the shop's music playlists
             // (made up: the ambience `HobbyShop` the shop starts, and `Boombox` with the cassettes' songs).
             var boombox = (global::Bowser.BoomboxData)Get(data, "boomboxData");
@@ -215,6 +217,7 @@ namespace Player
             var songs = new DarkTonic.MasterAudio.MasterAudio.Playlist { playlistName = "Boombox" };
             songs.MusicSettings.Add(new DarkTonic.MasterAudio.MusicSetting { songName = cassette.song.name, clip = cassette.song });
             audio.musicPlaylists.Add(songs);
+            LoungeBooks.Build((global::Bowser.GameIntegration.GameStateHobbyShopData)data, go);
             // The hands know every hand pose the shop's parts ask for.
             foreach (var list in s_HandPoseLists) list.handPoses.AddRange(s_HandPoses.Where(p => !list.handPoses.Contains(p)));
             go.SetActive(true);
