@@ -87,8 +87,8 @@ namespace Game.Tests
         public void ControllersMoveTheHero()
         {
             const string Press = "!vrpress right trigger\n!wait 3\n!vrrelease right trigger\n";
-            var script = "!wait 400\n!vrpress right a\n!wait 3\n!vrrelease right a\n!wait 600\n"
-                + "!vrpoint right StartSinglePlayer1\n" + Press + "!wait 900\n!vrpoint right InfoGuardian/ButtonSelect\n" + Press + "!wait 300\n"
+            var script = "!wait 400\n!vrpress right a\n!wait 3\n!vrrelease right a\n!until Gamestate: enter state MenuState\n!wait 100\n"
+                + "!vrpoint right StartSinglePlayer1\n" + Press + "!until Gamestate: enter state PlayingState\n!wait 100\n!vrpoint right InfoGuardian/ButtonSelect\n" + Press + "!wait 300\n"
                 + "!vrpoint right 1 1\n!wait 5\n!vrpress right trigger\n!wait 20\n!vrpoint right 2 1\n!wait 20\n!vrrelease right trigger\n!wait 300\n";
             var log = VrSession.Run(m_Session.Data, script, "BoardgameActionPlayerPieceMove");
             Assert.Contains("[Player] game state: PlayingState", log);
