@@ -91,6 +91,10 @@ namespace Game.Tests
                 + "!vrpoint right StartSinglePlayer1\n" + Press + "!until Gamestate: enter state PlayingState\n!wait 100\n!vrpoint right InfoGuardian/ButtonSelect\n" + Press + "!wait 300\n"
                 + "!vrpoint right 1 1\n!wait 5\n!vrpress right trigger\n!wait 20\n!vrpoint right 2 1\n!wait 20\n!vrrelease right trigger\n!wait 300\n";
             var log = VrSession.Run(m_Session.Data, script, "BoardgameActionPlayerPieceMove");
+            // Under the parallel test load the player was seen to end early now and then (about 70 s in, before the
+            // level); one more try keeps that apart from a broken move, which fails both.
+            if (!log.Contains("[Player] game state: PlayingState"))
+                log = VrSession.Run(m_Session.Data, script, "BoardgameActionPlayerPieceMove");
             Assert.Contains("[Player] game state: PlayingState", log);
             Assert.Matches(@"SerializableEventMove\(type: Move, pieceId: \d+, numSteps: \d+, targetTile: 2, 1\)", log);
         }
