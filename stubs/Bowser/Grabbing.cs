@@ -170,7 +170,8 @@ namespace Bowser.Core
         /// <summary>
         /// Grabbing with the controllers: pressing the grip grabs the grabbable the controller's ray hits first (a distance grab;
         /// registered or not, as a book's page corners are), which then follows the controller keeping its offset; letting go
-        /// of the grip drops it.
+        /// of the grip drops it. A part of another grabbable (a bow's string, a book's page corner) stays on its owner, whose
+        /// own code moves it (the string rests where the bow's animation puts it).
         /// </summary>
         public void Tick()
         {
@@ -194,7 +195,8 @@ namespace Bowser.Core
                     }
                 }
                 else if (!grip && was) localPlayer.DropGrabbableInHand(device);
-                foreach (var held in holdOffsets.Keys.Where(g => g != null && g.IsLocallyGrabbed && g.localInputDevice == device))
+                foreach (var held in holdOffsets.Keys.Where(g => g != null && g.IsLocallyGrabbed && g.localInputDevice == device
+                    && (g.transform.parent == null || g.transform.parent.GetComponentInParent<GrabbableData>() == null)))
                     held.transform.SetPositionAndRotation(handPosition + handRotation * holdOffsets[held].position, handRotation * holdOffsets[held].rotation);
             }
         }

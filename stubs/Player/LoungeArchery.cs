@@ -9,10 +9,12 @@ namespace Player
     public static class LoungeArchery
     {
         /// <summary>
-        /// The range (made up): the bows stand 2 m to the left of the spawn, 3 m ahead, 0.3 m apart and turned at the target 8 m
-        /// further left (away from every other part of the shop); the target's centre is at the bows' height.
+        /// The range (made up): the bows stand 2 m to the left of the spawn, 3 m ahead, 0.5 m apart (the laser aimed at one
+        /// passes clear of the others) and side by side facing the target 8 m further left (away from every other part of the
+        /// shop), so each bow's arrows land on their own part of it; the target's centre is at the bows' height, across from the
+        /// middle of the row.
         /// </summary>
-        static readonly Vector3 Shelf = new Vector3(-2f, 1.2f, 3f), Target = new Vector3(-10f, 1.2f, 3.45f);
+        static readonly Vector3 Shelf = new Vector3(-2f, 1.2f, 3f), Target = new Vector3(-10f, 1.2f, 3.75f);
 
         /// <summary>Builds the archery parts of the shop's data (after Lounge.Deep filled it with blank parts).</summary>
         public static void Build(Component data, GameObject shop)
@@ -37,7 +39,7 @@ namespace Player
             handler.arrowDestroyEffect = "ArrowDestroy";
 
             var bows = new Bowser.GameIntegration.BowData[Archery.BOW_COUNT];
-            for (int i = 0; i < bows.Length; i++) bows[i] = Bow((Archery.BowColor)i, Shelf + Vector3.forward * 0.3f * i, shop);
+            for (int i = 0; i < bows.Length; i++) bows[i] = Bow((Archery.BowColor)i, Shelf + Vector3.forward * 0.5f * i, shop);
             Set(data, "bowData", bows);
         }
 
@@ -51,7 +53,7 @@ namespace Player
         static Bowser.GameIntegration.BowData Bow(Archery.BowColor color, Vector3 position, GameObject shop)
         {
             var go = Obj("Bow" + color, shop, false);
-            go.transform.SetPositionAndRotation(position, Quaternion.LookRotation(Target - position));
+            go.transform.SetPositionAndRotation(position, Quaternion.LookRotation(Vector3.left));
             var bow = (Bowser.GameIntegration.BowData)Add(go, "Bowser.GameIntegration.BowData");
             bow.bowColor = color;
             bow.fireVelocityFactor = 160f;
