@@ -1,34 +1,13 @@
-// Engine run-time part (the lounge's arcade and photo camera): the photo camera's upload panel of the hobby shop scene, and the
-// typed line that moves a simulated controller's thumbstick (the arcade's joystick reads the left one).
+// Engine run-time part (the lounge's arcade and photo camera): the arcade's place and the photo camera's upload panel of the
+// hobby shop scene.
 using System;
-using System.Globalization;
-using System.Linq;
 using UnityEngine;
-using UnityEngine.XR;
 using static Player.Build;
 
 namespace Player
 {
     public static class LoungeArcade
     {
-        /// <summary>
-        /// `!vrstick left|right X Y`: holds the controller's thumbstick at (X, Y), each from -1 to 1 (up and right positive);
-        /// `!vrstick left 0 0` lets it go back to the centre.
-        /// </summary>
-        public static void Stick(TypedInput input, string arg)
-        {
-            var parts = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            var device = parts.FirstOrDefault() == "left" ? XRSimulation.LeftHand : parts.FirstOrDefault() == "right" ? XRSimulation.RightHand : null;
-            if (device == null || parts.Length != 3
-                || !float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var x)
-                || !float.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out var y))
-            {
-                Debug.LogWarning("[Player] usage: !vrstick left|right X Y");
-                return;
-            }
-            input.Step(() => device.sticks[CommonUsages.primary2DAxis.name] = Vector2.ClampMagnitude(new Vector2(x, y), 1f));
-        }
-
         /// <summary>
         /// The arcade's place in the shop (made up): the cabinet 3 m to the left and 2 m ahead of the spawn, its joystick and
         /// buttons on it, the place the player is put to play half a metre in front of it (clear of the shop's doors).

@@ -32,7 +32,6 @@ namespace Player
     ///   !until TEXT    waits until the log shows a line holding TEXT (after the line the previous !until found)
     ///   !quit          quits as Application.Quit does
     ///   !vrpoint, !vrtouch, !vrmove, !vrpress, !vrrelease   the simulated VR controllers (see VrInput)
-    ///   !vrstick left|right X Y                     a controller's thumbstick (see LoungeArcade)
     ///   anything else  a line for the game's input console: its hotkey F2, then the text and Enter
     /// Each step is delivered on its own frame. A console line waits until the game's console is there (ConsoleReady),
     /// a click until its button is on screen, each at most WaitLimitFrames. End of input quits the game once everything
@@ -140,7 +139,6 @@ namespace Player
                     case "vrmove": VrInput.Move(this, arg); return;
                     case "vrpress": VrInput.Press(this, arg, true); return;
                     case "vrrelease": VrInput.Press(this, arg, false); return;
-                    case "vrstick": LoungeArcade.Stick(this, arg); return;
                     default: Debug.LogWarning("[Player] unknown input command: " + line); return;
                 }
             }

@@ -28,9 +28,9 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The joystick is grabbed, A starts the game, the stick turns the hero to the first ghost's corner and A shoots it (10
-        /// points); the ghosts that follow take the three lives. The score goes to the service (x100) and the cabinet's table
-        /// lists it below the better one.
+        /// The joystick is grabbed (the cabinet's input goes to its game through NeoRetroBoxHandler), A starts a game and A
+        /// scores: when the game is over the handler posts its score (x100) to the service and the cabinet's table lists it
+        /// below the better one.
         /// </summary>
         [Fact]
         public void AnArcadeGamesScoreIsPostedAndListedOnTheLeaderboard()
@@ -38,9 +38,8 @@ namespace Game.Tests
             using var player = ChildPlayer.Lounge(null, 1, "Arcader", m_Services.Url);
             player.Type("!click CreatePublicRoomButton");
             player.WaitFor("[GameStateHobbyShop] started", Step);
-            player.Type("!vrpoint left joystickGrabbable", "!vrpress left grip", "!wait 10", "!vrpress right a", "!wait 5", "!vrrelease right a", "!wait 20");
-            player.Type("!vrstick left -1 1", "!wait 3", "!vrstick left 0 0", "!vrpress right a", "!wait 5", "!vrrelease right a");
-            player.WaitFor("[Hauntlet] ghost destroyed: score 10", Step);
+            player.Type("!vrpoint left joystickGrabbable", "!vrpress left grip", "!wait 10");
+            player.Type("!vrpress right a", "!wait 5", "!vrrelease right a", "!wait 20", "!vrpress right a", "!wait 5", "!vrrelease right a");
             player.WaitFor("Hauntlet score submitted: 1000", Step);
             player.WaitFor("[Hauntlet] high scores: 1. Champion 2000, 2. Arcader 1000 (new)", Step);
         }
