@@ -728,12 +728,18 @@ namespace Player
         }
 
         /// <summary>
-        /// A settings page controller: each of its serialized parts (the settings parent, the scroll rect and each setting
-        /// component) on a child named after the field; each setting gets its own parts the same way (label, value text,
+        /// A settings page controller: the scroll rect with the settings parent as its content, and each other serialized
+        /// part (each setting component) on a child named after the field; each setting gets its own parts the same way (label, value text,
         /// buttons, slider, dropdown, selected indicator).
         /// </summary>
         static void SettingsPage(Component page)
         {
+            // The rows the page makes (SetupSettingObject) go under its settings parent, the scroll rect's content.
+            var scroller = P(page, "scrollRect") as UnityEngine.UI.ScrollRect;
+            var viewport = Rect("Viewport", scroller.gameObject);
+            scroller.viewport = viewport.GetComponent<RectTransform>();
+            scroller.content = Rect("settingsParent", viewport).GetComponent<RectTransform>();
+            Set(page, "settingsParent", scroller.content);
             foreach (var part in FieldParts(page))
                 if (part is Component setting && setting.GetType().Namespace == "Boardgame.NonVR.Ui.Settings")
                 {

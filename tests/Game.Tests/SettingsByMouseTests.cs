@@ -18,7 +18,8 @@ namespace Game.Tests
         public void SettingsTakeADropdownOptionAndASliderValueByMouse()
         {
             GameSession.CloseNotices();
-            var settings = (Build.Get(Object.FindObjectOfType<GameStartup>(), "gameContext") as GameContext).userSettingsController;
+            var gameContext = Build.Get(Object.FindObjectOfType<GameStartup>(), "gameContext") as GameContext;
+            var settings = gameContext.userSettingsController;
             GamePlayer.Input.Type("!click SettingsTab");
             // The language dropdown opens its list (an item per option); clicking an option makes it the game's language.
             GamePlayer.Input.Type("!click selectLanguageSetting/dropdown");
@@ -33,6 +34,17 @@ namespace Game.Tests
             GamePlayer.Input.Type("!drag musicVolumeSetting/slider 0.25");
             GamePlayer.RunUntil(() => Mathf.Approximately(settings.MusicVolume, 0.25f), 600);
             Assert.Equal(0.25f, settings.MusicVolume, 3);
+
+            // The graphics page's own rows (made by the page under its settings parent) by keys: Right from the category
+            // buttons to the rows, Down twice to v-sync, E its next value (On); its left button, clicked, puts it back.
+            var nonVrSettings = gameContext.nonVr.userSettings;
+            GamePlayer.Input.Type("!click GraphicsSettingsButton");
+            foreach (var key in new[] { "RightArrow", "DownArrow", "DownArrow", "E" }) GamePlayer.Input.Type("!key " + key);
+            GamePlayer.RunUntil(() => nonVrSettings.GetState(Boardgame.NonVR.NonVrSettingType.vSync) == 1, 600);
+            Assert.Equal(1, QualitySettings.vSyncCount);
+            GamePlayer.Input.Type("!click Setting_vSync/leftButton");
+            GamePlayer.RunUntil(() => nonVrSettings.GetState(Boardgame.NonVR.NonVrSettingType.vSync) == 0, 600);
+            Assert.Equal(0, QualitySettings.vSyncCount);
 
             // Back to English, as the session's other tests read the English texts.
             GamePlayer.Input.Type("!click GameSettingsButton");
