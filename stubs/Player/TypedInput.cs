@@ -19,11 +19,12 @@ namespace Player
     ///   !hold NAME N   keeps the key down for N frames (for inputs that are held, such as skipping the turn)
     ///   !type TEXT     types TEXT (no Enter)
     ///   !click NAME    clicks the active on-screen button of that object name (mouse moved onto it, pressed, released);
-    ///                  NAME may be a path "Parent/Child" (the end of the object's transform path) when names repeat
+    ///                  NAME may be a path "Parent/Child" (the end of the object's transform path) when names repeat, and
+    ///                  NAME#N the N-th (from 0, in hierarchy order) of several objects so named (a list's clones)
     ///   !drag NAME F   presses the mouse on the named slider at F (0..1) of its length from its left (bottom) end, drags, releases
     ///   !point X Y     moves the mouse over board tile (X, Y) of the level (through the main camera)
     ///   !pointat NAME  moves the mouse over the named object (the centre of its collider's or renderer's bounds; an on-screen
-    ///                  UI object: the centre of its rect)
+    ///                  UI object: the centre of its rect); NAME#N as for !click
     ///   !press [left|right], !release [left|right]   presses or releases a mouse button where the mouse is (a UI object
     ///                  pointed at gets the press, and the object that got the press gets the release, as the event system does)
     ///   !mouseclick [left|right]   presses a mouse button for one frame and releases it on the next
@@ -182,6 +183,28 @@ namespace Player
             return true;
         }
 
+        /// <summary>
+        /// The object NAME names (IsNamed) among the candidates; "NAME#N" names the N-th of them (from 0), in the order they
+        /// stand in the hierarchy (as a list's items, say), where several share NAME.
+        /// </summary>
+        static T Named<T>(IEnumerable<T> candidates, string name) where T : Component
+        {
+            int hash = name.LastIndexOf('#');
+            if (hash < 0 || !int.TryParse(name.Substring(hash + 1), out int index)) return candidates.FirstOrDefault(c => IsNamed(c.transform, name));
+            var named = candidates.Where(c => IsNamed(c.transform, name.Substring(0, hash))).OrderBy(c => HierarchyPlace(c.transform), StringComparer.Ordinal).ToList();
+            if (index < 0 || index >= named.Count) return null;
+            Debug.Log($"[Player] {name}: {named.Count} so named, number {index} (from 0) picked");
+            return named[index];
+        }
+
+        /// <summary>The sibling indexes from the root down to the object, so that the hierarchy's order sorts as text.</summary>
+        static string HierarchyPlace(Transform t)
+        {
+            var place = "";
+            for (; t != null; t = t.parent) place = t.GetSiblingIndex().ToString("D6") + "/" + place;
+            return place;
+        }
+
         /// <summary>Presses the mouse on the slider at the fraction of its rect along its axis, drags there and releases.</summary>
         void Drag(string arg)
         {
@@ -220,7 +243,7 @@ namespace Player
         {
             Selectable target = null;
             Vector2 pos = default;
-            WaitFor(() => (target = UnityEngine.Object.FindObjectsOfType<Selectable>().FirstOrDefault(s => IsNamed(s.transform, name) && s.isActiveAndEnabled && s.IsInteractable())) != null, "a button named " + name);
+            WaitFor(() => (target = Named(UnityEngine.Object.FindObjectsOfType<Selectable>().Where(s => s.isActiveAndEnabled && s.IsInteractable()), name)) != null, "a button named " + name);
             Step(() =>
             {
                 if (target == null) return;
@@ -293,7 +316,8 @@ namespace Player
         void PointAt(string name)
         {
             GameObject target = null;
-            WaitFor(() => (target = GameObject.Find(name)) != null, "an object named " + name);
+            WaitFor(() => (target = name.Contains('#') ? Named(UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.gameObject.activeInHierarchy), name)?.gameObject
+                : GameObject.Find(name)) != null, "an object named " + name);
             Step(() =>
             {
                 m_PointedUi = null;
