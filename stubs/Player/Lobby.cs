@@ -729,12 +729,13 @@ namespace Player
 
         /// <summary>
         /// A settings page controller: the scroll rect with the settings parent as its content, and each other serialized
-        /// part (each setting component) on a child named after the field; each setting gets its own parts the same way (label, value text,
-        /// buttons, slider, dropdown, selected indicator).
+        /// part (each setting component, under the settings parent) on a child named after the field; each setting gets
+        /// its own parts the same way (label, value text, buttons, slider, dropdown, selected indicator).
         /// </summary>
         static void SettingsPage(Component page)
         {
-            // The rows the page makes (SetupSettingObject) go under its settings parent, the scroll rect's content.
+            // The page's rows, its own and those it makes (SetupSettingObject), stand under its settings parent, the scroll
+            // rect's content.
             var scroller = P(page, "scrollRect") as UnityEngine.UI.ScrollRect;
             var viewport = Rect("Viewport", scroller.gameObject);
             scroller.viewport = viewport.GetComponent<RectTransform>();
@@ -743,6 +744,7 @@ namespace Player
             foreach (var part in FieldParts(page))
                 if (part is Component setting && setting.GetType().Namespace == "Boardgame.NonVR.Ui.Settings")
                 {
+                    setting.transform.SetParent(scroller.content, false);
                     Set(setting, "rectTransform", setting.GetComponent<RectTransform>());
                     if (s_RowTypes.TryGetValue(setting.name, out var rowType)) Set(setting, "type", rowType);
                     FieldParts(setting);
