@@ -263,8 +263,8 @@ namespace Photon.Pun
                     var arguments = Arguments(method.GetParameters(), parameters, info);
                     if (arguments == null) continue;
                     found = true;
-                    try { method.Invoke(behaviour, arguments); }
-                    catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+                    // As Photon's client does, what the method throws reaches the caller: the game's code of a local RPC, the dispatch of a received one.
+                    method.Invoke(behaviour, BindingFlags.DoNotWrapExceptions, null, arguments, null);
                     break;
                 }
             }
@@ -280,6 +280,8 @@ namespace Photon.Pun
             {
                 var type = declared[i].ParameterType;
                 var value = parameters[i];
+                // Photon sends an enum as its underlying integer, which fits an enum parameter of that integer type.
+                if (type.IsEnum && value != null && value.GetType() == Enum.GetUnderlyingType(type)) value = Enum.ToObject(type, value);
                 if (value == null ? type.IsValueType && Nullable.GetUnderlyingType(type) == null : !type.IsInstanceOfType(value)) return null;
                 arguments[i] = value;
             }

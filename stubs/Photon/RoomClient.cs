@@ -203,13 +203,15 @@ namespace Photon.Realtime
             }
             if (value is Array array)
             {
-                w.Write((byte)'y'); w.Write(array.GetType().GetElementType().AssemblyQualifiedName); w.Write(array.Length);
+                var elementType = array.GetType().GetElementType();
+                w.Write((byte)'y'); w.Write((elementType.IsEnum ? Enum.GetUnderlyingType(elementType) : elementType).AssemblyQualifiedName); w.Write(array.Length);
                 foreach (var item in array) Write(w, item);
                 return;
             }
             if (value.GetType().IsEnum)
             {
-                w.Write((byte)'e'); w.Write(value.GetType().AssemblyQualifiedName); w.Write(Convert.ToInt64(value));
+                // As Photon does, an enum goes as its underlying integer.
+                Write(w, Convert.ChangeType(value, Enum.GetUnderlyingType(value.GetType())));
                 return;
             }
             throw new NotSupportedException($"Photon cannot serialize a value of type {value.GetType()}.");
@@ -254,11 +256,6 @@ namespace Photon.Realtime
                     var array = Array.CreateInstance(type, r.ReadInt32());
                     for (int i = 0; i < array.Length; i++) array.SetValue(Read(r), i);
                     return array;
-                }
-                case 'e':
-                {
-                    var type = Type.GetType(r.ReadString());
-                    return Enum.ToObject(type, r.ReadInt64());
                 }
             }
             throw new InvalidDataException("Unknown Photon value tag.");
