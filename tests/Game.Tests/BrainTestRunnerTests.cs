@@ -18,12 +18,36 @@ namespace Game.Tests
         [Fact]
         public void TheRunnerRunsATestSceneCaseAndReportsIt()
         {
+            const string name = "TestTheTest/TestSpawnPlayerOnPlayerTag";
+            var lines = Run("TestTheTest", "Test Case completed: " + name + "<");
+            Assert.Contains(lines, l => l.Contains("scene loaded: TestLobby"));
+            Assert.Contains(lines, l => l.Contains("Start new test case: " + name + "<"));
+            // The case's steps ran and none failed (a failed step logs "## ERROR ##" with the case's name).
+            Assert.Contains(lines, l => l.Contains(name + "/Player2") && l.Contains("_assertPos"));
+            Assert.DoesNotContain(lines, l => l.Contains(name + "/") && l.Contains("## ERROR ##"));
+        }
+
+        /// <summary>
+        /// A check fails inside the reply RPC of a position request (TestingComponent.AssertPiecePosition): the failure
+        /// reaches the step through the RPC call, so the case and the whole run are reported failed.
+        /// </summary>
+        [Fact]
+        public void AFailedCheckInAnRpcReplyIsReportedAsAFailure()
+        {
+            var lines = Run("TestCaveTrollEarthShatter", "ON ALL TESTS COMPLETED");
+            Assert.Contains(lines, l => l.Contains("TestCaveTrollEarthShatter/TrollEarthShatter/") && l.Contains("## ERROR ##") && l.Contains("Assert position EQ failed"));
+            Assert.Contains(lines, l => l.Contains("ON ALL TESTS COMPLETED - did all succeed? False"));
+        }
+
+        /// <summary>Opens the test scene first in a child player (with the consent seen) and returns its log once a line holds the text.</summary>
+        static string[] Run(string scene, string until)
+        {
             var dir = Path.GetDirectoryName(typeof(Player.GamePlayer).Assembly.Location);
             var data = Path.Combine(Path.GetTempPath(), "game-braintest-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
             File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"),
                 "{\"GdprAccepted\":{\"type\":\"int\",\"value\":1},\"IntroTutorialPassed\":{\"type\":\"int\",\"value\":1}}");
-            var start = new ProcessStartInfo("dotnet", $"\"{Path.Combine(dir, "Player.dll")}\" -nonvr --scene TestTheTest")
+            var start = new ProcessStartInfo("dotnet", $"\"{Path.Combine(dir, "Player.dll")}\" -nonvr --scene {scene}")
             {
                 RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false, WorkingDirectory = dir,
             };
@@ -34,7 +58,6 @@ namespace Game.Tests
             process.ErrorDataReceived += (_, e) => { if (e.Data != null) lock (log) log.Add(e.Data); };
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
-            const string name = "TestTheTest/TestSpawnPlayerOnPlayerTag";
             try
             {
                 // The input stays open (its end would quit the game) while the runner works.
@@ -45,17 +68,12 @@ namespace Game.Tests
                 while (clock.Elapsed.TotalSeconds < 240 && !process.HasExited)
                 {
                     lock (log) lines = log.ToArray();
-                    if (lines.Any(l => l.Contains("Test Case completed: " + name + "<"))) break;
+                    if (lines.Any(l => l.Contains(until))) break;
                     Thread.Sleep(200);
                 }
                 lock (log) lines = log.ToArray();
-                var tail = string.Join("\n", lines.Skip(Math.Max(0, lines.Length - 40)));
-                Assert.Contains(lines, l => l.Contains("scene loaded: TestLobby"));
-                Assert.Contains(lines, l => l.Contains("Start new test case: " + name + "<"));
-                Assert.True(lines.Any(l => l.Contains("Test Case completed: " + name + "<")), "the case did not complete; the log ends:\n" + tail);
-                // The case's steps ran and none failed (a failed step logs "## ERROR ##" with the case's name).
-                Assert.Contains(lines, l => l.Contains(name + "/Player2") && l.Contains("_assertPos"));
-                Assert.DoesNotContain(lines, l => l.Contains(name + "/") && l.Contains("## ERROR ##"));
+                Assert.True(lines.Any(l => l.Contains(until)), $"no line \"{until}\"; the log ends:\n" + string.Join("\n", lines.Skip(Math.Max(0, lines.Length - 40))));
+                return lines;
             }
             finally
             {
