@@ -418,7 +418,7 @@ namespace Bowser
             bookData.material.SetFloat(Material_TotalPages, bookData.pageSpreads);
             
             // Since our pages may already have been rendered, we need to tell the material to flip at the last requested rate, and not 0.
-            SetPageFlipProgress(bookData, bookData.progress);
+            bookData.material.SetFloat(Material_Progress, bookData.progress);
         }
 
         void ReleaseBookVisuals(BookData bookData)

@@ -283,11 +283,14 @@ namespace Bowser
             if (!string.IsNullOrEmpty(returnScene)) SceneManager.LoadScene(returnScene);
         }
 
+        /// <summary>The joined room's messages wait (the message queue is paused) until the lounge's scene has started and turns it back on.</summary>
         private void OnJoinedRoom()
         {
             var callback = onJoined;
             onJoined = null;
-            callback?.Invoke();
+            if (callback == null) return;
+            PhotonNetwork.IsMessageQueueRunning = false;
+            callback();
         }
 
         private void OnFailed(NetworkErrorCode errorCode)

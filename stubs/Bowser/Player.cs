@@ -175,6 +175,33 @@ namespace Bowser.Core
         {
             this.data = data;
             this.visualsCreator = visualsCreator;
+            // The avatar prefab is pooled; each instance hears when the network hands it out and takes it back.
+            var entry = data != null && data.avatarPrefab != null ? data.avatarPrefab.GetComponent<BowserPhotonPrefabPoolEntry>() : null;
+            if (pool != null && entry != null) pool.CreatePool(entry, 1, 1, instance => instance.gameObject.AddComponent<PooledAvatar>().handler = this);
+        }
+
+        /// <summary>A pooled avatar handed out (its creator known): its visuals are built; another visitor's joins the room's avatars (LocalPlayer adds its own).</summary>
+        private void HandedOut(PlayerData avatar)
+        {
+            if (avatar.visualsInstance == null && visualsCreator != null) avatar.visualsInstance = visualsCreator.CreateVisuals(avatar);
+            var view = avatar.photonView;
+            if (view == null || view.CreatorActorNr == PhotonNetwork.LocalPlayer.ActorNumber) return;
+            avatar.isNetworked = true;
+            AddAvatar(view.CreatorActorNr, avatar);
+        }
+
+        private class PooledAvatar : MonoBehaviour, IBowserPhotonPrefabPoolListener
+        {
+            public AvatarHandler handler;
+            // The network activates an instance once its views have their creator.
+            private void OnEnable() { if (GetComponent<PlayerData>() is PlayerData avatar) handler.HandedOut(avatar); }
+            public void OnPoolInstantiate() { }
+            public void OnPoolDestroy()
+            {
+                var avatar = GetComponent<PlayerData>();
+                if (avatar != null && handler.GetAvatar(avatar.photonView.CreatorActorNr) == avatar) handler.RemoveAvatar(avatar.photonView.CreatorActorNr);
+            }
+            public void OnPoolUnload() { }
         }
 
         public IReadOnlyList<PlayerData> ActiveAvatars => avatars.Values.ToArray();
@@ -182,6 +209,7 @@ namespace Bowser.Core
         public void AddAvatar(int actorNumber, PlayerData avatar)
         {
             avatars[actorNumber] = avatar;
+            Debug.Log($"[AvatarHandler] avatar of actor {actorNumber} ready");
             if (avatar.visualsInstance == null && visualsCreator != null) avatar.visualsInstance = visualsCreator.CreateVisuals(avatar);
             avatar.visualsInstance?.OnAvatarInstantiated();
             OnAvatarReady?.Invoke(avatar);

@@ -218,6 +218,11 @@ namespace Player
             songs.MusicSettings.Add(new DarkTonic.MasterAudio.MusicSetting { songName = cassette.song.name, clip = cassette.song });
             audio.musicPlaylists.Add(songs);
             LoungeBooks.Build((global::Bowser.GameIntegration.GameStateHobbyShopData)data, go);
+            // The computer 1 m to the left of and 1 m behind the spawn, its enter key 0.1 m right of its keyboard (made up).
+            var computer = (global::Bowser.ComputerData)Get(data, "computerData");
+            computer.transform.position = new Vector3(-1f, 1f, -1f);
+            computer.KeyboardButton.transform.localPosition = Vector3.zero;
+            computer.EnterButton.transform.localPosition = new Vector3(0.1f, 0f, 0f);
             // The hands know every hand pose the shop's parts ask for.
             foreach (var list in s_HandPoseLists) list.handPoses.AddRange(s_HandPoses.Where(p => !list.handPoses.Contains(p)));
             go.SetActive(true);
