@@ -75,6 +75,8 @@ namespace Bowser.GroupLaunchParty
         [PunRPC] private void BowserGroupLaunchActionRPC(int action, int argument, bool flag) => groupLaunch?.OnActionRequested((GroupLaunch.Action)action, argument, flag);
         [PunRPC] private void BowserGroupLaunchStartRPC(int player1, int player2, int player3, int player4, string groupId, int module, bool publicGame)
             => groupLaunch?.OnLaunch(player1, player2, player3, player4, groupId, module, publicGame);
+        [PunRPC] private void BowserGroupLaunchJoinRPC(int slot, int actorNumber, int device, bool joining) => groupLaunch?.OnJoinRequested(slot, actorNumber, (RGXR_Device)device, joining);
+        [PunRPC] private void BowserGroupLaunchStateRPC(object[] state, PhotonMessageInfo info) => groupLaunch?.OnStateShared(state, info);
     }
 
     public static class GroupLaunchStateExtensions
@@ -199,6 +201,7 @@ namespace Bowser.GroupLaunchParty
                 if (!CanJoin(pair.Key, request.actorNumber)) continue;
                 slots[pair.Key] = request.actorNumber;
                 if (LeaderActorNumber == EMPTY) LeaderActorNumber = request.actorNumber;
+                Debug.Log($"[GroupLaunch] actor {request.actorNumber} joins the party in slot {pair.Key}");
                 joined.Add(pair.Key);
                 NotifyAll();
             }
@@ -255,7 +258,7 @@ namespace Bowser.GroupLaunchParty
 
     /// <summary>
     /// The table's state machine: no level, level chosen (waiting for a party), counting down, launched.
-    /// The table's owner decides; the other clients follow its serialized state.
+    /// The table's owner decides and holds the joins its visitors ask for; the other clients follow the state it shares.
     /// </summary>
     public class GroupLaunch : IGroupLaunch, IGroupLaunchUIEvents, IPunObservable, ILogicLifecycle<GroupLaunch>
     {
@@ -286,6 +289,7 @@ namespace Bowser.GroupLaunchParty
         private float countdown;
         private bool publicGame = true;
         private bool wasOwner;
+        private string sharedState;
 
         public GroupLaunch(IGroupLaunchUI ui, GroupLaunchParty party, GroupLaunchData data, PlayerManager playerManager, BlockManager blockManager, IGroupLaunchListener listener)
         {
@@ -339,6 +343,24 @@ namespace Bowser.GroupLaunchParty
                 ui.UpdateTimer(countdown);
                 if (countdown <= 0f) Launch();
             }
+            ShareState();
+        }
+
+        private object[] State() => new object[] { (int)state, selectedModule, countdown, publicGame, party.Slots.ToArray(), party.LeaderActorNumber };
+
+        /// <summary>The owner sends the table's state to the others when it changes (the countdown by the second) and when the room's visitors change.</summary>
+        private void ShareState()
+        {
+            if (data.photonView == null || !PhotonNetwork.InRoom) return;
+            string now = string.Join(" ", state, selectedModule, Mathf.CeilToInt(countdown), publicGame, string.Join(",", party.Slots), party.LeaderActorNumber, PhotonNetwork.CurrentRoom.PlayerCount);
+            if (now == sharedState) return;
+            sharedState = now;
+            data.photonView.RPC("BowserGroupLaunchStateRPC", RpcTarget.Others, (object)State());
+        }
+
+        internal void OnStateShared(object[] values, PhotonMessageInfo info)
+        {
+            if (!IsOwner) OnPhotonSerializeView(new PhotonStream(false, values), info);
         }
 
         public void TrySelectingGameLevel(int moduleIndex, int slotIndex)
@@ -361,10 +383,30 @@ namespace Bowser.GroupLaunchParty
 
         public void StartJoining(int tableSlotIndex, int actorNumber, RGXR_Device device)
         {
-            if (state.IsGameLevelSelected() && state != GroupLaunchState.Launched) party.StartJoining(tableSlotIndex, actorNumber, device, IsOwner);
+            if (!state.IsGameLevelSelected() || state == GroupLaunchState.Launched) return;
+            party.StartJoining(tableSlotIndex, actorNumber, device, IsOwner);
+            RequestJoin(tableSlotIndex, actorNumber, device, true);
         }
 
-        public void StopJoining(int tableSlotIndex, int actorNumber, RGXR_Device device) => party.StopJoining(tableSlotIndex, actorNumber, device);
+        public void StopJoining(int tableSlotIndex, int actorNumber, RGXR_Device device)
+        {
+            party.StopJoining(tableSlotIndex, actorNumber, device);
+            RequestJoin(tableSlotIndex, actorNumber, device, false);
+        }
+
+        /// <summary>A visitor's own client asks the table's owner to hold (or drop) its join.</summary>
+        private void RequestJoin(int slot, int actorNumber, RGXR_Device device, bool joining)
+        {
+            if (IsOwner || actorNumber != playerManager.LocalPlayerActorNumber || data.photonView == null || !PhotonNetwork.InRoom) return;
+            data.photonView.RPC("BowserGroupLaunchJoinRPC", data.photonView.Controller, slot, actorNumber, (int)device, joining);
+        }
+
+        internal void OnJoinRequested(int slot, int actorNumber, RGXR_Device device, bool joining)
+        {
+            if (!IsOwner) return;
+            if (joining) StartJoining(slot, actorNumber, device);
+            else StopJoining(slot, actorNumber, device);
+        }
 
         void IGroupLaunchUIEvents.StartGroupLaunch() => Request(Action.Start);
         void IGroupLaunchUIEvents.CancelGroupLaunch() => Request(Action.Cancel);
@@ -458,12 +500,7 @@ namespace Bowser.GroupLaunchParty
         {
             if (stream.IsWriting)
             {
-                stream.SendNext((int)state);
-                stream.SendNext(selectedModule);
-                stream.SendNext(countdown);
-                stream.SendNext(publicGame);
-                stream.SendNext(party.Slots.ToArray());
-                stream.SendNext(party.LeaderActorNumber);
+                foreach (var value in State()) stream.SendNext(value);
                 return;
             }
             var newState = (GroupLaunchState)(int)stream.ReceiveNext();
