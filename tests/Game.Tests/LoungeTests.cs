@@ -37,37 +37,6 @@ namespace Game.Tests
             Assert.Equal(2, player.Log.Count(l => l.Contains("scene loaded: BowserLobby")));
         }
 
-        /// <summary>
-        /// A module carried onto the group launch table, a hand in a join place, the start button: the lounge hands the
-        /// launch to the host game, which boots (BootFromParea) and takes it as a join to the module's adventure; the room
-        /// code service (the web services stand-in) gives the group's room code, and the group's adventure starts in it.
-        /// </summary>
-        [Fact]
-        public void AGroupLaunchFromTheTableStartsTheAdventureInTheGroupsRoom()
-        {
-            var store = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-rooms-" + System.Guid.NewGuid().ToString("N"));
-            using var services = new WebServices.GameServices(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Data"), store);
-            services.Start(0);
-            using var player = ChildPlayer.Lounge(null, 1, "Visitor", services.Url);
-            player.Type("!click CreatePublicRoomButton");
-            player.WaitFor("[GameStateHobbyShop] started", Step);
-            player.Type("!vrpoint right ModuleRatKing", "!vrpress right grip", "!wait 10", "!vrpoint right attachRangeCenterPoint", "!wait 10", "!vrrelease right grip", "!wait 30");
-            player.Type("!vrtouch left tableSlotColliders0", "!wait 120");
-            player.Type("!vrpoint right startButton", "!vrpress right trigger", "!wait 5", "!vrrelease right trigger");
-            player.WaitFor("Exit Bowser GroupLaunch", Step);
-            player.WaitFor("scene loaded: Intro", Step);
-            player.Type("!wait 200", "!vrpress right a", "!wait 3", "!vrrelease right a");
-            player.WaitFor("scene loaded: LobbySteamVR (Assets/RG/Scenes/LobbySteamVR.unity)", Step);
-            var group = Regex.Match(player.WaitFor("[SocialHub] Join received: destination RealmOfTheRatKing", Step), "group \"(\\w+)\"").Groups[1].Value;
-            player.WaitFor("game state: MenuState", Step);
-            // No room has the group's code yet: this member hosts it, on the Rat King adventure's first level.
-            player.WaitFor("OnPhotonJoinRoomFailed err: '32758'", Step);
-            player.WaitFor("game state: PlayingState", Step);
-            Assert.Contains("game_type=RatKing", player.WaitFor("start_game", Step));
-            Assert.Contains(group, System.IO.File.ReadAllText(System.IO.Path.Combine(store, "privateRooms.json")));
-            try { System.IO.Directory.Delete(store, true); } catch (System.IO.IOException) { }
-        }
-
         [Fact]
         public void AShirtColourPickedInTheChangingRoomIsKept()
         {
@@ -95,22 +64,93 @@ namespace Game.Tests
             catch (System.Exception e) when (e is System.IO.IOException || e is Newtonsoft.Json.JsonException) { return null; }
         }
 
-        [Fact]
-        public void APrivateRoomIsJoinedByItsCodeFromASecondPlayer()
+        /// <summary>
+        /// Two visitors in one private room (the room server and the web services): the first sets the boombox playing,
+        /// selects the computer and holds the book open on its second page; the second joins by the room's code.
+        /// </summary>
+        public sealed class Visitors : System.IDisposable
         {
-            using var server = ChildPlayer.RoomServer(out var address);
-            using var host = ChildPlayer.Lounge(address, 1, "Host");
-            using var guest = ChildPlayer.Lounge(address, 2, "Guest");
-            host.Type("!click CreatePrivateRoomButton");
-            var code = Regex.Match(server.WaitFor("created (hidden", Step), @"room '(\d+)'").Groups[1].Value;
-            host.WaitFor("[GameStateHobbyShop] started", Step);
-            // The code is shown on the host's player menu.
-            host.WaitFor("roomText: Parea/PrivateRoom " + code, Step);
+            readonly string m_Store = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-rooms-" + System.Guid.NewGuid().ToString("N"));
+            public readonly WebServices.GameServices Services;
+            public readonly ChildPlayer Server, Host, Guest;
+            public readonly string Code;
 
-            foreach (var digit in code) guest.Type("!click AddNumberButton" + digit);
-            guest.Type("!click JoinPrivateRoomButton");
-            guest.WaitFor("[HobbyShopGame] inside room " + code, Step);
-            guest.WaitFor("[GameStateHobbyShop] started", Step);
+            public Visitors()
+            {
+                Services = new WebServices.GameServices(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Data"), m_Store);
+                Services.Start(0);
+                Server = ChildPlayer.RoomServer(out var address);
+                Host = ChildPlayer.Lounge(address, 1, "Host", Services.Url);
+                Guest = ChildPlayer.Lounge(address, 2, "Guest", Services.Url);
+                Host.Type("!click CreatePrivateRoomButton");
+                Code = Regex.Match(Server.WaitFor("created (hidden", Step), @"room '(\d+)'").Groups[1].Value;
+                Host.WaitFor("[GameStateHobbyShop] started", Step);
+                Host.Type("!vrpoint right Cassette0", "!vrpress right grip", "!wait 10", "!vrpoint right boomboxHatch", "!wait 10", "!vrrelease right grip", "!wait 60",
+                    "!vrtouch right playButton", "!wait 30", "!vrtouch left KeyboardButton", "!wait 30",
+                    "!vrpoint right BookTipsAndTricks", "!vrpress right grip", "!wait 30", "!vrpoint left rightCornerGrabbable", "!vrpress left grip", "!wait 10",
+                    "!vrmove left -0.5 0 0", "!wait 10", "!vrrelease left grip");
+                Host.WaitFor("[book] BookTipsAndTricks open, page 2/3", Step);
+                Host.WaitFor("computerData/Input: PASSWORD: 12345", Step);
+                foreach (var digit in Code) Guest.Type("!click AddNumberButton" + digit);
+                Guest.Type("!click JoinPrivateRoomButton");
+                Guest.WaitFor("[GameStateHobbyShop] started", Step);
+            }
+
+            public void Dispose()
+            {
+                Guest.Dispose();
+                Host.Dispose();
+                Server.Dispose();
+                Services.Dispose();
+                try { System.IO.Directory.Delete(m_Store, true); } catch (System.IO.IOException) { }
+            }
+        }
+
+        /// <summary>The two visitors' tests share their players (the visitors' order in the room is the one the README runs).</summary>
+        public class TwoVisitors : IClassFixture<Visitors>
+        {
+            readonly Visitors v;
+            public TwoVisitors(Visitors visitors) => v = visitors;
+
+            [Fact]
+            public void ANewcomerByTheRoomsCodeSeesTheEarlierVisitorAndTheShopAsTheyAre()
+            {
+                v.Host.WaitFor("roomText: Parea/PrivateRoom " + v.Code, Step);
+                v.Guest.WaitFor("[HobbyShopGame] inside room " + v.Code, Step);
+                v.Guest.WaitFor("[AvatarHandler] avatar of actor 1 ready", Step);
+                v.Guest.WaitFor("[book] BookTipsAndTricks open, page 2/3", Step);
+                v.Guest.WaitFor("computerData/Input: PASSWORD: 12345", Step);
+                v.Guest.WaitFor("Boombox Play 'Cassette0Song'", Step);
+            }
+
+            /// <summary>
+            /// The first visitor carries a module onto the table and joins in slot 0, the second joins in slot 1, the first presses
+            /// start: both hand the launch to the host game, which boots and takes it as a join to the module's adventure; the room
+            /// code service gives the group's code, the first to come hosts that room (no room has the code yet), the second joins it.
+            /// </summary>
+            [Fact]
+            public void TwoVisitorsLaunchOneGroupIntoOneRoom()
+            {
+                v.Host.Type("!vrrelease right grip", "!wait 10", "!vrpoint right ModuleRatKing", "!vrpress right grip", "!wait 10", "!vrpoint right attachRangeCenterPoint",
+                    "!wait 10", "!vrrelease right grip", "!wait 30", "!vrtouch left tableSlotColliders0");
+                v.Host.WaitFor("[GroupLaunch] actor 1 joins the party in slot 0", Step);
+                v.Guest.WaitFor("groupLaunchTableData/uiData/timerText", Step);
+                v.Guest.Type("!vrtouch left tableSlotColliders1");
+                v.Host.WaitFor("[GroupLaunch] actor 2 joins the party in slot 1", Step);
+                v.Host.Type("!vrpoint right startButton", "!vrpress right trigger", "!wait 5", "!vrrelease right trigger");
+                foreach (var player in new[] { v.Host, v.Guest }) player.WaitFor("Exit Bowser GroupLaunch", Step);
+                v.Host.WaitFor("scene loaded: Intro", Step);
+                v.Host.Type("!wait 200", "!vrpress right a", "!wait 3", "!vrrelease right a");
+                var group = Regex.Match(v.Host.WaitFor("[SocialHub] Join received: destination RealmOfTheRatKing", Step), "group \"(\\w+)\"").Groups[1].Value;
+                Assert.Contains("group \"" + group + "\"", v.Guest.WaitFor("[SocialHub] Join received", Step));
+                foreach (var player in new[] { v.Host, v.Guest }) player.WaitFor("game state: PlayingState", Step);
+                var game = Regex.Match(v.Host.WaitFor("start_game", Step), @"game_id=\d+ game_type=RatKing").Value;
+                Assert.NotEmpty(game);
+                Assert.Contains(game, v.Guest.WaitFor("start_game", Step));
+                // No room had the group's code: the first of the two to come created it.
+                Assert.Single(new[] { v.Host, v.Guest }, player => player.Log.Any(line => line.Contains("OnPhotonJoinRoomFailed err: '32758'")));
+                Assert.Contains(group, System.IO.File.ReadAllText(System.IO.Path.Combine(v.Services.Store, "privateRooms.json")));
+            }
         }
     }
 }
