@@ -124,7 +124,7 @@ namespace Player
             var arcadeView = Add<Photon.Pun.PhotonView>(arcade);
             var network = Add<global::Bowser.NeoRetroBox.PhotonPUN2NetworkCommunicationController>(arcade);
             network.photonView = arcadeView;
-            var game = Add<global::Bowser.NeoRetroBox.GameData>(arcade);
+            var game = Add<global::Bowser.NeoRetroBox.Hauntlet.HauntletGameData>(arcade);
             game.networkCommunicationController = network;
             game.gameCode = (global::Bowser.NeoRetroBox.GameCode)Add(arcade, "Bowser.NeoRetroBox.Hauntlet.HauntletGameCode");
             Deep(game, arcade, 1);
