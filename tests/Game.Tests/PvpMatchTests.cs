@@ -28,11 +28,9 @@ namespace Game.Tests
             guest.WaitFor("game state: TeamSelectState", Step);
             guest.Type("!wait 120", "!click team2Button");
             host.Type("!wait 120", "!click team1Button", "!click startGameButton");
-            // The guest picks its heroes after the host's two (as pvp-match-join.txt does).
-            host.Type("!click readyButton", "!click optionPrefab(Clone)/selectButton");
-            guest.Type("!click readyButton", "!click optionPrefab(Clone)/selectButton", "!until piece:Piece (2) HeroSorcerer");
             foreach (var player in new[] { host, guest })
-                player.Type("!click HeroGuardian", "!click selectButton", "!wait 90", "!click HeroSorcerer", "!click selectButton");
+                player.Type("!click readyButton", "!click optionPrefab(Clone)/selectButton", "!click HeroGuardian", "!click selectButton",
+                    "!wait 90", "!click HeroSorcerer", "!click selectButton");
             foreach (var player in new[] { host, guest })
                 player.WaitFor("[screen] GlobalCanvas/PVPShop/PVPShopGUI(Clone)/moneySign: 1500", Step);
             using (host) using (guest)

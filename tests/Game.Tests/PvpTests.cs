@@ -34,7 +34,8 @@ namespace Game.Tests
 
         /// <summary>
         /// Two PVP players against the room server: the host hosts a private game and takes team one, the guest joins by
-        /// the room code and takes team two; both get ready, vote the map, pick their two heroes and are in the PVP shop.
+        /// the room code and takes team two; both get ready, vote the map, pick their two heroes at the same moment (neither
+        /// waits for the other's picks) and are in the PVP shop.
         /// </summary>
         static (ChildPlayer host, ChildPlayer guest) TwoTeamsInTheShop(ChildPlayer server, string address)
         {
@@ -69,7 +70,7 @@ namespace Game.Tests
                 // buyer's gold drops by the unit's price from the data.
                 var cost = new System.Collections.Generic.Dictionary<string, int> { ["Rat"] = 100, ["Spider"] = 150, ["Slimeling"] = 200, ["GoblinRanger"] = 250 }[unit];
                 var spawned = host.WaitFor($") {unit}, pos:  [IntPoint2D[x=", Step);
-                Assert.Matches(@"x=[01], y=\d\]", spawned);
+                Assert.Matches(@"x=[01], y=\d+\]", spawned);
                 host.WaitFor($"[screen] GlobalCanvas/PVPShop/PVPShopGUI(Clone)/moneySign: {1500 - cost}", Step);
                 Assert.DoesNotContain(host.Log, l => l.StartsWith("[Exception]"));
             }
@@ -86,7 +87,8 @@ namespace Game.Tests
                 foreach (var player in new[] { host, guest })
                     player.Type("!click doneShoppingButton", "!wait 150", "!click doneShoppingButton", "!click readyToExitButton");
                 host.WaitFor("type: PVPCoinFlipStartMatch", Step);
-                host.WaitFor("game state: PlayingState", Step);
+                foreach (var player in new[] { host, guest })
+                    player.WaitFor("game state: PlayingState", Step);
                 // The team that does not start gets the initial lead; the first turn is the starting team's (host: team
                 // one, guest: team two): the host's turn message names the other player's turn or its own.
                 var lead = Regex.Match(host.WaitFor("SyncGameStats 0-0 InLead:", Step), @"InLead:(\w+)").Groups[1].Value;
@@ -96,7 +98,8 @@ namespace Game.Tests
                     turn = host.Log.SkipWhile(l => !l.Contains("game state: PlayingState")).FirstOrDefault(l => l.StartsWith(message));
                 Assert.NotNull(turn);
                 Assert.Equal(lead == "One", turn.Contains("Ui/turnMeter/otherPlayerTurn"));
-                Assert.DoesNotContain(host.Log, l => l.StartsWith("[Exception]"));
+                foreach (var player in new[] { host, guest })
+                    Assert.DoesNotContain(player.Log, l => l.StartsWith("[Exception]"));
             }
         }
     }

@@ -159,7 +159,7 @@ namespace Boardgame.BoardgameActions {
             if (PlayerHub.MyPlayerID == playerId) {
                 if (GameHub.GetGameMode == GameHub.GameMode.Multiplayer && !MotherbrainGlobalVars.IsRunningOnNonVRPlatform) {
                     HandleMultiplayer();
-                } else if(GameHub.GetGameMode == GameHub.GameMode.PVP) {
+                } else if(GameHub.GetGameMode == GameHub.GameMode.PVP && !MotherbrainGlobalVars.IsRunningOnNonVRPlatform) {
                     HandlePvP();
                 }
             }
