@@ -57,10 +57,10 @@ namespace Player
                 Set(spawner, "distance", 8f);
                 // The desktop camera of the unit placement looks at the board from the team's own side.
                 if (team == "Two") Set(spawner, "yawAngle", 180f);
-                // Where the team's heroes are placed when picked (TeamSpawnPoint): the end of the team's outer column on its
-                // players' side of the board (team one's camera looks from the first row, team two's from the last).
+                // Where the team's heroes are placed when picked (TeamSpawnPoint): the team's outer column, team one's on the
+                // first row and team two's on the fourth, so that the two teams' heroes start three tiles apart.
                 var edge = team == "One" ? 0 : grid.sizeX - 1;
-                var row = team == "One" ? 0 : grid.sizeY - 1;
+                var row = team == "One" ? 0 : 3;
                 var point = Add(Obj("TeamSpawnPoint" + team, assets), "TeamSpawnPoint");
                 point.transform.localPosition = grid.tilesArray.First(t => t.gridPos.x == edge && t.gridPos.y == row).localPos;
                 Set(point, "team", team);
@@ -182,7 +182,9 @@ namespace Player
 
         /// <summary>
         /// The desktop PVP lobby menu: the desktop lobby menu whose play page offers the PVP games (quick play, host a
-        /// private or a public game) in place of the adventure ones.
+        /// private or a public game) in place of the adventure ones. It has no tutorial button: the lobby menu's PVP button
+        /// ids are quick play and the two hosts (LobbyMenu.ButtonId), and the PVP tutorial chapters start only from the
+        /// chapter selection that MenuState shows (the adventure tutorial of StartTutorial is no PVP level sequence).
         /// </summary>
         static GameObject LobbyMenu()
         {
@@ -194,6 +196,7 @@ namespace Player
             var host = play.transform.Find("HostGameButton").gameObject;
             host.name = "PVPHostPrivateButton";
             play.transform.Find("QuickPlayButton").name = "PVPQuickPlayButton";
+            Object.DestroyImmediate(play.transform.Find("TutorialButton").gameObject);
             Set(Add(Rect("PVPHostPublicButton", play), Lobby.MenuButtonType), "buttonId", "PVPHostPublic");
             return menu;
         }
