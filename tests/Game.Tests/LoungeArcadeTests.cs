@@ -53,10 +53,10 @@ namespace Game.Tests
             player.Type("!click CreatePublicRoomButton");
             player.WaitFor("[GameStateHobbyShop] started", Step);
             player.Type("!vrpoint right photoCameraData0/grabbable", "!vrpress right grip", "!wait 10", "!vrpress right trigger", "!wait 10", "!vrrelease right trigger");
-            player.WaitFor("previewUI/text: Parea/Photo/Upload", Step);
+            player.WaitFor("previewUI/text: Upload this photo to #", Step);
             player.Type("!vrpoint left YesButton", "!vrpress left trigger", "!wait 5", "!vrrelease left trigger");
             player.WaitFor("[BowserDiscord] photo uploaded", Step);
-            player.WaitFor("uploadedUI/text: Parea/Photo/Uploaded", Step);
+            player.WaitFor("uploadedUI/text: The photo was uploaded to #", Step);
             var photo = File.ReadAllBytes(Path.Combine(m_Services.Store, "photos", "photo1.png"));
             Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, photo.Take(4).ToArray());
         }

@@ -105,7 +105,7 @@ namespace Game.Tests
             var code = Regex.Match(server.WaitFor("created (hidden", Step), @"room '(\d+)'").Groups[1].Value;
             host.WaitFor("[GameStateHobbyShop] started", Step);
             // The code is shown on the host's player menu.
-            host.WaitFor("roomText: Parea/PrivateRoom " + code, Step);
+            host.WaitFor("roomText: Private room " + code, Step);
 
             foreach (var digit in code) guest.Type("!click AddNumberButton" + digit);
             guest.Type("!click JoinPrivateRoomButton");

@@ -95,7 +95,7 @@ namespace Game.Tests
                 for (var clock = System.Diagnostics.Stopwatch.StartNew(); turn == null && clock.Elapsed.TotalSeconds < Step; System.Threading.Thread.Sleep(100))
                     turn = host.Log.SkipWhile(l => !l.Contains("game state: PlayingState")).FirstOrDefault(l => l.StartsWith(message));
                 Assert.NotNull(turn);
-                Assert.Equal(lead == "One", turn.Contains("Ui/turnMeter/otherPlayerTurn"));
+                Assert.Equal(lead == "One", turn.Contains("'s turn"));
                 Assert.DoesNotContain(host.Log, l => l.StartsWith("[Exception]"));
             }
         }
