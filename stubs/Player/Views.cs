@@ -472,6 +472,8 @@ namespace Player
             var topLeft = Go(hud, "topLeft", root);
             var message = P(hud, "messageView", topLeft);
             Set(P(message, "controlPrompt"), "promptLocalizer", P(message, "localizer"));
+            // The message view's prompt names the skip-turn key (NonVrHudMessageView's "Ui/controlPrompts/gameplay/skipTurn").
+            Set(P(message, "controlPrompt"), "actionToDisplay", "GameplaySkipTurn");
             GroupView(P(hud, "groupView", topLeft));
 
             var bottomRight = Go(hud, "bottomRight", root);
