@@ -115,7 +115,7 @@ namespace Game.Tests
             [Fact]
             public void ANewcomerByTheRoomsCodeSeesTheEarlierVisitorAndTheShopAsTheyAre()
             {
-                v.Host.WaitFor("roomText: Parea/PrivateRoom " + v.Code, Step);
+                v.Host.WaitFor("roomText: Private room " + v.Code, Step);
                 v.Guest.WaitFor("[HobbyShopGame] inside room " + v.Code, Step);
                 v.Guest.WaitFor("[AvatarHandler] avatar of actor 1 ready", Step);
                 v.Guest.WaitFor("[book] BookTipsAndTricks open, page 2/3", Step);
