@@ -143,7 +143,9 @@ namespace Bowser.GroupLaunchParty
 
         public void SetPartyMaxSize(int size)
         {
+            int previous = maxSize;
             maxSize = Mathf.Clamp(size, 1, SLOT_COUNT);
+            if (maxSize != previous) Debug.Log($"[GroupLaunch] the party holds up to {maxSize}");
             NotifyAll();
         }
 
@@ -288,7 +290,7 @@ namespace Bowser.GroupLaunchParty
         private int selectedModule = NO_MODULE;
         private float countdown;
         private bool publicGame = true;
-        private bool wasOwner;
+        private bool wasOwner, wasLeader;
         private string sharedState;
 
         public GroupLaunch(IGroupLaunchUI ui, GroupLaunchParty party, GroupLaunchData data, PlayerManager playerManager, BlockManager blockManager, IGroupLaunchListener listener)
@@ -325,11 +327,13 @@ namespace Bowser.GroupLaunchParty
             party.End();
         }
 
+        /// <summary>The launch's host is set when this client takes the table over and when its visitor comes to lead the party (the one who hosts the game).</summary>
         private void CheckOwner()
         {
-            bool owner = IsOwner;
-            if (owner && !wasOwner) listener.OnGroupLaunchHostSet();
+            bool owner = IsOwner, leader = party.IsPartyLeaderLocalPlayer;
+            if (owner && !wasOwner || leader && !wasLeader) listener.OnGroupLaunchHostSet();
             wasOwner = owner;
+            wasLeader = leader;
         }
 
         public void Tick()

@@ -31,6 +31,9 @@ namespace Photon.Pun
         private static readonly HashSet<byte> interestGroups = new HashSet<byte>();
         private static readonly HashSet<byte> sendingDisabledGroups = new HashSet<byte>();
         private static readonly HashSet<GameObject> instantiated = new HashSet<GameObject>();
+        private static readonly Dictionary<int, string> lastSerialized = new Dictionary<int, string>();
+        private static bool serializationHooked;
+        private static float nextSerialization;
         private static ServerSettings serverSettings;
         private static ClientState state = ClientState.PeerCreated;
         private static AppSettings connectedSettings;
@@ -393,6 +396,31 @@ namespace Photon.Pun
             room.AddPlayer(LocalPlayer);
             currentRoom = room;
             if (offlineMode) state = ClientState.Joined;
+            lastSerialized.Clear();
+            if (serializationHooked) return;
+            serializationHooked = true;
+            EngineLoop.BeforeUpdate += SerializeViews;
+        }
+
+        /// <summary>
+        /// Every 1/SerializationRate seconds, online in a room with others: each active view this client controls has its
+        /// observed components write their values, sent to the other clients when they differ from the view's last sent ones.
+        /// </summary>
+        private static void SerializeViews()
+        {
+            if (offlineMode || currentRoom == null || currentRoom.PlayerCount < 2 || Time.time < nextSerialization) return;
+            nextSerialization = Time.time + 1f / SerializationRate;
+            foreach (var view in views.Values.ToArray())
+            {
+                if (view == null || !view.IsMine || !view.gameObject.activeInHierarchy || sendingDisabledGroups.Contains(view.Group)) continue;
+                var stream = new PhotonStream(true, null);
+                if (!view.Serialize(stream, new PhotonMessageInfo(LocalPlayer, ServerTimestamp, view))) continue;
+                var values = Wire.EncodeAll(stream.ToArray());
+                string written = values.ToString();
+                if (lastSerialized.TryGetValue(view.ViewID, out var last) && last == written) continue;
+                lastSerialized[view.ViewID] = written;
+                SendInRoom(new JObject { ["op"] = "serialize", ["to"] = "others", ["view"] = view.ViewID, ["values"] = values });
+            }
         }
 
         /// <summary>Takes the local player out of its room and removes the objects instantiated there.</summary>
@@ -480,6 +508,8 @@ namespace Photon.Pun
                     if (room == null) break;
                     var entered = new Player((string)m["nick"], (int)m["actor"], false);
                     room.AddPlayer(entered);
+                    // The newcomer gets every observed view's values with the next serialization.
+                    lastSerialized.Clear();
                     Callbacks<IInRoomCallbacks>(c => c.OnPlayerEnteredRoom(entered));
                     break;
                 case "left":
@@ -514,6 +544,10 @@ namespace Photon.Pun
                     var target = Find((int)m["view"]);
                     if (target == null) Debug.LogWarning($"Photon: received RPC \"{m["method"]}\" for view {m["view"]}, which does not exist here.");
                     else target.Execute((string)m["method"], Wire.DecodeAll(m["params"]), room?.GetPlayer((int)m["sender"]), (int)m["ts"]);
+                    break;
+                case "serialize":
+                    var observedView = Find((int)m["view"]);
+                    observedView?.Serialize(new PhotonStream(false, Wire.DecodeAll(m["values"])), new PhotonMessageInfo(room?.GetPlayer((int)m["sender"]), (int)m["ts"], observedView));
                     break;
                 case "event":
                     var data = new EventData { Code = (byte)m["code"] };

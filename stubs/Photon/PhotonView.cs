@@ -69,6 +69,8 @@ namespace Photon.Pun
             if (IsWriting) data.Add(value);
             else if (readIndex < data.Count) value = (T)data[readIndex++];
         }
+
+        internal object[] ToArray() => data.ToArray();
     }
 
     public interface IPunObservable
@@ -206,6 +208,14 @@ namespace Photon.Pun
         }
 
         public void RemoveCallbackTarget(IPhotonViewCallback obj) => viewCallbacks.Remove(obj);
+
+        /// <summary>Hands the stream to each observed component that is IPunObservable, in order; false when there is none.</summary>
+        internal bool Serialize(PhotonStream stream, PhotonMessageInfo info)
+        {
+            var observed = ObservedComponents.Where(c => c != null).OfType<IPunObservable>().ToArray();
+            foreach (var component in observed) component.OnPhotonSerializeView(stream, info);
+            return observed.Length > 0;
+        }
 
         /// <summary>
         /// Runs the RPC where the targets include this client: at once for All / MasterClient, on a later frame via the server;

@@ -172,6 +172,9 @@ namespace Player
             LoungePainting.Build((global::Bowser.PaintingRoom.PaintingRoomData)Get(data, "paintingRoomData"), go);
             // The group launch table: its join colliders, banners, names, kick buttons and leader symbols, one per party slot.
             var table = Get(data, "groupLaunchTableData");
+            // The table's view observes its observable proxy (MotherbrainGroupLaunch syncs the control type through it).
+            var launchData = (global::Bowser.GroupLaunchParty.GroupLaunchData)Get(table, "groupLaunchData");
+            launchData.photonView.ObservedComponents.Add(launchData.observableProxy);
             var ui = Get(table, "uiData");
             Many(ui, "gameModeSideButtons", Enum.GetValues(Type("Boardgame.LevelSequence+ControlType")).Length, (Component)ui);
             foreach (var part in new[] { table, Get(table, "tableVisualsData"), ui }) Slots(part, global::Bowser.GroupLaunchParty.GroupLaunchParty.SLOT_COUNT);

@@ -137,6 +137,7 @@ namespace Photon.RoomServer
                 case "inst":
                 case "destroy":
                 case "owner":
+                case "serialize":
                     if (room != null) Forward(client, room, m);
                     break;
             }

@@ -124,7 +124,8 @@ namespace Game.Tests
             }
 
             /// <summary>
-            /// The first visitor carries a module onto the table and joins in slot 0, the second joins in slot 1, the first presses
+            /// The first visitor carries a module onto the table and joins in slot 0, switches it to two heroes (the second's table
+            /// follows), the second joins in slot 1, the first presses
             /// start: both hand the launch to the host game, which boots and takes it as a join to the module's adventure; the room
             /// code service gives the group's code, the first to come hosts that room (no room has the code yet), the second joins it.
             /// </summary>
@@ -135,6 +136,9 @@ namespace Game.Tests
                     "!wait 10", "!vrrelease right grip", "!wait 30", "!vrtouch left tableSlotColliders0");
                 v.Host.WaitFor("[GroupLaunch] actor 1 joins the party in slot 0", Step);
                 v.Guest.WaitFor("groupLaunchTableData/uiData/timerText", Step);
+                // The leader switches the table to two heroes; the table's view serialization brings the mode to the guest.
+                v.Host.Type("!vrpoint right gameModeSideButtons1/selectable", "!vrpress right trigger", "!wait 5", "!vrrelease right trigger");
+                v.Guest.WaitFor("[GroupLaunch] the party holds up to 2", Step);
                 v.Guest.Type("!vrtouch left tableSlotColliders1");
                 v.Host.WaitFor("[GroupLaunch] actor 2 joins the party in slot 1", Step);
                 v.Host.Type("!vrpoint right startButton", "!vrpress right trigger", "!wait 5", "!vrrelease right trigger");
