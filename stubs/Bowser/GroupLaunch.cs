@@ -76,7 +76,6 @@ namespace Bowser.GroupLaunchParty
         [PunRPC] private void BowserGroupLaunchStartRPC(int player1, int player2, int player3, int player4, string groupId, int module, bool publicGame)
             => groupLaunch?.OnLaunch(player1, player2, player3, player4, groupId, module, publicGame);
         [PunRPC] private void BowserGroupLaunchJoinRPC(int slot, int actorNumber, int device, bool joining) => groupLaunch?.OnJoinRequested(slot, actorNumber, (RGXR_Device)device, joining);
-        [PunRPC] private void BowserGroupLaunchStateRPC(object[] state, PhotonMessageInfo info) => groupLaunch?.OnStateShared(state, info);
     }
 
     public static class GroupLaunchStateExtensions
@@ -260,7 +259,7 @@ namespace Bowser.GroupLaunchParty
 
     /// <summary>
     /// The table's state machine: no level, level chosen (waiting for a party), counting down, launched.
-    /// The table's owner decides and holds the joins its visitors ask for; the other clients follow the state it shares.
+    /// The table's owner decides and holds the joins its visitors ask for; the other clients follow its serialized state.
     /// </summary>
     public class GroupLaunch : IGroupLaunch, IGroupLaunchUIEvents, IPunObservable, ILogicLifecycle<GroupLaunch>
     {
@@ -291,7 +290,6 @@ namespace Bowser.GroupLaunchParty
         private float countdown;
         private bool publicGame = true;
         private bool wasOwner, wasLeader;
-        private string sharedState;
 
         public GroupLaunch(IGroupLaunchUI ui, GroupLaunchParty party, GroupLaunchData data, PlayerManager playerManager, BlockManager blockManager, IGroupLaunchListener listener)
         {
@@ -347,24 +345,6 @@ namespace Bowser.GroupLaunchParty
                 ui.UpdateTimer(countdown);
                 if (countdown <= 0f) Launch();
             }
-            ShareState();
-        }
-
-        private object[] State() => new object[] { (int)state, selectedModule, countdown, publicGame, party.Slots.ToArray(), party.LeaderActorNumber };
-
-        /// <summary>The owner sends the table's state to the others when it changes (the countdown by the second) and when the room's visitors change.</summary>
-        private void ShareState()
-        {
-            if (data.photonView == null || !PhotonNetwork.InRoom) return;
-            string now = string.Join(" ", state, selectedModule, Mathf.CeilToInt(countdown), publicGame, string.Join(",", party.Slots), party.LeaderActorNumber, PhotonNetwork.CurrentRoom.PlayerCount);
-            if (now == sharedState) return;
-            sharedState = now;
-            data.photonView.RPC("BowserGroupLaunchStateRPC", RpcTarget.Others, (object)State());
-        }
-
-        internal void OnStateShared(object[] values, PhotonMessageInfo info)
-        {
-            if (!IsOwner) OnPhotonSerializeView(new PhotonStream(false, values), info);
         }
 
         public void TrySelectingGameLevel(int moduleIndex, int slotIndex)
@@ -504,7 +484,12 @@ namespace Bowser.GroupLaunchParty
         {
             if (stream.IsWriting)
             {
-                foreach (var value in State()) stream.SendNext(value);
+                stream.SendNext((int)state);
+                stream.SendNext(selectedModule);
+                stream.SendNext(countdown);
+                stream.SendNext(publicGame);
+                stream.SendNext(party.Slots.ToArray());
+                stream.SendNext(party.LeaderActorNumber);
                 return;
             }
             var newState = (GroupLaunchState)(int)stream.ReceiveNext();

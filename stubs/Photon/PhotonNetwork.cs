@@ -497,12 +497,7 @@ namespace Photon.Pun
                     if (wasInLobby) Callbacks<ILobbyCallbacks>(c => c.OnLeftLobby());
                     if ((bool)m["created"]) Callbacks<IMatchmakingCallbacks>(c => c.OnCreatedRoom());
                     Callbacks<IMatchmakingCallbacks>(c => c.OnJoinedRoom());
-                    // Each kept message is handled as one of its own (an RPC that throws ends only its own).
-                    foreach (var cached in m["cache"])
-                    {
-                        try { Receive((JObject)cached); }
-                        catch (Exception e) { Debug.LogException(e); }
-                    }
+                    // The room's kept messages follow as messages of their own (RoomClient).
                     break;
                 case "entered":
                     if (room == null) break;

@@ -113,7 +113,7 @@ namespace Photon.Realtime
             // As Photon's client gets them, a room's cached messages come after its join, each on its own: they wait while
             // the message queue is paused (as a join callback may do).
             var cache = (string)message?["op"] == "joined" ? message["cache"] as JArray : null;
-            if (cache != null) message["cache"] = new JArray();
+            if (cache != null) message.Remove("cache");
             incoming.Enqueue(message);
             if (cache != null) foreach (JObject cached in cache) incoming.Enqueue(cached);
             EngineLoop.Post(Pump);
