@@ -148,10 +148,11 @@ public class JoiningGameState : GameState
                 return;
             }
 
-            // The group's room code names no room yet: this member hosts it (CreatingGameState takes the group's code).
+            // The group's room code names no room yet: this member hosts it (CreatingGameState takes the group's code) with the join's control type, as CreateGame sets it.
             if (gsm.playWithFriendsController.CheckState(out string groupRoomCode) && groupRoomCode == gsm.joinRoomCode && num == ErrorCode.GameDoesNotExist)
             {
                 gsm.createGameMode = CreateGameMode.Private;
+                GameHub.SetControlType(gsm.levelSequence.controlType);
                 gsm.GoToState(gsm.creatingGameState);
                 return;
             }

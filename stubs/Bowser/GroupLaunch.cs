@@ -259,7 +259,8 @@ namespace Bowser.GroupLaunchParty
 
     /// <summary>
     /// The table's state machine: no level, level chosen (waiting for a party), counting down, launched.
-    /// The table's owner decides and holds the joins its visitors ask for; the other clients follow its serialized state.
+    /// The table's owner (the room's master until a visitor who is not comes to lead the party and takes it over) decides and holds
+    /// the joins its visitors ask for; the other clients follow its serialized state.
     /// </summary>
     public class GroupLaunch : IGroupLaunch, IGroupLaunchUIEvents, IPunObservable, ILogicLifecycle<GroupLaunch>
     {
@@ -325,9 +326,13 @@ namespace Bowser.GroupLaunchParty
             party.End();
         }
 
-        /// <summary>The launch's host is set when this client takes the table over and when its visitor comes to lead the party (the one who hosts the game).</summary>
+        /// <summary>
+        /// The launch's host is set when this client takes the table over and when its visitor comes to lead the party (the one who
+        /// hosts the game): the leader takes the table's view over, so its choices reach the others through the view's serialization.
+        /// </summary>
         private void CheckOwner()
         {
+            if (party.IsPartyLeaderLocalPlayer && !IsOwner && PhotonNetwork.InRoom) data.photonView.RequestOwnership();
             bool owner = IsOwner, leader = party.IsPartyLeaderLocalPlayer;
             if (owner && !wasOwner || leader && !wasLeader) listener.OnGroupLaunchHostSet();
             wasOwner = owner;

@@ -148,9 +148,13 @@ namespace Game.Tests
                 var group = Regex.Match(v.Host.WaitFor("[SocialHub] Join received: destination RealmOfTheRatKing", Step), "group \"(\\w+)\"").Groups[1].Value;
                 Assert.Contains("group \"" + group + "\"", v.Guest.WaitFor("[SocialHub] Join received", Step));
                 foreach (var player in new[] { v.Host, v.Guest }) player.WaitFor("game state: PlayingState", Step);
-                var game = Regex.Match(v.Host.WaitFor("start_game", Step), @"game_id=\d+ game_type=RatKing").Value;
+                var start = v.Host.WaitFor("start_game", Step);
+                var game = Regex.Match(start, @"game_id=\d+ game_type=RatKing").Value;
                 Assert.NotEmpty(game);
                 Assert.Contains(game, v.Guest.WaitFor("start_game", Step));
+                // The table's two-hero mode: both play two heroes, in a room made for 2.
+                foreach (var line in new[] { start, v.Guest.WaitFor("start_game", Step) }) Assert.Contains("control_type=TwoHeroes", line);
+                v.Server.WaitFor("created (hidden, 2 max)", Step);
                 // No room had the group's code: the first of the two to come created it.
                 Assert.Single(new[] { v.Host, v.Guest }, player => player.Log.Any(line => line.Contains("OnPhotonJoinRoomFailed err: '32758'")));
                 Assert.Contains(group, System.IO.File.ReadAllText(System.IO.Path.Combine(v.Services.Store, "privateRooms.json")));
