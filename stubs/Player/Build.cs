@@ -246,13 +246,15 @@ namespace Player
 
         /// <summary>
         /// A dropdown's caption label and list template (inactive, copied when the list opens): Template/Viewport/Content/Item,
-        /// the item with its toggle and its label; the caption and each item label carry the game's content item marker with
-        /// a localized text (the game gives each option row its language's font; the caption is the first marker found).
+        /// the item with its toggle and its label; the caption and each item label carry the game's content item marker (the
+        /// caption is the first marker found), each item label with a localized text (the game gives each option row its
+        /// language's font); the caption has none, as it shows the current option's text, which a language refresh must keep.
         /// </summary>
         public static void DropdownTemplate(TMPro.TMP_Dropdown dropdown)
         {
             var caption = Rect("Caption", dropdown.gameObject);
-            var captionText = ContentItem(caption, caption);
+            var captionText = Add<TMPro.TextMeshProUGUI>(caption);
+            Add(caption, "NonVrDropdownContentItem");
             if (dropdown.captionText == null) dropdown.captionText = captionText;
             var template = Rect("Template", dropdown.gameObject, false);
             var item = Rect("Item", Rect("Content", Rect("Viewport", template)));

@@ -20,7 +20,8 @@ namespace Player
     ///   !type TEXT     types TEXT (no Enter)
     ///   !click NAME    clicks the active on-screen button of that object name (mouse moved onto it, pressed, released);
     ///                  NAME may be a path "Parent/Child" (the end of the object's transform path) when names repeat, and
-    ///                  NAME#N the N-th (from 0, in hierarchy order) of several objects so named (a list's clones)
+    ///                  NAME#N the N-th (from 0, in hierarchy order) of several objects so named (a list's clones; all are
+    ///                  counted, clickable or not, and the click waits until the N-th is clickable)
     ///   !drag NAME F   presses the mouse on the named slider at F (0..1) of its length from its left (bottom) end, drags, releases
     ///   !point X Y     moves the mouse over board tile (X, Y) of the level (through the main camera)
     ///   !pointat NAME  moves the mouse over the named object (the centre of its collider's or renderer's bounds; an on-screen
@@ -183,14 +184,15 @@ namespace Player
 
         /// <summary>
         /// The object NAME names (IsNamed) among the candidates; "NAME#N" names the N-th of them (from 0), in the order they
-        /// stand in the hierarchy (as a list's items, say), where several share NAME.
+        /// stand in the hierarchy (as a list's items, say), where several share NAME. With ready given, NAME names the first
+        /// ready one, and NAME#N counts them all but gives the N-th only once it is ready.
         /// </summary>
-        static T Named<T>(IEnumerable<T> candidates, string name) where T : Component
+        static T Named<T>(IEnumerable<T> candidates, string name, Func<T, bool> ready = null) where T : Component
         {
             int hash = name.LastIndexOf('#');
-            if (hash < 0 || !int.TryParse(name.Substring(hash + 1), out int index)) return candidates.FirstOrDefault(c => IsNamed(c.transform, name));
+            if (hash < 0 || !int.TryParse(name.Substring(hash + 1), out int index)) return candidates.FirstOrDefault(c => IsNamed(c.transform, name) && (ready == null || ready(c)));
             var named = candidates.Where(c => IsNamed(c.transform, name.Substring(0, hash))).OrderBy(c => HierarchyPlace(c.transform), StringComparer.Ordinal).ToList();
-            if (index < 0 || index >= named.Count) return null;
+            if (index < 0 || index >= named.Count || ready != null && !ready(named[index])) return null;
             Debug.Log($"[Player] {name}: {named.Count} so named, number {index} (from 0) picked");
             return named[index];
         }
@@ -241,7 +243,7 @@ namespace Player
         {
             Selectable target = null;
             Vector2 pos = default;
-            WaitFor(() => (target = Named(UnityEngine.Object.FindObjectsOfType<Selectable>().Where(s => s.isActiveAndEnabled && s.IsInteractable()), name)) != null, "a button named " + name);
+            WaitFor(() => (target = Named(UnityEngine.Object.FindObjectsOfType<Selectable>().Where(s => s.isActiveAndEnabled), name, s => s.IsInteractable())) != null, "a button named " + name);
             Step(() =>
             {
                 if (target == null) return;

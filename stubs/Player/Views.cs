@@ -416,7 +416,8 @@ namespace Player
                 var dd = P(row, "dropdown", go, typeof(TMP_Dropdown).FullName);
                 if (dd is TMP_Dropdown dropdown) DropdownTemplate(dropdown);
                 Tmp(row, "currentItem");
-                Tmp(row, "customCaptionText");
+                // The row's caption is the dropdown's own caption label, which shows the current option.
+                Set(row, "customCaptionText", (dd as TMP_Dropdown)?.captionText);
                 if (t == "NonVrSettingDropdown") P(row, "widthControl");
             }
             else if (t == "NonVrSettingSlider")

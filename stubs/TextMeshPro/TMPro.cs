@@ -324,6 +324,9 @@ namespace TMPro
 
         public void SetValueWithoutNotify(int input) => Set(input, false);
 
+        // The caption shows the current option once the dropdown starts, as the value may have been set before.
+        protected virtual void Start() => RefreshShownValue();
+
         // The value is an option index; the caption shows that option's text.
         private void Set(int input, bool sendCallback)
         {

@@ -21,10 +21,13 @@ namespace Game.Tests
             var gameContext = Build.Get(Object.FindObjectOfType<GameStartup>(), "gameContext") as GameContext;
             var settings = gameContext.userSettingsController;
             GamePlayer.Input.Type("!click SettingsTab");
+            // The language row shows the current language as its page opens.
+            string Caption() => Object.FindObjectsOfType<TMPro.TMP_Text>().FirstOrDefault(t => t.name == "Caption" && t.transform.parent.parent.name == "selectLanguageSetting")?.text;
+            GamePlayer.RunUntil(() => Caption() == "English", 600);
+            Assert.Equal("English", Caption());
             // The language dropdown opens its list (an item per option); clicking an option makes it the game's language.
             GamePlayer.Input.Type("!click selectLanguageSetting/dropdown");
             GamePlayer.Input.Type("!click Item 1: Français");
-            string Caption() => Object.FindObjectsOfType<TMPro.TMP_Text>().FirstOrDefault(t => t.name == "customCaptionText" && t.transform.parent.name == "selectLanguageSetting")?.text;
             GamePlayer.RunUntil(() => Caption() == "Français", 600);
             Assert.Equal("Français", Caption());
             Assert.False(Shown("Item 0: English"));

@@ -26,7 +26,7 @@ namespace Game.Tests
             var data = Directory.CreateDirectory(Path.Combine(m_Root, "data")).FullName;
             File.WriteAllText(Path.Combine(data, "versions.json"), "{\"titleId\": \"YOUR_RELEASE_TITLE_ID\", \"latestVersion\": \"1.1\", \"minimumVersion\": \"1.0\"}");
             File.WriteAllText(Path.Combine(data, "news.json"), "{\"newsItems\": [{\"newsId\": \"test-news\", \"timestamp\": \"2026-01-02T10:00:00Z\", " +
-                "\"localizedNewsItems\": [{\"locale\": \"en\", \"title\": \"Served news\", \"body\": \"A page from the service's data.\"}]}]}");
+                "\"localizedNewsItems\": [{\"locale\": \"en-US\", \"title\": \"Served news\", \"body\": \"A page from the service's data.\"}]}]}");
             m_Services = new GameServices(data, Path.Combine(m_Root, "store"));
             m_Services.Start(0);
 
