@@ -37,7 +37,7 @@ namespace Player
             GameData.Built["Piece_HeroBarbarian"] = () => Piece("HeroBarbarian", hero: true);
             GameData.Built["Piece_Rat"] = () => Piece("Rat");
             GameData.Built["Piece_WarlockMinion"] = () => Piece("WarlockMinion");
-            foreach (var id in new[] { "ElvenQueen", "TheUnspoken", "TheUnheard" }) GameData.Built["Piece_" + id] = () => Piece(id);
+            foreach (var id in new[] { "ElvenQueen", "TheUnspoken", "TheUnheard", "RootLord", "DruidHoundMaster", "DruidArcher" }) GameData.Built["Piece_" + id] = () => Piece(id);
             GameData.Built["Piece_EndLevelChest"] = () => Piece("EndLevelChest", EndLevelChest);
             GameData.Built["Piece_LevelEntrance"] = () => Piece("LevelEntrance", LevelEntrance);
             GameData.Built["Piece_LevelExit"] = () => Piece("LevelExit", LevelExit);
@@ -159,7 +159,10 @@ namespace Player
 
         /// <summary>
         /// The end-level chest: an interactable, and the chest the final boss's key flies into (EndGameChest, with the
-        /// PlayableDirector of its blank opening timeline and one lock on its lid).
+        /// PlayableDirector of its blank opening timeline and one lock on its lid). The one chest serves every adventure (all
+        /// run the Elven config's pieces): the Forest's end sequences also read its ForestEndGameChest (two locks, the first
+        /// boss's key goes into the first, the last boss's into the second, and a blank first lid), the Desert's its
+        /// EndGameChestProvider (pointing at its own EndGameChest).
         /// </summary>
         static void EndLevelChest(GameObject root)
         {
@@ -167,7 +170,14 @@ namespace Player
             Add<UnityEngine.Playables.PlayableDirector>(root).playOnAwake = false;
             var lockTransform = Obj("Lock", root);
             lockTransform.transform.localPosition = new Vector3(0, 0.5f, 0);
-            Set(Add(root, "Boardgame.EndGameChest"), "lockPositionTransforms", new[] { lockTransform.transform });
+            var chest = Add(root, "Boardgame.EndGameChest");
+            Set(chest, "lockPositionTransforms", new[] { lockTransform.transform });
+            var secondLock = Obj("Lock2", root);
+            secondLock.transform.localPosition = new Vector3(0.2f, 0.5f, 0);
+            var forestChest = Add(root, "Boardgame.ForestEndGameChest");
+            Set(forestChest, "lockPositionTransforms", new[] { lockTransform.transform, secondLock.transform });
+            Set(forestChest, "firstLidGameObjects", new[] { Obj("FirstLid", root, false) });
+            Set(Add(root, "Boardgame.EndGameChestProvider"), "endGameChest", chest);
         }
 
         /// <summary>The views of the tile effects (gas, acid, web, water, ...): one blank tile overlay prefab for each.</summary>
