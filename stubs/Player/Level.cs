@@ -167,7 +167,10 @@ namespace Player
         static void EndLevelChest(GameObject root)
         {
             Interactable(root, "None");
-            Add<UnityEngine.Playables.PlayableDirector>(root).playOnAwake = false;
+            var director = Add<UnityEngine.Playables.PlayableDirector>(root);
+            director.playOnAwake = false;
+            // The blank opening timeline plays once and stops (the Desert's sequence waits for the director to stop).
+            director.extrapolationMode = UnityEngine.Playables.DirectorWrapMode.None;
             var lockTransform = Obj("Lock", root);
             lockTransform.transform.localPosition = new Vector3(0, 0.5f, 0);
             var chest = Add(root, "Boardgame.EndGameChest");
