@@ -158,8 +158,14 @@ namespace Player
             Cards.CustomerCard(view, "closeUpCard", elements);
             var slots = Cards.Many(view, "cardSlots", 6, elements, "Boardgame.NonVR.CardShop.NonVrCardShopCardSlot").Cast<Component>().ToList();
             slots.Add(P(view, "limitedCardSlot", null, elements) as Component);
-            // Each card slot with its lock button (the PVP shop locks cards between shuffles).
-            foreach (var slot in slots) { Cards.ShopCardSlot(slot); Parts(P(slot, "lockButton", "NonVrCardShopLockButton") as Component); }
+            // Each card slot with its lock button (the PVP shop locks cards between shuffles), laid out in a row, the limited
+            // slot last: the shop finds the slot under the mouse by the slot's card rect (NonVrPVPShopView.GetBuyableCardSlotAtPosition).
+            for (int i = 0; i < slots.Count; i++)
+            {
+                Cards.ShopCardSlot(slots[i]);
+                Parts(P(slots[i], "lockButton", "NonVrCardShopLockButton") as Component);
+                slots[i].transform.localPosition = new Vector3(400 + 140 * i, 300, 0);
+            }
             // The units for sale (PVPShopController's five): MonsterButton0..4, each with its buy button (priced by a
             // NonVrCardShopButton on it) and lock button.
             for (int i = 0; i < 5; i++)
