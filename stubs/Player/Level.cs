@@ -44,6 +44,7 @@ namespace Player
             GameData.Built["Piece_AltarOfBlessing"] = () => Piece("AltarOfBlessing", Poi);
             GameData.Built["Piece_TreasureChest"] = () => Piece("TreasureChest", root => { Poi(root); Interactable(root, "Chest"); });
             GameData.Built["Piece_GoldPile"] = () => Piece("GoldPile", root => Set(Interactable(root, "GoldPile"), "pieceCanStandOnTopOfMe", true));
+            GameData.Built["Piece_Tombstone"] = () => Piece("Tombstone", root => Interactable(root, "Tombstone"));
             GameData.Built["Piece_Door1x1Tile"] = () => Piece("Door1x1Tile", root => Set(Interactable(root, "Door"), "blocksVisibility", true));
 
             GameData.Built["TileEffectsRegistry"] = TileEffectsRegistry;
