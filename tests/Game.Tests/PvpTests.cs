@@ -58,7 +58,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void BuyingAUnitInThePvpShopSpawnsItOnTheBuyersSideForItsPrice()
+        public void BuyingAUnitOnTheBuyersSideAndACardByMouseInThePvpShopForTheirPrices()
         {
             using var server = ChildPlayer.RoomServer(out var address);
             var (host, guest) = TwoTeamsInTheShop(server, address);
@@ -72,6 +72,11 @@ namespace Game.Tests
                 var spawned = host.WaitFor($") {unit}, pos:  [IntPoint2D[x=", Step);
                 Assert.Matches(@"x=[01], y=\d+\]", spawned);
                 host.WaitFor($"[screen] GlobalCanvas/PVPShop/PVPShopGUI(Clone)/moneySign: {1500 - cost}", Step);
+                // A regular card slot by mouse: the slot under the mouse shows its buy button (NonVrPVPShopView.Update), the
+                // card costs its CostInPVPShop.
+                host.Type("!pointat cardSlots_2", "!click cardSlots_2/buyButton/BuyButton");
+                host.WaitFor("[CardShopController] cardButton clicked. Sending buy card event", Step);
+                host.WaitFor($"[screen] GlobalCanvas/PVPShop/PVPShopGUI(Clone)/moneySign: {1500 - cost - 100}", Step);
                 Assert.DoesNotContain(host.Log, l => l.StartsWith("[Exception]"));
             }
         }
