@@ -441,6 +441,9 @@ public class PlayerAIBehaviourController
         moveToThere.y = UnityEngine.Polybrush.Math.Clamp(moveToThere.y, -myMovement, myMovement);
 
         IntPoint2D moveToTherePosition = piece.gridPos.min + moveToThere;
+        // The search for the nearest free tile starts on the board: from two tiles or more off it, it finds none.
+        moveToTherePosition.x = UnityEngine.Polybrush.Math.Clamp(moveToTherePosition.x, 0, heatMap.SizeX - 1);
+        moveToTherePosition.y = UnityEngine.Polybrush.Math.Clamp(moveToTherePosition.y, 0, heatMap.SizeY - 1);
         heatMap.FindClosestNonOccupiedDestination(new TileRect(moveToTherePosition), out TileRect movePosition);
         List<SerializableEvent> walkThere = new List<SerializableEvent>();
         Behaviour.MoveTowardsTile(walkThere, boardQuery, piece.gridPos, movePosition, piece.GetMoveRange(), out TileRect movePosition2, boardModel, false, true);
