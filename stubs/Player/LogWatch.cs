@@ -14,7 +14,8 @@ namespace Player
         static readonly List<string> s_Lines = new List<string>();
         static int s_Cursor;
 
-        internal static void Start() => Application.logMessageReceivedThreaded += (condition, _, __) => { lock (s_Lines) s_Lines.Add(condition); };
+        // The typed input's own "gave up waiting for a log line with TEXT" is not kept: the next "!until TEXT" would find it.
+        internal static void Start() => Application.logMessageReceivedThreaded += (condition, _, __) => { if (!condition.StartsWith("[Player] gave up waiting for")) lock (s_Lines) s_Lines.Add(condition); };
 
         internal static bool Next(string text)
         {
