@@ -24,7 +24,7 @@ namespace Game.Tests
         [Fact]
         public void EachAdventureStartsOnItsFirstFloor()
         {
-            foreach (var type in new[] { LevelSequence.GameType.Forest, LevelSequence.GameType.Desert })
+            foreach (var type in new[] { LevelSequence.GameType.Forest, LevelSequence.GameType.Desert, LevelSequence.GameType.Town })
             {
                 LevelTests.Type("!click SkirmishButton");
                 for (int i = 0; i < Array.IndexOf(LobbyOrder, type); i++) LevelTests.Type("!click NextAdventureButton");
