@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Game.Tests
@@ -18,7 +19,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheConsolesPvp2pPutsAHeroOfEachTeamOnTheBoard()
+        public void TheConsolesPvp2pPutsAHeroOfEachTeamOnTheBoardAndAHerosDeathPlacesATombstoneOnItsTile()
         {
             using var player = ChildPlayer.FirstBoot("-nonvr -pvp");
             player.Type("!click AcceptButton", "!wait 400", "pvpMap Elven");
@@ -28,6 +29,10 @@ namespace Game.Tests
             // The first hero is picked for the player (the character select), the second stands for the other team.
             player.Type("pvp2p", "!wait 200", "pvp2p");
             player.WaitFor("spawnCounter: 2", 60);
+            var hero = Regex.Match(player.WaitFor("AddPiece playerId:PlayerId{ 1 } piece:Piece (1) ", 60), @"Piece \(1\) (\w+), pos:  (\[IntPoint2D\[[^\]]*\]\])");
+            // BoardgameActionPieceDied: a PVP hero's death uses SpawnTombstone, which places a Tombstone on the hero's tile.
+            player.Type("!wait 60", "kill " + hero.Groups[1].Value);
+            player.WaitFor(") Tombstone, pos:  " + hero.Groups[2].Value, 60);
             Assert.DoesNotContain(player.Log, l => l.StartsWith("[Exception]"));
         }
     }
