@@ -600,13 +600,16 @@ namespace Player
             Set(info, "statusEffectPanelPrefab", c);
         }
 
-        /// <summary>NonVrPlayerHealthBar: the pivot, the state element groups, fill image, numbers, the armour backgrounds and the minion experience meter.</summary>
+        /// <summary>NonVrPlayerHealthBar: the pivot, the state element groups, fill image, numbers, the armour backgrounds and the minion experience meter (one blank level entry).</summary>
         static void HealthBar(Component bar)
         {
             Fields(bar, "healthBarPivot", "aliveHealthBarElements", "aliveIndependentElements", "downedElements", "deadElements", "healthFillImage", "healthNumbersText",
                 "unarmoredBackground", "armorGoneBackground", "armorRemainingBackground", "magicArmorBackground", "magicAndNormalArmorBackground", "magicArmorOverlay",
                 "barkArmorBackground", "barkArmorOverlay");
-            Fields(P(bar, "minionExperienceMeter"), "fillImage", "fillPreviewImage", "defaultFractionText", "currentLevelIcon", "nextLevelIcon", "meterGroup");
+            var meter = P(bar, "minionExperienceMeter");
+            Fields(meter, "fillImage", "fillPreviewImage", "defaultFractionText", "currentLevelIcon", "nextLevelIcon", "meterGroup");
+            // One level's cosmetics (blank icons, the default effect's colour): GetCosmeticsForLevel falls back to the first entry, and needs one.
+            Set(meter, "cosmeticsByLevel", new[] { Entry(Ui + "NonVrFillableMeterMinionExperience+LevelCosmetics") });
         }
 
         /// <summary>
@@ -712,6 +715,7 @@ namespace Player
             var skirmish = (GameObject)Get(view, "skirmishViewHolder");
             foreach (var f in new[] { "adventureText", "skirmishAdventureText", "skirmishPlayersText", "selectedHero2Text", "selectedHero3Text", "selectedHero4Text" }) Tmp(view, f, skirmish);
             Set(view, "skirmishHeroesLabels", Enumerable.Range(2, 3).Select(i => UiObj("SkirmishHero" + i + "Label", skirmish)).ToArray());
+            foreach (var b in new[] { "adventureDownButtonSkirmish", "adventureUpButtonSkirmish" }) Btn(view, b, skirmish, true);
             Go(view, "playAgainScreen", root, false);
             Go(view, "skirmishSettings", skirmish, false);
             var demo = P(view, "demoCompleteView", root, null, false);
