@@ -325,9 +325,17 @@ namespace Player
             foreach (var name in new[] { "Guardian", "Sorcerer", "Assassin", "Hunter", "Bard", "Warlock", "Barbarian" })
                 Paths(root, ("Pivot/" + name, "ClickableButton"), ("Pivot/Canvas/Info" + name + "/ButtonSelect", "ClickableButton"),
                     ("Pivot/Canvas/Info" + name + "/ButtonClose", "ClickableButton"), ("Pivot/Canvas/Disabled" + name, null));
-            // Spread out, so the laser can tell the buttons apart.
+            // Spread out, so the laser can tell the buttons apart: each hero's figure below its info buttons (close above
+            // select), every button a flat box the size of the lobby menu's, so none reaches a neighbour or the aiming hand.
             int i = 0;
             foreach (Transform info in root.transform.Find("Pivot/Canvas")) info.localPosition = new Vector3(-0.9f + 0.3f * (i / 2), i++ % 2 * 0.3f, 0f);
+            foreach (var box in root.transform.Find("Pivot").GetComponentsInChildren<BoxCollider>(true)) box.size = new Vector3(0.2f, 0.08f, 0.02f);
+            foreach (Transform info in root.transform.Find("Pivot/Canvas"))
+            {
+                if (!info.name.StartsWith("Info")) continue;
+                info.Find("ButtonClose").localPosition = new Vector3(0f, 0.1f, 0f);
+                root.transform.Find("Pivot/" + info.name.Substring(4)).localPosition = info.localPosition + new Vector3(0f, -0.15f, 0f);
+            }
             var banners = Obj("SelectHeroText", root, false);
             for (int n = 0; n < 5; n++) Obj("Order" + n, banners, false);
             Set(view, "selectHeroTextContainer", banners);
