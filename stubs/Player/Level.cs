@@ -37,7 +37,7 @@ namespace Player
             GameData.Built["Piece_HeroBarbarian"] = () => Piece("HeroBarbarian", hero: true);
             GameData.Built["Piece_Rat"] = () => Piece("Rat");
             GameData.Built["Piece_WarlockMinion"] = () => Piece("WarlockMinion");
-            foreach (var id in new[] { "ElvenQueen", "TheUnspoken", "TheUnheard", "RootLord", "DruidHoundMaster", "DruidArcher" }) GameData.Built["Piece_" + id] = () => Piece(id);
+            foreach (var id in new[] { "ElvenQueen", "TheUnspoken", "TheUnheard", "RootLord", "DruidHoundMaster", "DruidArcher", "MotherCy" }) GameData.Built["Piece_" + id] = () => Piece(id);
             GameData.Built["Piece_EndLevelChest"] = () => Piece("EndLevelChest", EndLevelChest);
             GameData.Built["Piece_LevelEntrance"] = () => Piece("LevelEntrance", LevelEntrance);
             GameData.Built["Piece_LevelExit"] = () => Piece("LevelExit", LevelExit);
