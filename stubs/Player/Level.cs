@@ -160,8 +160,8 @@ namespace Player
 
         /// <summary>
         /// The end-level chest: an interactable, and the chest the final boss's key flies into (EndGameChest, with the
-        /// PlayableDirector of its blank opening timeline and one lock on its lid). The one chest serves every adventure (all
-        /// run the Elven config's pieces): the Forest's end sequences also read its ForestEndGameChest (two locks, the first
+        /// PlayableDirector of its blank opening timeline and one lock on its lid). The one chest serves every adventure (every
+        /// config's pieces are clones of the same data): the Forest's end sequences also read its ForestEndGameChest (two locks, the first
         /// boss's key goes into the first, the last boss's into the second, and a blank first lid), the Desert's its
         /// EndGameChestProvider (pointing at its own EndGameChest).
         /// </summary>
