@@ -38,7 +38,7 @@ namespace Player
             GameData.Built["Piece_Rat"] = () => Piece("Rat");
             GameData.Built["Piece_RatKing"] = () => Piece("RatKing");
             GameData.Built["Piece_WarlockMinion"] = () => Piece("WarlockMinion");
-            foreach (var id in new[] { "ElvenQueen", "TheUnspoken", "TheUnheard", "RootLord", "DruidHoundMaster", "DruidArcher" }) GameData.Built["Piece_" + id] = () => Piece(id);
+            foreach (var id in new[] { "ElvenQueen", "TheUnspoken", "TheUnheard", "RootLord", "DruidHoundMaster", "DruidArcher", "MotherCy" }) GameData.Built["Piece_" + id] = () => Piece(id);
             GameData.Built["Piece_EndLevelChest"] = () => Piece("EndLevelChest", EndLevelChest);
             GameData.Built["Piece_LevelEntrance"] = () => Piece("LevelEntrance", LevelEntrance);
             GameData.Built["Piece_LevelExit"] = () => Piece("LevelExit", LevelExit);
@@ -161,8 +161,8 @@ namespace Player
 
         /// <summary>
         /// The end-level chest: an interactable, and the chest the final boss's key flies into (EndGameChest, with the
-        /// PlayableDirector of its blank opening timeline and one lock on its lid). The one chest serves every adventure (all
-        /// run the Elven config's pieces): the Forest's end sequences also read its ForestEndGameChest (two locks, the first
+        /// PlayableDirector of its blank opening timeline and one lock on its lid). The one chest serves every adventure (every
+        /// config's pieces are clones of the same data): the Forest's end sequences also read its ForestEndGameChest (two locks, the first
         /// boss's key goes into the first, the last boss's into the second, and a blank first lid), the Desert's its
         /// EndGameChestProvider (pointing at its own EndGameChest).
         /// </summary>
