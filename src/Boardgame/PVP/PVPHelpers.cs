@@ -64,12 +64,12 @@ namespace Boardgame.PVP
 
         /// <summary>
         /// Sends a game-over event with the remaining team as winner, only while in the playing
-        /// state.
+        /// state and not once the game is over.
         /// </summary>
         public static void GameOverCheckEndTurn(PieceAndTurnController pieceAndTurnController,
             SerializableEventQueue eventQueue, GameStates gameState)
         {
-            if (gameState != GameStates.PlayingState)
+            if (gameState != GameStates.PlayingState || pieceAndTurnController.GameOver)
             {
                 return;
             }
