@@ -18,9 +18,9 @@ namespace Boardgame.SerializableEvents.CustomEventHandlers
         /// </summary>
         public override void AfterResponse(SerializableEventQueue eventQueue, SerializableEvent serializableEvent)
         {
-            var newLevelSequence = levelSequenceConfiguration.GetNewLevelSequence((int)Time.timeSinceLevelLoad, postGameController.gameType, GameHub.ControlType);
-            // In PVP the game type comes from the hub, not from the post-game controller; the
-            // first sequence is then replaced.
+            var newLevelSequence = GameHub.GetGameMode == GameHub.GameMode.PVP ? null : levelSequenceConfiguration.GetNewLevelSequence((int)Time.timeSinceLevelLoad, postGameController.gameType, GameHub.ControlType);
+            // In PVP the game type comes from the hub, not from the post-game controller (whose
+            // adventure type the PVP level configuration does not hold).
             if (GameHub.GetGameMode == GameHub.GameMode.PVP)
             {
                 newLevelSequence = levelSequenceConfiguration.GetNewLevelSequence((int)Time.timeSinceLevelLoad, GameHub.GameType, GameHub.ControlType);
