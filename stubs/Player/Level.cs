@@ -46,6 +46,8 @@ namespace Player
             GameData.Built["Piece_GoldPile"] = () => Piece("GoldPile", root => Set(Interactable(root, "GoldPile"), "pieceCanStandOnTopOfMe", true));
             GameData.Built["Piece_Tombstone"] = () => Piece("Tombstone", root => Interactable(root, "Tombstone"));
             GameData.Built["Piece_Door1x1Tile"] = () => Piece("Door1x1Tile", root => Set(Interactable(root, "Door"), "blocksVisibility", true));
+            // The Desert's boss floor: the dune leviathan's three heads and tail, the invisible wizard and Ralma, who points at the wizard (blank bodies).
+            foreach (var id in new[] { "SnakeBoss", "SnakeTailBoss", "WizardBoss", "Ralma" }) GameData.Built["Piece_" + id] = () => Piece(id);
 
             GameData.Built["TileEffectsRegistry"] = TileEffectsRegistry;
             GameData.Built["AbovePieceInfo"] = AbovePieceInfo;
@@ -182,6 +184,24 @@ namespace Player
             Set(forestChest, "lockPositionTransforms", new[] { lockTransform.transform, secondLock.transform });
             Set(forestChest, "firstLidGameObjects", new[] { Obj("FirstLid", root, false) });
             Set(Add(root, "Boardgame.EndGameChestProvider"), "endGameChest", chest);
+        }
+
+        /// <summary>
+        /// The Desert boss's fake death (PrefabRegistry.desertBossFakeDeathSequenceTimeline): the holder the boss is moved under,
+        /// three spawn points for its copies, the emit effect's place and the PlayableDirector of its blank timeline (plays once).
+        /// </summary>
+        public static GameObject DesertBossFakeDeathTimeline()
+        {
+            var root = PrefabRoot("DesertBossFakeDeathSequenceTimeline");
+            var timeline = Add(root, "DesertBossFakeDeathSequenceTimeline");
+            var director = Add<UnityEngine.Playables.PlayableDirector>(root);
+            director.playOnAwake = false;
+            director.extrapolationMode = UnityEngine.Playables.DirectorWrapMode.None;
+            Set(timeline, "playableDirector", director);
+            Set(timeline, "bossPieceHolderTf", Obj("BossPieceHolder", root).transform);
+            Set(timeline, "bossEmitVFXTransform", Obj("BossEmitVFX", root).transform);
+            Set(timeline, "bossSpawnPoints", new[] { Obj("SpawnPoint0", root).transform, Obj("SpawnPoint1", root).transform, Obj("SpawnPoint2", root).transform });
+            return Prefab(root);
         }
 
         /// <summary>The views of the tile effects (gas, acid, web, water, ...): one blank tile overlay prefab for each.</summary>

@@ -221,6 +221,7 @@ namespace Player
             Set(registry, "CardShopGUI", Cards.CardShop());
             Set(registry, "handMenuViewPrefab", HandMenu.Prefab());
             Cards.FillPrefabRegistry(registry);
+            Set(registry, "desertBossFakeDeathSequenceTimeline", Level.DesertBossFakeDeathTimeline());
             return registry;
         }
 
