@@ -97,6 +97,12 @@ public class PVPPostGameController
             // This is captured before unloading, because the current scene can change while the
             // unload runs.
             var wasMySceneCurrent = _gameContext.gameStateMachine.levelManager.currentlyLoadedScene == sceneName;
+            // After a play again the next level is loaded already and the board state is its own: only the scene goes.
+            if (!wasMySceneCurrent)
+            {
+                MotherbrainSceneUtil.UnloadScene(sceneName);
+                return;
+            }
 
             //unload pvp handling
             _gameContext.gameStateMachine.levelManager.UnloadLevel(sceneName, () =>

@@ -59,9 +59,6 @@ namespace Game.Tests
                 {
                     for (var clock = Stopwatch.StartNew(); !AfterTheMatch(player).Any(l => l.Contains("game state: MenuState")); Thread.Sleep(100))
                         Assert.True(clock.Elapsed.TotalSeconds < Step, "no MenuState after the post game state");
-                    // One game over applied per match: one win screen loaded, one end of game tracked.
-                    Assert.Single(player.Log, l => l.Contains("scene loaded: PVPWinscreen"));
-                    Assert.Single(player.Log, l => l.Contains(" end_of_game "));
                     Assert.DoesNotContain(player.Log, l => l.StartsWith("[Exception]"));
                 }
             }

@@ -103,8 +103,26 @@ namespace Game.Tests
                     turn = host.Log.SkipWhile(l => !l.Contains("game state: PlayingState")).FirstOrDefault(l => l.StartsWith(message));
                 Assert.NotNull(turn);
                 Assert.Equal(lead == "One", turn.Contains("'s turn"));
+                // Deaths end the match as pvp-death-host/join.txt type it: each ends its first turns, then at the host's Guardian's
+                // turn its console kills the Sorcerers, the Guardian takes a card from the tombstone, and the console kills the Guardians.
+                var endTurn = new[] { "!until Current Turn localized text Your turn", "!wait 120", "!hold Tab 240" };
+                guest.Type(endTurn.Concat(endTurn).Concat(endTurn).ToArray());
+                host.Type(endTurn.Concat(endTurn).Concat(endTurn.Take(2)).ToArray());
+                host.Type("kill HeroSorcerer", "!until piece:Piece (50000001) Tombstone", "!wait 300", "!pointat HeroGuardian(nw 1)", "!wait 5", "!press left",
+                    "!wait 10", "!pointat Tombstone(nw 50000001)", "!wait 60", "!release left", "!until type: AddCardToPiece", "!wait 60", "kill HeroGuardian");
                 foreach (var player in new[] { host, guest })
+                    player.WaitFor("game state: PvpPostGameState", 4 * Step);
+                foreach (var player in new[] { host, guest })
+                    player.Type("!wait 300", "!click leaveGame");
+                foreach (var player in new[] { host, guest })
+                {
+                    for (var clock = System.Diagnostics.Stopwatch.StartNew(); !player.Log.SkipWhile(l => !l.Contains("PvpPostGameState")).Any(l => l.Contains("game state: MenuState")); System.Threading.Thread.Sleep(100))
+                        Assert.True(clock.Elapsed.TotalSeconds < Step, "no MenuState after the post game state");
+                    // One game over applied per match: one win screen loaded, one end of game tracked.
+                    Assert.Single(player.Log, l => l.Contains("scene loaded: PVPWinscreen"));
+                    Assert.Single(player.Log, l => l.Contains(" end_of_game "));
                     Assert.DoesNotContain(player.Log, l => l.StartsWith("[Exception]"));
+                }
             }
         }
     }
