@@ -38,6 +38,9 @@ namespace Player
             GameData.Built["Piece_Rat"] = () => Piece("Rat");
             GameData.Built["Piece_WarlockMinion"] = () => Piece("WarlockMinion");
             foreach (var id in new[] { "ElvenQueen", "TheUnspoken", "TheUnheard", "RootLord", "DruidHoundMaster", "DruidArcher" }) GameData.Built["Piece_" + id] = () => Piece(id);
+            // The Town boss floor's boss (with the rig of its end sequence) and the six monsters its hands carry.
+            GameData.Built["Piece_BossTown"] = () => Piece("BossTown", TownBoss);
+            foreach (var id in new[] { "GiantSpider", "GiantSlime", "Brookmare", "SilentSentinel", "Cavetroll", "BigBoiMutant" }) GameData.Built["Piece_" + id] = () => Piece(id);
             GameData.Built["Piece_EndLevelChest"] = () => Piece("EndLevelChest", EndLevelChest);
             GameData.Built["Piece_LevelEntrance"] = () => Piece("LevelEntrance", LevelEntrance);
             GameData.Built["Piece_LevelExit"] = () => Piece("LevelExit", LevelExit);
@@ -182,6 +185,24 @@ namespace Player
             Set(forestChest, "lockPositionTransforms", new[] { lockTransform.transform, secondLock.transform });
             Set(forestChest, "firstLidGameObjects", new[] { Obj("FirstLid", root, false) });
             Set(Add(root, "Boardgame.EndGameChestProvider"), "endGameChest", chest);
+        }
+
+        /// <summary>
+        /// The Town boss's end sequence rig (TownEndGameSequence finds it on the boss by name): an inactive child with a
+        /// TownEndGameSequenceTimeline, the PlayableDirector of its blank timeline (played once, then stopped) and the two
+        /// transforms the boss is held by while it plays.
+        /// </summary>
+        static void TownBoss(GameObject root)
+        {
+            var rig = Obj("TownEndGameSequenceTimeline", root, false);
+            var director = Add<UnityEngine.Playables.PlayableDirector>(rig);
+            director.playOnAwake = false;
+            director.extrapolationMode = UnityEngine.Playables.DirectorWrapMode.None;
+            var timeline = Add(rig, "TownEndGameSequenceTimeline");
+            Set(timeline, "playableDirector", director);
+            var bossParent = Obj("IngameBossParent", rig);
+            Set(timeline, "ingameBossParent", bossParent.transform);
+            Set(timeline, "ingameBossPieceHolder", Obj("IngameBossPieceHolder", bossParent).transform);
         }
 
         /// <summary>The views of the tile effects (gas, acid, web, water, ...): one blank tile overlay prefab for each.</summary>
