@@ -48,7 +48,9 @@ namespace Player
             GameData.Built["Piece_Tombstone"] = () => Piece("Tombstone", root => Interactable(root, "Tombstone"));
             GameData.Built["Piece_Door1x1Tile"] = () => Piece("Door1x1Tile", root => Set(Interactable(root, "Door"), "blocksVisibility", true));
             // The Desert's boss floor: the dune leviathan's three heads and tail, the invisible wizard and Ralma, who points at the wizard (blank bodies).
-            foreach (var id in new[] { "SnakeBoss", "SnakeTailBoss", "WizardBoss", "Ralma" }) GameData.Built["Piece_" + id] = () => Piece(id);
+            foreach (var id in new[] { "SnakeBoss", "SnakeTailBoss", "Ralma" }) GameData.Built["Piece_" + id] = () => Piece(id);
+            // The wizard (and his doppelgangers) with the trail his shuffle, focus fire and zaps play (a blank particle system).
+            GameData.Built["Piece_WizardBoss"] = () => Piece("WizardBoss", root => Add<ParticleSystem>(Tag(root, "Trail")));
 
             GameData.Built["TileEffectsRegistry"] = TileEffectsRegistry;
             GameData.Built["AbovePieceInfo"] = AbovePieceInfo;

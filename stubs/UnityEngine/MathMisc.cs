@@ -80,7 +80,7 @@ namespace UnityEngine
     [Serializable, JsonObject(MemberSerialization.OptIn)]
     public class AnimationCurve : IEquatable<AnimationCurve>
     {
-        private Keyframe[] m_Keys = new Keyframe[0];
+        [SerializeField] private Keyframe[] m_Keys = new Keyframe[0];
 
         public AnimationCurve() { }
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
