@@ -176,10 +176,8 @@ namespace Player
         static void EndLevelChest(GameObject root)
         {
             Interactable(root, "None");
-            var director = Add<UnityEngine.Playables.PlayableDirector>(root);
-            director.playOnAwake = false;
             // The blank opening timeline plays once and stops (the Desert's sequence waits for the director to stop).
-            director.extrapolationMode = UnityEngine.Playables.DirectorWrapMode.None;
+            var director = OnceDirector(root);
             var lockTransform = Obj("Lock", root);
             lockTransform.transform.localPosition = new Vector3(0, 0.5f, 0);
             var chest = Add(root, "Boardgame.EndGameChest");
@@ -200,10 +198,7 @@ namespace Player
         {
             var root = PrefabRoot("DesertBossFakeDeathSequenceTimeline");
             var timeline = Add(root, "DesertBossFakeDeathSequenceTimeline");
-            var director = Add<UnityEngine.Playables.PlayableDirector>(root);
-            director.playOnAwake = false;
-            director.extrapolationMode = UnityEngine.Playables.DirectorWrapMode.None;
-            Set(timeline, "playableDirector", director);
+            Set(timeline, "playableDirector", OnceDirector(root));
             Set(timeline, "bossPieceHolderTf", Obj("BossPieceHolder", root).transform);
             Set(timeline, "bossEmitVFXTransform", Obj("BossEmitVFX", root).transform);
             Set(timeline, "bossSpawnPoints", new[] { Obj("SpawnPoint0", root).transform, Obj("SpawnPoint1", root).transform, Obj("SpawnPoint2", root).transform });
@@ -218,14 +213,20 @@ namespace Player
         static void TownBoss(GameObject root)
         {
             var rig = Obj("TownEndGameSequenceTimeline", root, false);
-            var director = Add<UnityEngine.Playables.PlayableDirector>(rig);
-            director.playOnAwake = false;
-            director.extrapolationMode = UnityEngine.Playables.DirectorWrapMode.None;
             var timeline = Add(rig, "TownEndGameSequenceTimeline");
-            Set(timeline, "playableDirector", director);
+            Set(timeline, "playableDirector", OnceDirector(rig));
             var bossParent = Obj("IngameBossParent", rig);
             Set(timeline, "ingameBossParent", bossParent.transform);
             Set(timeline, "ingameBossPieceHolder", Obj("IngameBossPieceHolder", bossParent).transform);
+        }
+
+        /// <summary>The PlayableDirector of a blank timeline that waits to be played and stops once played (no play on awake, no hold).</summary>
+        static UnityEngine.Playables.PlayableDirector OnceDirector(GameObject go)
+        {
+            var director = Add<UnityEngine.Playables.PlayableDirector>(go);
+            director.playOnAwake = false;
+            director.extrapolationMode = UnityEngine.Playables.DirectorWrapMode.None;
+            return director;
         }
 
         /// <summary>The views of the tile effects (gas, acid, web, water, ...): one blank tile overlay prefab for each.</summary>

@@ -12,7 +12,7 @@ namespace Game.Tests
     {
         const int Step = 120;
 
-        static IEnumerable<string> AfterTheMatch(ChildPlayer player) => player.Log.SkipWhile(l => !l.Contains("game state: PvpPostGameState"));
+        internal static IEnumerable<string> AfterTheMatch(ChildPlayer player) => player.Log.SkipWhile(l => !l.Contains("game state: PvpPostGameState"));
 
         [Fact]
         public void AConcededMatchEndsWithTheOtherTeamsWinAndBothPlayersGoBackToThePvpLobby()

@@ -116,7 +116,7 @@ namespace Game.Tests
                     player.Type("!wait 300", "!click leaveGame");
                 foreach (var player in new[] { host, guest })
                 {
-                    for (var clock = System.Diagnostics.Stopwatch.StartNew(); !player.Log.SkipWhile(l => !l.Contains("PvpPostGameState")).Any(l => l.Contains("game state: MenuState")); System.Threading.Thread.Sleep(100))
+                    for (var clock = System.Diagnostics.Stopwatch.StartNew(); !PvpMatchTests.AfterTheMatch(player).Any(l => l.Contains("game state: MenuState")); System.Threading.Thread.Sleep(100))
                         Assert.True(clock.Elapsed.TotalSeconds < Step, "no MenuState after the post game state");
                     // One game over applied per match: one win screen loaded, one end of game tracked.
                     Assert.Single(player.Log, l => l.Contains("scene loaded: PVPWinscreen"));
