@@ -95,14 +95,13 @@ namespace Game.Tests
                 foreach (var player in new[] { host, guest })
                     player.WaitFor("game state: PlayingState", Step);
                 // The team that does not start gets the initial lead; the first turn is the starting team's (host: team
-                // one, guest: team two): the host's turn message names the other player's turn or its own.
+                // one, guest: team two): at each turn's start the host's turn indicator logs its own turn or the other player's name.
                 var lead = Regex.Match(host.WaitFor("SyncGameStats 0-0 InLead:", Step), @"InLead:(\w+)").Groups[1].Value;
-                const string message = "[screen] GlobalCanvas/HudFront/NonVrHudView(Clone)/topLeft/messageView/localizer: ";
                 string turn = null;
                 for (var clock = System.Diagnostics.Stopwatch.StartNew(); turn == null && clock.Elapsed.TotalSeconds < Step; System.Threading.Thread.Sleep(100))
-                    turn = host.Log.SkipWhile(l => !l.Contains("game state: PlayingState")).FirstOrDefault(l => l.StartsWith(message));
+                    turn = host.Log.SkipWhile(l => !l.Contains("enter state PlayingState")).FirstOrDefault(l => l.StartsWith("[HandTurnIndicator] Current "));
                 Assert.NotNull(turn);
-                Assert.Equal(lead == "One", turn.Contains("'s turn"));
+                Assert.Equal(lead == "One", turn.StartsWith("[HandTurnIndicator] Current turn player name "));
                 // Deaths end the match as pvp-death-host/join.txt type it: each ends its first turns, then at the host's Guardian's
                 // turn its console kills the Sorcerers, the Guardian takes a card from the tombstone, and the console kills the Guardians.
                 var endTurn = new[] { "!until Current Turn localized text Your turn", "!wait 120", "!hold Tab 240" };
