@@ -54,6 +54,8 @@ namespace Player
             foreach (var id in new[] { "SnakeBoss", "SnakeTailBoss", "Ralma" }) GameData.Built["Piece_" + id] = () => Piece(id);
             // The wizard (and his doppelgangers) with the trail his shuffle, focus fire and zaps play (a blank particle system).
             GameData.Built["Piece_WizardBoss"] = () => Piece("WizardBoss", root => Add<ParticleSystem>(Tag(root, "Trail")));
+            // The Mad Elven King's two hands (blank bodies with the rig their visual state handler moves).
+            foreach (var id in new[] { "MadElvenKingHandLeft", "MadElvenKingHandRight" }) GameData.Built["Piece_" + id] = () => Piece(id, BossHand);
 
             GameData.Built["TileEffectsRegistry"] = TileEffectsRegistry;
             GameData.Built["AbovePieceInfo"] = AbovePieceInfo;
@@ -218,6 +220,19 @@ namespace Player
             var bossParent = Obj("IngameBossParent", rig);
             Set(timeline, "ingameBossParent", bossParent.transform);
             Set(timeline, "ingameBossPieceHolder", Obj("IngameBossPieceHolder", bossParent).transform);
+        }
+
+        /// <summary>
+        /// A boss hand's rig (BossHandVisualStateHandler, the charge and smash sequences): the hand held in the air, tagged
+        /// AttackAnimator, with its animator and the PersistentAnimatorBools the handler sets its poses on, and the crystal under
+        /// its base plate (WobbleHolder/MadElvenKingHandCrystal), shown while the hand is up.
+        /// </summary>
+        static void BossHand(GameObject root)
+        {
+            var hand = Tag(root, "AttackAnimator");
+            hand.transform.localPosition = new Vector3(0, 1.5f, 0);
+            Set(Add(hand, "PersistentAnimatorBools"), "animator", Add<Animator>(hand));
+            Obj("MadElvenKingHandCrystal", Obj("WobbleHolder", root));
         }
 
         /// <summary>The PlayableDirector of a blank timeline that waits to be played and stops once played (no play on awake, no hold).</summary>
