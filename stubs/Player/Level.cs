@@ -42,6 +42,8 @@ namespace Player
             // The Town boss floor's boss (with the rig of its end sequence) and the six monsters its hands carry.
             GameData.Built["Piece_BossTown"] = () => Piece("BossTown", TownBoss);
             foreach (var id in new[] { "GiantSpider", "GiantSlime", "Brookmare", "SilentSentinel", "Cavetroll", "BigBoiMutant" }) GameData.Built["Piece_" + id] = () => Piece(id);
+            // The walls the Town boss raises along the floor's wall placeholders (TownBossWallAbility): a blank breakable wall.
+            GameData.Built["Piece_TownBreakableWall"] = () => Piece("TownBreakableWall", root => Interactable(root, "TownBreakableWall"));
             GameData.Built["Piece_EndLevelChest"] = () => Piece("EndLevelChest", EndLevelChest);
             GameData.Built["Piece_LevelEntrance"] = () => Piece("LevelEntrance", LevelEntrance);
             GameData.Built["Piece_LevelExit"] = () => Piece("LevelExit", LevelExit);
@@ -208,7 +210,7 @@ namespace Player
         /// <summary>
         /// The Town boss's end sequence rig (TownEndGameSequence finds it on the boss by name): an inactive child with a
         /// TownEndGameSequenceTimeline, the PlayableDirector of its blank timeline (played once, then stopped) and the two
-        /// transforms the boss is held by while it plays.
+        /// transforms the boss is held by while it plays; and the rig of its hands' intro.
         /// </summary>
         static void TownBoss(GameObject root)
         {
@@ -218,6 +220,12 @@ namespace Player
             var bossParent = Obj("IngameBossParent", rig);
             Set(timeline, "ingameBossParent", bossParent.transform);
             Set(timeline, "ingameBossPieceHolder", Obj("IngameBossPieceHolder", bossParent).transform);
+            // The hands' intro (EnemyBossHandsIntro finds it on the boss by name): a blank timeline that plays once, no sounds.
+            var intro = Add(Obj("MadElvenKingHandsIntroTimeline", root), "Boardgame.IntroSequences.MadElvenKingHandsIntroTimeline");
+            Set(intro, "playableDirector", OnceDirector(intro.gameObject));
+            var sounds = Add(intro.gameObject, "Boardgame.Sound.TimelineSoundTriggerController");
+            Set(sounds, "timelineSoundTriggers", System.Array.CreateInstance(Type("Boardgame.Sound.TimelineSoundTrigger"), 0));
+            Set(intro, "timelineSoundTriggerController", sounds);
         }
 
         /// <summary>The PlayableDirector of a blank timeline that waits to be played and stops once played (no play on awake, no hold).</summary>
