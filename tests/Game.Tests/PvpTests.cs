@@ -35,7 +35,8 @@ namespace Game.Tests
         /// <summary>
         /// Two PVP players against the room server: the host hosts a private game and takes team one, the guest joins by
         /// the room code and takes team two; both get ready, vote the map, pick their two heroes at the same moment (neither
-        /// waits for the other's picks) and are in the PVP shop.
+        /// waits for the other's picks; the host the Guardian and the Sorcerer, the guest the Hunter and the Rogue, as
+        /// pvp-death-join.txt) and are in the PVP shop.
         /// </summary>
         static (ChildPlayer host, ChildPlayer guest) TwoTeamsInTheShop(ChildPlayer server, string address)
         {
@@ -50,8 +51,8 @@ namespace Game.Tests
             guest.WaitFor("game state: TeamSelectState", Step);
             guest.Type("!wait 120", "!click team2Button");
             host.Type("!wait 120", "!click team1Button", "!click startGameButton");
-            foreach (var player in new[] { host, guest })
-                player.Type("!click readyButton", "!click optionPrefab(Clone)/selectButton", "!click HeroGuardian", "!click selectButton", "!click HeroSorcerer", "!click selectButton");
+            host.Type("!click readyButton", "!click optionPrefab(Clone)/selectButton", "!click HeroGuardian", "!click selectButton", "!click HeroSorcerer", "!click selectButton");
+            guest.Type("!click readyButton", "!click optionPrefab(Clone)/selectButton", "!click HeroHunter", "!click selectButton", "!click HeroRogue", "!click selectButton");
             foreach (var player in new[] { host, guest })
                 player.WaitFor("[screen] GlobalCanvas/PVPShop/PVPShopGUI(Clone)/moneySign: 1500", Step);
             return (host, guest);
@@ -103,7 +104,9 @@ namespace Game.Tests
                 Assert.NotNull(turn);
                 Assert.Equal(lead == "One", turn.StartsWith("[HandTurnIndicator] Current turn player name "));
                 // Deaths end the match as pvp-death-host/join.txt type it: each ends its first turns, then at the host's Guardian's
-                // turn its console kills the Sorcerers, the Guardian takes a card from the tombstone, and the console kills the Guardians.
+                // turn its console kills the host's Sorcerer, the Guardian takes a card from the tombstone, and the console kills the
+                // host's Guardian; the guest has neither, so team two keeps its Hunter (its second pick is the Rogue, or the
+                // Barbarian when its first hero's arrival resets the select before that pick) and wins.
                 var endTurn = new[] { "!until Current Turn localized text Your turn", "!wait 120", "!hold Tab 240" };
                 guest.Type(endTurn.Concat(endTurn).Concat(endTurn).ToArray());
                 host.Type(endTurn.Concat(endTurn).Concat(endTurn.Take(2)).ToArray());
