@@ -35,8 +35,8 @@ namespace Game.Tests
         /// <summary>
         /// Two PVP players against the room server: the host hosts a private game and takes team one, the guest joins by
         /// the room code and takes team two; both get ready, vote the map, pick their two heroes at the same moment (neither
-        /// waits for the other's picks; the host the Guardian and the Sorcerer, the guest the Hunter and the Rogue, as
-        /// pvp-death-join.txt) and are in the PVP shop.
+        /// waits for the other's picks, each for its own first hero's placing before its second pick; the host the Guardian
+        /// and the Sorcerer, the guest the Hunter and the Rogue, as pvp-death-join.txt) and are in the PVP shop.
         /// </summary>
         static (ChildPlayer host, ChildPlayer guest) TwoTeamsInTheShop(ChildPlayer server, string address)
         {
@@ -51,8 +51,12 @@ namespace Game.Tests
             guest.WaitFor("game state: TeamSelectState", Step);
             guest.Type("!wait 120", "!click team2Button");
             host.Type("!wait 120", "!click team1Button", "!click startGameButton");
-            host.Type("!click readyButton", "!click optionPrefab(Clone)/selectButton", "!click HeroGuardian", "!click selectButton", "!click HeroSorcerer", "!click selectButton");
-            guest.Type("!click readyButton", "!click optionPrefab(Clone)/selectButton", "!click HeroHunter", "!click selectButton", "!click HeroRogue", "!click selectButton");
+            // Each clicks its second hero once its own first is placed: that placing resets the select's highlight
+            // (NonVrCharacterSelectController.OnMyPieceAddedToTurnQueue), as the README's scripts wait for it.
+            host.Type("!click readyButton", "!click optionPrefab(Clone)/selectButton", "!click HeroGuardian", "!click selectButton",
+                "!until AddPiece playerId:PlayerId{ 1 }", "!click HeroSorcerer", "!click selectButton");
+            guest.Type("!click readyButton", "!click optionPrefab(Clone)/selectButton", "!click HeroHunter", "!click selectButton",
+                "!until AddPiece playerId:PlayerId{ 2 }", "!click HeroRogue", "!click selectButton");
             foreach (var player in new[] { host, guest })
                 player.WaitFor("[screen] GlobalCanvas/PVPShop/PVPShopGUI(Clone)/moneySign: 1500", Step);
             return (host, guest);
@@ -105,8 +109,7 @@ namespace Game.Tests
                 Assert.Equal(lead == "One", turn.StartsWith("[HandTurnIndicator] Current turn player name "));
                 // Deaths end the match as pvp-death-host/join.txt type it: each ends its first turns, then at the host's Guardian's
                 // turn its console kills the host's Sorcerer, the Guardian takes a card from the tombstone, and the console kills the
-                // host's Guardian; the guest has neither, so team two keeps its Hunter (its second pick is the Rogue, or the
-                // Barbarian when its first hero's arrival resets the select before that pick) and wins.
+                // host's Guardian; the guest has neither, so team two keeps its Hunter (and its Rogue) and wins.
                 var endTurn = new[] { "!until Current Turn localized text Your turn", "!wait 120", "!hold Tab 240" };
                 guest.Type(endTurn.Concat(endTurn).Concat(endTurn).ToArray());
                 host.Type(endTurn.Concat(endTurn).Concat(endTurn.Take(2)).ToArray());
