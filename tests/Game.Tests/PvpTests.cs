@@ -113,7 +113,9 @@ namespace Game.Tests
                 var endTurn = new[] { "!until Current Turn localized text Your turn", "!wait 120", "!hold Tab 240" };
                 guest.Type(endTurn.Concat(endTurn).Concat(endTurn).ToArray());
                 host.Type(endTurn.Concat(endTurn).Concat(endTurn.Take(2)).ToArray());
-                host.Type("kill HeroSorcerer", "!until piece:Piece (50000001) Tombstone", "!wait 300", "!pointat HeroGuardian(nw 1)", "!wait 5", "!press left",
+                // Both pick at the same moment, so the Guardian's network id is the order in which the four heroes arrived.
+                var guardian = Regex.Match(host.WaitFor("AddPiece playerId:PlayerId{ 1 } piece:Piece (", Step), @"Piece \((\d+)\)").Groups[1].Value;
+                host.Type("kill HeroSorcerer", "!until piece:Piece (50000001) Tombstone", "!wait 300", $"!pointat HeroGuardian(nw {guardian})", "!wait 5", "!press left",
                     "!wait 10", "!pointat Tombstone(nw 50000001)", "!wait 60", "!release left", "!until type: AddCardToPiece", "!wait 60", "kill HeroGuardian");
                 foreach (var player in new[] { host, guest })
                     player.WaitFor("game state: PvpPostGameState", 4 * Step);
