@@ -104,13 +104,13 @@ public class ARContentCamera : MonoBehaviour{
         // either clamp limit.
         if (cameraScale > 0.0001f && cameraScale < 10000f){
             if (useDeltas){
-                // The result is placed about the world origin, not scaledObjectOrigin. With scale
+                // The result is placed about scaledObjectOrigin, as in non-delta mode. With scale
                 // 2, origin (0,0,0), the camera at (0,1,2) and identity rotation, it lands at
                 // (0,0.5,1).
                 scaledContentCamera.transform.rotation = rotationDelta * trackingDataCamera.transform.rotation;
 
                 var posDelta = trackingDataCamera.transform.position - scaledObjectOrigin;
-                scaledContentCamera.transform.position = rotationDelta * (posDelta / cameraScale);
+                scaledContentCamera.transform.position = scaledObjectOrigin + rotationDelta * (posDelta / cameraScale);
             }
             else{
                 // Local values, so this is relative to the content camera's parent.
