@@ -636,7 +636,7 @@ public class ARController : BaseARController
         RefreshAnchor(anchor);
         
         arAbstractionManager.SetOrigin(arAbstractionManager.GetOriginTransform().position -
-                                       anchor.contentSpaceAnchor.transform.position + this.originOffset);
+                                       (anchor.contentSpaceAnchor.transform.position + this.originOffset));
 
         latestOrientationChange = Time.time;
     }
@@ -682,7 +682,7 @@ public class ARController : BaseARController
     private void ExitAR()
     {
         // AR is switched off on the manager in both EnterAR and ExitAR.
-        arAbstractionManager.SetAREnabled(false);
+        arAbstractionManager?.SetAREnabled(false);
         UpdateBasementState(false);
         gameContext.ShowBasementBackground(gameContext.userSettingsController.ShowBasement);
         isInAR = false;
