@@ -168,8 +168,7 @@ namespace AlmeTo
         }
 
         /// <summary>
-        /// Clearing first is required, since BuildConfig uses Add and would throw on keys that are
-        /// already present.
+        /// Clearing first is required, so that keys no longer in the file do not remain.
         /// </summary>
         public void ReloadFromFile()
         {
@@ -193,13 +192,13 @@ namespace AlmeTo
             for (int i = 0; i < textLines.Length; i++)
             {
                
-                // Lines without '=' are skipped; Split keeps only the first two parts, so "a=b=c"
-                // stores "b".
+                // Lines without '=' are skipped; Split stops at the first '=', so "a=b=c"
+                // stores "b=c".
                 if (textLines[i].Contains("="))
                 {
-                    string[] bits = textLines[i].Split('=');
-                    // A key repeated in the file makes Add throw.
-                    values.Add(bits[0].Trim(), bits[1].Trim());
+                    string[] bits = textLines[i].Split(new[] { '=' }, 2);
+                    // A key repeated in the file keeps its last value.
+                    values[bits[0].Trim()] = bits[1].Trim();
                     loadedConfig += bits[0].Trim() + "=" + bits[1].Trim() + "\n"; 
                 }
             }
