@@ -38,8 +38,8 @@ public class Barrage : GameplaySequence
 			SequentialSequence attackSequence = new SequentialSequence();
 			for (int i = 0; i < attackCount; i++)
 			{
-				// The same weighted pool is refilled every volley, so a tile left from an earlier
-				// volley is added again and can carry more than one weight entry.
+				// A fresh weighted pool is filled every volley, so each tile carries one weight entry.
+				weightedRandom = new WeightedRandom<IntPoint2D>();
 				ApplyWeightedRandomToAreaOfEffect(areaOfEffect, weightedRandom, corrupted, pieceAndTurnController, attacker.piece);
 				// Removing each drawn tile means the three tiles within one volley are distinct
 				// picks from the pool.
@@ -199,12 +199,21 @@ public class Barrage : GameplaySequence
 	[SerializeField]
 	private DataKeys.VFXId impactID;
 
+	private int? baseDamage;
+
+	private int? baseCorruptedDamage;
+
 	internal override ISequenceNode BuildSequence(AbilityContext abilityContext, Boardgame.GameContext gameContext)
 	{
-		// Auto-balance overwrites the serialized fields on this component, so each later cast
-		// starts from the value already scaled by earlier casts.
-		damage = Damage.CalculateAutoBalanceSingleSourceDamage(abilityContext.attacker.piece, damage, Ability.DamageAutoBalance);
-		corruptedDamage = Damage.CalculateAutoBalanceSingleSourceDamage(abilityContext.attacker.piece, corruptedDamage, Ability.DamageAutoBalance);
+		// Auto-balance overwrites the serialized fields on this component, scaling each cast
+		// from the values held before the first cast.
+		if (!baseDamage.HasValue)
+		{
+			baseDamage = damage;
+			baseCorruptedDamage = corruptedDamage;
+		}
+		damage = Damage.CalculateAutoBalanceSingleSourceDamage(abilityContext.attacker.piece, baseDamage.Value, Ability.DamageAutoBalance);
+		corruptedDamage = Damage.CalculateAutoBalanceSingleSourceDamage(abilityContext.attacker.piece, baseCorruptedDamage.Value, Ability.DamageAutoBalance);
 		return new BarrageDamageSequence(abilityContext, this, gameContext.pieceAndTurnController, gameContext.boardModel);
 	}
 }
