@@ -503,6 +503,7 @@ public class EventsRecorder
     public void StartRecording()
     {
         eventsHistoryQueue.Clear();
+        recordedActionDataSyncHistory.Clear();
 
         recordedGameState = gameContext.pieceAndTurnController.SerializeGameState();
         recordedNetworkIdentifier = NetworkIDController.getLocalNetworkIdentifier();
@@ -630,7 +631,8 @@ public class EventsRecorder
     // Load the recorded data from persistent storage
     public void LoadRecording()
     {
-        using FileStream fileStream = File.Open(Application.persistentDataPath + fileName, FileMode.OpenOrCreate);
+        if (!File.Exists(Application.persistentDataPath + fileName)) return;
+        using FileStream fileStream = File.Open(Application.persistentDataPath + fileName, FileMode.Open);
         using BinaryReader binaryReader = new BinaryReader(fileStream);
         recordedNetworkIdentifier = binaryReader.ReadInt32();
         recordedLevelName = binaryReader.ReadString();
