@@ -1105,13 +1105,16 @@ namespace Boardgame.AIDirector
             {
                 // add a few minions to the mix...
                 // summon the root lord too
-                PieceSpawnSettings settingsRootLord = new PieceSpawnSettings(BoardPieceId.RootLord, Team.Two)
-                  .SetSpawnTile(acceptableTiles[0])
-                  .SetRandomRotation(rng)
-                  .SetHasBloodhound(PieceSpawnSettings.BloodHoundStatus.Enabled)
-                  .AddEffectState(EffectStateType.KeyEndChest)
-                  .AddEffectState(EffectStateType.AIDirectorAmbientEnemy);
-                context.spawner.SpawnPiece(context, settingsRootLord, ref boardState);
+                if (acceptableTiles.Count > 0)
+                {
+                    PieceSpawnSettings settingsRootLord = new PieceSpawnSettings(BoardPieceId.RootLord, Team.Two)
+                      .SetSpawnTile(acceptableTiles[0])
+                      .SetRandomRotation(rng)
+                      .SetHasBloodhound(PieceSpawnSettings.BloodHoundStatus.Enabled)
+                      .AddEffectState(EffectStateType.KeyEndChest)
+                      .AddEffectState(EffectStateType.AIDirectorAmbientEnemy);
+                    context.spawner.SpawnPiece(context, settingsRootLord, ref boardState);
+                }
 
                 int numMinionsToSpawn = Mathf.Min(5, acceptableTiles.Count);
                 BoardPieceId[] MinionsToSpawn = { BoardPieceId.DruidHoundMaster, BoardPieceId.DruidArcher };
