@@ -689,8 +689,13 @@ namespace Boardgame.AIDirector
             PlayerBlob maxBlob = null;
             int max = 0;
 
-            // CalculatePlayerBlobs returns null when there are no heroes, so this loop needs at
-            // least one hero. Ties keep the earlier blob.
+            // CalculatePlayerBlobs returns null when there are no heroes, and then there is no
+            // blob. Ties keep the earlier blob.
+            if (playerBlobs == null)
+            {
+                return null;
+            }
+
             for (int i = 0; i < playerBlobs.Count; i++)
             {
                 var p = playerBlobs[i];
@@ -734,9 +739,15 @@ namespace Boardgame.AIDirector
         /// <summary>
         /// Sorts the list in place by squared distance from each zone's min tile to the blob's
         /// world position and returns the same list. The sort is unstable, so tied zones may swap.
+        /// With no blob the list is returned unsorted.
         /// </summary>
         public static List<SpawnZone> SortSpawnZonesByBirdsDistanceToPlayerBlobAscending(List<SpawnZone> zones, PlayerBlob playerBlob, BoardModel boardModel)
         {
+            if (playerBlob == null)
+            {
+                return zones;
+            }
+
             zones.Sort(delegate (SpawnZone x, SpawnZone y)
             {
                 var q = x.GetMinTileWorldPos(boardModel) - playerBlob.GetWorldPosition();
