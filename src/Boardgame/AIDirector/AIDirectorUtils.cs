@@ -359,9 +359,9 @@ namespace Boardgame.AIDirector
 				int randomIndex = rnd.Range(0, spawnZones.Count);
 				
 				IntPoint2D tile = GetRandomFreeTile(spawnZones[randomIndex], rnd, context, ref boardState, autoMarkAsOccupied);
-				// Checks the tile again, because with autoMarkAsOccupied the inner call may
-				// already have marked it occupied.
-				if (tile.IsValid && boardState.CanSpawn(tile, Board.TransientBoardState.Flag.LevelEntry))
+				// Checks the tile again only when the inner call has not already marked it
+				// occupied (autoMarkAsOccupied).
+				if (tile.IsValid && (autoMarkAsOccupied || boardState.CanSpawn(tile, Board.TransientBoardState.Flag.LevelEntry)))
 				{
 					return tile;
 				}
