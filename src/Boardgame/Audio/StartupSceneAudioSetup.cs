@@ -22,8 +22,7 @@ namespace Boardgame.Audio
 
         /// <summary>
         /// Coroutine that finishes only after the settings load either succeeds or fails. If the
-        /// account ID fetch reports an error, an exception is thrown and neither callback runs, so
-        /// this keeps waiting.
+        /// account ID fetch reports an error, the load is treated as failed.
         /// </summary>
         public IEnumerator Initialize()
         {
@@ -132,9 +131,9 @@ namespace Boardgame.Audio
                 },
                 error =>
                 {
-                    // This throws inside the provider's error callback, so no completion callback
-                    // runs for this load.
-                    throw new System.Exception("Unable to fetch account ID for user.");
+                    // The load is treated as failed, so the startup wait is released.
+                    Log("Unable to fetch account ID for user.");
+                    OnUserSettingsLoadFailed();
                 });
             }
             else
