@@ -55,12 +55,12 @@ namespace Boardgame
         /// <summary>
         /// Plays the reveal sound only until the beggar has been found.
         /// </summary>
-        protected override void OnFogOfWarHiddenCustom()
+        protected override void OnFogOfWarRevealCustom()
         {
             if (!beggarState.hasBeenFound && MyPiece.GameObject != null)
                 MotherbrainAudio.OnBeggarRevealed(MyPiece.GameObject.transform);
         }
-        protected override void OnFogOfWarRevealCustom() { }
+        protected override void OnFogOfWarHiddenCustom() { }
 
         public void OnNormalTradeCompleted()
 		{
