@@ -8,8 +8,7 @@ namespace Boardgame {
     using DataKeys;
     /// <summary>
     /// Handles only NPCType.Beggar interactions; every npcController callback here returns early
-    /// for other NPC types, except the progress callback, which casts CurrentInteractingNPC to
-    /// Beggar without checking.
+    /// for other NPC types.
     /// </summary>
     public class BeggarController : StartupBehaviour {
         /// <summary>
@@ -146,6 +145,9 @@ namespace Boardgame {
         }
 
         private void OnNPCInteractionProgressCallback(NPCInteractionCallbackData data) {
+            if (data.interactingNPCType != NPCType.Beggar)
+                return;
+
             // Runs on every client for the traded card, and this is the handler that decides
             // whether the trade is accepted.
             Beggar interactingBeggar = (Beggar) npcController.CurrentInteractingNPC;
