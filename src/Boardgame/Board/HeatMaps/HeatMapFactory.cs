@@ -239,8 +239,8 @@ namespace Boardgame.Board.HeatMaps
       }
 
       /// <summary>
-      /// A tile whose step count is at least maxSteps stops the whole search, since tiles come out
-      /// cheapest first.
+      /// A tile whose step count is at least maxSteps is not expanded further; the search goes on
+      /// with the other queued tiles.
       /// </summary>
       public void UpdateMoveMap(TileSet tiles, int maxSteps, Team team, bool isPlayerControlled = true,  bool canOpenDoors = true)
       {
@@ -261,7 +261,7 @@ namespace Boardgame.Board.HeatMaps
 
             if (steps >= maxSteps)
             {
-               break;
+               continue;
             }
 
             ProcessTile(x, y, x, y + 1, steps + 1, currentScore + SCORE_STRAIGHT, pieceFilter);
