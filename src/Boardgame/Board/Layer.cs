@@ -87,6 +87,7 @@ namespace Boardgame.Board
 		public void Deserialize(LayerType layerType, BinaryReader binaryReader)
 		{
 			Vector3 position = default(Vector3);
+			bool hadVisual = turnsToLive > 0 && gameObject.prefab != null;
 			turnsToLive = binaryReader.ReadByte();
 			if (turnsToLive == 0)
 			{
@@ -100,6 +101,10 @@ namespace Boardgame.Board
 			position.y = binaryReader.ReadSingle();
 			position.z = binaryReader.ReadSingle();
 			GameObject layerPrefab = GetLayerPrefab(layerType);
+			if (hadVisual)
+			{
+				GameObjectPool.Instance.ReleaseGameObject(gameObject);
+			}
 			// Acquired without a parent, unlike SetTurnsToLive.
 			gameObject = GameObjectPool.Instance.AquireGameObject(layerPrefab, null);
 			gameObject.gameObject.transform.position = position;
