@@ -341,7 +341,7 @@ namespace Boardgame.BoardEntities.AI
                     }
                   }
                 }
-                else if (currentHighestCount == 0)
+                else if (currentHighestCount < minNumCorruptionToAbsorb)
                 {
                     // not enough corruption, resume attack
                     if (!CanUseAbility(piece, AbilityKey.CorruptOneTurn))
