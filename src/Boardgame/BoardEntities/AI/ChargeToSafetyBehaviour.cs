@@ -211,7 +211,7 @@ namespace Boardgame.BoardEntities.AI
                 if(boardModel.IsVisibleInFogOfWarIgnoreDarkness(freePos) && 
                     boardModel.IsVisibleInFogOfWarIgnoreDarkness(piece.gridPos.min))
                 {
-                    events.Add(SerializableEvent.CreateUseAbility(piece.networkID, ability, furthestPos, currentPos.min));
+                    events.Add(SerializableEvent.CreateUseAbility(piece.networkID, ability, freePos, currentPos.min));
                 }
                 else
                 {
