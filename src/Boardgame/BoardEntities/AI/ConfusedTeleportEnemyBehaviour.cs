@@ -145,9 +145,8 @@ namespace Boardgame.BoardEntities.AI
 		private Piece TryFindPieceToTeleport(Piece pieceToProtect, List<Piece> candidatePiecesToTeleport)
 		{
 			int maxRange = 4; // Only braindead monsters needs to use their most powerfull ability, no need to check for heavy things just outside the box.
-			// Seeded with the first candidate even if it is out of range; the final distance check
-			// rejects it when nothing nearer beats it.
-			var pieceToBanish = candidatePiecesToTeleport[0];
+			// Only candidates within range are ever chosen; stays null when none is close enough.
+			Piece pieceToBanish = null;
 			foreach (var candidate in candidatePiecesToTeleport)
 			{
 				if (IntPoint2D.ChessboardDistance(candidate.gridPos.min, pieceToProtect.gridPos.min) > maxRange)
@@ -155,13 +154,13 @@ namespace Boardgame.BoardEntities.AI
 					continue;
 				}
 
-				if (candidate.GetPieceConfig().PowerIndex > pieceToBanish.GetPieceConfig().PowerIndex)
+				if (pieceToBanish == null || candidate.GetPieceConfig().PowerIndex > pieceToBanish.GetPieceConfig().PowerIndex)
 				{
 					pieceToBanish = candidate;
 				}
 			}
 
-			if (IntPoint2D.ChessboardDistance(pieceToBanish.gridPos.min, pieceToProtect.gridPos.min) > maxRange)
+			if (pieceToBanish == null)
 			{
 				Logger.Log("Abort, cannot see any targets.");
 				return null;
