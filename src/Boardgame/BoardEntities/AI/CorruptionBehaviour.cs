@@ -25,9 +25,13 @@ namespace Boardgame.BoardEntities.AI
             
         //Seed for random nr. generation
             int levelInt = levelManager.GetLevelSequence().CreatedWithSeed;
-            // Seeded from the level's creation seed, so each new call with the same seed replays
-            // the same draw sequence.
-            IRnd rng = Rnd.Factory(levelInt);
+            // Seeded once from the level's creation seed and kept on this instance, so later
+            // turns continue the same draw sequence.
+            if (corruptionRng == null)
+            {
+                corruptionRng = Rnd.Factory(levelInt);
+            }
+            IRnd rng = corruptionRng;
 
             // make first node
             if (nodes.Count == 0)
@@ -123,9 +127,9 @@ namespace Boardgame.BoardEntities.AI
                                     {
                                         nodes[i] = newDirNd[j];
                                         createNewNodesDirs.Add(nodes[i]);
-                                        // This checks the blocked forward tile for Wizard
-                                        // coverage, not the tile just turned onto.
-                                        if (isCoveredByWizardTiles(newPos, boardModel) || pieceAndTurnController.FindPieceWithPosition(nodes[i].position) != null )
+                                        // This checks the tile just turned onto for Wizard
+                                        // coverage.
+                                        if (isCoveredByWizardTiles(nodes[i].position, boardModel) || pieceAndTurnController.FindPieceWithPosition(nodes[i].position) != null )
                                         {
                                             break;
                                         }
@@ -232,9 +236,8 @@ namespace Boardgame.BoardEntities.AI
                                 if (!boardModel.GetTileEffectState(otherDirections[j].position).IsActive(TileEffect.Water))
                                 {
                                     nodes[i] = otherDirections[j];
-                                    // The check uses newPos, the blocked forward tile, even though
-                                    // the head has turned to a sideways tile.
-                                    if (!isCoveredByWizardTiles(newPos, boardModel) && pieceAndTurnController.FindPieceWithPosition(newPos) == null)
+                                    // The check uses the sideways tile the head has turned to.
+                                    if (!isCoveredByWizardTiles(nodes[i].position, boardModel) && pieceAndTurnController.FindPieceWithPosition(nodes[i].position) == null)
                                     {
                                         boardModel.AddInfiniteTileLayer(TileEffect.Corruption, new TileRect(nodes[i].position));
                                     }
@@ -250,6 +253,10 @@ namespace Boardgame.BoardEntities.AI
             // create new bracnhes that moveWithBranchFactor == true created
             for (int i = 0; i < newNodes.Count; i++)
             {
+                if (!boardModel.tileSet.IsTileWalkable(newNodes[i].position) || boardModel.GetTileEffectState(newNodes[i].position).IsActive(TileEffect.Water))
+                {
+                    continue;
+                }
                 nodes.Add(newNodes[i]);
                 if (!isCoveredByWizardTiles(newNodes[i].position, boardModel) && pieceAndTurnController.FindPieceWithPosition(newNodes[i].position) == null)
                 {
@@ -378,5 +385,7 @@ namespace Boardgame.BoardEntities.AI
         private float branchFactor = 0.1f;
 
         private List<CorruptionNode> nodes = new List<CorruptionNode>();
+
+        private IRnd corruptionRng;
     }
 }
