@@ -166,9 +166,9 @@ namespace Boardgame.BoardEntities.AI
 
                 if (!isTargetInRange)
                 {
-                    // target is a fresh query result, not the cached tile, so line of sight is
-                    // checked against the current target even when it has moved or is invalid.
-                    if (!ExplosiveOrbBehaviour.targetHeatMap.FindClosestTileWithinHeatRange(boardQuery.piece.gridPos.min, minRange, maxRange, boardModel, out Data.IntPoint2D currentClosest, (Data.IntPoint2D moveSuggestion, int dist) => { return boardModel.IsVisibleInFogOfWar(moveSuggestion) && boardModel.CanSeeTile(boardQuery.piece, moveSuggestion, target.piece.gridPos.min); }))
+                    // Line of sight is checked against the cached tile, the one that will be
+                    // detonated.
+                    if (!ExplosiveOrbBehaviour.targetHeatMap.FindClosestTileWithinHeatRange(boardQuery.piece.gridPos.min, minRange, maxRange, boardModel, out Data.IntPoint2D currentClosest, (Data.IntPoint2D moveSuggestion, int dist) => { return boardModel.IsVisibleInFogOfWar(moveSuggestion) && boardModel.CanSeeTile(boardQuery.piece, moveSuggestion, this.cachedTarget.min); }))
                     {
                         Logger.Log("No targets in range");
                         this.cachedTarget = Data.TileRect.Invalid;
