@@ -129,8 +129,8 @@ namespace Boardgame.BoardEntities.AI
                 }
             });
 
-            // An Invalid result is cached too, and is reused while no player can see it.
-            this.hasCachedFleeFOWTarget = true;
+            // Only a valid result is cached, and it is reused while no player can see it.
+            this.hasCachedFleeFOWTarget = furthestPos != IntPoint2D.Invalid;
             this.cachedFleeFOWTarget = furthestPos;
 
             targetPos = this.cachedFleeFOWTarget;
