@@ -64,10 +64,9 @@ namespace Boardgame.BoardEntities.AI
         // Tries to find a tile the piece can reach that is not visible for players
         public bool FindFleeToFOWTile(TileRect moveFrom, int moveRange, out IntPoint2D targetPos, Board.BoardQuery boardQuery, PieceAndTurnController pieceAndTurnController, BoardModel boardModel)
         {
-            // The cache is dropped only when a player can see the cached tile. An Invalid cache is
-            // reused too, so a failed search keeps returning false until a player can see the
-            // Invalid tile.
-            if (hasCachedFleeFOWTarget && pieceAndTurnController.CanAnyPlayerSeeTile(cachedFleeFOWTarget) == false)
+            // The cache is dropped when a player can see the cached tile. An Invalid cache is
+            // never reused, so a failed search is run again on the next call.
+            if (hasCachedFleeFOWTarget && cachedFleeFOWTarget != IntPoint2D.Invalid && pieceAndTurnController.CanAnyPlayerSeeTile(cachedFleeFOWTarget) == false)
             {
                 targetPos = cachedFleeFOWTarget;
                 return (targetPos != IntPoint2D.Invalid);
