@@ -10,7 +10,12 @@ namespace Boardgame.BoardEntities.AI
     {
         public override void PlanNextAction(Board.BoardQuery boardQuery, PieceAndTurnController pieceAndTurnController, BoardModel boardModel)
         {
-            // A null pieceAI gives null here, not false, so the piece does not give up.
+            // A piece without a pieceAI has no stay tile to guard.
+            if (boardQuery.piece.pieceAI == null)
+            {
+                return;
+            }
+
             if (boardQuery.piece.pieceAI?.memory.HasValidPatrolTargetTile == false)
             {
                 MinionHelper.ClearStayTile(boardQuery.piece); // We can't actually get to the stay tile, give up.
