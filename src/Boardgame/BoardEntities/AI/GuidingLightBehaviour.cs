@@ -53,8 +53,12 @@ namespace Boardgame.BoardEntities.AI
             if (needNewTarget && FindNextMovementTarget(pieceAndTurnController, boardQuery, boardModel, out currentTargetPiece))
             {
                 // A new target is set only when one was found. Otherwise a stale chase target is
-                // kept.
+                // cleared.
                 boardQuery.pieceMemory.SetChaseTarget(currentTargetPiece.networkID, 3);
+            }
+            else if (needNewTarget)
+            {
+                boardQuery.pieceMemory.ClearChaseTarget();
             }
 
             // With no target, the light flashes where it stands.
