@@ -98,6 +98,7 @@ namespace Boardgame.BoardEntities.AI
             if(inspanRange)
             {
                 Logger.Log("I am already in range, no need to move towards my leader");
+                return;
             } 
             
             Logger.LogInt("Walk distance to leader", inRange);
