@@ -21,13 +21,13 @@ namespace Boardgame.BoardEntities.AI
         public override void PlanNextAction(Board.BoardQuery boardQuery, PieceAndTurnController pieceAndTurnController,
             BoardModel boardModel)
         {
-            // When no usable turret ability exists this only logs, and the Invalid key is still
-            // passed to AbilityFactory below.
+            // When no usable turret ability exists this logs and plans nothing.
             DataKeys.AbilityKey abilityKey =
                 TryGetUsableAbilityWithAttribute(boardQuery.piece, Ability.AbilityAttribute.TurretAbility);
             if (abilityKey == DataKeys.AbilityKey.Invalid)
             {
                 Logger.LogAbilityAttribute("Could not find ability with attribute: ", Ability.AbilityAttribute.TurretAbility);
+                return;
             }
             
             //reset the list of things this is targeting for once per individual turret's turn
@@ -154,8 +154,8 @@ namespace Boardgame.BoardEntities.AI
                 // This will be used to compare two targets in terms of target priority.
                 int targetPriority = GetTargetPriority(target);
 
-                // Skip targets with lower priority, more health than the best so far, or full health.
-                if (bestTargetSoFarPriority > targetPriority || currentHealth > minHealAmount || currentHealth == maxHealth)
+                // Skip targets with lower priority, more health than the best so far at equal priority, or full health.
+                if (bestTargetSoFarPriority > targetPriority || (bestTargetSoFarPriority == targetPriority && currentHealth > minHealAmount) || currentHealth == maxHealth)
                     continue;
 
                 // On an exact tie in health and priority, the later piece replaces the current
