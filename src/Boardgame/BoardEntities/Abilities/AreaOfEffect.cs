@@ -109,10 +109,10 @@ namespace Boardgame.BoardEntities.Abilities {
             IntPoint2D to = epicentre + new IntPoint2D(CircleRadius, CircleRadius);
             from.x = Math.Max(0, from.x);
             from.y = Math.Max(0, from.y);
-            // The upper bound is clamped to SizeX/SizeY, not SizeX-1/SizeY-1 as in CreateWedge, so
-            // the loop can reach one index past the last tile.
-            to.x = Math.Min(boardModel.tileSet.SizeX, to.x);
-            to.y = Math.Min(boardModel.tileSet.SizeY, to.y);
+            // The upper bound is clamped to SizeX-1/SizeY-1 as in CreateWedge, so
+            // the loop stops at the last tile.
+            to.x = Math.Min(boardModel.tileSet.SizeX - 1, to.x);
+            to.y = Math.Min(boardModel.tileSet.SizeY - 1, to.y);
 
             for (IntPoint2D point = from; point.y <= to.y; point.y++) {
                 for (point.x = from.x; point.x <= to.x; point.x++) {
