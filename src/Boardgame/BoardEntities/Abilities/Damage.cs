@@ -151,6 +151,7 @@ namespace Boardgame.BoardEntities.Abilities
             MuteZeroDamage = ability.muteTextOutputIfZeroDamage;
             MaxCorruptionHeal = 3;
             IsAcid = HasTag(DataKeys.DamageTag.Acid);
+            IsDisease = HasTag(DataKeys.DamageTag.Poison);
             if (!ability.enableStrengthBonus)
             {
                 StrengthBonusDamage = 0;
