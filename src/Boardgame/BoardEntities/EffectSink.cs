@@ -603,14 +603,15 @@ namespace Boardgame.BoardEntities
         }
 
         /// <summary>
-        /// The default is handed to the stat lookup as its fallback, and the result is always
-        /// rounded into value.
+        /// The default is handed to the stat lookup as its fallback; a missing stat yields the
+        /// default and false, otherwise the result is rounded into value.
         /// </summary>
         public bool TryGetStatMin(Stats.Type type, out int value, int defaultValue = -1)
         {
             if (!stats.TryGetMin(type, out float floatValue, defaultValue))
             {
                 value = defaultValue;
+                return false;
             }
 
             value = MathUtils.RoundToInt(floatValue);
