@@ -54,7 +54,7 @@ namespace Boardgame.BoardEntities.Effects
             aoe.ForEach((tile, action, dist) =>
             {
                 Piece pieceAtTile = attackerCaster.pieceAndTurnController.FindPieceWithPosition(tile, PieceAndTurnController.SearchPiece.All);
-                if (pieceAtTile != null && pieceAtTile.IsCreature() && !pieceAtTile.IsProp())
+                if (pieceAtTile != null && pieceAtTile.IsCreature() && !pieceAtTile.IsProp() && !pieces.Contains(pieceAtTile))
                 {
                     pieces.Add(pieceAtTile);
                 }
@@ -107,7 +107,7 @@ namespace Boardgame.BoardEntities.Effects
                 {
                     var particleGO = StartupSingleInstanceBehaviour<GameObjectPool>.Instance.AquireGameObject(VFXRegistry.Instance.GetVFX(vfxId).gameObject, parent);
                     StartupSingleInstanceBehaviour<GameObjectPool>.Instance.ReleaseAfterTime(particleGO, projectileTime + 2);
-                    particleGO.gameObject.transform.localPosition = abilityContext.attacker.pieceAssets.shootTransform.position;
+                    particleGO.gameObject.transform.position = abilityContext.attacker.pieceAssets.shootTransform.position;
                     Fidelity.UnityMisc.Find.ComponentOnGameObject<ParticleSystem>(this, particleGO.gameObject).Play();
                 });
 
