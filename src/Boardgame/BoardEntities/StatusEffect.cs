@@ -245,7 +245,7 @@ namespace Boardgame.BoardEntities
             StartAction(Action.Tick);
             // The Tick countdown has already run, so this checks for expiry; standing in gas
             // resets the duration to 1 and keeps the effect alive.
-            if (effectStateType == DataKeys.EffectStateType.EncasedInFire && durationTurnsLeft < 0)
+            if (effectStateType == DataKeys.EffectStateType.EncasedInFire && durationTurnsLeft <= 0)
             {
                 //Fire casing status effect lasts as long as the gas tile is there
                 Piece owner = pieceAndTurnController.GetPiece(sourcePieceId);
