@@ -306,8 +306,8 @@ namespace Boardgame.BoardPiece
                 // Will go through and detect what tiles this piece is on.
                 StaticBoardPieceTileMarker[] markers = GetComponentsInChildren<StaticBoardPieceTileMarker>();
                 // Tile rect from marker positions, e.g. markers at (3,4) and (4,5) give min (3,4)
-                // and max (4,5). A point replaces min or max when it is lower or higher on either
-                // axis, and the 99,99 starting min assumes coordinates under 99.
+                // and max (4,5). Min and max are taken per axis, and the 99,99 starting min
+                // assumes coordinates under 99.
                 if (markers.Length != 0)
                 {
                     IntPoint2D min = new IntPoint2D(99, 99);
@@ -315,14 +315,8 @@ namespace Boardgame.BoardPiece
                     for (int i = 0, len = markers.Length; i < len; i++)
                     {
                         IntPoint2D tilePos = gameContext.boardModel.GetTileCoordinatesAtLocalPos(markers[i].transform.position);
-                        if (tilePos.x < min.x || tilePos.y < min.y)
-                        {
-                            min = tilePos;
-                        }
-                        if (tilePos.x > max.x || tilePos.y > max.y)
-                        {
-                            max = tilePos;
-                        }
+                        min = new IntPoint2D(Math.Min(min.x, tilePos.x), Math.Min(min.y, tilePos.y));
+                        max = new IntPoint2D(Math.Max(max.x, tilePos.x), Math.Max(max.y, tilePos.y));
                     }
                     piece.gridPos = TileRect.FromMinMax(min, max);
                 }
