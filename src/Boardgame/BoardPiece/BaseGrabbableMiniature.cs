@@ -446,6 +446,10 @@ public abstract class BaseGrabbableMiniature : MonoBehaviour, IBoardPieceCompone
                                 piece.networkID, EffectStateType.PVPStealthed));
                         }
                     }
+                    else
+                    {
+                        this.EventSnapToTile();
+                    }
                     
                 }
                 catch (Exception e) {
