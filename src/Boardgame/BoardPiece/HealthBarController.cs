@@ -137,10 +137,17 @@ namespace Boardgame.BoardPiece
                 lastBarkArmorMaxValue = healthDescr.maxBarkArmor;
                 // Bark armor takes priority in the switch, so once it is above 0 the bark bar is
                 // shown whatever the armor or downed state.
-                SwitchHealthBarIfNeeded();
+                SwitchHealthBarIfNeeded(lastMagicArmorValue);
                 currentHealthBar.SetBarkArmor(lastBarkArmorValue, lastBarkArmorMaxValue);
                 // Armor and magic armor maxima are passed as 0, so the bark bar shows only health.
-                currentHealthBar.SetupHealthBar(maxHealth, 0, 0); // Setup here to clear out any previous states
+                if (lastBarkArmorValue > 0)
+                {
+                    currentHealthBar.SetupHealthBar(maxHealth, 0, 0); // Setup here to clear out any previous states
+                }
+                else
+                {
+                    currentHealthBar.SetupHealthBar(maxHealth, maxArmor, lastMagicArmorValue > 0 ? 10 : 0);
+                }
             }
             
             currentHealthBar.SetHealth(lastHealthValue, wasDowned, lastArmorValue, lastMagicArmorValue);
