@@ -83,6 +83,7 @@ public class HealthBarUI : HealthBarUIBase
 		}
 		initialHealth = hpBarCount;
 		initialArmor = maxArmor;
+		renderedArmor = int.MinValue;
 		bgPlate = Find.ComponentOnChild<RectTransform>(this, "Canvas/BG");
 		defaultHpBar = Find.ComponentOnChild<Image>(this, "Canvas/Bars/hp0");
 		defaultArmorBar = Find.ComponentOnChild<Image>(this, "Canvas/Bars/armor");
