@@ -21,9 +21,9 @@ namespace Boardgame.BoardPiece
         /// </summary>
         public void ChangeLevel(int newLevel, bool skipAnimationDelay)
         {
-            // The outer delay is not tied to this object, unlike the inner one, so the callback
-            // may still run after the object is destroyed.
-            LeanTween.delayedCall(skipAnimationDelay ? 0f : animationDelay, () =>
+            // The outer delay is tied to this object, like the inner one, so the callback
+            // does not run after the object is destroyed.
+            LeanTween.delayedCall(gameObject, skipAnimationDelay ? 0f : animationDelay, () =>
             {
                 GameObject levelVFX = newLevel switch
                 {
