@@ -60,6 +60,26 @@ namespace Boardgame.BoardPiece
 
         public void UpdateHightLightRenderers(List<Renderer> newRenderers)
         {
+            if (hasHighlightObjects)
+            {
+                int id = highlightMat.GetInt(OUTLINE_SHADER_STENCIL_PROPERTY);
+                for (int i = 0; i < highlightRenderers.Count; i++)
+                {
+                    if (highlightRenderers[i] != null && !newRenderers.Contains(highlightRenderers[i]))
+                    {
+                        Destroy(highlightRenderers[i].material);
+                    }
+                }
+                for (int i = 0; i < commandBuffers.Count; i++)
+                {
+                    commandBuffers[i].Clear();
+                }
+                for (int i = 0; i < newRenderers.Count; i++)
+                {
+                    newRenderers[i].material.SetInt(OUTLINE_SHADER_STENCIL_PROPERTY, id);
+                    commandBuffers[0].DrawRenderer(newRenderers[i], highlightMat);
+                }
+            }
             highlightRenderers?.Clear();
             highlightRenderers = newRenderers;
         }
@@ -160,6 +180,18 @@ namespace Boardgame.BoardPiece
                     {
                         Destroy(highlightRenderers[i].material);
                     }
+                }
+            }
+
+            if (commandBuffers != null)
+            {
+                for (int i = 0; i < commandBuffers.Count; i++)
+                {
+                    if (mainCam != null)
+                    {
+                        mainCam.RemoveCommandBuffer(UnityEngine.Rendering.CameraEvent.AfterForwardAlpha, commandBuffers[i]);
+                    }
+                    commandBuffers[i].Release();
                 }
             }
 
