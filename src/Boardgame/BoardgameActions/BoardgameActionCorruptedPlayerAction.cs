@@ -135,12 +135,18 @@ namespace Boardgame.BoardgameActions
             {
                 var ability = AbilityFactory.GetAbility(BoardEntities.AI.Behaviour.TryGetUsableAbilityWithAttribute(piece, Ability.AbilityAttribute.MeleeAttack));
                 // The team is flipped around CreateAbilitySequence and flipped back, so the
-                // ability treats the ally as an enemy. If the call throws, the second flip never
-                // runs.
+                // ability treats the ally as an enemy. The second flip runs even if the call
+                // throws.
                 piece.UncharmedBaseTeam = TeamData.GetOtherTeam(piece.UncharmedBaseTeam);
-                var seq = ability.CreateAbilitySequence(gameContext, piece, Array.Empty<AbilityBounce>(), target.gridPos.min, randomSeed, Dice.Outcome.Hit);
-                piece.UncharmedBaseTeam = TeamData.GetOtherTeam(piece.UncharmedBaseTeam);
-                return seq;
+                try
+                {
+                    var seq = ability.CreateAbilitySequence(gameContext, piece, Array.Empty<AbilityBounce>(), target.gridPos.min, randomSeed, Dice.Outcome.Hit);
+                    return seq;
+                }
+                finally
+                {
+                    piece.UncharmedBaseTeam = TeamData.GetOtherTeam(piece.UncharmedBaseTeam);
+                }
             }
             catch
             {
