@@ -27,6 +27,7 @@ namespace Boardgame.BoardgameActions
             List<Piece> panicedPieces = new List<Piece>();
             List<GameObject> panicedPieceObjects = new List<GameObject>();
             List<LTDescr> tweens = new List<LTDescr>();
+            List<int> panicedMoveIndices = new List<int>();
 
 
             // aquire pieces first
@@ -44,6 +45,7 @@ namespace Boardgame.BoardgameActions
                 var toPanicPieceGameObject = toPanicPiece.GameObject;
 
                 panicedPieces.Add(toPanicPiece);
+                panicedMoveIndices.Add(i);
                 panicedPieceObjects.Add(toPanicPieceGameObject);
 
                 try
@@ -89,9 +91,8 @@ namespace Boardgame.BoardgameActions
                 if (panicedPiece.CannotDoActionsThisTurn())
                     continue;
 
-                // moves is indexed by the filtered list, so moves[i] matches panicedPieces[i] only
-                // when no piece was skipped as dead; the list must be at least numPieces long.
-                IntPoint2D movePos = moves[i];
+                // moves is indexed like panicedPieceIds, so use the piece's original index there.
+                IntPoint2D movePos = moves[panicedMoveIndices[i]];
                 // An invalid position means no flee move for this piece; it keeps the Panic state
                 // and stays put.
                 if (!movePos.IsValid)
