@@ -35,14 +35,20 @@ namespace Boardgame.CameraControls
         {
             var direction = RightToLeftHandDirection();
 
+            if (lockController)
+            {
+                lastFrameDirectionVector = direction;
+                return;
+            }
+
             float deltaRotation = 0;
             float deltaTilt = 0;
 
             if (RG.GetButton(Prototyping.Button.LeftIndex, Prototyping.ButtonPhase.Holding) ||
                 RG.GetButton(Prototyping.Button.RightIndex, Prototyping.ButtonPhase.Holding))
             {
-                // The tilt delta is measured with the same horizontal-plane angle as rotation.
-                deltaTilt = GetDeltaRotation(direction);
+                // The tilt delta is measured on the vertical XY plane.
+                deltaTilt = GetDeltaTilt(direction);
             }
 
             else
