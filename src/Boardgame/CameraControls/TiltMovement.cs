@@ -189,7 +189,7 @@ namespace Boardgame.CameraControls
             {
                 smaller = to - from;
 
-                if(smaller < angleDeltaForTilt)
+                if(smaller < angleDeltaForTilt || 360 - smaller < angleDeltaForTilt)
                 {
                     return 0;
                 }
@@ -205,7 +205,7 @@ namespace Boardgame.CameraControls
                 smaller = (360 - from) + to;
                 bigger = from - to;
 
-                if (bigger < angleDeltaForTilt)
+                if (bigger < angleDeltaForTilt || smaller < angleDeltaForTilt)
                 {
                     return 0;
                 }
