@@ -84,6 +84,7 @@ namespace Boardgame
 		private float lastTime;
 		private int numberOfRecenters;
 		private bool trackedIssue;
+		private XRInputSubsystem recenterSubsystem;
 
 		public override void InternalSetup()
 		{
@@ -108,7 +109,10 @@ namespace Boardgame
 			SetAvatarRoot(-1);
 
 			if(MotherbrainGlobalVars.IsRunningOnQuestOrRift)
-				RG.Input.GetDeviceAtNode(XRNode.CenterEye).subsystem.trackingOriginUpdated += RecenterDefault;
+			{
+				recenterSubsystem = RG.Input.GetDeviceAtNode(XRNode.CenterEye).subsystem;
+				recenterSubsystem.trackingOriginUpdated += RecenterDefault;
+			}
 
 		}
 
@@ -120,6 +124,8 @@ namespace Boardgame
 		void OnDestroy()
 		{
 			instance = null;
+			if (recenterSubsystem != null)
+				recenterSubsystem.trackingOriginUpdated -= RecenterDefault;
 		}
 
 		public void SetAvatarRoot(int playerSlot)
