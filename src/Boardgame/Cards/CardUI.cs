@@ -328,13 +328,13 @@ namespace Boardgame.Cards
         
         public override void ResetBurn()
         {
-            // Undoes the burn animation's changes, except cardArtQuad, which stays hidden if a
-            // burn had run.
+            // Undoes the burn animation's changes, including showing cardArtQuad again.
             headlineTextGUI.alpha = 1;
             descriptionTextGUI.alpha = 1;
             icon.color = Color.white;
             icon.enabled = true;
             SetBurnAmount(0.0f);
+            cardArtQuad.SetActive(true);
         }
 
         private void OnDestroy()
