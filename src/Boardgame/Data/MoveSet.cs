@@ -134,7 +134,7 @@ namespace Boardgame.Data
             foreach (var tile in tiles)
             {
                 if (moves.ContainsKey(tile.Key))
-                    return;
+                    continue;
 
                 moves.Add(tile.Key, new Move(tile.Value));
             }
