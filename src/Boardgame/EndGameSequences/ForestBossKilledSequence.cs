@@ -36,7 +36,7 @@ namespace Boardgame.EndGameSequences {
             
             // Unlike the other sequences, these early returns set no done flag. The queue just
             // stays empty.
-            if (killedBossData == null) {
+            if (killedBossData == null || key == null) {
                 RG.LogError($"{LOG_CAT}: No key to operate on!");
                 return;
             }
@@ -58,8 +58,7 @@ namespace Boardgame.EndGameSequences {
             keyFinalPosition = endGameChest.GetLockPosition(LOCK_INDEX);
             keyAboveLock = endGameChest.GetKeyPositionBeforeEnteringLock(LOCK_INDEX);
 
-            // This reads key.transform without checking key. If killedBossData is present but its
-            // keyObject is null, this line throws.
+            // This reads key.transform; key was checked for null above.
             keyInitialPosition = key.transform.position;
 
             SetupUnlockTransition();
