@@ -161,11 +161,15 @@ namespace Boardgame.GameplayEffects
 
 					Vector3.SignedAngle(attackVector2, chargeVector, Vector3.up);
 
+					Vector3 firstCross = Vector3.Cross(chargeVector, Vector3.up);
+					cross = new IntPoint2D(Math.Sign(firstCross.x), Math.Sign(firstCross.z));
+					crossNegative = cross * -1;
+
 					attacker.piece.SetAnimationBool("Charge", true);
 
 					// A half-second wind-up backs the attacker off one tile width and tilts it 45
 					// degrees before the charge starts.
-					tweens.Add(LeanTween.move(attacker.gameObject, startLocalPos - chargeVector * abilityContext.boardModel.tileW, 0.5f).setEaseInOutSine().id);
+					tweens.Add(LeanTween.move(attacker.gameObject, startLocalPos - chargeVector.normalized * abilityContext.boardModel.tileW, 0.5f).setEaseInOutSine().id);
 					tweens.Add(LeanTween.rotateAround(attacker.gameObject, Vector3.Cross(Vector3.up, chargeVector),
 						45,
 						0.5f).setEaseInSine().id);
@@ -178,6 +182,10 @@ namespace Boardgame.GameplayEffects
 							attackerTransform.position = gameContext.boardModel.GetLocalPosForTile(toTile);
 
 							attackerTransform.rotation = Quaternion.LookRotation(attackVector2, Vector3.up);
+
+							Vector3 secondCross = Vector3.Cross(attackVector2, Vector3.up);
+							cross = new IntPoint2D(Math.Sign(secondCross.x), Math.Sign(secondCross.z));
+							crossNegative = cross * -1;
 
 							lastChargedTile = toTile;
 
