@@ -32,8 +32,8 @@ namespace Boardgame.GameplayEffects.Detail
 			this.projectileTrajectoryType = projectileTrajectoryType;
 
 			this.projectile = projectile;
-			// The starting position and rotation are captured once, so arc height is always added
-			// to this origin.
+			// The starting position and rotation are captured once, so arc height is always measured
+			// from this origin.
 			this.projectileOrigin = projectile.position;
 			this.projectileRotation = projectile.rotation;
 
@@ -61,7 +61,7 @@ namespace Boardgame.GameplayEffects.Detail
 			
 			float fractionalDistance = GetFractionalDistance(distanceToTarget);
 			float evaluatedHeight = projectileCurve.Evaluate(fractionalDistance) ;
-			projectile.transform.position = projectileOrigin + trajectoryUp * evaluatedHeight * projectileTrajectoryHeight;
+			projectile.transform.position = projectile.transform.position - Vector3.Project(projectile.transform.position - projectileOrigin, trajectoryUp) + trajectoryUp * evaluatedHeight * projectileTrajectoryHeight;
 			projectile.transform.rotation = CalculateProjectileRotation(fractionalDistance, projectileTrajectoryHeight);
 		}
 
@@ -70,7 +70,7 @@ namespace Boardgame.GameplayEffects.Detail
 			float fractionalDistance = GetFractionalDistance(distanceToTarget);
 			// Height peaks at the midpoint: sin(PI*0.5)=1 gives the full height, and 0 at both
 			// ends.
-			projectile.transform.position = projectileOrigin + trajectoryUp * Mathf.Sin(Mathf.PI * fractionalDistance) * projectileTrajectoryHeight;
+			projectile.transform.position = projectile.transform.position - Vector3.Project(projectile.transform.position - projectileOrigin, trajectoryUp) + trajectoryUp * Mathf.Sin(Mathf.PI * fractionalDistance) * projectileTrajectoryHeight;
 			projectile.transform.rotation = CalculateProjectileRotation(fractionalDistance, projectileTrajectoryHeight);
 		}
 
@@ -94,7 +94,7 @@ namespace Boardgame.GameplayEffects.Detail
 				* projectileTrajectoryHeight;	//amplitude adjust to make the dart oriented better
 
 			// calculate the up direction's angle from the base forward angle.
-			float angle = Mathf.Acos(Vector3.Dot((forward + (trajectoryUp * projectileNormal)).normalized, forward));
+			float angle = Mathf.Acos(Vector3.Dot((forward + (trajectoryUp * projectileNormal)).normalized, forward)) * Mathf.Rad2Deg;
 			// Acos gives radians, but AngleAxis expects degrees.
 			return projectileRotation * Quaternion.AngleAxis(angle, right);
 		}
