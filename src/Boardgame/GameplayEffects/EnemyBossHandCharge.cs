@@ -223,7 +223,7 @@ namespace Boardgame.GameplayEffects
                         Piece defender = gameContext.pieceAndTurnController.FindPieceWithPosition(tile, PieceAndTurnController.SearchPiece.All);
                         // The start tile is the hand's own position, so it is skipped to keep the
                         // hand from hitting itself.
-                        if (tile == startLocation || defender == null)
+                        if (tile == startLocation || defender == null || hitPieces.Contains(defender))
                             continue;
 
                         if (defender.HasPieceType(settings.pieceTypeToIgnore))
