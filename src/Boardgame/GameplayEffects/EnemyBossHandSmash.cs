@@ -241,10 +241,10 @@ namespace Boardgame.GameplayEffects
                     // the node starts, not where it was when the chain was built.
                     AddSequence(new LazySequenceNode((s) =>
                     {
-                        // Squared distance divided by squared speed gives (d/v)^2, not d/v. A
-                        // distance of 20 at speed 10 takes 4 s, and a distance of 5 takes 0.25 s.
-                        moveDuration = (pieceSmashing.transform.position - smash.startSmashPosition).sqrMagnitude /
-                                       Mathf.Pow(smash.smashSetting.moveUpSpeed, 2);
+                        // Distance divided by speed gives the travel time in seconds. A
+                        // distance of 20 at speed 10 takes 2 s, and a distance of 5 takes 0.5 s.
+                        moveDuration = (pieceSmashing.transform.position - smash.startSmashPosition).magnitude /
+                                       smash.smashSetting.moveUpSpeed;
                         s.AddSequence(new TweenSequenceNode(LeanTween.move(
                             pieceSmashing, smash.startSmashPosition, moveDuration)));
                     }));
@@ -263,8 +263,8 @@ namespace Boardgame.GameplayEffects
                     
                     AddSequence(new LazySequenceNode((s) =>
                     {
-                        moveDuration = (pieceSmashing.transform.position - smash.worldHitPos).sqrMagnitude /
-                                       Mathf.Pow(smash.smashSetting.smashSpeed, 2);
+                        moveDuration = (pieceSmashing.transform.position - smash.worldHitPos).magnitude /
+                                       smash.smashSetting.smashSpeed;
                         ParallelSequence smashSequence = new ParallelSequence();
                         
                         // Delayed by moveDuration so the ground effect and impact sound line up
@@ -305,8 +305,8 @@ namespace Boardgame.GameplayEffects
                 // Returns to the start position recorded at build time, not to a live position.
                 AddSequence(new LazySequenceNode((s) =>
                 {
-                    moveDuration = (pieceSmashing.transform.position- originalPiecePos).sqrMagnitude /
-                                   Mathf.Pow(smashSetting.moveUpSpeed, 2);
+                    moveDuration = (pieceSmashing.transform.position- originalPiecePos).magnitude /
+                                   smashSetting.moveUpSpeed;
                     s.AddSequence(new TweenSequenceNode(LeanTween.move(
                         pieceSmashing, originalPiecePos, moveDuration)));
                 }));
@@ -401,6 +401,9 @@ namespace Boardgame.GameplayEffects
                     Piece targetPiece = pieceAndTurnController.FindPieceWithPosition(tilePos, PieceAndTurnController.SearchPiece.All);
 
                         if (!ShouldPieceGetHit(targetPiece, attackerTeam))
+                            continue;
+
+                        if (model.hitPieces.Any(h => h.piece == targetPiece))
                             continue;
 
                         // Marks breakable town walls so that DealDamageToHitPieces triggers their
