@@ -271,18 +271,18 @@ namespace Boardgame.GameplayEffects
                 foreach (var (_, piece) in playerPieces)
                 {
                     // The inner limit of 5 is applied by removal. A tile reachable by two players
-                    // was added twice, and Remove takes out one copy per hit.
+                    // was added twice, and RemoveAll takes out every copy.
                     boardModel.tileSet.GetMoves(piece, piece.gridPos, 5,
                         pieceAndTurnController, boardModel).ForEachMove((tile, action, dist) =>
                     {
                         if (validVisibleSpawnTiles.Contains(tile))
                         {
-                            validVisibleSpawnTiles.Remove(tile);
+                            validVisibleSpawnTiles.RemoveAll(t => t.Equals(tile));
                         }
 
                         if (validFogOfWarSpawnTiles.Contains(tile))
                         {
-                            validFogOfWarSpawnTiles.Remove(tile);
+                            validFogOfWarSpawnTiles.RemoveAll(t => t.Equals(tile));
                         }
                     });
                 }
