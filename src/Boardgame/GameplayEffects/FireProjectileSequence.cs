@@ -88,10 +88,6 @@ namespace Boardgame.GameplayEffects
 				prevPos = position;
 			}
 
-			// Time is added here and again below while the target is still ahead, so the
-			// projectile moves at about twice the given speed.
-			elapsedTime += UnityEngine.Time.deltaTime;
-
 			// Tick clock
 			if (elapsedTime < timeToTarget)
 			{
