@@ -212,7 +212,8 @@ namespace Boardgame.GameplayEffects
 					}
 					
 					var piece = pieceAndTurnController.FindPieceWithPosition(tilePos, PieceAndTurnController.SearchPiece.All);
-					if (piece == null || piece.IsNonAttackable() || !piece.HasAnyOf(model.validPieceTypes))
+					if (piece == null || piece.IsNonAttackable() || !piece.HasAnyOf(model.validPieceTypes) ||
+					    model.hitPieces.Exists(h => h.piece == piece))
 					{
 						continue;
 					}
