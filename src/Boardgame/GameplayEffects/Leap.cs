@@ -84,13 +84,15 @@ namespace Boardgame.GameplayEffects
 			foreach (var p in abilityContext.pieceAndTurnController.Pieces(PieceAndTurnController.SearchPiece.All))
 			{
 				if (p == attacker) continue;
-				if (!Ability.IsValidEffect(p, abilityContext.attacker.piece.Team)) continue;
+				var isValidTarget = Ability.IsValidEffect(p, abilityContext.attacker.piece.Team);
+				if (!isValidTarget && p != pieceAlreadyAtTarget) continue;
 				if (IntPoint2D.ChessboardDistance(defenderPos, p.gridPos.min) > aoe) continue;
 				var tempP = p;
 				// tempP gives each lambda its own piece reference.
 				parallelSequence.AddSequence(new LambdaSequenceNode(() =>
 				{
-					Damage.DealDamage(tempP, originalDmg, tempP.gridPos.min, abilityContext.pieceAndTurnController, bm, abilityContext.overkillController, abilityContext.attacker.piece);
+					if (isValidTarget)
+						Damage.DealDamage(tempP, originalDmg, tempP.gridPos.min, abilityContext.pieceAndTurnController, bm, abilityContext.overkillController, abilityContext.attacker.piece);
 					
 					// The displaced piece is snapped away and never knocked back, since its
 					// direction from the landing tile would be zero.
