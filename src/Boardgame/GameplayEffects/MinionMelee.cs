@@ -430,6 +430,8 @@ namespace Boardgame.GameplayEffects
             {
                 var targetGO = tc.target.piece?.GameObject;
                 var targPos = targetGO == null ? abilityContext.boardModel.GetLocalPosForTile(tc.position) : targetGO.transform.position;
+                var flightEnd = targetGO == null ? targPos : targPos + upDelta;
+                timeToTarget = (flightEnd - (hasBounces ? portal2Position : casterPosition)).magnitude / projectileSpeed;
 
                 var targSeq = new LambdaSequenceNode(() =>
                 {
