@@ -101,15 +101,16 @@ namespace Boardgame.GameplayEffects
                 bool spawnRootWall = true; 
                 if (piecesToMove.Count > 0)
                 {
-                    // Only the first remaining piece is compared, so this assumes pieces were
-                    // collected in the same x-then-y order as the sorted tiles. Pieces whose min
-                    // corner never matches stay in the list and are never moved.
-                    if (piecesToMove[0].gridPos.min.x == x && piecesToMove[0].gridPos.min.y == y)
+                    // The remaining piece whose min corner is on this tile is looked up, whatever
+                    // order the pieces were collected in. Pieces whose min corner never matches
+                    // stay in the list and are never moved.
+                    int pieceIndex = piecesToMove.FindIndex(p => p.gridPos.min.x == x && p.gridPos.min.y == y);
+                    if (pieceIndex >= 0)
                     {
                         spawnRootWall = false;
 
-                        BoardEntities.Piece pieceToMove = piecesToMove[0];
-                        piecesToMove.RemoveAt(0);
+                        BoardEntities.Piece pieceToMove = piecesToMove[pieceIndex];
+                        piecesToMove.RemoveAt(pieceIndex);
 
                         // Tries each of the four directions at most once, going on from where the
                         // neighbour pointer was left.
