@@ -72,9 +72,9 @@ namespace Boardgame.GameplayEffects
             // Sort by power index, so high power pieces are teleported first
             validPiecesToTeleport.Sort((a, b) => b.GetPieceConfig().PowerIndex - a.GetPieceConfig().PowerIndex);
             
-            // This limit counts only eligible pieces, not free spots; freeSpawnPoints[i] below
-            // assumes there are at least as many free points as pieces.
-            int pieceNum = System.Math.Min(maxNumOfPiecesToTeleport, validPiecesToTeleport.Count);
+            // This limit counts both eligible pieces and free spots, so every piece teleported
+            // below has its own free point.
+            int pieceNum = System.Math.Min(System.Math.Min(maxNumOfPiecesToTeleport, validPiecesToTeleport.Count), freeSpawnPoints.Count);
 
             var container = new ParallelSequence();
             
