@@ -112,28 +112,28 @@ namespace Boardgame {
                             // on layer 10 or 17 between cells marks an edge even when both cells
                             // are walkable.
                             rayFrom = t.localPos;
-                            rayFrom.y = 1;
+                            rayFrom.y += 1;
                             rayBlocked = Physics.Raycast(new Ray(rayFrom, new Vector3(0, 0, -1)), out rh, 1.0f, 1 << 10 | 1 << 17);
                             if ((tileArr[x, y - 1].flags & TileFlags.Walkable) == 0 || rayBlocked) { t.flags |= TileFlags.S; }
                         }
                         if (y + 1 < gridSize.y)
                         {
                             rayFrom = t.localPos;
-                            rayFrom.y = 1;
+                            rayFrom.y += 1;
                             rayBlocked = Physics.Raycast(new Ray(rayFrom, new Vector3(0, 0, 1)), out rh, 1.0f, 1 << 10 | 1 << 17);
                             if ((tileArr[x, y + 1].flags & TileFlags.Walkable) == 0 || rayBlocked) { t.flags |= TileFlags.N; }
                         }
                         if (x - 1 >= 0)
                         {
                             rayFrom = t.localPos;
-                            rayFrom.y = 1;
+                            rayFrom.y += 1;
                             rayBlocked = Physics.Raycast(new Ray(rayFrom, new Vector3(-1, 0, 0)), out rh, 1.0f, 1 << 10 | 1 << 17);
                             if ((tileArr[x - 1, y].flags & TileFlags.Walkable) == 0 || rayBlocked) { t.flags |= TileFlags.W; }
                         }
                         if (x + 1 < gridSize.x)
                         {
                             rayFrom = t.localPos;
-                            rayFrom.y = 1;
+                            rayFrom.y += 1;
                             rayBlocked = Physics.Raycast(new Ray(rayFrom, new Vector3(1, 0, 0)), out rh, 1.0f, 1 << 10 | 1 << 17);
                             if ((tileArr[x + 1, y].flags & TileFlags.Walkable) == 0 || rayBlocked) { t.flags |= TileFlags.E; }
                         }
