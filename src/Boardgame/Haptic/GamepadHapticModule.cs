@@ -26,12 +26,12 @@ namespace Boardgame.Haptic
 				return;
 
 			var haptics = hapticRegistry.GetHaptics(hapticId);
-			if (haptics.Length == 0)
+			if (haptics == null || haptics.Length == 0)
 			{
 				// The advanced registry is consulted only when the basic one has no entry for the
 				// id.
 				haptics = hapticRegistry.GetAdvancedHaptics(hapticId);
-				if (haptics.Length == 0)
+				if (haptics == null || haptics.Length == 0)
 				{
 					return;
 				}
