@@ -4,8 +4,8 @@ using UnityEngine;
 namespace Boardgame.Haptic
 {
 	/// <summary>
-	/// Scene-wide haptic lookup. Only the first instance to wake becomes Instance, but destroying
-	/// any instance clears it.
+	/// Scene-wide haptic lookup. Only the first instance to wake becomes Instance, and destroying
+	/// that instance clears it.
 	/// </summary>
 	public class HapticRegistry : MonoBehaviour
 	{
@@ -18,8 +18,8 @@ namespace Boardgame.Haptic
 
 		public Haptic[] GetHaptics(HapticId id)
 		{
-			// HapticId.None returns null rather than the empty array, so a caller that reads
-			// Length throws on None.
+			// HapticId.None returns null rather than the empty array, so callers check for null
+			// before reading Length.
 			if (id == HapticId.None)
 				return null;
 
@@ -63,7 +63,8 @@ namespace Boardgame.Haptic
 
 		public void OnDestroy()
 		{
-			Instance = null;
+			if (Instance == this)
+				Instance = null;
 		}
 
 		[System.Serializable]
