@@ -32,7 +32,7 @@ namespace Boardgame.Haptic
 			var haptics = hapticRegistry.GetHaptics(hapticId);
 
 			// Only the basic registry is used here, unlike the gamepad module.
-			if (haptics.Length < 1)
+			if (haptics == null || haptics.Length < 1)
 				return;
 
 			XRNode[] xrNodes;
