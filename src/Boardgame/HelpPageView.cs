@@ -99,8 +99,9 @@ namespace Boardgame {
 		/// </summary>
 		public virtual void OpenSectionView(HelpCategory category, bool keepSamePage = false) {
             this.currentPageCategory = category;
-            currentPageGroup = contentConfig.GetHelpPageGroup(category);
-            if (currentPageGroup != null) {
+            var pageGroup = contentConfig.GetHelpPageGroup(category);
+            if (pageGroup != null) {
+                currentPageGroup = pageGroup;
                 currentPageCount = currentPageGroup.pages.Length;
                 
                 SetHeaderVisibility(true);
@@ -314,11 +315,10 @@ namespace Boardgame {
         }
 
         /// <summary>
-        /// Casting to int truncates toward zero, so only a full horizontal deflection (|x| = 1)
-        /// pages.
+        /// The horizontal axis is rounded to int, so a deflection past half pages.
         /// </summary>
         private void ChangePageFromNavigateInput(Vector2 input) {
-            ChangePageFromDelta((int)input.x);
+            ChangePageFromDelta(Mathf.RoundToInt(input.x));
         }
 
         private void ChangePageFromTriggerInput(float input) {
