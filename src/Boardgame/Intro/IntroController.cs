@@ -264,7 +264,8 @@ namespace Boardgame.Intro {
 
 		IEnumerator StartIntro()
 		{
-			newsFlashInitializer.InitializeNewsFlash();
+			if (newsFlashInitializer != null)
+				newsFlashInitializer.InitializeNewsFlash();
 			
 			// Snaps to black first, so the restored culling mask is never seen mid-fade.
 			if (fadeController.State != CameraFadeController.FadeState.FadedOut)
@@ -390,6 +391,10 @@ namespace Boardgame.Intro {
 		
 		void OnClickAcceptGdprButton()
 		{
+			// Consent is handled once; the popup is hidden after acceptance.
+			if (!gdprPopup.gameObject.activeSelf)
+				return;
+
 			PlayerPrefs.SetInt(prefIdGdpr, 1);
 			PlayerPrefs.Save();
 
