@@ -816,11 +816,12 @@ namespace Boardgame
             PieceConfigData killedConfig = killed.GetPieceConfig();
             var gameMode = GameHub.GetGameMode;
             // Energy particles appear for enemy kills. In PVP that is any non-player creature.
-            // Otherwise it is any team Two piece. This step uses pieceGO before the null check
-            // below.
+            // Otherwise it is any team Two piece. This step is skipped when the piece has no
+            // game object.
             if ((gameMode == GameHub.GameMode.PVP && (killed.IsCreature() && !killed.IsPlayer())) || (gameMode != GameHub.GameMode.PVP && killed.Team == Team.Two)) {
                 //The killed piece was an enemy so we should give back energy to the piece.
-                Notification.SpawnGainEnergyParticleAt(pieceGO.transform.position);
+                if (pieceGO != null)
+                    Notification.SpawnGainEnergyParticleAt(pieceGO.transform.position);
             }
             
             // Animation and VFX run even when sounds are disabled. Only the audio part is gated
@@ -839,7 +840,7 @@ namespace Boardgame
             // The haptic module is injected right before each play, so each trigger uses the
             // current game context's module.
             killedConfig.soundTriggers.onDeath.InjectHapticModule(gameContext.hapticModule);
-            killedConfig.soundTriggers.onDeath.Play(pieceGO.transform, randomSeed);
+            killedConfig.soundTriggers.onDeath.Play(GetTransform(killed), randomSeed);
         }
 
         public static void OnPieceOverkillLaunch(Piece piece, int randomSeed) {
