@@ -286,7 +286,8 @@ namespace Boardgame.NonVR.CameraControl
 
             var pieceAndTurnController = utils.gameContext.pieceAndTurnController;
             if (target.targetType == CameraTargetType.Dice
-                && pieceAndTurnController.IsMyTurn())
+                && pieceAndTurnController.IsMyTurn()
+                && targetsData.ThisTurnCharacter != null)
             {
                 var heroTransform = targetsData.ThisTurnCharacter.transform;
                 List<Piece> playerPieces = null;
