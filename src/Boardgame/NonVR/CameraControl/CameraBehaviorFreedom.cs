@@ -58,23 +58,22 @@ namespace Boardgame.NonVR.CameraControl
                     Vector3 lookDirection = activePiece.transform.position - avatarRoot.position;
                     
                     
-                    // This value is the horizontal angle between the avatar's forward and the
-                    // piece, despite its name. Vector3.Angle is unsigned (0 to 180), so left and
-                    // right give the same result.
-                    float pitchAngle = Vector3.Angle(Vector3.ProjectOnPlane(avatarRoot.forward, Vector3.up), 
-                        Vector3.ProjectOnPlane(lookDirection, Vector3.up));
+                    // This value is the horizontal heading from world forward to the piece,
+                    // despite its name. Vector3.SignedAngle keeps left and right apart.
+                    float pitchAngle = Vector3.SignedAngle(Vector3.forward,
+                        Vector3.ProjectOnPlane(lookDirection, Vector3.up), Vector3.up);
                     
                     float yawAngle = Vector3.Angle(Vector3.ProjectOnPlane(avatarRoot.forward, avatarRoot.right), 
                         Vector3.ProjectOnPlane(lookDirection, avatarRoot.right));
-                    rotationEulerAngles = new Vector3(pitchAngle, yawAngle, 0);
+                    rotationEulerAngles = new Vector3(yawAngle, pitchAngle, 0);
                 }
             }
             
             settings.FreeCameraPosition = avatarRoot.position;
-            // x and y are crossed on purpose to match the crossed names above: the horizontal
-            // angle becomes yaw and the vertical one becomes pitch.
-            data.YawAngle = rotationEulerAngles.x;
-            data.PitchAngle = rotationEulerAngles.y;
+            // As in euler angles, x holds the vertical angle (pitch) and y the horizontal
+            // angle (yaw).
+            data.YawAngle = rotationEulerAngles.y;
+            data.PitchAngle = rotationEulerAngles.x;
         }
     }
 }
