@@ -612,9 +612,11 @@ namespace Boardgame.NonVR.CameraControl
             float focusDistance = Vector3.Distance(settings.CameraFocusPosition, targetPosition);
             LogSpam($"Process - Highlight From Point To Point: {highlightData.Type}, with priority: {highlightData.priority}. Distance Between Focus And Target: {focusDistance}");
 
-            // Returns without invoking the callback, so a waiting caller gets no completion here.
+            // Skips the highlight when the target is within two units, but still reports completion.
             if (focusDistance < 2f)
             {
+                data.updateDistanceBasedOnInput = false;
+                onCompleteAnimation?.Invoke();
                 return;
             }
 
@@ -838,7 +840,7 @@ namespace Boardgame.NonVR.CameraControl
             {
                 toYawRotation += settings.focusBehavior.lookForRightAngleOffset;
                 ApplyPredictionCameraOrientation(targetPosition, toYawRotation, toDistance);
-                if (IsWallInTheWayOfPredictionCamera(targetPosition) == false)
+                if (IsWallInTheWayOfPredictionCamera(targetPosition) == true)
                 {
                     break;
                 }
