@@ -89,7 +89,7 @@ namespace Boardgame.NonVR.CardShop
 
         public NonVrPlayerPartyView NonVrPlayerPartyView => (NonVrPlayerPartyView) playerPartyView;
 
-        public bool IsLeaveDialogOpen => saveViewController.isActiveAndEnabled;
+        public bool IsLeaveDialogOpen => leaveGameDialogController.IsDialogVisible;
 
         public bool IsSaveDialogOpen => saveViewController.isActiveAndEnabled;
 
@@ -848,8 +848,7 @@ namespace Boardgame.NonVR.CardShop
             readyToExitButton.gameObject.SetActive(false);
             isShowing = false;
             SetAllPlayersAsShopping();
-            // Passing false here mirrors LeaveGame. Closing the shop does not leave a loading
-            // screen up.
+            // Passing false here mirrors LeaveGame: the loading screen is shown without hints.
             GlobalCanvasSystem.SetLoadingState(false);
         }
 
@@ -1124,7 +1123,7 @@ namespace Boardgame.NonVR.CardShop
             // This can run from SubclassAwake before InjectContext, when networkController is
             // still null. The host flag is then treated as false.
             var isMultiplayerHost = networkController != null && networkController.IsMasterClient;
-            showSaveViewButton.gameObject.SetActive(readyButtonVisible || isMultiplayerHost);
+            showSaveViewButton.gameObject.SetActive(isMultiplayerHost);
         }
 
         public override void SetPreviewHeroButtonsEnabled(bool previewButtonsEnabled)
