@@ -387,12 +387,13 @@ namespace Boardgame.NonVR.Cards
 		{
 			RG.Log("NonVRCardHand", "NonVRCardHandView.OnCardHandConcealAnimationComplete(), callback=" + (cardHandConcealAnimationCompleteCallback == null ? "NO" : "YES"));
 			cardHandAnimationState = CardHandAnimationState.Concealed;
-			// The callback list is cleared only after invoking it. A callback that calls
+			// The callback list is cleared before invoking it. A callback that calls
 			// ConcealHand again re-enters while the state is already Concealed.
 			if (cardHandConcealAnimationCompleteCallback != null)
 			{
-				cardHandConcealAnimationCompleteCallback();
+				System.Action callback = cardHandConcealAnimationCompleteCallback;
 				cardHandConcealAnimationCompleteCallback = null;
+				callback();
 			}
 		}
 
