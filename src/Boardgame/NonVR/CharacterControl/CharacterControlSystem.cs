@@ -72,6 +72,15 @@ namespace Boardgame.NonVR.CharacterControl
         {
             PieceAndTurnController.OnActionEnded -= OnActionEnded;
             PieceAndTurnController.OnNewTurn -= NewTurn;
+            if (userSettings != null)
+            {
+                gameContext.nonVr.settings.UserActionTypeChanged -= OnUserActionTypeChanged;
+                userSettings.SettingChanged -= OnSettingChanged;
+            }
+            if (NonVrInput.Instance != null)
+                NonVrInput.Instance.NavigationStyleChanged -= OnControlSchemeChanged;
+            if (GlobalCanvasSystem.Instance != null)
+                GlobalCanvasSystem.Instance.UiStateChanged -= OnUiStateChanged;
 
             base.OnDestroy();
         }
