@@ -109,7 +109,7 @@ namespace Boardgame.NonVR.CharacterControl
         Prototyping.Grabbable ThisTurnGrabbable => ThisTurnLocalMiniature == null ? null : thisTurnGrabbableCache;
 
         bool HeroPieceIsAnimating => HeroPieceAnimatesGrabOrDrop || heroPieceState == PieceControlState.AnimatesMove;
-        bool HeroPieceAnimatesGrabOrDrop => heroPieceState == PieceControlState.AnimatesDrop;
+        bool HeroPieceAnimatesGrabOrDrop => heroPieceState == PieceControlState.AnimatesGrab || heroPieceState == PieceControlState.AnimatesDrop;
 
         #endregion
 
@@ -145,7 +145,10 @@ namespace Boardgame.NonVR.CharacterControl
 
         protected override void ActivateController()
         {
-            cameraControlSettings.SetDissolveEffectPosition(ThisTurnLocalMiniature.transform.position);
+            if (ThisTurnLocalMiniature != null)
+            {
+                cameraControlSettings.SetDissolveEffectPosition(ThisTurnLocalMiniature.transform.position);
+            }
             UpdateCursorPrompt(false);
 			NonVrInput.Instance.GameplayContext.InvokeGamepadPieceTargetChanged(GamepadPieceTargetType.Invalid);
 
