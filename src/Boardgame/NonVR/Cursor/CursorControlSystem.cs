@@ -136,14 +136,31 @@ namespace Boardgame.NonVR.Cursor
         }
         
         /// <summary>
-        /// Only the canvas subscription is removed here. The other handlers added in Init stay
-        /// attached.
+        /// The canvas, navigation style, turn and input action subscriptions are removed here.
+        /// The user settings handler added in Init stays attached.
         /// </summary>
         private void OnDestroy()
         {
             if (globalCanvas != null)
             {
                 globalCanvas.UiStateChanged -= OnUiStateChanged;
+            }
+
+            PieceAndTurnController.OnTurnEnded -= EndTilesHovering;
+            PieceAndTurnController.OnNewTurn -= OnNewTurn;
+
+            if (input != null)
+            {
+                input.NavigationStyleChanged -= OnNavigationStyleChanged;
+            }
+
+            NonVrInput inputInstance = SingleInstanceBehavior<NonVrInput>.Instance;
+            if (inputInstance != null)
+            {
+                inputInstance.InputSystem.Pointer.startGrab.performed -= TryStartGrabbingWithPointer;
+                inputInstance.InputSystem.Pointer.endGrab.performed -= EndGrabbing;
+                inputInstance.InputSystem.Interactions.setCameraOrTileHighlightContext.performed -= OnSetCameraOrTileHighlightContext;
+                inputInstance.InputSystem.GameplayCommon.moveTileMarker.performed -= UpdateGamepadTileHoverInput;
             }
         }
 
