@@ -412,7 +412,7 @@ namespace Boardgame.NonVR
 					foreach (var item in defaultLayerMasks)
 					{
 						// Unity's overloaded null check skips colliders destroyed during the grab.
-						if (item.Key.gameObject != null)
+						if (item.Key != null)
 						{
 							item.Key.gameObject.layer = item.Value;
 						}
