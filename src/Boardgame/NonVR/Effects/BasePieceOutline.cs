@@ -123,6 +123,12 @@ namespace Boardgame.NonVR.Effects
         /// </summary>
         protected virtual void OnDestroy()
         {
+            for (var i = 0; i < leanTweenIds.Count; i++)
+            {
+                LeanTween.cancel(leanTweenIds[i]);
+            }
+            leanTweenIds.Clear();
+
             if (isAssembled && !isAppQuitting)
             {
                 RemoveMaterials();
@@ -179,7 +185,7 @@ namespace Boardgame.NonVR.Effects
             // width and mode to the defaults unless hover is disabled or locked.
             IsHovering = false;
 
-            UpdateMaterialsSet(false);
+            UpdateMaterialsSet(animationRunning);
         }
 
         private void RemoveMaterials()
@@ -262,7 +268,7 @@ namespace Boardgame.NonVR.Effects
                 var partMeshFilter = piecePartRenderer.GetComponent<MeshFilter>();
                 // Static meshes get smoothed normals. Skinned meshes get an empty channel instead.
                 // A renderer with neither is still outlined but gets no normal data.
-                if (partMeshFilter != null && partMeshFilter.mesh != null && partMeshFilter.sharedMesh != null)
+                if (partMeshFilter != null && partMeshFilter.sharedMesh != null)
                 {
                     meshFilters.Add(partMeshFilter);
                     
@@ -345,7 +351,7 @@ namespace Boardgame.NonVR.Effects
             for (var i = 0; i < meshFilters.Count; i++)
             {
                 // registeredMeshes makes each mesh processed once across all outlines.
-                if (!registeredMeshes.Add(meshFilters[i].mesh)) continue;
+                if (!registeredMeshes.Add(meshFilters[i].sharedMesh)) continue;
 
                 if (!meshFilters[i].sharedMesh.isReadable)
                 {
@@ -359,7 +365,7 @@ namespace Boardgame.NonVR.Effects
                 // computes them now.
                 var result = index >= 0 ? bakeValues[index].data : SmoothNormals(meshFilters[i].sharedMesh);
                 // Smoothed normals go into UV channel 3.
-                meshFilters[i].mesh.SetUVs(3, result);
+                meshFilters[i].sharedMesh.SetUVs(3, result);
             }
 
             for (var i = 0; i < skinnedMeshRenderers.Count; i++)
@@ -576,6 +582,11 @@ namespace Boardgame.NonVR.Effects
             if (lockAnimationEffectEnabled)
             {
                 StartOutlineAnimation();
+            }
+            else if (!allowHoverEffect)
+            {
+                CancelOutlineAnimation();
+                OutlineMode = settings.outlines.defaultOutlineMode;
             }
             else
             {
