@@ -171,6 +171,7 @@ namespace Boardgame.NonVR.Effects.Dissolve
         void OnSceneLoaded(Scene scene, LoadSceneMode arg1)
         {
             activeCamera = RG.ActiveCamera;
+            cameraTransform = activeCamera != null ? activeCamera.transform : null;
 
             EnableEffectOnSpecificMaterials(settings.hideWalls.effectedMaterialsNames);
         }
