@@ -262,8 +262,8 @@ namespace Boardgame.NonVR
                     NonVrSettingDefinition resolutionsSettingDefinition = defaultSettings.GetSettingDefinition(setting.type);
                     // Matching is textual: the state name must contain both the current width and
                     // height digits, such as "1920" and "1080".
-                    if (resolutionsSettingDefinition.statesNames[setting.state].Contains(Screen.currentResolution.width.ToString())
-                        && resolutionsSettingDefinition.statesNames[setting.state].Contains(Screen.currentResolution.height.ToString()))
+                    if (resolutionsSettingDefinition.statesNames[setting.state].Contains(Screen.width.ToString())
+                        && resolutionsSettingDefinition.statesNames[setting.state].Contains(Screen.height.ToString()))
                     {
                         LogSpam($"Resolution '{resolutionsSettingDefinition.statesNames[setting.state]}' already set");
                         break;
