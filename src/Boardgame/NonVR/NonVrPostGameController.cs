@@ -57,8 +57,7 @@ namespace Boardgame.NonVR
         }
 
         /// <summary>
-        /// Axis values are truncated to int, so only a full deflection (-1 or 1) counts as a move;
-        /// partial stick values become 0.
+        /// Axis values are rounded to int, so a deflection past half counts as a move.
         /// </summary>
         private void HandleNavigateInput(Vector2 input)
         {
@@ -67,8 +66,8 @@ namespace Boardgame.NonVR
                 return;
             }
 
-            int x = (int) input.x;
-            int y = (int) input.y;
+            int x = Mathf.RoundToInt(input.x);
+            int y = Mathf.RoundToInt(input.y);
             bool hasHorizontalMove = x != 0;
             bool hasVerticalMove = y != 0;
             
@@ -513,14 +512,15 @@ namespace Boardgame.NonVR
                 return;
             }
 
-            if (isViewingParty)
+            bool wasViewingParty = isViewingParty;
+            if (wasViewingParty)
             {
                 // Pressing info again closes the party view through the same path as closing the
                 // popup, which restores the prompts and the selection.
                 OnPopupClosed();
             }
 
-            isViewingParty = !isViewingParty;
+            isViewingParty = !wasViewingParty;
             WinScreenView.playerParty.SetWhetherSelectedInControllerMode(isViewingParty);
             WinScreenView.ShowGamepadPrompts(!isViewingParty);
         }
