@@ -49,7 +49,7 @@ namespace Boardgame.NonVR.Save
 
         /// <summary>
         /// Does nothing until Initialize has set the holder. Before that, the null check returns
-        /// early only if the holder object itself is not null.
+        /// early.
         /// </summary>
         private void OnEnable()
         {
@@ -125,7 +125,7 @@ namespace Boardgame.NonVR.Save
 
         public void RefreshView()
         {
-            var saveGameManager = saveGameManagerHolder.instance;
+            var saveGameManager = saveGameManagerHolder != null ? saveGameManagerHolder.instance : null;
 
             if (saveGameManager == null)
             {
