@@ -109,6 +109,12 @@ namespace Boardgame.NonVR.Ui.Cosmetics
 			cosmeticItemInfo.EquipRequested -= this.cosmeticItemInfoEquipRequestedDelegate;
 			this.backToCategoriesButton.clickCallback -= this.backToCategoriesButtonClickedDelegate;
 			this.defaultCategorySelector.onDefaultSelected -= this.ApplyDefaultCategorySelection;
+			if (MotherbrainGlobalVars.IsRunningOnNonVRPlatform && this.input != null)
+			{
+				this.input.InputSystem.Menu.navigate.performed -= this.ChangeSelectedCategoryOrItem;
+				this.input.InputSystem.Menu.scroll.performed -= this.HandleScrollInput;
+				this.input.NavigationStyleResetsSelection -= this.ForceResetUiSelection;
+			}
 		}
 
 		/// <summary>
@@ -375,6 +381,7 @@ namespace Boardgame.NonVR.Ui.Cosmetics
 			// Spawn phase
 			int cosmeticCount = cosmeticsInCategory.Count;
 			NonVrCosmeticsViewController.PopulateGrid(this.cosmeticItemsGrid, this.emptySlotPrefab, this.cosmeticItemPrefab, cosmeticCount, this.gameObjectPool, this.pooledCosmeticItemGameObjects);
+			this.selectedItemIndex = 0;
 			// Setup phase
 			for (int i = 0; i < cosmeticCount; i++)
 			{
@@ -386,8 +393,7 @@ namespace Boardgame.NonVR.Ui.Cosmetics
 
 				if (isEquipped)
 				{
-					// If nothing in the category is equipped, the previous selectedItemIndex is
-					// kept and may exceed the new item count.
+					// If nothing in the category is equipped, selection starts at the first item.
 					this.selectedItemIndex = i;
 				}
 
@@ -417,12 +423,12 @@ namespace Boardgame.NonVR.Ui.Cosmetics
 			if (input.y != 0.0f)
 			{
 				// Adjusting vertical selection
-				selectableIndexDelta = -horizontalNavigationStride * (int)input.y; // The y axis is somehow backwards in the nonVr input system
+				selectableIndexDelta = -horizontalNavigationStride * Mathf.RoundToInt(input.y); // The y axis is somehow backwards in the nonVr input system
 			}
 			else
 			{
 				// Adjusting horizontal selection
-				selectableIndexDelta = (int)input.x;
+				selectableIndexDelta = Mathf.RoundToInt(input.x);
 			}
 
 			if (isChoosingCategory)
@@ -475,6 +481,10 @@ namespace Boardgame.NonVR.Ui.Cosmetics
 		private void ChangeItemSelectionByDelta(int delta)
 		{
 			int selectableCount = this.selectableItems.Count;
+			if (selectableCount == 0)
+			{
+				return;
+			}
 			int horizontalNavigationStride = this.cosmeticItemsGrid.constraintCount;
 			// This is the selectable count rounded upwards to a multiple of horizontalNavigationStride
 			int wrappingIndexCount = (int)Mathf.Ceil((float)selectableCount/(float)horizontalNavigationStride)*horizontalNavigationStride;
@@ -645,7 +655,10 @@ namespace Boardgame.NonVR.Ui.Cosmetics
 					this.cosmeticCategoryNameLocalizedText.ShowString(categoryNameStringId);
 					this.UpdateCosmeticItemsGrid();
 					// Relies on selectedItemIndex being within the freshly built item list.
-					NonVrUiUtils.SetCurrentSelectedObject(this.selectableItems[this.selectedItemIndex]);
+					if (this.selectableItems.Count > 0)
+					{
+						NonVrUiUtils.SetCurrentSelectedObject(this.selectableItems[this.selectedItemIndex]);
+					}
 				}
 				this.UpdateControlPrompts();
 
