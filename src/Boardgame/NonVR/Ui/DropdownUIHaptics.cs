@@ -22,9 +22,26 @@ namespace Boardgame.NonVR.Ui
         public void OnEnable()
         {
             // Opening and closing play the same haptic.
-            dropdown.openedCallback += (NonVrSettingDropdownBase _) => PlayOpenOrClose();
-            dropdown.closedCallback += (NonVrSettingDropdownBase _) => PlayOpenOrClose();
-            dropdown.highlightChangedCallback += (NonVrSettingDropdownBase _) => PlayHighlightChanged();
+            dropdown.openedCallback += OnOpenedOrClosed;
+            dropdown.closedCallback += OnOpenedOrClosed;
+            dropdown.highlightChangedCallback += OnHighlightChanged;
+        }
+
+        public void OnDisable()
+        {
+            dropdown.openedCallback -= OnOpenedOrClosed;
+            dropdown.closedCallback -= OnOpenedOrClosed;
+            dropdown.highlightChangedCallback -= OnHighlightChanged;
+        }
+
+        private void OnOpenedOrClosed(NonVrSettingDropdownBase _)
+        {
+            PlayOpenOrClose();
+        }
+
+        private void OnHighlightChanged(NonVrSettingDropdownBase _)
+        {
+            PlayHighlightChanged();
         }
 
         private void PlayOpenOrClose()
