@@ -40,6 +40,12 @@ namespace Boardgame.NonVR.Ui
                 if (isShowing)
                     return;
 
+                if (isHiding)
+                {
+                    Release();
+                    isHiding = false;
+                }
+
                 // A new show cancels any hide that was queued while a previous show was running.
                 hideLater = false;
                 isShowing = true;
@@ -383,8 +389,9 @@ namespace Boardgame.NonVR.Ui
             PieceAndTurnController.OnNewTurn += OnNewTurn;
 
             nonVrSettings = gameContext.nonVr.settings;
-            // screenSize is only filled by UpdateScreenSize, which runs when the themed cursor is
-            // enabled, so it may still be zero here.
+            // screenSize is filled by UpdateScreenSize, which is run here as well as when the
+            // themed cursor is enabled.
+            UpdateScreenSize();
             nonVrSettings.ScreenSize = screenSize;
             nonVrSettings.ScreenCenter = new Vector2(screenSize.x * 0.5f, screenSize.y * 0.5f);
             nonVrSettings.UpdateScreenDensityMuliplier();
