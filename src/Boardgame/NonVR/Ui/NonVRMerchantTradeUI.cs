@@ -101,8 +101,8 @@ namespace Boardgame.NonVR.Ui
             tradeCardSlot.SetRequestedCard(model);
             cardRequestedGUI.RenderAsAbility(model);
 
-            // Uses a second layout with starts 0, 4, 7 and 9: offered card i fills 4-i slots, so
-            // offeredCards needs at least four entries.
+            // Uses the same layout as Init with starts 0, 1, 3 and 6: slot j of each group shows
+            // offered card j, so offeredCards needs at least four entries.
             for (int i = 0; i < 4; i++) {
                 int idx = -1;
                 switch (i) {
@@ -110,18 +110,18 @@ namespace Boardgame.NonVR.Ui
                         idx = 0;
                         break;
                     case 1:
-                        idx = 4;
+                        idx = 1;
                         break;
                     case 2:
-                        idx = 7;
+                        idx = 3;
                         break;
                     case 3:
-                        idx = 9;
+                        idx = 6;
                         break;
                 }
 
-                for (int j = 0; j < 4-i; j++) {
-                    cardsOfferedGUISortedByPlayerID[j + idx].RenderAsAbility(CreateMockCardUIModel(offeredCards[i]));
+                for (int j = 0; j < i + 1; j++) {
+                    cardsOfferedGUISortedByPlayerID[j + idx].RenderAsAbility(CreateMockCardUIModel(offeredCards[j]));
                 }
             }
         }
