@@ -99,6 +99,7 @@ namespace Boardgame.NonVR.Ui
         private void TransitionFromHiddenToVisible()
         {
             CancelTransition();
+            isAnimating = true;
             
             dialogRectTransform.gameObject.TweenLocalPose(dialogCenteredPose, dialogSettings.revealTweenDuration, dialogSettings.revealTweenType);
 
@@ -110,6 +111,7 @@ namespace Boardgame.NonVR.Ui
         private void TransitionFromVisibleToHidden(int clickedButtonIndex)
         {
             CancelTransition();
+            isAnimating = true;
             
             dialogRectTransform.gameObject.TweenLocalPose(dialogOffscreenPose, dialogSettings.concealTweenDuration, dialogSettings.concealTweenType);
 
