@@ -82,9 +82,9 @@ namespace Boardgame.NonVR.Ui
 
             exitButton.gameObject.SetActive(showRequest && !tradeAccepted);
 
-            // Confirm is shown only for keyboard and mouse; with a gamepad the accept goes through
+            // Confirm is shown for every input; with a gamepad the accept goes through
             // TryAccept and the highlight set in OnInteractionStarted.
-            bool showConfirm = showRequest && tradeAccepted && NonVrInput.IsKeyboardMouse;
+            bool showConfirm = showRequest && tradeAccepted;
 
             confirmButton.gameObject.SetActive(showConfirm);
             requestCorner.SetActive(!tradeAccepted && showRequest);
