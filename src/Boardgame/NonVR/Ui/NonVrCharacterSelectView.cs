@@ -550,7 +550,7 @@ namespace Boardgame.NonVR.Ui
 
                 // The coroutine is stopped by its string name, which only affects routines that
                 // were started by that same name, as the call below does.
-                if (!isPlayingSelectedHeroAnim)
+                if (isPlayingSelectedHeroAnim)
                 { //Stop previous routine
                     StopCoroutine("PlayHeroVoiceDelayed");
                     isPlayingSelectedHeroAnim = true;
