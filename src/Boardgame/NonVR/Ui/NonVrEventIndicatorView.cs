@@ -76,6 +76,7 @@ namespace Boardgame.NonVR.Ui
                 {
                     StopCoroutine(activeAnimation);
                 }
+                LeanTween.cancel(popupGroup.gameObject);
                 lastPopup.SetActive(false);
             }
 
@@ -88,8 +89,8 @@ namespace Boardgame.NonVR.Ui
 
         IEnumerator AnimatePopup(GameObject targetPopup)
         {
-            // The fade tweens are not cancelled when the coroutine stops, so a fade may still
-            // finish after an interruption.
+            // The fade tweens are only cancelled when a new popup replaces this one, so a fade may
+            // still finish after a disable or hide.
             LeanTween.alphaCanvas(popupGroup, 1f, fadeInTime);
             
             // Waits through the fade-in plus the hold time, for example 0.25 + 2 = 2.25 seconds
