@@ -93,6 +93,10 @@ namespace Boardgame.NonVR.Ui
             {
                 previousTargetValue = DisplayValue;
                 queuedMeterFillCounter = 0;
+                if (activeTweenExists)
+                {
+                    LeanTween.cancel(activeTween.uniqueId);
+                }
                 activeTween = null;
                 tweeningTargetValue = null;
                 AnimationEnded?.Invoke();
