@@ -148,7 +148,7 @@ namespace Boardgame.NonVR.Ui
         }
         
         /// <summary>
-        /// Returns the first entry whose minLevel is at least the level, and falls back to index 0
+        /// Returns the last entry whose minLevel is at most the level, and falls back to index 0
         /// when none matches. The array must not be empty.
         /// </summary>
         private LevelCosmetics GetCosmeticsForLevel(int level)
@@ -156,11 +156,11 @@ namespace Boardgame.NonVR.Ui
             int self = 0;
             for (int i = 0, len = cosmeticsByLevel.Length; i < len; i++)
             {
-                if (cosmeticsByLevel[i].minLevel >= level)
+                if (cosmeticsByLevel[i].minLevel > level)
                 {
-                    self = i;
                     break;
                 }
+                self = i;
             }
             return cosmeticsByLevel[self];
         }
