@@ -287,6 +287,22 @@ namespace Boardgame.NonVR.Ui
         private void OnDestroy()
         {
             PieceAndTurnController.OnNewTurn -= newTurnStartedDelegate;
+
+            if (!isInitialized)
+                return;
+
+            NonVrInput.Instance.InputSystem.Common.enableTalking.performed -= OnPushToTalkListen;
+            userSettings.SettingChanged -= OnSettingChanged;
+            NonVrInput.Instance.GameplayContext.GameplayContextChanged -= OnGameplayContextChanged;
+            NonVrInput.Instance.NavigationStyleChanged -= OnNavigationStyleChanged;
+
+            if (gamepadPreviewOpen)
+            {
+                var input = NonVrInput.Instance.InputSystem.PartyUI;
+                input.navigate.performed -= OnGamepadNavigatePartyView;
+                input.cancel.performed -= OnGamepadCancel;
+                input.submit.performed -= OnGamepadSubmit;
+            }
         }
 
         [UsedImplicitly]
