@@ -181,6 +181,10 @@ namespace Boardgame.NonVR.Ui.Settings
                     }
                 }
             }
+            else
+            {
+                previousHighlightedSubitemIndex = -1;
+            }
         }
 
         protected virtual void OnOpened()
