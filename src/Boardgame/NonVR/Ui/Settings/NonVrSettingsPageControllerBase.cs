@@ -219,6 +219,7 @@ namespace Boardgame.NonVR.Ui.Settings
         private void OnDestroy()
         {
             settingsController.SettingChanged -= OnSettingChanged;
+            Fidelity.Singleton.SingleInstanceBehavior<NonVrInput>.Instance.NavigationStyleChanged -= OnNavigationStyleChanged;
             foreach (KeyValuePair<NonVrSettingLeftRight, (Action leftAct, Action rightAct)> action in actionsByLeftRightSetting)
             {
                 action.Key.ValueChanged -= OnVrSettingLeftRightValueChanged;
