@@ -400,7 +400,7 @@ namespace Boardgame.NonVR.Ui.Settings
             // in edit mode.
             if (input.x != 0)
             {
-                verticalDelta = (int)input.x;
+                verticalDelta = Mathf.RoundToInt(input.x);
                 if (verticalDelta != 0 && !(inEditMode && activePage.HasDropdownOpen()))
                 {
                     inEditMode = !inEditMode;
@@ -411,7 +411,7 @@ namespace Boardgame.NonVR.Ui.Settings
             {
                 // Negated because stick up (positive y) should move to the previous setting, which
                 // is a negative index delta.
-                verticalDelta = -(int)input.y;
+                verticalDelta = -Mathf.RoundToInt(input.y);
                 activePage.ChangeSelectionByDelta(verticalDelta);
             }
         }
