@@ -137,6 +137,7 @@ namespace Boardgame.NonVR
 		private bool isRotatingCamera;
 		private bool isUsingAvatarView;
 		private bool isInitialized;
+		private bool areActionHandlersSetUp;
 
 		private InputUser                currentUser;
 		private GameInputContextType     currentGameInputContext;
@@ -709,22 +710,22 @@ namespace Boardgame.NonVR
 						                             };
 						if (compositeMatchesAction)
 						{
-							// Gamepad glyphs are looked up by the raw binding path, so path
-							// overrides from the stick swap do not change which glyph is shown.
-							AddGamepadGlyphForBinding(binding.path);
+							// Gamepad glyphs are looked up by the effective binding path, so path
+							// overrides from the stick swap change which glyph is shown.
+							AddGamepadGlyphForBinding(binding.effectivePath);
 						}
 
 						continue;
 					}
 					
-					string bindingName = binding.path;
+					string bindingName = binding.effectivePath;
 					
 					// Axis actions are bound to a single stick axis such as
 					// "<Gamepad>/leftStick/x". Dropping the last segment gives
 					// "<Gamepad>/leftStick", which is the form the glyph table is keyed by.
 					if (inputAction.expectedControlType == "Axis")
 					{
-						bindingName = string.Join("/", binding.path.Split("/")[..^1]);
+						bindingName = string.Join("/", binding.effectivePath.Split("/")[..^1]);
 					}
 
 					AddGamepadGlyphForBinding(bindingName);
@@ -847,18 +848,22 @@ namespace Boardgame.NonVR
 
 		public void OnEnable()
 		{
-			// Handlers are added with += on every enable. Disabling and enabling the component
-			// again adds them a second time, because OnDisable does not remove them.
-			SetupFocusCameraInputActions(inputSystem.FocusCamera);
-			SetupFixedCameraInputActions();
-			SetupUiActions(inputSystem.Menu);
-			SetupCommonActions(inputSystem.Common);
-			SetupInteractionsActions(inputSystem.Interactions);
-			SetupPointerActions();
-			SetupGameplayCommonInputActions(inputSystem.GameplayCommon);
-			SetupCardsInputActions(inputSystem.Cards);
-			SetupPartyUIInputActions(inputSystem.PartyUI);
-			SetupDevelopmentActions(inputSystem.Debug);
+			// Handlers are added with += only on the first enable. OnDisable does not remove them,
+			// so they stay in place for later enables.
+			if (!areActionHandlersSetUp)
+			{
+				SetupFocusCameraInputActions(inputSystem.FocusCamera);
+				SetupFixedCameraInputActions();
+				SetupUiActions(inputSystem.Menu);
+				SetupCommonActions(inputSystem.Common);
+				SetupInteractionsActions(inputSystem.Interactions);
+				SetupPointerActions();
+				SetupGameplayCommonInputActions(inputSystem.GameplayCommon);
+				SetupCardsInputActions(inputSystem.Cards);
+				SetupPartyUIInputActions(inputSystem.PartyUI);
+				SetupDevelopmentActions(inputSystem.Debug);
+				areActionHandlersSetUp = true;
+			}
 
 			InputUser.onChange += OnInputChanged;
 			// This subscription is not removed in OnDisable.
@@ -1570,6 +1575,8 @@ namespace Boardgame.NonVR
 			{
 				disabledAction.Enable();
 			}
+
+			disabledInputActions.Clear();
 		}
 
 		// Detect input device changes and mouse/gamepad hot-pluggines
