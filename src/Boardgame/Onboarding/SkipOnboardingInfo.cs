@@ -49,6 +49,7 @@ namespace Boardgame.Onboarding
 
             // Unsubscribed in Cleanup and in OnSkipStarted; on VR, OnDisable keeps the
             // subscription until destroy.
+            SkipOnboardingController.SkipStarted -= OnSkipStarted;
             SkipOnboardingController.SkipStarted += OnSkipStarted;
             if (autoShowImmediately && GameHub.IsOnboarding)
             {
