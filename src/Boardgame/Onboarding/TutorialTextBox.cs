@@ -300,7 +300,7 @@ namespace Boardgame.Onboarding
         }
 
         /// <summary>
-        /// The callback is cleared after it is invoked, so it runs at most once per ShowText.
+        /// The callback is cleared before it is invoked, so it runs at most once per ShowText.
         /// Deactivating the object stops Tick only if Tick's caller checks IsShowingText.
         /// </summary>
         public void CloseTextBox()
@@ -311,8 +311,9 @@ namespace Boardgame.Onboarding
             bigBackground.SetActive(false);
             smallTextFieldLocalizer.gameObject.SetActive(false);
             textFieldLocalizer.gameObject.SetActive(false);
-            onCloseCallback?.Invoke();
+            Action callback = onCloseCallback;
             onCloseCallback = null;
+            callback?.Invoke();
         }
 
         private bool wasActive;
