@@ -230,9 +230,9 @@ namespace Boardgame
 					lastTime = timeToTeleport;
 				}
 
-				// Remaining whole seconds, e.g. 2500 ms elapsed gives (4000 - 2500) / 1000 = 1;
+				// Remaining seconds rounded up, e.g. 2500 ms elapsed gives (4000 - 2500) / 1000 = 1.5, shown as 2;
 				// the loop ends when this reaches 0 or the player returns.
-				timeToTeleport = Mathf.FloorToInt((waitForTeleport - stopwatch.ElapsedMilliseconds) / 1000);
+				timeToTeleport = Mathf.CeilToInt((waitForTeleport - stopwatch.ElapsedMilliseconds) / 1000f);
 				yield return null;
 			}
 
