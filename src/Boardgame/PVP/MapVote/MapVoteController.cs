@@ -243,7 +243,7 @@ namespace Boardgame.PVP.MapVote
         {
             if (id.HasValue)
             {
-                return GetListOfLevelsToShow().FirstOrDefault(l => l.GetHashCode() == id.Value);
+                return GetListOfLevelsToShow().Where(l => l.GetHashCode() == id.Value).Select(l => (LevelDefinition?)l).FirstOrDefault();
             }
 
             return null;
