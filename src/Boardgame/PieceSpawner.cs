@@ -340,7 +340,7 @@ namespace Boardgame
 			// assembled.
 			if (piece.networkID == -1)
 			{
-				Destroy(go);
+				UnityEngine.Object.Destroy(go);
 				return;
 			}
 
