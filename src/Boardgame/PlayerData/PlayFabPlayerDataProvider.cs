@@ -20,12 +20,13 @@ namespace Boardgame.PlayerData
 
         /// <summary>
         /// Async void: callers cannot await this and exceptions are not returned to them. When
-        /// sign-in fails neither callback is invoked.
+        /// sign-in fails onFail is invoked.
         /// </summary>
         public async void DeletePlayerData(string userAccountID, Action onSuccess, Action<DeleteDataError> onFail)
         {
             if (await AuthenticateUser(userAccountID) == false)
             {
+                onFail?.Invoke(DeleteDataError.Unknown);
                 return;
             }
 
@@ -140,10 +141,11 @@ namespace Boardgame.PlayerData
         public async void SavePlayerData(PlayerData playerData, Action onSuccess, Action<SaveDataError> onFail)
         {
             // Only an id remembered by an earlier AuthenticateUser call is used, so saving before
-            // any get or delete logs an error and invokes neither callback.
+            // any get or delete logs an error and invokes onFail.
             if (string.IsNullOrEmpty(userId))
             {
                 LogError("User id not set");
+                onFail?.Invoke(SaveDataError.Unknown);
                 return;
             }
 
@@ -191,6 +193,10 @@ namespace Boardgame.PlayerData
                     new UpdateUserTitleDisplayNameRequest {DisplayName = playerData.accountName},
                     displayNameResult => { Log("Successfully updated user display name"); },
                     displayNameError => { LogError("Update user title display name error: " + displayNameError.GenerateErrorReport()); });
+            }
+            else
+            {
+                onFail?.Invoke(SaveDataError.Unknown);
             }
         }
         
