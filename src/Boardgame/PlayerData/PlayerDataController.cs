@@ -296,6 +296,16 @@ namespace Boardgame.PlayerData
                     updatedPlayerData.playtimeMinutesSinceLastLevel += minutesSinceLastCheck;
                 }
 
+                if (playSessionData.resetPlaytimeMinutesSinceLastDreadUnlock)
+                {
+                    updatedPlayerData.playtimeMinutesSinceLastDreadUnlock = 0;
+                    playSessionData.resetPlaytimeMinutesSinceLastDreadUnlock = false;
+                }
+                else
+                {
+                    updatedPlayerData.playtimeMinutesSinceLastDreadUnlock += minutesSinceLastCheck;
+                }
+
                 var onSaveSuccessCallback = new Action(() =>
                 {
                     // The clone replaces PlayerData only on success; edits made to PlayerData
@@ -791,9 +801,8 @@ namespace Boardgame.PlayerData
 
                 for (int u = 0; u < PlayerData.unlockedDreadLevels.Length; u++)
                 {
-                    // Stored unlocked values are compared against UnlocksAtLevel, while
-                    // UpdatePlayerData stores DreadLevel ids in the same array.
-                    if (PlayerData.unlockedDreadLevels[u] == dto.UnlocksAtLevel)
+                    // Stored unlocked values are DreadLevel ids, as written by UpdatePlayerData.
+                    if (PlayerData.unlockedDreadLevels[u] == dto.DreadLevel)
                     {
                         item.isUnlocked = true;
                         break;
