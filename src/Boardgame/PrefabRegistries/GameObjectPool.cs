@@ -166,7 +166,10 @@ namespace Boardgame.PrefabRegistries
             {
                 return;
             }
-            pool.disabled.Add(cached.gameObject);
+            if (!pool.disabled.Contains(cached.gameObject))
+            {
+                pool.disabled.Add(cached.gameObject);
+            }
             // Deactivation comes after adding to disabled so the object is already in the list the
             // next acquire reads.
             cached.gameObject.SetActive(false);
