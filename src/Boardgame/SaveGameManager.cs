@@ -40,7 +40,7 @@ namespace Boardgame
 
 		public BaseSaveGame activeSave;
 
-		public int currentSlot;
+		public int currentSlot = -1;
 
 		public SaveSlotInfo saveSlots; //available save slots
 
@@ -278,18 +278,18 @@ namespace Boardgame
 				return;
 			}
 
-			// The shared version instance is overwritten, so a later load into the same version
-			// replaces this data.
-			var save = saveVersions[versionIndex];
+			// A fresh instance of the version is loaded, so later loads do not replace this data.
+			var save = saveVersions[versionIndex].CreateNewInstance();
 			save.Load(json);
 
 			// Each newer version pulls from the save it was given. When an upgrade returns false,
 			// the next version is still offered the older save.
 			for (int i = versionIndex + 1, c = saveVersions.Count; i < c; i++)
 			{
-				if (saveVersions[i].UpgradeSave(save))
+				var upgraded = saveVersions[i].CreateNewInstance();
+				if (upgraded.UpgradeSave(save))
 				{
-					save = saveVersions[i];
+					save = upgraded;
 				}
 			}
 
@@ -349,14 +349,15 @@ namespace Boardgame
 				return null;
 			}
 
-			var save = saveVersions[versionIndex];
+			var save = saveVersions[versionIndex].CreateNewInstance();
 			save.Load(json);
 
 			for (int i = versionIndex + 1, c = saveVersions.Count; i < c; i++)
 			{
-				if (saveVersions[i].UpgradeSave(save))
+				var upgraded = saveVersions[i].CreateNewInstance();
+				if (upgraded.UpgradeSave(save))
 				{
-					save = saveVersions[i];
+					save = upgraded;
 				}
 			}
 
