@@ -30,6 +30,8 @@ namespace Boardgame.SerializableEvents.CustomEventHandlers
             SerializableEventStartNewGame response = (SerializableEventStartNewGame)serializableEvent;
             LevelSequence levelSequence;
             string levelName;
+            int levelIndex = 0;
+            int floorIndex = 0;
 
             // The continue event is checked before the cast result is used, so it must derive from
             // the start-new-game event; a saved game resumes at its stored level index instead of
@@ -38,7 +40,9 @@ namespace Boardgame.SerializableEvents.CustomEventHandlers
             {
                 levelSequence = SaveGameManager.instance.activeSave.LevelSequence;
                 levelManager.SetLevelSequence(levelSequence);
-                levelName = levelSequence.GetSceneByIndex(SaveGameManager.instance.activeSave.CurrentLevelIndex);
+                levelIndex = SaveGameManager.instance.activeSave.CurrentLevelIndex;
+                floorIndex = levelManager.FloorIndexFromLevelIndex(levelIndex);
+                levelName = levelSequence.GetSceneByIndex(levelIndex);
             }
             else
             {
@@ -50,16 +54,16 @@ namespace Boardgame.SerializableEvents.CustomEventHandlers
             LevelGrid levelGrid = levelRegistry.GetGridByLevelName(levelName);
             Boardgame.Board.TileSet tileSet = levelGrid.CreateTileSet();
             var staticBoardPieceIDs = levelManager.GenerateNetworkIDsForStaticBoardPieces(levelGrid);
-            // Level index zero is passed here and below because the spawn list is always computed
-            // for index zero, even when a saved game resumes at a later level.
-            bool spawnBoss = levelManager.IsBossLevel(0);
+            // The level and floor index are passed here and below so a saved game that resumes at a
+            // later level gets that level's boss check and spawn list.
+            bool spawnBoss = levelManager.IsBossLevel(levelIndex);
             var toSpawnOnLevelList = levelManager.GetPiecesToSpawnOnNewLevel(GameHub.GetGameMode,
                 levelName,
                 levelGrid,
                 tileSet,
                 pieceConfigProvider,
-                0,
-                0,
+                floorIndex,
+                levelIndex,
                 spawnBoss);
 
             // Network ids are allocated here, once, so every client receives the same ids in the
