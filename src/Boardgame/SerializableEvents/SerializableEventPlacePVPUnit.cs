@@ -72,11 +72,11 @@ namespace Boardgame.SerializableEvents {
         }
 
         /// <summary>
-        /// Only checks that the length is even. An empty array passes, yet CreateBoardgameAction
-        /// would then index past the end.
+        /// Checks that the length is even and holds at least one pair, since CreateBoardgameAction
+        /// reads the first pair.
         /// </summary>
         public override bool IsValidAction() {
-            return moveThroughTiles.Length % 2 == 0;
+            return moveThroughTiles.Length >= 2 && moveThroughTiles.Length % 2 == 0;
         }
 
         public override BoardgameAction CreateBoardgameAction() {
