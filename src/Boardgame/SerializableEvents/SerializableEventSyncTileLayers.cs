@@ -51,7 +51,7 @@ namespace Boardgame.SerializableEvents
             binaryWriter.Write((int)(endPoint - startPoint));
 
             //And then we go back to the end point
-            stream.Seek(endPoint, SeekOrigin.Current);
+            stream.Seek(endPoint, SeekOrigin.Begin);
         }
 
         /// <summary>
