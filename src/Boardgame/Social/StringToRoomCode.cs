@@ -38,7 +38,7 @@ namespace Boardgame.Social
 
 			ResponseHeader responseHeader = null;
 			// At most three attempts. Only a connection error leads to another attempt; any other
-			// result is parsed and ends the loop.
+			// result ends the loop, and only a non-error response is parsed.
 			int numRetries = 3;
 
 			while (responseHeader == null && numRetries > 0)
@@ -75,6 +75,13 @@ namespace Boardgame.Social
 					// Could not reach the server
 					SocialHub.Error(
 						$"StringToRoomCode - Failed to convert a string to a room code. Error message: {request.error} (Http Code: {request.responseCode}) {numRetries} retrie(s) left. ");
+				}
+				else if (request.result == UnityWebRequest.Result.ProtocolError)
+				{
+					// The server answered with an error status
+					SocialHub.Error(
+						$"StringToRoomCode - Failed to convert a string to a room code. Error message: {request.error} (Http Code: {request.responseCode})");
+					break;
 				}
 				else
 				{
