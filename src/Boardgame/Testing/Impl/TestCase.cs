@@ -136,9 +136,9 @@ namespace Boardgame.Testing.Impl
 
 			public bool InvalidData()
 			{
-				// Compares the DTO against null through Equals; a default struct built without a
+				// Compares the DTO against null; a default struct built without a
 				// config is treated as invalid and replaced by a generated enemy config.
-				return pieceConfigDTO.Equals(null);
+				return pieceConfigDTO == null;
 			}
 		}
 
