@@ -200,6 +200,7 @@ namespace Boardgame.Testing
             instance.pv.RPC(nameof(DisconnectFromTest), FindPhotonPlayer(playerId));
         }
         
+        [PunRPC]
         void DisconnectFromTest() {
             PhotonNetwork.Disconnect();
         }
