@@ -174,6 +174,7 @@ namespace Boardgame.TurnOrder
         }
         public bool IsPlayersTurn()
         {
+            if (!HasCurrentPiece()) return false;
             return GetCurrentPiece().IsPlayer();
         }
         public void AddPlayer(PlayerId playerId, Piece piece)
