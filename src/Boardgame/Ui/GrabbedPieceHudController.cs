@@ -71,7 +71,7 @@ namespace Boardgame.Ui
             // Calculate view direction
             if (cam != null)
             {
-                cameraDirection = cam.transform.position - transform.position;
+                cameraDirection = (cam.transform.position - transform.position).normalized;
 
                 // Fix show / hide state
                 if (Vector3.Dot(cameraDirection, transform.forward) < 0.6f)
