@@ -178,9 +178,11 @@ namespace Boardgame.Ui
             //
             if (pieceAnimatorTransform != null && pieceAnimatorTransform.position.y > hudTransform.position.y)
             {
-                // Adds the animator's world height plus 2 on top of the current height; with HUD
-                // at y=1 and animator at y=3, the HUD ends at y=6.
-                hudTransform.position += Vector3.up * (pieceAnimatorTransform.position.y + hudHeightAdjustment);
+                // Sets the height to the animator's world height plus 2; with HUD at y=1 and
+                // animator at y=3, the HUD ends at y=5.
+                var hudPosition = hudTransform.position;
+                hudPosition.y = pieceAnimatorTransform.position.y + hudHeightAdjustment;
+                hudTransform.position = hudPosition;
             }
         }
 
