@@ -33,10 +33,12 @@ namespace Boardgame.Ui.LobbyMenu {
 		/// <param name="selectableLanguages">Which locales does The Hangar app have translations for?</param>
 		/// <param name="currentLocaleCode">Which locale is the user currently using in the Hangar app right now?</param>
 		public void Reset(List<LocalizedLanguageName> selectableLanguages, string currentLocaleCode) {
-			// Clear before AddRange; if the caller passes the same list it already gave, clearing
-			// empties it and the copy adds nothing.
-			this.selectableLanguages.Clear();
-			this.selectableLanguages.AddRange(selectableLanguages);
+			// Clear before AddRange; if the caller passes the same list it already gave, it is
+			// kept as it is.
+			if(!ReferenceEquals(this.selectableLanguages, selectableLanguages)) {
+				this.selectableLanguages.Clear();
+				this.selectableLanguages.AddRange(selectableLanguages);
+			}
 			// Stored only here; the constructor leaves this field null.
 			defaultLocaleCode = currentLocaleCode;
 			Setup(currentLocaleCode);
