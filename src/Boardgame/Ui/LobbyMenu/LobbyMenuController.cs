@@ -999,9 +999,9 @@ namespace Boardgame.Ui.LobbyMenu
                     this.ShowSkirmishView();
                     return;
                 case LobbyMenu.ButtonId.LoadSaveSettings:
-                    // The -1 "none found" result falls back to slot 0. Unlike the SinglePlayer
-                    // case, this result is not folded into 0..2.
-                    this.saveSlot = SaveGameManager.instance.GetFirstOccupiedSaveSlot(!this.multiplayerSave);
+                    // The -1 "none found" result falls back to slot 0. As in the SinglePlayer
+                    // case, this result is folded into 0..2.
+                    this.saveSlot = SaveGameManager.instance.GetFirstOccupiedSaveSlot(!this.multiplayerSave) % 3;
                     if (this.saveSlot == -1)
                     {
                         this.saveSlot = 0;
