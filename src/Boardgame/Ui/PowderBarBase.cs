@@ -41,8 +41,8 @@ namespace Boardgame.Ui
 
 		protected bool StartTransition(float toValue)
 		{
-			// Gains pick an effect size by delta: below 0.99 small, below 1.99 medium, 2 or more
-			// large.
+			// Gains pick an effect size by delta: below 0.99 small, below 1.99 medium, anything
+			// larger large.
 			float delta = toValue - currentValue;
 
 			// particle effect
@@ -55,7 +55,7 @@ namespace Boardgame.Ui
 					particleFX = GameObject.Instantiate(VFXRegistry.Instance.GetVFX(VFXId.GainEnergyFXSmall));
 				else if (delta < 1.99)
 					particleFX = GameObject.Instantiate(VFXRegistry.Instance.GetVFX(VFXId.GainEnergyFXMedium));
-				else if (delta >= 2)
+				else
 					particleFX = GameObject.Instantiate(VFXRegistry.Instance.GetVFX(VFXId.GainEnergyFXLarge));
 
 				particleFX.AddComponent<MA_DestroyFinishedParticle>();
