@@ -50,7 +50,7 @@ namespace Boardgame.Ui
 			
 			// Upper-cased with the invariant culture, so the result does not depend on the device
 			// locale.
-			labelText.SetText(data.label.ToUpperInvariant());
+			labelText.SetText(data.label?.ToUpperInvariant() ?? string.Empty);
 
 			// MarkOfVerga shows "+n" in the overlay at any value, with no duration range check.
 			if (data.effect == DataKeys.EffectStateType.MarkOfVerga)
