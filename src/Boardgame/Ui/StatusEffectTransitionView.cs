@@ -102,6 +102,7 @@ namespace Boardgame.Ui
              if (model.VisibleEffectCount == 0)
              {
                  Hide();
+                 isCommandRunning = false;
              }
         }
 
