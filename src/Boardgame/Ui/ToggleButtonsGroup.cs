@@ -12,6 +12,11 @@ namespace Boardgame.Ui
 
         private void OnEnable()
         {
+            if (resetButton != null)
+            {
+                resetButton.Clicked += OnReset;
+            }
+
             // Children are found only when nothing is assigned in the inspector, and inactive ones
             // are included.
             if (buttons == null || buttons.Length == 0)
@@ -33,6 +38,11 @@ namespace Boardgame.Ui
 
         private void OnDisable()
         {
+            if (resetButton != null)
+            {
+                resetButton.Clicked -= OnReset;
+            }
+
             for (int i = 0; i < buttons.Length; i++)
             {
                 buttons[i].Clicked -= OnClicked;
@@ -50,7 +60,7 @@ namespace Boardgame.Ui
             }
         }
 
-        private void OnReset()
+        private void OnReset(ToggleResetButton clickedResetButton)
         {
             for (int i = 0; i < buttons.Length; i++)
             {
