@@ -180,7 +180,7 @@ namespace Boardgame.UserAdjustableSettings
 
                 // userAccountID was set by the fetch before this callback runs.
                 userSettingsProvider.LoadUserSettings(userAccountID, onSuccess, onFail);
-            });
+            }, () => onLoadFail?.Invoke());
         }
 
         public void SaveUserSettingsToStorage(Action onSaveSuccess, Action onSaveFail)
@@ -190,15 +190,14 @@ namespace Boardgame.UserAdjustableSettings
                 Action onSuccess = () => onSaveSuccess?.Invoke();
                 Action<SaveUserSettingsError> onFail = errorCode => onSaveFail?.Invoke();
                 userSettingsProvider.SaveUserSettings(userAccountID, settings, onSuccess, onFail);
-            });
+            }, () => onSaveFail?.Invoke());
         }
 
         /// <summary>
         /// Fetches only while userAccountID is null or empty; once set, it is reused. On a provider
-        /// error the exception is thrown inside the error callback, and onFinishedFetching never
-        /// runs.
+        /// error onFetchFailed runs, and onFinishedFetching never runs.
         /// </summary>
-        private void FetchAccountIDFromProvider(Action onFinishedFetching)
+        private void FetchAccountIDFromProvider(Action onFinishedFetching, Action onFetchFailed)
         {
             if (string.IsNullOrEmpty(userAccountID))
             {
@@ -210,7 +209,8 @@ namespace Boardgame.UserAdjustableSettings
                     onFinishedFetching?.Invoke();
                 }, error =>
                 {
-                    throw new Exception("Unable to fetch account ID for user.");
+                    RG.Log(logCat, "Unable to fetch account ID for user.");
+                    onFetchFailed?.Invoke();
                 });
             }
             else
