@@ -30,8 +30,7 @@ namespace Boardgame.ViveportUtil
 
         private static bool isFetchingUserData = false;
         /// <summary>
-        /// Every caller's callback is added here and stays, so each later result also reaches
-        /// earlier callers.
+        /// Every waiting caller's callback is added here and cleared once the result is delivered.
         /// </summary>
         private static Action<bool, string> onUserDataFetched;
 
@@ -62,8 +61,7 @@ namespace Boardgame.ViveportUtil
             // gets the result.
             onUserDataFetched += callback;
 
-            // Once set, this flag is never reset, so later callers are only added and the fetch is
-            // not retried.
+            // While a fetch runs, later callers are only added and receive its result.
             if (isFetchingUserData == true)
                 return; //Will call the callback with the returned value
 
@@ -76,17 +74,17 @@ namespace Boardgame.ViveportUtil
                                  if (initWasSuccessful == false)
                                  {
                                      RG.Log(LOG_TAG, "Could not fetch account ID, init platform failed");
-                                     onUserDataFetched.Invoke(false, userAcountID);
+                                     CompleteUserDataFetch(false, userAcountID);
                                      return;
                                  }
                                  RG.Log(LOG_TAG, "Platform initialized, fetching ID!");
 
-                                 FetchViveAccountDataInternal(succeeded => onUserDataFetched.Invoke(succeeded, userAcountID));
+                                 FetchViveAccountDataInternal(succeeded => CompleteUserDataFetch(succeeded, userAcountID));
                              });
             }
             else
             {
-                FetchViveAccountDataInternal(succeeded => onUserDataFetched.Invoke(succeeded, userAcountID));
+                FetchViveAccountDataInternal(succeeded => CompleteUserDataFetch(succeeded, userAcountID));
             }
         }
 
@@ -114,17 +112,17 @@ namespace Boardgame.ViveportUtil
                                  if (initWasSuccessful == false)
                                  {
                                      RG.Log(LOG_TAG, "Could not fetch account name, init platform failed");
-                                     onUserDataFetched.Invoke(false, userAccountName);
+                                     CompleteUserDataFetch(false, userAccountName);
                                      return;
                                  }
                                  RG.Log(LOG_TAG, "Platform initialized, fetching name!");
 
-                                 FetchViveAccountDataInternal(succeeded => onUserDataFetched.Invoke(succeeded, userAccountName));
+                                 FetchViveAccountDataInternal(succeeded => CompleteUserDataFetch(succeeded, userAccountName));
                              });
             }
             else
             {
-                FetchViveAccountDataInternal(succeeded => onUserDataFetched.Invoke(succeeded, userAccountName));
+                FetchViveAccountDataInternal(succeeded => CompleteUserDataFetch(succeeded, userAccountName));
             }
         }
 
@@ -136,6 +134,14 @@ namespace Boardgame.ViveportUtil
         {
             isFetchingUserData = true;
             callback.Invoke(false);
+        }
+
+        private static void CompleteUserDataFetch(bool succeeded, string value)
+        {
+            Action<bool, string> callbacks = onUserDataFetched;
+            onUserDataFetched = null;
+            isFetchingUserData = false;
+            callbacks.Invoke(succeeded, value);
         }
 
         /// <summary>
