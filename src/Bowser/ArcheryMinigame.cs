@@ -169,7 +169,7 @@ namespace Bowser {
                 Vector3 firingPosFlat = Vector3.ProjectOnPlane(firingPosition, baseScoreLine.up);
 
                 float distanceFromBaseScoreLine =
-                    Vector3.Cross(baseScoreLine.forward, firingPosFlat - baseScoreLine.position).magnitude;
+                    Vector3.Cross(baseScoreLine.forward, firingPosFlat - Vector3.ProjectOnPlane(baseScoreLine.position, baseScoreLine.up)).magnitude;
 
                 // Beyond the last distance the multiplier stays 0, so the shot scores nothing.
                 foreach (var multiplierDef in data.distanceMultipliers) {
