@@ -168,6 +168,7 @@ namespace Bowser
                 if (index != -1)
                 {
                     instance = sortedByLifeTime[index];
+                    instance.transform.SetPositionAndRotation(position, rotation);
                     // Removed from the sorted list so the force-destroy loop below cannot also
                     // pick the arrow just reused.
                     sortedByLifeTime.RemoveAt(index);
