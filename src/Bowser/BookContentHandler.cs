@@ -39,6 +39,7 @@ namespace Bowser
         BookContentData bookContentData;
         readonly WaitForEndOfFrame waitForEndOfFrame = new WaitForEndOfFrame();
         float blockBookRenderUntilTime;
+        bool isRenderQueueRunning;
 
         List<BookRenderInfo> bookRenderInfoList;
         Dictionary<int, BookReferenceData> bookIdToReferenceData;
@@ -88,8 +89,8 @@ namespace Bowser
         public void RequestRenderPages(BookId bookId, RenderTexture texture, ObjectVisibilityData bookVisibility, int pageSpread, bool forcePassRenderCheck = false)
         {
             // Checked before adding, because the queue coroutine runs until the list is empty;
-            // starting it only on an empty-to-non-empty change keeps one coroutine running at a
-            // time.
+            // starting it only on an empty-to-non-empty change while it is not already running
+            // keeps one coroutine running at a time.
             bool wasEmpty = bookRenderInfoList.Count == 0;
 
             var newBookRenderInfo = new BookRenderInfo
@@ -139,8 +140,9 @@ namespace Bowser
 
             // Start render queue if not already running
 
-            if (wasEmpty)
+            if (wasEmpty && !isRenderQueueRunning)
             {
+                isRenderQueueRunning = true;
                 bookContentData.StartCoroutine(ProcessRenderQueue());
             }
         }
@@ -244,6 +246,8 @@ namespace Bowser
 
                 yield return waitForEndOfFrame;
             }
+
+            isRenderQueueRunning = false;
         }
 
         IEnumerator RenderAllPagesInternal(BookId bookId, RenderTexture texture, int pageSpread)
