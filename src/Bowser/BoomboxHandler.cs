@@ -292,7 +292,7 @@ namespace Bowser {
 
         private void OnBoomboxCatchupRPC(int boomboxState, int cassette, int timeSamples) {
             BowserLog.Log($"RPC: Received catchup state {boomboxState}, track id = {cassette} and timeSamples = {timeSamples}", this);
-            boomboxData.startSongAt = timeSamples;
+            boomboxData.startSongAt = boomboxState == (int)BoomboxData.BoomboxState.Playing ? timeSamples : 0;
             // Reuses the sync point path so the same validation and state setup apply.
             OnSyncPointRPC(BoomboxData.BoomBoxSyncPoint.Catchup, (BoomboxData.BoomboxState)boomboxState, cassette);
         }
