@@ -100,7 +100,11 @@ namespace Bowser.GameIntegration
 			// Removing at zero or below keeps the blend set small, and it is sent in full on every
 			// write. A null pose with a positive value is ignored.
 			if (value <= 0 && blendHandPoses.ContainsKey(handPose))
+			{
+				if (handAnimator != null)
+					handAnimator.SetFloat(handPoseToHash[handPose], 0f);
 				blendHandPoses.Remove(handPose);
+			}
 			else if (handPose != null)
 				blendHandPoses[handPose] = value;
 		}
@@ -169,8 +173,11 @@ namespace Bowser.GameIntegration
 				// The count is clamped to the list size. Each entry's index is still checked
 				// before it is used.
 				int blendedCount = Mathf.Clamp((int)stream.ReceiveNext(), 0, handPoseList.handPoses.Count);
-				// Blends are replaced in full on every update, so a pose the sender removed stops
-				// being refreshed here.
+				// Blends are replaced in full on every update, so a pose the sender removed is given
+				// zero and stops being refreshed here.
+				if (handAnimator != null)
+					foreach (var blend in blendHandPoses)
+						handAnimator.SetFloat(handPoseToHash[blend.Key], 0f);
 				blendHandPoses.Clear();
 				for (int i = 0; i < blendedCount; i++)
 				{
