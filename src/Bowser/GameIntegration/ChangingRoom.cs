@@ -150,9 +150,9 @@ namespace Bowser.GameIntegration
             
             fade.FadeInOut(Fade.Priority.Local, () =>
             {
-                // The rotation is inverted before the teleport. This uses the transform passed to
+                // The player faces the same way as the return point. This uses the transform passed to
                 // GoToChangingRoom, so that method must have run first.
-                movement.TeleportCameraTo(returnTransform.position, Quaternion.Inverse(returnTransform.rotation), false, true, false);
+                movement.TeleportCameraTo(returnTransform.position, returnTransform.rotation, false, true, false);
                 localPlayerIsInChangingRoom = false;
                 // Cleared because the mirror trigger gets no exit events once the player has moved
                 // away, and stale IDs would keep the placeholder up on the next visit.
