@@ -55,15 +55,15 @@ namespace Bowser.GameIntegration
 
         public void Stop()
         {
-            // After Stop, pressing a colour button throws at Invoke, because the callback has been
-            // set to null.
+            // After Stop, pressing a colour button no longer notifies the callback, because it has
+            // been set to null.
             onColorUpdated = null;
         }
 
         private void OnPressed(int index)
         {
             localAvatarVisuals.SetPlayerColorCustomization(index);
-            onColorUpdated.Invoke(index);
+            onColorUpdated?.Invoke(index);
             
             BowserMotherbrainTriggerHandler.OnShirtChange(data.transform);
             UpdateSelectedState(data.entries, index);
