@@ -21,9 +21,8 @@ namespace Bowser.GameIntegration
             this.data = data;
             this.tracking = tracking;
             this.localAvatarVisuals = localAvatarVisuals;
-            // Array sized by the number of materials. If there are more materials than entries,
-            // the extra slots stay null and SetButtonsColor would fail on them.
-            this.rendererAnimators = new SelectableAnimator[customizationOptions.Length];
+            // Array sized by the number of entries that actually receive a material.
+            this.rendererAnimators = new SelectableAnimator[Mathf.Min(customizationOptions.Length, data.entries.Length)];
 
             for (int i = 0; i < data.entries.Length; i++)
             {
