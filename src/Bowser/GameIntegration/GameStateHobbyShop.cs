@@ -895,7 +895,7 @@ namespace Bowser.GameIntegration
             // The local player is null-checked here because Stop clears it, and LateTick may run
             // after that.
             localPlayer?.LateTick();
-            grabbableHandler.LateTick();
+            grabbableHandler?.LateTick();
             changingRoom.LateTick();
 
             boomboxHandler?.LateTick();
