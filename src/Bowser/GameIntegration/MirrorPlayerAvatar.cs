@@ -42,7 +42,7 @@ namespace Bowser.GameIntegration
             // The position is moved from changingRoom space into the same local position under
             // changingRoomMirrored. Any mirroring comes from that transform.
             clonedAvatarTransform.localPosition = room.InverseTransformPoint(avatarToMirror.transform.position);
-            clonedAvatarTransform.localRotation = room.rotation * avatarToMirror.transform.localRotation;
+            clonedAvatarTransform.localRotation = Quaternion.Inverse(room.rotation) * avatarToMirror.transform.rotation;
 
             // Gets its own visuals instance, separate from the one copied from the original, so
             // updating the mirror leaves the player's own avatar untouched.
