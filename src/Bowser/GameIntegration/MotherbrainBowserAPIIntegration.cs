@@ -113,7 +113,7 @@ namespace Bowser.GameIntegration
         {
             // The API only makes progress and fires listener callbacks while this component ticks
             // each frame.
-            bowserAPI.Tick();
+            bowserAPI?.Tick();
         }
 
         private void SetLoading(bool loading)
@@ -148,6 +148,7 @@ namespace Bowser.GameIntegration
                 {
                     Button button = joinPublicRoomButtons[i];
                     RoomDisplayInfo room = roomInfo[i];
+                    button.onClick.RemoveAllListeners();
                     // The room is captured per iteration so each button joins its own room.
                     SetupButton(button, () =>
                     {
@@ -243,7 +244,7 @@ namespace Bowser.GameIntegration
         {
             // isQuitting tells the XR manager whether the whole app is closing or only this scene.
             xrPluginManager.Stop(isQuitting);
-            bowserAPI.Stop();
+            bowserAPI?.Stop();
         }
 
         void IBowserAPIListener.OnConnecting()
@@ -279,7 +280,7 @@ namespace Bowser.GameIntegration
 
         public void OnServiceStopped()
         {
-            // Once the service stops, any later Tick or deep link call hits a null reference.
+            // Once the service stops, a later deep link call hits a null reference.
             bowserAPI = null;
         }
 
