@@ -421,9 +421,11 @@ namespace Bowser.GameIntegration
 			// holding.
 			if (data.groupLaunchData.photonView.IsMine && groupLaunch.GetState() == GroupLaunch.GroupLaunchState.NoGameLevelSelected)
 			{
-				selectedModule = modules[moduleIndex];
-				if (!selectedModule.grabbable.IsGrabbed)
+				if (!modules[moduleIndex].grabbable.IsGrabbed)
+				{
+					selectedModule = modules[moduleIndex];
 					return true;
+				}
 			}
 
 			return false;
