@@ -90,6 +90,7 @@ namespace Bowser.GameIntegration
 			playerManager.OnRemotePlayerLeftRoom += OnPlayerListChanged;
 
 			pages = new List<IPlayerMenuPage>();
+			var pageDataIndices = new List<int>();
 
             for (int i = 0; i < playerMenuData.pageData.Length; i++)
             {
@@ -124,27 +125,27 @@ namespace Bowser.GameIntegration
                         }
                     default:
                         {
-                            // In this branch nothing is added to pages, so pages[i] below then
-                            // refers to the wrong page or is out of range.
+                            // In this branch nothing is added to pages, so this page data is skipped.
                             BowserLog.LogError($"Failed to construct menu page for page data game object {playerMenuData.pageData[i]?.name}, " +
                                 $"is the construction logic setup for this page type?", this);
-                            break;
+                            continue;
                         }
                 }
 
+                pageDataIndices.Add(i);
                 // Pages start hidden; ShowPage later shows exactly one at a time.
-                pages[i].Hide();
+                pages[pages.Count - 1].Hide();
             }
 
             pageButtons = new List<MenuPageSideButton>();
-            // Needs at least as many pageButtons in the data as built pages, since button i maps
-            // to page i.
+            // Needs a pageButton in the data for each page data entry, since the button of a
+            // page's data entry maps to that page.
             for (int i = 0; i < pages.Count; i++)
             {
                 // Copied per iteration so each lambda captures its own index rather than the final
                 // loop value.
                 int pageIndex = i;
-                var b = new MenuPageSideButton(playerMenuData.pageButtons[i], () =>
+                var b = new MenuPageSideButton(playerMenuData.pageButtons[pageDataIndices[i]], () =>
                 {
                     ShowPage(pageIndex);
                 });
@@ -266,6 +267,10 @@ namespace Bowser.GameIntegration
 
             OnMenuHidden = null;
             teleport.OnPlayerTeleported -= OnPlayerTeleported;
+            playerManager.OnRemotePlayerEnterRoom -= OnPlayerListChanged;
+            playerManager.OnRemotePlayerEnterRoom -= OnPlayerListChanged;
+            playerManager.OnRemotePlayerLeftRoom -= OnPlayerListChanged;
+            playerManager.OnRemotePlayerLeftRoom -= OnPlayerListChanged;
         }
 
         private void ShowPage(int pageToDisplayIndex)
