@@ -115,6 +115,14 @@ namespace Bowser.GameIntegration
             this.blockManager = blockManager;
 
             blockManager.OnPlayerBlockedByLocalPlayerUpdate += OnPlayerBlockedUpdate;
+
+            foreach (KeyValuePair<int, PlayerEntryData> pair in activePlayerEntries)
+            {
+                if (pair.Key != localPlayerActorNumber)
+                {
+                    RefreshBlockButton(pair.Value);
+                }
+            }
         }
 
         public void Stop()
@@ -489,6 +497,7 @@ namespace Bowser.GameIntegration
         {
 	        if (blockManager != null)
 	        {
+		        playerEntry.blockSelectable.gameObject.SetActive(true);
 		        bool blocked = blockManager.HasLocalPlayerBlockedPlayer(playerManager.GetPlayerId(playerEntry.actorNumber));
 		        playerEntry.blockIcon.color = blocked ? playerEntry.pressedColor : playerEntry.defaultColor;
 	        }
