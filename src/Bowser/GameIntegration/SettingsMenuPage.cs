@@ -446,7 +446,7 @@ namespace Bowser.GameIntegration
             // When the popup closes, the panel comes back without animation. When the popup opens,
             // the hide animates.
             forceLocomotionPanelSkipAnimation = !hidden;
-            SetLocomotionPanelVisible(currentSubPageIndex == 0 &&
+            SetLocomotionPanelVisible(!hidden && currentSubPageIndex == 0 &&
                 settingsManager.GetSetting<MovementManager.MovementType>("Bowser.MovementType").value
                 == MovementManager.MovementType.Smooth);
         }
