@@ -179,7 +179,7 @@ namespace Bowser
                 // Animator
                 //
                 //
-                for (int j = 0; j < npc.animationInput.Length; j++)
+                for (int j = 0; npc.animationInput != null && j < npc.animationInput.Length; j++)
                 {
                     NpcData.NPCAnimationInput inp = npc.animationInput[j];
 
