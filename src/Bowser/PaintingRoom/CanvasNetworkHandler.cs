@@ -317,9 +317,14 @@ namespace Bowser.PaintingRoom {
         /// date. The fill is sent on its own in the next serialize.
         /// </summary>
         public void SendFill(int slotIndex, byte colorIndex) {
-            ClearAllLocalCatchupQueues();
-            ClearAllLocalSendQueues();
-            networkDataList[slotIndex].fillCanvasColorIndex = colorIndex;
+            var networkData = networkDataList[slotIndex];
+            if (networkData.view.IsMine) {
+                System.Array.Clear(networkData.catchupPatchCounts, 0, networkData.catchupPatchCounts.Length);
+                networkData.sendLowFidelityUpdate = false;
+                networkData.messagesToSendById.Clear();
+                networkData.messageIdSendQueue.Clear();
+            }
+            networkData.fillCanvasColorIndex = colorIndex;
         }
 
         public void SendLowFidelityData(int slotIndex) {
