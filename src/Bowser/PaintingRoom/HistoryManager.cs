@@ -334,6 +334,8 @@ namespace Bowser.PaintingRoom
 
 		public void RecordFill(CanvasData canvasData, byte colorIndex)
 		{
+			CommitPendingStroke(leftHandActiveSnapshot);
+			CommitPendingStroke(rightHandActiveSnapshot);
 			if (IsSnapshotNodeValid(latestSnapshotNode)) 
 			{
 				PaintingSnapshot snapshot = latestSnapshotNode.Value;
@@ -354,6 +356,17 @@ namespace Bowser.PaintingRoom
 			}
 			newSnapshot.fillNewColorIndex = colorIndex;
 			newSnapshot.type = SnapshotType.FillSnapshot;
+		}
+
+		private void CommitPendingStroke(PaintingSnapshot snapshot)
+		{
+			if (snapshot.paintingTool == null || snapshot.previousColors.Count == 0)
+			{
+				return;
+			}
+			PaintingToolData tool = snapshot.paintingTool;
+			CopySnapshotIntoHistory(snapshot);
+			BeginNewSnapshot(snapshot, tool);
 		}
 
 		public bool CanUndo()
