@@ -117,19 +117,22 @@ namespace Bowser.PaintingRoom
             var shelf = shelves[shelfIndex];
 
             // Only a routine stored in scaleUpRoutine can be stopped here; the one started below
-            // is not stored in it.
+            // is stored in it.
             if (shelf.scaleUpRoutine != null) {
                 shelf.StopCoroutine(shelf.scaleUpRoutine);
             }
 
-            Vector3 desiredScale = canvasPrefabs[miniatureIndex].miniatureScale;
-            Vector3 paintingScale = shelf.paintingScales[miniatureIndex];
-            // Starting scale relative to the full canvas, e.g. miniatureScale 0.1 over painting
-            // scale 2 gives 0.05, so the base first matches the miniature's size. A zero painting
-            // scale gives infinity or NaN.
-            Vector3 scaleMultiplier = new Vector3(desiredScale.x/paintingScale.x, desiredScale.y/paintingScale.y, desiredScale.z/paintingScale.z);
+            Vector3 scaleMultiplier = Vector3.one;
+            if (miniatureIndex < canvasPrefabs.Length) {
+                Vector3 desiredScale = canvasPrefabs[miniatureIndex].miniatureScale;
+                Vector3 paintingScale = shelf.paintingScales[miniatureIndex];
+                // Starting scale relative to the full canvas, e.g. miniatureScale 0.1 over painting
+                // scale 2 gives 0.05, so the base first matches the miniature's size. A zero painting
+                // scale gives infinity or NaN.
+                scaleMultiplier = new Vector3(desiredScale.x/paintingScale.x, desiredScale.y/paintingScale.y, desiredScale.z/paintingScale.z);
+            }
 
-            shelf.StartCoroutine(
+            shelf.scaleUpRoutine = shelf.StartCoroutine(
                 ScaleUpMiniatureRoutine(
                     canvasBase.transform,
                     shelf.scaleUpTime, scaleMultiplier, Vector3.one
