@@ -139,7 +139,10 @@ namespace Bowser.PaintingRoom
             }
             else
             {
-                PaintOperationData lastPaintOp = new PaintOperationData();
+                PaintOperationData lastPaintOp = new PaintOperationData()
+                {
+                    fillUVPoints = new Vector2[raycastCount]
+                };
                 for (int i = 0; i < strokeCount; i++)
                 {
                     // With strokeCount of 1 this divides by zero; counts from 2 up reach t = 1
@@ -193,10 +196,9 @@ namespace Bowser.PaintingRoom
 
                             for (int j = 0; j < interpolateSteps; j++)
                             {
-                                // The last copy lands at uvDiff, one step short of the current
-                                // polygon, which Cast has already drawn; a single step gives 0 / 0
-                                // here.
-                                float interpolateStep = (float)j / (interpolateSteps - 1);
+                                // The last copy lands one step short of the current polygon,
+                                // which Cast has already drawn.
+                                float interpolateStep = j;
                                 for (int k = 0; k < lastPaintOp.fillUVPointCount; k++)
                                 {
                                     fillPolygonPoints[k] = lastPaintOp.fillUVPoints[k] + interpolateStep * uvDiff;
@@ -211,9 +213,12 @@ namespace Bowser.PaintingRoom
                         FillPolygon(paintOp.fillUVPoints, paintOp.fillUVPointCount, color);
                     }
 
-                    // A struct copy, yet fillUVPoints is the same array as paintOp's, so the next
-                    // Cast overwrites lastPaintOp's points too.
+                    // A struct copy that keeps its own fillUVPoints array, so the next Cast
+                    // leaves lastPaintOp's points intact.
+                    Vector2[] lastFillUVPoints = lastPaintOp.fillUVPoints;
                     lastPaintOp = paintOp;
+                    lastPaintOp.fillUVPoints = lastFillUVPoints;
+                    Array.Copy(paintOp.fillUVPoints, lastFillUVPoints, paintOp.fillUVPointCount);
                 }
             }
 
