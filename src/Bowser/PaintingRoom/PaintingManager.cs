@@ -704,7 +704,7 @@ namespace Bowser.PaintingRoom
                 PolygonPoint validPolygonPoint = null;
                 int validIndex = -1;
                 var minDistanceToPointSqrMag = System.Single.PositiveInfinity;
-                for (int i = 0; i < polygonHitCount; i++)
+                for (int i = 0; i < paintingTool.polygonPoints.Length; i++)
                 {
                     var polygonPoint = paintingTool.polygonPoints[i];
                     if (polygonPoint.isValid)
