@@ -349,8 +349,7 @@ namespace Bowser.PaintingRoom
                     bool shown = true;
                     if (slotActorNumber != SlotOwnershipManager.FREE_SLOT)
                     {
-                        var blockingPlayerId = playerManager.GetPlayerId(slotActorNumber);
-                        shown = !blockManager.IsLocalPlayerBlockedByPlayer(blockingPlayerId);
+                        shown = !HasBlockedOrIsBlockedBy(slotActorNumber);
                     }
                     tableSlotHandler.ShowSlotLocally(slotIndex, shown);
                 });
