@@ -120,6 +120,17 @@ namespace Bowser.PaintingRoom
 				}
 			}
 			
+			if (isWritingRepeatingData)
+			{
+				repeatingData[repeatingDataSize] = currentColor;
+				repeatingData[repeatingDataSize + 1] = currentColorCount;
+				repeatingDataSize += 2;
+				if (repeatingDataSize >= 4096)
+				{
+					isWritingRepeatingData = false;
+				}
+			}
+			
 			if (!isWritingRepeatingData && !isWritingLimitedPalette)
 			{
 				// When neither encoding helps, the raw indices are sent.
