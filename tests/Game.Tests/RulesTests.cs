@@ -108,6 +108,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void MoveMapReachesEveryTileWithinItsSteps()
+        {
+            // The map the AI reads a piece's reach from (LevelHeatMaps.GetPieceMoveMap). Five straight
+            // steps east cost less than four diagonals, yet the tile beyond those diagonals is 5 steps.
+            var context = NewBoard(8);
+            var hero = AddHero(context, 7, new IntPoint2D(0, 0));
+
+            var map = context.boardModel.levelHeatMaps.GetPieceMoveMap(hero, 5);
+
+            Assert.Equal(5, map.GetSteps(5, 0));
+            Assert.Equal(5, map.GetSteps(5, 5));
+        }
+
+        [Fact]
         public void ArmorAbsorbsDamageBeforeHealth()
         {
             var context = NewBoard(6);
