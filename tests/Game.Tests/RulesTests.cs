@@ -122,6 +122,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void FleeingPieceSearchesAgainAfterFindingNoTile()
+        {
+            // A wounded monster's flee search before any hero is on the board finds no tile; once a hero
+            // has come, the next turn's search finds one.
+            var context = NewBoard(8);
+            var config = BrainTest.ConfigurePieceConfigDTO().SetupEnemy().Build().pieceConfigDTO;
+            var rat = Piece.CreatePiece(config, DataKeys.BoardPieceId.Rat, 8, new IntPoint2D(1, 1), 0, team: Team.Two);
+            context.pieceAndTurnController.AddPiece(new PlayerId(0), rat);
+            var flee = new Boardgame.BoardEntities.AI.FleeAndHealBehaviour();
+            BoardQuery Query() => new BoardQuery(context.boardModel.tileSet, rat.networkID, context.boardModel.levelHeatMaps,
+                context.pieceAndTurnController, context.boardModel, Utils.Rnd.Factory(1));
+
+            Assert.False(flee.FindFleeToFOWTile(rat.gridPos, rat.GetMoveRange(), out _, Query(), context.pieceAndTurnController, context.boardModel));
+            AddHero(context, 7, new IntPoint2D(0, 0));
+
+            Assert.True(flee.FindFleeToFOWTile(rat.gridPos, rat.GetMoveRange(), out IntPoint2D target, Query(), context.pieceAndTurnController, context.boardModel));
+            Assert.NotEqual(IntPoint2D.Invalid, target);
+        }
+
+        [Fact]
         public void ArmorAbsorbsDamageBeforeHealth()
         {
             var context = NewBoard(6);
