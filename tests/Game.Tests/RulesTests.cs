@@ -158,5 +158,34 @@ namespace Game.Tests
             Assert.Equal(0, rat.GetArmor());
             Assert.Equal(10 - 3, rat.GetHealth());
         }
+
+        [Fact]
+        public void PanickedPieceFleesToItsOwnTileWhenAnEarlierOneIsDead()
+        {
+            var context = NewBoard(6);
+            var hero = AddHero(context, 7, new IntPoint2D(0, 0));
+            hero.GameObject = new GameObject("HeroGuardian");
+            var config = BrainTest.ConfigurePieceConfigDTO().SetupEnemy().Build().pieceConfigDTO;
+            var deadRat = Piece.CreatePiece(config, DataKeys.BoardPieceId.Rat, 8, new IntPoint2D(2, 1), 0, team: Team.Two);
+            var rat = Piece.CreatePiece(config, DataKeys.BoardPieceId.Rat, 9, new IntPoint2D(2, 3), 0, team: Team.Two);
+            context.pieceAndTurnController.AddPiece(new PlayerId(0), deadRat);
+            context.pieceAndTurnController.AddPiece(new PlayerId(0), rat);
+            rat.GameObject = new GameObject("Rat");
+            deadRat.effectSink.SubtractHealth(10);
+
+            // The panic event's lists pair each piece id with its flee tile (PanicHelper).
+            var action = new Boardgame.BoardgameActions.BoardgameActionStartPanicOnPieces(context, hero.networkID,
+                new List<int> { deadRat.networkID, rat.networkID },
+                new List<IntPoint2D> { new IntPoint2D(4, 1), new IntPoint2D(5, 3) }, 0);
+            action.Start();
+            for (int i = 0; i < 600 && !action.IsDone(); i++)
+            {
+                EngineLoop.Step();
+                action.Tick();
+            }
+
+            Assert.True(action.IsDone());
+            Assert.Equal(new IntPoint2D(5, 3), rat.gridPos.min);
+        }
     }
 }
