@@ -140,15 +140,15 @@ namespace Boardgame.GameplayEffects
                 bool isPickingUp = attackerInternalAssets.HasAnimationParameter(settings.animation);
 
 
-                // As in the smash, squared distance over squared speed is the squared travel time;
-                // a distance of 4 at speed 2 lasts 4 s.
-                float duration = (aboveTargetPos - adjustedPickupPosition).sqrMagnitude / 
-                                 Mathf.Pow(settings.pickUpSpeed, 2);
+                // As in the smash, distance over speed is the travel time; a distance of 4 at
+                // speed 2 lasts 2 s.
+                float duration = (aboveTargetPos - adjustedPickupPosition).magnitude / 
+                                 settings.pickUpSpeed;
 
                 // Measured when the chain is built, so it uses the hand's position before the
                 // state switch above has moved it.
-                float moveTwoDuration = (attackerGO.transform.position - aboveTargetPos).sqrMagnitude / 
-                                        Mathf.Pow(settings.moveSpeed, 2);
+                float moveTwoDuration = (attackerGO.transform.position - aboveTargetPos).magnitude / 
+                                        settings.moveSpeed;
                 
                 AddSequence(new LambdaSequenceNode(()=>
                 {
@@ -189,8 +189,8 @@ namespace Boardgame.GameplayEffects
                 
                 // Reuses the earlier variable. The earlier tween already holds its own duration,
                 // so overwriting it here is harmless.
-                moveTwoDuration = (adjustedPickupPosition - adjustedPutDownPosForPiece).sqrMagnitude / 
-                                  Mathf.Pow(settings.moveSpeed, 2);
+                moveTwoDuration = (adjustedPickupPosition - adjustedPutDownPosForPiece).magnitude / 
+                                  settings.moveSpeed;
                 
                 //Move to placing position
                 ParallelSequence moveSequence = new ParallelSequence();
@@ -205,8 +205,8 @@ namespace Boardgame.GameplayEffects
                 AddSequence(new WaitSequenceNode(0.5f));
                 
                 //Put down
-                float putDownDuration = (putDownTilePosition - spawnLocation).sqrMagnitude / 
-                                        Mathf.Pow(settings.putDownSpeed, 2);
+                float putDownDuration = (putDownTilePosition - spawnLocation).magnitude / 
+                                        settings.putDownSpeed;
                 ParallelSequence putDownSequence = new ParallelSequence();
                 putDownSequence.AddSequence(new TweenSequenceNode(LeanTween.move(attackerGO,
                     spawnLocation + localPickupPosition, putDownDuration)));
@@ -226,8 +226,8 @@ namespace Boardgame.GameplayEffects
                     AddSequence(new WaitSequenceNode(settings.animationDuration));
                 }
                 
-                float returnDuration = (spawnLocation + localPickupPosition - originalPos).sqrMagnitude / 
-                                       Mathf.Pow(settings.moveSpeed, 2);
+                float returnDuration = (spawnLocation + localPickupPosition - originalPos).magnitude / 
+                                       settings.moveSpeed;
                 AddSequence(new TweenSequenceNode(
                     LeanTween.move(attackerGO, originalPos,returnDuration)));
                 // Effect states are cleared and the logical position is committed last, so the
