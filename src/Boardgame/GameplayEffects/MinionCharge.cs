@@ -237,7 +237,7 @@ namespace Boardgame.GameplayEffects
 			for (int nextTile = 1; nextTile < tiles.Length; ++nextTile)
 			{
 				var entityInTile = gameContext.pieceAndTurnController.FindPieceWithPosition(tiles[nextTile], PieceAndTurnController.SearchPiece.All);
-				if (entityInTile == null)
+				if (entityInTile == null || hitPieces.Contains(entityInTile))
 					continue;
 
 				// - only damage enemies
