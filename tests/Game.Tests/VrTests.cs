@@ -98,5 +98,24 @@ namespace Game.Tests
             Assert.Contains("[Player] game state: PlayingState", log);
             Assert.Matches(@"SerializableEventMove\(type: Move, pieceId: \d+, numSteps: \d+, targetTile: 2, 1\)", log);
         }
+
+        /// <summary>
+        /// On a first boot, Space pressed twice at the consent popup accepts it once: the intro starts a single time.
+        /// </summary>
+        [Fact]
+        public void ConsentPressedTwiceStartsTheIntroOnce()
+        {
+            var data = Path.Combine(Path.GetTempPath(), "vr-consent-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            try
+            {
+                var log = VrSession.Run(data, "!wait 400\n!key space\n!key space\n!wait 300\n", "[Player] stopped after");
+                Assert.Single(System.Text.RegularExpressions.Regex.Matches(log, "Initializing news flash"));
+            }
+            finally
+            {
+                try { Directory.Delete(data, true); } catch (IOException) { }
+            }
+        }
     }
 }
