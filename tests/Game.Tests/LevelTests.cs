@@ -110,5 +110,28 @@ namespace Game.Tests
             GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 30);
             Assert.Equal("MenuState", GamePlayer.GameState());
         }
+
+        /// <summary>On the win screen the info key (I) opens the party view, and pressing it again closes it.</summary>
+        [Fact]
+        public void InfoKeyOnTheWinScreenOpensAndClosesThePartyView()
+        {
+            StartLevel();
+            Type("endGame");
+            GamePlayer.RunUntil(() => GamePlayer.GameState() == "PostGameState", 60 * 30);
+            GamePlayer.RunUntil(null, 60);
+            var postGame = UnityEngine.Object.FindObjectOfType<Boardgame.NonVR.NonVrPostGameController>();
+            bool viewingParty() => (bool)Build.Get(postGame, "isViewingParty");
+
+            Type("!key I");
+            GamePlayer.RunUntil(viewingParty, 60 * 5);
+            Assert.True(viewingParty());
+            Type("!key I");
+            GamePlayer.RunUntil(() => !viewingParty(), 60 * 5);
+            Assert.False(viewingParty());
+
+            Type("!click mainMenuButton");
+            GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 30);
+            Assert.Equal("MenuState", GamePlayer.GameState());
+        }
     }
 }
