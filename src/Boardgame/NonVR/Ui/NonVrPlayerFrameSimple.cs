@@ -55,6 +55,12 @@ namespace Boardgame.NonVR.Ui
             {
                 voiceSettings.MuteStateChanged -= voiceSettingsMuteStateChangedDelegate;
             }
+
+            if (userSettings != null)
+            {
+                userSettings.SettingChanged -= OnSettingChanged;
+                SingleInstanceBehavior<NonVrInput>.Instance.InputSystem.Common.enableTalking.performed -= OnPushToTalkListen;
+            }
         }
 
         public virtual void Initialize(GameContext gameContext)
@@ -75,7 +81,7 @@ namespace Boardgame.NonVR.Ui
             voiceSettings.MuteStateChanged += voiceSettingsMuteStateChangedDelegate;
             userSettings = gameContext.nonVr.userSettings;
             userSettings.SettingChanged += OnSettingChanged;
-            // This handler is added on the shared input instance and is not removed in OnDestroy.
+            // This handler is added on the shared input instance and is removed in OnDestroy.
             SingleInstanceBehavior<NonVrInput>.Instance.InputSystem.Common.enableTalking.performed += OnPushToTalkListen;
         }
 
