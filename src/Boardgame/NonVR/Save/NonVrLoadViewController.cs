@@ -76,12 +76,12 @@ namespace Boardgame.NonVR.Save
         }
         
         /// <summary>
-        /// The horizontal axis is truncated to an int, so only a full press moves the slot. For
-        /// example 0.7 becomes 0 and is ignored, while -1.0 becomes -1 and moves back one slot.
+        /// The horizontal axis is rounded to an int. For example 0.7 becomes 1 and moves one slot,
+        /// while 0.3 becomes 0 and is ignored.
         /// </summary>
         private void HandleNavigateInput(Vector2 input)
         {
-            int change = (int)input.x;
+            int change = Mathf.RoundToInt(input.x);
             if (change != 0)
             {
                 ChangeSlot(change);
