@@ -144,9 +144,9 @@ namespace Boardgame.NonVR.CardShop
             {
                 return;
             }
-            // Casting truncates, so only full deflections count, e.g. 0.7 becomes 0.
-            int directionX = (int)input.x;
-            int directionY = (int)input.y;
+            // Rounding counts deflections past half, e.g. 0.7 becomes 1.
+            int directionX = Mathf.RoundToInt(input.x);
+            int directionY = Mathf.RoundToInt(input.y);
 
             if (directionX != 0)
             {
