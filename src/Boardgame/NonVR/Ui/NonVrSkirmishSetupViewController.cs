@@ -187,10 +187,10 @@ namespace Boardgame.NonVR.Ui
                 return;
             }
 
-            // The casts truncate toward zero, so only a full-magnitude axis value counts as a
-            // step. A partial stick deflection gives 0 and is ignored.
-            int x = (int)input.x;
-            int y = (int)input.y;
+            // Rounding counts an axis value past half as a step; a smaller stick deflection
+            // gives 0 and is ignored.
+            int x = Mathf.RoundToInt(input.x);
+            int y = Mathf.RoundToInt(input.y);
             int numHeroButtons = heroSelectionButtons.Length;
             int numHeroDropSlots = dropSlots.Length;
 
