@@ -163,8 +163,8 @@ public class NonVrProgressBarController : ProgressBarControllerBase {
     }
 
     /// <summary>
-    /// Only the horizontal axis moves the selection; the cast truncates toward zero, so 0.7 gives 0
-    /// and only a full push of 1 or -1 moves a slot.
+    /// Only the horizontal axis moves the selection; it is rounded, so 0.7 gives 1 and moves a
+    /// slot, while 0.3 gives 0.
     /// </summary>
     private void HandleNavigateInput(Vector2 input)
     {
@@ -172,7 +172,7 @@ public class NonVrProgressBarController : ProgressBarControllerBase {
         {
             return;
         }
-        int delta = (int)input.x;
+        int delta = Mathf.RoundToInt(input.x);
         this.ChangeSelectionByDelta(delta);
     }
 
