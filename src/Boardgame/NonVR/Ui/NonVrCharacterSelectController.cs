@@ -268,10 +268,10 @@ namespace Boardgame.NonVR.Ui
             if (IsViewInactive() || input == Vector2.zero)
                 return;
 
-            var inputX = (int)input.x;
-            // Fractional stick values truncate toward zero, so only deflections of a full unit
-            // count as a step; a diagonal of 0.7 moves nothing.
-            var inputY = (int)input.y;
+            var inputX = Mathf.RoundToInt(input.x);
+            // Fractional stick values are rounded, so deflections past half count as a step; a
+            // diagonal of 0.7 counts on both axes.
+            var inputY = Mathf.RoundToInt(input.y);
 
             if (isViewingParty)
             {
