@@ -1060,10 +1060,10 @@ namespace Boardgame.NonVR.Ui
 
             gamepadSelectedPortraitNavigationTime = Time.realtimeSinceStartup;
 
-            // The cast truncates toward zero, so only stick values that reach a full ±1 on an axis
-            // count as a step. A diagonal such as (0.7, 0.7) gives 0 on both axes.
-            int horizontalD = (int)input.x;
-            int verticalD = (int)input.y;
+            // Rounding counts stick values past half on an axis as a step. A diagonal such as
+            // (0.7, 0.7) gives 1 on both axes.
+            int horizontalD = Mathf.RoundToInt(input.x);
+            int verticalD = Mathf.RoundToInt(input.y);
             if (partyNavigationLevel == PartyNavigationLevel.LevelOne_Portraits)
             {
                 // In level one, left always backs out, vertical input moves between portraits, and
