@@ -251,10 +251,10 @@ namespace Boardgame.NonVR.Ui
                 return;
             }
 
-            // Navigation is read as whole steps: casting truncates, so only a full -1 or 1 on an
-            // axis counts and partial stick values are 0.
-            int horizontalInput = (int) input.x;
-            switch ((int) input.y) {
+            // Navigation is read as whole steps: rounding counts an axis value past half as -1 or
+            // 1, and smaller stick values are 0.
+            int horizontalInput = Mathf.RoundToInt(input.x);
+            switch (Mathf.RoundToInt(input.y)) {
                 case 0:
                     if (horizontalInput != 0) {
                         switch (currentSubpage) {
