@@ -65,5 +65,22 @@ namespace Game.Tests
             GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 60);
             Assert.Equal("MenuState", GamePlayer.GameState());
         }
+
+        [Fact]
+        public void AGameEndedWithoutASaveLeavesTheFirstSlotsSaveInPlace()
+        {
+            // A save in the first multiplayer slot from an earlier run; this run neither loaded nor saved a slot.
+            string account = "keep" + System.Guid.NewGuid().ToString("N");
+            var saves = new SaveGameManager(null, () => account, null, null, false);
+            string path = SaveGameManager.GetSaveSlotPathForAccount(0, account);
+            var earlier = new SaveGameV2 { currentLevelIndex = 2 };
+            saves.saveSlots.saveSlotHexKeys[0] = earlier.Save(path);
+            saves.saveSlots.saveSlots[0] = earlier.Version;
+
+            saves.DeleteActiveSave();
+
+            Assert.Equal(earlier.Version, saves.saveSlots.saveSlots[0]);
+            Assert.True(System.IO.File.Exists(UnityEngine.Application.persistentDataPath + "/" + path));
+        }
     }
 }
