@@ -82,5 +82,24 @@ namespace Game.Tests
             Assert.Equal(earlier.Version, saves.saveSlots.saveSlots[0]);
             Assert.True(System.IO.File.Exists(UnityEngine.Application.persistentDataPath + "/" + path));
         }
+
+        [Fact]
+        public void EachSlotReadsBackItsOwnSave()
+        {
+            string account = "slots" + System.Guid.NewGuid().ToString("N");
+            var saves = new SaveGameManager(null, () => account, null, null, false);
+            for (int slot = 0; slot < 2; slot++)
+            {
+                var save = new SaveGameV2 { currentLevelIndex = slot + 1 };
+                saves.saveSlots.saveSlotHexKeys[slot] = save.Save(SaveGameManager.GetSaveSlotPathForAccount(slot, account));
+                saves.saveSlots.saveSlots[slot] = save.Version;
+            }
+
+            var first = (SaveGameV2)saves.GetSaveAtSlot(0);
+            var second = (SaveGameV2)saves.GetSaveAtSlot(1);
+
+            Assert.Equal(1, first.currentLevelIndex);
+            Assert.Equal(2, second.currentLevelIndex);
+        }
     }
 }
