@@ -251,7 +251,7 @@ namespace Boardgame.Onboarding
 
         /// <summary>
         /// Closing a plain textbox also hides the goal panel, but a persistent goal stays visible.
-        /// The callback is cleared after invoking, so it runs at most once per ShowText.
+        /// The callback is cleared before invoking, so it runs at most once per ShowText.
         /// </summary>
         public void CloseTextBox()
         {
@@ -261,9 +261,10 @@ namespace Boardgame.Onboarding
                 currentGoalView.ShowGUI(flag: false);
             }
 
-            onTextboxCloseCallback?.Invoke();
+            Action callback = onTextboxCloseCallback;
             onTextboxCloseCallback = null;
             autoDisposeAfterTime = 0f;
+            callback?.Invoke();
         }
 
         public void MoveInFrontOfAvatar(float dist, float yOffset)
