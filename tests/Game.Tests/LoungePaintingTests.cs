@@ -1,6 +1,8 @@
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Bowser.PaintingRoom;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -42,6 +44,67 @@ namespace Game.Tests
             System.IO.File.WriteAllBytes(Path.Combine(visitor.DataPath, File), saved);
             EnterAndSit(visitor);
             visitor.WaitFor($"canvas CanvasData[0] (Plane): {painted} pixels painted", Step);
+        }
+
+        /// <summary>The painting room's undo history alone, in-process; in the RulesEngine collection, so it runs apart from the in-process game.</summary>
+        [Collection("RulesEngine")]
+        public class History
+        {
+            /// <summary>
+            /// A fill bucket used while the brush's stroke is still open, then the brush laid down: one undo takes back the
+            /// fill, leaving the stroke, rather than punching the stroke's old colours into the filled canvas (a 4x4 canvas
+            /// of one patch).
+            /// </summary>
+            [Fact]
+            public void UndoAfterAFillOverAnOpenStrokeTakesBackTheFill()
+            {
+                var canvas = new GameObject("canvas").AddComponent<CanvasData>();
+                canvas.patchCanvasData = new[] { new byte[16] };
+                canvas.patchColorData = new[] { new Color32[16] };
+                var brush = new GameObject("brush").AddComponent<PaintingToolData>();
+                brush.strokeEnabled = false;
+                var tools = new Tools { Right = brush };
+                var pixels = new Pixels(canvas);
+                var history = new HistoryManager(tools, pixels, pixels, 4, 1, 16);
+
+                history.Tick(0.1f);
+                history.SetActiveToolToRecord(brush);
+                for (int x = 0; x < 4; x++)
+                {
+                    history.RecordFillPixel(x, 0, 1, canvas);
+                    pixels.SetPixel(canvas, x, 0, 1, default);
+                }
+                history.RecordFill(canvas, 2);
+                pixels.FillCanvas(canvas, 2);
+                tools.Right = null;
+                history.Tick(0.1f);
+
+                history.Undo();
+                Assert.Equal(new byte[] { 1, 1, 1, 1, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0 }, canvas.patchCanvasData[0]);
+            }
+
+            class Tools : IPaintingToolsHandler
+            {
+                public PaintingToolData Right;
+                public PaintingToolData LeftHandPaintingTool => null;
+                public PaintingToolData RightHandPaintingTool => Right;
+            }
+
+            /// <summary>The canvas's colour indices, row after row, in its one patch.</summary>
+            class Pixels : ICanvasHandler, IColorManager
+            {
+                public Pixels(CanvasData canvas) => ActiveCanvas = canvas;
+                public CanvasData ActiveCanvas { get; }
+                public bool SetPixel(CanvasData canvasData, int x, int y, byte colorIndex, Color32 color)
+                {
+                    canvasData.patchCanvasData[0][y * 4 + x] = colorIndex;
+                    return true;
+                }
+                public byte GetPixelColorIndex(CanvasData canvasData, int x, int y) => canvasData.patchCanvasData[0][y * 4 + x];
+                public void SetAllPixels(CanvasData canvasData, byte[][] indices, Color32[][] colors) => indices[0].CopyTo(canvasData.patchCanvasData[0], 0);
+                public void FillCanvas(CanvasData canvasData, byte colorIndex) => System.Array.Fill(canvasData.patchCanvasData[0], colorIndex);
+                public Color32 GetColor(byte colorIndex) => default;
+            }
         }
 
         /// <summary>Into the hobby shop, through the painting room's door (a teleport onto its mat) and onto the slot's seat.</summary>
