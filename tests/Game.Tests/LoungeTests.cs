@@ -1,5 +1,9 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Bowser;
+using Bowser.GameIntegration;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -103,6 +107,46 @@ namespace Game.Tests
                 Server.Dispose();
                 Services.Dispose();
                 try { System.IO.Directory.Delete(m_Store, true); } catch (System.IO.IOException) { }
+            }
+        }
+
+        /// <summary>The lobby menu's room buttons alone, in-process; in the RulesEngine collection, so it runs apart from the in-process game.</summary>
+        [Collection("RulesEngine")]
+        public class RoomButtons
+        {
+            /// <summary>A room button that a later room list gives another room joins that room only, not the one it showed before.</summary>
+            [Fact]
+            public void ARoomButtonJoinsTheRoomItShowsNow()
+            {
+                var menu = new GameObject("BowserAPIIntegration").AddComponent<MotherbrainBowserAPIIntegration>();
+                var button = new GameObject("JoinPublicRoomButton0").AddComponent<UnityEngine.UI.Button>();
+                new GameObject("label").AddComponent<TMPro.TextMeshProUGUI>().transform.SetParent(button.transform);
+                menu.joinPublicRoomButtons = new[] { button };
+                menu.joinPublicRoomLabel = new GameObject("joinPublicRoomLabel");
+                menu.errorMessageParent = new GameObject("errorMessageParent");
+                var api = new Api();
+                Player.Build.Set(menu, "bowserAPI", api);
+
+                IBowserAPIListener listener = menu;
+                listener.OnRoomListUpdate(new List<RoomDisplayInfo> { new RoomDisplayInfo { roomNumber = "1000" } });
+                listener.OnRoomListUpdate(new List<RoomDisplayInfo> { new RoomDisplayInfo { roomNumber = "2000" } });
+                button.onClick.Invoke();
+
+                Assert.Equal(new[] { "2000" }, api.Joined);
+            }
+
+            /// <summary>Takes note of the public rooms asked for.</summary>
+            class Api : IBowserAPI
+            {
+                public readonly List<string> Joined = new List<string>();
+                public void CreateOrJoinPublicRoom(string roomNumber) => Joined.Add(roomNumber);
+                public void Setup(BowserIntegration integration, Bowser.Core.BowserGameProperties gameProperties, IBowserAPIListener listener) { }
+                public void Tick() { }
+                public void Stop() { }
+                public void CreateAndJoinPublicRoom() { }
+                public void CreateAndJoinPrivateRoom(int floor) { }
+                public void JoinPrivateRoom(string roomCode) { }
+                public void DeepLinkIntoBowser(DeepLinkData deepLink) { }
             }
         }
 
