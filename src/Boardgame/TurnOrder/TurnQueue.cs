@@ -195,6 +195,7 @@ namespace Boardgame.TurnOrder
 
         public bool IsPlayersTurn()
         {
+            if (!this.HasCurrentPiece()) return false;
             return this.GetCurrentPiece().IsPlayer();
         }
         
