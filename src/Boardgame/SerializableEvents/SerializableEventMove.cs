@@ -101,7 +101,7 @@ public class SerializableEventMove : SerializableEvent {
 	}
 
 	public override bool IsValidAction() {
-		return moveThroughTiles.Length % 2 == 0;
+		return moveThroughTiles.Length % 2 == 0 && ( moveThroughTiles.Length >= 2 || !gameContext.pieceAndTurnController.IsPlayerControlled( pieceId ) );
 	}
 
 	public override BoardgameAction CreateBoardgameAction() {
