@@ -118,5 +118,29 @@ namespace Game.Tests
             controller.DecreaseSFXVolume();
             Assert.Equal(0f, controller.SFXVolume);
         }
+
+        // A platform that can't give an account ID (e.g. Steam not running) answers through onError.
+        private class FailingAccountIDProvider : IAccountIDProvider
+        {
+            public void GetAccountID(Action<string> onSuccess, Action<string> onError) => onError("not signed in");
+        }
+
+        [Fact]
+        public void LoadAndSaveReportFailureWhenTheAccountIDCannotBeFetched()
+        {
+            var controller = new UserSettingsController(defaults, new PlayerPrefsUserSettingsProvider(), new FailingAccountIDProvider(),
+                new LocalizationFacade(new List<LocalizedLanguageName>()));
+            bool loaded = false, loadFailed = false;
+            controller.LoadFromStorage(() => loaded = true, () => loadFailed = true);
+            bool saved = false, saveFailed = false;
+            controller.SaveUserSettingsToStorage(() => saved = true, () => saveFailed = true);
+            EngineLoop.Step();
+
+            Assert.False(loaded);
+            Assert.True(loadFailed);
+            Assert.False(saved);
+            Assert.True(saveFailed);
+        }
+
     }
 }
