@@ -142,5 +142,20 @@ namespace Game.Tests
             Assert.True(saveFailed);
         }
 
+        [Fact]
+        public void TheLanguageListSurvivesTheLobbyMenuResettingItsLanguages()
+        {
+            // As LobbyMenuController.SetLobbyContext: built from the controller's languages, then
+            // reset to them again when the lobby context is set once more.
+            var controller = NewController();
+            int count = controller.GetSelectableLanguages().Count;
+            Assert.True(count > 0);
+            var languages = new Boardgame.Ui.LobbyMenu.SelectableLanguagesController(controller.GetSelectableLanguages(), controller.LanguageLocaleCode);
+            languages.Reset(controller.GetSelectableLanguages(), controller.LanguageLocaleCode);
+
+            Assert.Equal(count, languages.GetAllLanguageOptions().Count);
+            Assert.Equal(count, controller.GetSelectableLanguages().Count);
+            Assert.Equal(controller.LanguageLocaleCode, languages.GetCurrentlySelectedLanguage().locale);
+        }
     }
 }
