@@ -332,6 +332,11 @@ namespace Boardgame.NonVR
                 }
 
                 userSettingsProvider.LoadNonVrUserSettings(userAccountID, onLoad, onFail);
+            }, () =>
+            {
+                LogError($"Failed to load user settings. Default ones will be used");
+                onLoadFinished?.Invoke();
+                SettingsLoaded?.Invoke(Current);
             });
         }
         public void SaveUserSettingsToStorage(Action onSaveSuccess, Action onSaveFail)
@@ -349,13 +354,13 @@ namespace Boardgame.NonVR
                 }
 
                 userSettingsProvider.SaveNonVrUserSettings(userAccountID, Current, onSave, onFail);
-            });
+            }, () => onSaveFail?.Invoke());
         }
         /// <summary>
-        /// The ID is fetched once and then cached. A failed fetch throws inside the provider
-        /// callback, and the pending action never runs.
+        /// The ID is fetched once and then cached. A failed fetch runs onFetchFailed instead of
+        /// the pending action.
         /// </summary>
-        private void FetchAccountIDFromProvider(Action onFinishedFetching)
+        private void FetchAccountIDFromProvider(Action onFinishedFetching, Action onFetchFailed)
         {
             if (string.IsNullOrEmpty(userAccountID))
             {
@@ -367,7 +372,8 @@ namespace Boardgame.NonVR
                         onFinishedFetching?.Invoke();
                     },
                     error => {
-                        throw new Exception("Unable to fetch account ID for user.");
+                        LogError("Unable to fetch account ID for user.");
+                        onFetchFailed?.Invoke();
                     });
             }
             else
