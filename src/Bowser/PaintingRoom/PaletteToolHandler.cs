@@ -153,9 +153,9 @@ namespace Bowser.PaintingRoom
 		{
 			if (activePaletteTool != null)
 			{
-				// Indexing throws if the tool was grabbed while no palette tool was active,
-				// because no entry was added then.
-				Selectable3D lastReleasedButton = activePaletteTool.lastButtonPressedByTool[releasedTool];
+				// A tool grabbed while no palette tool was active has no entry until the next Tick;
+				// it has no last button then.
+				activePaletteTool.lastButtonPressedByTool.TryGetValue(releasedTool, out Selectable3D lastReleasedButton);
 				if (lastReleasedButton != null)
 				{
 					PointerData pointer = getPointerForTool(releasedTool);
@@ -300,7 +300,7 @@ namespace Bowser.PaintingRoom
 					// it stays on one.
 					if (!selectionHit.hit && activePaletteTool.buttonLookup.TryGetValue(hitCollider.gameObject.GetInstanceID(), out buttonAtColliderHit))
 			        {
-			        	buttonHit = activePaletteTool.lastButtonPressedByTool[tool];
+			        	activePaletteTool.lastButtonPressedByTool.TryGetValue(tool, out buttonHit);
 			        	if (buttonHit != buttonAtColliderHit)
 			        	{
 			        		buttonAtColliderHit.TriggerHoverEnter(new HoverEnterEventArgs
@@ -318,7 +318,7 @@ namespace Bowser.PaintingRoom
 					}
 				}
 
-				Selectable3D lastToolButtonHover = activePaletteTool.lastButtonPressedByTool[tool];
+				activePaletteTool.lastButtonPressedByTool.TryGetValue(tool, out Selectable3D lastToolButtonHover);
 				// Sends hover exit when the tool left its button or moved to another one, then
 				// stores the current button (or null) as the one it presses.
 				if (lastToolButtonHover != null && lastToolButtonHover != buttonHit)
