@@ -19,7 +19,7 @@ namespace Bowser.PaintingRoom
         public SyncedSlotColor(CanvasNetworkData canvasNetwork)
         {
             // Every colour change goes through this delegate. Stop nulls it, so it must not be
-            // invoked afterwards, and that includes a changed value arriving from the stream.
+            // invoked afterwards; a changed value arriving from the stream is then ignored.
             SetNewColor += (byte color) => SetColor(color);
             canvasNetwork.onSerializeView += (PhotonStream stream, PhotonMessageInfo info) => OnPhotonSerializeView(stream, info);
         }
@@ -54,7 +54,7 @@ namespace Bowser.PaintingRoom
                 // The delegate runs only when the received colour differs from the stored one.
                 if (streamColor != color)
                 {
-                    SetNewColor(streamColor);
+                    SetNewColor?.Invoke(streamColor);
                 }
             }
         }
