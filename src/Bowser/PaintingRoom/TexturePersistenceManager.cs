@@ -64,7 +64,7 @@ namespace Bowser.PaintingRoom
             }
 
             // Simple principal is we continually save the dirty pieces
-            if (canvas.dirtyCanvasFullSave)
+            if (canvas.dirtyCanvasFullSave && (task == null || task.IsCompleted))
             {
                 canvas.dirtyCanvasFullSave = false;
                 ProcessSavingFullTexture(canvas); // usefull because of eraser patches covering 4 zone
