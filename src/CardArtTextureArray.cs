@@ -71,12 +71,12 @@ public static class CardArtTextureArray
         {
             arrayMaterial.SetTextureScale("_Textures", new Vector2(1, 1));
         }
+        var distinctKeys = new List<AbilityKey>(cardArtTextures.Keys);
         for (int i = 0; i < cardArtTextures.Count; i++)
         {
-            // The slice index comes from the position in cardConfigs, which assumes that array has
-            // no duplicate abilities. If it has duplicates, the Count-based loop skips trailing
-            // entries and keyDict.Add throws.
-            AbilityKey key = cardConfigs[i].ability;
+            // The slice index is the position of the ability among the distinct abilities in
+            // cardArtTextures.
+            AbilityKey key = distinctKeys[i];
             // CopyTexture requires matching size and format. Mismatched textures leave their slice
             // uncopied, but the key still gets an index.
             if (ValidateTexture(cardArtTextures[key]))
