@@ -417,8 +417,8 @@ public class CardHandView : MonoBehaviour {
 
     /// <summary>
     /// Rebuilds the whole hand from the sorted items. The slots are laid out before cards are
-    /// placed, because cards copy slot poses. currentPiece must be non-null here, since the gold
-    /// amount is read from it.
+    /// placed, because cards copy slot poses. Without a piece, the gold amount is shown as zero,
+    /// which hides it.
     /// </summary>
     public void ChangeCards(Display displayMode, CardHandController.SortedCardHandItems sortedItems, bool doFanAnimation, Piece piece, bool isOnboarding, bool isInTurn = true) {
         this.ResetCardHand();
@@ -515,7 +515,7 @@ public class CardHandView : MonoBehaviour {
 
         this.IsShowing = true;
 
-        this.ShowGoldAmount(this.currentPiece.GetGoldAmount());
+        this.ShowGoldAmount(this.currentPiece != null ? this.currentPiece.GetGoldAmount() : 0);
 
         if (doFanAnimation) {
             MotherbrainAudio.OnCardHandShow(transform);
@@ -704,7 +704,7 @@ public class CardHandView : MonoBehaviour {
     public void UpdateSelectHeroButtons(Piece piece) {
         for (int i = 0; i < heroSelectionButtons.Length; i++) {
             heroSelectionButtons[i].UpdateColorBasedOnturn();
-            if (heroSelectionButtons[i].IsForPiece(piece.networkID)) {
+            if (piece != null && heroSelectionButtons[i].IsForPiece(piece.networkID)) {
                 this.selectedHeroIndex = i;
             }
         }
