@@ -138,14 +138,17 @@ public class CharacterSelectView : MonoBehaviour
                 clickableCharacters[key].disabled.SetActive(true);
                 clickableCharacters[key].select.ButtonDisabled = true;
                 clickableCharacters[key].select.gameObject.SetActive(false);
-                // Uses model, which stays null if SetupCharacter returned early, so a locked hero
-                // needs working cosmetics and a skin swap.
-                foreach (var renderer in clickableCharacters[key].model.GetComponentsInChildren<Renderer>())
+                // Uses model, which stays null if SetupCharacter returned early, so such a hero
+                // is left unghosted.
+                if (clickableCharacters[key].model != null)
                 {
-                    renderer.material = ghostMaterial;
+                    foreach (var renderer in clickableCharacters[key].model.GetComponentsInChildren<Renderer>())
+                    {
+                        renderer.material = ghostMaterial;
+                    }
                 }
                 
-                if (GameHub.GetGameMode == GameHub.GameMode.PVP)
+                if (GameHub.GetGameMode == GameHub.GameMode.PVP && clickableCharacters[key].model != null)
                 {
                     DisableParticlesOnDisabledCharacter(clickableCharacters[key]);
                 }
