@@ -51,6 +51,9 @@ public class ColorConverter : JsonConverter
                 case "a":
                     color.a = (float) reader.ReadAsDouble();
                     break;
+                default:
+                    reader.Skip();
+                    break;
             }
         }
 
