@@ -1061,7 +1061,10 @@ public class DesktopLobbyMenuView : MonoBehaviour, ILobbyMenuView
 		lobbyMenuController.skirmishSetupView.InjectContext(gameContext);
 		lobbyMenuController.hostSetupView.InjectContext(gameContext);
 		lobbyMenuController.quickplaySetupView.InjectContext(gameContext);
-		settingsViewController.InjectContext(gameContext);
+		if(settingsViewController != null)
+		{
+			settingsViewController.InjectContext(gameContext);
+		}
 
 		var saveGameManager = gameContext.saveGameManagerHolder;
 		Action<int> loadCallback = OnLoadSaveSlot;
