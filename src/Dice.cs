@@ -92,6 +92,7 @@ public class Dice : MonoBehaviour, AssembleDice.IAssembleDiceComponent
     public void OnAssemble(AssembleDice.DiceContext context)
     {
         hasResolved = false;
+        mockedOutcome = Outcome.None;
         waitForRigidBodyToRest = false;
         startPosition = transform.position;
         rb = context.rigidbody;
