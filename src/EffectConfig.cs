@@ -49,6 +49,9 @@ public class EffectConfig : ScriptableObject
 
     public void OnDestroy()
     {
-        Instance = null;
+        if (Instance == this)
+        {
+            Instance = null;
+        }
     }
 }
