@@ -226,7 +226,7 @@ public partial class Electricity : GameplaySequence
 
             foreach (var start in sNodes)
             {
-                // Only the starting nodes are marked dead. Dead nodes are skipped as targets
+                // Starting nodes and hit nodes are marked dead. Dead nodes are skipped as targets
                 // below, and GetEdge caches a dead target's edge as unseen, so a chain never arcs
                 // back into where it started.
                 start.alive = false; // current node should always be treated as dead
@@ -306,9 +306,14 @@ public partial class Electricity : GameplaySequence
                             if (nextNode == null)
                                 break;
                             parallelSequence.AddSequence(ElectricityBolt.CreateGeneric(gameContext, abilityContext, n.coord, nextNode.coord, childBoltSettings, curWaitTime).SetDebugLabel(("HitNode " + nextNode.nodeType)));
-                            // The same node can be queued more than once if several sources pick
-                            // it.
-                            inactive.Enqueue(nextNode);
+                            // A node is marked dead and queued only once, when it is first hit, and
+                            // this node does not pick it again.
+                            if (nextNode.alive)
+                            {
+                                nextNode.alive = false;
+                                inactive.Enqueue(nextNode);
+                                rand.Remove(nextNode);
+                            }
                         }
                     }
                 }
