@@ -24,6 +24,7 @@ namespace EvbeDex.PlayFab
     public static string CURRENT_PLAYFAB_ACCOUNT_USERNAME = "CURRENT_PLAYFAB_ACCOUNT_USERNAME";
     public static string CURRENT_PLAYFAB_ACCOUNT_PASSWORD = "CURRENT_PLAYFAB_ACCOUNT_PASSWORD";
 
+    private LoginProvider? platformLoginProvider;
     private DateTime lastSuccessfulLogin;
     private DateTime timeToReAuthenticateAt;
 
@@ -155,7 +156,8 @@ namespace EvbeDex.PlayFab
       PlayFabSettings.TitleId = GetTitleId();
       loginData.cachedLoginResult = null;
       loginData.playerDisplayName = null;
-      platformLoginData.loginProvider = HasUsernamePassword() ? LoginProvider.UserNamePassword : platformLoginData.loginProvider;
+      if (platformLoginData.loginProvider != LoginProvider.UserNamePassword) platformLoginProvider = platformLoginData.loginProvider;
+      platformLoginData.loginProvider = HasUsernamePassword() ? LoginProvider.UserNamePassword : platformLoginProvider ?? platformLoginData.loginProvider;
 
       if (!PrepareToProceedWithLogin()) return;
       
