@@ -863,7 +863,7 @@ public class GameStateMachine
         {
             var ps5Manager = Boardgame.Networking.Ps5ManagerFactory.GetOrCreatePs5Manager();
             string activityId = ps5Manager.GameTypeToActivityID[LevelSequence.GameType.Invalid];
-            if (networkController.IsOfflineMode)
+            if (networkController.IsOfflineMode && levelSequence != null)
             {
                 activityId = ps5Manager.GameTypeToActivityID[levelSequence.gameType];
             }
@@ -878,7 +878,7 @@ public class GameStateMachine
         {
             var ps5Manager = Boardgame.Networking.Ps5ManagerFactory.GetOrCreatePs5Manager();
             string activityId = ps5Manager.GameTypeToActivityID[LevelSequence.GameType.Invalid];
-            if (networkController.IsOfflineMode)
+            if (networkController.IsOfflineMode && levelSequence != null)
             {
                 activityId = ps5Manager.GameTypeToActivityID[levelSequence.gameType];
             }
