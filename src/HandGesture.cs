@@ -21,6 +21,8 @@ public class HandGesture : MonoBehaviour
 
     private float  pinchValue;
     private float  grabValue;
+    private float  sentPinchValue;
+    private float  sentGrabValue;
 
     private bool poseLeft;
     private bool poseUp;
@@ -52,8 +54,8 @@ public class HandGesture : MonoBehaviour
         if (!handInstance.IsItMe)
             return;
 
-        float prevPinchValue = pinchValue;
-        float prevGrabValue = grabValue;
+        float prevPinchValue = sentPinchValue;
+        float prevGrabValue = sentGrabValue;
         bool prevPoseUp = poseUp;
         bool prevPoseDown = poseDown;
         bool prevPoseLeft = poseLeft;
@@ -81,6 +83,8 @@ public class HandGesture : MonoBehaviour
         if (noChange)
             return;
 
+        this.sentPinchValue = pinchValue;
+        this.sentGrabValue = grabValue;
         UpdateHandGestures();
         SendHandGestures();
     }
