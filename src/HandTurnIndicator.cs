@@ -254,7 +254,7 @@ public class HandTurnIndicator : MonoBehaviour
         this.isMyTurn = isMyTurn;
         // currentIndex picks which physical tag takes queue slot 0. It advances once per call, so
         // tags rotate through the ring instead of jumping.
-        currentIndex %= turnQueue.Count;
+        currentIndex %= Mathf.Min(turnQueue.Count, nameTags.Length);
         activeNameTags = turnQueue.Count;
         int index = currentIndex;
         for (int i = 0; i < nameTags.Length; i++)
@@ -335,9 +335,9 @@ public class HandTurnIndicator : MonoBehaviour
             }
 
             index++;
-            // The index wraps on the queue length, not on the six tags, so only the first Count
-            // tags are ever used in the ring.
-            index %= turnQueue.Count;
+            // The index wraps on the queue length, capped at the six tags, so only the first Count
+            // tags (at most six) are ever used in the ring.
+            index %= Mathf.Min(turnQueue.Count, nameTags.Length);
         }
 
         currentIndex++;
