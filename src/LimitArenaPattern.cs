@@ -184,15 +184,15 @@ public class LimitArenaPatternBotLeftToTopRight : LimitArenaPattern
 
         // Each i is an anti-diagonal x + y = i, listed from the top of column i downward. After
         // the last column, the start moves up the last column.
-        for (int i = startDiag; i < startDiag + numSteps && i < width * 2; i++)
+        for (int i = startDiag; i < startDiag + numSteps && i < width + height - 1; i++)
         {
             int startY = 0;
             int startX = i;
             if (i > width - 1)
             {
                 startX = width - 1;
-                // For width 7 and i 8 this starts at column 6, row 8 % 6 = 2.
-                startY = i % (width - 1);
+                // For width 7 and i 8 this starts at column 6, row 8 - 6 = 2.
+                startY = i - (width - 1);
             }
 
             for (int x = startY, y = startX; y >=0 && x < height; y--, x++)
