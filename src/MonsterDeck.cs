@@ -26,9 +26,8 @@ public class MonsterDeck : IGameStateSerializable
     }
     public void Debug_CreateLogEntries()
     {
-        // Only the standard deck is checked; the row loop below also indexes the spike and boss
-        // decks, so those must not be empty either.
-        if (monsterDeckStandard == null || monsterDeckStandard.Count == 0)
+        // The row loop below indexes all three decks, so none of them may be empty.
+        if (monsterDeckStandard == null || monsterDeckStandard.Count == 0 || monsterDeckSpike.Count == 0 || monsterDeckBoss.Count == 0)
         {
             return;
         }
@@ -97,16 +96,25 @@ public class MonsterDeck : IGameStateSerializable
 
     /// <summary>
     /// Redraws until the piece's power index fits the cost limit. It gives up after 101 draws in
-    /// all and then returns the last entry even if it is over the limit.
+    /// all, or when the deck is empty, and then returns the last entry even if it is over the limit.
+    /// An empty deck gives null.
     /// </summary>
     public MonsterDeckEntry DrawEntry(SpawnZoneTag tag, int maxPowerIndexCost, AIDirectorContext context, bool isBossLevel)
     {
+        if (GetDeck(tag, isBossLevel).Count == 0)
+        {
+            return null;
+        }
         var drawnEntry = DrawEntry(tag, isBossLevel);
         int failCounter = 0;
         // Each retry also removes or rotates an entry, so the search changes the deck order for
         // later draws.
         while (context.dataHelper.GetPiecePowerIndex(drawnEntry.BoardPieceId) > maxPowerIndexCost)
         {
+            if (GetDeck(tag, isBossLevel).Count == 0)
+            {
+                break;
+            }
             drawnEntry = DrawEntry(tag, isBossLevel);
             failCounter++;
             if (failCounter > 99)
@@ -115,6 +123,19 @@ public class MonsterDeck : IGameStateSerializable
             }
         }
         return drawnEntry;
+    }
+
+    private List<MonsterDeckEntry> GetDeck(SpawnZoneTag tag, bool isBossLevel)
+    {
+        if (isBossLevel)
+        {
+            return monsterDeckBoss;
+        }
+        if (tag == SpawnZoneTag.Zone1 || tag == SpawnZoneTag.Normal)
+        {
+            return monsterDeckStandard;
+        }
+        return monsterDeckSpike;
     }
 
     /// <summary>
