@@ -475,8 +475,8 @@ public static partial class MotherTracker
 
         ev.AddCommonPvpParameters();
         
-        // Without a piece, only the common PVP fields are added, with no hero_id.
-        if (piece==null)
+        // Without a piece, or before a PVP session exists, no hero_id is added.
+        if (piece==null || gameContext.gameStateMachine.RoomSession?.PvpSession == null)
             return ev;
         
         ev.AddParameter("hero_id", gameContext.gameStateMachine.RoomSession.PvpSession.GetHeroId(piece.networkID));
