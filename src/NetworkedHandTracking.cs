@@ -126,15 +126,12 @@ public class NetworkedHandTracking : MonoBehaviour, IPunObservable
     void WriteToStream(PhotonStream stream)
     {
         isUsingHandTracking = MotherbrainGlobalVars.IsUsingHandTracking();
-        stream.Serialize(ref isUsingHandTracking);
-        // The flag is always written first. The joint data follows only when the flag is true and
-        // the platform has supplied data.
-        if (!isUsingHandTracking)
-            return;
-
-        // If the platform has no data, only the flag goes out even though it is true. A reader
-        // that sees true will then read the joint data all the same.
-        if (!networkedHandTrackingPlatformSpecific.TryUpdateHandNetworkData(handNetworkDatas, lastHandNetworkDatas))
+        // The platform is asked for data only while hand tracking is on. If it has no data, the
+        // flag goes out as false.
+        bool sendHands = isUsingHandTracking && networkedHandTrackingPlatformSpecific.TryUpdateHandNetworkData(handNetworkDatas, lastHandNetworkDatas);
+        stream.Serialize(ref sendHands);
+        // The flag is always written first. The joint data follows only when the flag is true.
+        if (!sendHands)
             return;
 
         foreach (var handNetworkData in handNetworkDatas)
