@@ -159,6 +159,11 @@ namespace NewsFlash
                 visible = true;
                 CreateNewsForCurrentLocale(currentNewsPageIndex);
 
+                if (currentNews == null)
+                {
+                    return;
+                }
+
                 view.UpdateFont(currentFont);
                 view.UpdateNews(currentNews);
                 view.Show();
