@@ -360,9 +360,7 @@ public class NonVrPVPShopView : PVPShopViewBase
         // none.
         int customerCardIndex = (buyableCardSlot == null ? GetCustomerCardIndexAtPosition(mousePosition) : -1);
         
-        if (buyableCardSlot != null) {
-            SetHoveredBuyableCardSlot(buyableCardSlot);
-        }
+        SetHoveredBuyableCardSlot(buyableCardSlot);
 
         // 999 marks the limited slot; any other non-negative value indexes cardSlots.
         ICardShopCardSlot cardSlot = buyableCardSlot != null ? buyableCardSlot : (customerCardIndex != -1 ? (customerCardIndex != 999 ? cardSlots[customerCardIndex] : limitedCardSlot) : null);
