@@ -262,10 +262,9 @@ public class OpenXRInput : IRGInputModule, RGInput
     {
         if (!isEnabled)
             return false;
-        // If no read has run this frame, only buttons are refreshed; axis and thumbstick bits stay
-        // at their earlier value.
+        // If no read has run this frame, a full read is done now, as Tick would.
         if (Time.frameCount != currButtonFrame)
-            ReadButtons();
+            ReadInput();
 
         // Works with any flag combination: Holding is true if any bit is down.
         bool isDown = (currButtonPress & (int)button) > 0;
