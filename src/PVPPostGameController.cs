@@ -196,8 +196,8 @@ public class PVPPostGameController
         var needsToAdd2 = maxNum - team2NumPieces;
         for (int i = 0; i < needsToAdd2 && result.Count < 4; ++i)
         {
-            // Each entry with isHidden false goes through SetupPodium in the view.
-            result.Add(new WinScreenPodium.PodiumInfo() { isHidden = false }); // Team 2 is always on podium indices 2 and 3
+            // Hidden entries at team two's free podium slots, so the view hides those podiums.
+            result.Add(new WinScreenPodium.PodiumInfo() { isHidden = true, podiumSlot = GetPodiumSlotForPiece(Team.Two, team2NumPieces + i) }); // Team 2 is always on podium indices 2 and 3
         }
 
         return result;
