@@ -244,8 +244,9 @@ public class PVPShopController
 
         view.EnableBackgroundObjects();
 
-        // Paired with the -= in HideShop. ShowPlayerShop runs once per piece, so a player with
-        // several pieces ends up subscribed more than once.
+        // Paired with the -= in HideShop. ShowPlayerShop runs once per piece, so any earlier
+        // subscription is removed first to keep a single handler.
+        Piece.OnInventoryChanged -= Piece_OnInventoryChanged;
         Piece.OnInventoryChanged += Piece_OnInventoryChanged;
 
         //Track that we entered the shop and what was in there.
@@ -543,15 +544,16 @@ public class PVPShopController
         if (playersReadyToExit.Contains(playerId))
         {
             RG.LogError(LOG_TAG, "Cannot add playerId " + playerId + " to playersReadyToExit list twice");
+            return;
         }
 
-        // The player is added even when already present. The error above only logs.
+        // A player already present is not added again.
         playersReadyToExit.Add(playerId);
         
         RG.Log(LOG_TAG, $"Player {playerId} ready to exit. Number of players ready to exit: {playersReadyToExit.Count}");
 
-        // The count is compared with ==, so a duplicate add that pushes the list past the player
-        // count means the coin flip is never sent.
+        // The count is compared with ==, so the coin flip is sent once, when the last player is
+        // added.
         if (networkController.IsMasterClient && playersReadyToExit.Count == PlayerHub.GetNumNonSpectatingPlayers())
         {
             // Unity's integer Random.Range excludes the upper bound, so this picks team 1 or team
