@@ -162,7 +162,7 @@ public class PVPShopView : PVPShopViewBase {
     /// </summary>
     private void Update() {
         if (coinFlipAnimationStarted) {
-            if (coinFlipAnimator.GetCurrentAnimatorStateInfo(0).length <
+            if (1f <
                 coinFlipAnimator.GetCurrentAnimatorStateInfo(0).normalizedTime) {
                 coinFlipOnDone?.Invoke();
                 coinFlipOnDone = null;
