@@ -131,6 +131,9 @@ public class PVPShoppingState : GameState {
   /// </summary>
   private IEnumerator ShowShopCoroutine() {
     yield return new WaitForSeconds(2.0f);
+    if (showShopCoroutine == null) {
+      yield break;
+    }
     ShowShop();
     DisableTurnIndicator();
     gsm.tileHighlightController.DisablePieceTileHighlights();
@@ -228,6 +231,7 @@ public class PVPShoppingState : GameState {
   }
 
   public override void Exit(GameStateMachine gsm) {
+    showShopCoroutine = null;
     BaseGrabbableMiniature.grabMode =
         BaseGrabbableMiniature.GrabMode.DefaultPieceGrabbing;
     gsm.handMenuController.HideHandMenu();
