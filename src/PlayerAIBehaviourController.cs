@@ -37,6 +37,7 @@ public class PlayerAIBehaviourController
 
     private int currentPieceIndex = 0;
     private int lastHandledPieceId = 0;
+    private Dictionary<PlayerId, int> shopPieceIndices = new Dictionary<PlayerId, int>();
     /// <summary>
     /// Not network-synchronised, so anything drawn from it must only feed event requests, never
     /// state each client computes for itself.
@@ -67,6 +68,7 @@ public class PlayerAIBehaviourController
         this.timer = 0f;
         this.currentPieceIndex = 0;
         this.lastHandledPieceId = 0;
+        this.shopPieceIndices.Clear();
         this.playerAiContexts.Clear();
     }
 
@@ -171,10 +173,11 @@ public class PlayerAIBehaviourController
 
         context.state = PlayerAiContext.State.BuyUnitsAndCards;
         currentPieceIndex = 0;
+        shopPieceIndices.Remove(context.playerId);
     }
 
     /// <summary>
-    /// Handles one hero per call, using currentPieceIndex, which is shared by all AI contexts.
+    /// Handles one hero per call, using currentPieceIndex, which is restored for each AI context.
     /// </summary>
     private void BuyUnitsAndCards(PlayerAiContext context)
     {
@@ -187,6 +190,7 @@ public class PlayerAIBehaviourController
             return;
         }
 
+        shopPieceIndices.TryGetValue(context.playerId, out currentPieceIndex);
         List<Piece> pieces = pieceAndTurnController.GetPlayerPieces(context.playerId);
         Debug.Log($"[PlayerAI] current piece {currentPieceIndex+1} out of {hero_pieces.Count}");
         Piece currentPiece = pieces[currentPieceIndex];
@@ -230,6 +234,7 @@ public class PlayerAIBehaviourController
         }
 
         currentPieceIndex++;
+        shopPieceIndices[context.playerId] = currentPieceIndex;
         // Only after the last piece is shopping reported finished, with the last piece's network
         // id.
         if (currentPieceIndex == pieces.Count)
@@ -237,6 +242,7 @@ public class PlayerAIBehaviourController
             serializableEventQueue.SendEventRequest(new SerializableEventFinishedShopping(context.playerId, currentPiece.networkID));
             context.state = PlayerAiContext.State.PlaceUnits;
             currentPieceIndex = 0;
+            shopPieceIndices.Remove(context.playerId);
         }
     }
 
