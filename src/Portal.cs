@@ -46,8 +46,8 @@ public class Portal : GameplaySequence
 		mainSequence.AddSequence(new LambdaSequenceNode(() =>
 		{
 			var portalIds = new List<int>();
-			// Treats every unlinked portal on the board as new; a count other than two is only
-			// logged.
+			// Treats every unlinked portal on the board as new; a count other than two is logged,
+			// and fewer than two links nothing.
 			foreach (var piece in gameContext.pieceAndTurnController.Pieces(
 				         PieceAndTurnController.SearchPiece.NonTurnQueue, false))
 			{
@@ -62,13 +62,18 @@ public class Portal : GameplaySequence
 				RG.LogWarn($"Unset Portal count not 2 (but rather {portalIds.Count})");
 			}
 
+			if (portalIds.Count < 2)
+			{
+				return;
+			}
+
 			foreach (var piece in gameContext.pieceAndTurnController.Pieces(
 				         PieceAndTurnController.SearchPiece.NonTurnQueue, false))
 			{
 				if (piece.boardPieceId == DataKeys.BoardPieceId.Portal && !piece.pieceAI.memory.HasAssociatedPiece)
 				{
-					// Needs at least two unlinked ids: with one, portalIds[1] throws, and with
-					// three or more the extras are all linked to the first two.
+					// Needs at least two unlinked ids; with three or more the extras are all
+					// linked to the first two.
 					var other = portalIds[0] == piece.networkID ? portalIds[1] : portalIds[0];
 					piece.pieceAI.memory.SetAssociatedPieces(new[] { other });
 				}
