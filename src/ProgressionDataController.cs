@@ -83,10 +83,11 @@ public class ProgressionDataController
         int rank = gameContext.playerDataController.GetHighestUnlockedItemIndex();
         List<Enum> unlocks = new List<Enum>(unlockedFromStart);
         // Capped at the list length so a rank above the last configured one does not run past the
-        // end. A null padding entry inside that range throws.
+        // end. A null padding entry inside that range is skipped.
         for (int i = 0; i < Mathf.Min(unlockAtRank.Count, rank + 1); i++)
         {
-            unlocks.AddRange(unlockAtRank[i].Unlocks);
+            if (unlockAtRank[i] != null)
+                unlocks.AddRange(unlockAtRank[i].Unlocks);
         }
 
         return unlocks;
