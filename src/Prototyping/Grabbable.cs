@@ -503,7 +503,7 @@ namespace Prototyping
 					{
 						angVel = Vector3.zero;
 					}
-					angularVelocity += angVel / timeElapsed;
+					angularVelocity += angVel * Mathf.Deg2Rad / timeElapsed;
 				}
 
 				velocity /= nAverages;
