@@ -25,7 +25,7 @@ namespace Prototyping
 		/// </summary>
 		public int ToInt()
 		{
-			return uniqueId - (int)HandType;
+			return uniqueId & ~0xFF;
 		}
 
 		/// <summary>
