@@ -528,11 +528,14 @@ namespace Prototyping.Internals
                         var newHandBoundObjectIndex = trackedHand.interactables.holding.Count - 1;
                         // Anchor slots are reused by index. A new anchor is made when the list is
                         // too short, or when the slot's anchor was destroyed. In that second case
-                        // Add appends at the end, so the indexer below returns the old null entry.
+                        // the destroyed entry is replaced at the same index.
                         if (trackedHand.interactables.anchors.Count < newHandBoundObjectIndex + 1 || trackedHand.interactables.anchors[newHandBoundObjectIndex] == null)
                         {
                             GameObject handTrackingAnchor = new GameObject("GrabAnchor" + newHandBoundObjectIndex);
-                            trackedHand.interactables.anchors.Add(handTrackingAnchor.transform);
+                            if (trackedHand.interactables.anchors.Count < newHandBoundObjectIndex + 1)
+                                trackedHand.interactables.anchors.Add(handTrackingAnchor.transform);
+                            else
+                                trackedHand.interactables.anchors[newHandBoundObjectIndex] = handTrackingAnchor.transform;
                             trackedHand.interactables.anchors[newHandBoundObjectIndex].transform.SetParent(trackedHand.handInstance.transform);
                         }
                         trackedHand.interactables.anchors[newHandBoundObjectIndex].SetPositionAndRotation(grabbable.transform.position, grabbable.transform.rotation);
