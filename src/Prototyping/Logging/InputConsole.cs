@@ -268,8 +268,8 @@ namespace Prototyping.Logging
         }
 
         /// <summary>
-        /// Only the first word is matched. Help and list match on a prefix test against the typed
-        /// word, so "helpme" still resolves to help. Everything else goes to the model's
+        /// Only the first word is matched. Help and list match when the typed word is a prefix of
+        /// their name, so "he" resolves to help. Everything else goes to the model's
         /// exact-then-prefix lookup.
         /// </summary>
         private static bool TryGetCommand(string input, out InputConsoleCommandModel.InputCommandData result)
@@ -283,12 +283,12 @@ namespace Prototyping.Logging
             {
                 input = input.Substring(0, input.IndexOf(" "));
             }
-            if (input.StartsWith(cmdHelp))
+            if (input.Length > 0 && cmdHelp.StartsWith(input))
             {
                 result = helpCommand;
                 return true;
             }
-            if (input.StartsWith(cmdList))
+            if (input.Length > 0 && cmdList.StartsWith(input))
             {
                 result = listCommand;
                 return true;
