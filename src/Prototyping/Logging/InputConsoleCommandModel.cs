@@ -32,12 +32,11 @@ namespace Prototyping.Logging
             string helpText,
             string[] hints = null)
         {
-            // commandShort takes the first two characters, so a label shorter than two characters
-            // throws here.
+            // commandShort takes up to the first two characters of the label.
             AddCommand(new InputCommandData
                 {
                     command = command,
-                    commandShort = command.Substring(0, 2),
+                    commandShort = command.Substring(0, Math.Min(2, command.Length)),
                     callback = callback,
                     helpText = helpText,
             
