@@ -48,8 +48,8 @@ namespace Prototyping {
         }
 
         public void OnDestroy() {
-            // Clears the static slot even when this object was not the registered instance.
-            Instance = null;
+            // Clears the static slot only when this object is the registered instance.
+            if (Instance == this) Instance = null;
         }
     }
 }
