@@ -107,10 +107,9 @@ namespace Prototyping {
                 // here.
                 legacyId = System.Convert.ToUInt64(onlyNumeric).ToString();
             } catch (OverflowException) {
-                Debug.Log("[UserIdToLegacyId] User ID " + onlyNumeric + " too long, using fallback ID 0");
-                // Digit strings above the UInt64 range fall back to ID "0", which is also the
-                // recovery account.
-                legacyId = PicoPlatformUtils.FALLBACK_ACCOUNT_ID;
+                Debug.Log("[UserIdToLegacyId] User ID " + onlyNumeric + " too long, keeping user ID");
+                // Digit strings above the UInt64 range keep the original user ID.
+                legacyId = userId;
             }
 
             return legacyId;
@@ -144,10 +143,8 @@ namespace Prototyping {
                         playerData.experience = mergedXP;
                         playerData.totalPlaytimeMinutes = mergedTotalPlaytimeMinutes;
                         // Save after data has been merged
-                        savePlayerDataFunc(playerData, () => {}, (_) => {});
-
-                        // Delete recovery data once merged
-                        deletePlayerDataFunc(FALLBACK_ACCOUNT_ID, () => {}, (_) => {});
+                        // Delete recovery data once merged and saved
+                        savePlayerDataFunc(playerData, () => { deletePlayerDataFunc(FALLBACK_ACCOUNT_ID, () => {}, (_) => {}); }, (_) => {});
 
                         onSuccess?.Invoke(playerData);
                         return;
@@ -182,8 +179,7 @@ namespace Prototyping {
                     getPlayerDataFunc(FALLBACK_ACCOUNT_ID, (recoveredData) => {
                         RG.Log(LOG_TAG, "Recovered data. Overwrite with new account ID...");
                         recoveredData.accountID = userAccountID;
-                        savePlayerDataFunc(recoveredData, () => {}, (_) => {});
-                        deletePlayerDataFunc(FALLBACK_ACCOUNT_ID, () => {}, (_) => {});
+                        savePlayerDataFunc(recoveredData, () => { deletePlayerDataFunc(FALLBACK_ACCOUNT_ID, () => {}, (_) => {}); }, (_) => {});
                         onSuccess?.Invoke(recoveredData);
                         return;
                     }, onFail);
