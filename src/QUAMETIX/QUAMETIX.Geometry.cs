@@ -150,9 +150,9 @@ namespace QUAMETIX {
 		/// <param name="polygon">Vector2 array of points in 2D space that construct the polygon we are trying to find the rectangular bounds for.</param>
 		/// <returns>(Bounds) rectangle bounding the polygon.</returns>
 		public static Bounds GetBounds(Vector2[] polygon) {
-			// A default Bounds starts at the origin with zero size, so the result always includes
-			// (0,0) even when the polygon does not.
-			Bounds b = new Bounds();
+			// Starts as a zero-size Bounds at the first point, so only the polygon's points are
+			// included; an empty array gives a zero-size Bounds at the origin.
+			Bounds b = polygon.Length > 0 ? new Bounds(polygon[0], Vector3.zero) : new Bounds();
 			foreach(var point in polygon) {
 				b.Encapsulate(point);
 			}
@@ -384,9 +384,9 @@ namespace QUAMETIX {
 				var p1 = hullPoints[i];
 				var p2 = hullPoints[(i + 1) % hullPoints.Count];
 				float angle = Mathf.Atan2(p2.y - p1.y, p2.x - p1.x);
-				// Rotating by each edge's angle lines that edge up with the x axis; the bounds
+				// Rotating by minus each edge's angle lines that edge up with the x axis; the bounds
 				// then form a rectangle flush with the edge.
-				var r = GetBounds(hullPoints.Select(p => RotatePoint(centroid, angle, p)).ToArray());
+				var r = GetBounds(hullPoints.Select(p => RotatePoint(centroid, -angle, p)).ToArray());
 				var area = r.size.x * r.size.y;
 				// Keeps the largest area, not the smallest; bestArea starts at 0, so if every area
 				// is 0 the result is a zero-size rect.
@@ -402,7 +402,7 @@ namespace QUAMETIX {
 			var rect = new Rect(bestBounds.min, bestBounds.size);
 			return new RotatedRectangle {
 				rect = rect,
-				rotation = -bestAngle,
+				rotation = bestAngle,
 				pivot = centroid
 			};
 		}
