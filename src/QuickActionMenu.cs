@@ -93,7 +93,7 @@ public class QuickActionMenu : MonoBehaviour
             var hint = new InputConsoleCommandModel.InputCommandData
             {
                 command = hintLabel,
-                commandShort = hintLabel.Substring(0, 2),
+                commandShort = hintLabel.Substring(0, Mathf.Min(2, hintLabel.Length)),
                 callback = new InputConsole.ConsoleCallback(args => rootItem.callback(new string[] { hintLabel })),
                 helpText = rootItem.command+"/"+hintLabel,
                 hints = null,
@@ -281,8 +281,8 @@ public class QuickActionMenu : MonoBehaviour
 
         float angle = 0;
 
-        // An angle of exactly 360 would give numItems, one past the last slot.
-        int num = Mathf.FloorToInt(numItems * (selectedAngle / 360.0f));
+        // Wraps the angle into 0..360 and keeps the slot within 0..numItems-1.
+        int num = Mathf.Min(Mathf.FloorToInt(numItems * (Mathf.Repeat(selectedAngle, 360.0f) / 360.0f)), numItems - 1);
 
         dataModelAdapter.Select(num);
 
