@@ -41,6 +41,8 @@ public class QuickActionMenuController : MonoBehaviour
             }
         }
 
+        bool itemSelected = false;
+
         if (actionMenu.IsShowing)
         {
             Vector2 xyInput = new Vector2(Input.GetAxis("Rift_Left_ThumbX"), Input.GetAxis("Rift_Left_ThumbY"));
@@ -59,6 +61,7 @@ public class QuickActionMenuController : MonoBehaviour
                 if (RG.Input.GetButton(Button.LeftIndex, ButtonPhase.Released))
                 {
                     actionMenu.SelectItem();
+                    itemSelected = true;
                 }
             }
         }
@@ -67,9 +70,9 @@ public class QuickActionMenuController : MonoBehaviour
 
         if (actionMenu.IsShowing)
         {
-            // With the stick pushed, LeftIndex can reach SelectItem twice in one frame, once above
-            // and once here.
-            if (RG.Input.GetButton(Button.A, ButtonPhase.Released) || RG.Input.GetButton(Button.LeftIndex, ButtonPhase.Released))
+            // With the stick pushed, LeftIndex already reached SelectItem above this frame, so it
+            // is skipped here.
+            if (!itemSelected && (RG.Input.GetButton(Button.A, ButtonPhase.Released) || RG.Input.GetButton(Button.LeftIndex, ButtonPhase.Released)))
             {
                 actionMenu.SelectItem();
             }
