@@ -73,11 +73,11 @@ public class RPCResponsBusDEBUGTHROTTLE : PhotonView, IEventBus
     {
         EntryToSend entry = new EntryToSend();
         entry.data = data;
-        // Queued as Others and sent to the master client at once, so the master client gets it
-        // immediately and everyone else later.
-        entry.toOther = true;
+        // On the master client it is queued as Others and sent to itself at once, so the master
+        // client gets it immediately and everyone else later; other clients queue it for All.
+        entry.toOther = PhotonNetwork.IsMasterClient;
         queue.Add(entry);
-        view.RPC("RPCResponsThrottle", RpcTarget.MasterClient, data);
+        if (PhotonNetwork.IsMasterClient) view.RPC("RPCResponsThrottle", RpcTarget.MasterClient, data);
     }
 
     public void SendToOthers(byte[] data)
@@ -99,9 +99,9 @@ public class RPCResponsBusDEBUGTHROTTLE : PhotonView, IEventBus
         {
             EntryToSend entry = new EntryToSend();
             entry.data = data;
-            // Queued entries are flagged toOther, so from a non-master client they go out to
-            // Others.
-            entry.toOther = true;
+            // Queued entries are flagged toMC, so from a non-master client they go out to the
+            // master client only.
+            entry.toMC = true;
             queue.Add(entry);
         }
     }
