@@ -3,8 +3,8 @@ using UnityEngine;
 public class RotationHell
 {
     /// <summary>
-    /// Both matrices hold the same quarter-turn about Y (rows 0 and 2 only); rows 1 and 3 stay
-    /// zero, so any axis along Y maps to zero.
+    /// rotationX holds a quarter-turn about X; rotationY holds a quarter-turn about Y (rows 0 and 2
+    /// only), so it drops the Y component. Row 3 stays zero in both.
     /// </summary>
     static Matrix4x4 rotationX;
     static Matrix4x4 rotationY;
@@ -19,8 +19,9 @@ public class RotationHell
         float cos = Mathf.Cos(2f * Mathf.PI / 4f);
 
         rotationX = new Matrix4x4();
-        rotationX.SetRow(0, new Vector4(cos, 0f, sin, 0f));
-        rotationX.SetRow(2, new Vector4(-sin, 0f, cos, 0f));
+        rotationX.SetRow(0, new Vector4(1f, 0f, 0f, 0f));
+        rotationX.SetRow(1, new Vector4(0f, cos, -sin, 0f));
+        rotationX.SetRow(2, new Vector4(0f, sin, cos, 0f));
 
         rotationY = new Matrix4x4();
         rotationY.SetRow(0, new Vector4(cos, 0f, sin, 0f));
