@@ -8,10 +8,11 @@ using UnityEngine.Rendering;
 public class SceneMeshCombiner : MonoBehaviour
 {
     /// <summary>
-    /// Runs once at start; in the editor too, because of ExecuteAlways.
+    /// Runs once at start in play mode; Start also fires in the editor because of ExecuteAlways, so that run is skipped.
     /// </summary>
     private void Start()
     {
+        if (!Application.isPlaying) return;
         var meshGroups = GroupMeshes();
         CombineMeshGroups(meshGroups);
     }
@@ -52,10 +53,11 @@ public class SceneMeshCombiner : MonoBehaviour
 
                 var group = GetClosestGroup(grid, rendererTransform);
 
-                // The filter is still added, so the error is only logged here.
+                // A filter without a mesh is logged and skipped.
                 if (meshFilter.sharedMesh == null)
                 {
                     RG.LogError($"meshFilter.sharedMesh null on {meshFilter}");
+                    continue;
                 }
 
                 group.meshFilters.Add(meshFilter);
