@@ -40,6 +40,8 @@ public class SelectionGlow : MonoBehaviour
 
 	private void OnDestroy()
 	{
+		StopOutlining();
+		cb?.Release();
 		ReleaseCamTex();
 		ReleaseMaterial();
 	}
@@ -119,6 +121,7 @@ public class SelectionGlow : MonoBehaviour
 		compMat = new Material(compShader);
 		// Intensity starts at zero, so the outline stays hidden until UpdateGlow sets a nonzero
 		// value.
+		outlineIntensity = 0;
 		compMat.SetFloat("_OutlineIntensity", 0);
 	}
 
