@@ -25,6 +25,8 @@ namespace StreamerTools {
 			).normalized;
 
 			// compute deriv
+			if (Time.unscaledDeltaTime <= 0f)
+				return rot;
 			var dtInv = 1f / Time.unscaledDeltaTime;
 			// Velocity is recomputed from the normalised step so that the next frame starts from
 			// the motion that actually happened.
