@@ -14,7 +14,7 @@ public class TeamSelectButton : ClickableButton
     {
         foreach (var playerName in playerNameSigns)
         {
-            if (!playerName.gameObject.activeInHierarchy)
+            if (!playerName.gameObject.activeSelf)
             {
                 playerName.SetPlayerNameColorHighlight(isMe);
                 playerName.ToggleHostCrown(isMasterClient);
