@@ -17,9 +17,9 @@ public class TeamSelectButtonNonVR : MonoBehaviour
         // is silently dropped.
         foreach (var sign in playerNameSigns)
         {
-            // This uses activeInHierarchy, so a sign is also treated as free when a parent is
-            // inactive.
-            if (!sign.gameObject.activeInHierarchy)
+            // This uses activeSelf, so a sign's own state decides whether it is free, even when a
+            // parent is inactive.
+            if (!sign.gameObject.activeSelf)
             {
                 // Set color yellow if this is us
                 if (isMe)
