@@ -89,8 +89,8 @@ public class TestSuite
         currentlyExecutingForNumPlayers--;
         Debug.Log($"<color=blue>~~~~~~Disconnect client and keep executing: {currentlyExecutingForNumPlayers}</color>");
         // Only the client in the highest slot is asked to leave, and no disconnect is requested
-        // once the count falls to 1.
-        if (currentlyExecutingForNumPlayers > 1 && PlayerHub.Players.Count > 0)
+        // once the count falls to 0.
+        if (currentlyExecutingForNumPlayers > 0 && PlayerHub.Players.Count > 0)
         {
             PlayerHub.PlayerData playerData = PlayerHub.GetPlayerDataBySlot(PlayerHub.Players.Max(playerData => playerData.Slot));
             Debug.Log($"<color=blue>~~~~~~Disconnect player: {playerData.PlayerId}</color>");
