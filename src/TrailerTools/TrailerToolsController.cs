@@ -598,9 +598,10 @@ namespace TrailerTools
 
         public void RemoveTarget(Transform oldTarget)
         {
-            // Removing can leave currentTarget past the end, so the panel's next SetTarget throws
-            // until it is changed.
+            // Removing can leave currentTarget past the end, so it is pulled back to the last index.
             cameraTargets.Remove(oldTarget);
+            if (currentTarget >= cameraTargets.Count)
+                currentTarget = Mathf.Max(0, cameraTargets.Count - 1);
         }
 
         /// <summary>
