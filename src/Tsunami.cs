@@ -107,9 +107,8 @@ public class Tsunami : AbilitySequenceBuilder {
 		// until it reaches that chessboard distance, so a target 2 tiles away with a minimum of 5
 		// becomes start + 5*dir when dir is a unit step.
 		int tsunamiDistance = Math.Max(IntPoint2D.ChessboardDistance(start, tile), extendTsunamiUpToLength);
-		// If the target equals the attacker's tile, dir is zero and this loop never ends whenever
-		// tsunamiDistance is above zero.
-		while (IntPoint2D.ChessboardDistance(start, tile) < tsunamiDistance) {
+		// If the target equals the attacker's tile, dir is zero and the target is not stepped.
+		while (dir != directionNotSpecified && IntPoint2D.ChessboardDistance(start, tile) < tsunamiDistance) {
 			tile += dir;
 		}
 		IRnd random = abilityContext.Random;
