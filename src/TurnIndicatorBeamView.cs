@@ -42,7 +42,7 @@ public class TurnIndicatorBeamView : MonoBehaviour {
 			return;
 		}
 		CancelBeamScaleAnimation();
-		beamScaleAnimationTweenId = LeanTween.scaleY(gameObject, 1, 0.2f).setOnComplete(() => {
+		beamScaleAnimationTweenId = LeanTween.scaleY(gameObject, 0, 0.2f).setOnComplete(() => {
 			gameObject.SetActive(false);
 			ResetTweenId();
 		}).id;
