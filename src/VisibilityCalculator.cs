@@ -141,10 +141,9 @@ public class VisibilityCalculator {
             TileRect bpb = bp;
             for (int y = bpb.min.y; y <= bpb.max.y; y++) {
                 for (int x = bpb.min.x; x <= bpb.max.x; x++) {
-                    // Assigning a scalar to a float4 sets all four components to 1, so the tile
-                    // becomes height 1, blocking and a stair at once. Pieces must lie inside the
-                    // board or the index goes out of range.
-                    boardMap[x + boardWidth * y] = 1;
+                    // Only the blocking component is set, so the tile keeps its height and stair
+                    // status. Pieces must lie inside the board or the index goes out of range.
+                    boardMap[x + boardWidth * y].y = 1;
                 }
             }
         }
