@@ -222,9 +222,11 @@ public static class TTHelpers
         ).normalized;
 
         // compute deriv
+        if (Time.unscaledDeltaTime <= 0f)
+            return rot;
         var dtInv = 1f / Time.unscaledDeltaTime;
         // Velocity is rebuilt from the normalized result so the next call starts from the value
-        // actually returned; a zero delta time makes dtInv infinite.
+        // actually returned.
         deriv.x = (Result.x - rot.x) * dtInv;
         deriv.y = (Result.y - rot.y) * dtInv;
         deriv.z = (Result.z - rot.z) * dtInv;
