@@ -53,6 +53,13 @@ public class FocusOutlineTest : MonoBehaviour
     isOutlining = true;
 }
 
+void OnDestroy()
+{
+    if (isOutlining)
+        Camera.main.RemoveCommandBuffer(camEvent, cb);
+    cb?.Release();
+}
+
 // Update is called once per frame
 void Update()
 {
