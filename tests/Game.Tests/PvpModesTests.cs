@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -33,6 +34,22 @@ namespace Game.Tests
             // BoardgameActionPieceDied: a PVP hero's death uses SpawnTombstone, which places a Tombstone on the hero's tile.
             player.Type("!wait 60", "kill " + hero.Groups[1].Value);
             player.WaitFor(") Tombstone, pos:  " + hero.Groups[2].Value, 60);
+            Assert.DoesNotContain(player.Log, l => l.StartsWith("[Exception]"));
+        }
+
+        [Fact]
+        public void TwoAiPlayersOnDifferentTeamsEachShopForTheirOwnHeroesAndTheMatchStarts()
+        {
+            using var player = ChildPlayer.FirstBoot("-nonvr -pvp");
+            player.Type("!click AcceptButton", "!wait 400", "!click PVPHostPrivateButton");
+            player.WaitFor("game state: TeamSelectState", 180);
+            // The first AI is alone on team two (two heroes), the second beside the player on team one (one hero):
+            // both shop in the same ticks, each from its own first hero.
+            player.Type("!click team1Button", "!wait 60", "!click AddAiTeam2Button", "!wait 60", "!click AddAiTeam1Button", "!wait 60",
+                "!click startGameButton", "!click readyButton", "!click optionPrefab(Clone)/selectButton", "!click HeroGuardian",
+                "!click selectButton", "!wait 600", "!click doneShoppingButton", "!wait 150", "!click readyToExitButton");
+            player.WaitFor("type: StartPVPMatch", 240);
+            Assert.Equal(2, player.Log.Count(l => l.Contains("[PlayerAI] State ReadyUp -> WaitingForEndOfGame")));
             Assert.DoesNotContain(player.Log, l => l.StartsWith("[Exception]"));
         }
     }
