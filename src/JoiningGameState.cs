@@ -153,6 +153,9 @@ public class JoiningGameState : GameState
             {
                 gsm.createGameMode = CreateGameMode.Private;
                 GameHub.SetControlType(gsm.levelSequence.controlType);
+                // Another member may create it first (the create fails, and the state goes back to the menu): the menu then joins
+                // that room, as the intent holds until PlayingState.
+                MotherbrainGlobalVars.HasAutoStartLoadLevelIntent = true;
                 gsm.GoToState(gsm.creatingGameState);
                 return;
             }

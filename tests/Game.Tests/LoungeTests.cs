@@ -199,8 +199,10 @@ namespace Game.Tests
                 // The table's two-hero mode: both play two heroes, in a room made for 2.
                 foreach (var line in new[] { start, v.Guest.WaitFor("start_game", Step) }) Assert.Contains("control_type=TwoHeroes", line);
                 v.Server.WaitFor("created (hidden, 2 max)", Step);
-                // No room had the group's code: the first of the two to come created it.
-                Assert.Single(new[] { v.Host, v.Guest }, player => player.Log.Any(line => line.Contains("OnPhotonJoinRoomFailed err: '32758'")));
+                // No room had the group's code: the first of the two to come created it, the one room of the group (when both
+                // come at once, the second's create fails and it joins that room).
+                Assert.Contains(new[] { v.Host, v.Guest }, player => player.Log.Any(line => line.Contains("OnPhotonJoinRoomFailed err: '32758'")));
+                Assert.Single(v.Server.Log, line => line.Contains("created (hidden, 2 max)"));
                 Assert.Contains(group, System.IO.File.ReadAllText(System.IO.Path.Combine(v.Services.Store, "privateRooms.json")));
             }
         }
