@@ -45,8 +45,7 @@ namespace Boardgame.GameplayEffects
 			rnd.DeterministicShuffle(ref defenders);
 			int healAmount = 0;
 			int targetNumber = 0;
-			Target[] array = defenders;
-			foreach (Target target in array)
+			foreach (Target target in defenders)
 			{
 				// At most maxTargets defenders are drained; petrified or downed ones are skipped
 				// and do not use up a slot.
@@ -58,31 +57,31 @@ namespace Boardgame.GameplayEffects
 				{
 					continue;
 				}
-				SequentialSequence sequentialSequence2 = new SequentialSequence();
+				SequentialSequence drainSequence = new SequentialSequence();
 				// The particle travels from the target to the attacker; it is lifted 0.5 above
 				// both pieces, and a sine arc adds up to 4 units of height at r = 0.5.
-				LambdaSequenceNode sequenceObj = new LambdaSequenceNode(delegate
+				LambdaSequenceNode flightNode = new LambdaSequenceNode(delegate
 				{
 					PooledGameObject pooledGameObject = StartupSingleInstanceBehaviour<GameObjectPool>.Instance.AquireGameObject(VFXRegistry.Instance.GetVFX(vfxId).gameObject, parent);
 					// The pooled effect is released 3 seconds after its 2-second flight ends, so
 					// trailing particles can fade before reuse.
 					StartupSingleInstanceBehaviour<GameObjectPool>.Instance.ReleaseAfterTime(pooledGameObject, particleDuration + 3f);
-					Vector3 b = new Vector3(0f, 0.5f, 0f);
-					Vector3 start = target.gameObject.transform.position + b;
-					Vector3 target2 = abilityContext.attacker.piece.GameObject.transform.position + b;
-					Vector3 xzDelta = target2 - start;
+					Vector3 particleOffset = new Vector3(0f, 0.5f, 0f);
+					Vector3 start = target.gameObject.transform.position + particleOffset;
+					Vector3 attackerPosition = abilityContext.attacker.piece.GameObject.transform.position + particleOffset;
+					Vector3 xzDelta = attackerPosition - start;
 					pooledGameObject.gameObject.transform.position = start;
 					Find.ComponentOnGameObject<ParticleSystem>(this, pooledGameObject.gameObject).Play();
 					LeanTween.value(base.gameObject, 0f, 1f, particleDuration).setOnStart(delegate
 					{
 					}).setOnUpdate(delegate(float r)
 					{
-						Vector3 vector = start + xzDelta * r;
-						vector.y += Mathf.Sin((float)Math.PI * r) * 4f;
-						pooledGameObject.gameObject.transform.position = vector;
+						Vector3 particlePosition = start + xzDelta * r;
+						particlePosition.y += Mathf.Sin((float)Math.PI * r) * 4f;
+						pooledGameObject.gameObject.transform.position = particlePosition;
 					});
 				});
-				sequentialSequence2.AddSequence(sequenceObj);
+				drainSequence.AddSequence(flightNode);
 				// Each drained target adds 2 heal on a critical hit and 1 otherwise; with 4
 				// targets on a crit that is 8, exactly the crit cap.
 				if (abilityContext.damage.IsCritical)
@@ -93,8 +92,7 @@ namespace Boardgame.GameplayEffects
 				{
 					healAmount++;
 				}
-				var (num, num2) = (abilityContext.damage.Amount, new DamageTag[0]);
-				Damage damage = new Damage(num, num2);
+				Damage damage = new Damage(abilityContext.damage.Amount, new DamageTag[0]);
 				targetNumber++;
 				// A critical fail deals zero damage and zeroes the heal. A later target adds back
 				// 1 or 2, so the final heal can still be above zero.
@@ -103,18 +101,18 @@ namespace Boardgame.GameplayEffects
 					damage = abilityContext.damage.CloneWithNewDamage(0, 0);
 					healAmount = 0;
 				}
-				LambdaSequenceNode sequenceObj2 = new LambdaSequenceNode(delegate
+				LambdaSequenceNode damageNode = new LambdaSequenceNode(delegate
 				{
 					Damage.DealDamage(target, damage, target.piecePosition, abilityContext.attacker, gameContext.pieceAndTurnController, gameContext.boardModel, gameContext.overkillController);
 				});
-				sequentialSequence2.AddSequence(sequenceObj2);
-				parallelSequence.AddSequence(sequentialSequence2);
+				drainSequence.AddSequence(damageNode);
+				parallelSequence.AddSequence(drainSequence);
 			}
 			sequentialSequence.AddSequence(parallelSequence);
 			sequentialSequence.AddSequence(new WaitSequenceNode(particleDuration));
 			// The cap is applied only after every drain and the wait have run. The healed value
 			// shown is what Heal returns, which may be less than the amount requested.
-			LambdaSequenceNode sequenceObj3 = new LambdaSequenceNode(delegate
+			LambdaSequenceNode healNode = new LambdaSequenceNode(delegate
 			{
 				if (abilityContext.damage.IsCritical)
 				{
@@ -129,12 +127,12 @@ namespace Boardgame.GameplayEffects
 				}
 				if (healAmount > 0)
 				{
-					int num3 = abilityContext.attacker.piece.effectSink.Heal(healAmount);
-					string message = GetLocalizedHealText($"{num3}");
+					int healedAmount = abilityContext.attacker.piece.effectSink.Heal(healAmount);
+					string message = GetLocalizedHealText($"{healedAmount}");
 					Notification.ShowHeal(abilityContext.attacker.piece, abilityContext.attacker.piece.GameObject, message);
 				}
 			});
-			sequentialSequence.AddSequence(sequenceObj3);
+			sequentialSequence.AddSequence(healNode);
 			return sequentialSequence;
 		}
 
@@ -142,11 +140,11 @@ namespace Boardgame.GameplayEffects
 		/// Returns a placeholder string and logs an error when the key is missing, so the heal
 		/// notification still shows.
 		/// </summary>
-		private string GetLocalizedHealText(string value)
+		private string GetLocalizedHealText(string healedText)
 		{
-			if (Singleton<Locale>.Instance.TryGetString("Ui/pieceUi/notification/healed", out var value2))
+			if (Singleton<Locale>.Instance.TryGetString(healLocalizationKey, out var healTextFormat))
 			{
-				return string.Format(value2, value);
+				return string.Format(healTextFormat, healedText);
 			}
 			RG.LogError("Localization missing for Ui/pieceUi/notification/healed");
 			return "Localization missing";
