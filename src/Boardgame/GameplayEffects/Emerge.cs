@@ -32,10 +32,10 @@ namespace Boardgame.GameplayEffects
 				piece.GameObject.transform.position = localPosForTile;
 				gameContext.pieceAndTurnController.RemovePieceFromTurnQueue(piece.networkID);
 				LeanTween.value(1f, 0f, 0.6f).setDelay(0.3f).setEase(LeanTweenType.easeInBack)
-					.setOnUpdate(delegate(float dt)
+					.setOnUpdate(delegate(float scaleFactor)
 					{
-						Vector3 vector = new Vector3(dt, dt, dt);
-						piece.GameObject.transform.localScale = vector;
+						Vector3 scaleVector = new Vector3(scaleFactor, scaleFactor, scaleFactor);
+						piece.GameObject.transform.localScale = scaleVector;
 					});
 				isDone = true;
 			}
@@ -104,8 +104,8 @@ namespace Boardgame.GameplayEffects
 				{
 					Piece piece = gameContext.pieceSpawner.SpawnNewPiece(pss, null);
 					GameObject gameObject = piece.GameObject;
-					Vector3 localPosForTile2 = gameContext.boardModel.GetLocalPosForTile(piece.gridPos.min);
-					gameObject.transform.position = localPosForTile2;
+					Vector3 localPosForTile = gameContext.boardModel.GetLocalPosForTile(piece.gridPos.min);
+					gameObject.transform.position = localPosForTile;
 					gameObject.transform.localScale = new Vector3(0f, 0f, 0f);
 					LeanTween.scale(gameObject, Vector3.one, 1f).setEase(LeanTweenType.easeOutBack);
 				}
@@ -124,36 +124,36 @@ namespace Boardgame.GameplayEffects
 		{
 			ParallelSequence parallelSequence = new ParallelSequence();
 			Target[] defenders = abilityContext.defenders;
-			List<PieceSpawnSettings> list = new List<PieceSpawnSettings>();
-			List<Piece> list2 = new List<Piece>();
-			List<Piece> list3 = new List<Piece>();
-			bool flag = false;
+			List<PieceSpawnSettings> newScorpionSettings = new List<PieceSpawnSettings>();
+			List<Piece> revivedScorpions = new List<Piece>();
+			List<Piece> sandPilesToKill = new List<Piece>();
+			bool markedLastAttacker = false;
 			Target attacker = abilityContext.attacker;
 			// A scorpion already removed at the attacker's tile is revived rather than spawned
 			// again, so each tile keeps one scorpion.
-			Piece piece = gameContext.pieceAndTurnController.FindRemovedPiece(attacker.piece.gridPos.min, BoardPieceId.SandScorpion);
-			if (piece != null)
+			Piece revivedScorpion = gameContext.pieceAndTurnController.FindRemovedPiece(attacker.piece.gridPos.min, BoardPieceId.SandScorpion);
+			if (revivedScorpion != null)
 			{
-				list2.Add(piece);
+				revivedScorpions.Add(revivedScorpion);
 				// Only an opposing-team last attacker is marked as the frenzy target for 3. The
 				// revived scorpion's own last attacker is used only when this did not apply.
 				if (attacker.piece.LastAttackerPhotonID != -1)
 				{
-					Piece piece2 = abilityContext.pieceAndTurnController.GetPiece(attacker.piece.LastAttackerPhotonID, PieceAndTurnController.SearchPiece.All);
-					if (piece2 != null && piece2.Team != attacker.piece.Team)
+					Piece lastAttacker = abilityContext.pieceAndTurnController.GetPiece(attacker.piece.LastAttackerPhotonID, PieceAndTurnController.SearchPiece.All);
+					if (lastAttacker != null && lastAttacker.Team != attacker.piece.Team)
 					{
-						piece2.effectSink.AddStatusEffect(EffectStateType.ScorpionFrenzyTarget, 3);
-						piece.EnableEffectState(EffectStateType.Aggroed);
-						flag = true;
+						lastAttacker.effectSink.AddStatusEffect(EffectStateType.ScorpionFrenzyTarget, 3);
+						revivedScorpion.EnableEffectState(EffectStateType.Aggroed);
+						markedLastAttacker = true;
 					}
 				}
-				if (piece.LastAttackerPhotonID != -1 && !flag)
+				if (revivedScorpion.LastAttackerPhotonID != -1 && !markedLastAttacker)
 				{
-					Piece piece3 = abilityContext.pieceAndTurnController.GetPiece(piece.LastAttackerPhotonID, PieceAndTurnController.SearchPiece.All);
-					if (piece3 != null && piece3.Team != piece.Team)
+					Piece scorpionLastAttacker = abilityContext.pieceAndTurnController.GetPiece(revivedScorpion.LastAttackerPhotonID, PieceAndTurnController.SearchPiece.All);
+					if (scorpionLastAttacker != null && scorpionLastAttacker.Team != revivedScorpion.Team)
 					{
-						piece3.effectSink.AddStatusEffect(EffectStateType.ScorpionFrenzyTarget, 3);
-						piece.EnableEffectState(EffectStateType.Aggroed);
+						scorpionLastAttacker.effectSink.AddStatusEffect(EffectStateType.ScorpionFrenzyTarget, 3);
+						revivedScorpion.EnableEffectState(EffectStateType.Aggroed);
 					}
 				}
 			}
@@ -162,11 +162,11 @@ namespace Boardgame.GameplayEffects
 				// Network IDs are generated locally, so all clients must run this build in the
 				// same order to agree on IDs.
 				int networkID = NetworkIDController.GenerateLocalNetworkID();
-				PieceSpawnSettings item = new PieceSpawnSettings(BoardPieceId.SandScorpion, Team.Two).SetSpawnTile(attacker.piece.gridPos.min).SetNetworkId(networkID);
-				list.Add(item);
-				if (attacker.piece.LastAttackerPhotonID != -1 && abilityContext.pieceAndTurnController.TryGetPiece(attacker.piece.LastAttackerPhotonID, out var result, PieceAndTurnController.SearchPiece.All) && result.Team != attacker.piece.Team)
+				PieceSpawnSettings scorpionSpawnSettings = new PieceSpawnSettings(BoardPieceId.SandScorpion, Team.Two).SetSpawnTile(attacker.piece.gridPos.min).SetNetworkId(networkID);
+				newScorpionSettings.Add(scorpionSpawnSettings);
+				if (attacker.piece.LastAttackerPhotonID != -1 && abilityContext.pieceAndTurnController.TryGetPiece(attacker.piece.LastAttackerPhotonID, out var lastAttacker, PieceAndTurnController.SearchPiece.All) && lastAttacker.Team != attacker.piece.Team)
 				{
-					result.effectSink.AddStatusEffect(EffectStateType.ScorpionFrenzyTarget, 3);
+					lastAttacker.effectSink.AddStatusEffect(EffectStateType.ScorpionFrenzyTarget, 3);
 					// This sets Aggroed on the attacker piece itself, not on the scorpion that is
 					// about to spawn.
 					attacker.piece.EnableEffectState(EffectStateType.Aggroed);
@@ -174,58 +174,58 @@ namespace Boardgame.GameplayEffects
 			}
 			for (int i = 0; i < defenders.Length; i++)
 			{
-				Piece piece4 = defenders[i].piece;
-				if (piece4.boardPieceId != BoardPieceId.ScorpionSandPile)
+				Piece sandPile = defenders[i].piece;
+				if (sandPile.boardPieceId != BoardPieceId.ScorpionSandPile)
 				{
 					continue;
 				}
-				Piece piece5 = gameContext.pieceAndTurnController.FindRemovedPiece(piece4.gridPos.min, BoardPieceId.SandScorpion);
-				if (piece5 == null)
+				Piece removedScorpion = gameContext.pieceAndTurnController.FindRemovedPiece(sandPile.gridPos.min, BoardPieceId.SandScorpion);
+				if (removedScorpion == null)
 				{
-					int networkID2 = NetworkIDController.GenerateLocalNetworkID();
-					PieceSpawnSettings pieceSpawnSettings = new PieceSpawnSettings(BoardPieceId.SandScorpion, Team.Two).SetSpawnTile(piece4.gridPos.min).SetNetworkId(networkID2);
+					int networkID = NetworkIDController.GenerateLocalNetworkID();
+					PieceSpawnSettings pieceSpawnSettings = new PieceSpawnSettings(BoardPieceId.SandScorpion, Team.Two).SetSpawnTile(sandPile.gridPos.min).SetNetworkId(networkID);
 					// A key held by the sand pile moves to the scorpion that replaces it, so the
 					// key is not lost when the pile is killed.
-					if (piece4.HasEffectState(EffectStateType.Key))
+					if (sandPile.HasEffectState(EffectStateType.Key))
 					{
-						piece4.DisableEffectState(EffectStateType.Key);
+						sandPile.DisableEffectState(EffectStateType.Key);
 						pieceSpawnSettings.AddEffectState(EffectStateType.Key);
 					}
-					list.Add(pieceSpawnSettings);
-					list3.Add(piece4);
+					newScorpionSettings.Add(pieceSpawnSettings);
+					sandPilesToKill.Add(sandPile);
 				}
-				else if (piece5.boardPieceId == BoardPieceId.SandScorpion)
+				else if (removedScorpion.boardPieceId == BoardPieceId.SandScorpion)
 				{
-					if (piece4.HasEffectState(EffectStateType.Key))
+					if (sandPile.HasEffectState(EffectStateType.Key))
 					{
-						piece4.DisableEffectState(EffectStateType.Key);
-						piece5.EnableEffectState(EffectStateType.Key);
+						sandPile.DisableEffectState(EffectStateType.Key);
+						removedScorpion.EnableEffectState(EffectStateType.Key);
 					}
 					// Duplicate checks stop the same scorpion from being revived twice, or the
 					// same pile from being killed twice, when tiles overlap.
-					if (!list2.Contains(piece5))
+					if (!revivedScorpions.Contains(removedScorpion))
 					{
-						list2.Add(piece5);
+						revivedScorpions.Add(removedScorpion);
 					}
-					if (!list3.Contains(piece4))
+					if (!sandPilesToKill.Contains(sandPile))
 					{
-						list3.Add(piece4);
+						sandPilesToKill.Add(sandPile);
 					}
 				}
 			}
 			// All kills, revivals and spawns run in parallel; applyBerserk is passed to
 			// SpawnSequence, but Tick never reads it.
-			for (int j = 0; j < list3.Count; j++)
+			for (int j = 0; j < sandPilesToKill.Count; j++)
 			{
-				parallelSequence.AddSequence(new KillSequence(list3[j], gameContext));
+				parallelSequence.AddSequence(new KillSequence(sandPilesToKill[j], gameContext));
 			}
-			for (int k = 0; k < list2.Count; k++)
+			for (int k = 0; k < revivedScorpions.Count; k++)
 			{
-				parallelSequence.AddSequence(new SpawnSequence(list2[k], gameContext.pieceAndTurnController, gameContext, applyBerserk));
+				parallelSequence.AddSequence(new SpawnSequence(revivedScorpions[k], gameContext.pieceAndTurnController, gameContext, applyBerserk));
 			}
-			for (int l = 0; l < list.Count; l++)
+			for (int l = 0; l < newScorpionSettings.Count; l++)
 			{
-				parallelSequence.AddSequence(new SpawnSequence(null, gameContext.pieceAndTurnController, gameContext, applyBerserk, list[l]));
+				parallelSequence.AddSequence(new SpawnSequence(null, gameContext.pieceAndTurnController, gameContext, applyBerserk, newScorpionSettings[l]));
 			}
 			return parallelSequence;
 		}
