@@ -43,27 +43,26 @@ namespace Boardgame.GameplayEffects
 			{
 				// If the killer is not a player, the card goes to the player associated with that
 				// piece through AI memory.
-				gameContext.pieceAndTurnController.TryGetPiece(lastAttackerPhotonID, out var result, PieceAndTurnController.SearchPiece.All);
-				if (result != null && result.pieceAI.memory.HasAssociatedPiece && gameContext.pieceAndTurnController.GetPiece(result.pieceAI.memory.AssociatedPiece, PieceAndTurnController.SearchPiece.All).IsPlayer())
+				gameContext.pieceAndTurnController.TryGetPiece(lastAttackerPhotonID, out var lastAttacker, PieceAndTurnController.SearchPiece.All);
+				if (lastAttacker != null && lastAttacker.pieceAI.memory.HasAssociatedPiece && gameContext.pieceAndTurnController.GetPiece(lastAttacker.pieceAI.memory.AssociatedPiece, PieceAndTurnController.SearchPiece.All).IsPlayer())
 				{
-					killingPiece = gameContext.pieceAndTurnController.GetPiece(result.pieceAI.memory.AssociatedPiece, PieceAndTurnController.SearchPiece.All);
+					killingPiece = gameContext.pieceAndTurnController.GetPiece(lastAttacker.pieceAI.memory.AssociatedPiece, PieceAndTurnController.SearchPiece.All);
 				}
 				else
 				{
 					// If there is no associated player, the piece whose turn it is receives the
 					// card, provided it is a player.
-					Piece piece2 = gameContext.pieceAndTurnController.GetPiece(gameContext.pieceAndTurnController.CurrentPieceId, PieceAndTurnController.SearchPiece.All);
-					killingPiece = piece2;
+					killingPiece = gameContext.pieceAndTurnController.GetPiece(gameContext.pieceAndTurnController.CurrentPieceId, PieceAndTurnController.SearchPiece.All);
 					if (killingPiece == null || !killingPiece.IsPlayer())
 					{
 						// Failing that, a random player among those with the most free card slots
 						// gets it. Max throws if there are no player pieces.
 						int maxFreeCardSlots = playerPieces.Max((Piece piece) => piece.inventory.FreeCardsSlots);
-						Piece[] array = playerPieces.Where((Piece piece) => piece.inventory.FreeCardsSlots == maxFreeCardSlots).ToArray();
+						Piece[] piecesWithMostFreeSlots = playerPieces.Where((Piece piece) => piece.inventory.FreeCardsSlots == maxFreeCardSlots).ToArray();
 						// When no recipient is found, nothing is added and the delay is skipped.
-						if (array.Length != 0)
+						if (piecesWithMostFreeSlots.Length != 0)
 						{
-							killingPiece = rnd.RandomElement(array);
+							killingPiece = rnd.RandomElement(piecesWithMostFreeSlots);
 						}
 					}
 				}
