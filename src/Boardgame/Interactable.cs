@@ -531,10 +531,10 @@ namespace Boardgame
                 
                 case Type.WaterBottleChest:
                     sequence.AddSequence(new WaitSequenceNode(1.0f));
-                    var piecesList2 = gameContext.pieceAndTurnController.GetPlayerPieces();
-                    for (int i = 0; i < piecesList2.Count; i++)
+                    var piecesListWaterBottle = gameContext.pieceAndTurnController.GetPlayerPieces();
+                    for (int i = 0; i < piecesListWaterBottle.Count; i++)
                     {
-                        var player = piecesList2[i];
+                        var player = piecesListWaterBottle[i];
                         if (pieceAndTurnController.PieceBelongsToMe(player.networkID)
                             && interactingPiece.Team == player.Team)
                         {
@@ -546,10 +546,10 @@ namespace Boardgame
                     break;
                 case Type.VortexDustChest:
                     sequence.AddSequence(new WaitSequenceNode(1.0f));
-                    var piecesList3 = gameContext.pieceAndTurnController.GetPlayerPieces();
-                    for (int i = 0; i < piecesList3.Count; i++)
+                    var piecesListVortexDust = gameContext.pieceAndTurnController.GetPlayerPieces();
+                    for (int i = 0; i < piecesListVortexDust.Count; i++)
                     {
-                        var player = piecesList3[i];
+                        var player = piecesListVortexDust[i];
                         if (pieceAndTurnController.PieceBelongsToMe(player.networkID)
                             && interactingPiece.Team == player.Team)
                         {

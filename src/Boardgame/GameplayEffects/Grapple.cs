@@ -95,8 +95,8 @@ namespace Boardgame.GameplayEffects
                 if (missGrapplesToTile)
                 {
                     toTile = true;
-                    IntPoint2D toTile2 = FindFreeTile(gameContext.boardModel, attacker.piece, abilityContext.targetTile);
-                    return GrappleToTile(abilityContext, gameContext, toTile2);
+                    IntPoint2D freeTile = FindFreeTile(gameContext.boardModel, attacker.piece, abilityContext.targetTile);
+                    return GrappleToTile(abilityContext, gameContext, freeTile);
                 }
                 else
                 {
