@@ -199,8 +199,8 @@ namespace Boardgame.GameplayEffects
 
             // Delay and push time grow with distance divided by waveSpeed, e.g. 3 tiles wait 0.3 s
             // plus pushDelay.
-            var timeUntilWaveHitsPiece = (float)IntPoint2D.Distance(piece.gridPos.min, abilityContext.targetTile) / waveSpeed;
-            var timeItTakesForWaveToPushPieceToTarget = (float)IntPoint2D.Distance(piece.gridPos.min, targetTile) / waveSpeed;
+            var timeUntilWaveHitsPiece = IntPoint2D.Distance(piece.gridPos.min, abilityContext.targetTile) / waveSpeed;
+            var timeItTakesForWaveToPushPieceToTarget = IntPoint2D.Distance(piece.gridPos.min, targetTile) / waveSpeed;
 
             var targetPos = boardModel.GetLocalPosForTile(targetTile);
 

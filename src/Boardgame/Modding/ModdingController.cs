@@ -33,7 +33,7 @@ namespace Boardgame.Modding
         public override void Init()
         {
             List<ModdingAPI.ModInformation> installedModsList = ModdingAPI.GetInstalledMods();
-            int installedModsCount = (int)installedModsList.Count;
+            int installedModsCount = installedModsList.Count;
 
             if (installedModsCount > 0)
             {
@@ -134,7 +134,7 @@ namespace Boardgame.Modding
                 // Reads the cached list again; GetInstalledMods returns the same instance each
                 // time.
                 List<ModdingAPI.ModInformation> installedModsList = ModdingAPI.GetInstalledMods();
-                int installedModsCount = (int)installedModsList.Count;
+                int installedModsCount = installedModsList.Count;
                 UpdatePageInformation(installedModsList, installedModsCount);
             }
         }
@@ -146,7 +146,7 @@ namespace Boardgame.Modding
                 currentPage++;
 
                 List<ModdingAPI.ModInformation> installedModsList = ModdingAPI.GetInstalledMods();
-                int installedModsCount = (int)installedModsList.Count;
+                int installedModsCount = installedModsList.Count;
                 UpdatePageInformation(installedModsList, installedModsCount);
             }
         }
