@@ -270,10 +270,10 @@ namespace Boardgame.GameplayEffects
 			int areaOfEffectRange = this.Ability.GetAreaOfEffectRange();
 			// The AOE square side is 2 * range + 1, so range 1 gives 3x3 tiles centred on the
 			// target tile.
-			int num = areaOfEffectRange * 2 + 1;
-			for (int row = 0; row < num; ++row)
+			int aoeSideLength = areaOfEffectRange * 2 + 1;
+			for (int row = 0; row < aoeSideLength; ++row)
 			{
-				for (int col = 0; col < num; ++col)
+				for (int col = 0; col < aoeSideLength; ++col)
 				{
 					TileRect rect = new TileRect(new IntPoint2D(abilityContext.targetTile.x - areaOfEffectRange + col, abilityContext.targetTile.y - areaOfEffectRange + row));
 					if (!abilityContext.boardModel.IsWalkable(rect)) // For cases when AOE goes off board

@@ -99,8 +99,8 @@ namespace Boardgame.GameplayEffects
                 
                 for (int i = 0, c = tweens.Length; i < c; ++i)
                 {
-                    Vector3 vector = gameContext.boardModel.GetLocalPosForTile(targetTiles[i]);
-                    tweens[i] = LeanTween.moveLocal(defenders[i].gameObject, vector, 0.4f)
+                    Vector3 tilePosition = gameContext.boardModel.GetLocalPosForTile(targetTiles[i]);
+                    tweens[i] = LeanTween.moveLocal(defenders[i].gameObject, tilePosition, 0.4f)
                         .setEase(LeanTweenType.easeOutBounce).id;
 
                     // A hidden defender is revealed at the start of the move when its destination
