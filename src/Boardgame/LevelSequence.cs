@@ -236,13 +236,13 @@ namespace Boardgame
             // Reads the fields in the same order SerializeTo writes them.
             currentLevelIndex = reader.ReadInt32();
             HasEnded = reader.ReadBoolean();
-            int num = reader.ReadInt32();
+            int levelCount = reader.ReadInt32();
             gameType = (GameType)reader.ReadInt32();
             controlType = (ControlType)reader.ReadInt32();
             gameConfig = (GameConfigType)reader.ReadInt32();
             createdWithRandomSeed = reader.ReadInt32();
-            levels = new string[num];
-            for (int i = 0; i < num; i++)
+            levels = new string[levelCount];
+            for (int i = 0; i < levelCount; i++)
             {
                 levels[i] = reader.ReadString();
             }
@@ -309,13 +309,13 @@ namespace Boardgame
         public override int GetHashCode()
         {
             // Uses the same fields as Equals, so equal sequences hash the same.
-            int num = currentLevelIndex.GetHashCode() ^ HasStarted.GetHashCode() ^ HasEnded.GetHashCode() ^ gameType.GetHashCode();
+            int hash = currentLevelIndex.GetHashCode() ^ HasStarted.GetHashCode() ^ HasEnded.GetHashCode() ^ gameType.GetHashCode();
             for (int i = 0; i < levels.Length; i++)
             {
-                num ^= levels[i].GetHashCode();
+                hash ^= levels[i].GetHashCode();
             }
 
-            return num;
+            return hash;
         }
 
         public override string ToString()
