@@ -498,7 +498,7 @@ namespace Boardgame.NonVR.CameraControl
             LogSpam($"Process - Interact With Door: {highlightData.Type}, with priority: {highlightData.priority}");
             // Flat direction from the acting piece to the door, used to pick which side of the
             // door to view from.
-            Vector3 vector2 = Vector3.ProjectOnPlane(highlightData.targetObject.position - highlightData.from, Vector3.up);
+            Vector3 actorToDoor = Vector3.ProjectOnPlane(highlightData.targetObject.position - highlightData.from, Vector3.up);
             Transform tagetObject = utils.TryGetComponentOnTaggedGameObject<Transform>(BoardPieceTag.Tags.CharacterHeightMarker, highlightData.targetObject.gameObject);
             if (tagetObject == null)
             {
@@ -507,16 +507,16 @@ namespace Boardgame.NonVR.CameraControl
             }
 
             // This reduces to the marker's forward direction, normalised.
-            Vector3 a = (tagetObject.transform.position + tagetObject.forward - tagetObject.transform.position).normalized;
+            Vector3 viewDirection = (tagetObject.transform.position + tagetObject.forward - tagetObject.transform.position).normalized;
             // Flips the view direction so the camera looks through the door the way the actor
             // approaches it.
-            if (Vector3.Dot(a, vector2) < 0f)
+            if (Vector3.Dot(viewDirection, actorToDoor) < 0f)
             {
-                a *= -1f;
+                viewDirection *= -1f;
             }
 
             float yawAngle = data.YawAngle;
-            yawAngle = Quaternion.LookRotation(a, Vector3.up).eulerAngles.y;
+            yawAngle = Quaternion.LookRotation(viewDirection, Vector3.up).eulerAngles.y;
             yawAngle += UnityEngine.Random.Range(-20, 20);
             yawAngle = utils.FigureOutRotationDirection(data.YawAngle, yawAngle);
             Vector3 startPosition = settings.CameraFocusPosition;
@@ -586,8 +586,8 @@ namespace Boardgame.NonVR.CameraControl
             // yaw.
             toYawRotation = utils.RotateClosestToAngle(90f, toYawRotation, data.YawAngle);
             toYawRotation = utils.FigureOutRotationDirection(data.YawAngle, toYawRotation);
-            float num = Mathf.Abs(toYawRotation - data.YawAngle);
-            LogSpam("Process - Highlight From Point ToPoint angle: " + num);
+            float yawDelta = Mathf.Abs(toYawRotation - data.YawAngle);
+            LogSpam("Process - Highlight From Point ToPoint angle: " + yawDelta);
             float fromToDistance = Vector3.Distance(highlightData.to, highlightData.from);
             Vector3 startPosition = settings.CameraFocusPosition;
             // Aims at the midpoint between from and to so both ends of the action stay in view.
