@@ -65,10 +65,10 @@ namespace Boardgame.GameplayEffects
                 var transform = GetSpellOriginTransform(transSettings, abilityContext, rats[i]);
                 VFXExtensions.Play( frenzyParticles.vfxId, transform );
                 
-                var obj = rats[i].GameObject;
-                if (obj != null)
+                var ratObject = rats[i].GameObject;
+                if (ratObject != null)
                 {
-                    soundOnRatBecomeFrenzied.Play(obj.transform, abilityContext.randomSeed);
+                    soundOnRatBecomeFrenzied.Play(ratObject.transform, abilityContext.randomSeed);
                 }
                 yield return new WaitForSeconds(delayBetweenRats);
             }
@@ -91,17 +91,17 @@ namespace Boardgame.GameplayEffects
 
         void RotateTowardsPlayer(Piece rat, Vector3 lookAt, float duration)
         {
-            var obj = rat.GameObject;
-            var diff = lookAt - obj.transform.position;
+            var ratObject = rat.GameObject;
+            var diff = lookAt - ratObject.transform.position;
             // Flattened so the piece turns only around the vertical axis.
             diff.y = 0;
 
             diff = diff.normalized;
             var euler = Quaternion.LookRotation(diff, Vector3.up).eulerAngles;
 
-            if (obj.activeSelf)
+            if (ratObject.activeSelf)
             {
-                var tween = LeanTween.rotate(obj, euler, duration).setEase(LeanTweenType.easeOutQuad);
+                var tween = LeanTween.rotate(ratObject, euler, duration).setEase(LeanTweenType.easeOutQuad);
             }
         }
     }

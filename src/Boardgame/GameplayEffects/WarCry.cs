@@ -38,11 +38,11 @@ namespace Boardgame.GameplayEffects
 				var pieceDelay = 0.2f * i;
 				//ease between the targets:
 				seq.AddSequence( new WaitSequenceNode(pieceDelay) );
-				var obj = defenders[i].gameObject;
-				var diff = abilityContext.attacker.gameObject.transform.position - obj.transform.position;
+				var defenderObject = defenders[i].gameObject;
+				var diff = abilityContext.attacker.gameObject.transform.position - defenderObject.transform.position;
 				diff.y = 0;
 				diff = diff.normalized;
-				seq.AddSequence( new CoroutineSequenceNode(TurnTowards( obj.transform, diff,1f )  ) );
+				seq.AddSequence( new CoroutineSequenceNode(TurnTowards( defenderObject.transform, diff,1f )  ) );
 				// Each piece's state change is delayed by an extra effectGapTime per index,
 				// staggering the visible changes.
 				seq.AddSequence( new LambdaSequenceNode( effectWaitTime + i * effectGapTime, () => {

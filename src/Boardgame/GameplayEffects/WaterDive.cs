@@ -21,12 +21,12 @@ namespace Boardgame.GameplayEffects
 
 			var result = new SequentialSequence();
 
-			var obj = attacker.gameObject;
+			var attackerObject = attacker.gameObject;
 
 			result.AddSequence(config.GetInitSequence(abilityContext));
 
 			//Disappear
-			var tweenDisappearNode = new TweenSequenceNode(LeanTween.scale(obj,Vector3.zero, disappearDuration));
+			var tweenDisappearNode = new TweenSequenceNode(LeanTween.scale(attackerObject,Vector3.zero, disappearDuration));
 			// Shrinking to zero runs alongside the buildup; the next stage waits for both.
 			result.AddSequence(ParallelSequence.InParallel(tweenDisappearNode, config.GetBuildupSequence(abilityContext)));
 
