@@ -66,19 +66,19 @@ namespace Boardgame.GameplayEffects {
                     var pieceToStealFrom = stolenFrom.piece;
 
                     // Only items that are not replenishable can be taken.
-                    var rem = new List<Boardgame.BoardEntities.Inventory.Item>(); //remove uses timer which we dont want to steal
+                    var stealableItems = new List<Boardgame.BoardEntities.Inventory.Item>(); //remove uses timer which we dont want to steal
                     var inv = pieceToStealFrom.inventory.Items;
                     for (int j = 0; j < inv.Count; j++) {
                         if (!inv[j].IsReplenishable) {
-                            rem.Add(inv[j]);
+                            stealableItems.Add(inv[j]);
                         }
                     }
                     // This uses the ability context's random source rather than a global one.
                     var rnd = abilityContext.Random;
-                    if (rem.Count > 0) {
-                        var item = rnd.RandomElement(rem);
-                        pieceToStealFrom.TryRemoveFromInventory(item.abilityKey);
-                        attacker.piece.inventory.TryAddAbilityToInventory(attacker.piece.effectSink, item.abilityKey, false, pieceToStealFrom.networkID);
+                    if (stealableItems.Count > 0) {
+                        var stolenItem = rnd.RandomElement(stealableItems);
+                        pieceToStealFrom.TryRemoveFromInventory(stolenItem.abilityKey);
+                        attacker.piece.inventory.TryAddAbilityToInventory(attacker.piece.effectSink, stolenItem.abilityKey, false, pieceToStealFrom.networkID);
                         // Show effect too 
                         seq.AddSequence(new LambdaSequenceNode(animationDelayUI, () => UIAnimation(stolenFrom, abilityContext.attacker, EffectStateType.StolenCard, gameContext.boardModel)));
                         seq.AddSequence(new LambdaSequenceNode(animationDelay, () => DelayAnimation(stolenFrom, attacker)));
