@@ -26,8 +26,8 @@ namespace Boardgame
 				UpTrans = Up.transform;
 				DownTrans = Down.transform;
 				// Places the fader just beyond the near clip plane so it is not clipped.
-				float s = Camera.main.nearClipPlane;
-				transform.localPosition = new Vector3(0, 0, s + 0.01f);
+				float nearClip = Camera.main.nearClipPlane;
+				transform.localPosition = new Vector3(0, 0, nearClip + 0.01f);
 				Fade.SetActive(false);
 				Up.SetActive(false);
 				Down.SetActive(false);
@@ -78,24 +78,24 @@ namespace Boardgame
 			cameraFaderView.Up.SetActive(false);
 			cameraFaderView.Down.SetActive(false);
 
-			Color c = new Color(0, 0, 0, 0);
-			cameraFaderView.FadeImg.color = c;
+			Color fadeColor = new Color(0, 0, 0, 0);
+			cameraFaderView.FadeImg.color = fadeColor;
 
 			LeanTween.value(gameObject, 0f, 1f, 0.5f)
-				.setOnUpdate((float dt) =>
+				.setOnUpdate((float alpha) =>
 				{
-					c.a = dt;
-					cameraFaderView.FadeImg.color = c;
+					fadeColor.a = alpha;
+					cameraFaderView.FadeImg.color = fadeColor;
 				})
 				.setOnComplete(() =>
 				{
 					// The action runs before the fade back starts, so its changes are hidden.
 					action?.Invoke();
 					LeanTween.value(gameObject, 1f, 0f, 0.5f)
-					.setOnUpdate((float dt) =>
+					.setOnUpdate((float alpha) =>
 					{
-						c.a = dt;
-						cameraFaderView.FadeImg.color = c;
+						fadeColor.a = alpha;
+						cameraFaderView.FadeImg.color = fadeColor;
 					})
 					.setOnComplete(() =>
 					{
