@@ -228,10 +228,10 @@ namespace Boardgame.GameplayEffects
 					chargeDirection.Normalize();
 
 					float speed = distance / config.chargeSpeed;
-					Vector3 c = Vector3.Cross(chargeDirection, Vector3.up);
+					Vector3 perpendicular = Vector3.Cross(chargeDirection, Vector3.up);
 					// The signs of the perpendicular give a side step; defenders alternate between
 					// this side and the opposite one.
-					cross = new IntPoint2D(Math.Sign(c.x), Math.Sign(c.z));
+					cross = new IntPoint2D(Math.Sign(perpendicular.x), Math.Sign(perpendicular.z));
 					crossNegative = cross * -1;
 
 					attacker.piece.SetAnimationBool("Charge", true);

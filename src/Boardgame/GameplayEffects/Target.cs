@@ -32,14 +32,14 @@ namespace Boardgame.GameplayEffects
 
         internal static Target[] CreateArray(Piece[] pieces)
         {
-            var array = new Target[pieces.Length];
+            var targets = new Target[pieces.Length];
 
-            for (int a = 0, l = pieces.Length; a < l; a++)
+            for (int i = 0, l = pieces.Length; i < l; i++)
             {
-                array[a] = new Target(pieces[a]);
+                targets[i] = new Target(pieces[i]);
             }
 
-            return array;
+            return targets;
         }
 
         /// <summary>
