@@ -265,7 +265,7 @@ namespace Boardgame.NonVR.CameraControl
     /// Any scene unload clears both flags so the next local piece registration initializes the
     /// camera again.
     /// </summary>
-    private void OnSceneUnloaded(Scene arg0)
+    private void OnSceneUnloaded(Scene scene)
     {
       inGameCameraInitialized = false;
       inGameCameraIsInitializing = false;
