@@ -933,10 +933,10 @@ namespace Boardgame.NonVR.CardShop
         {
             while (customerCards.Count < customerCardCapacity)
             {
-                var obj = Instantiate(customerCardPrefab, customerCardsContainerRectTransform);
-                var cardSlot = obj.GetComponent<NonVrCardShopCustomerCard>();
+                var customerCardObject = Instantiate(customerCardPrefab, customerCardsContainerRectTransform);
+                var cardSlot = customerCardObject.GetComponent<NonVrCardShopCustomerCard>();
                 cardSlot.Initialize();
-                obj.SetActive(false);
+                customerCardObject.SetActive(false);
                 customerCards.Add(cardSlot);
             }
         }
