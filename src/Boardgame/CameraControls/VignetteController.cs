@@ -83,15 +83,15 @@ namespace Boardgame.CameraControls
 
         void IncreaseVignetteStrength()
         {
-            float value = Shader.GetGlobalFloat(vignetteShaderHandle);
+            float strength = Shader.GetGlobalFloat(vignetteShaderHandle);
 
             // The strength changes by one unit per second, so 0.5 to 0.85 takes about 0.35 s; the
             // last step can overshoot the target slightly.
-            value += Time.deltaTime;
+            strength += Time.deltaTime;
 
-            Shader.SetGlobalFloat(vignetteShaderHandle, value);
+            Shader.SetGlobalFloat(vignetteShaderHandle, strength);
 
-            if(value >= maxVignetteStrength)
+            if(strength >= maxVignetteStrength)
             {
                 increaseVignette = false;
             }
@@ -99,13 +99,13 @@ namespace Boardgame.CameraControls
 
         void DecreaseVignetteStrength()
         {
-            float value = Shader.GetGlobalFloat(vignetteShaderHandle);
+            float strength = Shader.GetGlobalFloat(vignetteShaderHandle);
 
-            value -= Time.deltaTime;
+            strength -= Time.deltaTime;
 
-            Shader.SetGlobalFloat(vignetteShaderHandle, value);
+            Shader.SetGlobalFloat(vignetteShaderHandle, strength);
 
-            if (value <= minVignetteStrength)
+            if (strength <= minVignetteStrength)
             {
                 Quit();
             }
