@@ -143,7 +143,7 @@ namespace Boardgame.GameplayEffects
 
 			private List<Drop> CalculateDrops(ImplosionExplosionRain config, IRnd rng, List<IntPoint2D> dropTargets, IntPoint2D overrideFirstDropTarget)
 			{
-				var list = new List<Drop>();
+				var drops = new List<Drop>();
 				// Drops are drawn with replacement, so several may hit the same tile.
 				for (int i = 0; i < config.numOfDrops; i++)
 				{
@@ -163,7 +163,7 @@ namespace Boardgame.GameplayEffects
 					// With probability 1 every drop is an implosion; with 0 every drop is an
 					// explosion.
 					var isImplosion = rng.Value < config.implosionProbabilityPerDrop;
-					list.Add(new Drop()
+					drops.Add(new Drop()
 					{
 						epicenter = dropEpicenter,
 						dropSetting = isImplosion ? config.implosionDropSetting : config.explosionDropSetting,
@@ -172,7 +172,7 @@ namespace Boardgame.GameplayEffects
 					});
 				}
 
-				return list;
+				return drops;
 			}
 			
 			private List<IntPoint2D> CalculateAllTargetsInAbilityAOE(AbilityContext abilityContext, ImplosionExplosionRain config, Piece attackerPiece)
