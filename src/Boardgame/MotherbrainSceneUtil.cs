@@ -75,7 +75,7 @@ namespace Boardgame
         {
             // Callers pass base names; the platform suffix is matched by Contains below, so a name
             // already ending in Quest is rejected.
-            if(sceneName.EndsWith("Quest"))
+            if(sceneName.EndsWith(SceneName_Suffix_QUEST))
                 throw new Exception("Don't append Quest to the scenes you try to find!");
 
             // Only the last path segment is compared, since Scene.name holds no folders.
@@ -120,10 +120,10 @@ namespace Boardgame
 
             // Any "Quest" is stripped so it is never appended twice; this also removes it from
             // inside a name.
-            if(sceneName.Contains("Quest"))
+            if(sceneName.Contains(SceneName_Suffix_QUEST))
             {
                 RG.Log("WARNING! Don't send in Quest as part of sceneName to load! " + sceneName);
-                sceneName = sceneName.Replace("Quest", "");
+                sceneName = sceneName.Replace(SceneName_Suffix_QUEST, "");
             }
             if(sceneName.EndsWith(UnityScene_EXTENSION)) {
                 sceneName = sceneName.Replace(UnityScene_EXTENSION, "");
@@ -138,7 +138,7 @@ namespace Boardgame
             // boot and intro scenes and reuse the Quest variant for everything else.
             if(MotherbrainGlobalVars.IsRunningOnQuest)
             {
-                sceneName += "Quest";
+                sceneName += SceneName_Suffix_QUEST;
             }
             else if(MotherbrainGlobalVars.IsRunningOnPico)
             {
@@ -148,7 +148,7 @@ namespace Boardgame
                 }
                 else
                 {
-                    sceneName += "Quest";
+                    sceneName += SceneName_Suffix_QUEST;
                 }
             }
             else if(MotherbrainGlobalVars.IsRunningOnViveXR)
@@ -159,7 +159,7 @@ namespace Boardgame
                 }
                 else
                 {
-                    sceneName += "Quest";
+                    sceneName += SceneName_Suffix_QUEST;
                 }
             }
             else if(MotherbrainGlobalVars.IsRunningOnNonVRPlatform)
@@ -310,8 +310,8 @@ namespace Boardgame
             levelName = levelName.Replace(SceneName_SuffixWithEx_QUEST, "");
             levelName = levelName.Replace(UnityScene_EXTENSION, "");
 
-            if(levelName.EndsWith("Quest"))
-                levelName = levelName.Substring(0, levelName.LastIndexOf("Quest"));
+            if(levelName.EndsWith(SceneName_Suffix_QUEST))
+                levelName = levelName.Substring(0, levelName.LastIndexOf(SceneName_Suffix_QUEST));
 
             return levelName;
         }
