@@ -10,7 +10,7 @@ namespace Boardgame.Cards {
     /// used.
     /// </summary>
     public class CardIconArrayUI : MonoBehaviourPun {
-        private readonly Vector3[] iconSlotPositions = new Vector3[3];
+        private readonly Vector3[] iconSlotPositions = new Vector3[iconSlotCount];
         [SerializeField] private CardIconUI[] cardIcons;
         [SerializeField] private CardIconUI fallbackCardIcon;
         private GameObject cardIconMoverGo;

@@ -78,8 +78,8 @@ namespace Boardgame.EndGameSequences {
 				bossPieceTf.gameObject.SetActive(false);
 			}));
 			
-			AddTriggerVOAndWaitForPause(0, randomSeed, 1.0f);
-			AddTriggerVOAndWaitForPause(1, randomSeed, 1.0f);
+			AddTriggerVOAndWaitForPause(0, randomSeed, WAIT_BETWEEN_VO);
+			AddTriggerVOAndWaitForPause(1, randomSeed, WAIT_BETWEEN_VO);
 		}
 
 		void AddTriggerVOAndWaitForPause(int endGameVOSequenceIndex, int randomSeed, float wait) {
