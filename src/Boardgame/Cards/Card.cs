@@ -31,7 +31,7 @@ namespace Boardgame.Cards
         public static Card BuildActionCard<T>(GameObject cardGO, GameContext gameContext) where T : GrabbableActionableCardBase
         {
             var card = BuildCard(cardGO, -1, null);
-            card.GrabbableActionCard = (GrabbableActionableCardBase)cardGO.ComponentOrCreate<T>();
+            card.GrabbableActionCard = cardGO.ComponentOrCreate<T>();
             card.GrabbableActionCard.gameContext = gameContext;
             cardGO.name = "Card_Action";
 
