@@ -209,10 +209,10 @@ namespace Boardgame
 				Vector3 fwd = avatarRoot.forward;
 				// Moves over 1.5 seconds; position and forward are blended with the same eased
 				// factor.
-				LeanTween.value(gameObject, 0f, 1f, 1.5f).setEase(LeanTweenType.easeInOutCubic).setOnUpdate((float dt) =>
+				LeanTween.value(gameObject, 0f, 1f, 1.5f).setEase(LeanTweenType.easeInOutCubic).setOnUpdate((float blend) =>
 				{
-					avatarRoot.position = Vector3.Lerp(start, newViewPoint.avatarPosition, dt);
-					avatarRoot.forward = Vector3.Lerp(fwd, newViewPoint.avatarForward, dt);
+					avatarRoot.position = Vector3.Lerp(start, newViewPoint.avatarPosition, blend);
+					avatarRoot.forward = Vector3.Lerp(fwd, newViewPoint.avatarForward, blend);
 				});
 			}
 
