@@ -55,9 +55,9 @@ namespace Boardgame.BoardgameActions
                 LeanTween.value(1, 0, 0.6f)
                     .setDelay(0.3f)
                     .setEase(LeanTweenType.easeInBack)
-                    .setOnUpdate((float dt) =>
+                    .setOnUpdate((float scale) =>
                     {
-                        Vector3 theScale = new Vector3(dt, dt, dt);
+                        Vector3 theScale = new Vector3(scale, scale, scale);
                         // The tween may outlive the node, which is destroyed by a later step.
                         if (targetNodeGO != null)
                             targetNodeGO.transform.localScale = theScale;
