@@ -97,9 +97,9 @@ namespace Boardgame.GameplayEffects
 
         // Made public to call from UI/Tutorial Abundance effects.
         public static void PlayFearlessPanicVFX(Piece piece) {
-            var att = StartupSingleInstanceBehaviour<GameObjectPool>.Instance.AquireGameObject(VFXRegistry.Instance.GetVFX(VFXId.strengthenCourageMeleeHit), piece.GameObject.transform);
-            att.gameObject.transform.position = piece.GameObject.transform.position;
-            StartupSingleInstanceBehaviour<GameObjectPool>.Instance.ReleaseAfterTime(att, 4);
+            var fearlessVfx = StartupSingleInstanceBehaviour<GameObjectPool>.Instance.AquireGameObject(VFXRegistry.Instance.GetVFX(VFXId.strengthenCourageMeleeHit), piece.GameObject.transform);
+            fearlessVfx.gameObject.transform.position = piece.GameObject.transform.position;
+            StartupSingleInstanceBehaviour<GameObjectPool>.Instance.ReleaseAfterTime(fearlessVfx, 4);
         }
     }
 }
