@@ -130,10 +130,10 @@ namespace Boardgame
         /// </summary>
         public BoardModel boardModel { get { return gameStateMachine.RoomSession.BoardModel; } }
 
-        public void ShowBasementBackground(bool flag)
+        public void ShowBasementBackground(bool show)
         {
             // This assumes basement has been assigned. A null basement throws.
-            basement.SetActive(flag);
+            basement.SetActive(show);
         }
 
         public void SetCrossplayState(bool isEnabled)
