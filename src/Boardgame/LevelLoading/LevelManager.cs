@@ -184,8 +184,8 @@ namespace Boardgame.LevelLoading
 
             for (int i = levelSequence.GetNumberOfScenes() - 1; i >= 0; i--)
             {
-                LevelDefinition test = gameContext.levelSequenceConfiguration.GetLevelDefinition(levelSequence.GetSceneByIndex(i));
-                if(test.type == levelType)
+                LevelDefinition levelDefinition = gameContext.levelSequenceConfiguration.GetLevelDefinition(levelSequence.GetSceneByIndex(i));
+                if(levelDefinition.type == levelType)
                 {
                     levelIndex = i;
                     return true;
