@@ -148,9 +148,9 @@ namespace Boardgame.GameplayEffects
 			return sequence;
 		}
 
-		public static void OnPieceUpdatedPosition(int piece, IntPoint2D to)
+		public static void OnPieceUpdatedPosition(int pieceId, IntPoint2D to)
 		{
-			var eventRequest = SerializableEvent.CreateOnPieceUpdatedPosition(piece, to);
+			var eventRequest = SerializableEvent.CreateOnPieceUpdatedPosition(pieceId, to);
 			SerializableEventQueue.GetInstance().SendEventRequest(eventRequest);
 		}
 
@@ -369,7 +369,7 @@ namespace Boardgame.GameplayEffects
 
 			// Aim for ragdolling without collissions
 			IntPoint2D defenderNewMinPos = defender.gridPos.min;
-			IntPoint2D defenderNewMinPos2 = defender.gridPos.min;
+			IntPoint2D nextMinPos = defender.gridPos.min;
 
 			// Only the sign of each axis is kept, so a direction of (3, -2) moves diagonally one
 			// tile per step.
@@ -387,10 +387,10 @@ namespace Boardgame.GameplayEffects
 			// passed both checks, so a blocked first step leaves the piece where it is.
 			do
 			{
-				defenderNewMinPos = defenderNewMinPos2;
-				defenderNewMinPos2 += direction;
+				defenderNewMinPos = nextMinPos;
+				nextMinPos += direction;
 			}
-			while (boardModel.CanPieceMoveToPosition(new TileRect(defenderNewMinPos2), defender) && set.IsMove(defenderNewMinPos2));
+			while (boardModel.CanPieceMoveToPosition(new TileRect(nextMinPos), defender) && set.IsMove(nextMinPos));
 			return defenderNewMinPos;
 		}
 
@@ -564,7 +564,7 @@ namespace Boardgame.GameplayEffects
 			int aoeTilesBottom = targetTile.y - range;
 			int aoeTilesTop = targetTile.y + range;
 			int capacity = (range * 2 + 1) * (range * 2 + 1);
-			List<IntPoint2D> list = new List<IntPoint2D>(capacity);
+			List<IntPoint2D> visibleAoeTiles = new List<IntPoint2D>(capacity);
 			for (int y = aoeTilesBottom; y <= aoeTilesTop; ++y)
 			{
 				for (int x = aoeTilesLeft; x <= aoeTilesRight; ++x)
@@ -572,7 +572,7 @@ namespace Boardgame.GameplayEffects
 					if (tileSet.TileExist(x, y))
 					{
 						if (calc.IsVisible(x, y, true))
-							list.Add(new IntPoint2D(x, y));
+							visibleAoeTiles.Add(new IntPoint2D(x, y));
 					}
 				}
 			}
@@ -583,8 +583,8 @@ namespace Boardgame.GameplayEffects
 			IRnd random = abilityContext.Random;
 			// A deterministic shuffle with the context's Random makes the same tiles get picked
 			// wherever the ability is resolved with the same seed.
-			random.DeterministicShuffle<IntPoint2D>(ref list);
-			int maxTiles = Mathf.Min(list.Count, spawnTileCount);
+			random.DeterministicShuffle<IntPoint2D>(ref visibleAoeTiles);
+			int maxTiles = Mathf.Min(visibleAoeTiles.Count, spawnTileCount);
 			for (int i = 0; i < maxTiles; ++i)
 			{
 				// The per-tile roll happens after the cap, so fewer than maxTiles tiles may
@@ -592,19 +592,19 @@ namespace Boardgame.GameplayEffects
 				if (random.Value < this.Ability.addTileEffectProbabilityPerTile)
 				{
 					// Remove one of the tiles if spawning the opposite one
-					if (abilityContext.boardModel.GetTileEffectState(list[i]).IsActive(TileEffect.Corruption) && 
+					if (abilityContext.boardModel.GetTileEffectState(visibleAoeTiles[i]).IsActive(TileEffect.Corruption) && 
 						this.Ability.addTileEffectToTile == TileEffect.Water)
 					{
-						abilityContext.boardModel.RemoveTileLayer(TileEffect.Corruption, list[i]);
+						abilityContext.boardModel.RemoveTileLayer(TileEffect.Corruption, visibleAoeTiles[i]);
 					}
-					else if (abilityContext.boardModel.GetTileEffectState(list[i]).IsActive(TileEffect.Water) && 
+					else if (abilityContext.boardModel.GetTileEffectState(visibleAoeTiles[i]).IsActive(TileEffect.Water) && 
 						this.Ability.addTileEffectToTile == TileEffect.Corruption)
 					{
-						abilityContext.boardModel.RemoveTileLayer(TileEffect.Water, list[i]);
+						abilityContext.boardModel.RemoveTileLayer(TileEffect.Water, visibleAoeTiles[i]);
 					}
 					else
 					{
-						abilityContext.boardModel.AddTileLayer(this.Ability.addTileEffectToTile, new TileRect(list[i]));
+						abilityContext.boardModel.AddTileLayer(this.Ability.addTileEffectToTile, new TileRect(visibleAoeTiles[i]));
 					}
 				}
 			}
