@@ -614,7 +614,7 @@ namespace Boardgame
             // The reconnect menu is spawned at the origin and then lifted 9 units up.
             reconnectMenu.transform.localPosition += new Vector3(0, 9, 0);
 
-            var list = new List<StartupBehaviour>();
+            var startupBehaviours = new List<StartupBehaviour>();
 
             if (prefabRegistry.EndTurnCameraOverlayPrefab != null)
             {
@@ -625,79 +625,79 @@ namespace Boardgame
             }
 
             gameContext.pieceAndTurnController = new PieceAndTurnController(gameContext);
-            gameContext.serializableEventQueue = AddStartupBehaviour<SerializableEventQueue>(list);
-            gameContext.pieceSpawner = AddStartupBehaviour<PieceSpawner>(list);
-            gameContext.cameraMoveAndScaleControl = AddStartupBehaviour<CameraMoveAndScaleControl>(list);
-            gameContext.levelManager = AddStartupBehaviour<LevelManager>(list);
-            gameContext.voiceSettings = AddStartupBehaviour<VoiceSettings>(list);
+            gameContext.serializableEventQueue = AddStartupBehaviour<SerializableEventQueue>(startupBehaviours);
+            gameContext.pieceSpawner = AddStartupBehaviour<PieceSpawner>(startupBehaviours);
+            gameContext.cameraMoveAndScaleControl = AddStartupBehaviour<CameraMoveAndScaleControl>(startupBehaviours);
+            gameContext.levelManager = AddStartupBehaviour<LevelManager>(startupBehaviours);
+            gameContext.voiceSettings = AddStartupBehaviour<VoiceSettings>(startupBehaviours);
 
-            gameContext.gameUi = AddStartupBehaviour<GameUI>(list);
-            gameContext.player = AddStartupBehaviour<Player>(list);
+            gameContext.gameUi = AddStartupBehaviour<GameUI>(startupBehaviours);
+            gameContext.player = AddStartupBehaviour<Player>(startupBehaviours);
 
-            gameContext.outOfBoundsController = AddStartupBehaviour<OutOfBoundsController>(list);
-            gameContext.controllersDetection = AddStartupBehaviour<InputControllersDetection>(list);
+            gameContext.outOfBoundsController = AddStartupBehaviour<OutOfBoundsController>(startupBehaviours);
+            gameContext.controllersDetection = AddStartupBehaviour<InputControllersDetection>(startupBehaviours);
 
-            gameContext.overkillController = AddStartupBehaviour<OverkillController>(list);
+            gameContext.overkillController = AddStartupBehaviour<OverkillController>(startupBehaviours);
 
-            gameContext.npcController = AddStartupBehaviour<NPCController>(list);
-            gameContext.merchantTradeController = AddStartupBehaviour<MerchantTradeController>(list, merchantTradeUI);
-            gameContext.sellswordController = AddStartupBehaviour<SellswordController>(list, sellswordInteractionUI);
-            gameContext.beggarController = AddStartupBehaviour<BeggarController>(list, beggarInteractionUI);
-            gameContext.villagerController = AddStartupBehaviour<VillagerController>(list, villagerInteractionUI);
+            gameContext.npcController = AddStartupBehaviour<NPCController>(startupBehaviours);
+            gameContext.merchantTradeController = AddStartupBehaviour<MerchantTradeController>(startupBehaviours, merchantTradeUI);
+            gameContext.sellswordController = AddStartupBehaviour<SellswordController>(startupBehaviours, sellswordInteractionUI);
+            gameContext.beggarController = AddStartupBehaviour<BeggarController>(startupBehaviours, beggarInteractionUI);
+            gameContext.villagerController = AddStartupBehaviour<VillagerController>(startupBehaviours, villagerInteractionUI);
             gameContext.loreDispenserController =
-                AddStartupBehaviour<LoreDispenserController>(list, loreDispenserInteractionUI);
+                AddStartupBehaviour<LoreDispenserController>(startupBehaviours, loreDispenserInteractionUI);
 
-            gameContext.handMenuController = AddStartupBehaviour<HandMenuController>(list);
+            gameContext.handMenuController = AddStartupBehaviour<HandMenuController>(startupBehaviours);
 
             if (MotherbrainGlobalVars.IsRunningOnNonVRPlatform)
             {
-                gameContext.avatarController = AddStartupBehaviour<NonVrAvatarController>(list, avatarPrefab);
-                gameContext.lineDrawingModule = AddStartupBehaviour<NonVRLineDrawingModule>(list);
-                gameContext.cardHandController = AddStartupBehaviour<NonVRCardHandController>(list);
-                gameContext.postGameController = AddStartupBehaviour<NonVrPostGameController>(list);
-                gameContext.cancelMoveController = AddStartupBehaviour<NonVRCancelMoveController>(list);
-                gameContext.arController = AddStartupBehaviour<NonVRARController>(list);
+                gameContext.avatarController = AddStartupBehaviour<NonVrAvatarController>(startupBehaviours, avatarPrefab);
+                gameContext.lineDrawingModule = AddStartupBehaviour<NonVRLineDrawingModule>(startupBehaviours);
+                gameContext.cardHandController = AddStartupBehaviour<NonVRCardHandController>(startupBehaviours);
+                gameContext.postGameController = AddStartupBehaviour<NonVrPostGameController>(startupBehaviours);
+                gameContext.cancelMoveController = AddStartupBehaviour<NonVRCancelMoveController>(startupBehaviours);
+                gameContext.arController = AddStartupBehaviour<NonVRARController>(startupBehaviours);
                 gameContext.handTrackingController = gameObject.AddComponent<DummyHandTrackingController>();
             }
             else
             {
-                gameContext.avatarController = AddStartupBehaviour<AvatarController>(list, avatarPrefab);
-                gameContext.lineDrawingModule = AddStartupBehaviour<LineDrawingModule>(list);
-                gameContext.cardHandController = AddStartupBehaviour<CardHandController>(list);
-                gameContext.postGameController = AddStartupBehaviour<PostGameController>(list);
-                gameContext.cancelMoveController = AddStartupBehaviour<CancelMoveController>(list);
-                gameContext.arController = AddStartupBehaviour<ARController>(list);
+                gameContext.avatarController = AddStartupBehaviour<AvatarController>(startupBehaviours, avatarPrefab);
+                gameContext.lineDrawingModule = AddStartupBehaviour<LineDrawingModule>(startupBehaviours);
+                gameContext.cardHandController = AddStartupBehaviour<CardHandController>(startupBehaviours);
+                gameContext.postGameController = AddStartupBehaviour<PostGameController>(startupBehaviours);
+                gameContext.cancelMoveController = AddStartupBehaviour<CancelMoveController>(startupBehaviours);
+                gameContext.arController = AddStartupBehaviour<ARController>(startupBehaviours);
                 gameContext.handTrackingController = gameObject.AddComponent<DummyHandTrackingController>();
             }
 
             RG.InjectHandTrackingController(gameContext.handTrackingController);
 
-            gameContext.cameraTransitions = AddStartupBehaviour<CameraTransitions>(list);
-            gameContext.gameObjectPool = AddStartupBehaviour<GameObjectPool>(list);
+            gameContext.cameraTransitions = AddStartupBehaviour<CameraTransitions>(startupBehaviours);
+            gameContext.gameObjectPool = AddStartupBehaviour<GameObjectPool>(startupBehaviours);
 
             gameContext.basement = basementGameObject;
             gameContext.tableCollision = tableCollision;
             gameContext.tableLegs = tableLegsGameObject;
             gameContext.originalBasementPosition = basementGameObject.transform.position;
             gameContext.originalBasementRotation = basementGameObject.transform.rotation;
-            gameContext.tileHighlightController = AddStartupBehaviour<TileHighlightController>(list);
+            gameContext.tileHighlightController = AddStartupBehaviour<TileHighlightController>(startupBehaviours);
             gameContext.networkController = gameObject.AddComponent<PhotonNetworkController>();
             gameContext.cardCategoryProvider = new CardCategoryProvider(gameContext.gameDataAPI);
             gameContext.diceRollingController = new DiceRollingController();
 
-            gameContext.moddingController = AddStartupBehaviour<ModdingController>(list);
-            gameContext.cloudDataController = AddStartupBehaviour<CloudDataController>(list);
+            gameContext.moddingController = AddStartupBehaviour<ModdingController>(startupBehaviours);
+            gameContext.cloudDataController = AddStartupBehaviour<CloudDataController>(startupBehaviours);
             gameContext.playerDataController.cloudDataController = gameContext.cloudDataController;
 
-            gameContext.saveGameManagerHolder = AddStartupBehaviour<SaveGameManagerHolder>(list);
+            gameContext.saveGameManagerHolder = AddStartupBehaviour<SaveGameManagerHolder>(startupBehaviours);
 
             gameContext.arAbstractionManagerData = arAbstractionManagerData;
 
             //Oculus Focus Manager organizes VR viewport changes on and off
-            AddStartupBehaviour<FocusAwareManager>(list);
+            AddStartupBehaviour<FocusAwareManager>(startupBehaviours);
 
-            gameContext.aiDirector2 = AddStartupBehaviour<AIDirector2>(list);
-            gameContext.userBlocking = AddStartupBehaviour<UserBlockingController>(list);
+            gameContext.aiDirector2 = AddStartupBehaviour<AIDirector2>(startupBehaviours);
+            gameContext.userBlocking = AddStartupBehaviour<UserBlockingController>(startupBehaviours);
             gameContext.userReporting = new UserReportingController();
             gameContext.userRestrictions = new UserRestrictionsController();
 
@@ -736,21 +736,21 @@ namespace Boardgame
                 lobbyMenu.transform.position = Vector3.zero;
                 gameContext.nonVr.SetupInput(gameContext, NonVrInput.Instance);
 
-                var pauseMenuController = AddStartupBehaviour<NonVrPauseMenuController>(list, gameContext.nonVr.parent);
+                var pauseMenuController = AddStartupBehaviour<NonVrPauseMenuController>(startupBehaviours, gameContext.nonVr.parent);
 
                 gameContext.nonVr.cameraBehaviour =
-                    AddStartupBehaviour<DesktopCameraBehaviorSystem>(list, gameContext.nonVr.parent);
-                gameContext.nonVr.diceBehaviour = AddStartupBehaviour<DiceBehaviourSystem>(list, gameContext.nonVr.parent);
+                    AddStartupBehaviour<DesktopCameraBehaviorSystem>(startupBehaviours, gameContext.nonVr.parent);
+                gameContext.nonVr.diceBehaviour = AddStartupBehaviour<DiceBehaviourSystem>(startupBehaviours, gameContext.nonVr.parent);
                 gameContext.nonVr.characterControlSystem =
-                    AddStartupBehaviour<CharacterControlSystem>(list, gameContext.nonVr.parent);
+                    AddStartupBehaviour<CharacterControlSystem>(startupBehaviours, gameContext.nonVr.parent);
                 gameContext.nonVr.cursorControlSystem =
-                    AddStartupBehaviour<CursorControlSystem>(list, gameContext.nonVr.parent);
+                    AddStartupBehaviour<CursorControlSystem>(startupBehaviours, gameContext.nonVr.parent);
                 gameContext.nonVr.performanceControls =
-                    AddStartupBehaviour<PerformanceControlsSystem>(list, gameContext.nonVr.parent);
+                    AddStartupBehaviour<PerformanceControlsSystem>(startupBehaviours, gameContext.nonVr.parent);
                 gameContext.nonVr.graphicsSettings =
-                    AddStartupBehaviour<GraphicsSettingsController>(list, gameContext.nonVr.parent);
+                    AddStartupBehaviour<GraphicsSettingsController>(startupBehaviours, gameContext.nonVr.parent);
                 gameContext.nonVr.sceneDissolveControl =
-                    AddStartupBehaviour<SceneDissolveControlSystem>(list, gameContext.nonVr.parent);
+                    AddStartupBehaviour<SceneDissolveControlSystem>(startupBehaviours, gameContext.nonVr.parent);
 
                 // On non-VR, the card shop controller is replaced with the desktop variant. This
                 // must happen before the controller is stored in gameContext and passed to the
@@ -810,10 +810,10 @@ namespace Boardgame
 
                 // The HUD view is not added through AddStartupBehaviour, so it is appended by hand
                 // to take part in the setup and init passes.
-                list.Add(nonVrHudView);
+                startupBehaviours.Add(nonVrHudView);
             }
 
-            _ = AddStartupBehaviour<TestingComponent>(list);
+            _ = AddStartupBehaviour<TestingComponent>(startupBehaviours);
 
             gameContext.ShowBasementBackground(gameContext.userSettingsController.ShowBasement);
 
@@ -889,12 +889,12 @@ namespace Boardgame
 
             if (MotherbrainGlobalVars.IsRunningOnNonVRPlatform)
             {
-                gameContext.characterSelectController = AddStartupBehaviour<NonVrCharacterSelectController>(list);
+                gameContext.characterSelectController = AddStartupBehaviour<NonVrCharacterSelectController>(startupBehaviours);
             }
             else
             {
                 CharacterSelectController characterSelectController =
-                    AddStartupBehaviour<CharacterSelectController>(list);
+                    AddStartupBehaviour<CharacterSelectController>(startupBehaviours);
 
                 gameContext.handInterfaceManager = new HandInterfaceManager(gameContext.handMenuController,
                     (CardHandController) gameContext.cardHandController, characterSelectController, gameStateMachine);
@@ -1120,10 +1120,10 @@ namespace Boardgame
             // shared context before any behaviour's Init runs. This lets an Init use any other
             // controller reached through gameContext, whatever order the controllers were added to
             // the list in.
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < startupBehaviours.Count; i++)
             {
-                list[i].InternalSetup();
-                list[i].SetGameContext(gameContext);
+                startupBehaviours[i].InternalSetup();
+                startupBehaviours[i].SetGameContext(gameContext);
             }
 
             // The hand tracking controller is added with AddComponent rather than
@@ -1132,9 +1132,9 @@ namespace Boardgame
             gameContext.handTrackingController.InternalSetup();
             gameContext.handTrackingController.SetGameContext(gameContext);
 
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < startupBehaviours.Count; i++)
             {
-                list[i].Init();
+                startupBehaviours[i].Init();
             }
 
             gameContext.handTrackingController.Init();
@@ -1413,7 +1413,7 @@ namespace Boardgame
         /// list, so it takes part in the setup and Init passes. A null list just skips that
         /// registration.
         /// </summary>
-        private T AddStartupBehaviour<T>(List<StartupBehaviour> list, GameObject attachTo = null)
+        private T AddStartupBehaviour<T>(List<StartupBehaviour> startupBehaviours, GameObject attachTo = null)
             where T : StartupBehaviour
         {
             if (attachTo == null)
@@ -1422,7 +1422,7 @@ namespace Boardgame
             }
 
             T component = attachTo.AddComponent<T>();
-            list?.Add(component);
+            startupBehaviours?.Add(component);
             return component;
         }
 
