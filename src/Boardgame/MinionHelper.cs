@@ -52,9 +52,9 @@ namespace Boardgame
                 return 0f;
             }
 
-            if (associatedPiece.effectSink.TryGetStatUnscaled(Stats.Type.MinionExperiencePoints, out float r, -1f))
+            if (associatedPiece.effectSink.TryGetStatUnscaled(Stats.Type.MinionExperiencePoints, out float experiencePoints, -1f))
             {
-                return r;
+                return experiencePoints;
             }
 
             throw new Exception($"Failed to get experience for piece {minion}!");
