@@ -33,9 +33,9 @@ namespace Boardgame
 				Down.SetActive(false);
 			}
 
-			public void SetActive(bool f)
+			public void SetActive(bool active)
 			{
-				gameObject.SetActive(f);
+				gameObject.SetActive(active);
 			}
 		}
 
