@@ -121,9 +121,9 @@ namespace Boardgame.Cards
 
         private Card() { }
 
-        public void Show(bool f)
+        public void Show(bool show)
         {
-            cardUI.Show(f);
+            cardUI.Show(show);
         }
 
         public void SetAbility(Boardgame.BoardEntities.Inventory.Item inventoryItem, CardCategory cardCategory, Piece piece = null)

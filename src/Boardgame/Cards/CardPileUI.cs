@@ -31,12 +31,12 @@ namespace Boardgame.Cards {
             tf.text = n.ToString();
         }
         
-        public void Show(bool f) {
+        public void Show(bool show) {
             if (!isInitiated) {
                 throw new Exception("Not initialized");
             }
 
-            gameObject.SetActive(f);
+            gameObject.SetActive(show);
         }
     }
 }

@@ -28,9 +28,9 @@ namespace Boardgame.Cards
             transform.localScale = otherTransform.lossyScale;
         }
 
-        public virtual void Show(bool f)
+        public virtual void Show(bool show)
         {
-            gameObject.SetActive(f);
+            gameObject.SetActive(show);
         }
     }
 
