@@ -124,7 +124,7 @@ namespace Boardgame
         #endregion
 
 
-        public static void ShowCameraMessage(string s, float seconds)
+        public static void ShowCameraMessage(string message, float seconds)
         {
             // The check is on the prefab registry of gameContext, while the spawn below uses the
             // static PrefabRegistry and CommonRegistry instances.
@@ -136,7 +136,7 @@ namespace Boardgame
                 GameObject go = Instantiate(CommonRegistry.Instance.cameraMessageText, PrefabRegistry.Instance.DefaultSpawnHolder);
                 cameraMessageText = Fidelity.UnityMisc.Find.ComponentOnGameObject<UiMessageText>(instance, go);
             }
-            cameraMessageText.Show(s, seconds);
+            cameraMessageText.Show(message, seconds);
         }
 
 
@@ -147,15 +147,15 @@ namespace Boardgame
             // Dead or zero-health pieces do not speak, and unknown ids are ignored.
             if (piece == null || piece.GetHealth() == 0 || piece.IsDead()) { return; }
 
-            Transform sp = PrefabRegistry.Instance.DefaultSpawnHolder;
+            Transform spawnHolder = PrefabRegistry.Instance.DefaultSpawnHolder;
             // Reuses any message text already under the spawn holder and takes a pooled one only
             // when there is none.
-            UiMessageText messageComp = sp.GetComponentInChildren<UiMessageText>();
+            UiMessageText messageComp = spawnHolder.GetComponentInChildren<UiMessageText>();
             if (messageComp == null)
             {
 
-                PooledGameObject pos = GameObjectPool.Instance.AquireGameObject(CommonRegistry.Instance.cameraMessageText, sp, "");
-                GameObject go = pos.gameObject;
+                PooledGameObject pooledMessage = GameObjectPool.Instance.AquireGameObject(CommonRegistry.Instance.cameraMessageText, spawnHolder, "");
+                GameObject go = pooledMessage.gameObject;
                 messageComp = Fidelity.UnityMisc.Find.ComponentOnGameObject<UiMessageText>(instance, go);
             }
             // After speaking, the message fades out and hides, with nothing more to do once it is
