@@ -52,7 +52,7 @@ namespace Boardgame.NonVR.CameraControl
         public CameraBehaviorFocus(NonVrCameraUtils utils) : base(utils)
         {
             highlightsQueue = new List<CameraHighlightData>();
-            currentFixedFocusAnimationId = -1;
+            currentFixedFocusAnimationId = animationCompleteId;
             shouldPlayAfterGrabbing = new HashSet<CameraHighlightType>
             {
                 CameraHighlightType.HeroFocus,
@@ -976,16 +976,16 @@ namespace Boardgame.NonVR.CameraControl
         /// </summary>
         private void CancelFixedFocusAnimation()
         {
-            if (currentFixedFocusAnimationId != -1)
+            if (currentFixedFocusAnimationId != animationCompleteId)
             {
                 LeanTween.cancel(id: currentFixedFocusAnimationId, callOnComplete: true);
-                currentFixedFocusAnimationId = -1;
+                currentFixedFocusAnimationId = animationCompleteId;
             }
         }
 
         private void ProcessFinishFixedFocusAnimation()
         {
-            currentFixedFocusAnimationId = -1;
+            currentFixedFocusAnimationId = animationCompleteId;
             SetFocusMode(FocusCameraMode.FollowTarget, true);
             SetTarget(targetsData.GetActionTargetAtPostion(data.FollowTargetPosition), CameraHighlightPriority.Ignore);
         }
