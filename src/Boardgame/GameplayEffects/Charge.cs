@@ -147,7 +147,7 @@ namespace Boardgame.GameplayEffects
 					}
 
 					var slidingTime = IntPoint2D.Distance(firstLine[0], fromTile) / config.chargeSpeed;
-					var slidingTime2 = IntPoint2D.Distance(toTile, chargeTargetPosition) / config.chargeSpeed;
+					var secondSlidingTime = IntPoint2D.Distance(toTile, chargeTargetPosition) / config.chargeSpeed;
 
 					Transform attackerTransform = attacker.gameObject.transform;
 					Vector3 attackVector = attacker.piece.GameObject.transform.forward;
@@ -155,11 +155,11 @@ namespace Boardgame.GameplayEffects
 					Vector3 chargeVector =
 						new Vector3(fromTile.x, 0, fromTile.y) - new Vector3(firstLine[0].x, 0, firstLine[0].y);
 
-					Vector3 attackVector2 =
+					Vector3 secondChargeVector =
 						new Vector3(chargeTargetPosition.x, 0, chargeTargetPosition.y) -
 						new Vector3(toTile.x, 0, toTile.y);
 
-					Vector3.SignedAngle(attackVector2, chargeVector, Vector3.up);
+					Vector3.SignedAngle(secondChargeVector, chargeVector, Vector3.up);
 
 					Vector3 firstCross = Vector3.Cross(chargeVector, Vector3.up);
 					cross = new IntPoint2D(Math.Sign(firstCross.x), Math.Sign(firstCross.z));
@@ -181,9 +181,9 @@ namespace Boardgame.GameplayEffects
 							// line.
 							attackerTransform.position = gameContext.boardModel.GetLocalPosForTile(toTile);
 
-							attackerTransform.rotation = Quaternion.LookRotation(attackVector2, Vector3.up);
+							attackerTransform.rotation = Quaternion.LookRotation(secondChargeVector, Vector3.up);
 
-							Vector3 secondCross = Vector3.Cross(attackVector2, Vector3.up);
+							Vector3 secondCross = Vector3.Cross(secondChargeVector, Vector3.up);
 							cross = new IntPoint2D(Math.Sign(secondCross.x), Math.Sign(secondCross.z));
 							crossNegative = cross * -1;
 
@@ -191,7 +191,7 @@ namespace Boardgame.GameplayEffects
 
 							tweens.Add(LeanTween.move(attacker.gameObject,
 									gameContext.boardModel.GetLocalPosForTile(chargeTargetPosition),
-									slidingTime2).setEaseOutSine().setOnUpdate(OnChargeMoved)
+									secondSlidingTime).setEaseOutSine().setOnUpdate(OnChargeMoved)
 								.id);
 
 							var sequence = abilityContext.bounces[0].TriggerBounceActions();
@@ -206,7 +206,7 @@ namespace Boardgame.GameplayEffects
 						}).setOnUpdate(OnChargeMoved).id);
 
 					// The Charge animation flag is cleared after twice the total slide time.
-					tweens.Add(LeanTween.delayedCall(attacker.gameObject, (slidingTime + slidingTime2) * 2, () =>
+					tweens.Add(LeanTween.delayedCall(attacker.gameObject, (slidingTime + secondSlidingTime) * 2, () =>
 					{
 						attacker.piece.SetAnimationBool("Charge", false);
 					}).id);
