@@ -293,7 +293,7 @@ namespace Boardgame.GameplayEffects
                 timeToPortal = distanceMagToPortal / projectileSpeed;
             }
 
-            ParallelSequence missileParallel2 = new ParallelSequence();
+            ParallelSequence missileFlightParallel = new ParallelSequence();
 
             // adds a sequence node for each missile
             foreach (var targetCounter in targetList)
@@ -333,12 +333,12 @@ namespace Boardgame.GameplayEffects
 
                          });
                      }).SetDelay(count * 0.05f);
-                    missileParallel2.AddSequence(missileSequence);
+                    missileFlightParallel.AddSequence(missileSequence);
 
                     // The bounce actions are added once per missile. They run in parallel with the
                     // missile flights.
                     var bounceSequence = abilityContext.bounces[0].TriggerBounceActions();
-                    missileParallel2.AddSequence(bounceSequence);
+                    missileFlightParallel.AddSequence(bounceSequence);
 
                     var enemyMissileSeq = new LambdaSequenceNode(() =>
                     {
@@ -376,7 +376,7 @@ namespace Boardgame.GameplayEffects
                         });
                     }).SetDelay(timeToPortal + (count * 0.1f));
 
-                    missileParallel2.AddSequence(enemyMissileSeq);
+                    missileFlightParallel.AddSequence(enemyMissileSeq);
 
                     
                 }
@@ -415,7 +415,7 @@ namespace Boardgame.GameplayEffects
                        });
                    }).SetDelay(count * 0.05f);
 
-                    missileParallel2.AddSequence(missileSequence);
+                    missileFlightParallel.AddSequence(missileSequence);
                 }
 
                 count++;
@@ -423,7 +423,7 @@ namespace Boardgame.GameplayEffects
 
             // Missile flights run first. The impact and damage nodes are added after them, so
             // impacts start only when all flight nodes have finished.
-            abilitySequence.AddSequence(missileParallel2);
+            abilitySequence.AddSequence(missileFlightParallel);
 
             //only trigger impact VFX at the specified positions (regardless if it's a miss or not)
             foreach (var tc in indexedTargets)
