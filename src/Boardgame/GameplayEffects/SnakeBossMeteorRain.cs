@@ -88,17 +88,17 @@ namespace Boardgame.GameplayEffects
                     .AddSequence(new WaitSequenceNode(randomGenerator.Range(0f, MaximumMeteorDelay)));
 
                 PooledGameObject meteorVfx = default(PooledGameObject);
-                var tmpSeq = new SequentialSequence();
+                var meteorFlightSequence = new SequentialSequence();
                 // The tween is created inside the node so it starts from the meteor's spawn time,
-                // not from build time; tmpSeq is filled in just before it runs.
+                // not from build time; meteorFlightSequence is filled in just before it runs.
                 tileSequence.AddSequence(new LambdaSequenceNode(() =>
                 {
                     meteorVfx = GameplaySequence.AquireAndPlayParticleSystem(VFXRegistry.Instance.GetVFX(MeteorVfx), null);
                     meteorVfx.gameObject.transform.localPosition = tilePos + MeteorOrigin;
 
-                    tmpSeq.AddSequence(new TweenSequenceNode(LeanTween.moveLocal(meteorVfx.gameObject, tilePos, MeteorFlightTime)));
+                    meteorFlightSequence.AddSequence(new TweenSequenceNode(LeanTween.moveLocal(meteorVfx.gameObject, tilePos, MeteorFlightTime)));
                 }))
-                    .AddSequence(tmpSeq)
+                    .AddSequence(meteorFlightSequence)
                     .AddSequence(new LambdaSequenceNode(() =>
                     {
                         StartupSingleInstanceBehaviour<GameObjectPool>.Instance.ReleaseGameObject(meteorVfx);
