@@ -35,7 +35,7 @@ namespace Boardgame.GameplayEffects
 
             var jumpHeight = 4.0f;
             var time = 2.0f;
-            GameObject fatperson = abilityContext.defenders[0].gameObject;
+            GameObject whippedObject = abilityContext.defenders[0].gameObject;
             var sequence = new Sequence.SequentialSequence();
             
             // Waiting for the attack's hit frame keeps the flight from starting before the swing
@@ -46,7 +46,7 @@ namespace Boardgame.GameplayEffects
                 float animationHitTime = abilityContext.attacker.pieceConfig.GetAnimationHitTime(animationPhase);
                 sequence.AddSequence(new Sequence.WaitSequenceNode(animationHitTime));
             }
-            sequence.AddSequence(SendPieceFlyingInArc(fatperson, v3destination, jumpHeight, time));
+            sequence.AddSequence(SendPieceFlyingInArc(whippedObject, v3destination, jumpHeight, time));
             // The board position is committed only after the flight tween finishes, so logic and
             // visuals agree at the end.
             sequence.AddSequence(new UpdatePiecePositionSequence(abilityContext.defenders[0].piece.networkID, tileWhippedTo, abilityContext.randomSeed, gameContext));
