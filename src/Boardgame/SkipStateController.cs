@@ -82,8 +82,8 @@ namespace Boardgame
 
             // Hand-tracking buttons count only while hand tracking is active. Any held input keeps
             // the skip going, and releasing it cancels the skip.
-            bool flag = MotherbrainGlobalVars.IsUsingHandTracking() && (RG.Input.GetButton(settings.handTrackingSkipButtonLeft, ButtonPhase.Holding) || RG.Input.GetButton(settings.handTrackingSkipButtonRight, ButtonPhase.Holding));
-            if (RG.Input.GetButton(settings.vrSkipButton, ButtonPhase.Holding) || UnityEngine.Input.GetKey(settings.standaloneSkipButton) || flag)
+            bool isHandTrackingSkipHeld = MotherbrainGlobalVars.IsUsingHandTracking() && (RG.Input.GetButton(settings.handTrackingSkipButtonLeft, ButtonPhase.Holding) || RG.Input.GetButton(settings.handTrackingSkipButtonRight, ButtonPhase.Holding));
+            if (RG.Input.GetButton(settings.vrSkipButton, ButtonPhase.Holding) || UnityEngine.Input.GetKey(settings.standaloneSkipButton) || isHandTrackingSkipHeld)
             {
                 StartSkipping();
             }
@@ -202,18 +202,18 @@ namespace Boardgame
         {
             // Uses the view direction flattened onto the horizontal plane, so the prompt stays
             // level when the player looks up or down.
-            Vector3 normalized = Vector3.ProjectOnPlane(RG.ActiveCamera.transform.forward, Vector3.up).normalized;
+            Vector3 flatViewDirection = Vector3.ProjectOnPlane(RG.ActiveCamera.transform.forward, Vector3.up).normalized;
             if (avatarRoot != null)
             {
                 // Distance and scale grow with the avatar's scale relative to 25. An avatar scale
                 // of 50 doubles both.
-                float num = defaultDistance * avatarRoot.transform.localScale.x / defaultScale;
-                base.transform.position = Vector3.Lerp(base.transform.position, RG.ActiveCamera.transform.position + normalized * num, time);
+                float scaledDistance = defaultDistance * avatarRoot.transform.localScale.x / defaultScale;
+                base.transform.position = Vector3.Lerp(base.transform.position, RG.ActiveCamera.transform.position + flatViewDirection * scaledDistance, time);
                 base.transform.localScale = Vector3.one * avatarRoot.transform.localScale.x / defaultScale;
             }
             else
             {
-                base.transform.position = Vector3.Lerp(base.transform.position, RG.ActiveCamera.transform.position + normalized * defaultDistance, time);
+                base.transform.position = Vector3.Lerp(base.transform.position, RG.ActiveCamera.transform.position + flatViewDirection * defaultDistance, time);
             }
 
             base.transform.LookAt(RG.ActiveCamera.transform);
