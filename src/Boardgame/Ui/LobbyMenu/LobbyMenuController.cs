@@ -241,19 +241,19 @@ namespace Boardgame.Ui.LobbyMenu
                 {
                     // These are the Play sub-pages that cancel backs out of to Play. Cancel on
                     // Play without one of them opens the quit page.
-                    bool flag = subContent == MenuSubContent.JoinGame || subContent == MenuSubContent.HostGame || subContent == MenuSubContent.QuickPlay || subContent == MenuSubContent.Skirmish;
+                    bool isPlaySubPageOpen = subContent == MenuSubContent.JoinGame || subContent == MenuSubContent.HostGame || subContent == MenuSubContent.QuickPlay || subContent == MenuSubContent.Skirmish;
                     bool isProgressionPopupOpen = this.view.IsProgressionPopupOpen;
-                    bool flag2 = inventorySubContent > InventorySubContent.None;
-                    bool flag3 = settingsSubContent > LobbyMenuController.SettingsSubContent.None;
+                    bool hasInventorySubContent = inventorySubContent > InventorySubContent.None;
+                    bool hasSettingsSubContent = settingsSubContent > LobbyMenuController.SettingsSubContent.None;
                     if (mainContent == MenuContent.QuitGame)
                     {
                         this.TryReturnToPreviousMenuContent();
                     }
-                    else if (mainContent == MenuContent.Play && !flag)
+                    else if (mainContent == MenuContent.Play && !isPlaySubPageOpen)
                     {
                         this.ShowMainContent(MenuContent.QuitGame);
                     }
-                    else if (mainContent != MenuContent.Shop && (mainContent != MenuContent.Settings || flag3) && mainContent != MenuContent.Help && (mainContent != MenuContent.Progression || isProgressionPopupOpen) && (mainContent != MenuContent.Inventory || flag2))
+                    else if (mainContent != MenuContent.Shop && (mainContent != MenuContent.Settings || hasSettingsSubContent) && mainContent != MenuContent.Help && (mainContent != MenuContent.Progression || isProgressionPopupOpen) && (mainContent != MenuContent.Inventory || hasInventorySubContent))
                     {
                         // The doubles popup is closed first on any page, before page-specific back
                         // handling.
@@ -261,15 +261,15 @@ namespace Boardgame.Ui.LobbyMenu
                         {
                             this.view.HidePopups();
                         }
-                        else if (mainContent == MenuContent.Inventory && flag2)
+                        else if (mainContent == MenuContent.Inventory && hasInventorySubContent)
                         {
                             this.view.ShowInventorySubContentTab(InventorySubContent.None);
                         }
-                        else if (mainContent == MenuContent.Settings && flag3)
+                        else if (mainContent == MenuContent.Settings && hasSettingsSubContent)
                         {
                             this.view.ShowSettingsSubContentTab(LobbyMenuController.SettingsSubContent.None, true);
                         }
-                        else if (mainContent == MenuContent.Play && flag)
+                        else if (mainContent == MenuContent.Play && isPlaySubPageOpen)
                         {
                             // Returning to Play happens only if the view lets the sub-content
                             // exit.
@@ -332,8 +332,8 @@ namespace Boardgame.Ui.LobbyMenu
         {
             // Only stable top-level pages count as a return target. Transient pages such as
             // Loading, Error, QuitGame or the host/skirmish flows fall back to Play.
-            bool flag = this.previousMenuContent == MenuContent.Play || this.previousMenuContent == MenuContent.Progression || this.previousMenuContent == MenuContent.Inventory || this.previousMenuContent == MenuContent.Help || this.previousMenuContent == MenuContent.Settings;
-            this.ShowMainContent(flag ? this.previousMenuContent : MenuContent.Play);
+            bool isReturnTargetPage = this.previousMenuContent == MenuContent.Play || this.previousMenuContent == MenuContent.Progression || this.previousMenuContent == MenuContent.Inventory || this.previousMenuContent == MenuContent.Help || this.previousMenuContent == MenuContent.Settings;
+            this.ShowMainContent(isReturnTargetPage ? this.previousMenuContent : MenuContent.Play);
         }
 
         private IEnumerator StatusCheckSequence()
@@ -397,10 +397,10 @@ namespace Boardgame.Ui.LobbyMenu
             // Before the first game has been played, news is never popped up automatically. Only
             // the unread marker is set. Afterwards the pop-up shows automatically only when unread
             // news exists and the lobby flag allows it.
-            bool flag = PlayerPrefs.GetInt("FirstGamePlayed", 0) != 0;
+            bool hasPlayedFirstGame = PlayerPrefs.GetInt("FirstGamePlayed", 0) != 0;
             if (NewsFlashWrapper.IsInitialized && !this.newsWindowHasBeenClosed)
             {
-                if (!flag)
+                if (!hasPlayedFirstGame)
                 {
                     this.view.ShowNewsReadState(!NewsFlashWrapper.UnreadNewsExists);
                     this.ShowMainContent(MenuContent.Play);
@@ -529,13 +529,13 @@ namespace Boardgame.Ui.LobbyMenu
             List<DreadLevelsData> dreadLevels = this.lobbyMenuContext.GetDreadLevels(configType);
             Debug.Log("Num dreads: " + dreadLevels.Count);
             int numDreadButtons = this.view.NumDreadButtons;
-            int num = 0;
+            int buttonIndex = 0;
             // A window of NumDreadButtons levels starting at dreadLevelsStartIndex. There must be
             // at least that many levels past the start, or the list indexing throws.
             for (int i = this.dreadLevelsStartIndex; i < this.dreadLevelsStartIndex + numDreadButtons; i++)
             {
-                this.view.PopulateDreadButton(num, dreadLevels[i], configType);
-                num++;
+                this.view.PopulateDreadButton(buttonIndex, dreadLevels[i], configType);
+                buttonIndex++;
             }
         }
 
@@ -1164,8 +1164,8 @@ namespace Boardgame.Ui.LobbyMenu
             // Multiplayer saves use physical slots 0..2 and skirmish saves use slots 3..5. The
             // view always gets the visible slot number, 1..3. For example, visible slot 1 of a
             // skirmish save loads physical slot 4.
-            int num = this.multiplayerSave ? 0 : 3;
-            SaveGameManager.instance.LoadFromSlot(slot + num);
+            int slotOffset = this.multiplayerSave ? 0 : 3;
+            SaveGameManager.instance.LoadFromSlot(slot + slotOffset);
             // When LoadFromSlot leaves no active save, the slot is shown with empty metadata. The
             // current control type is also left unchanged.
             if (SaveGameManager.instance.activeSave == null)
@@ -1380,7 +1380,7 @@ namespace Boardgame.Ui.LobbyMenu
         private void OnJoinGameError(string roomCode, short errorCode)
         {
             this.ShowMainContent(MenuContent.Error);
-            string text = Singleton<Locale>.Instance.Format(this.joinGameFailedLocalizationKey, new object[]
+            string errorText = Singleton<Locale>.Instance.Format(this.joinGameFailedLocalizationKey, new object[]
             {
             roomCode
             });
@@ -1388,9 +1388,9 @@ namespace Boardgame.Ui.LobbyMenu
             if (this.TryGetMessageOverride(errorCode, out stringOverride))
             {
                 // The override is appended straight after the formatted text without a separator.
-                text += Singleton<Locale>.Instance.GetString(stringOverride);
+                errorText += Singleton<Locale>.Instance.GetString(stringOverride);
             }
-            this.view.SetErrorText(text);
+            this.view.SetErrorText(errorText);
         }
 
         private bool TryGetMessageOverride(short errorCode, out string key)
@@ -1552,11 +1552,11 @@ namespace Boardgame.Ui.LobbyMenu
         private void UpdateAllLocalizedTextsInScene()
         {
             Prototyping.RG.Log("LobbyMenuController", "Updating all LocalizedText instances in scene");
-            List<GameObject> list = new List<GameObject>();
-            SceneManager.GetActiveScene().GetRootGameObjects(list);
-            for (int i = 0; i < list.Count; i++)
+            List<GameObject> sceneRoots = new List<GameObject>();
+            SceneManager.GetActiveScene().GetRootGameObjects(sceneRoots);
+            for (int i = 0; i < sceneRoots.Count; i++)
             {
-                this.ApplyLocaleUpdate(list[i], false);
+                this.ApplyLocaleUpdate(sceneRoots[i], false);
             }
             // The controller's own root is refreshed again even if it is a scene root. The pause
             // canvas is refreshed separately because its settings pages draw their own visuals.
@@ -1570,12 +1570,12 @@ namespace Boardgame.Ui.LobbyMenu
                     {
                         // Inactive children are included so that hidden settings pages are already
                         // translated when opened.
-                        NonVrSettingsPageControllerBase[] componentsInChildren = canvasGO.GetComponentsInChildren<NonVrSettingsPageControllerBase>(true);
+                        NonVrSettingsPageControllerBase[] settingsPages = canvasGO.GetComponentsInChildren<NonVrSettingsPageControllerBase>(true);
                         int j = 0;
-                        int num = componentsInChildren.Length;
-                        while (j < num)
+                        int settingsPageCount = settingsPages.Length;
+                        while (j < settingsPageCount)
                         {
-                            componentsInChildren[j].UpdateAllVisuals();
+                            settingsPages[j].UpdateAllVisuals();
                             j++;
                         }
                     }
@@ -1587,9 +1587,9 @@ namespace Boardgame.Ui.LobbyMenu
         {
             // Inactive objects are included so that hidden menu pages pick up the new language
             // too.
-            LocalizedText[] componentsInChildren = target.GetComponentsInChildren<LocalizedText>(true);
+            LocalizedText[] localizedTexts = target.GetComponentsInChildren<LocalizedText>(true);
 
-            foreach (LocalizedText localizedText in componentsInChildren)
+            foreach (LocalizedText localizedText in localizedTexts)
             {
                 localizedText.Refresh();
             }
@@ -1634,38 +1634,38 @@ namespace Boardgame.Ui.LobbyMenu
 
         public void SetAdventureType(LevelSequence.GameType newType)
         {
-            int num;
+            int adventureIndex;
             // Index order must match ApplyAdventureType: 0 is any, 1 ElvenQueen, 2 RatKing, 3
             // Forest, 4 Desert, 5 Town. Invalid and any unlisted type fall back to 0, which means
             // "any".
             switch (newType)
             {
                 case LevelSequence.GameType.ElvenQueen:
-                    num = 1;
+                    adventureIndex = 1;
                     break;
                 case LevelSequence.GameType.RatKing:
-                    num = 2;
+                    adventureIndex = 2;
                     break;
                 case LevelSequence.GameType.Forest:
-                    num = 3;
+                    adventureIndex = 3;
                     break;
                 case LevelSequence.GameType.Desert:
-                    num = 4;
+                    adventureIndex = 4;
                     break;
                 case LevelSequence.GameType.Town:
-                    num = 5;
+                    adventureIndex = 5;
                     break;
                 default:
-                    num = 0;
+                    adventureIndex = 0;
                     break;
             }
-            this.gameTypeIndex = num;
+            this.gameTypeIndex = adventureIndex;
             this.ApplyAdventureType();
         }
 
         private void ApplyAdventureType()
         {
-            string text = "";
+            string adventureTitle = "";
             // Index 0 means "any adventure". A concrete game type is still drawn at random so that
             // hosting and skirmish have something to start, and matchMakeAnyGame tells quick play
             // to accept any game. Indices outside 0..5 leave gameType and the flag unchanged and
@@ -1673,42 +1673,42 @@ namespace Boardgame.Ui.LobbyMenu
             if (this.gameTypeIndex == 0)
             {
                 this.gameType = this.GetRandomGameType();
-                text = Singleton<Locale>.Instance.GetString("Ui/adventureSelect/any");
+                adventureTitle = Singleton<Locale>.Instance.GetString("Ui/adventureSelect/any");
                 this.matchMakeAnyGame = true;
             }
             else if (this.gameTypeIndex == 1)
             {
                 this.gameType = LevelSequence.GameType.ElvenQueen;
-                text = Singleton<Locale>.Instance.GetString("Lore/adventure/blackSarcophagus/title");
+                adventureTitle = Singleton<Locale>.Instance.GetString("Lore/adventure/blackSarcophagus/title");
                 this.matchMakeAnyGame = false;
             }
             else if (this.gameTypeIndex == 2)
             {
                 this.gameType = LevelSequence.GameType.RatKing;
-                text = Singleton<Locale>.Instance.GetString("Lore/adventure/ratKing/title");
+                adventureTitle = Singleton<Locale>.Instance.GetString("Lore/adventure/ratKing/title");
                 this.matchMakeAnyGame = false;
             }
             else if (this.gameTypeIndex == 3)
             {
                 this.gameType = LevelSequence.GameType.Forest;
-                text = Singleton<Locale>.Instance.GetString("Lore/adventure/rootsOfEvil/title");
+                adventureTitle = Singleton<Locale>.Instance.GetString("Lore/adventure/rootsOfEvil/title");
                 this.matchMakeAnyGame = false;
             }
             else if (this.gameTypeIndex == 4)
             {
                 this.gameType = LevelSequence.GameType.Desert;
-                text = Singleton<Locale>.Instance.GetString("Lore/adventure/CurseofTheSerpent/title");
+                adventureTitle = Singleton<Locale>.Instance.GetString("Lore/adventure/CurseofTheSerpent/title");
                 this.matchMakeAnyGame = false;
             }
             else if (this.gameTypeIndex == 5)
             {
                 this.gameType = LevelSequence.GameType.Town;
-                text = Singleton<Locale>.Instance.GetString("Lore/adventure/MadElvenKing/title");
+                adventureTitle = Singleton<Locale>.Instance.GetString("Lore/adventure/MadElvenKing/title");
                 this.matchMakeAnyGame = false;
             }
-            this.view.SetSelectedHostAdventureText(text);
-            this.view.SetSelectedSkirmishAdventureText(text);
-            this.view.SetSelectedQuickPlayAdventureText(text);
+            this.view.SetSelectedHostAdventureText(adventureTitle);
+            this.view.SetSelectedSkirmishAdventureText(adventureTitle);
+            this.view.SetSelectedQuickPlayAdventureText(adventureTitle);
             // Views receive Invalid for the "any" choice instead of the random type picked above,
             // so they never show that hidden pick as the selection.
             this.view.SetSelectedAdventureType((this.gameTypeIndex == 0) ? LevelSequence.GameType.Invalid : this.gameType);
@@ -1825,19 +1825,19 @@ namespace Boardgame.Ui.LobbyMenu
             List<BoardPieceId> allHeroBoardPieceIds = MotherbrainGlobalVars.GetAllHeroBoardPieceIds();
             // Choice 0 is "random" and choices 1..N map to hero ids 0..N-1, which is why there is
             // the extra slot and the "- 1" below. With 5 heroes there are 6 choices.
-            int num = allHeroBoardPieceIds.Count + 1;
-            string[] array = new string[num];
-            array[0] = Singleton<Locale>.Instance.GetString("Ui/mainMenu/play/settings/pieceSettingRandom");
+            int choiceCount = allHeroBoardPieceIds.Count + 1;
+            string[] heroChoiceNames = new string[choiceCount];
+            heroChoiceNames[0] = Singleton<Locale>.Instance.GetString("Ui/mainMenu/play/settings/pieceSettingRandom");
             for (int i = 0; i < allHeroBoardPieceIds.Count; i++)
             {
-                array[i + 1] = MotherbrainLocalization.GetHeroTitle(allHeroBoardPieceIds[i]);
+                heroChoiceNames[i + 1] = MotherbrainLocalization.GetHeroTitle(allHeroBoardPieceIds[i]);
             }
             if (hero == 2)
             {
                 this.heroTwoIndex += increment;
                 // This wrap must use the current hero count, because the list is rebuilt on every
                 // call. Any hero value other than 2 or 3 falls through to hero four.
-                this.heroTwoIndex = (this.heroTwoIndex % num + num) % num;
+                this.heroTwoIndex = (this.heroTwoIndex % choiceCount + choiceCount) % choiceCount;
                 if (this.heroTwoIndex == 0)
                 {
                     // Choosing random clears the board piece rather than storing a sentinel id.
@@ -1847,13 +1847,13 @@ namespace Boardgame.Ui.LobbyMenu
                 {
                     this.heroTwoSelect.SetBoardPiece(allHeroBoardPieceIds[this.heroTwoIndex - 1]);
                 }
-                this.view.SetSelectedHero2Text(array[this.heroTwoIndex]);
+                this.view.SetSelectedHero2Text(heroChoiceNames[this.heroTwoIndex]);
                 return;
             }
             if (hero == 3)
             {
                 this.heroThreeIndex += increment;
-                this.heroThreeIndex = (this.heroThreeIndex % num + num) % num;
+                this.heroThreeIndex = (this.heroThreeIndex % choiceCount + choiceCount) % choiceCount;
                 if (this.heroThreeIndex == 0)
                 {
                     this.heroThreeSelect.ResetBoardPiece();
@@ -1862,11 +1862,11 @@ namespace Boardgame.Ui.LobbyMenu
                 {
                     this.heroThreeSelect.SetBoardPiece(allHeroBoardPieceIds[this.heroThreeIndex - 1]);
                 }
-                this.view.SetSelectedHero3Text(array[this.heroThreeIndex]);
+                this.view.SetSelectedHero3Text(heroChoiceNames[this.heroThreeIndex]);
                 return;
             }
             this.heroFourIndex += increment;
-            this.heroFourIndex = (this.heroFourIndex % num + num) % num;
+            this.heroFourIndex = (this.heroFourIndex % choiceCount + choiceCount) % choiceCount;
             if (this.heroFourIndex == 0)
             {
                 this.heroFourSelect.ResetBoardPiece();
@@ -1875,7 +1875,7 @@ namespace Boardgame.Ui.LobbyMenu
             {
                 this.heroFourSelect.SetBoardPiece(allHeroBoardPieceIds[this.heroFourIndex - 1]);
             }
-            this.view.SetSelectedHero4Text(array[this.heroFourIndex]);
+            this.view.SetSelectedHero4Text(heroChoiceNames[this.heroFourIndex]);
         }
 
         public void ShowSkirmishView()
@@ -1919,7 +1919,7 @@ namespace Boardgame.Ui.LobbyMenu
 
         public LevelSequence.GameType GetRandomGameType()
         {
-            LevelSequence.GameType[] array = new LevelSequence.GameType[]
+            LevelSequence.GameType[] gameTypes = new LevelSequence.GameType[]
             {
             LevelSequence.GameType.ElvenQueen,
             LevelSequence.GameType.RatKing,
@@ -1929,7 +1929,7 @@ namespace Boardgame.Ui.LobbyMenu
             };
             // Range with int arguments excludes the upper bound, so this yields 0..4 and can never
             // index past the array.
-            return array[UnityEngine.Random.Range(0, array.Length)];
+            return gameTypes[UnityEngine.Random.Range(0, gameTypes.Length)];
         }
 
         private void QuitGame()
