@@ -107,14 +107,14 @@ namespace Boardgame
 			string path = SavesInfoPath;
 			if (ExistsInStorage(path))
 			{
-				string _json = LoadFromStorage(path);
-				_json = EncryptDecrypt(_json, SECRET_KEY);
+				string saveSlotsJson = LoadFromStorage(path);
+				saveSlotsJson = EncryptDecrypt(saveSlotsJson, SECRET_KEY);
 
 				// A slot index whose hash differs from the one in PlayerPrefs is ignored and
 				// overwritten below with six empty slots, so every save becomes unreachable.
-				if (!verifyHash || PlayerPrefs.GetString(PlayerPrefsHashValue) == GenerateHashFromString(_json))
+				if (!verifyHash || PlayerPrefs.GetString(PlayerPrefsHashValue) == GenerateHashFromString(saveSlotsJson))
 				{
-					saveSlots = JsonUtility.FromJson<SaveSlotInfo>(_json);
+					saveSlots = JsonUtility.FromJson<SaveSlotInfo>(saveSlotsJson);
 					return;
 				}
 			}
