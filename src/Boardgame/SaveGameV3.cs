@@ -486,8 +486,8 @@
 
                 Piece[] monsters = pieceAndTurnController.GetPieces(x => x.IsCreature() && !x.IsPlayer());
 
-                int count2 = monsters.Length;
-                allyMonsters = new AllyMonster[count2];
+                int monsterCount = monsters.Length;
+                allyMonsters = new AllyMonster[monsterCount];
                 for (int i = 0; i < monsters.Length; i++)
                 {
                     Piece monster = monsters[i];
@@ -516,9 +516,9 @@
                     // same thing.
                     if (monster.pieceAI != null && monster.pieceAI.memory.HasAssociatedPieces)
                     {
-                        int count3 = monster.pieceAI.memory.AssociatedPieces.Length;
-                        state.associatedPieces = new int[count3];
-                        for (int j = 0; j < count3; j++)
+                        int associatedPieceCount = monster.pieceAI.memory.AssociatedPieces.Length;
+                        state.associatedPieces = new int[associatedPieceCount];
+                        for (int j = 0; j < associatedPieceCount; j++)
                         {
                             state.associatedPieces[j] = monster.pieceAI.memory.AssociatedPieces[j];
                         }
