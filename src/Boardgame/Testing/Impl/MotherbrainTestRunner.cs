@@ -135,7 +135,7 @@ namespace Boardgame.Testing.Impl
 						// A failed piece setup is logged as a critical error but the case still
 						// runs, so it shows up as failed rather than being skipped.
 						context.GetTestContext().LogError(e.Message + " :: " + testCase.sceneName + "/" + testCase.testName);
-						var flag = context.TestHadCriticalErrors();
+						var hadCriticalErrors = context.TestHadCriticalErrors();
 					}
 					
 					// From here on the seed given by each caller is used.
