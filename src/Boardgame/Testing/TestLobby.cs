@@ -182,9 +182,9 @@ namespace Boardgame.Testing
                     yield break;
                 }
 
-                var after2 = Time.realtimeSinceStartup;
-                if (after2 - before > 0.5f) {
-                    before = after2;
+                var after = Time.realtimeSinceStartup;
+                if (after - before > 0.5f) {
+                    before = after;
                     if (RoomExists(roomName)) {
                         yield return StartCoroutine(JoinExistingRoom(roomName));
                         yield break;
