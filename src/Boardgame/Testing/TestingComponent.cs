@@ -373,8 +373,8 @@ namespace Boardgame.Testing
             var newPos = new Data.IntPoint2D(x, y);
             // The transform, the piece's gridPos and the controller's position map are updated
             // together so that the visuals and both position records agree.
-            var newLocal = BrainTest.gameContext.boardModel.GetLocalPosForTile(newPos);
-            piece.GameObject.transform.localPosition = newLocal;
+            var newLocalPosition = BrainTest.gameContext.boardModel.GetLocalPosForTile(newPos);
+            piece.GameObject.transform.localPosition = newLocalPosition;
             piece.gridPos = piece.gridPos.GetMoveTo(newPos);
             BrainTest.gameContext.pieceAndTurnController.SetPiecePosition(pieceId, newPos);
             pv.RPC(nameof(OnRequestResponse), RpcTarget.All, requestId, 1f);
@@ -451,8 +451,8 @@ namespace Boardgame.Testing
             var p = BrainTest.gameContext.pieceAndTurnController.GetPiece(pieceId, PieceAndTurnController.SearchPiece.All);
             var min = p.gridPos.min;
             // Reports the piece's min grid corner, packed into a single float.
-            var val = Result.SetValueAsPosition(min.x, min.y);
-            pv.RPC(nameof(OnRequestResponse), RpcTarget.All, requestId, val);    
+            var packedPosition = Result.SetValueAsPosition(min.x, min.y);
+            pv.RPC(nameof(OnRequestResponse), RpcTarget.All, requestId, packedPosition);    
         }
 
         /// <summary>
