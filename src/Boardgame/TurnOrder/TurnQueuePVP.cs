@@ -350,8 +350,8 @@ namespace Boardgame.TurnOrder
         }
         public int GetTurnOrderForPiece(int pieceId)
         {
-            var num = GetTotalCount();
-            for (int i = 0; i < num; i++)
+            var totalCount = GetTotalCount();
+            for (int i = 0; i < totalCount; i++)
             {
                 if (GetTurnNodeByIndex(i).id == pieceId)
                 {
