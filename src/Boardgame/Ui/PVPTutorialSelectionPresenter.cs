@@ -105,7 +105,7 @@ namespace Boardgame.Ui
 		/// <summary>
 		/// The view stays visible until game creation succeeds, so a failed start leaves it up.
 		/// </summary>
-		private void OnStartTutorialSuccess(string obj)
+		private void OnStartTutorialSuccess(string roomName)
 		{
 			view.Hide();
 		}
