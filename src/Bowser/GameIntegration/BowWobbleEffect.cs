@@ -32,12 +32,12 @@ namespace Bowser.GameIntegration
             {
                 // Zero until the pull reaches 1 - wobbleRange, then rising linearly to 1 at full
                 // pull; with range 0.2, a pull of 0.9 gives 0.5.
-                float val = Mathf.Max(pulledValue / wobbleRange - (1.0f / wobbleRange - 1), 0);
+                float wobbleAmount = Mathf.Max(pulledValue / wobbleRange - (1.0f / wobbleRange - 1), 0);
 
                 // Renderer.material gives a per-renderer material instance, so other bows are not
                 // affected.
-                this.bowRenderer.material.SetFloat(this.wobbleTension, val * wobbleIntensity);
-                bowStringRenderer.material.SetFloat(this.wobbleTension, val * wobbleIntensity);
+                this.bowRenderer.material.SetFloat(this.wobbleTension, wobbleAmount * wobbleIntensity);
+                bowStringRenderer.material.SetFloat(this.wobbleTension, wobbleAmount * wobbleIntensity);
             }
             else
             {
