@@ -481,10 +481,9 @@ public class Entrypoint : MonoBehaviour, IMultiplayerIntegrationListener, IEntry
 		}
 		GameObject[] rootObjects = scene.GetRootGameObjects();
 		T dataHolder = null;
-		GameObject[] array = rootObjects;
 		// Takes the first root object carrying a T. If none has one, dataHolder stays null and
 		// onLoadBeforeFade receives null.
-		foreach (GameObject go in array)
+		foreach (GameObject go in rootObjects)
 		{
 			dataHolder = go.GetComponent<T>();
 			if (dataHolder != null)
