@@ -145,11 +145,11 @@ namespace Bowser.GameIntegration
                 // Copied per iteration so each lambda captures its own index rather than the final
                 // loop value.
                 int pageIndex = i;
-                var b = new MenuPageSideButton(playerMenuData.pageButtons[pageDataIndices[i]], () =>
+                var sideButton = new MenuPageSideButton(playerMenuData.pageButtons[pageDataIndices[i]], () =>
                 {
                     ShowPage(pageIndex);
                 });
-                pageButtons.Add(b);
+                pageButtons.Add(sideButton);
             }
 
             // Teleporting closes the menu so it does not stay open at a position the player has
