@@ -35,14 +35,14 @@ namespace Boardgame.Ui.HandSettings
             sendBugReportButton.clickCallback = ()=> { RequestSendBugReport?.Invoke(); };
         }
 
-        public void SetButtonVisible(bool flag)
+        public void SetButtonVisible(bool isVisible)
         {
-            sendBugReportButton.gameObject.SetActive(flag);
+            sendBugReportButton.gameObject.SetActive(isVisible);
         }
 
-        public void SetStatusTextVisible(bool flag)
+        public void SetStatusTextVisible(bool isVisible)
         {
-            statusText.gameObject.SetActive(flag);
+            statusText.gameObject.SetActive(isVisible);
         }
 
         public void SetStatusText(string s)
