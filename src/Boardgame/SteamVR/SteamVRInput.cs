@@ -203,9 +203,9 @@ namespace Boardgame.SteamVR
             return buttonForceMap[button];
         }
 
-        public void SetEnabled(bool flag)
+        public void SetEnabled(bool enabled)
         {
-            isEnabled = flag;
+            isEnabled = enabled;
         }
 
         public bool GetEnabled()
