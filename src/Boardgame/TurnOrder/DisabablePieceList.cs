@@ -94,18 +94,18 @@ namespace Boardgame.TurnOrder
         /// </summary>
         public Piece GetPiece(int pieceId, bool includeDisabledPieces = false)
         {
-            var list = this.nodes;
+            var searchedPieces = this.nodes;
             if (!includeDisabledPieces)
             {
                 UpdateCache();
-                list = this.cache;
+                searchedPieces = this.cache;
             }
 
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < searchedPieces.Count; i++)
             {
-                if (list[i].networkID == pieceId)
+                if (searchedPieces[i].networkID == pieceId)
                 {
-                    return list[i];
+                    return searchedPieces[i];
                 }
             }
 
@@ -219,14 +219,14 @@ namespace Boardgame.TurnOrder
         /// <summary>
         /// An unknown ID changes nothing; the cache is then only rebuilt needlessly.
         /// </summary>
-        public void SetIsEnabled(int pieceId, bool flag)
+        public void SetIsEnabled(int pieceId, bool isEnabled)
         {
             this.cacheDirty = true;
             for (int i = 0; i < this.nodes.Count; i++)
             {
                 if (this.nodes[i].networkID == pieceId)
                 {
-                    this.enabled[i] = flag;
+                    this.enabled[i] = isEnabled;
                     return;
                 }
             }
