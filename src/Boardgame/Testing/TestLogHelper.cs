@@ -298,16 +298,16 @@ namespace Boardgame.Testing
             }
         }
 
-        private void ListenForErrors(bool flag)
+        private void ListenForErrors(bool shouldListen)
         {
             // Guards against subscribing twice, which would duplicate every captured error in the
             // log.
-            if (flag == isListeningForErrors)
+            if (shouldListen == isListeningForErrors)
             {
                 return;
             }
             
-            this.isListeningForErrors = flag;
+            this.isListeningForErrors = shouldListen;
             if (isListeningForErrors)
             {
                 //add listener
