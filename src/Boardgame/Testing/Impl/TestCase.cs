@@ -79,9 +79,9 @@ namespace Boardgame.Testing.Impl
 		}
 
 
-		public void SetMockedRandomizerThatAlwaysReturn(float val)
+		public void SetMockedRandomizerThatAlwaysReturn(float alwaysReturn)
 		{
-			mockedRandom = new StubbedRandom(val);
+			mockedRandom = new StubbedRandom(alwaysReturn);
 		}
 
 		public void SetMockedRng(IRnd rngInstance)
