@@ -126,10 +126,10 @@ public class StatusEffectParticlesView : MonoBehaviour, IBoardPieceComponent, St
 		return false;
 	}
 
-	private bool StateIsNotPresent(VisualStatusEffect visualStatus, DataKeys.EffectStateType[] list)
+	private bool StateIsNotPresent(VisualStatusEffect visualStatus, DataKeys.EffectStateType[] states)
 	{
-		for(int i = 0; i < list.Length; ++i) {
-			if(list[i] == visualStatus.type) {
+		for(int i = 0; i < states.Length; ++i) {
+			if(states[i] == visualStatus.type) {
 				return false;
 			}
 		}
