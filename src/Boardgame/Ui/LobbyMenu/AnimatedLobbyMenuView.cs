@@ -756,11 +756,11 @@ namespace Boardgame.Ui.LobbyMenu
 
         private void ToggleMainContent(LobbyMenuController.MenuContent content, bool active)
         {
-            if (pageItems.TryGetValue(content, out var list))
+            if (pageItems.TryGetValue(content, out var contentItems))
             {
-                for (int i = 0; i < list.Count; i++)
+                for (int i = 0; i < contentItems.Count; i++)
                 {
-                    list[i].gameObject.SetActive(active);
+                    contentItems[i].gameObject.SetActive(active);
                 }
             }
         }
