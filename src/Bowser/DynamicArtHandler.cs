@@ -71,9 +71,9 @@ namespace Bowser
                     continue;
                 }
                 
-                var list = GetRandom(numberOfAvailableTextures, numberOfMeshes);
-                dict.Add(type, list);
-                numberOfTextures += list.Count;
+                var textures = GetRandom(numberOfAvailableTextures, numberOfMeshes);
+                dict.Add(type, textures);
+                numberOfTextures += textures.Count;
             }
 
             return (dict, numberOfTextures);
