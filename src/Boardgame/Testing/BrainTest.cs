@@ -96,7 +96,7 @@ namespace Boardgame.Testing
             PieceConfigDTOConfigurer SetVisionRange(int visionRange);
             PieceConfigDTOConfigurer SetMoveRange(int moveRange);
             PieceConfigDTOConfigurer SetAttackDamage(int dmg);
-            PieceConfigDTOConfigurer SetCanOpenDoors(bool flag);
+            PieceConfigDTOConfigurer SetCanOpenDoors(bool canOpenDoors);
             PieceConfigDTOConfigurer SetTileSize(int x, int z);
             PieceConfigDTOConfigurer SetFogOfWarEnabled(bool enabled);
             PieceConfigDTOConfigurer SetTeam(Team? team);

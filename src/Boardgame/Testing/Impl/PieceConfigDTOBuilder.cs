@@ -225,9 +225,9 @@ namespace Boardgame.Testing.Impl
 			return this;
 		}
 
-		public BrainTest.PieceConfigDTOConfigurer SetCanOpenDoors(bool flag)
+		public BrainTest.PieceConfigDTOConfigurer SetCanOpenDoors(bool canOpenDoors)
 		{
-			this.dto.CanOpenDoor = flag;
+			this.dto.CanOpenDoor = canOpenDoors;
 			return this;
 		}
 
