@@ -82,23 +82,23 @@ namespace Boardgame.Ui
         /// </summary>
         public GameObject CloneCurrentHudState()
         {
-            var me = new GameObject("HudElements");
-            me.transform.position = transform.position;
+            var hudRoot = new GameObject("HudElements");
+            hudRoot.transform.position = transform.position;
 
             //
             // Disable this while building.
             //
-            me.SetActive(false);
+            hudRoot.SetActive(false);
 
             Piece piece = MyPiece;
             if (piece == null)
             {
-                return me;
+                return hudRoot;
             }
 
             // Height is adjusted before children are added so they are created under the final
             // root position.
-            AdjustHudHeightToAbovePieceAnimator(piece, me.transform);
+            AdjustHudHeightToAbovePieceAnimator(piece, hudRoot.transform);
 
 
             //
@@ -123,7 +123,7 @@ namespace Boardgame.Ui
                 // nothing.
                 if (statusEffects.Count > 0)
                 {
-                    var statusEffectInfoBox = GameObject.Instantiate(statusEffectInfoBoxesViewPrefab, me.transform);
+                    var statusEffectInfoBox = GameObject.Instantiate(statusEffectInfoBoxesViewPrefab, hudRoot.transform);
                     statusEffectInfoBox.ShowInfoBoxes(statusEffects);
                     statusEffectInfoBox.ExpandInfoBoxes();
                 }
@@ -131,7 +131,7 @@ namespace Boardgame.Ui
 
             if (healthBarController != null)
             {
-                var clone = GameObject.Instantiate(healthBarController.GetCurrentHealthBarView().gameObject, me.transform);
+                var clone = GameObject.Instantiate(healthBarController.GetCurrentHealthBarView().gameObject, hudRoot.transform);
                 // The clone is placed at this instantiator's local position relative to the new
                 // root, not at the original bar's offset.
                 clone.transform.localPosition = transform.localPosition;
@@ -141,7 +141,7 @@ namespace Boardgame.Ui
             GameObject cloneName = null;
             if (pieceNameController != null)
             {
-                cloneName = GameObject.Instantiate(pieceNameController.GetNameView().gameObject, me.transform);
+                cloneName = GameObject.Instantiate(pieceNameController.GetNameView().gameObject, hudRoot.transform);
             }
 
             // Stats view and GrabbedPieceHudController are only added for pieces that are not
@@ -149,15 +149,15 @@ namespace Boardgame.Ui
             if (!piece.IsInteractable())
             {
                 AddPieceStatsToViewModel();
-                var pieceStatsViewClone = GameObject.Instantiate(pieceStatsViewPrefab, me.transform);
+                var pieceStatsViewClone = GameObject.Instantiate(pieceStatsViewPrefab, hudRoot.transform);
 
                 pieceStatsViewClone.UpdateView(pieceStatsViewModel);
 
-                var grabbedPieceHudController = me.AddComponent<GrabbedPieceHudController>();
+                var grabbedPieceHudController = hudRoot.AddComponent<GrabbedPieceHudController>();
                 grabbedPieceHudController.Initialize(pieceStatsViewClone, cloneName);
             }
 
-            return me;
+            return hudRoot;
         }
 
         /// <summary>
