@@ -33,11 +33,11 @@ namespace Boardgame.Testing
         { 
             get
             {
-                List<TestDescr> res = new List<TestDescr>();
+                List<TestDescr> testDescriptions = new List<TestDescr>();
                 List<TestCase> cases = TestSuite.GetIgnoredTestCases();
                 for (int i = 0; i < cases.Count; i++)
                 {
-                    res.Add(new TestDescr()
+                    testDescriptions.Add(new TestDescr()
                     {
                         testScene = cases[i].sceneName, 
                         testCase = cases[i].testName, 
@@ -46,7 +46,7 @@ namespace Boardgame.Testing
                         ex = null});
                 }
 
-                return res;
+                return testDescriptions;
             }
         }
 
