@@ -312,8 +312,8 @@ namespace Boardgame
 
         public BoardPieceId GetRandomSellsword(IRnd rnd)
         {
-            // The result is negative if Next() returns a value whose int cast is negative.
-            return sellswordTypes[(int)rnd.Next() % sellswordTypes.Length]; // Need a modulo here since rnd.Next() can return huge numbers
+            // The result is negative if Next() returns a negative value.
+            return sellswordTypes[rnd.Next() % sellswordTypes.Length]; // Need a modulo here since rnd.Next() can return huge numbers
         }
 
         #region Serialization
