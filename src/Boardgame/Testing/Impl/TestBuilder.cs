@@ -452,14 +452,14 @@ namespace Boardgame.Testing.Impl
                 var tagPieceId = TestTagMapping.GetPieceIdFromTag(tag);
                 if (currentPieceId != tagPieceId)
                 {
-                    var s = currentPieceId.ToString();
+                    var actualPieceText = currentPieceId.ToString();
                     var mayGetCurrentPieceTag = TestTagMapping.GetTagFromPieceId(currentPieceId);
                     // Adds the current piece's tag to the failure text when it has one, otherwise
                     // the bare view id is shown.
                     if (mayGetCurrentPieceTag.HasValue) {
-                        s = $"{mayGetCurrentPieceTag.Value}, with viewId: {s}";
+                        actualPieceText = $"{mayGetCurrentPieceTag.Value}, with viewId: {actualPieceText}";
                     }
-                    throw new BrainTestException("AssertIsPiece viewId mismatch!", tag.ToString() + ", with viewId: " + tagPieceId, s);
+                    throw new BrainTestException("AssertIsPiece viewId mismatch!", tag.ToString() + ", with viewId: " + tagPieceId, actualPieceText);
                 }
             });
         }
