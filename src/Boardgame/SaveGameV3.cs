@@ -216,9 +216,9 @@
                     // several are present, the last one in the list wins, and MinionLevelBoost
                     // maps to 4. For example, [MinionLevel2, Poison, MinionLevelBoost] gives level
                     // 4 and keeps only Poison. With no minion effect the level stays 1.
-                    foreach (var old_se in old.statusEffects)
+                    foreach (var oldEffect in old.statusEffects)
                     {
-                        switch (old_se.effectType)
+                        switch (oldEffect.effectType)
                         {
                             case DataKeys.EffectStateType.MinionLevel1:
                                 minionLevel = 1;
@@ -233,7 +233,7 @@
                                 minionLevel = 4;
                                 continue;
                             default:
-                                statusEffectListConversion.Add(new StatusEffect(old_se.effectType, old_se.duration));
+                                statusEffectListConversion.Add(new StatusEffect(oldEffect.effectType, oldEffect.duration));
                                 break;
                         }
                     }
@@ -382,40 +382,40 @@
 
             public override bool UpgradeSave(BaseSaveGame saveToUpgrade)
             {
-                SaveGameV2 old_sg = (SaveGameV2)saveToUpgrade;
+                SaveGameV2 oldSave = (SaveGameV2)saveToUpgrade;
 
                 //Game State
-                gameType = old_sg.gameType;
-                controlType = old_sg.controlType;
+                gameType = oldSave.gameType;
+                controlType = oldSave.controlType;
 
-                gameConfig = old_sg.gameConfig;
-                currentLevelIndex = old_sg.currentLevelIndex;
-                levelSequenceRandomSeed = old_sg.levelSequenceRandomSeed;
-                mySavePlayerId = old_sg.mySavePlayerId;
+                gameConfig = oldSave.gameConfig;
+                currentLevelIndex = oldSave.currentLevelIndex;
+                levelSequenceRandomSeed = oldSave.levelSequenceRandomSeed;
+                mySavePlayerId = oldSave.mySavePlayerId;
 
                 //Cards
-                cardPowder = old_sg.cardPowder;
+                cardPowder = oldSave.cardPowder;
 
                 //Achievements
-                achievementState = old_sg.achievementState;
+                achievementState = oldSave.achievementState;
 
                 //Game hub data
-                SaveGameV1.GameHubDataV1 ghData = old_sg.gameHubDataV1;
+                SaveGameV1.GameHubDataV1 ghData = oldSave.gameHubDataV1;
                 gameHubData = new GameHubData(ghData.totalGameDuration, ghData.totalPlayersJoined, ghData.totalPlayersDisconnected, ghData.gameID, ghData.previousTotalTurnNumber, ghData.gameMode);
                 
                 //Player and monster state
-                int playerCount = old_sg.players.Length;
+                int playerCount = oldSave.players.Length;
                 players = new PlayerState[playerCount];
                 for (int i = 0; i < playerCount; i++)
                 {
-                    players[i] = UpgradeSaveGameV2ToV3.ConvertPlayersToNewFormat(old_sg.players[i]);
+                    players[i] = UpgradeSaveGameV2ToV3.ConvertPlayersToNewFormat(oldSave.players[i]);
                 }
 
-                int allyCount = old_sg.allyMonsters.Length;
+                int allyCount = oldSave.allyMonsters.Length;
                 allyMonsters = new AllyMonster[allyCount];
                 for (int i = 0; i < allyCount; i++)
                 {
-                    allyMonsters[i] = UpgradeSaveGameV2ToV3.ConvertAllyMonsterToNewFormat(old_sg.allyMonsters[i]);
+                    allyMonsters[i] = UpgradeSaveGameV2ToV3.ConvertAllyMonsterToNewFormat(oldSave.allyMonsters[i]);
                 }
 
                 //done
