@@ -281,10 +281,10 @@ namespace Bowser
                     // Body
                     Vector3 toyPlanarDiff = Vector3.ProjectOnPlane(toyDiff, lookAt.lookAtReference.up);
                     float bodyAngle = Vector3.SignedAngle(lookAt.lookAtReference.forward, toyPlanarDiff.normalized, lookAt.lookAtReference.up);
-                    float posNeg = Mathf.Sign(bodyAngle);
+                    float bodyAngleSign = Mathf.Sign(bodyAngle);
                     // Example: a target 90 degrees to the left with a linear curve and max 90
                     // gives 0.5 * 90 = 45 degrees, negative sign kept.
-                    float bodyParam = lookAt.bodyAngleToValueCurve.Evaluate(Mathf.InverseLerp(0, 180, Mathf.Abs(bodyAngle))) * lookAt.bodyMaxRotationAngle * posNeg;
+                    float bodyParam = lookAt.bodyAngleToValueCurve.Evaluate(Mathf.InverseLerp(0, 180, Mathf.Abs(bodyAngle))) * lookAt.bodyMaxRotationAngle * bodyAngleSign;
                     // Body turn is scaled by the eased weight, so it ramps in over time.
                     lookAt.bodyToRotate.localRotation = Quaternion.Euler(0, bodyParam * lookAt.currentBodyWeight, 0);
 
@@ -310,8 +310,8 @@ namespace Bowser
             var diff = Vector3.Scale(angleFrom - angleTo, axisMask);
             // Sign of zero yields an angle of zero when the two directions agree on the masked
             // axis.
-            int pn = System.Math.Sign(diff.x + diff.y + diff.z);
-            float angle = Vector3.Angle(angleFrom, angleTo) * pn;
+            int angleSign = System.Math.Sign(diff.x + diff.y + diff.z);
+            float angle = Vector3.Angle(angleFrom, angleTo) * angleSign;
             float angle01 = Mathf.InverseLerp(0, 180, Mathf.Abs(angle));
             return (lookAt.flipLookAtAngleSign ? -Mathf.Sign(angle) : Mathf.Sign(angle)) * lookAt.headAngleToValueCurve.Evaluate(angle01);
         }
