@@ -28,24 +28,24 @@ public class DebugRoomList : MonoBehaviour
 		{
 			return;
 		}
-		string text = "Debug roomlist:\n";
+		string listText = "Debug roomlist:\n";
 		// Lists at most 10 rooms.
-		int num = ((rooms.Count <= 10) ? rooms.Count : 10);
-		for (int i = 0; i < num; i++)
+		int shownRoomCount = ((rooms.Count <= 10) ? rooms.Count : 10);
+		for (int i = 0; i < shownRoomCount; i++)
 		{
-			object obj;
+			object floorIndexValue;
 			// Rooms lacking the property show floor index -1 and game type Invalid; a value of
 			// another type throws on the cast.
-			int num2 = (rooms[i].CustomProperties.TryGetValue("fi", out obj) ? ((int)obj) : -1);
-			object obj2;
-			GameType gameType = ((!rooms[i].CustomProperties.TryGetValue("at", out obj2)) ? GameType.Invalid : ((GameType)obj2));
-			text += string.Format("{0} - Floor index {1} Game Type {2} ({3}/{4})\n", new object[] { rooms[i].Name, num2, gameType, rooms[i].PlayerCount, rooms[i].MaxPlayers });
+			int floorIndex = (rooms[i].CustomProperties.TryGetValue("fi", out floorIndexValue) ? ((int)floorIndexValue) : -1);
+			object gameTypeValue;
+			GameType gameType = ((!rooms[i].CustomProperties.TryGetValue("at", out gameTypeValue)) ? GameType.Invalid : ((GameType)gameTypeValue));
+			listText += string.Format("{0} - Floor index {1} Game Type {2} ({3}/{4})\n", new object[] { rooms[i].Name, floorIndex, gameType, rooms[i].PlayerCount, rooms[i].MaxPlayers });
 		}
-		if (num == 0)
+		if (shownRoomCount == 0)
 		{
-			text += "(No public games currently!)";
+			listText += "(No public games currently!)";
 		}
-		this.textField.text = text;
+		this.textField.text = listText;
 	}
 
 	private TextMeshPro textField;
