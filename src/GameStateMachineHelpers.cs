@@ -14,7 +14,7 @@ public static class GameStateMachineHelpers
     {
         PlayerId myPlayerID = gsm.networkController.PlayerID;
         string accountID = gsm.playerDataController.GetAccountID();
-        int num = PlayerHub.AssignSlotToPlayer(myPlayerID, accountID);
+        int slotIndex = PlayerHub.AssignSlotToPlayer(myPlayerID, accountID);
         gsm.UpdateServerProperties();
         MotherbrainPlatform playerPlatform = gsm.playerDataController.GetPlayerPlatform();
         PlayerHub.SetPlayerBackendId(myPlayerID, gsm.playerDataController.GetPlayerBackendId());
@@ -29,7 +29,7 @@ public static class GameStateMachineHelpers
             PlayerHub.SetPlayerNickName(myPlayerID, playerNickName);
         }
 
-        gsm.SetupGameSystems(myPlayerID, num);
+        gsm.SetupGameSystems(myPlayerID, slotIndex);
         gsm.lobby.HideMenu();
         gsm.UpdateRoomCodeSigns();
         gsm.reconnectController.myLastKnownRoomCode = PhotonNetwork.CurrentRoom.Name;
