@@ -65,13 +65,13 @@ public class CreatingGameState : GameState
     /// </summary>
     private void TryCreateRoom()
     {
-        string text = NetworkRoomUtils.GetRandomRoomCode();
+        string roomName = NetworkRoomUtils.GetRandomRoomCode();
         if (gsm.playWithFriendsController.CheckState(out string roomCode))
         {
-            text = roomCode;
+            roomName = roomCode;
         }
 
-        PhotonNetwork.CreateRoom(text, roomOptions);
+        PhotonNetwork.CreateRoom(roomName, roomOptions);
     }
 
     /// <summary>
@@ -93,7 +93,7 @@ public class CreatingGameState : GameState
             canGoBackToMenu = false;
             // On this return code a random code is retried with a fresh one; a fixed friends code
             // cannot be retried, so the state goes back to the menu.
-            if (returnCode == 32766)
+            if (returnCode == ErrorCode.GameIdAlreadyExists)
             {
                 if (!gsm.playWithFriendsController.CheckState(out var _))
                 {

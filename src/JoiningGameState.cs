@@ -129,9 +129,7 @@ public class JoiningGameState : GameState
         if (!UserHasRequestedToCancel() && !goingBackToMenuState)
         {
             canGoBackToMenu = false;
-            short num = returnCode;
-            string text = message;
-            Prototyping.RG.Log("Connection", $"OnPhotonJoinRoomFailed err: '{num}', msg: '{text}'");
+            Prototyping.RG.Log("Connection", $"OnPhotonJoinRoomFailed err: '{returnCode}', msg: '{message}'");
             // A matchmaking code failed while more codes are queued, so the next one is tried.
             if (string.IsNullOrEmpty(gsm.joinRoomCode) && (LobbyMatchmakingController?.HasRoomCode ?? false))
             {
@@ -149,7 +147,7 @@ public class JoiningGameState : GameState
             }
 
             // The group's room code names no room yet: this member hosts it (CreatingGameState takes the group's code) with the join's control type, as CreateGame sets it.
-            if (gsm.playWithFriendsController.CheckState(out string groupRoomCode) && groupRoomCode == gsm.joinRoomCode && num == ErrorCode.GameDoesNotExist)
+            if (gsm.playWithFriendsController.CheckState(out string groupRoomCode) && groupRoomCode == gsm.joinRoomCode && returnCode == ErrorCode.GameDoesNotExist)
             {
                 gsm.createGameMode = CreateGameMode.Private;
                 GameHub.SetControlType(gsm.levelSequence.controlType);
@@ -161,7 +159,7 @@ public class JoiningGameState : GameState
             }
 
             gsm.cameraFadeController.FadeIn();
-            gsm.onJoinedRoomFailure?.Invoke(num);
+            gsm.onJoinedRoomFailure?.Invoke(returnCode);
             gsm.onCreateGameFailure?.Invoke();
             gsm.GoToState(gsm.menuState);
         }
