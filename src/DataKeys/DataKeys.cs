@@ -644,7 +644,7 @@ namespace DataKeys
         OilLamp = 14,
         ScabRat = 16,
         GiantSlime = 17,
-        // @CU-bsg8hw9t0: GoblinMadUn naming fix 
+        // GoblinMadUn naming fix 
         GoblinMadUn = 18,
         GoblinChieftan = 19,
         GoblinFighter = 20,
@@ -859,7 +859,7 @@ namespace DataKeys
     /// </summary>
     public enum EffectStateType
     {
-        // @CU-p8v3fg7b9: Undefined is overlapping with MarkOfLeekCurse 
+        // Undefined is overlapping with MarkOfLeekCurse 
         Undefined = 999,
 
         // Permanent states
@@ -930,7 +930,7 @@ namespace DataKeys
 
         // Level 40
         StolenGold = 42, //(Books & Corpse ~ Darkvines thief)
-        // @CU-x54ewy7r: [Card Collection] Add card quality debuff effect to missions in rewards and when bowser steals cards 
+        // [Card Collection] Add card quality debuff effect to missions in rewards and when bowser steals cards 
         StolenCard = 43, //(Books & Corpse ~ Darkvines thief)
         Petrified = 44,
 
@@ -996,7 +996,7 @@ namespace DataKeys
         Venom = 71, //Applyes damage per turn
 
         Untargetable = 72,
-        // @CU-2vpx9mht6: Add Luck and Extra Action potions to potion pool and to unit generation (drops and merchant for castle); add/update logic behind each potion
+        // Add Luck and Extra Action potions to potion pool and to unit generation (drops and merchant for castle); add/update logic behind each potion
         Luck = 73,
         /// <summary>
         /// 74 is skipped between Luck and ExtraAction.
@@ -1072,7 +1072,7 @@ namespace DataKeys
         TownBossHP50 = 116,
 
         // Please don't reuse this enum, needed because of scripted setup
-        //@CU-8689zktr7: [Boss Behaviour] Fix infinite loop in which HandSmash -> BareHand Strategy -> Xpiece -> End Turn triggers more Smash actions
+        // [Boss Behaviour] Fix infinite loop in which HandSmash -> BareHand Strategy -> Xpiece -> End Turn triggers more Smash actions
         BossHandSpawnableTarget = 117,
         ActionPreventedInfinite = 118,
 
@@ -1088,10 +1088,10 @@ namespace DataKeys
         BossHandsDeathCooldown = 124,
         UnitSpawnCounter = 125,
 
-        // @CU-21010hewb: [Sellsword][Arbalestier] Add additional sellswords effects (minion level 1 and 2, weaken 2 turns, 4 new ability cooldown immunities) for 60s-played levels and 600s- respectively
+        // [Sellsword][Arbalestier] Add additional sellswords effects (minion level 1 and 2, weaken 2 turns, 4 new ability cooldown immunities) for 60s-played levels and 600s- respectively
         Weaken2Turns = 126,
 
-        // @CU-21012g47n: [Sellsword][Death hand] Cut a hand's death to two per boss, if two hands are dead the hand to be dead has 2 turn respawn cooldown
+        // [Sellsword][Death hand] Cut a hand's death to two per boss, if two hands are dead the hand to be dead has 2 turn respawn cooldown
         ElvenHand1RespawnCooldown = 127,
         ElvenHand2RespawnCooldown = 128,
         ElvenHand3RespawnCooldown = 129,
@@ -1099,7 +1099,7 @@ namespace DataKeys
         HandsActivated = 131,
         BerserkHandsActivated = 132,
 
-        // @CU-8689dv75t: [Sellsword] Fix Charge being blocked by object tracked by loss of first hit
+        // [Sellsword] Fix Charge being blocked by object tracked by loss of first hit
         DeflectionBarrier = 133,
 
         GrappledByTotem = 134,
@@ -1123,7 +1123,7 @@ namespace DataKeys
     /// </summary>
     public struct PlayerCosmetics
     {
-        // @CU-8tx1bm0nx: [New PvP Bases] Create more PvP Bases
+        // [New PvP Bases] Create more PvP Bases
         public GuardianCosmetic guardianCosmetic;
         public HunterCosmetic hunterCosmetic;
         public AssassinCosmetic assasinCosmetic;
@@ -1320,8 +1320,8 @@ namespace DataKeys
     public enum MaskCosmetic
     {
         // Skin 1
-        // @CU-n4q9th38: [New PvP Bases] Change the crest masks 
-        // @CU-1ne765ckz: Create All-Avatar crest at higher level
+        // [New PvP Bases] Change the crest masks 
+        // Create All-Avatar crest at higher level
         Default = 0,
         /// <summary>
         /// Each class has a run of four: the plain material, then copper, silver and wood, in that
@@ -1346,16 +1346,16 @@ namespace DataKeys
         GuardianAllAvatarMatCopper = 14,
         GuardianAllAvatarMatSilver = 15,
         GuardianAllAvatarMatWood = 16,
-        // @CU-cykqwj7r5: Add Rekks' Skull cosmetic,
+        // Add Rekks' Skull cosmetic,
         RekksSkull = 17,
 
-        // @CU-u63b4uj9: [Hands of Jabrah] Add "The Prankster" Mask 
+        // [Hands of Jabrah] Add "The Prankster" Mask 
         ThePrankster = 18,
 
-        // @CU-m62qu8t1: [Cyclops Quest] Hand the Cyclops Mask to Jabrah
+        // [Cyclops Quest] Hand the Cyclops Mask to Jabrah
         CyclopsMask = 19,
 
-        // @CU-cbn7rvj6: [Bard/Warlock Masks] Create 4 hard currency masks for Bard/Warlock
+        // [Bard/Warlock Masks] Create 4 hard currency masks for Bard/Warlock
         BardAvatarBronze = 20,
         BardAvatarSilver = 21,
         BardAvatarGold = 22,
@@ -1365,7 +1365,7 @@ namespace DataKeys
         WarlockAvatarGold = 26,
         WarlockAvatarWood = 27,
 
-        // @CU-cbn93pnay: [More mask quests] Anthology Quest: Save the Expedition and start a business partnership with Jabrah
+        // [More mask quests] Anthology Quest: Save the Expedition and start a business partnership with Jabrah
         GuardianAvatarKintsugi = 28,
         HunterAvatarKintsugi = 29,
         SorcererAvatarKintsugi = 30,
@@ -1449,10 +1449,10 @@ namespace DataKeys
         BlackMetalGlove,
         PlayerGloveSilver,
         PlayerArmoredGlove,
-        // @CU-8aqbm6626: Add gorilla glove to hands of jabrah
+        // Add gorilla glove to hands of jabrah
         FanjaHand,
         ArcherGlove = 7,
-        // @CU-8at5gk950: Add Cana glove cosmetics
+        // Add Cana glove cosmetics
         CanaGlove = 10,
         // None - Used as a default value to make sure all cosmetics are filled (no null references)
         None = 999
@@ -1497,10 +1497,10 @@ namespace DataKeys
         Hunter = 7,
         Jade = 8,
         Leather = 9,
-        // @CU-1hu04d97t: [Marble dice] Marble Dice (over brick oven)
+        // [Marble dice] Marble Dice (over brick oven)
         Marble = 10,
         Purple = 11,
-        // @CU-1hu02mkth: [rainbow dice] shader for rainbow dice
+        // [rainbow dice] shader for rainbow dice
         Rainbow = 12,
         Red = 13,
         Silver = 14,
