@@ -161,11 +161,11 @@ namespace Bowser.PaintingRoom
 
                 // Progress from 0 to 1 for the confirm circle; for example, 1 of 3 seconds left
                 // shows about 0.67.
-                float val = 1.0f - Mathf.Clamp01(fillBucket.fillTimer / fillBucket.fillTime);
+                float confirmProgress = 1.0f - Mathf.Clamp01(fillBucket.fillTimer / fillBucket.fillTime);
                 var renderer = fillBucket.holdToConfirmCircle;
 
                 renderer.GetPropertyBlock(materialPropertyBlock);
-                materialPropertyBlock.SetFloat(progressShaderProperty, val);
+                materialPropertyBlock.SetFloat(progressShaderProperty, confirmProgress);
                 renderer.SetPropertyBlock(materialPropertyBlock);
 
                 if (fillBucket.fillTimer <= 0)
