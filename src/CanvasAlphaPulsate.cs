@@ -5,7 +5,7 @@ public class CanvasAlphaPulsate : MonoBehaviour
 {
 
     CanvasGroup canvasGroup;
-    float cnt;
+    float pulsePhase;
     float pulseSpeed = 0.03f;
 
     void Awake()
@@ -15,15 +15,15 @@ public class CanvasAlphaPulsate : MonoBehaviour
 
     void OnEnable()
     {
-        cnt = 0;
+        pulsePhase = 0;
     }
 
     void Update()
     {
         // Alpha runs from 0 to 1 and starts at 0.5 after each enable. Steps are per frame, so one
         // cycle takes about 209 frames.
-        float val = (Mathf.Sin(cnt) + 1.0f) / 2.0f;
-        cnt += pulseSpeed;
-        canvasGroup.alpha = val;
+        float alpha = (Mathf.Sin(pulsePhase) + 1.0f) / 2.0f;
+        pulsePhase += pulseSpeed;
+        canvasGroup.alpha = alpha;
     }
 }
