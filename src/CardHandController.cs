@@ -73,26 +73,26 @@ public class CardHandController : StartupBehaviour, ICardHandController
         /// </summary>
         public Item GetInventoryItem(int i)
         {
-            int count0 = consumables.Count;
-            int count1 = count0 + abilities.Count;
-            int count2 = count1 + replenishables.Count;
-            int count3 = count2 + highSortingPriority.Count;
+            int consumablesEnd = consumables.Count;
+            int abilitiesEnd = consumablesEnd + abilities.Count;
+            int replenishablesEnd = abilitiesEnd + replenishables.Count;
+            int priorityEnd = replenishablesEnd + highSortingPriority.Count;
 
-            if (i < count0)
+            if (i < consumablesEnd)
             {
                 return consumables[i];
             }
-            else if (i < count1)
+            else if (i < abilitiesEnd)
             {
-                return abilities[i - count0];
+                return abilities[i - consumablesEnd];
             }
-            else if (i < count2)
+            else if (i < replenishablesEnd)
             {
-                return replenishables[i - count1];
+                return replenishables[i - abilitiesEnd];
             }
-            else if (i < count3)
+            else if (i < priorityEnd)
             {
-                return highSortingPriority[i - count2];
+                return highSortingPriority[i - replenishablesEnd];
             }
             else
             {
@@ -456,11 +456,11 @@ public class CardHandController : StartupBehaviour, ICardHandController
         // A wrist stays up while the dot of its side axis with the avatar's up is above 0.6, the
         // same threshold GetDisplayToShow uses to open the hand. The right hand uses the negated
         // axis because it is mirrored.
-        float ll = 0.6f;
+        float wristUpThreshold = 0.6f;
         if (currentCardHandDisplay == CardHandView.Display.LeftHand)
-            return (ll > Vector3.Dot(leftHandTransform.right, upVector));
+            return (wristUpThreshold > Vector3.Dot(leftHandTransform.right, upVector));
         else
-            return ll > Vector3.Dot(-rightHandTransform.right, upVector);
+            return wristUpThreshold > Vector3.Dot(-rightHandTransform.right, upVector);
     }
 	public CardHandView.Display GetDisplayToShow () {
         if(!gameContext.gameStateMachine.HasRoomSession())
