@@ -241,7 +241,7 @@ public class CardShopController
     // offers, while the same player on the same floor gets the same roll again. Both %
     // int.MaxValue steps keep the sum below int.MaxValue, but a negative hash or device value
     // leaves a negative result.
-    int seed = (GameHub.CurrentFloorIndex * 200 + (int)GameHub.GameID + (deviceSeed + ((object)playerDataController.GetAccountID()).GetHashCode() % int.MaxValue)) % int.MaxValue;
+    int seed = (GameHub.CurrentFloorIndex * 200 + (int)GameHub.GameID + (deviceSeed + playerDataController.GetAccountID().GetHashCode() % int.MaxValue)) % int.MaxValue;
     if (gameContext.pieceAndTurnController.TryGetPlayerIdFromPieceId(pieceID, out PlayerId ownerId))
     {
       // IndexOf returns -1 when the piece is not in the owner's list, which subtracts 4711 from

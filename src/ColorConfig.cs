@@ -230,7 +230,7 @@ public class ColorConfig : ScriptableObject
             // Player3. Slot and piece index are added, so slot 1 with piece 1 also lands on
             // Player3. Reordering or inserting enum values before Player1 shifts every player
             // colour.
-            return this.GetColorForPieceNameFromType((PieceType)((int)numberOfPieceTypeValuesBeforePlayer1 + playerSlotID + playerPieceIndex));
+            return this.GetColorForPieceNameFromType((PieceType)(numberOfPieceTypeValuesBeforePlayer1 + playerSlotID + playerPieceIndex));
         }
     }
 
