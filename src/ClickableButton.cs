@@ -144,10 +144,10 @@ public class ClickableButton : MonoBehaviour, IBasicButton, IClickCallback
         }
         else
         {
-            var texts2 = GetComponentsInChildren<Text>(true);
-            if (texts2.Length == 1)
+            var legacyTexts = GetComponentsInChildren<Text>(true);
+            if (legacyTexts.Length == 1)
             {
-                buttonText = texts2[0];
+                buttonText = legacyTexts[0];
                 hasTextField = true;
             }
         }
