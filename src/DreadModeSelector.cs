@@ -83,8 +83,7 @@ public class DreadModeSelector : MonoBehaviour
         // The scene's "DreadItem" child becomes the template; it stays hidden and only its clones
         // are shown.
         CreateDreadItem(Find.ChildByName(this, "DreadItem"), ref dreadItemTemplate);
-        var template = dreadItemTemplate;
-        template.holder.SetActive(false);
+        dreadItemTemplate.holder.SetActive(false);
 
         items = new DreadItem[ITEMS_PER_PAGE];
 
@@ -150,9 +149,7 @@ public class DreadModeSelector : MonoBehaviour
         nextPage.gameObject.SetActive(page < maxPages - 1);
         pageText.text = string.Format("Page {0}/{1}", currentPage + 1, maxPages);
 
-        var template = dreadItemTemplate;
-
-        GameObject holder = template.holder;
+        GameObject holder = dreadItemTemplate.holder;
 
         Transform parent = holder.transform.parent;
         Vector3 localPosition = holder.transform.localPosition;
