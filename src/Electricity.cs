@@ -104,10 +104,10 @@ public partial class Electricity : GameplaySequence
         {
            return electricitySettings.GetPossibleStartingPoints(abilityContext);
         }
-        List<IntPoint2D> res = new List<IntPoint2D>();
+        List<IntPoint2D> startingPoints = new List<IntPoint2D>();
         // By default the chain starts only at the ability's target tile.
-        res.Add(new IntPoint2D(abilityContext.targetTile.x, abilityContext.targetTile.y));
-        return res;
+        startingPoints.Add(new IntPoint2D(abilityContext.targetTile.x, abilityContext.targetTile.y));
+        return startingPoints;
     }
 
 
@@ -267,16 +267,16 @@ public partial class Electricity : GameplaySequence
 
                     for (int i = 0; i < edges.Count; i++)
                     {
-                        var em = edges[i].Other(n);
+                        var otherNode = edges[i].Other(n);
                         // Dead-target edges carry distance -1, so this check must come before the
                         // distance filter.
-                        if (!em.alive) continue; //target node must be ""alive"" for edge to be valid
+                        if (!otherNode.alive) continue; //target node must be ""alive"" for edge to be valid
                         if (!edges[i].hasVisibility) continue;
                         if (edges[i].tileSqrDist > maxSqrDist) continue;
                         if (edges[i].HeightDifference > maxTileHeightDifference) continue;
 
-                        float weight = GetNodeRandomWeight(em.nodeType, em.coord, em.isWet, edges[i].tileSqrDist, sqaredabsSquareDist, generation, rng, gameContext.pieceAndTurnController);
-                        rand.Add(em, weight);
+                        float weight = GetNodeRandomWeight(otherNode.nodeType, otherNode.coord, otherNode.isWet, edges[i].tileSqrDist, sqaredabsSquareDist, generation, rng, gameContext.pieceAndTurnController);
+                        rand.Add(otherNode, weight);
                     }
 
 

@@ -31,13 +31,13 @@ namespace Electricity
 			{
 				// Other nodes weigh (1, or 5 if wet) × (maxSqrDist − sqrDist): with max 9 and
 				// distance 4, dry gives 5 and wet gives 25. A node at the max distance gets 0.
-				float val = 1f;
+				float weight = 1f;
 				if (isWet)
 				{
-					val += 4;
+					weight += 4;
 				}
-				val *= (maxSqrDist - sqrDist);
-				return val;
+				weight *= (maxSqrDist - sqrDist);
+				return weight;
 			}
 		}
 		public override int GetNumberOfSubLightingsFromHit(ElectricTarget hitObject, IntPoint2D tile, bool isWet, int generation, IRnd rng, bool criticalHit)

@@ -16,13 +16,13 @@ namespace Electricity
 		{
 			// Dry nodes weigh maxSqrDist − sqrDist and wet ones five times that; nodes at the max
 			// distance get 0.
-			float val = 1f;
+			float weight = 1f;
 			if (isWet)
 			{
-				val += 4;
+				weight += 4;
 			}
-			val *= (maxSqrDist - sqrDist);
-			return val;
+			weight *= (maxSqrDist - sqrDist);
+			return weight;
 		}
 		public override int GetNumberOfSubLightingsFromHit(ElectricTarget hitObject, IntPoint2D tile, bool isWet, int generation, IRnd rng, bool criticalHit)
 		{
