@@ -61,13 +61,13 @@ public class GameDataAPI : MonoBehaviour
                 continue;
             }
 
-            var l = new List<T>(originalData.Count);
+            var derivedObjects = new List<T>(originalData.Count);
             foreach (var originalObj in originalData)
             {
-                l.Add(ApplyOverride(cfg, originalObj));
+                derivedObjects.Add(ApplyOverride(cfg, originalObj));
             }
 
-            result.Add(cfg, l);
+            result.Add(cfg, derivedObjects);
         }
 
         return result;
@@ -89,16 +89,15 @@ public class GameDataAPI : MonoBehaviour
                 continue;
             }
 
-            var l = new Dictionary<Key, T>(originalData.Count);
-            foreach (var t in originalData)
+            var derivedByKey = new Dictionary<Key, T>(originalData.Count);
+            foreach (var originalObj in originalData)
             {
-                var originalObj = t;
                 var derivedObj = ApplyOverride(cfg, originalObj);
                 var key = (Key)System.Array.Find(derivedObj.GetType().GetFields(), f => f.FieldType == typeof(Key)).GetValue(derivedObj);
-                l.Add(key, derivedObj);
+                derivedByKey.Add(key, derivedObj);
             }
 
-            result.Add(cfg, l);
+            result.Add(cfg, derivedByKey);
         }
 
         return result;
