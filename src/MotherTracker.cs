@@ -245,9 +245,8 @@ public static partial class MotherTracker
     private static string GetBoardPieceIdFromHeroId(int heroId)
     {
         foreach (var playerInfo in gameContext.gameStateMachine.RoomSession.PvpSession.GetPlayersInSession())
-        foreach (var info in playerInfo.pieces)
+        foreach (var pieceInfo in playerInfo.pieces)
         {
-            var pieceInfo = info;
             if (gameContext.gameStateMachine.RoomSession.PvpSession.GetHeroId(pieceInfo.networkId) == heroId)
             {
                 return pieceInfo.pieceId.ToString();
