@@ -1013,9 +1013,9 @@ public class MotherbrainInputConsole : MonoBehaviour
                     SerializableEvents.SerializableEvent.CreatePieceSpawned(spawns, 0f));
                 break;
             case "spawnWizardBoss":
-                var t1 = Boardgame.Board.TransientBoardState.CreateTransientBoardState(gameContext.boardModel, gameContext.pieceAndTurnController);
+                var boardState = Boardgame.Board.TransientBoardState.CreateTransientBoardState(gameContext.boardModel, gameContext.pieceAndTurnController);
                 var wizardBossPieceSpawn = new PieceSpawnSettings(DataKeys.BoardPieceId.WizardBoss, BoardEntities.Team.Two)
-                    .FindFreeSpawnTile(new TileRect(19, 19, 1), gameContext.gameDataAPI, ref t1, gameContext.boardModel)
+                    .FindFreeSpawnTile(new TileRect(19, 19, 1), gameContext.gameDataAPI, ref boardState, gameContext.boardModel)
                     .AddEffectState(DataKeys.EffectStateType.Invisible)
                     .SetHasBloodhound(PieceSpawnSettings.BloodHoundStatus.EnableAndWakeUp)
                     .SetNetworkId(gameContext.networkController.AllocateNetworkID());
@@ -1035,14 +1035,14 @@ public class MotherbrainInputConsole : MonoBehaviour
                 }
                 break;
             case "indicateRealWizard":
-                var test = gameContext.pieceAndTurnController.Pieces(PieceAndTurnController.SearchPiece.All);
-                foreach (Piece p in test)
+                var piecesToCheck = gameContext.pieceAndTurnController.Pieces(PieceAndTurnController.SearchPiece.All);
+                foreach (Piece p in piecesToCheck)
                 {
                     if (p.boardPieceId == DataKeys.BoardPieceId.WizardBoss &&
                         !p.HasEffectState(DataKeys.EffectStateType.WizardDoppelganger))
                     {
-                        Vector3 position2 = gameContext.boardModel.GetLocalPosForTile(p.gridPos.min);
-                        VFXExtensions.Play(DataKeys.VFXId.PflashBangHit, position2);
+                        Vector3 bossPosition = gameContext.boardModel.GetLocalPosForTile(p.gridPos.min);
+                        VFXExtensions.Play(DataKeys.VFXId.PflashBangHit, bossPosition);
                     }
                 }
                 break;
@@ -1414,13 +1414,13 @@ public class MotherbrainInputConsole : MonoBehaviour
 
             p.effectSink.AddStatusEffect(DataKeys.EffectStateType.God, -1, true);
 
-            Stats.Type st = Stats.Type.Speed;
+            Stats.Type speedStat = Stats.Type.Speed;
             int max;
-            p.effectSink.TryGetStatMax(st, out max);
+            p.effectSink.TryGetStatMax(speedStat, out max);
             int min;
-            p.effectSink.TryGetStatMin(st, out min);
-            int newSpeed = Mathf.Clamp(p.GetStat(st) + 3, min, max);
-            p.SetStatAbsoluteValue(st, newSpeed);
+            p.effectSink.TryGetStatMin(speedStat, out min);
+            int newSpeed = Mathf.Clamp(p.GetStat(speedStat) + 3, min, max);
+            p.SetStatAbsoluteValue(speedStat, newSpeed);
 
         }
 
