@@ -27,15 +27,15 @@ public class NonVRCardIcons : MonoBehaviour
         
         // This is half the total row width. For example, with width 10, space 2 and 3 icons, it is
         // (36-2)/2=17.
-        float yOffset = ((float) count * (iconWidth + iconSpace) - iconSpace) / 2f;
-        List<float> list = new List<float>(count);
+        float halfRowWidth = ((float) count * (iconWidth + iconSpace) - iconSpace) / 2f;
+        List<float> iconCenters = new List<float>(count);
         // Icon centers start at half a width and step by width plus space. With the numbers above
         // they are 5, 17, 29, which shift to -12, 0, 12.
-        float num = iconWidth * 0.5f;
+        float iconCenter = iconWidth * 0.5f;
         for (int i = 0; i < count; i++)
         {
-            list.Add(num);
-            num += iconWidth + iconSpace;
+            iconCenters.Add(iconCenter);
+            iconCenter += iconWidth + iconSpace;
         }
         
         for (int j = 0; j < count; j++)
@@ -44,7 +44,7 @@ public class NonVRCardIcons : MonoBehaviour
             // Each type maps to a single pooled icon, so two entries of the same type, or several
             // unknown types, share one icon; the last one written wins.
             NonVRCardIcon cardIcon = GetCardIcon(cardIconData.iconType);
-            cardIcon.transform.localPosition = new Vector3(list[j] - yOffset, 0f, 0f);
+            cardIcon.transform.localPosition = new Vector3(iconCenters[j] - halfRowWidth, 0f, 0f);
             cardIcon.iconText.text = cardIconData.text;
             cardIcon.gameObject.SetActive(true);
         }
