@@ -72,8 +72,8 @@ public class NonVrPVPPostGameView : PVPPostGameViewBase
             headerText.text = headerText.text.Insert(0, "\nRan out of rounds\n");
         }
 
-        string names1 = "TEAM ONE \n";
-        string names2 = "TEAM TWO \n";
+        string teamOneText = "TEAM ONE \n";
+        string teamTwoText = "TEAM TWO \n";
         
 
         // Players on Team.None are left out of both lists, so spectators never appear in the team
@@ -83,12 +83,12 @@ public class NonVrPVPPostGameView : PVPPostGameViewBase
             switch (player.team)
             {
                 case Boardgame.BoardEntities.Team.One:
-                    names1 += player.nickName;
-                    names1 += "\n";
+                    teamOneText += player.nickName;
+                    teamOneText += "\n";
                     break;
                 case Boardgame.BoardEntities.Team.Two:
-                    names2 += player.nickName;
-                    names2 += "\n";
+                    teamTwoText += player.nickName;
+                    teamTwoText += "\n";
                     break;
                 case Boardgame.BoardEntities.Team.None:
                     break;
@@ -96,11 +96,11 @@ public class NonVrPVPPostGameView : PVPPostGameViewBase
         }
         
         // Wins go after a blank line below the names; for example "TEAM ONE \nAna\n\nWins:2".
-        names1 += "\nWins:" + stats.team1Wins;
-        names2 += "\nWins:" + stats.team2Wins;
+        teamOneText += "\nWins:" + stats.team1Wins;
+        teamTwoText += "\nWins:" + stats.team2Wins;
         
-        team1Stats.text = names1;
-        team2Stats.text = names2;
+        team1Stats.text = teamOneText;
+        team2Stats.text = teamTwoText;
     }
 
     public override void Show()
