@@ -936,16 +936,16 @@ public class CardHandController : StartupBehaviour, ICardHandController
         }
 
         Grabbable closestCard = null;
-        float closestDistanceSqr = float.MaxValue;
+        float closestDistance = float.MaxValue;
 
         foreach(var c in cards)
         {
-            // Compares plain distances despite the variable's name. When cards exist it always
+            // Compares plain distances. When cards exist it always
             // returns true, with the nearest one.
             var currentDistance = Vector3.Distance(c.transform.position, pos);
-            if(currentDistance < closestDistanceSqr)
+            if(currentDistance < closestDistance)
             {
-                closestDistanceSqr = currentDistance;
+                closestDistance = currentDistance;
                 closestCard = c;
             }
         }
