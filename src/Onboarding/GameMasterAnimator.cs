@@ -17,9 +17,9 @@ namespace Onboarding
         private GameContext gameContext;
 
         /// <summary>
-        /// Despite the name, this is assigned as a layer index (layer 2), not used as a bit mask.
+        /// Assigned as a layer index (layer 2), not used as a bit mask.
         /// </summary>
-        public const int gameMasterMask = 1 << 1;
+        public const int gameMasterLayer = 1 << 1;
 
         [SerializeField]
         private GameObject gameMasterSkin;
@@ -72,7 +72,7 @@ namespace Onboarding
             // leaves out.
             Renderer[] renderers = GetComponentsInChildren<Renderer>();
             foreach (Renderer r in renderers)
-                r.gameObject.layer = gameMasterMask;
+                r.gameObject.layer = gameMasterLayer;
 
             // Unsubscribed in OnDestroy, since the static event would otherwise keep this instance
             // alive after it is gone.
