@@ -674,13 +674,13 @@ namespace Bowser.PaintingRoom
 		private void BlitTexturePatch(int patchIndex)
 		{
 			// The patch's row and column are converted to a normalized offset. For example, patch
-			// 17 with 16 subdivisions gives ax = 1, ay = 1, offset (0.0625, 0.0625) and size
+			// 17 with 16 subdivisions gives patchX = 1, patchY = 1, offset (0.0625, 0.0625) and size
 			// 0.0625.
-			int ax = patchIndex % renderPatchSubdivisions;
-			int ay = patchIndex / renderPatchSubdivisions;
+			int patchX = patchIndex % renderPatchSubdivisions;
+			int patchY = patchIndex / renderPatchSubdivisions;
 			float widthHeightRatio = 1f / renderPatchSubdivisions;
 			Vector2 patchSizeNormalized = Vector2.one * widthHeightRatio;
-			Vector2 patchOffsetNormalized = new Vector2(ax * widthHeightRatio, ay * widthHeightRatio);
+			Vector2 patchOffsetNormalized = new Vector2(patchX * widthHeightRatio, patchY * widthHeightRatio);
 
 			// _AreaParams => xy:OFFSET, zw:SIZE
 			copyPatchMaterialInstance.SetVector("_AreaParams", new Vector4(patchOffsetNormalized.x, patchOffsetNormalized.y, patchSizeNormalized.x, patchSizeNormalized.y));
