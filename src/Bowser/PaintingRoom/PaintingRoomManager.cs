@@ -149,7 +149,7 @@ namespace Bowser.PaintingRoom
             List<ToolData> paintingTools = new List<ToolData>();
             List<PaletteToolData> paletteTools = new List<PaletteToolData>();
             miniaturesShelves = new List<MiniatureShelfData>();
-            List<GrabbableData> transplabels = new List<GrabbableData>();
+            List<GrabbableData> canvasBaseGrabbables = new List<GrabbableData>();
             List<FillBucketData> fillBucketsData = new List<FillBucketData>();
             List<FillBucketData> paintThinnersData = new List<FillBucketData>();
             List<EyeDropperData> eyeDroppersData = new List<EyeDropperData>();
@@ -177,7 +177,7 @@ namespace Bowser.PaintingRoom
 
                 miniaturesShelves.Add(tableSlot.miniatureShelf);
 
-                transplabels.Add(tableSlot.modelBase.grabbable);
+                canvasBaseGrabbables.Add(tableSlot.modelBase.grabbable);
                 fillBucketsData.Add(tableSlot.fillBucketData);
                 eyeDroppersData.Add(tableSlot.eyeDropperData);
                 heightAdjustHandles.Add(tableSlot.heightAdjustHandleData);
@@ -186,7 +186,7 @@ namespace Bowser.PaintingRoom
             }
 
             canvasSpawner = new CanvasSpawner(data.canvasSpawnerData, modelBasesData, canvasHandler);
-            miniatureShelfHandler = new MiniatureShelfHandler(miniaturesShelves, data.canvasSpawnerData.modelPrefabs, transplabels,
+            miniatureShelfHandler = new MiniatureShelfHandler(miniaturesShelves, data.canvasSpawnerData.modelPrefabs, canvasBaseGrabbables,
                 grabbableHandler, localPlayer, SwitchCanvasForLocalPlayer, tracking);
             paintingToolsHandler = new PaintingToolsHandler(paintingTools, grabbableHandler, colorManager, localPlayer, this.syncedSlotColors);
 
