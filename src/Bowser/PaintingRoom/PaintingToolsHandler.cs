@@ -39,7 +39,7 @@ namespace Bowser.PaintingRoom
                 // Tools start ungrabbable until EnableTool is called.
                 tool.grabbable.localGrabbingEnabled = false;
                 tool.grabbable.observableProxy.AddHandlerTarget(this, tool);
-                tool.grabbable.OnGrabBegin += (LocalPlayer b, RGXR_Device hand) => OnToolGrabBegin(tool, b, hand, paintingTool);
+                tool.grabbable.OnGrabBegin += (LocalPlayer grabbingPlayer, RGXR_Device hand) => OnToolGrabBegin(tool, grabbingPlayer, hand, paintingTool);
                 tool.grabbable.OnGrabEnd += (Vector3 throwForce) => OnToolGrabEnd(tool);
                 tool.OnInputActiveStateChanged += (bool inputIsActive) => OnToolInputActiveStateChanged(tool, inputIsActive);
                 // Forces the effect off and sends a stop cue so every tool starts in the released
