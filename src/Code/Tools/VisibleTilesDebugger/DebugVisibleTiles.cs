@@ -316,7 +316,7 @@ namespace Code.Tools.VisibleTilesDebugger
             var sw = new Stopwatch();
             sw.Start();
 
-            var tile1 = tileSet.GetTile(origin);
+            var originTile = tileSet.GetTile(origin);
             // Needs gameContext with a controller and board model, unlike vision mode, which
             // handles a missing one.
             var moveSet = tileSet.GetMoves(
