@@ -79,12 +79,12 @@ public class EarthShatter : GameplaySequence
 			// Rocks that do not hit a defender fall on random tiles; with 6 rocks and 2 defender
 			// hits, 4 tiles are chosen at random.
 			int randomRockCount = rockTargets.Length - rockHitCount;
-			int j = 0;
+			int filledRockCount = 0;
 			// The attempt cap stops the loop when too few free tiles exist. Unfilled slots stay
 			// default with valid false and are skipped later.
 			int attemptsLeft = 100;
 			int range = config.Ability.GetAreaOfEffectRange() + 2;
-			while (j < randomRockCount)
+			while (filledRockCount < randomRockCount)
 			{
 				// Samples a square around the attacker's footprint that reaches the area-of-effect
 				// range plus two tiles.
@@ -94,9 +94,9 @@ public class EarthShatter : GameplaySequence
 				if (gameContext.boardModel.TileExist(tile) && gameContext.boardModel.IsWalkable(new TileRect(tile)) && gameContext.pieceAndTurnController.FindPieceWithPosition(tile) == null)
 				{
 					bool isPushbackTile = false;
-					for (int k = 0; k < affectedPieces.Count; k++)
+					for (int i = 0; i < affectedPieces.Count; i++)
 					{
-						AffectedPiece affectedPiece = affectedPieces[k];
+						AffectedPiece affectedPiece = affectedPieces[i];
 						if (affectedPiece.pushedBackPos.Equals(tile))
 						{
 							isPushbackTile = true;
@@ -107,13 +107,13 @@ public class EarthShatter : GameplaySequence
 					// a square that a pushed piece is about to occupy.
 					if (!isPushbackTile)
 					{
-						rockTargets[j] = new RockFallingTarget
+						rockTargets[filledRockCount] = new RockFallingTarget
 						{
 							target = default(Target),
 							rockEndPos = gameContext.boardModel.GetLocalPosForTile(tile),
 							valid = true
 						};
-						j++;
+						filledRockCount++;
 					}
 				}
 				if (--attemptsLeft < 0)
@@ -121,15 +121,15 @@ public class EarthShatter : GameplaySequence
 					break;
 				}
 			}
-			for (int l = 0; l < affectedPieces.Count; l++)
+			for (int i = 0; i < affectedPieces.Count; i++)
 			{
-				if (affectedPieces[l].isTargetedByFallingRock)
+				if (affectedPieces[i].isTargetedByFallingRock)
 				{
-					Target target = affectedPieces[l].target;
+					Target target = affectedPieces[i].target;
 					Vector3 position = target.piece.GetPieceInternalAssets().characterHeightMarker.position;
 					// When random tiles run short, defender rocks are still written right after
 					// the filled slots, so the invalid slots end up at the tail before shuffling.
-					rockTargets[j++] = new RockFallingTarget
+					rockTargets[filledRockCount++] = new RockFallingTarget
 					{
 						target = target,
 						rockEndPos = position,
@@ -155,19 +155,19 @@ public class EarthShatter : GameplaySequence
 			}));
 			AddSequence(new LambdaSequenceNode(3.12f, delegate
 			{
-				for (int m = 0; m < affectedPieces.Count; m++)
+				for (int i = 0; i < affectedPieces.Count; i++)
 				{
-					Boardgame.GameplayEffects.GameplaySequence.SnapPieceToTile(affectedPieces[m].target.piece, affectedPieces[m].pushedBackPos, boardModel);
+					Boardgame.GameplayEffects.GameplaySequence.SnapPieceToTile(affectedPieces[i].target.piece, affectedPieces[i].pushedBackPos, boardModel);
 				}
 			}));
 			float rockDelay = 2.8f;
-			for (int n = 0; n < rockTargets.Length; n++)
+			for (int i = 0; i < rockTargets.Length; i++)
 			{
-				if (rockTargets[n].valid)
+				if (rockTargets[i].valid)
 				{
-					// Rocks start at 2.8s and are spaced 0.3s apart, so rock n impacts at 2.8 +
-					// 0.3n seconds.
-					AddSequence(FallDownStone(rockTargets[n].rockEndPos, rockTargets[n].target, rockDelay + (float)n * 0.3f, abilityContext));
+					// Rocks start at 2.8s and are spaced 0.3s apart, so rock i impacts at 2.8 +
+					// 0.3i seconds.
+					AddSequence(FallDownStone(rockTargets[i].rockEndPos, rockTargets[i].target, rockDelay + (float)i * 0.3f, abilityContext));
 				}
 			}
 			// Holds the parallel sequence open for 6s so that the late rocks and their damage
