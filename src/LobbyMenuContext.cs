@@ -195,9 +195,9 @@ public class LobbyMenuContext : LobbyMenu.ILobbyMenuContext
         gameContext.arController.LobbyMenuController = lobbyMenuController;
         // A true flag takes effect only when AR is currently off; if AR is already on, the call
         // turns it off.
-        var newFlag = flag && !gameContext.arController.IsAREnabled();
-        this.gameContext.arController.SetAREnabled(newFlag);
-        MotherTracker.TrackARSettingChanged(newFlag);
+        var enableAR = flag && !gameContext.arController.IsAREnabled();
+        this.gameContext.arController.SetAREnabled(enableAR);
+        MotherTracker.TrackARSettingChanged(enableAR);
     }
 
     public List<DreadLevelsData> GetDreadLevels(GameConfigType config)
