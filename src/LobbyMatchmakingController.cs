@@ -117,7 +117,7 @@ public class LobbyMatchmakingController : IDisposable
         ClearMatchmaking();
     }
 
-    private void OnLocalPlayerDisconneced(DisconnectCause obj)
+    private void OnLocalPlayerDisconneced(DisconnectCause cause)
     {
         ClearMatchmaking();
     }

@@ -78,7 +78,7 @@ public class MatchmakingController : IDisposable
         networkController.JoinedRoom -= OnJoinedRoom;
     }
 
-    private void OnDisconnected(DisconnectCause obj)
+    private void OnDisconnected(DisconnectCause cause)
     {
         Clear();
     }
