@@ -149,7 +149,6 @@ public class MonsterDeck : IGameStateSerializable
             var entry = monsterDeckSpike[i];
             if (entry.enemyWeight == EnemyWeight.SuperHeavy)
             {
-                MonsterDeckEntry tempEntry = monsterDeckSpike[i];
                 monsterDeckSpike.RemoveAt(i);
                 // Range looks exclusive of the upper bound here: with six or more other entries
                 // the index is 0 to 6, otherwise it can be anything up to the end of the list.
@@ -160,7 +159,7 @@ public class MonsterDeck : IGameStateSerializable
                 }
                 // Moving an entry to a lower index than i may make the loop meet the same entry
                 // again or pass over the one that moves into slot i.
-                monsterDeckSpike.Insert(index, tempEntry);
+                monsterDeckSpike.Insert(index, entry);
             }
         }
     }
