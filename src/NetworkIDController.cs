@@ -29,7 +29,7 @@ public class NetworkIDController
 
 	static bool IdAlreadyExists(int networkId)
 	{
-		return pieceAndTurnController.TryGetPiece(networkId, out Piece temp, SearchPiece.All) || pieceAndTurnController.FindRemovedPieceByID(networkId) != null;
+		return pieceAndTurnController.TryGetPiece(networkId, out Piece _, SearchPiece.All) || pieceAndTurnController.FindRemovedPieceByID(networkId) != null;
 	}
 
 	/// <summary>

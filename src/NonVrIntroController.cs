@@ -16,7 +16,7 @@ public class NonVrIntroController : MonoBehaviour
         introAnimation.stopped += OnStopped;
     }
 
-    private void OnStopped(PlayableDirector obj) {
+    private void OnStopped(PlayableDirector director) {
         introAnimation.stopped -= OnStopped;
         
         // stopped can fire while the app quits or the object is inactive, and StartCoroutine would
