@@ -127,37 +127,37 @@ public class CharacterSelectView : MonoBehaviour
 
         this.clickableCharacters = new ClickableCharacter[availablePieces.Count];
 
-        for (int key = 0; key < availablePieces.Count; key++)
+        for (int i = 0; i < availablePieces.Count; i++)
         {
-            var pieceId = availablePieces[key];
-            clickableCharacters[key] = SetupCharacter(pieceId, playerDataController.GetPlayerCosmetics());
+            var pieceId = availablePieces[i];
+            clickableCharacters[i] = SetupCharacter(pieceId, playerDataController.GetPlayerCosmetics());
             // A hero is locked when it is in disabledCharacters or, in PVP, when it is not in
             // demoEnabledCharacters.
             if (this.IsDisabled(pieceId, disabledCharacters) || IsHeroDisabled(pieceId))
             {
-                clickableCharacters[key].disabled.SetActive(true);
-                clickableCharacters[key].select.ButtonDisabled = true;
-                clickableCharacters[key].select.gameObject.SetActive(false);
+                clickableCharacters[i].disabled.SetActive(true);
+                clickableCharacters[i].select.ButtonDisabled = true;
+                clickableCharacters[i].select.gameObject.SetActive(false);
                 // Uses model, which stays null if SetupCharacter returned early, so such a hero
                 // is left unghosted.
-                if (clickableCharacters[key].model != null)
+                if (clickableCharacters[i].model != null)
                 {
-                    foreach (var renderer in clickableCharacters[key].model.GetComponentsInChildren<Renderer>())
+                    foreach (var renderer in clickableCharacters[i].model.GetComponentsInChildren<Renderer>())
                     {
                         renderer.material = ghostMaterial;
                     }
                 }
                 
-                if (GameHub.GetGameMode == GameHub.GameMode.PVP && clickableCharacters[key].model != null)
+                if (GameHub.GetGameMode == GameHub.GameMode.PVP && clickableCharacters[i].model != null)
                 {
-                    DisableParticlesOnDisabledCharacter(clickableCharacters[key]);
+                    DisableParticlesOnDisabledCharacter(clickableCharacters[i]);
                 }
             }
             else
             {
                 // Replaces any existing callback instead of adding to it. The lambda captures this
                 // iteration's pieceId, so each button selects its own hero.
-                clickableCharacters[key].select.clickCallback = () =>
+                clickableCharacters[i].select.clickCallback = () =>
                 {
                     this.onClickCharacterSelect(pieceId);
                 };
