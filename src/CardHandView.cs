@@ -649,9 +649,9 @@ public class CardHandView : MonoBehaviour {
             var zRot = Mathf.Lerp(cardAngleZ, -cardAngleZ, xPosForSin);
             var yPosOffset = (Mathf.Sin(Mathf.PI * xPosForSin) - 0.5f) * cardFanOffsetY;
 
-            var gameObject = this.cardHolders[i].cardSlot;
-            gameObject.SetActive(true);
-            gameObject.transform.SetLocalPositionAndRotation(
+            var cardSlotObject = this.cardHolders[i].cardSlot;
+            cardSlotObject.SetActive(true);
+            cardSlotObject.transform.SetLocalPositionAndRotation(
                 new Vector3(cardX - halfTotalLength, yPosOffset * fillUpFactor, 0),
                 Quaternion.Euler(0, cardAngleY, zRot * fillUpFactor));
         }
