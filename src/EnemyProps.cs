@@ -38,9 +38,9 @@ public class EnemyProps : MonoBehaviour
         for (int i = 0, count = rgAnchors.Count; i < count; i++)
         {
             var rgAnchor = rgAnchors[i];
-            var transform = rgAnchor.contentSpaceAnchor.transform;
+            var anchorTransform = rgAnchor.contentSpaceAnchor.transform;
             if (!rgAnchor.labels.Contains("FLOOR")) continue;
-            floorTransform = transform;
+            floorTransform = anchorTransform;
             break;
         }
 
@@ -51,8 +51,7 @@ public class EnemyProps : MonoBehaviour
         currentBoardPieceId = boardPieceId;
 
         var t = currentEnemyProp.transform;
-        var v = new Vector3(90, 0, 0);
-        t.Rotate(v, Space.Self);
+        t.Rotate(new Vector3(90, 0, 0), Space.Self);
         // Applied in the floor anchor's local space, so it multiplies with the anchor's own scale.
         t.localScale = Vector3.one * propScale;
 
