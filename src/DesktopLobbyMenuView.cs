@@ -817,26 +817,26 @@ public class DesktopLobbyMenuView : MonoBehaviour, ILobbyMenuView
 		{
 			// The id is copied into a local for each iteration so that every lambda captures its
 			// own button's id.
-			LobbyMenu.ButtonId copy = buttons[i].buttonId;
-			buttons[i].clickCallback = () => InternalButtonClickCallback(copy);
+			LobbyMenu.ButtonId buttonId = buttons[i].buttonId;
+			buttons[i].clickCallback = () => InternalButtonClickCallback(buttonId);
 		}
 		
 		toggles = gameObject.GetComponentsInChildren<DesktopMenuToggle>(true);
 		for (int i = 0; i < toggles.Length; i++)
 		{
-			LobbyMenu.ButtonId copy = toggles[i].buttonId;
-			toggles[i].clickCallback = () => InternalButtonClickCallback(copy);
+			LobbyMenu.ButtonId buttonId = toggles[i].buttonId;
+			toggles[i].clickCallback = () => InternalButtonClickCallback(buttonId);
 		}
         
 		LobbyMenuContentTag[] contentItems = gameObject.GetComponentsInChildren<LobbyMenuContentTag>(true);
 		for (int i = 0, n = contentItems.Length; i < n; ++i)
 		{
-			MenuContent c = contentItems[i].contentTag;
-			if(!pageItems.ContainsKey(c))
+			MenuContent contentTag = contentItems[i].contentTag;
+			if(!pageItems.ContainsKey(contentTag))
 			{
-				pageItems[c] = new List<LobbyMenuContentTag>();
+				pageItems[contentTag] = new List<LobbyMenuContentTag>();
 			}
-			pageItems[c].Add(contentItems[i]);
+			pageItems[contentTag].Add(contentItems[i]);
 			// Each tagged item is grouped by its content tag and starts hidden. ToggleMainContent
 			// only switches the items collected here, so any tagged object added later is never
 			// toggled.
@@ -845,12 +845,12 @@ public class DesktopLobbyMenuView : MonoBehaviour, ILobbyMenuView
 		LobbyMenuSubContentTag[] subContentItems = gameObject.GetComponentsInChildren<LobbyMenuSubContentTag>(true);
 		for(int i = 0, n = subContentItems.Length; i < n; ++i)
 		{
-			MenuSubContent c = subContentItems[i].subContentTag;
-			if(!subPageItems.ContainsKey(c))
+			MenuSubContent subContentTag = subContentItems[i].subContentTag;
+			if(!subPageItems.ContainsKey(subContentTag))
 			{
-				subPageItems[c] = new List<LobbyMenuSubContentTag>();
+				subPageItems[subContentTag] = new List<LobbyMenuSubContentTag>();
 			}
-			subPageItems[c].Add(subContentItems[i]);
+			subPageItems[subContentTag].Add(subContentItems[i]);
 			subContentItems[i].gameObject.SetActive(false);
 		}
 		
