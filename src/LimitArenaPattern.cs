@@ -195,9 +195,9 @@ public class LimitArenaPatternBotLeftToTopRight : LimitArenaPattern
                 startY = i - (width - 1);
             }
 
-            for (int x = startY, y = startX; y >=0 && x < height; y--, x++)
+            for (int y = startY, x = startX; x >=0 && y < height; x--, y++)
             {
-                positions.Add(new IntPoint2D(y, x));
+                positions.Add(new IntPoint2D(x, y));
             }
         }
 
