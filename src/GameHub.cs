@@ -43,7 +43,7 @@ public static class GameHub
 	private static GameMode gameMode;
 	private static LevelSequence.ControlType controlType;
 
-	private static float localTimeSinceLastIncrement;
+	private static float localTimeAtLastIncrement;
 
 	public static bool trackAndSaveCheckAfterGameHubSync;
 
@@ -141,8 +141,8 @@ public static class GameHub
 	/// </summary>
 	public static bool IsMatchmadeRoom => (
 		gameContext?.networkController != null &&
-		gameContext.networkController.TryGetCustomRoomProperty("mm", out bool ret)
-		) && ret;
+		gameContext.networkController.TryGetCustomRoomProperty("mm", out bool isMatchmade)
+		) && isMatchmade;
 
 	#region tracking data
 
@@ -151,8 +151,8 @@ public static class GameHub
 	{
 		// Adds whole seconds since the last call, truncating the fraction each time; for example,
 		// 2.7 s adds 2, and the 0.7 s is lost.
-		totalGameDuration += (int)(Time.time - localTimeSinceLastIncrement);
-		localTimeSinceLastIncrement = Time.time;
+		totalGameDuration += (int)(Time.time - localTimeAtLastIncrement);
+		localTimeAtLastIncrement = Time.time;
 
 	}
 
@@ -207,7 +207,7 @@ public static class GameHub
 		totalPlayersJoined = 0;
 		totalPlayersDisconnected = 0;
 
-		localTimeSinceLastIncrement = Time.time;
+		localTimeAtLastIncrement = Time.time;
 
 		// The cast keeps all 32 bits of any int, so the low half can be any value.
 		uint uLower = (uint)Random.Range(int.MinValue, int.MaxValue);
@@ -249,7 +249,7 @@ public static class GameHub
 		controlType = (LevelSequence.ControlType)reader.ReadInt32();
 
 		// Restarts the local timer so time before the sync is not added to the received duration.
-		localTimeSinceLastIncrement = Time.time;
+		localTimeAtLastIncrement = Time.time;
 
 		TrackAndSaveCheckAfterSerialize();
 	}
@@ -304,8 +304,8 @@ public static class GameHub
 				if (SaveGameManager.instance.activeSave != null
 					&& SaveGameManager.instance.activeSave.GameID == gameID)
 				{
-					string s = Fidelity.Singleton.Singleton<Locale>.Instance.GetString("Ui/saveFile/detectedJoin");
-					GameUI.ShowCameraMessage(string.Format(s, i + 1), 7f);
+					string detectedJoinFormat = Fidelity.Singleton.Singleton<Locale>.Instance.GetString("Ui/saveFile/detectedJoin");
+					GameUI.ShowCameraMessage(string.Format(detectedJoinFormat, i + 1), 7f);
 					return;
 				}
 			}
