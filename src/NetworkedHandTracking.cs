@@ -34,7 +34,7 @@ public class NetworkedHandTracking : MonoBehaviour, IPunObservable
     public Vector3[] positionOffsets;
     public Quaternion[] rotationOffsets;
     private NetworkedHandTrackingPlatformSpecific networkedHandTrackingPlatformSpecific;
-    private float lastReceivedData;
+    private float lastReceivedTime;
     private bool enableLocalDebugVisuals = false;
     [NonSerialized] public bool isUsingHandTracking = false;
     /// <summary>
@@ -65,7 +65,7 @@ public class NetworkedHandTracking : MonoBehaviour, IPunObservable
 
         float regularSerializationIntervalSecs = 1.0f / PhotonNetwork.SerializationRate;
         float time = Time.realtimeSinceStartup;
-        float delta = time - lastReceivedData;
+        float delta = time - lastReceivedTime;
         // t is the time since the last packet, measured in serialization intervals. At a rate of
         // 10, 50 ms after a packet gives t=0.5. Lerp and Slerp clamp t at 1, so a late packet
         // holds the newest pose.
@@ -118,7 +118,7 @@ public class NetworkedHandTracking : MonoBehaviour, IPunObservable
         {
             // Arrival time, stamped before reading, which restarts interpolation from the previous
             // snapshot.
-            lastReceivedData = Time.realtimeSinceStartup;
+            lastReceivedTime = Time.realtimeSinceStartup;
             ReadFromStream(stream, info);
         }
     }
