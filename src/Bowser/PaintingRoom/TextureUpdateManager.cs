@@ -163,8 +163,7 @@ namespace Bowser.PaintingRoom
             int jobsProcessed = 0;
             if (jobQueue.Count == 0) return jobsProcessed;
 
-            int jobsCount = jobCount;
-            while (jobQueue.Count > 0 && jobsCount > 0)
+            while (jobQueue.Count > 0 && jobCount > 0)
             {
                 int jobIndex = jobQueue.Dequeue();
                 CanvasPatchUpdateJob job = jobsByIndex[jobIndex];
@@ -173,7 +172,7 @@ namespace Bowser.PaintingRoom
                 // Removing the entry after processing lets a later dirty mark for this patch queue
                 // it again.
                 jobsByIndex.Remove(jobIndex);
-                jobsCount--;
+                jobCount--;
                 jobsProcessed++;
             }
 
@@ -259,16 +258,16 @@ namespace Bowser.PaintingRoom
         {
             Queue<int> queue = (queueType == QueueType.Local) ? localJobProcessQueue : remoteJobProcessQueue;
             Queue<int> updatedJobs = new Queue<int>();
-            foreach (int job in queue)
+            foreach (int jobIndex in queue)
             {
-                var patchJob = jobsByIndex[job];
+                var patchJob = jobsByIndex[jobIndex];
                 if (patchJob.slotIndex != slotIndex)
                 {
-                    updatedJobs.Enqueue(job);
+                    updatedJobs.Enqueue(jobIndex);
                 }
                 else
                 {
-                    jobsByIndex.Remove(job);
+                    jobsByIndex.Remove(jobIndex);
                 }
             }
 
