@@ -367,25 +367,25 @@ public class NonVrPVPShopView : PVPShopViewBase
         SetCloseUpCard(cardSlot);
     }
 
-    private void SetBuyUnitButtonListener(Action<BoardPieceId, int> onBuyCardButtonClicked) {
+    private void SetBuyUnitButtonListener(Action<BoardPieceId, int> onBuyUnitButtonClicked) {
         for (int i = 0; i < buyEnemyButtons.Length; i++) {
             NonVrMonsterButton button = buyEnemyButtons[i];
             // Copies the loop index so each closure keeps its own value instead of the final one.
             int index = i;
             button.buyButton.clickCallback = () => {
-                onBuyCardButtonClicked(button.enemyType, index);
+                onBuyUnitButtonClicked(button.enemyType, index);
                 // The button hides as soon as the buy is sent, before the purchase is confirmed.
                 button.Hide();
             };
         }
     }
     
-    private void SetLockUnitButtonListeners(Action<int> onLockCardButtonClicked) {
+    private void SetLockUnitButtonListeners(Action<int> onLockUnitButtonClicked) {
         for (var i = 0; i < buyEnemyButtons.Length; i++) {
             NonVrMonsterButton button = buyEnemyButtons[i];
             int index = i;
             button.lockButton.SetButtonClickedCallback(() => {
-                onLockCardButtonClicked(index);
+                onLockUnitButtonClicked(index);
             });
         }
     }
