@@ -283,10 +283,10 @@ public class CardShopView : CardShopViewBase {
     }
 
     public override void SetCardSlotsVisibility(bool state = false) {
-        foreach (var t in cardSlots) {
+        foreach (var cardSlot in cardSlots) {
             // A slot shows only if it is populated, so asking for visibility never reveals an
             // empty slot.
-            t.SetActive(state && t.IsPopulated);
+            cardSlot.SetActive(state && cardSlot.IsPopulated);
         }
     }
 
