@@ -43,16 +43,16 @@ namespace EvbeDex.PlayFab
             }
         }
 
-        private static void TrackError(PlayFabError obj)
+        private static void TrackError(PlayFabError error)
         {
             var trackingEvent = Fidelity.Telemetry.Tracking.Track("playfab_error")
-                .AddParameter("operation", obj.ApiEndpoint)
-                .AddParameter("message", obj.ErrorMessage)
-                .AddParameter("response_code", obj.HttpCode)
-                .AddParameter("playfab_error_code", obj.Error.ToString());
-            if (obj.ErrorDetails != null)
+                .AddParameter("operation", error.ApiEndpoint)
+                .AddParameter("message", error.ErrorMessage)
+                .AddParameter("response_code", error.HttpCode)
+                .AddParameter("playfab_error_code", error.Error.ToString());
+            if (error.ErrorDetails != null)
             {
-                trackingEvent.AddParameter("details", obj.ErrorDetails.ToString());
+                trackingEvent.AddParameter("details", error.ErrorDetails.ToString());
             }
 
             trackingEvent.Submit();

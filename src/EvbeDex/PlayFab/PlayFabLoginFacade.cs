@@ -29,12 +29,12 @@ namespace EvbeDex.PlayFab
         InfoRequestParameters = CreateInfoRequestParameters()
       };
       PlayFabClientAPI.LoginWithCustomID(request,
-        obj =>
+        result =>
         {
-          loginData.cachedLoginResult = obj;
-          Debug.Log($"[PlayFab] : Got login response {obj}");
-          GotLoginResponse(obj);
-          loginResult?.Invoke(obj);
+          loginData.cachedLoginResult = result;
+          Debug.Log($"[PlayFab] : Got login response {result}");
+          GotLoginResponse(result);
+          loginResult?.Invoke(result);
         }, LoginError);
     }
 
@@ -49,11 +49,11 @@ namespace EvbeDex.PlayFab
         InfoRequestParameters = CreateInfoRequestParameters()
       };
       PlayFabClientAPI.LoginWithSteam(request,
-        obj =>
+        result =>
         {
-          loginData.cachedLoginResult = obj;
-          Debug.Log($"[PlayFab] : Got login response {obj}");
-          GotLoginResponse(obj);
+          loginData.cachedLoginResult = result;
+          Debug.Log($"[PlayFab] : Got login response {result}");
+          GotLoginResponse(result);
         }, LoginError);
     }
 
@@ -80,15 +80,15 @@ namespace EvbeDex.PlayFab
 
       Debug.Log("[PlayFab] : Login in with username " + loginData.username);
       PlayFabClientAPI.LoginWithPlayFab(request,
-        obj =>
+        result =>
         {
           loginData.accountCreationState = LoginData.AccountCreationState.CREATED;
-          loginData.cachedLoginResult = obj;
-          Debug.Log($"[PlayFab] : Got login response {obj}");
+          loginData.cachedLoginResult = result;
+          Debug.Log($"[PlayFab] : Got login response {result}");
           Debug.LogError("[PlayFab login] Writing user login data to shared save location");
           PlayerPrefs.SetString(PlayFabLoginHandler.CURRENT_PLAYFAB_ACCOUNT_USERNAME, loginData.username);
           PlayerPrefs.SetString(PlayFabLoginHandler.CURRENT_PLAYFAB_ACCOUNT_PASSWORD, loginData.password);
-          GotLoginResponse(obj);
+          GotLoginResponse(result);
         },
         LoginWithUsernamePasswordError);
     }
@@ -178,15 +178,15 @@ namespace EvbeDex.PlayFab
       PlayFabClientAPI.AddUsernamePassword(request, result => { HandlePlayFabUsernamePasswordCreationSuccess(username, password); }, e => { HandlePlayFabUsernamePasswordCreationError(e); });
     }
 
-    private void LoginError(PlayFabError obj)
+    private void LoginError(PlayFabError error)
     {
-      PlayFabError(obj);
+      PlayFabError(error);
       loginData.nextLoginRetryTime = Time.time + timeBetweenLoginAttempts;
 
-      if (obj.Error == PlayFabErrorCode.AccountBanned)
+      if (error.Error == PlayFabErrorCode.AccountBanned)
       {
         loginData.errorLoggingIn = EvbeDex.PlayFab.LoginError.Banned;
-        var banTypeKeys = obj.ErrorDetails.Keys;
+        var banTypeKeys = error.ErrorDetails.Keys;
         if (banTypeKeys.Count > 0)
         {
           // NOTE: LINQ (First) allocates memory so use on cold paths (when player is banned)
@@ -204,9 +204,9 @@ namespace EvbeDex.PlayFab
       }
     }
         
-    private void LoginWithUsernamePasswordError(PlayFabError obj)
+    private void LoginWithUsernamePasswordError(PlayFabError error)
     {
-      PlayFabError(obj);
+      PlayFabError(error);
       loginData.nextLoginRetryTime = Time.time + timeBetweenLoginAttempts;
       loginData.errorLoggingInWithUsernamePassword = true;
     }
@@ -268,9 +268,9 @@ namespace EvbeDex.PlayFab
       }
     }
 
-    private void PlayFabError(PlayFabError obj)
+    private void PlayFabError(PlayFabError error)
     {
-      PlayFabErrorReporter.ReportPlayFabError(obj, "", true);
+      PlayFabErrorReporter.ReportPlayFabError(error, "", true);
     }
   }
 }
