@@ -46,8 +46,8 @@ public class ProgressBarController : ProgressBarControllerBase
 	public SpriteRenderer equipSpriteRenderer;
 
 	/// <summary>
-	/// These two constants match the literals passed to CalculateXPMaskScaleX in
-	/// SetCurrentXPProgressDisplay, so changing one without the other splits the geometry.
+	/// These two constants are the mask geometry passed to CalculateXPMaskScaleX in
+	/// SetCurrentXPProgressDisplay.
 	/// </summary>
 	private const float MaskStartScale = 0.1475388f;
 
@@ -74,8 +74,8 @@ public class ProgressBarController : ProgressBarControllerBase
 		cancelEquipButton.clickCallback = delegate
 		{
 			equipPage.SetActive(value: false);
-			((Component)leftProgressButton).gameObject.SetActive(value: true);
-			((Component)rightProgressButton).gameObject.SetActive(value: true);
+			leftProgressButton.gameObject.SetActive(value: true);
+			rightProgressButton.gameObject.SetActive(value: true);
 		};
 	}
 
@@ -85,15 +85,14 @@ public class ProgressBarController : ProgressBarControllerBase
 	{
 		// The locale key is built from the rank number, so every reachable rank needs its own
 		// "rankN" entry.
-		string @string = Singleton<Locale>.Instance.GetString("Ui/ranks/rankName/rank" + rank);
+		string rankName = Singleton<Locale>.Instance.GetString("Ui/ranks/rankName/rank" + rank);
 		rankText.text = rank.ToString();
-		rankDescriptionText.text = @string;
+		rankDescriptionText.text = rankName;
 	}
 
 	protected override void SetCurrentXPTextDisplay(int xp)
 	{
-		string text = string.Format(Singleton<Locale>.Instance.GetString("Ui/endGame/progression/RankXP"), xp);
-		movingXPText.text = text;
+		movingXPText.text = string.Format(Singleton<Locale>.Instance.GetString("Ui/endGame/progression/RankXP"), xp);
 	}
 
 	/// <summary>
@@ -104,10 +103,10 @@ public class ProgressBarController : ProgressBarControllerBase
 	{
 		// Example with 5 cards, first rank 2, current rank 3, progress 0.5: 0.1475 + 1*0.3338 +
 		// 0.5*0.3338 = 0.6482, max = 0.2951 + 4*0.3338 = 1.6303.
-		var (num, num2) = CalculateXPMaskScaleX(0.1475388f, 0.3338064f, DisplayedCardCount, firstDisplayedRank, currentRank, progressTowardsNextRank);
-		bool flag = num == 0f || num >= num2;
-		((Component)movingXPText).gameObject.SetActive(!flag);
-		xpMask.localScale = xpMask.localScale.WithX(num);
+		var (maskScaleX, maxMaskScaleX) = CalculateXPMaskScaleX(MaskStartScale, MaskDiffScalePerRank, DisplayedCardCount, firstDisplayedRank, currentRank, progressTowardsNextRank);
+		bool isBarEmptyOrFull = maskScaleX == 0f || maskScaleX >= maxMaskScaleX;
+		movingXPText.gameObject.SetActive(!isBarEmptyOrFull);
+		xpMask.localScale = xpMask.localScale.WithX(maskScaleX);
 	}
 
 	/// <summary>
@@ -135,10 +134,10 @@ public class ProgressBarController : ProgressBarControllerBase
 			// Card i shows rank firstDisplayedRank + i.
 			int cardRankIndex = i + firstDisplayedRank;
 			WinScreenCosmeticCard winScreenCosmeticCard = winScreenCosmeticCards[i];
-			CosmeticsCard component = ((Component)winScreenCosmeticCards[i]).GetComponent<CosmeticsCard>();
-			component.spriteRenderer.sprite = cosmeticsArtConfigRegistry.lockedCosmetic;
-			component.title.text = "";
-			component.button.clickCallback = null;
+			CosmeticsCard cosmeticsCard = winScreenCosmeticCards[i].GetComponent<CosmeticsCard>();
+			cosmeticsCard.spriteRenderer.sprite = cosmeticsArtConfigRegistry.lockedCosmetic;
+			cosmeticsCard.title.text = "";
+			cosmeticsCard.button.clickCallback = null;
 			ProgressionDataController.RankUnlockInfo rankUnlockInfo = progressionDataController.GetProgressionItemsAtRank(cardRankIndex);
 			CosmeticsArtConfig.CosmeticsArt artForCategory = cosmeticsArtConfigRegistry.GetArtForCategory(rankUnlockInfo, true);
 			winScreenCosmeticCard.rankText.text = GetCardRankText(cardRankIndex);
@@ -149,23 +148,23 @@ public class ProgressBarController : ProgressBarControllerBase
 			if (cardRankIndex <= currentRank && playerDataController.GetSavedExperience() >= playerDataController.GetRangeMaxForExperience(cardRankIndex))
 			{
 				CosmeticsArtConfig.CosmeticsArt artForCosmetic = cosmeticsArtConfigRegistry.GetArtForCosmetic(rankUnlockInfo, squareFormat: false);
-				component.spriteRenderer.sprite = artForCosmetic.sprite;
-				((Renderer)component.spriteRenderer).enabled = true;
-				component.title.text = artForCosmetic.title;
+				cosmeticsCard.spriteRenderer.sprite = artForCosmetic.sprite;
+				cosmeticsCard.spriteRenderer.enabled = true;
+				cosmeticsCard.title.text = artForCosmetic.title;
 				winScreenCosmeticCard.cardAnimator.SetBool(CloseHash, value: true);
-				component.button.clickCallback = delegate
+				cosmeticsCard.button.clickCallback = delegate
 				{
 					// Only the first unlock of the rank is offered for equipping.
 					ShowEquipPage(rankUnlockInfo.Unlocks[0], cosmeticsArtConfigRegistry);
 				};
-				((Graphic)winScreenCosmeticCard.rankText).color = rankNumberColor;
+				winScreenCosmeticCard.rankText.color = rankNumberColor;
 			}
 			else
 			{
-				((Renderer)component.spriteRenderer).enabled = false;
+				cosmeticsCard.spriteRenderer.enabled = false;
 				winScreenCosmeticCard.cardAnimator.SetBool(CloseHash, value: false);
-				component.button.clickCallback = null;
-				((Graphic)winScreenCosmeticCard.rankText).color = Color.white;
+				cosmeticsCard.button.clickCallback = null;
+				winScreenCosmeticCard.rankText.color = Color.white;
 			}
 		}
 	}
@@ -199,18 +198,17 @@ public class ProgressBarController : ProgressBarControllerBase
 	/// </summary>
 	private static void SetCardVisible(WinScreenCosmeticCard winCard, bool visible)
 	{
-		((Component)winCard.backSprite).gameObject.SetActive(visible);
-		((Renderer)winCard.card.GetComponent<MeshRenderer>()).enabled = visible;
-		CosmeticsCard component = ((Component)winCard).GetComponent<CosmeticsCard>();
-		((Component)component.title).gameObject.SetActive(visible);
-		((Collider)((Component)winCard).GetComponentInChildren<BoxCollider>(includeInactive: true)).enabled = visible;
-		SpriteRenderer[] componentsInChildren = ((Component)winCard).GetComponentsInChildren<SpriteRenderer>(includeInactive: true);
-		foreach (SpriteRenderer spriteRenderer in componentsInChildren)
+		winCard.backSprite.gameObject.SetActive(visible);
+		winCard.card.GetComponent<MeshRenderer>().enabled = visible;
+		CosmeticsCard cosmeticsCard = winCard.GetComponent<CosmeticsCard>();
+		cosmeticsCard.title.gameObject.SetActive(visible);
+		winCard.GetComponentInChildren<BoxCollider>(includeInactive: true).enabled = visible;
+		foreach (SpriteRenderer spriteRenderer in winCard.GetComponentsInChildren<SpriteRenderer>(includeInactive: true))
 		{
-			GameObject gameObject = ((Component)spriteRenderer).gameObject;
-			if (gameObject.name != "Fill")
+			GameObject spriteObject = spriteRenderer.gameObject;
+			if (spriteObject.name != "Fill")
 			{
-				gameObject.SetActive(visible);
+				spriteObject.SetActive(visible);
 			}
 		}
 	}
@@ -221,14 +219,14 @@ public class ProgressBarController : ProgressBarControllerBase
 	/// </summary>
 	private void ShowFirstCard(int firstDisplayedRank, int currentRank, bool show)
 	{
-		WinScreenCosmeticCard obj = winScreenCosmeticCards[0];
-		obj.rankText.text = GetCardRankText(0);
-		((Graphic)obj.rankText).color = rankNumberColor;
-		obj.xpText.text = string.Format(Singleton<Locale>.Instance.GetString("Ui/endGame/progression/RankXP"), 0);
-		SetCardVisible(obj, show);
+		WinScreenCosmeticCard firstCard = winScreenCosmeticCards[0];
+		firstCard.rankText.text = GetCardRankText(0);
+		firstCard.rankText.color = rankNumberColor;
+		firstCard.xpText.text = string.Format(Singleton<Locale>.Instance.GetString("Ui/endGame/progression/RankXP"), 0);
+		SetCardVisible(firstCard, show);
 		if (firstDisplayedRank + 1 <= currentRank && !show)
 		{
-			obj.cardAnimator.SetBool(CloseHash, 1 <= currentRank);
+			firstCard.cardAnimator.SetBool(CloseHash, 1 <= currentRank);
 		}
 	}
 
@@ -246,11 +244,11 @@ public class ProgressBarController : ProgressBarControllerBase
 		{
 			EquipUnlockable(cosmetic);
 			equipPage.SetActive(value: false);
-			((Component)leftProgressButton).gameObject.SetActive(value: true);
-			((Component)rightProgressButton).gameObject.SetActive(value: true);
+			leftProgressButton.gameObject.SetActive(value: true);
+			rightProgressButton.gameObject.SetActive(value: true);
 		};
-		((Component)leftProgressButton).gameObject.SetActive(value: false);
-		((Component)rightProgressButton).gameObject.SetActive(value: false);
+		leftProgressButton.gameObject.SetActive(value: false);
+		rightProgressButton.gameObject.SetActive(value: false);
 		equipPage.SetActive(value: true);
 	}
 }

@@ -131,8 +131,8 @@ public abstract class ProgressBarControllerBase : MonoBehaviour
         gameContext.progressionDataController.UpdateMenues();
         // Progress within the starting rank; e.g. range 1000–1500 with 1200 at game start gives
         // 200/500 = 0.4.
-        int num = playerDataController.playSessionData.experienceAtNewGame - playerDataController.GetRangeMinForExperience(playerDataController.playSessionData.experienceAtNewGame);
-        int num2 = playerDataController.GetRangeMaxForExperience(playerDataController.playSessionData.experienceAtNewGame) - playerDataController.GetRangeMinForExperience(playerDataController.playSessionData.experienceAtNewGame);
+        int experienceIntoRank = playerDataController.playSessionData.experienceAtNewGame - playerDataController.GetRangeMinForExperience(playerDataController.playSessionData.experienceAtNewGame);
+        int rankExperienceRange = playerDataController.GetRangeMaxForExperience(playerDataController.playSessionData.experienceAtNewGame) - playerDataController.GetRangeMinForExperience(playerDataController.playSessionData.experienceAtNewGame);
         // Sitting exactly on a range maximum counts as 0 progress.
         if (playerDataController.GetRangeMaxForExperience(playerDataController.playSessionData.experienceAtNewGame) == playerDataController.playSessionData.experienceAtNewGame)
         {
@@ -140,17 +140,17 @@ public abstract class ProgressBarControllerBase : MonoBehaviour
         }
         else
         {
-            currentRankProgress = (float)num / (float)num2;
+            currentRankProgress = (float)experienceIntoRank / (float)rankExperienceRange;
         }
         int rankFromNewGame = playerDataController.GetRankFromNewGame();
         SetCurrentRankDisplay(rankFromNewGame);
         SetCurrentXPTextDisplay(playerDataController.playSessionData.experienceAtNewGame);
         // Ranks gained, at least 1, capped at cards-1; the window is shifted so the new ranks fit.
         // Example: 5 cards, start rank 6, gained 2 gives left = 6 - (4 - 2) = 4.
-        int val = playerDataController.GetSavedRank() - rankFromNewGame;
-        int num3 = Math.Max(1, val);
-        int num4 = DisplayedCardCount - 1;
-        leftUnlockPosition = Math.Max(0, rankFromNewGame - (num4 - Math.Min(num3, num4)));
+        int ranksGained = playerDataController.GetSavedRank() - rankFromNewGame;
+        int ranksToShow = Math.Max(1, ranksGained);
+        int lastCardIndex = DisplayedCardCount - 1;
+        leftUnlockPosition = Math.Max(0, rankFromNewGame - (lastCardIndex - Math.Min(ranksToShow, lastCardIndex)));
         currentRankInAnimation = rankFromNewGame;
         SetEquipPageVisible(visible: false);
         UpdateUnlockPosition(0);
@@ -193,10 +193,10 @@ public abstract class ProgressBarControllerBase : MonoBehaviour
             MotherbrainAudio.ProgressBarIsAnimating(GetAudioTransform());
             // The tween stops at the saved XP or the range maximum, whichever is lower, and takes
             // 3 seconds per rank.
-            LeanTween.value(base.gameObject, animationExperience, Math.Min(playerDataController.GetSavedExperience(), playerDataController.GetRangeMaxForExperience(animationExperience)), 3f).setOnUpdate(delegate(float val)
+            LeanTween.value(base.gameObject, animationExperience, Math.Min(playerDataController.GetSavedExperience(), playerDataController.GetRangeMaxForExperience(animationExperience)), 3f).setOnUpdate(delegate(float tweenedExperience)
             {
-                currentRankProgress = (val - (float)playerDataController.GetRangeMinForExperience(animationExperience)) / (float)(playerDataController.GetRangeMaxForExperience(animationExperience) - playerDataController.GetRangeMinForExperience(animationExperience));
-                SetCurrentXPTextDisplay((int)val);
+                currentRankProgress = (tweenedExperience - (float)playerDataController.GetRangeMinForExperience(animationExperience)) / (float)(playerDataController.GetRangeMaxForExperience(animationExperience) - playerDataController.GetRangeMinForExperience(animationExperience));
+                SetCurrentXPTextDisplay((int)tweenedExperience);
                 UpdateProgressBar();
             }).setOnComplete((Action)delegate
             {
@@ -278,12 +278,12 @@ public abstract class ProgressBarControllerBase : MonoBehaviour
 
     protected static (float maskScaleX, float maxMaskScaleX) CalculateXPMaskScaleX(float xpMaskStartScale, float xpMaskDiffScalePerRank, int displayedCardCount, int firstDisplayedRank, int currentRank, float progressTowardsNextRank)
     {
-        int num = currentRank - firstDisplayedRank;
+        int ranksIntoWindow = currentRank - firstDisplayedRank;
         // The full width covers two start segments plus one step for each gap between cards; the
         // result is clamped to it.
-        float val = xpMaskStartScale * 2f + xpMaskDiffScalePerRank * (displayedCardCount - 1);
-        float item = Mathf.Clamp(xpMaskStartScale + (float)num * xpMaskDiffScalePerRank + progressTowardsNextRank * xpMaskDiffScalePerRank, 0f, val);
-        return (maskScaleX: item, maxMaskScaleX: val);
+        float maxMaskScaleX = xpMaskStartScale * 2f + xpMaskDiffScalePerRank * (displayedCardCount - 1);
+        float maskScaleX = Mathf.Clamp(xpMaskStartScale + (float)ranksIntoWindow * xpMaskDiffScalePerRank + progressTowardsNextRank * xpMaskDiffScalePerRank, 0f, maxMaskScaleX);
+        return (maskScaleX: maskScaleX, maxMaskScaleX: maxMaskScaleX);
     }
 
     protected Transform GetAudioTransform()
