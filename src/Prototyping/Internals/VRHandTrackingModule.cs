@@ -112,8 +112,7 @@ namespace Prototyping.Internals
         public bool HasHand(HandType hand)
         {
             // True for any type that shares a bit with Dominant, not only for Dominant itself.
-            var flag = (hand & HandType.Dominant) != 0;
-            return flag;
+            return (hand & HandType.Dominant) != 0;
         }
 
         // From IHandTrackingModule
@@ -170,14 +169,12 @@ namespace Prototyping.Internals
                 return -1;
             }
 
-            var flag = (hand & HandType.Left) != 0;
-            if (flag)
+            if ((hand & HandType.Left) != 0)
             {
                 return LeftHand;
             }
 
-            var flag2 = (hand & HandType.Right) != 0;
-            if (flag2)
+            if ((hand & HandType.Right) != 0)
             {
                 return RightHand;
             }
@@ -487,18 +484,18 @@ namespace Prototyping.Internals
 
 
         /// <summary>
-        /// When flag is true, grabs every grabbable object currently touched; when false, releases
+        /// When grab is true, grabs every grabbable object currently touched; when false, releases
         /// all held objects and clears the holding list. Both work on a snapshot array, so
         /// callbacks can change the lists safely.
         /// </summary>
-        private void GrabObject(ref TrackedHand trackedHand, bool flag)
+        private void GrabObject(ref TrackedHand trackedHand, bool grab)
         {
-            Grabbable[] array = flag? trackedHand.interactables.touching.ToArray() : trackedHand.interactables.holding.ToArray();
-            for (int i = 0, l = array.Length; i < l; ++i)
+            Grabbable[] snapshot = grab? trackedHand.interactables.touching.ToArray() : trackedHand.interactables.holding.ToArray();
+            for (int i = 0, l = snapshot.Length; i < l; ++i)
             {
-                Grabbable grabbable = array[i];
+                Grabbable grabbable = snapshot[i];
                 HandId hand = NewHand(trackedHand.HandType);
-                if (flag)
+                if (grab)
                 {
                     if (grabbable.CanGrab())
                     {
@@ -554,12 +551,12 @@ namespace Prototyping.Internals
                     {
                         // Held throwables are made kinematic, and released ones become dynamic so
                         // they can fly. This only applies if the object can still be grabbed.
-                        rigidbody.isKinematic = flag;
+                        rigidbody.isKinematic = grab;
                     }
                 }
             }
 
-            if (!flag)
+            if (!grab)
             {
                 trackedHand.interactables.holding.Clear();
             }
@@ -720,13 +717,13 @@ namespace Prototyping.Internals
             /// Only acts when the state changes, so the beam is not toggled every frame. Disabling
             /// the laser also resets the pointer.
             /// </summary>
-            public void SetLaserDisabled(bool flag)
+            public void SetLaserDisabled(bool disabled)
             {
-                if (laserPointer.laserDisabled != flag)
+                if (laserPointer.laserDisabled != disabled)
                 {
-                    handInstance.HideLaserBeam(flag);
-                    laserPointer.laserDisabled = flag;
-                    if (flag)
+                    handInstance.HideLaserBeam(disabled);
+                    laserPointer.laserDisabled = disabled;
+                    if (disabled)
                     {
                         laserPointer.Reset();
                     }
