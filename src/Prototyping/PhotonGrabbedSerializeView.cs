@@ -68,29 +68,29 @@ namespace Prototyping {
 
         [PunRPC]
         private void OnRemoteGrabbedView(int serializedHand, HandType handType, bool grabFlag, int networkId) {
-            Grabbable obj;
-            Grabbable.grabbables.TryGetValue(networkId, out obj);
+            Grabbable targetGrabbable;
+            Grabbable.grabbables.TryGetValue(networkId, out targetGrabbable);
 
             var handId = HandId.FromInt(serializedHand);
 
             // Unknown network IDs are ignored, so a piece not yet registered on this client misses
             // the grab change.
-            if (obj == null) {
+            if (targetGrabbable == null) {
                 return;
             }
 
             // If it is not networked, we expose the photonGrabbedSerializeView to the visual object to let it know who we're synchronizing.
             // If it is networked, there will be an object that receives photon events directly
-            if (obj.networkedWithoutPhotonView) {
+            if (targetGrabbable.networkedWithoutPhotonView) {
                 // When synching, it's possible the hands are not the proper ones.
                 handId.HandType = handType;
 
                 if (grabFlag) {
                     // The receiving view is picked by the grabbing player's slot and hand, using
                     // the same index layout as the controller.
-                    obj.observedPhotonGrabbedSerializeView = PhotonGrabbedController.Instance.GetPhotonGrabbedSerializeView(PlayerHub.GetSlotForPlayer(handId.playerId), handId);
+                    targetGrabbable.observedPhotonGrabbedSerializeView = PhotonGrabbedController.Instance.GetPhotonGrabbedSerializeView(PlayerHub.GetSlotForPlayer(handId.playerId), handId);
 
-                    var trans = obj.transform;
+                    var trans = targetGrabbable.transform;
                     // Seeds the observed state with the piece's current transform so SetTransform
                     // does not jump to stale values before the first update arrives.
                     pos = trans.localPosition;
@@ -98,34 +98,34 @@ namespace Prototyping {
                 } else {
                     // Releasing detaches the piece from the view so it stops following network
                     // updates.
-                    obj.observedPhotonGrabbedSerializeView = null;
+                    targetGrabbable.observedPhotonGrabbedSerializeView = null;
                 }
             }
 
                 // Runs for every piece found, networked through its own view or not.
-                obj.HandleGrabbed(handId, grabFlag);
+                targetGrabbable.HandleGrabbed(handId, grabFlag);
             
         }
 
-        public void SendTouchStatusChanged(int handId, HandType handType, bool grabFlag, int networkID) {
+        public void SendTouchStatusChanged(int handId, HandType handType, bool enterFlag, int networkID) {
             if (!pv.IsMine) {
                 pv.RequestOwnership();
             }
 
-            pv.RPC("OnRemoteTouchView", RpcTarget.Others, handId, handType, grabFlag, networkID);
+            pv.RPC("OnRemoteTouchView", RpcTarget.Others, handId, handType, enterFlag, networkID);
         }
 
         [PunRPC]
-        private void OnRemoteTouchView(int serializedHand, HandType handType, bool grabFlag, int networkId) {
-            Grabbable obj;
-            Grabbable.grabbables.TryGetValue(networkId, out obj);
+        private void OnRemoteTouchView(int serializedHand, HandType handType, bool enterFlag, int networkId) {
+            Grabbable targetGrabbable;
+            Grabbable.grabbables.TryGetValue(networkId, out targetGrabbable);
 
             var handId = HandId.FromInt(serializedHand);
-            if (obj == null) {
+            if (targetGrabbable == null) {
                 return;
             }
 
-            obj.HandleTouch(handId, grabFlag);
+            targetGrabbable.HandleTouch(handId, enterFlag);
         }
 
         // -----------------------------------------------------------------------------
@@ -152,11 +152,11 @@ namespace Prototyping {
         // recevie status resolved -> change status
         [PunRPC]
         public void ResolveGrabbedStatus(bool awaitingPlayerAction, int networkID) {
-            Grabbable obj;
-            Grabbable.grabbables.TryGetValue(networkID, out obj);
+            Grabbable targetGrabbable;
+            Grabbable.grabbables.TryGetValue(networkID, out targetGrabbable);
 
-            if (obj != null && obj.grabbableMiniature != null) {
-                obj.grabbableMiniature.ResolveGrabbedStatus(awaitingPlayerAction);
+            if (targetGrabbable != null && targetGrabbable.grabbableMiniature != null) {
+                targetGrabbable.grabbableMiniature.ResolveGrabbedStatus(awaitingPlayerAction);
             }
         }
 
@@ -173,11 +173,11 @@ namespace Prototyping {
 
         [PunRPC]
         public void EventCreateRemoteGhost(int networkID, int ghostID) {
-            Grabbable obj;
-            Grabbable.grabbables.TryGetValue(networkID, out obj);
+            Grabbable targetGrabbable;
+            Grabbable.grabbables.TryGetValue(networkID, out targetGrabbable);
 
-            if (obj != null && obj.grabbableMiniature != null) {
-                obj.grabbableMiniature.CreateRemoteGhost(ghostID);
+            if (targetGrabbable != null && targetGrabbable.grabbableMiniature != null) {
+                targetGrabbable.grabbableMiniature.CreateRemoteGhost(ghostID);
             }
         }
 
@@ -195,11 +195,11 @@ namespace Prototyping {
 
         [PunRPC]
         public void EventReleaseRemoteGhost(int networkID) {
-            Grabbable obj;
-            Grabbable.grabbables.TryGetValue(networkID, out obj);
+            Grabbable targetGrabbable;
+            Grabbable.grabbables.TryGetValue(networkID, out targetGrabbable);
 
-            if (obj != null && obj.ghost != null) {
-                obj.ghost.Release();
+            if (targetGrabbable != null && targetGrabbable.ghost != null) {
+                targetGrabbable.ghost.Release();
             }
         }
     }
