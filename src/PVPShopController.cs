@@ -514,12 +514,12 @@ public class PVPShopController
             // 0-1, 2-6 and 7-9, so the second unit is drawn half the time. A unit with rarity 0
             // owns an empty interval and is never drawn. The same unit can be drawn more than
             // once.
-            int num = random.Range(0, maxRarity);
+            int rarityRoll = random.Range(0, maxRarity);
 
             int shopRaritySum = 0; //The code here is a bit confusing but this is declaring a interval (shopShopRaritySum -> shopShopRaritySum + pieceConfig0.PVPShopRarity
             foreach (var unit in units)
             {
-                if (shopRaritySum <= num  && num < shopRaritySum + unit.shopRarity)
+                if (shopRaritySum <= rarityRoll  && rarityRoll < shopRaritySum + unit.shopRarity)
                 {
                     //This is the random piece ID
                     result.Add(unit);

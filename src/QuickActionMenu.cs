@@ -227,8 +227,8 @@ public class QuickActionMenu : MonoBehaviour
         }
         items.Clear();
 
-        int num = dataModelAdapter.Len;
-        if (num <= 1)
+        int slotCount = dataModelAdapter.Len;
+        if (slotCount <= 1)
         {
             if (helpText != null)
             {
@@ -282,9 +282,9 @@ public class QuickActionMenu : MonoBehaviour
         float angle = 0;
 
         // Wraps the angle into 0..360 and keeps the slot within 0..numItems-1.
-        int num = Mathf.Min(Mathf.FloorToInt(numItems * (Mathf.Repeat(selectedAngle, 360.0f) / 360.0f)), numItems - 1);
+        int selectedSlot = Mathf.Min(Mathf.FloorToInt(numItems * (Mathf.Repeat(selectedAngle, 360.0f) / 360.0f)), numItems - 1);
 
-        dataModelAdapter.Select(num);
+        dataModelAdapter.Select(selectedSlot);
 
         float dAngleRads = dAngle * Mathf.Deg2Rad;
 
