@@ -93,21 +93,21 @@ public class TeamSelectController
 
   private void InitializeLevelSelection()
   {
-    var component = view.GetComponent<TeamSelectView>();
+    var teamSelectView = view.GetComponent<TeamSelectView>();
 
-    if ( component != null )
+    if ( teamSelectView != null )
     {
-      levelName = component.levelName;
+      levelName = teamSelectView.levelName;
       // The level's display name is the last path segment of its scene name, for example
       // "Levels/PVP/Arena" gives "Arena"; the preview sprite must be named that plus "_Preview".
-      string pvpLevelName2 = validLevels[0].sceneName.Split("/").Last();
-      levelName.SetText( pvpLevelName2 );
+      string firstLevelName = validLevels[0].sceneName.Split("/").Last();
+      levelName.SetText( firstLevelName );
 
-      foreach ( var sprite in component.levelSprites )
+      foreach ( var sprite in teamSelectView.levelSprites )
       {
-        if ( sprite.name == pvpLevelName2 + "_Preview" )
+        if ( sprite.name == firstLevelName + "_Preview" )
         {
-          component.levelImage.sprite = sprite;
+          teamSelectView.levelImage.sprite = sprite;
           break;
         }
       }
@@ -149,16 +149,16 @@ public class TeamSelectController
 
     string pvpLevelName = validLevels[ currentLevelIndex ].sceneName.Split("/").Last();
 
-    var component = view.GetComponent<TeamSelectView>();
+    var teamSelectView = view.GetComponent<TeamSelectView>();
 
-    component.levelName.SetText( pvpLevelName );
+    teamSelectView.levelName.SetText( pvpLevelName );
     pvpSession.selectedLevel = currentLevelIndex;
 
-    foreach ( var sprite in component.levelSprites )
+    foreach ( var sprite in teamSelectView.levelSprites )
     {
       if ( sprite.name == pvpLevelName + "_Preview")
       {
-        component.levelImage.sprite = sprite;
+        teamSelectView.levelImage.sprite = sprite;
         break;
       }
     }

@@ -25,13 +25,13 @@ namespace SerializerHelpers
     public List<T> Deserialize(BinaryReader binaryReader)
     {
       int count = binaryReader.ReadInt32();
-      var array = new List<T>();
+      var items = new List<T>();
       for (int i = 0; i < count; i++)
       {
-        array.Add(serializer.Deserialize(binaryReader));
+        items.Add(serializer.Deserialize(binaryReader));
       }
 
-      return array;
+      return items;
     }
   }
 }
