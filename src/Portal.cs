@@ -92,8 +92,8 @@ public class Portal : GameplaySequence
 
 	public static void TriggerPortalSfx(Piece portal)
 	{
-		var gameObject = portal.GameObject;
-		var transform = gameObject != null ? gameObject.transform : null;
+		var portalObject = portal.GameObject;
+		var transform = portalObject != null ? portalObject.transform : null;
 		var config = portal.GetPieceConfig();
 		if (config != null)
 		{

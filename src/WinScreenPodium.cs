@@ -82,19 +82,19 @@ public class WinScreenPodium : MonoBehaviour
 	private void SetPieceSkin(DataKeys.BoardPieceId pieceId, GameObject piece, PlayerId playerID)
 	{
 		DataKeys.PlayerCosmetics playerCosmeticsForPlayer = PlayerHub.GetPlayerCosmeticsForPlayer(playerID);
-		HeroSkinSwap component = piece.GetComponent<HeroSkinSwap>();
-		GameObject gameObject = CosmeticHandler.GetCosmeticsForPiece(playerCosmeticsForPlayer, pieceId);
+		HeroSkinSwap heroSkinSwap = piece.GetComponent<HeroSkinSwap>();
+		GameObject heroSkinCosmetic = CosmeticHandler.GetCosmeticsForPiece(playerCosmeticsForPlayer, pieceId);
 		// A missing skin is logged and the default skin kept, but the baseplate is still swapped.
-		if (gameObject == null)
+		if (heroSkinCosmetic == null)
 		{
 			RG.LogWarn($"Failed to switch heroSkin for piece {pieceId} since piece cosmetic was null");
 		}
 		else
 		{
-			component.SwapHeroSkin(gameObject);
+			heroSkinSwap.SwapHeroSkin(heroSkinCosmetic);
 		}
 		GameObject basePlateCosmetic = CosmeticHandler.GetBasePlateCosmetic(playerCosmeticsForPlayer.baseplateCosmetic);
-		component.SwapBaseplate(basePlateCosmetic);
+		heroSkinSwap.SwapBaseplate(basePlateCosmetic);
 	}
 
 	/// <summary>

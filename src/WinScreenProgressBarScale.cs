@@ -15,12 +15,12 @@ public class WinScreenProgressBarScale : MonoBehaviour
     /// </summary>
     private void Update()
     {
-        float x = mask.transform.localScale.x;
-        if (x > Mathf.Epsilon)
+        float maskScaleX = mask.transform.localScale.x;
+        if (maskScaleX > Mathf.Epsilon)
         {
-            float x2 = startScale * (startScaleMask / x);
-            Transform obj = base.transform;
-            obj.localScale = obj.localScale.WithX(x2);
+            float scaleX = startScale * (startScaleMask / maskScaleX);
+            Transform barTransform = base.transform;
+            barTransform.localScale = barTransform.localScale.WithX(scaleX);
         }
     }
 }
