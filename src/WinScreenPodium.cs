@@ -47,7 +47,7 @@ public class WinScreenPodium : MonoBehaviour
 	public void SetupPodium(PodiumInfo podInfo)
 	{
 		pieceNameText.text = podInfo.pieceName;
-		((Graphic)playerNameText).color = podInfo.playerColor;
+		playerNameText.color = podInfo.playerColor;
 		playerNameText.text = podInfo.playerName;
 		isDowned = !podInfo.gameWasWon;
 		// The previous figure is destroyed first, so repeated setup never stacks figures.
@@ -65,13 +65,12 @@ public class WinScreenPodium : MonoBehaviour
 		// The grabbable component is added only for touch events; grabbing itself is turned off.
 		spawnedPiece.AddComponent<Grabbable>().isGrabbable = false;
 		spawnedPiece.AddComponent<WinScreenGrabbablePiece>();
-		BoardPieceTag[] componentsInChildren = spawnedPiece.GetComponentsInChildren<BoardPieceTag>();
-		foreach (BoardPieceTag boardPieceTag in componentsInChildren)
+		foreach (BoardPieceTag boardPieceTag in spawnedPiece.GetComponentsInChildren<BoardPieceTag>())
 		{
 			// If several hero figures exist, the last one's animator is used.
 			if (boardPieceTag.tag == BoardPieceTag.Tags.HeroFigure)
 			{
-				miniatureAnimatior = ((Component)boardPieceTag).gameObject.GetComponent<Animator>();
+				miniatureAnimatior = boardPieceTag.gameObject.GetComponent<Animator>();
 			}
 		}
 		spawnedPiece.transform.localPosition = new Vector3(0f, 0f, 0f);

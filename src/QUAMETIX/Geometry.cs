@@ -58,7 +58,7 @@ namespace QUAMETIX {
 
 				// A vertical edge (p.x == q.x) divides by zero, giving infinity or NaN for m and
 				// b, with no exception.
-				m = (q.y - p.y) / (float)(q.x - p.x);
+				m = (q.y - p.y) / (q.x - p.x);
 				b = p.y - m * p.x;
 
 				isTop = p.x > q.x;
