@@ -128,12 +128,12 @@ public class PVPScoreBoard : MonoBehaviour
     void UpdateScoreText(PVPSession.GameSessionStats stats)
     {
         bool shouldShowTeam1 = stats.TeamTwoScore < stats.TeamOneScore;
-        bool shouldShow2 = stats.TeamOneScore < stats.TeamTwoScore;
+        bool shouldShowTeam2 = stats.TeamOneScore < stats.TeamTwoScore;
 
         team1DamageText.text = "+ "+(stats.TeamOneScore - stats.TeamTwoScore).ToString();
         team2DamageText.text = "+ "+(stats.TeamTwoScore - stats.TeamOneScore).ToString();
 
         team1DamageText.enabled = shouldShowTeam1;
-        team2DamageText.enabled = shouldShow2;
+        team2DamageText.enabled = shouldShowTeam2;
     }
 }

@@ -388,15 +388,15 @@ public class PlayerAIBehaviourController
             }
         }
 
-        AttackTarget target2 = boardQuery.FindAttackTarget();
+        AttackTarget meleeTarget = boardQuery.FindAttackTarget();
         // Melee only against a visible target in range that is not downed.
-        if (target2.Valid && target2.pieceVisible && target2.inMeleeAttackRange && !target2.piece.IsDowned())
+        if (meleeTarget.Valid && meleeTarget.pieceVisible && meleeTarget.inMeleeAttackRange && !meleeTarget.piece.IsDowned())
         {
-            IntPoint2D targetPosition = target2.piece.gridPos.min;
+            IntPoint2D targetPosition = meleeTarget.piece.gridPos.min;
 
             heatMap.FindClosestNonOccupiedDestination(new TileRect(targetPosition), out _);
 
-            var result = Behaviour.MoveTowardsTile(new List<SerializableEvent>(), boardQuery, currentPiece.gridPos, target2.piece.gridPos, currentPiece.GetMoveRange(), out var movePosition, boardModel, true, true);
+            var result = Behaviour.MoveTowardsTile(new List<SerializableEvent>(), boardQuery, currentPiece.gridPos, meleeTarget.piece.gridPos, currentPiece.GetMoveRange(), out var movePosition, boardModel, true, true);
             
             // Attacks after a full approach, only moves on a partial one, and otherwise falls back
             // to a random move.
@@ -452,7 +452,7 @@ public class PlayerAIBehaviourController
         moveToTherePosition.y = UnityEngine.Polybrush.Math.Clamp(moveToTherePosition.y, 0, heatMap.SizeY - 1);
         heatMap.FindClosestNonOccupiedDestination(new TileRect(moveToTherePosition), out TileRect movePosition);
         List<SerializableEvent> walkThere = new List<SerializableEvent>();
-        Behaviour.MoveTowardsTile(walkThere, boardQuery, piece.gridPos, movePosition, piece.GetMoveRange(), out TileRect movePosition2, boardModel, false, true);
+        Behaviour.MoveTowardsTile(walkThere, boardQuery, piece.gridPos, movePosition, piece.GetMoveRange(), out TileRect reachedPosition, boardModel, false, true);
         // Interact events found on the route are sent; plain moves are not, a single move to the
         // end tile replaces them.
         if (walkThere.Count > 0)
@@ -467,16 +467,16 @@ public class PlayerAIBehaviourController
                 }
             }
 
-            if (lastCoord != movePosition2.min)
+            if (lastCoord != reachedPosition.min)
             {
                 // if last event was not to move us into the interact coordinate, then move there
-                serializableEventQueue.SendEventRequest(SerializableEvent.CreateMove(piece.networkID, movePosition2.min, false));
+                serializableEventQueue.SendEventRequest(SerializableEvent.CreateMove(piece.networkID, reachedPosition.min, false));
             }
         }
         else
         {
             // walk there
-            serializableEventQueue.SendEventRequest(SerializableEvent.CreateMove(piece.networkID, movePosition2.min, false));
+            serializableEventQueue.SendEventRequest(SerializableEvent.CreateMove(piece.networkID, reachedPosition.min, false));
         }
     }
 }
