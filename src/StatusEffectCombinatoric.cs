@@ -61,11 +61,11 @@ public class StatusEffectCombinatoric
                 {
                     bool disableEffect = true;
                     //Do not disable effect if it is fireshield and it was just added. This is so the shield can block the burning effect
-                    foreach (var effectType2 in StatusEffectsConfig.effectsImmuneToDamage)
+                    foreach (var immuneEffectType in StatusEffectsConfig.effectsImmuneToDamage)
                     {
                         // An effect listed as immune to damage survives only in the same check
                         // where it was just added.
-                        if (effectType2 == effectType && lastAddedEffect == effectType)
+                        if (immuneEffectType == effectType && lastAddedEffect == effectType)
                         {
                             disableEffect = false;
                             break;

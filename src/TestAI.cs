@@ -195,13 +195,13 @@ public class TestAI
 		/// A move reports its target tile, and an ability use reports the tile it is used from.
 		/// </summary>
 		public IntPoint2D GetEventMoveTo(int i = 0) {
-			SerializableEvent event0 = GetEvent(i);
-			if(event0 is SerializableEventMove) {
-				return ((SerializableEventMove)event0).targetTile;
-			} else if( event0 is SerializableEventUseAbility) {
-				return ((SerializableEventUseAbility)event0).coordToInteractFrom;
+			SerializableEvent serializableEvent = GetEvent(i);
+			if(serializableEvent is SerializableEventMove) {
+				return ((SerializableEventMove)serializableEvent).targetTile;
+			} else if( serializableEvent is SerializableEventUseAbility) {
+				return ((SerializableEventUseAbility)serializableEvent).coordToInteractFrom;
 			} else {
-				throw new BrainTestException("Could not cast SerializableEvent into anything meaningful: " + event0);
+				throw new BrainTestException("Could not cast SerializableEvent into anything meaningful: " + serializableEvent);
 			}
 		}
 
