@@ -343,11 +343,11 @@ public class VRHandInstance : MonoBehaviour, IHandInstance
         }
     }
 
-    public void SetLaserBeam(bool flag)
+    public void SetLaserBeam(bool show)
     {
-        HideLaserBeam(!flag);
+        HideLaserBeam(!show);
 
-        if (flag)
+        if (show)
         {
             laserBeamAnchor.localRotation = laserBeamAnchorOriginalRotation;
         }

@@ -11,7 +11,7 @@ namespace Prototyping.Internals
         /// </summary>
         void           SetRayLength( float length, bool hit );
         void           HideLaserBeam(bool hide);
-        void           SetLaserBeam( bool flag );
+        void           SetLaserBeam( bool show );
         HandType       HandType { get; }
         Transform      transform { get; }
         Transform      HandPivot { get; }
