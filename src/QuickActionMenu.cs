@@ -365,13 +365,13 @@ public class QuickActionMenu : MonoBehaviour
         /// <summary>
         /// Selected items show the full label on a doubled background. Others show the short label.
         /// </summary>
-        public void Highlight(bool flag)
+        public void Highlight(bool selected)
         {
             if (bg == null) return;
 
-            labelTextfield.text = flag ? label : labelShort;
-            bg.localScale = flag ? new Vector3(2.0f, 2.0f, 0.01f) : new Vector3(1.0f, 1.0f, 0.01f);
-            textBg.gameObject.SetActive(flag);
+            labelTextfield.text = selected ? label : labelShort;
+            bg.localScale = selected ? new Vector3(2.0f, 2.0f, 0.01f) : new Vector3(1.0f, 1.0f, 0.01f);
+            textBg.gameObject.SetActive(selected);
         }
     }
 

@@ -419,7 +419,7 @@ namespace Onboarding {
 			if(group == null)
 				return -1;
 
-			var variation = group.groupVariations.Find((obj)=> { return obj.IsPlaying; });
+			var variation = group.groupVariations.Find((groupVariation)=> { return groupVariation.IsPlaying; });
 
 			if(variation == null)
 				return -1;

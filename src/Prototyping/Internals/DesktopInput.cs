@@ -92,11 +92,11 @@ namespace Prototyping.Internals
                 {
                     // Clamp01 drops the opposite direction, so one axis drives both of its paired
                     // buttons independently. An axis counts as pressed above 0.7.
-                    float val = Input.GetAxis(kvp.Value.unityInputName) / kvp.Value.axisMaxValue;
-                    val = Mathf.Clamp01(val);
+                    float axisForce = Input.GetAxis(kvp.Value.unityInputName) / kvp.Value.axisMaxValue;
+                    axisForce = Mathf.Clamp01(axisForce);
 
-                    buttonForceMap[kvp.Key] = val;
-                    if (val > 0.7f)
+                    buttonForceMap[kvp.Key] = axisForce;
+                    if (axisForce > 0.7f)
                     {
                         currButtonPress |= buttonEnum;
                     }
