@@ -41,10 +41,10 @@ public class PVPScoreBoard : MonoBehaviour
 
         for (int i = 0; i < roundsGameObjects.Count; i++)
         {
-            GameObject g = roundsGameObjects[i];
-            Vector3 pos = g.transform.localPosition;
+            GameObject roundObject = roundsGameObjects[i];
+            Vector3 pos = roundObject.transform.localPosition;
             pos.x = roundsGameObjects[0].transform.localPosition.x + (spacing * i);
-            g.transform.localPosition = pos;
+            roundObject.transform.localPosition = pos;
         }
         
         // Dots beyond the configured round count are hidden through their parent object.

@@ -220,51 +220,51 @@ public class PieceConfigData : ScriptableObject
     /// </summary>
     public string GetDebugData()
     {
-        var r = "";
-        r += $"TileSize: {TileSize.x}x{TileSize.y}\n";
-        r += "pieceName: " + Locale.Instance.GetString(PieceNameLocalizationKey) + $" ({PieceNameLocalizationKey})" + "\n";
-        r += "loreLocalizedKey: " + LoreLocalizationKey + "\n";
-        r += "startHealth: " + StartHealth + "\n";
-        r += "startArmor: " + StartArmor + "\n";
-        r += "aliveForRounds: " + AliveForRounds + "\n";
-        r += "visionRange: " + VisionRange + "\n";
-        r += "actionPoint: " + ActionPoint + "\n";
-        r += "moveRange: " + MoveRange + "\n";
-        r += "attackDamage: " + AttackDamage + "\n";
-        r += "attackPower: " + PowerIndex + "\n";
-        r += "canOpenDoor: " + CanOpenDoor + "\n";
-        r += "acidSlimeTrailChance: " + AcidSlimeTrailChance + "\n";
-        r += "waterTrailChance: " + WaterTrailChance + "\n";
-        r += "waterTrailTiles: " + WaterTrailTiles + "\n";
-        r += "chanceOfDeathPanic: " + ChanceOfDeathPanic + "\n";
-        r += "chanceOfFirePanic: " + ChanceOfFirePanic + "\n";
-        r += "criticalHitChance: " + CriticalHitChance + "\n";
-        r += "criticalHitDamage: " + CriticalHitDamage + "\n";
-        r += "pieceType: " + "\n";
+        var debugData = "";
+        debugData += $"TileSize: {TileSize.x}x{TileSize.y}\n";
+        debugData += "pieceName: " + Locale.Instance.GetString(PieceNameLocalizationKey) + $" ({PieceNameLocalizationKey})" + "\n";
+        debugData += "loreLocalizedKey: " + LoreLocalizationKey + "\n";
+        debugData += "startHealth: " + StartHealth + "\n";
+        debugData += "startArmor: " + StartArmor + "\n";
+        debugData += "aliveForRounds: " + AliveForRounds + "\n";
+        debugData += "visionRange: " + VisionRange + "\n";
+        debugData += "actionPoint: " + ActionPoint + "\n";
+        debugData += "moveRange: " + MoveRange + "\n";
+        debugData += "attackDamage: " + AttackDamage + "\n";
+        debugData += "attackPower: " + PowerIndex + "\n";
+        debugData += "canOpenDoor: " + CanOpenDoor + "\n";
+        debugData += "acidSlimeTrailChance: " + AcidSlimeTrailChance + "\n";
+        debugData += "waterTrailChance: " + WaterTrailChance + "\n";
+        debugData += "waterTrailTiles: " + WaterTrailTiles + "\n";
+        debugData += "chanceOfDeathPanic: " + ChanceOfDeathPanic + "\n";
+        debugData += "chanceOfFirePanic: " + ChanceOfFirePanic + "\n";
+        debugData += "criticalHitChance: " + CriticalHitChance + "\n";
+        debugData += "criticalHitDamage: " + CriticalHitDamage + "\n";
+        debugData += "pieceType: " + "\n";
         foreach (var pieceType in PieceType) {
-            r += pieceType + " , ";
+            debugData += pieceType + " , ";
         }
-        r += "\n";
-        r += "useWhenCreated: ";
+        debugData += "\n";
+        debugData += "useWhenCreated: ";
         foreach (var useCreated in UseWhenCreated) {
-            r += useCreated + " , ";
+            debugData += useCreated + " , ";
         }
-        r += "\n";
-        r += "abilities: ";
+        debugData += "\n";
+        debugData += "abilities: ";
         foreach (var ability in Abilities) {
-            r += ability + " , ";
+            debugData += ability + " , ";
         }
-        r += "\n";
-        r += "useWhenKilled: ";
+        debugData += "\n";
+        debugData += "useWhenKilled: ";
         foreach (var useKilled in UseWhenKilled) {
-            r += useKilled + " , ";
+            debugData += useKilled + " , ";
         }
-        r += "\n";
-        r += "behaviours: ";
+        debugData += "\n";
+        debugData += "behaviours: ";
         foreach (var behaviour in Behaviours) {
-            r += behaviour + " , ";
+            debugData += behaviour + " , ";
         }
-        r += "\n";
-        return r;
+        debugData += "\n";
+        return debugData;
     }
 }

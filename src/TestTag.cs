@@ -84,7 +84,7 @@ public class TestTag : MonoBehaviour
         // Clones keep their renderer visible; only the authored marker object hides its mesh.
         if (isClone) { return; }
 
-        MeshRenderer m = Find.ComponentOrNull<MeshRenderer>(gameObject);
-        if (m != null) { m.enabled = false; }
+        MeshRenderer meshRenderer = Find.ComponentOrNull<MeshRenderer>(gameObject);
+        if (meshRenderer != null) { meshRenderer.enabled = false; }
     }
 }
