@@ -130,15 +130,15 @@ public class ProgressionDataController
         
         foreach (Enum currEnum in enums)
         {
-            foreach (var val in Enum.GetValues(currEnum.GetType()))
+            foreach (var cosmeticValue in Enum.GetValues(currEnum.GetType()))
             {
                 #pragma warning disable CS0253
                 // Every value is compared after a cast to the sorcerer type, so any value with the
                 // same underlying number as SorcererCosmetic.None is skipped in every enum, not
                 // just the sorcerer one.
-                if ((DataKeys.SorcererCosmetic) val != DataKeys.SorcererCosmetic.None)
+                if ((DataKeys.SorcererCosmetic) cosmeticValue != DataKeys.SorcererCosmetic.None)
                 {
-                    items.Add(val as Enum);
+                    items.Add(cosmeticValue as Enum);
                 }
                 #pragma warning restore CS0253
             }

@@ -139,12 +139,12 @@ namespace TrailerTools
         public void NextTarget()
         {
             // Wraps from the last target back to 0; with one target it stays on 0.
-            int temp = currentTarget + 1;
-            if (temp >= cameraTargets.Count)
+            int nextIndex = currentTarget + 1;
+            if (nextIndex >= cameraTargets.Count)
             {
-                temp = 0;
+                nextIndex = 0;
             }
-            currentTarget = temp;
+            currentTarget = nextIndex;
             trailerCam.SetTarget(cameraTargets[currentTarget]);
         }
 
@@ -152,12 +152,12 @@ namespace TrailerTools
         {
             // Wraps from 0 to the last index; an empty list would give -1 and the lookup would
             // throw.
-            int temp = currentTarget - 1;
-            if (temp < 0)
+            int previousIndex = currentTarget - 1;
+            if (previousIndex < 0)
             {
-                temp = cameraTargets.Count - 1;
+                previousIndex = cameraTargets.Count - 1;
             }
-            currentTarget = temp;
+            currentTarget = previousIndex;
             trailerCam.SetTarget(cameraTargets[currentTarget]);
         }
 
