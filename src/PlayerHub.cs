@@ -190,16 +190,16 @@ public static class PlayerHub
 
     public static PlayerId[] GetPlayersInTeam(Team team)
     {
-        List<PlayerId> list = new List<PlayerId>();
+        List<PlayerId> playersInTeam = new List<PlayerId>();
         foreach (var player in playerDatas)
         {
             if (GetPlayerTeam(player.PlayerId) == team)
             {
-                list.Add(player.PlayerId);
+                playersInTeam.Add(player.PlayerId);
             }
         }
 
-        return list.ToArray();
+        return playersInTeam.ToArray();
     }
 
     public static Team GetPlayerTeam(PlayerId playerID)

@@ -454,12 +454,12 @@ public class VoiceSettings : StartupBehaviour, IComponentRegistry<VoiceRegistrat
         {
             if (pair.Value == PlayerHub.MyPlayerSlot && pair.Key != null)
             {
-                Recorder r = pair.Key.GetComponent<Recorder>();
-                if (r == null)
+                Recorder pairRecorder = pair.Key.GetComponent<Recorder>();
+                if (pairRecorder == null)
                 {
                     break;
                 }
-                recorder = r;
+                recorder = pairRecorder;
                 return true;
             }
         }

@@ -49,13 +49,13 @@ namespace Utils
         /// Passing null restores the default SystemRandom factory rather than leaving the factory
         /// unset.
         /// </summary>
-        public static void SetFactory(Func<int, IRnd> f)
+        public static void SetFactory(Func<int, IRnd> factory)
         {
-            if (f == null)
+            if (factory == null)
             {
-                f = (seed) => new SystemRandom(seed);
+                factory = (seed) => new SystemRandom(seed);
             }
-            _factory = f;
+            _factory = factory;
         }
 
         /// <summary>
@@ -317,14 +317,14 @@ namespace Utils
         }
         public T RandomElement<T>(T[] array)
         {
-            int r = Range(0, array.Length);
-            return array[r];
+            int randomIndex = Range(0, array.Length);
+            return array[randomIndex];
         }
 
         public T RandomElement<T>(System.Collections.Generic.List<T> list)
         {
-            int r = Range(0, list.Count);
-            return list[r];
+            int randomIndex = Range(0, list.Count);
+            return list[randomIndex];
         }
 
         /// <summary>
