@@ -27,13 +27,13 @@ public class TestAutoBalancing : MonoBehaviour
         var testPiece = B.GetPieceFromTag(TestTag.Tag.Enemy1);
         // The multiplier stacks on every per-player modifier. With start health 10 it asserts 20
         // at 3 players, 10 at 2 players and 40 at 5 players.
-        testPiece.effectSink.SetAutoBalanceModifiers(Stats.Type.Health, modifiers, 3, multiplier);
+        testPiece.effectSink.SetAutoBalanceModifiers(Stats.Type.Health, modifiers, modifierIndexNoModifier, multiplier);
     }
 
     private void SetupAutoBalancingHealth(TestContext context)
     {
         var testPiece = B.GetPieceFromTag(TestTag.Tag.Enemy1);
-        testPiece.effectSink.SetAutoBalanceModifiers(Stats.Type.Health, modifiers, 3);
+        testPiece.effectSink.SetAutoBalanceModifiers(Stats.Type.Health, modifiers, modifierIndexNoModifier);
     }
 
     private void SetupAutoBalancingHealth2(TestContext context)
@@ -47,7 +47,7 @@ public class TestAutoBalancing : MonoBehaviour
     private void SetupAutoBalancingAttackDamage(TestContext context)
     {
         var testPiece = B.GetPieceFromTag(TestTag.Tag.Enemy1);
-        testPiece.effectSink.SetAutoBalanceModifiers(Stats.Type.AttackDamage, modifiers, 3);
+        testPiece.effectSink.SetAutoBalanceModifiers(Stats.Type.AttackDamage, modifiers, modifierIndexNoModifier);
     }
         
     private void AdjustAutoBalancingHealth(int numPlayers)
@@ -91,10 +91,10 @@ public class TestAutoBalancing : MonoBehaviour
         B.CustomFunc(context => SetupAutoBalancingHealthWithMultiplier(2));
         B.GetPiece(TestTag.Tag.Enemy1).AssertHasHealth(20);
 
-        B.CustomFunc(context => AdjustAutoBalancingHealth(2));
+        B.CustomFunc(context => AdjustAutoBalancingHealth(modifierIndexHalf));
         B.GetPiece(TestTag.Tag.Enemy1).AssertHasHealth(10);
 
-        B.CustomFunc(context => AdjustAutoBalancingHealth(5));
+        B.CustomFunc(context => AdjustAutoBalancingHealth(modifierIndexDouble));
         B.GetPiece(TestTag.Tag.Enemy1).AssertHasHealth(40);
 
 
@@ -110,11 +110,11 @@ public class TestAutoBalancing : MonoBehaviour
         B.CustomFunc(SetupAutoBalancingHealth);
         B.GetPiece(TestTag.Tag.Enemy1).AssertHasHealth(10);
 
-        B.CustomFunc(context => AdjustAutoBalancingHealth(2));
+        B.CustomFunc(context => AdjustAutoBalancingHealth(modifierIndexHalf));
         // 2 players gives 10 * 0.5 = 5.
         B.GetPiece(TestTag.Tag.Enemy1).AssertHasHealth(5);
 
-        B.CustomFunc(context => AdjustAutoBalancingHealth(5));
+        B.CustomFunc(context => AdjustAutoBalancingHealth(modifierIndexDouble));
         // 5 players gives 10 * 2 = 20.
         B.GetPiece(TestTag.Tag.Enemy1).AssertHasHealth(20);
 
@@ -127,11 +127,11 @@ public class TestAutoBalancing : MonoBehaviour
 
         // 1 player gives 1 * 0.1, yet health is asserted to stay at 1, so scaling down keeps a
         // living unit at 1 or more.
-        B.CustomFunc(context => AdjustAutoBalancingHealth(1));
+        B.CustomFunc(context => AdjustAutoBalancingHealth(modifierIndexTenth));
         B.GetPiece(TestTag.Tag.Enemy1).AssertHasHealth(1);
-        B.CustomFunc(context => AdjustAutoBalancingHealth(3));
+        B.CustomFunc(context => AdjustAutoBalancingHealth(modifierIndexNoModifier));
         B.GetPiece(TestTag.Tag.Enemy1).AssertHasHealth(1);
-        B.CustomFunc(context => AdjustAutoBalancingHealth(5));
+        B.CustomFunc(context => AdjustAutoBalancingHealth(modifierIndexDouble));
         // 5 players gives 1 * 2 = 2.
         B.GetPiece(TestTag.Tag.Enemy1).AssertHasHealth(2);
 
@@ -145,7 +145,7 @@ public class TestAutoBalancing : MonoBehaviour
         // The hit lands at the 3-player scale, so health drops from 10 to 8.
         B.CurrentPiece().Action1().Attack(B.N, Dice.Outcome.Hit);
         B.GetPiece(TestTag.Tag.Enemy1).AssertHasHealth(8);
-        B.CustomFunc(context => AdjustAutoBalancingHealth(5));
+        B.CustomFunc(context => AdjustAutoBalancingHealth(modifierIndexDouble));
         // Damage already taken scales as well: 8 at 3 players becomes 16 at 5 players (x2).
         B.GetPiece(TestTag.Tag.Enemy1).AssertHasHealth(16);
 
@@ -157,14 +157,14 @@ public class TestAutoBalancing : MonoBehaviour
         B.CustomFunc(SetupAutoBalancingHealth);
         // The player count is set before health is forced to 2, so the later drop to 1 player
         // scales from that state.
-        B.CustomFunc(context => AdjustAutoBalancingHealth(4));
+        B.CustomFunc(context => AdjustAutoBalancingHealth(modifierIndexOnePointTwo));
         B.GetPiece(TestTag.Tag.Enemy1).Init().SetStat(Stats.Type.Health, 2);
         B.CustomFunc(context => SubtractHealth(1));
         B.GetPiece(TestTag.Tag.Enemy1).AssertHasHealth(1);
 
         // Scaling down from 1 health leaves the unit at 1 rather than killing it. Only the attack
         // that follows kills it.
-        B.CustomFunc(context => AdjustAutoBalancingHealth(1));
+        B.CustomFunc(context => AdjustAutoBalancingHealth(modifierIndexTenth));
         B.GetPiece(TestTag.Tag.Enemy1).AssertHasHealth(1);
         B.CurrentPiece().Action1().Attack(B.N, Dice.Outcome.Hit);
         B.GetPiece(TestTag.Tag.Enemy1).AssertIsDead();
@@ -176,11 +176,11 @@ public class TestAutoBalancing : MonoBehaviour
         B.CustomFunc(SetupAutoBalancingAttackDamage);
         B.CustomFunc(context => SetAttackDamageBaseValue(1f));
         // Base 1 at 4 players (1.2) is applied first. Base 0.4 is then set and asserted as 0.
-        B.CustomFunc(context => AdjustAutoBalancingAttackDamage(4));
+        B.CustomFunc(context => AdjustAutoBalancingAttackDamage(modifierIndexOnePointTwo));
         B.CustomFunc(context => SetAttackDamageBaseValue(0.4f));
         B.GetPiece(TestTag.Tag.Enemy1).AssertStat(Stats.Type.AttackDamage, 0);
         // Going down to 1 player leaves an attack damage of 0 at 0, never lifting it to 1.
-        B.CustomFunc(context => AdjustAutoBalancingAttackDamage(1));
+        B.CustomFunc(context => AdjustAutoBalancingAttackDamage(modifierIndexTenth));
         B.GetPiece(TestTag.Tag.Enemy1).AssertStat(Stats.Type.AttackDamage, 0);
 
 
@@ -193,7 +193,7 @@ public class TestAutoBalancing : MonoBehaviour
         B.CustomFunc(SetupAutoBalancingHealth);
         B.CurrentPiece().Action1().Attack(B.N, Dice.Outcome.Hit); // HP before attack = 10 (1p), after attack = 9
         B.GetPiece(TestTag.Tag.Enemy1).AssertHasHealth(9);
-        B.CustomFunc(context => AdjustAutoBalancingHealth(2));
+        B.CustomFunc(context => AdjustAutoBalancingHealth(modifierIndexHalf));
         // 9 at 3 players becomes 5 at 2 players (4.5 shown as 5).
         B.GetPiece(TestTag.Tag.Enemy1).AssertHasHealth(5);
 
@@ -201,14 +201,14 @@ public class TestAutoBalancing : MonoBehaviour
         B.GetPiece(TestTag.Tag.Enemy1).AssertHasHealth(4);
         
         B.EndTurnsUntil(TestTag.Tag.Player1);
-        B.CustomFunc(context => AdjustAutoBalancingHealth(5));
+        B.CustomFunc(context => AdjustAutoBalancingHealth(modifierIndexDouble));
         // A hit of 1 taken at half scale counts as 2 at full scale. At 5 players, 20 - (1 + 2) * 2
         // = 14.
         B.GetPiece(TestTag.Tag.Enemy1).AssertHasHealth(14);
 
         B.CurrentPiece().Action1().Attack(B.N, Dice.Outcome.Hit);
         B.GetPiece(TestTag.Tag.Enemy1).AssertHasHealth(13);
-        B.CustomFunc(context => AdjustAutoBalancingHealth(3));
+        B.CustomFunc(context => AdjustAutoBalancingHealth(modifierIndexNoModifier));
         // Each earlier hit keeps the scale it landed at when health is recomputed for 3 players.
         B.GetPiece(TestTag.Tag.Enemy1).AssertHasHealth(7); //13 - 2 - 4
 

@@ -40,7 +40,7 @@ namespace Onboarding.States
                 {
                     layersCache[i] = tutorialTextBoxTrans[i].gameObject.layer;
                     // Layer 2 is Unity's built-in Ignore Raycast layer.
-                    tutorialTextBoxTrans[i].gameObject.layer = 2;
+                    tutorialTextBoxTrans[i].gameObject.layer = Boardgame.Data.Layer.IgnoreRaycast;
                 }
 
                 GameMasterAnimator.Instance.PlayPullAnimation( fsm.gameContext );
