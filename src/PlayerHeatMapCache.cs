@@ -45,7 +45,7 @@ public class PlayerHeatMapCache
         {
             dirty = true;
             cachedPlayerPositions.Clear();
-            foreach (var pc in playerPieces) cachedPlayerPositions.Add(pc.gridPos.min);
+            foreach (var playerPiece in playerPieces) cachedPlayerPositions.Add(playerPiece.gridPos.min);
         }
         else
         {
@@ -71,14 +71,14 @@ public class PlayerHeatMapCache
             return;
         }
 
-        HeatMapFactory hmf = boardModel.levelHeatMaps.HeatMapFactory;
-        hmf.AttachTo(playerPositionsHeatMap, HeatMapFactory.PieceLookupType.None);
+        HeatMapFactory heatMapFactory = boardModel.levelHeatMaps.HeatMapFactory;
+        heatMapFactory.AttachTo(playerPositionsHeatMap, HeatMapFactory.PieceLookupType.None);
         for (int i = 0; i < playerPieces.Count; i++)
         {
-            hmf.AddHotSpot(playerPieces[i].gridPos);
+            heatMapFactory.AddHotSpot(playerPieces[i].gridPos);
         }
 
         // Passing int.MaxValue means the spread from the hot spots is not cut off by distance.
-        hmf.UpdateMoveMap(boardModel.tileSet, int.MaxValue, team);
+        heatMapFactory.UpdateMoveMap(boardModel.tileSet, int.MaxValue, team);
     }
 }

@@ -137,10 +137,9 @@ public class VisibilityCalculator {
         }
 
         // Flag tiles occupied by units as blocking vision
-        foreach (TileRect bp in blockingPieces) {
-            TileRect bpb = bp;
-            for (int y = bpb.min.y; y <= bpb.max.y; y++) {
-                for (int x = bpb.min.x; x <= bpb.max.x; x++) {
+        foreach (TileRect blockingPiece in blockingPieces) {
+            for (int y = blockingPiece.min.y; y <= blockingPiece.max.y; y++) {
+                for (int x = blockingPiece.min.x; x <= blockingPiece.max.x; x++) {
                     // Only the blocking component is set, so the tile keeps its height and stair
                     // status. Pieces must lie inside the board or the index goes out of range.
                     boardMap[x + boardWidth * y].y = 1;
