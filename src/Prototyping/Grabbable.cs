@@ -564,8 +564,8 @@ namespace Prototyping
 			if (OnGrabMove != null)
 			{
 				// Any handled value the listeners set is thrown away here.
-				var fakeBool = false;
-				OnGrabMove(this, handId, target.position, target.rotation, ref fakeBool);
+				var discardedMoveHandled = false;
+				OnGrabMove(this, handId, target.position, target.rotation, ref discardedMoveHandled);
 			}
 		}
 		

@@ -140,7 +140,7 @@ namespace Prototyping.Internals
                 anchor = anchorObj.transform;
             }
 
-            HandId hid = GetHand(HandType.Mouse);
+            HandId mouseHandId = GetHand(HandType.Mouse);
 
             // The CanGrab check comes before redirecting to the actual object, so it applies to
             // the object under the cursor.
@@ -155,13 +155,13 @@ namespace Prototyping.Internals
                 grabbable :
                 null;
 
-            var pv = grabbable.transform.GetComponent<PhotonView>();
-            if (PhotonNetwork.IsConnected && pv != null)
+            var grabbableView = grabbable.transform.GetComponent<PhotonView>();
+            if (PhotonNetwork.IsConnected && grabbableView != null)
             {
-                pv.RequestOwnership();
+                grabbableView.RequestOwnership();
             }
 
-            grabbable.OnGrabbed(hid, grab);
+            grabbable.OnGrabbed(mouseHandId, grab);
         }
 
         void UpdatePosition()
