@@ -287,8 +287,8 @@ public class Tsunami : AbilitySequenceBuilder {
 		Damage damage = abilityContext.damage;
 		if (customDamageOverride) {
 			// maxDamage is made inclusive by adding one to the exclusive upper bound.
-			int d = random.Range(minDamage, maxDamage + 1);
-			damage = abilityContext.damage.CloneWithNewDamage(d, d);
+			int rolledDamage = random.Range(minDamage, maxDamage + 1);
+			damage = abilityContext.damage.CloneWithNewDamage(rolledDamage, rolledDamage);
 		}
 
 		TileRect tileRect = new TileRect(abilityContext.attacker.piecePosition);

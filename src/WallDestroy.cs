@@ -23,7 +23,7 @@ public class WallDestroy : GameplaySequence {
 	internal override ISequenceNode BuildSequence(AbilityContext abilityContext, GameContext gameContext) {
 		List<IntPoint2D[]> wallConnectionLocations;
 		if (GetConnectedWalls(gameContext.levelManager, out wallConnectionLocations)){
-			SequentialSequence ss = new SequentialSequence();
+			SequentialSequence sequence = new SequentialSequence();
 			ParallelSequence wallDeathSeq = new ParallelSequence();
 			foreach (IntPoint2D[] connectedWalls in wallConnectionLocations){
 				bool containDestroyedWall = false;
@@ -47,10 +47,10 @@ public class WallDestroy : GameplaySequence {
 					}
 				}
 			}
-			ss.AddSequence(wallDeathSeq);
+			sequence.AddSequence(wallDeathSeq);
 			// A fixed pause after the despawns.
-			ss.AddSequence(new WaitSequenceNode(0.5f));
-			return ss;
+			sequence.AddSequence(new WaitSequenceNode(0.5f));
+			return sequence;
 		} else {
 			return null;
 		}

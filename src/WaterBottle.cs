@@ -9,31 +9,31 @@ using UnityEngine;
 public class WaterBottle : GameplaySequence {
 
 	internal override ISequenceNode BuildSequence(AbilityContext abilityContext, GameContext gameContext) {
-		SequentialSequence res = new SequentialSequence();
+		SequentialSequence sequence = new SequentialSequence();
 		Target caster = abilityContext.attacker;
 		// Targeting your own tile heals instead of throwing.
 		if (abilityContext.targetTile == caster.piecePosition){
 			int healAmount = Ability.abilityHeal.GetHealAmount(false);
-			res.AddSequence(new LambdaSequenceNode(() => {
+			sequence.AddSequence(new LambdaSequenceNode(() => {
 				caster.piece.TriggerPieceAnimation("Potion");
 			}));
 			// Statuses are cleared at once while the sequence is being built, not when it plays.
 			foreach (DataKeys.EffectStateType effectState in Ability.disableStatusesOnTarget) {
 				caster.piece.DisableEffectState(effectState);
 			}
-			res.AddSequence(new WaterBottleHealSequence(caster.piece, healAmount, gameContext.pieceAndTurnController));
+			sequence.AddSequence(new WaterBottleHealSequence(caster.piece, healAmount, gameContext.pieceAndTurnController));
 		}else{
 			SpellSequence spellSequence = GetComponent<SpellSequence>();
-			res.AddSequence(new LambdaSequenceNode(() => {
+			sequence.AddSequence(new LambdaSequenceNode(() => {
 				caster.piece.TriggerPieceAnimation("Throw");
 			}));
-			res.AddSequence(spellSequence.GetInitSequence(abilityContext));
-			res.AddSequence(spellSequence.GetBuildupSequence(abilityContext));
-			res.AddSequence(spellSequence.GetProjectileSequence(abilityContext));
-			res.AddSequence(spellSequence.GetHitSequence(gameContext, abilityContext));
+			sequence.AddSequence(spellSequence.GetInitSequence(abilityContext));
+			sequence.AddSequence(spellSequence.GetBuildupSequence(abilityContext));
+			sequence.AddSequence(spellSequence.GetProjectileSequence(abilityContext));
+			sequence.AddSequence(spellSequence.GetHitSequence(gameContext, abilityContext));
 		}
 		
-		return res;
+		return sequence;
 	}
 
 	public class WaterBottleHealSequence : SequenceNode {
