@@ -124,14 +124,14 @@ public class QuickActionDebugController : MonoBehaviour
     {
         var values = Enum.GetValues(typeof(T));
 
-        var res = new List<string>();
+        var valueNames = new List<string>();
 
         foreach (var item in values)
         {
-            res.Add(item.ToString());
+            valueNames.Add(item.ToString());
         }
 
-        return res.ToArray();
+        return valueNames.ToArray();
     }
 
     void CardCallback()

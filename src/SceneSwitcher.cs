@@ -42,14 +42,14 @@ public class SceneSwitcher : MonoBehaviour
             // Copy the loop index so each click callback keeps its own slot number instead of the
             // final loop value.
             var id = i;
-            var btn = Instantiate(buttonPrefab, buttonHolder);
+            var buttonObject = Instantiate(buttonPrefab, buttonHolder);
             // Buttons stack downwards from the "Btn" marker, 40 units apart: button 3 sits 120
             // below it.
-            btn.transform.localPosition = buttonsPos.localPosition - new Vector3(0, i * 40);
-            btn.name = "Btn " + i;
+            buttonObject.transform.localPosition = buttonsPos.localPosition - new Vector3(0, i * 40);
+            buttonObject.name = "Btn " + i;
 
-            btn.SetActive(false);
-            this.buttons[id] = Find.ComponentOnGameObject<ClickableButton>(btn);
+            buttonObject.SetActive(false);
+            this.buttons[id] = Find.ComponentOnGameObject<ClickableButton>(buttonObject);
             this.buttons[id].clickCallback = () => { OnLoadLevel(id); };
         }
 
@@ -62,9 +62,9 @@ public class SceneSwitcher : MonoBehaviour
     private void OnLoadLevel(int i)
     {
         // The button label is the scene name, so LoadScene needs it to match a scene in the build.
-        var txt = buttons[i].GetText();
-        RG.Log("Load level: " + txt);
-        SceneManager.LoadScene(txt);
+        var sceneName = buttons[i].GetText();
+        RG.Log("Load level: " + sceneName);
+        SceneManager.LoadScene(sceneName);
     }
 
     private void UpdateButtons(string[] levels)

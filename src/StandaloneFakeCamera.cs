@@ -32,13 +32,13 @@ public class StandaloneFakeCamera : MonoBehaviour{
         var movementSpeed = movementWalkSpeed;
         if (Input.GetKey(KeyCode.LeftShift)) movementSpeed = movementRunSpeed;
 
-        float q = 0.0f;
-        if (Input.GetKey(KeyCode.Q)) q -= 1.0f;
-        if (Input.GetKey(KeyCode.E)) q += 1.0f;
+        float upDownQE = 0.0f;
+        if (Input.GetKey(KeyCode.Q)) upDownQE -= 1.0f;
+        if (Input.GetKey(KeyCode.E)) upDownQE += 1.0f;
 
-        float fberWASD = 0.0f;
-        if (Input.GetKey(KeyCode.W)) fberWASD += 1.0f;
-        if (Input.GetKey(KeyCode.S)) fberWASD -= 1.0f;
+        float forwardBackWASD = 0.0f;
+        if (Input.GetKey(KeyCode.W)) forwardBackWASD += 1.0f;
+        if (Input.GetKey(KeyCode.S)) forwardBackWASD -= 1.0f;
 
         float leftRightWASD = 0.0f;
         if (Input.GetKey(KeyCode.D)) leftRightWASD += 1.0f;
@@ -46,9 +46,9 @@ public class StandaloneFakeCamera : MonoBehaviour{
 
         var pos = this.moveTransform.position;
         // Unscaled delta time keeps movement working when Time.timeScale is 0 or reduced.
-        pos += this.moveTransform.forward * (fberWASD * Time.unscaledDeltaTime * movementSpeed);
+        pos += this.moveTransform.forward * (forwardBackWASD * Time.unscaledDeltaTime * movementSpeed);
         pos += this.moveTransform.right * (leftRightWASD * Time.unscaledDeltaTime * movementSpeed);
-        pos += this.moveTransform.up * (q * Time.unscaledDeltaTime * movementSpeed);
+        pos += this.moveTransform.up * (upDownQE * Time.unscaledDeltaTime * movementSpeed);
         this.moveTransform.position = pos;
 
         if (Input.GetKeyDown(KeyCode.F)) haveMouseFocus = !haveMouseFocus;

@@ -194,11 +194,11 @@ public class UiMessageText : MonoBehaviour {
 
     distance = Mathf.Clamp(distance, tMin, tMax);
 
-    Vector3 res = cameraPos + cameraDir * distance;
+    Vector3 clampedPosition = cameraPos + cameraDir * distance;
 
     debugNear.transform.position = cameraPos + cameraDir * tMin;
     debugFar.transform.position = cameraPos + cameraDir * tMax;
-    return res;
+    return clampedPosition;
   }
 
   public void Speak(Piece piece, string text, bool showIndicator, Action callback) {
