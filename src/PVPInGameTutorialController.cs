@@ -63,15 +63,15 @@ public class PVPInGameTutorialController
 
     public void SpawnPlayerHero(DataKeys.BoardPieceId heroType, IntPoint2D tile, float rotation)
     {
-        var data = new PieceSpawnSettings(heroType, Boardgame.BoardEntities.Team.One)
+        var spawnSettings = new PieceSpawnSettings(heroType, Boardgame.BoardEntities.Team.One)
                 .SetSpawnTile(tile)
                 .SetFixedRotation(rotation);
         // Every spawn needs a fresh network id; reusing one would make two pieces share an
         // identity.
-        data.SetPlayerId(PlayerHub.MyPlayerID);
-        data.SetNetworkId(PieceSpawner.AllocateNetworkIdentifier());
+        spawnSettings.SetPlayerId(PlayerHub.MyPlayerID);
+        spawnSettings.SetNetworkId(PieceSpawner.AllocateNetworkIdentifier());
 
-        serializableEventQueue.SendEventRequest(SerializableEvent.CreatePieceSpawned(data));
+        serializableEventQueue.SendEventRequest(SerializableEvent.CreatePieceSpawned(spawnSettings));
 
         // A team assignment is requested after every spawn, so it is sent once for each hero.
         serializableEventQueue.SendEventRequest(
@@ -89,11 +89,11 @@ public class PVPInGameTutorialController
     /// </summary>
     public IntPoint2D GetPlayerHeroSpawnPoint()
     {
-        foreach (var sp in levelManager.currentLevelSceneReferences.levelAssets.GetComponentsInChildren<TeamSpawnPoint>())
+        foreach (var teamSpawnPoint in levelManager.currentLevelSceneReferences.levelAssets.GetComponentsInChildren<TeamSpawnPoint>())
         {
-            if (sp.team == Team.One)
+            if (teamSpawnPoint.team == Team.One)
             {
-                return boardModel.GetTileCoordinatesAtLocalPos(sp.transform.position);
+                return boardModel.GetTileCoordinatesAtLocalPos(teamSpawnPoint.transform.position);
             }
         }
 

@@ -120,10 +120,10 @@ public class TeamSelectController
 
   private void FillValidLevels( LevelSequenceConfiguration levelConf )
   {
-    foreach ( LevelDefinition lvl in levelConf.levelDefinitionsList )
+    foreach ( LevelDefinition levelDefinition in levelConf.levelDefinitionsList )
     {
-      if ( lvl.isEnabled )
-        validLevels.Add(lvl);
+      if ( levelDefinition.isEnabled )
+        validLevels.Add(levelDefinition);
     }
   }
 
@@ -282,9 +282,9 @@ public class TeamSelectController
     UpdateState();
 
     //Update player teams, in case a new player joined since the last time we were active
-    foreach ( PlayerHub.PlayerData data in PlayerHub.Players )
+    foreach ( PlayerHub.PlayerData playerData in PlayerHub.Players )
     {
-      ChangePlayerTeam( data.PlayerId, data.Team );
+      ChangePlayerTeam( playerData.PlayerId, playerData.Team );
     }
   }
 
@@ -435,14 +435,14 @@ public class TeamSelectController
   private List<TeamSelectViewBase.PlayerAndTeam> GetPlayersAndTeams()
   {
     List<TeamSelectViewBase.PlayerAndTeam> playersAndTeams = new List<TeamSelectViewBase.PlayerAndTeam>();
-    foreach ( PlayerHub.PlayerData data in PlayerHub.Players )
+    foreach ( PlayerHub.PlayerData playerData in PlayerHub.Players )
     {
       playersAndTeams.Add( new TeamSelectViewBase.PlayerAndTeam
                            {
-                             name = data.FilteredNickName,
-                             team = data.Team,
-                             isMe = PlayerHub.MyPlayerID == data.PlayerId,
-                             isMasterClient = PlayerHub.IsMasterClient( data.PlayerId )
+                             name = playerData.FilteredNickName,
+                             team = playerData.Team,
+                             isMe = PlayerHub.MyPlayerID == playerData.PlayerId,
+                             isMasterClient = PlayerHub.IsMasterClient( playerData.PlayerId )
                            } );
     }
 

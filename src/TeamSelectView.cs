@@ -187,20 +187,20 @@ public class TeamSelectView : TeamSelectViewBase
     // old button.
     ClearTeamButtons();
 
-    foreach ( PlayerAndTeam data in players )
+    foreach ( PlayerAndTeam player in players )
     {
-      switch ( data.team )
+      switch ( player.team )
       {
         case Team.None:
-          spectatorButton.AddPlayer( data.name, data.isMe, data.isMasterClient );
+          spectatorButton.AddPlayer( player.name, player.isMe, player.isMasterClient );
           break;
 
         case Team.One:
-          team1Button.AddPlayer( data.name, data.isMe, data.isMasterClient );
+          team1Button.AddPlayer( player.name, player.isMe, player.isMasterClient );
           break;
 
         case Team.Two:
-          team2Button.AddPlayer( data.name, data.isMe, data.isMasterClient );
+          team2Button.AddPlayer( player.name, player.isMe, player.isMasterClient );
           break;
       }
     }
