@@ -26,10 +26,10 @@ public class SetVertexColor : MonoBehaviour
 
     IEnumerator playForSeconds(float t)
     {
-        float ft = 0.0f;
+        float elapsed = 0.0f;
         // Repeats for about 2 seconds in steps of 0.03 s, reapplying the colour in case something
         // else overwrites it.
-        while (ft <= t) {
+        while (elapsed <= t) {
             if (mesh != null) {
                 for (int i = 0; i < vertices.Length; i++)
                 {
@@ -40,10 +40,10 @@ public class SetVertexColor : MonoBehaviour
                 }
             }
             
-            print(ft);
+            print(elapsed);
             
             yield return new WaitForSeconds(0.03f);
-            ft += 0.03f;
+            elapsed += 0.03f;
         }
     }
 

@@ -27,9 +27,9 @@ public class SetVertexColor_VFX : MonoBehaviour
 
     System.Collections.IEnumerator playForSeconds(float t)
     {
-        float ft = 0;
+        float elapsed = 0;
         // Writes the colour for about t seconds in 0.03 s steps, so 2 gives roughly 67 passes.
-        while (ft <= t)
+        while (elapsed <= t)
         {
             if (mesh != null)
             {
@@ -45,9 +45,9 @@ public class SetVertexColor_VFX : MonoBehaviour
                 }
             }
             
-            print(ft);
+            print(elapsed);
             yield return new WaitForSeconds(0.03f);
-            ft += 0.03f;
+            elapsed += 0.03f;
         }
     }
 }

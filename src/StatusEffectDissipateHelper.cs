@@ -29,8 +29,8 @@ public static class StatusEffectDissipateHelper
         {
             if(effectStateType == EffectStateType.CorruptedRage)
             {
-                piece.effectSink.TryGetStat(Stats.Type.CorruptionAP, out int ap);
-                if(ap == 1)
+                piece.effectSink.TryGetStat(Stats.Type.CorruptionAP, out int corruptionAP);
+                if(corruptionAP == 1)
                 {
                     piece.effectSink.TrySetStatBaseValue(Stats.Type.CorruptionAP, 0);
                     piece.effectSink.TryGetStat(Stats.Type.ActionPoints, out int currentAP);
@@ -51,11 +51,11 @@ public static class StatusEffectDissipateHelper
         {
             if (effectStateType == EffectStateType.CorruptedRage)
             {
-                piece.effectSink.TryGetStat(Stats.Type.ActionPoints, out int ap);
-                if(ap > 0)
+                piece.effectSink.TryGetStat(Stats.Type.ActionPoints, out int actionPoints);
+                if(actionPoints > 0)
                 {
                     piece.effectSink.TrySetStatBaseValue(Stats.Type.CorruptionAP, 1);
-                    piece.effectSink.TrySetStatBaseValue(Stats.Type.ActionPoints, ap - 1);
+                    piece.effectSink.TrySetStatBaseValue(Stats.Type.ActionPoints, actionPoints - 1);
                 }
             }
         }

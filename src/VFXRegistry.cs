@@ -13,10 +13,10 @@ public class VFXRegistry
 
 	public VFXRegistry(VFXMappings mappings)
 	{
-		foreach (var t in mappings.vfxList)
+		foreach (var mapping in mappings.vfxList)
 		{
 			// Dictionary.Add throws if an id appears twice in the list.
-			_mappings.Add(t.vfxId, t.prefab);
+			_mappings.Add(mapping.vfxId, mapping.prefab);
 		}
 
 		Instance = this;

@@ -27,7 +27,7 @@ public class VR_MR_SwitchFX : MonoBehaviour
     [System.NonSerialized] public bool skipTransition = false;
     private int last_table_trans_dir = 0;
 
-    private void SwitchLightmapTo(int n)
+    private void SwitchLightmapTo(int lightmapIndex)
     {
         if (lightmapControl == null)
         {
@@ -37,7 +37,7 @@ public class VR_MR_SwitchFX : MonoBehaviour
         if (lightmapControl != null)
         {
             Debug.Log("switching lightmap");
-            lightmapControl.switch_lightmap(n);
+            lightmapControl.switch_lightmap(lightmapIndex);
         }
         else
         {
