@@ -15,7 +15,7 @@ public class TestCriticalFails : MonoBehaviour
 
     public void Awake()
     {
-        PieceConfigDTOConfigurer tc = ConfigurePieceConfigDTO().SetupPlayer();
+        PieceConfigDTOConfigurer playerConfig = ConfigurePieceConfigDTO().SetupPlayer();
 
         // Every random roll returns 0 in this case, so the critical-fail roll always succeeds and
         // the Miss outcome becomes a critical fail.
@@ -75,7 +75,7 @@ public class TestCriticalFails : MonoBehaviour
             .DisableEnemyAI()
             .SetCharacterClass(DataKeys.CharacterClass.Assassin)
             .SetRndAlwaysReturnValue(0.0f)  //Override the random value generator .. for the Critical fail decision this is going to be Lower than always thus triggering the critical fail
-            .CreatePiece(tc, TestTag.Tag.Player2);
+            .CreatePiece(playerConfig, TestTag.Tag.Player2);
 
         CurrentPiece().Action1().MoveRel(E * 4); // Here we Move one tile to the east
         CurrentPiece().Action1().Attack(E, Dice.Outcome.Miss); //And perform a melee crit fail. Now the player gets a random effect, unless the target tile is empty. We want the target tile to be empty. Because we now want to test if the player effect fails properly when no target is available.

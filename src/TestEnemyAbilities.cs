@@ -136,7 +136,7 @@ public class TestEnemyAbilities : MonoBehaviour
         IntPoint2D playerPos = new IntPoint2D(7, 5);
         // Reference tile three steps from playerPos along y. TestStepInAcidGeneratesDamage places
         // acid at (8, 8) and (9, 8) east of it.
-        IntPoint2D one = new IntPoint2D(7, 8);
+        IntPoint2D acidReferencePos = new IntPoint2D(7, 8);
 
         // The weaker and stronger enemies differ only in power index (2 versus 10). The teleport
         // case relies on this difference to pick its target.
@@ -1612,8 +1612,8 @@ public class TestEnemyAbilities : MonoBehaviour
         // Acid on (8, 5), east of the player, and on (8, 8) and (9, 8), east of the (7, 8)
         // reference. The enemy's steps through them are checked below.
         BrainTest.TileLayer().AddTileEffect(TileEffect.Acid, new TileRect(playerPos + BrainTest.E));
-        BrainTest.TileLayer().AddTileEffect(TileEffect.Acid, new TileRect(one + BrainTest.E));
-        BrainTest.TileLayer().AddTileEffect(TileEffect.Acid, new TileRect(one + BrainTest.E * 2));
+        BrainTest.TileLayer().AddTileEffect(TileEffect.Acid, new TileRect(acidReferencePos + BrainTest.E));
+        BrainTest.TileLayer().AddTileEffect(TileEffect.Acid, new TileRect(acidReferencePos + BrainTest.E * 2));
         BrainTest.AddPause(1);
         BrainTest.TileLayer().HasTileEffect(TileEffect.Acid, playerPos + BrainTest.E);
         BrainTest.GetPiece(TestTag.Tag.Player1).Init().SetHealth(4);
@@ -1627,15 +1627,15 @@ public class TestEnemyAbilities : MonoBehaviour
         BrainTest.CurrentPiece().EndTurn();
         // Ending the turn off the acid deals no further damage.
         BrainTest.GetPiece(TestTag.Tag.Player1).AssertHasHealth(3);
-        BrainTest.TileLayer().HasTileEffect(TileEffect.Acid, one + BrainTest.E);
+        BrainTest.TileLayer().HasTileEffect(TileEffect.Acid, acidReferencePos + BrainTest.E);
         BrainTest.CurrentPiece().Action1().MoveRel(BrainTest.E);
         BrainTest.AddPause(2);
-        BrainTest.TileLayer().DontHaveTileEffect(TileEffect.Acid, one + BrainTest.E);
+        BrainTest.TileLayer().DontHaveTileEffect(TileEffect.Acid, acidReferencePos + BrainTest.E);
         // The enemy loses 1 per acid tile and clears each one: 4 to 3, then 3 to 2.
         BrainTest.GetPiece(TestTag.Tag.Enemy1).AssertHasHealth(3);
         BrainTest.CurrentPiece().Action1().MoveRel(BrainTest.E);
         BrainTest.GetPiece(TestTag.Tag.Enemy1).AssertHasHealth(2);
-        BrainTest.TileLayer().DontHaveTileEffect(TileEffect.Acid, one + BrainTest.E * 2);
+        BrainTest.TileLayer().DontHaveTileEffect(TileEffect.Acid, acidReferencePos + BrainTest.E * 2);
         BrainTest.AddPause(1);
 
 

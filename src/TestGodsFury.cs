@@ -21,7 +21,7 @@ public class TestGodsFury : UnityEngine.MonoBehaviour
             TestTag.Tag.Enemy8
         };
 
-        var str = "";
+        var healthLog = "";
         for(int i = 0; i < pieces.Length; i++)
         {
             // Getting a piece is assumed to throw once it is removed, so the loop logs it and
@@ -29,15 +29,15 @@ public class TestGodsFury : UnityEngine.MonoBehaviour
             try
             {
             var p = Boardgame.Testing.BrainTest.GetPieceFromTag(pieces[i]);
-            str +=  pieces[i].ToString() + ", hp: " + p.GetHealth().ToString()+ "\n";
+            healthLog +=  pieces[i].ToString() + ", hp: " + p.GetHealth().ToString()+ "\n";
             } catch(System.Exception)
             {
-            str +=  pieces[i].ToString() + ", can't check piece, likely dead\n";
+            healthLog +=  pieces[i].ToString() + ", can't check piece, likely dead\n";
 
             }
         }
 
-        UnityEngine.Debug.Log(str);
+        UnityEngine.Debug.Log(healthLog);
     }
     /// <summary>
     /// Runs the same ability twice, first normally and then as a crit, on fresh boards each time.
