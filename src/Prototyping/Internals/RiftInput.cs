@@ -65,28 +65,28 @@ namespace Prototyping.Internals
       currButtonPress = 0x0;
       buttonForceMap.Clear();
 
-      foreach (var e in buttonMappings)
+      foreach (var kvp in buttonMappings)
       {
         // Button values are used as bit flags, so each must be a distinct bit.
-        int enumVal = (int)e.Key;
-        if (e.Value.isAxis && RG.VrMode)
+        int buttonEnum = (int)kvp.Key;
+        if (kvp.Value.isAxis && RG.VrMode)
         {
           // Dividing by a negative axisMaxValue makes the negative half of a stick read positive;
           // e.g. ThumbY of -0.8 over -1 gives 0.8 for Down, while Up clamps to 0.
-          float buttonForce = Input.GetAxis(e.Value.unityInputName) / e.Value.axisMaxValue;
+          float buttonForce = Input.GetAxis(kvp.Value.unityInputName) / kvp.Value.axisMaxValue;
           buttonForce = Mathf.Clamp01(buttonForce);
-          buttonForceMap[e.Key] = buttonForce;
+          buttonForceMap[kvp.Key] = buttonForce;
           // An axis only counts as pressed above 70 percent travel.
           if (buttonForce > 0.7f)
-            currButtonPress |= enumVal;
+            currButtonPress |= buttonEnum;
         }
         else
         {
           // Outside VR axis buttons fall back to their key and report force 0 or 1.
-          bool isDown = RG.VrMode ? Input.GetButton(e.Value.unityInputName) : Input.GetKey(e.Value.editorKeyCode);
-          buttonForceMap[e.Key] = isDown ? 1.0f : 0.0f;
+          bool isDown = RG.VrMode ? Input.GetButton(kvp.Value.unityInputName) : Input.GetKey(kvp.Value.editorKeyCode);
+          buttonForceMap[kvp.Key] = isDown ? 1.0f : 0.0f;
           if (isDown)
-            currButtonPress |= enumVal;
+            currButtonPress |= buttonEnum;
         }
       }
     }
@@ -100,14 +100,14 @@ namespace Prototyping.Internals
       if( Time.frameCount != currButtonFrame)
         ReadButtons();
       bool pressed = (currButtonPress & (int) button) > 0;
-      bool lPressed = (lastButtonPress & (int) button) > 0;
+      bool pressedLastFrame = (lastButtonPress & (int) button) > 0;
 
       if (phase == ButtonPhase.Began)
-        return pressed && !lPressed;
+        return pressed && !pressedLastFrame;
       else if (phase == ButtonPhase.Holding)
         return pressed;
       else if (phase == ButtonPhase.Released)
-        return lPressed && !pressed;
+        return pressedLastFrame && !pressed;
       else
         return false;
     }
