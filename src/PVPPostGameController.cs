@@ -180,10 +180,10 @@ public class PVPPostGameController
         var playersOnTeam1 = PlayerHub.GetPlayersInTeam(Team.One);
         var team1Pieces = playersOnTeam1.SelectMany(PlayerHub.GetPlayerBoardPieces);
         var team1NumPieces = team1Pieces.Count();
-        var maxNum = 2;
-        var needsToAdd1 = maxNum - team1NumPieces;
+        var podiumsPerTeam = 2;
+        var team1PaddingCount = podiumsPerTeam - team1NumPieces;
         // Padding entries leave podiumSlot at its default of 0 and are inserted at the front.
-        for (int i = 0; i < needsToAdd1 && result.Count < 4; ++i)
+        for (int i = 0; i < team1PaddingCount && result.Count < 4; ++i)
         {
             result.Insert(0, new WinScreenPodium.PodiumInfo() { isHidden = true }); // Team 1 is always on podium indices 0 and 1
         }
@@ -193,8 +193,8 @@ public class PVPPostGameController
         var playersOnTeam2 = PlayerHub.GetPlayersInTeam(Team.Two);
         var team2Pieces = playersOnTeam2.SelectMany(PlayerHub.GetPlayerBoardPieces);
         var team2NumPieces = team2Pieces.Count();
-        var needsToAdd2 = maxNum - team2NumPieces;
-        for (int i = 0; i < needsToAdd2 && result.Count < 4; ++i)
+        var team2PaddingCount = podiumsPerTeam - team2NumPieces;
+        for (int i = 0; i < team2PaddingCount && result.Count < 4; ++i)
         {
             // Hidden entries at team two's free podium slots, so the view hides those podiums.
             result.Add(new WinScreenPodium.PodiumInfo() { isHidden = true, podiumSlot = GetPodiumSlotForPiece(Team.Two, team2NumPieces + i) }); // Team 2 is always on podium indices 2 and 3
