@@ -22,11 +22,11 @@ public static class VisibilityHelper
         }
 
         var pieceHasEffectMakingItInvisible = piece.HasAnyEffectState(StatusEffectsConfig.effectsNotVisibleToEnemyTeam);
-        var pieceInPlayerTeam = piece.Team == viewerTeam;
+        var pieceInViewerTeam = piece.Team == viewerTeam;
         var pieceIsRevealed = piece.HasEffectState(EffectStateType.Revealed) || piece.HasEffectState(EffectStateType.PVPRevealed);
 
         // A piece is hidden only when three things all hold: it belongs to another team, it
         // carries a hiding effect, and it is not Revealed or PVPRevealed.
-        return pieceInPlayerTeam || pieceIsRevealed || !pieceHasEffectMakingItInvisible;
+        return pieceInViewerTeam || pieceIsRevealed || !pieceHasEffectMakingItInvisible;
     }
 }

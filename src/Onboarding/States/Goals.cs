@@ -205,11 +205,11 @@ namespace Onboarding.States
 			bool closed = false;
 			if ( MotherbrainGlobalVars.IsRunningOnNonVRPlatform )
 			{
-				bool buttons = NonVrInput.CurrentNavigationStyle == NavigationStyle.Buttons;
+				bool usesButtonNavigation = NonVrInput.CurrentNavigationStyle == NavigationStyle.Buttons;
 				GameInputContextType inputContext = Fidelity.Singleton.SingleInstanceBehavior<NonVrInput>.Instance.CurrentInputContext;
 				// On non-VR with button navigation, leaving the card input context before choosing
 				// a card counts as closing the hand.
-				closed = buttons && inputContext != GameInputContextType.Gameplay_Cards &&
+				closed = usesButtonNavigation && inputContext != GameInputContextType.Gameplay_Cards &&
 				         !nonVrCardSelected;
 			}
 

@@ -66,10 +66,10 @@ namespace Onboarding.States
 			fsm.updateTextBoxPositionTick = (target == TextTarget.PlayersFace || target == TextTarget.InFrontOfAvatar) ? this : null;
 			
 			//override the keys as neccesary
-			bool vr = MotherbrainGlobalVars.IsRunningOnNonVRPlatform;
+			bool isNonVR = MotherbrainGlobalVars.IsRunningOnNonVRPlatform;
 			string localizedKey = this.localizedKey;
 			string audioKey = this.audioKey;
-			if (vr)
+			if (isNonVR)
 			{
 				//the nonVR versions of the text
 				if (!string.IsNullOrEmpty(overrideLocalizedKeyForNonVR))
