@@ -33,9 +33,7 @@ public class SceneMeshCombiner : MonoBehaviour
 
         for (int i = 0; i < parents.Length; i++)
         {
-            var childs = parents[i].GetComponentsInChildren<MeshRenderer>();
-
-            foreach (var meshRenderer in childs)
+            foreach (var meshRenderer in parents[i].GetComponentsInChildren<MeshRenderer>())
             {
                 // A renderer without a material or without a MeshFilter throws here or below.
                 var mat = meshRenderer.sharedMaterial;
@@ -118,8 +116,8 @@ public class SceneMeshCombiner : MonoBehaviour
                 CombineInstance[] combine = new CombineInstance[meshGroup.meshFilters.Count];
                 for (int k = 0; k < meshGroup.meshFilters.Count; ++k)
                 {
-                    var gObject = meshGroup.meshFilters[k].gameObject;
-                    var meshRenderer = gObject.GetComponent<MeshRenderer>();
+                    var meshObject = meshGroup.meshFilters[k].gameObject;
+                    var meshRenderer = meshObject.GetComponent<MeshRenderer>();
 
                     combine[k].mesh = meshGroup.meshFilters[k].sharedMesh;
                     // Each part keeps its lightmap offset, but the combined renderer takes a
@@ -148,12 +146,12 @@ public class SceneMeshCombiner : MonoBehaviour
                     {
                         // Destroy is deferred to the end of the frame, so the components and
                         // meshes read in this loop stay valid.
-                        Destroy(gObject.GetComponent<MeshFilter>());
-                        Destroy(gObject.GetComponent<MeshRenderer>());
+                        Destroy(meshObject.GetComponent<MeshFilter>());
+                        Destroy(meshObject.GetComponent<MeshRenderer>());
                     }
                     else
                     {
-                        Destroy(gObject);
+                        Destroy(meshObject);
                     }
                 }
 

@@ -257,12 +257,12 @@ namespace Prototyping
 			var wasTouching = IsTouching;
 			
 			// Duplicate enters and leaves of an unknown hand leave the list unchanged.
-			var tIndexOf = touchingHands.Contains(handId.uniqueId);
-			if(!tIndexOf && enterFlag)
+			var handAlreadyTouching = touchingHands.Contains(handId.uniqueId);
+			if(!handAlreadyTouching && enterFlag)
 			{
 				touchingHands.Add(handId.uniqueId);
 			}
-			else if(tIndexOf && !enterFlag)
+			else if(handAlreadyTouching && !enterFlag)
 			{
 				touchingHands.Remove(handId.uniqueId);
 			}
