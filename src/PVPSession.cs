@@ -185,7 +185,7 @@ public class PVPSession
     /// </summary>
     public int GetTeamWins(Team team)
     {
-        if (team != 0)
+        if (team != Team.None)
             return teamWins[(int)team - 1];
 
         return 0;
