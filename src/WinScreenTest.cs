@@ -125,18 +125,18 @@ public class WinScreenTest : MonoBehaviour
     /// </summary>
     private void Update()
     {
-        WinScreenPodium.PodiumInfo podiumInfo = default(WinScreenPodium.PodiumInfo);
-        podiumInfo.pieceName = GetPieceName(playerPiece);
-        podiumInfo.playerName = playerName;
-        podiumInfo.prefab = GetPiecePrefab(playerPiece);
-        winScreenView.SetPodium(0, podiumInfo);
+        WinScreenPodium.PodiumInfo playerOnePodium = default(WinScreenPodium.PodiumInfo);
+        playerOnePodium.pieceName = GetPieceName(playerPiece);
+        playerOnePodium.playerName = playerName;
+        playerOnePodium.prefab = GetPiecePrefab(playerPiece);
+        winScreenView.SetPodium(0, playerOnePodium);
         if (pTwoActive)
         {
-            WinScreenPodium.PodiumInfo podiumInfo2 = default(WinScreenPodium.PodiumInfo);
-            podiumInfo2.pieceName = GetPieceName(playerTwoPiece);
-            podiumInfo2.playerName = playerTwoName;
-            podiumInfo2.prefab = GetPiecePrefab(playerTwoPiece);
-            winScreenView.SetPodium(1, podiumInfo2);
+            WinScreenPodium.PodiumInfo playerTwoPodium = default(WinScreenPodium.PodiumInfo);
+            playerTwoPodium.pieceName = GetPieceName(playerTwoPiece);
+            playerTwoPodium.playerName = playerTwoName;
+            playerTwoPodium.prefab = GetPiecePrefab(playerTwoPiece);
+            winScreenView.SetPodium(1, playerTwoPodium);
         }
         else
         {
@@ -144,11 +144,11 @@ public class WinScreenTest : MonoBehaviour
         }
         if (pThreeActive)
         {
-            WinScreenPodium.PodiumInfo podiumInfo3 = default(WinScreenPodium.PodiumInfo);
-            podiumInfo3.pieceName = GetPieceName(playerThreePiece);
-            podiumInfo3.playerName = playerThreeName;
-            podiumInfo3.prefab = GetPiecePrefab(playerThreePiece);
-            winScreenView.SetPodium(2, podiumInfo3);
+            WinScreenPodium.PodiumInfo playerThreePodium = default(WinScreenPodium.PodiumInfo);
+            playerThreePodium.pieceName = GetPieceName(playerThreePiece);
+            playerThreePodium.playerName = playerThreeName;
+            playerThreePodium.prefab = GetPiecePrefab(playerThreePiece);
+            winScreenView.SetPodium(2, playerThreePodium);
         }
         else
         {
@@ -156,11 +156,11 @@ public class WinScreenTest : MonoBehaviour
         }
         if (pFourActive)
         {
-            WinScreenPodium.PodiumInfo podiumInfo4 = default(WinScreenPodium.PodiumInfo);
-            podiumInfo4.pieceName = GetPieceName(playerFourPiece);
-            podiumInfo4.playerName = playerFourName;
-            podiumInfo4.prefab = GetPiecePrefab(playerFourPiece);
-            winScreenView.SetPodium(3, podiumInfo4);
+            WinScreenPodium.PodiumInfo playerFourPodium = default(WinScreenPodium.PodiumInfo);
+            playerFourPodium.pieceName = GetPieceName(playerFourPiece);
+            playerFourPodium.playerName = playerFourName;
+            playerFourPodium.prefab = GetPiecePrefab(playerFourPiece);
+            winScreenView.SetPodium(3, playerFourPodium);
         }
         else
         {
