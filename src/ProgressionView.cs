@@ -281,20 +281,20 @@ public class ProgressionView : ProgressionViewBase
         }
     }
     
-    private void SetSelectedUnlock(Enum e, CosmeticsCard card)
+    private void SetSelectedUnlock(Enum cosmetic, CosmeticsCard card)
     {
         // The equipped check is made against the player's cosmetics as they are at redraw time.
         DataKeys.PlayerCosmetics cosmetics = playerDataController.GetPlayerCosmetics();
-        bool selected = IsCosmeticEquipped(e, ref cosmetics);
+        bool selected = IsCosmeticEquipped(cosmetic, ref cosmetics);
 
         card.selected.SetActive(selected);
     }
 
-    private void ShowEquipPage(Enum e)
+    private void ShowEquipPage(Enum cosmetic)
     {
         menuCards.SetActive(false);
         cards.SetActive(false);
-        CosmeticsArtConfig.CosmeticsArt cosmeticsArt = gameContext.commonRegistry.cosmeticsArtConfigRegistry.GetArtForCosmetic(e, false);
+        CosmeticsArtConfig.CosmeticsArt cosmeticsArt = gameContext.commonRegistry.cosmeticsArtConfigRegistry.GetArtForCosmetic(cosmetic, false);
         equipSpriteRenderer.sprite = cosmeticsArt.sprite;
         equipTitle.text = cosmeticsArt.title;
         equipDescription.text = cosmeticsArt.description;
@@ -303,7 +303,7 @@ public class ProgressionView : ProgressionViewBase
         // because prevPage is reset.
         equipButton.clickCallback = () =>
         {
-            SetUnlock(e);
+            SetUnlock(cosmetic);
 
             ShowNewPage(PageType.ListCosmetics, false);
             prevPage = 0;
