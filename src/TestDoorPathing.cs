@@ -116,12 +116,12 @@ public class TestDoorPathing : MonoBehaviour
                 // piece's current tile with its move range. A non-empty path proves the chosen
                 // target is reachable, which is the point of the retarget case. If the blocked
                 // target were kept, this search would come back empty.
-                var check = board.levelHeatMaps.UpdatePathMap(p, moveEvent.targetTile.x, moveEvent.targetTile.y, true);
+                var pathMap = board.levelHeatMaps.UpdatePathMap(p, moveEvent.targetTile.x, moveEvent.targetTile.y, true);
                 // The last argument is passed as false, while UpdatePathMap above gets true. Keep
                 // the two calls paired as they are, or the reachability check may measure
                 // something different from what the planner used.
-                var pathing = check.FindPath(p.gridPos.min, p.GetMoveRange(), BrainTest.gameContext.pieceAndTurnController, board, false);
-                context.AssertTrue(pathing.Count != 0, ""); // is able to reach
+                var path = pathMap.FindPath(p.gridPos.min, p.GetMoveRange(), BrainTest.gameContext.pieceAndTurnController, board, false);
+                context.AssertTrue(path.Count != 0, ""); // is able to reach
             }));
 
         // NOTE same as test above but the enemy preceding the key target is not the keyholder
@@ -171,9 +171,9 @@ public class TestDoorPathing : MonoBehaviour
                 var moveEvent = testSetup.GetEvent(0) as SerializableEventMove;
                 var board = BrainTest.gameContext.boardModel;
                 var p = BrainTest.GetPieceFromTag(TestTag.Tag.Enemy1);
-                var check = board.levelHeatMaps.UpdatePathMap(p, moveEvent.targetTile.x, moveEvent.targetTile.y, true);
-                var pathing = check.FindPath(p.gridPos.min, p.GetMoveRange(), BrainTest.gameContext.pieceAndTurnController, board, false);
-                context.AssertTrue(pathing.Count != 0, ""); // is able to reach
+                var pathMap = board.levelHeatMaps.UpdatePathMap(p, moveEvent.targetTile.x, moveEvent.targetTile.y, true);
+                var path = pathMap.FindPath(p.gridPos.min, p.GetMoveRange(), BrainTest.gameContext.pieceAndTurnController, board, false);
+                context.AssertTrue(path.Count != 0, ""); // is able to reach
             }));
 
         // NOTE these tests should be sufficient to cover everything related to targeting, the rest should be in data (simpler tests) rather than AI code

@@ -284,12 +284,12 @@ public class TestDoors : MonoBehaviour
         {
             int xFrom = from.x, xTo = to.x;
             int yFrom = from.y, yTo = to.y;
-            var list = interactable ? interactableTiles : nonInteractableTiles;
+            var targetTiles = interactable ? interactableTiles : nonInteractableTiles;
             for (int y = yFrom; y <= yTo; y++)
             {
                 for (int x = xFrom; x <= xTo; x++)
                 {
-                    list.Add(new IntPoint2D(x, y));
+                    targetTiles.Add(new IntPoint2D(x, y));
                 }
             }
         }
