@@ -583,11 +583,11 @@ namespace TrailerTools
         }
 
         /// <summary>
-        /// Adds b to a then rounds to hundredths: a = 1.234, b = 0.1 gives 1.33.
+        /// Adds increment to value then rounds to hundredths: value = 1.234, increment = 0.1 gives 1.33.
         /// </summary>
-        private float RoundFloat(float a, float b)
+        private float RoundFloat(float value, float increment)
         {
-            return Mathf.Round((a + b) * 100) / 100;
+            return Mathf.Round((value + increment) * 100) / 100;
         }
 
         public void AddTarget(Transform newTarget)
