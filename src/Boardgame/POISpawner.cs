@@ -36,10 +36,9 @@ namespace Boardgame
         /// </summary>
         public static List<PieceSpawnSettings> GeneratePOIsForLevel(string newLevel, DreadLevelsData currentDreadLevel, bool isEndChestLevel, bool levelExitIsInvisible, bool levelEntranceIsInvisible, LevelPlaceHolderObject[] LevelPOISpawnPoints, TileSet tileSet, IPieceConfigProvider pieceConfigProvider, int CurrentFloorIndex, ref TransientBoardState boardState, IRnd rng, IPOISpawnHelper poiSpawnHelper, SellswordController sellswordController, VillagerController villagerController)
         {
-            List<PieceSpawnSettings> list = new List<PieceSpawnSettings>();
+            List<PieceSpawnSettings> spawnedPOIs = new List<PieceSpawnSettings>();
             List<LevelPlaceHolderObject> potentialPositiveSpawnPositions = new List<LevelPlaceHolderObject>();
-            LevelPlaceHolderObject[] levelPOISpawnPoints = LevelPOISpawnPoints;
-            foreach (LevelPlaceHolderObject levelPlaceHolderObject in levelPOISpawnPoints)
+            foreach (LevelPlaceHolderObject levelPlaceHolderObject in LevelPOISpawnPoints)
             {
                 if (levelPlaceHolderObject.isPOI)
                 {
@@ -49,17 +48,17 @@ namespace Boardgame
 
             if (potentialPositiveSpawnPositions.Count == 0)
             {
-                return list;
+                return spawnedPOIs;
             }
 
             // The shuffle is deterministic, so the same seed produces the same layout.
             rng.DeterministicShuffle(ref potentialPositiveSpawnPositions);
-            POIStruct[] array = new POIStruct[spawnablePOIEnums.Length];
+            POIStruct[] spawnablePOIs = new POIStruct[spawnablePOIEnums.Length];
             for (int j = 0; j < spawnablePOIEnums.Length; j++)
             {
                 GameObject prefab = BoardPieceRegistry.Instance.GetPrefab(spawnablePOIEnums[j]);
                 PoiConfig poiConfig = Find.ComponentOnGameObject<PoiConfig>(TAG, prefab);
-                array[j] = new POIStruct
+                spawnablePOIs[j] = new POIStruct
                 {
                     config = poiConfig,
                     boardPieceId = spawnablePOIEnums[j]
@@ -119,207 +118,206 @@ namespace Boardgame
 
             // Total number of extra points of interest to place after the entrance and exit. The
             // gold chest count is always 0 here.
-            int num = healingFountainCount + performanceFountainCount + lootChestCount + lootGoldChestCount + potionHouseCount + merchantCount + sellswordCount + beggarCount + villagerCount;
-            List<POIStruct> list2 = new List<POIStruct>();
-            List<POIStruct> list3 = new List<POIStruct>();
-            for (int k = 0; k < array.Length; k++)
+            int extraPOICount = healingFountainCount + performanceFountainCount + lootChestCount + lootGoldChestCount + potionHouseCount + merchantCount + sellswordCount + beggarCount + villagerCount;
+            List<POIStruct> requiredPOIs = new List<POIStruct>();
+            List<POIStruct> optionalPOIs = new List<POIStruct>();
+            for (int k = 0; k < spawnablePOIs.Length; k++)
             {
-                POIStruct item = array[k];
-                if (item.config.requireAtLeastOne)
+                POIStruct poi = spawnablePOIs[k];
+                if (poi.config.requireAtLeastOne)
                 {
-                    list2.Add(item);
+                    requiredPOIs.Add(poi);
                 }
                 else
                 {
-                    list3.Add(item);
+                    optionalPOIs.Add(poi);
                 }
             }
 
             // Entrances, exits and required points of interest are only placed outside PVP mode.
             if (GameHub.GetGameMode != GameHub.GameMode.PVP)
             {
-                LevelPlaceHolderObject levelPlaceHolderObject2 = null;
+                LevelPlaceHolderObject entrancePlaceholder = null;
                 for (int l = 0; l < potentialPositiveSpawnPositions.Count; l++)
                 {
                     // A placeholder explicitly marked as the entrance wins over a random pick
                     // among placeholders that allow entry points.
                     if (potentialPositiveSpawnPositions[l].isEntrance)
                     {
-                        levelPlaceHolderObject2 = potentialPositiveSpawnPositions[l];
+                        entrancePlaceholder = potentialPositiveSpawnPositions[l];
                         potentialPositiveSpawnPositions.RemoveAt(l);
                         break;
                     }
                 }
 
-                if (levelPlaceHolderObject2 == null)
+                if (entrancePlaceholder == null)
                 {
-                    List<LevelPlaceHolderObject> list4 = new List<LevelPlaceHolderObject>();
-                    foreach (LevelPlaceHolderObject item2 in potentialPositiveSpawnPositions)
+                    List<LevelPlaceHolderObject> entryCandidates = new List<LevelPlaceHolderObject>();
+                    foreach (LevelPlaceHolderObject entryCandidate in potentialPositiveSpawnPositions)
                     {
-                        if (item2.allowEntryPoints)
+                        if (entryCandidate.allowEntryPoints)
                         {
-                            list4.Add(item2);
+                            entryCandidates.Add(entryCandidate);
                         }
                     }
 
-                    if (list4.Count == 0)
+                    if (entryCandidates.Count == 0)
                     {
                         Debug.LogWarning("found no allowed POI spawners for level entries on the loaded level");
                     }
 
                     // Range picks an index in [0, count).
-                    int index = rng.Range(0, list4.Count);
-                    levelPlaceHolderObject2 = list4[index];
-                    potentialPositiveSpawnPositions.Remove(levelPlaceHolderObject2);
+                    int index = rng.Range(0, entryCandidates.Count);
+                    entrancePlaceholder = entryCandidates[index];
+                    potentialPositiveSpawnPositions.Remove(entrancePlaceholder);
                 }
 
-                LevelPlaceHolderObject levelPlaceHolderObject3 = null;
+                LevelPlaceHolderObject exitPlaceholder = null;
                 for (int m = 0; m < potentialPositiveSpawnPositions.Count; m++)
                 {
                     if (potentialPositiveSpawnPositions[m].isExit)
                     {
-                        levelPlaceHolderObject3 = potentialPositiveSpawnPositions[m];
+                        exitPlaceholder = potentialPositiveSpawnPositions[m];
                         potentialPositiveSpawnPositions.RemoveAt(m);
                         break;
                     }
                 }
 
-                if (levelPlaceHolderObject3 == null)
+                if (exitPlaceholder == null)
                 {
-                    float num2 = 0f;
-                    float num3 = 9999999f;
-                    List<KeyValuePair<LevelPlaceHolderObject, float>> list5 = new List<KeyValuePair<LevelPlaceHolderObject, float>>();
-                    foreach (LevelPlaceHolderObject item3 in potentialPositiveSpawnPositions)
+                    float maxSqrDistance = 0f;
+                    float minSqrDistance = 9999999f;
+                    List<KeyValuePair<LevelPlaceHolderObject, float>> exitCandidates = new List<KeyValuePair<LevelPlaceHolderObject, float>>();
+                    foreach (LevelPlaceHolderObject exitCandidate in potentialPositiveSpawnPositions)
                     {
-                        if (item3.allowExitPoints)
+                        if (exitCandidate.allowExitPoints)
                         {
-                            float sqrMagnitude = (item3.localPosition - levelPlaceHolderObject2.localPosition).sqrMagnitude;
-                            if (num2 < sqrMagnitude)
+                            float sqrMagnitude = (exitCandidate.localPosition - entrancePlaceholder.localPosition).sqrMagnitude;
+                            if (maxSqrDistance < sqrMagnitude)
                             {
-                                num2 = sqrMagnitude;
+                                maxSqrDistance = sqrMagnitude;
                             }
 
-                            if (num3 > sqrMagnitude)
+                            if (minSqrDistance > sqrMagnitude)
                             {
-                                num3 = sqrMagnitude;
+                                minSqrDistance = sqrMagnitude;
                             }
 
-                            list5.Add(new KeyValuePair<LevelPlaceHolderObject, float>(item3, sqrMagnitude));
+                            exitCandidates.Add(new KeyValuePair<LevelPlaceHolderObject, float>(exitCandidate, sqrMagnitude));
                         }
                     }
 
-                    if (list5.Count == 0)
+                    if (exitCandidates.Count == 0)
                     {
                         Debug.LogError("found no allowed POI spawners for level exits on the loaded level");
                     }
 
                     // Sorts exit candidates by descending squared distance from the entrance, so
                     // the first half of the list holds the farthest spots.
-                    list5.Sort((KeyValuePair<LevelPlaceHolderObject, float> x, KeyValuePair<LevelPlaceHolderObject, float> y) => (!(x.Value > y.Value)) ? ((!(x.Value < y.Value)) ? 0 : 1) : (-1));
+                    exitCandidates.Sort((KeyValuePair<LevelPlaceHolderObject, float> x, KeyValuePair<LevelPlaceHolderObject, float> y) => (!(x.Value > y.Value)) ? ((!(x.Value < y.Value)) ? 0 : 1) : (-1));
                     // Takes half the candidate count, rounded down. With 5 candidates the exit is
                     // drawn from the 2 farthest; with 1 candidate the range is empty.
-                    int a = Mathf.Clamp(list5.Count / 2, 0, list5.Count);
+                    int farHalfCount = Mathf.Clamp(exitCandidates.Count / 2, 0, exitCandidates.Count);
                     // The exit is picked at random from the far half, so it lands away from the
                     // entrance without always taking the single farthest spot.
-                    int index2 = rng.Range(0, a);
-                    levelPlaceHolderObject3 = list5[index2].Key;
-                    potentialPositiveSpawnPositions.Remove(levelPlaceHolderObject3);
+                    int exitIndex = rng.Range(0, farHalfCount);
+                    exitPlaceholder = exitCandidates[exitIndex].Key;
+                    potentialPositiveSpawnPositions.Remove(exitPlaceholder);
                 }
 
-                list.Add(SpawnPOI(levelPlaceHolderObject2, poiSpawnHelper.GetLevelEntrance(levelEntranceIsInvisible), tileSet, pieceConfigProvider, ref boardState));
+                spawnedPOIs.Add(SpawnPOI(entrancePlaceholder, poiSpawnHelper.GetLevelEntrance(levelEntranceIsInvisible), tileSet, pieceConfigProvider, ref boardState));
                 BoardPieceId boardPieceId = (isEndChestLevel ? poiSpawnHelper.GetEndChest() : poiSpawnHelper.GetLevelExit(levelExitIsInvisible));
                 // On an end-chest level, the exit piece is skipped when it is the same id as the
                 // entrance.
                 if (!isEndChestLevel || boardPieceId != poiSpawnHelper.GetLevelEntrance(levelEntranceIsInvisible))
                 {
-                    PieceSpawnSettings spawnSettings = SpawnPOI(levelPlaceHolderObject3, boardPieceId, tileSet, pieceConfigProvider, ref boardState);
+                    PieceSpawnSettings spawnSettings = SpawnPOI(exitPlaceholder, boardPieceId, tileSet, pieceConfigProvider, ref boardState);
                     // The regular exit starts locked on every floor above 0.
                     if (spawnSettings.boardPieceId == poiSpawnHelper.GetLevelExit(levelExitIsInvisible) && CurrentFloorIndex > 0)
                     {
                         spawnSettings.AddEffectState(EffectStateType.Locked);
                     }
 
-                    list.Add(spawnSettings);
+                    spawnedPOIs.Add(spawnSettings);
                 }
 
                 // Required points of interest are placed on the exit placeholder when one exists;
                 // a random spot is only used when there is no exit.
-                for (int n = 0; n < list2.Count && potentialPositiveSpawnPositions.Count > 0; n++)
+                for (int n = 0; n < requiredPOIs.Count && potentialPositiveSpawnPositions.Count > 0; n++)
                 {
                     LevelPlaceHolderObject spawnOn = null;
-                    if (levelPlaceHolderObject3 == null)
+                    if (exitPlaceholder == null)
                     {
-                        int index3 = rng.Range(0, potentialPositiveSpawnPositions.Count);
-                        spawnOn = potentialPositiveSpawnPositions[index3];
-                        potentialPositiveSpawnPositions.RemoveAt(index3);
+                        int spawnIndex = rng.Range(0, potentialPositiveSpawnPositions.Count);
+                        spawnOn = potentialPositiveSpawnPositions[spawnIndex];
+                        potentialPositiveSpawnPositions.RemoveAt(spawnIndex);
                     }
                     else
                     {
-                        spawnOn = levelPlaceHolderObject3;
+                        spawnOn = exitPlaceholder;
                     }
 
-                    PieceSpawnSettings item4 = SpawnPOI(spawnOn, list2[n].boardPieceId, tileSet, pieceConfigProvider, ref boardState);
-                    list.Add(item4);
+                    spawnedPOIs.Add(SpawnPOI(spawnOn, requiredPOIs[n].boardPieceId, tileSet, pieceConfigProvider, ref boardState));
                 }
             }
 
-            for (int num4 = 0; num4 < num && potentialPositiveSpawnPositions.Count > 0; num4++)
+            for (int extraIndex = 0; extraIndex < extraPOICount && potentialPositiveSpawnPositions.Count > 0; extraIndex++)
             {
                 // Stops searching early once a spot's nearest already-spawned piece is 10 to 20
                 // tiles away. Otherwise the spot with the largest such distance seen so far is
                 // used.
-                int num5 = 10;
-                int num6 = 20;
-                int num7 = -1;
-                float num8 = 0f;
-                int num9 = 0;
-                while (num9 < potentialPositiveSpawnPositions.Count)
+                int minSpreadDistance = 10;
+                int maxSpreadDistance = 20;
+                int bestIndex = -1;
+                float bestNearestDistance = 0f;
+                int candidateIndex = 0;
+                while (candidateIndex < potentialPositiveSpawnPositions.Count)
                 {
-                    LevelPlaceHolderObject levelPlaceHolderObject4 = potentialPositiveSpawnPositions[num9];
-                    IntPoint2D tileCoordinatesAtLocalPos = tileSet.GetTileCoordinatesAtLocalPos(levelPlaceHolderObject4.localPosition);
+                    LevelPlaceHolderObject candidateSpot = potentialPositiveSpawnPositions[candidateIndex];
+                    IntPoint2D tileCoordinatesAtLocalPos = tileSet.GetTileCoordinatesAtLocalPos(candidateSpot.localPosition);
                     // Starts large so that any real distance to an already-spawned piece replaces
                     // it.
-                    float num10 = 99999f;
-                    foreach (PieceSpawnSettings item7 in list)
+                    float nearestSpawnedDistance = 99999f;
+                    foreach (PieceSpawnSettings spawned in spawnedPOIs)
                     {
-                        float num11 = IntPoint2D.Distance(tileCoordinatesAtLocalPos, item7.pos);
-                        if (num11 < num10)
+                        float distance = IntPoint2D.Distance(tileCoordinatesAtLocalPos, spawned.pos);
+                        if (distance < nearestSpawnedDistance)
                         {
-                            num10 = num11;
+                            nearestSpawnedDistance = distance;
                         }
                     }
 
                     // Keeps the spot whose nearest spawned piece is farthest away. This spreads
                     // the points of interest apart from each other and from the entrance and exit.
-                    if (num10 > num8)
+                    if (nearestSpawnedDistance > bestNearestDistance)
                     {
-                        num8 = num10;
-                        num7 = num9;
+                        bestNearestDistance = nearestSpawnedDistance;
+                        bestIndex = candidateIndex;
                     }
 
-                    if (num8 >= (float)num5 && num8 <= (float)num6)
+                    if (bestNearestDistance >= (float)minSpreadDistance && bestNearestDistance <= (float)maxSpreadDistance)
                     {
                         break;
                     }
 
-                    num9++;
+                    candidateIndex++;
                 }
 
                 // Each chosen spot is removed from the candidates, so no spot receives two pieces.
-                LevelPlaceHolderObject levelPlaceHolderObject5 = potentialPositiveSpawnPositions[num7];
-                potentialPositiveSpawnPositions.RemoveAt(num7);
-                BoardPieceId boardPieceId2 = BoardPieceId.None;
+                LevelPlaceHolderObject chosenSpot = potentialPositiveSpawnPositions[bestIndex];
+                potentialPositiveSpawnPositions.RemoveAt(bestIndex);
+                BoardPieceId chosenPieceId = BoardPieceId.None;
                 // Counts are used up in priority order: healing fountains first, then loot chests,
                 // and so on. Each pass through the outer loop places one piece.
                 if (healingFountainCount > 0)
                 {
                     healingFountainCount--;
-                    boardPieceId2 = BoardPieceId.AltarOfBlessing;
+                    chosenPieceId = BoardPieceId.AltarOfBlessing;
                 }
                 else if (lootChestCount > 0)
                 {
                     lootChestCount--;
-                    boardPieceId2 = BoardPieceId.TreasureChest;
+                    chosenPieceId = BoardPieceId.TreasureChest;
                 }
                 else if (performanceFountainCount > 0)
                 {
@@ -328,50 +326,50 @@ namespace Boardgame
                 else if (lootGoldChestCount > 0)
                 {
                     lootGoldChestCount--;
-                    boardPieceId2 = BoardPieceId.TreasureChestGold;
+                    chosenPieceId = BoardPieceId.TreasureChestGold;
                 }
                 else if (potionHouseCount > 0)
                 {
                     potionHouseCount--;
-                    boardPieceId2 = BoardPieceId.PotionStand;
+                    chosenPieceId = BoardPieceId.PotionStand;
                 }
                 else if (merchantCount > 0)
                 {
                     merchantCount--;
-                    boardPieceId2 = BoardPieceId.MerchantDesert;
+                    chosenPieceId = BoardPieceId.MerchantDesert;
                 }
                 else if (sellswordCount > 0)
                 {
                     sellswordCount--;
-                    boardPieceId2 = sellswordController.GetRandomSellsword(rng);
+                    chosenPieceId = sellswordController.GetRandomSellsword(rng);
                 }
                 else if (beggarCount > 0)
                 {
                     beggarCount--;
-                    boardPieceId2 = BoardPieceId.BeggarTown;
+                    chosenPieceId = BoardPieceId.BeggarTown;
                 }
                 else if (villagerCount > 0)
                 {
                     villagerCount--;
-                    boardPieceId2 = villagerController.GetVillagerBasedOnFloor(CurrentFloorIndex);
+                    chosenPieceId = villagerController.GetVillagerBasedOnFloor(CurrentFloorIndex);
                 }
 
-                if (boardPieceId2 != BoardPieceId.None)
+                if (chosenPieceId != BoardPieceId.None)
                 {
                     // A placeholder with its own replacement piece overrides the piece chosen by
                     // count.
-                    if (levelPlaceHolderObject5.replaceWithBoardPiece == BoardPieceId.None)
+                    if (chosenSpot.replaceWithBoardPiece == BoardPieceId.None)
                     {
-                        list.Add(SpawnPOI(levelPlaceHolderObject5, boardPieceId2, tileSet, pieceConfigProvider, ref boardState));
+                        spawnedPOIs.Add(SpawnPOI(chosenSpot, chosenPieceId, tileSet, pieceConfigProvider, ref boardState));
                     }
                     else
                     {
-                        list.Add(SpawnPOI(levelPlaceHolderObject5, levelPlaceHolderObject5.replaceWithBoardPiece, tileSet, pieceConfigProvider, ref boardState));
+                        spawnedPOIs.Add(SpawnPOI(chosenSpot, chosenSpot.replaceWithBoardPiece, tileSet, pieceConfigProvider, ref boardState));
                     }
                 }
             }
 
-            return list;
+            return spawnedPOIs;
         }
 
         public static List<PieceSpawnSettings> GeneratedManuallyPlacePiecesForLevel(LevelPlaceHolderObject[] levelPOISpawnPoints, TileSet tileSet, IPieceConfigProvider pieceConfigProvider, ref TransientBoardState boardState)
@@ -380,9 +378,8 @@ namespace Boardgame
             for (int i = 0; i < levelPOISpawnPoints.Length; i++)
             {
                 LevelPlaceHolderObject levelPlaceHolderObject = levelPOISpawnPoints[i];
-                // Only non-POI placeholders that name a replacement piece are spawned here; 0 is
-                // None.
-                if (!levelPlaceHolderObject.isPOI && levelPlaceHolderObject.replaceWithBoardPiece != 0)
+                // Only non-POI placeholders that name a replacement piece are spawned here.
+                if (!levelPlaceHolderObject.isPOI && levelPlaceHolderObject.replaceWithBoardPiece != BoardPieceId.None)
                 {
                     list.Add(SpawnPOI(levelPlaceHolderObject, levelPlaceHolderObject.replaceWithBoardPiece, tileSet, pieceConfigProvider, ref boardState));
                 }
