@@ -200,7 +200,7 @@ public class NonVrProgressBarController : ProgressBarControllerBase {
 
     /// <summary>
     /// Moving onto the first or last card scrolls the strip by one rank instead of moving the slot,
-    /// unless the strip is already at that end. With 5 cards, num is 4, so slot 0 or 4 triggers a
+    /// unless the strip is already at that end. With 5 cards, lastSlot is 4, so slot 0 or 4 triggers a
     /// scroll while slots 1 to 3 move directly.
     /// </summary>
     private void ChangeSelectionByDelta(int delta)
@@ -215,24 +215,24 @@ public class NonVrProgressBarController : ProgressBarControllerBase {
         // Clearing first makes the loop in SelectCurrentUnlockSlot match nothing, so the slot
         // chosen here is kept.
         this.SelectedCosmeticItem = null;
-        int num = this.DisplayedCardCount - 1;
-        int num2 = Mathf.Clamp(this.selectedUnlockSlot + delta, 0, num);
-        bool flag = this.LeftUnlockIndex <= 0;
-        bool flag2 = this.LeftUnlockIndex >= this.MaxLevelCount - num;
-        if (num2 < 1)
+        int lastSlot = this.DisplayedCardCount - 1;
+        int targetSlot = Mathf.Clamp(this.selectedUnlockSlot + delta, 0, lastSlot);
+        bool isAtStart = this.LeftUnlockIndex <= 0;
+        bool isAtEnd = this.LeftUnlockIndex >= this.MaxLevelCount - lastSlot;
+        if (targetSlot < 1)
         {
-            if (!flag)
+            if (!isAtStart)
             {
                 this.UpdateUnlockPosition(-1);
             }
         }
-        else if (num2 >= num && !flag2)
+        else if (targetSlot >= lastSlot && !isAtEnd)
         {
             this.UpdateUnlockPosition(1);
         }
-        else if (num2 != this.selectedUnlockSlot)
+        else if (targetSlot != this.selectedUnlockSlot)
         {
-            this.selectedUnlockSlot = num2;
+            this.selectedUnlockSlot = targetSlot;
         }
         this.SelectCurrentUnlockSlot();
         this.UpdateEquippedStates();
@@ -377,9 +377,8 @@ public class NonVrProgressBarController : ProgressBarControllerBase {
 
     protected override void SetCurrentXPTextDisplay(int xp)
     {
-        string @string = Singleton<Locale>.Instance.GetString("Ui/endGame/progression/RankXP");
-        string text = string.Format(@string, xp);
-        this.movingXPText.text = text;
+        string rankXPFormat = Singleton<Locale>.Instance.GetString("Ui/endGame/progression/RankXP");
+        this.movingXPText.text = string.Format(rankXPFormat, xp);
     }
 
     /// <summary>
@@ -394,15 +393,15 @@ public class NonVrProgressBarController : ProgressBarControllerBase {
             currentRank, progressTowardsNextRank);
         this.xpMask.localScale = this.xpMask.localScale.WithX(scale);
         this.xpMask.GetWorldCorners(this.xpMaskCorners);
-        Vector3 vector = this.xpMaskCorners[2];
-        Transform transform = this.movingXPIndicator.transform;
-        transform.position = transform.position.WithX(vector.x);
-        bool flag = scale == 0f;
-        bool flag2 = scale >= maxScale;
-        bool flag3 = flag || flag2;
-        this.movingXPLeftArrow.SetActive(flag);
-        this.movingXPRightArrow.SetActive(flag2);
-        this.movingXPIndicator.fillAmount = (flag3 ? 0.53f : 1f);
+        Vector3 topRightCorner = this.xpMaskCorners[2];
+        Transform indicatorTransform = this.movingXPIndicator.transform;
+        indicatorTransform.position = indicatorTransform.position.WithX(topRightCorner.x);
+        bool isAtStart = scale == 0f;
+        bool isAtEnd = scale >= maxScale;
+        bool isAtEitherEnd = isAtStart || isAtEnd;
+        this.movingXPLeftArrow.SetActive(isAtStart);
+        this.movingXPRightArrow.SetActive(isAtEnd);
+        this.movingXPIndicator.fillAmount = (isAtEitherEnd ? 0.53f : 1f);
     }
 
     /// <summary>
@@ -417,8 +416,8 @@ public class NonVrProgressBarController : ProgressBarControllerBase {
         for (int i = 0; i < this.winScreenCosmeticCards.Length; i++)
         {
             NonVrWinScreenCosmeticCard nonVrWinScreenCosmeticCard = this.winScreenCosmeticCards[i];
-            int num = i + firstDisplayedRank;
-            int xpneededForNextRank = (num == 0) ? 0 : playerDataController.GetXPNeededForNextRank(num);
+            int rank = i + firstDisplayedRank;
+            int xpneededForNextRank = (rank == 0) ? 0 : playerDataController.GetXPNeededForNextRank(rank);
             if (firstDisplayedRank == 0 && i == 0)
             {
                 NonVrProgressBarController.SetCardVisible(nonVrWinScreenCosmeticCard, false);
@@ -428,16 +427,16 @@ public class NonVrProgressBarController : ProgressBarControllerBase {
             else
             {
                 NonVrCosmeticCard card = nonVrWinScreenCosmeticCard.card;
-                ProgressionDataController.RankUnlockInfo progressionItemsAtRank = progressionDataController.GetProgressionItemsAtRank(num);
+                ProgressionDataController.RankUnlockInfo progressionItemsAtRank = progressionDataController.GetProgressionItemsAtRank(rank);
                 bool isMultiUseBack = progressionItemsAtRank.Unlocks.Count > 1;
                 CosmeticsArtConfig.CosmeticsArt artForCategory = this.cosmeticsArtConfig.GetArtForCategory(progressionItemsAtRank, true);
                 NonVrProgressBarController.SetCardVisible(nonVrWinScreenCosmeticCard, true);
-                nonVrWinScreenCosmeticCard.rankText.text = NonVrProgressBarController.GetCardRankText(num);
+                nonVrWinScreenCosmeticCard.rankText.text = NonVrProgressBarController.GetCardRankText(rank);
                 nonVrWinScreenCosmeticCard.xpLocalizedText.SetTemplateArgument(0, xpneededForNextRank);
                 card.SetBackDisplay(artForCategory.sprite, isMultiUseBack);
                 // A card is revealed only if its rank has been reached and the saved XP covers the
                 // full range of that rank.
-                if (num <= currentRank && playerDataController.GetSavedExperience() >= playerDataController.GetRangeMaxForExperience(num))
+                if (rank <= currentRank && playerDataController.GetSavedExperience() >= playerDataController.GetRangeMaxForExperience(rank))
                 {
                     CosmeticsArtConfig.CosmeticsArt artForCosmetic = this.cosmeticsArtConfig.GetArtForCosmetic(progressionItemsAtRank, false);
                     card.SetFrontDisplay(artForCosmetic.sprite, artForCosmetic.title);
@@ -475,12 +474,12 @@ public class NonVrProgressBarController : ProgressBarControllerBase {
         for (int i = 0; i < this.winScreenCosmeticCards.Length; i++)
         {
             NonVrWinScreenCosmeticCard nonVrWinScreenCosmeticCard = this.winScreenCosmeticCards[i];
-            int num = i + firstDisplayedRank;
-            if (num > cardRank)
+            int rank = i + firstDisplayedRank;
+            if (rank > cardRank)
             {
                 break;
             }
-            if (num == cardRank && nonVrWinScreenCosmeticCard.card.gameObject.activeSelf)
+            if (rank == cardRank && nonVrWinScreenCosmeticCard.card.gameObject.activeSelf)
             {
                 return nonVrWinScreenCosmeticCard;
             }
