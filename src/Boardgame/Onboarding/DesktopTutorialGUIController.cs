@@ -97,11 +97,11 @@ namespace Boardgame.Onboarding
         /// </summary>
         private void TryHandleClickInput()
         {
-            float num = PointerController.Position.y;
+            float pointerY = PointerController.Position.y;
             float height = Screen.height;
-            float num2 = 0.2f;
-            float num3 = num / height;
-            if (num3 <= num2)
+            float closeAreaFraction = 0.2f;
+            float pointerHeightFraction = pointerY / height;
+            if (pointerHeightFraction <= closeAreaFraction)
             {
                 TryCloseTextBox();
             }
