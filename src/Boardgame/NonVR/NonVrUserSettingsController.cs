@@ -178,10 +178,10 @@ namespace Boardgame.NonVR
             if (Current.GetSetting(settingType).state >= defaultSettings.GetStatesCount(settingType))
             {
                 LogSpam($"ValidateSetting: {settingType} has been restored to default");
-                SetState(settingType, (int)defaultSettings.GetDefaultState(settingType));
+                SetState(settingType, defaultSettings.GetDefaultState(settingType));
             }
         }
-        private void OnSettingsLoaded(NonVrUserSettings obj)
+        private void OnSettingsLoaded(NonVrUserSettings loadedSettings)
         {
             this.AreSettingsLoaded = true;
         }
@@ -210,7 +210,7 @@ namespace Boardgame.NonVR
             defaultState = defaultSettings.GetDefaultState(settingType);
             if (currentState != defaultState)
             {
-                this.SetState(settingType, (int)defaultState);
+                this.SetState(settingType, defaultState);
             }
         }
         /// <summary>
@@ -408,7 +408,7 @@ namespace Boardgame.NonVR
                     {
                         if (definition.state <= 0)
                         {
-                            definition.state = (int)(defaultSettings.GetStatesCount(settingType) - 1);
+                            definition.state = defaultSettings.GetStatesCount(settingType) - 1;
                         }
                         else
                         {
