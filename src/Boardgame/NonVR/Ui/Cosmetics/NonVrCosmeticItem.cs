@@ -87,9 +87,7 @@ namespace Boardgame.NonVR.Ui.Cosmetics
                 if (value != IsSelected)
                 {
                     toggleButton.isOn = value;
-                    // NOTE:
-                    // This hack is needed due to RES-50329 and it should be removed with it
-                    StartCoroutine(ForceToggleButtonVisibilityUpdateBecauseOf_RES_50329());
+                    StartCoroutine(ForceToggleButtonVisibilityUpdate());
                 }
             }
         }
@@ -108,7 +106,7 @@ namespace Boardgame.NonVR.Ui.Cosmetics
         /// Waits one frame and then disables and re-enables the toggle so its visuals redraw after
         /// the group change.
         /// </summary>
-        private IEnumerator ForceToggleButtonVisibilityUpdateBecauseOf_RES_50329()
+        private IEnumerator ForceToggleButtonVisibilityUpdate()
         {
             yield return null; // Needed, don't change, don't remove
             toggleButton.enabled = false; // NOTE: Have to do this manually, as the ToggleGroup won't force the toggle render on the same frame
