@@ -150,7 +150,7 @@ namespace Boardgame
             ApplyAdventureType();
             // Enum value 0 is resolved to one of three adventures picked at random, after the
             // label has already been applied for value 0.
-            if ((int)this.gameType == 0)
+            if (this.gameType == LevelSequence.GameType.Invalid)
             {
                 LevelSequence.GameType[] gameTypes = new LevelSequence.GameType[]
                 {
