@@ -97,14 +97,14 @@ namespace Boardgame.NonVR.Cards
 
         private void TransitionToSelectedState()
         {
-            var gameObject = blurredMaskImage.gameObject;
+            var maskObject = blurredMaskImage.gameObject;
 
             // Cancelling first stops a running fade or the endless pulse, so two tweens never
             // write the color in the same frame.
-            LeanTween.cancel(gameObject);
+            LeanTween.cancel(maskObject);
             // Fades from whatever color is showing now, so a selection made mid-fade has no
             // visible jump.
-            LeanTween.value(gameObject, blurredMaskImage.color, CardSelectionInitialColor, CardSelectionAnimationTime)
+            LeanTween.value(maskObject, blurredMaskImage.color, CardSelectionInitialColor, CardSelectionAnimationTime)
                 .setEase(LeanTweenType.easeOutCubic)
                 .setOnUpdate(updateBlurredMaskImageColorDelegate)
                 .setOnComplete(startPulsingSelectedAnimationDelegate);
@@ -112,10 +112,10 @@ namespace Boardgame.NonVR.Cards
 
         private void TransitionToDeselectedState()
         {
-            var gameObject = blurredMaskImage.gameObject;
+            var maskObject = blurredMaskImage.gameObject;
 
-            LeanTween.cancel(gameObject);
-            LeanTween.value(gameObject, blurredMaskImage.color, CardShadowColor, CardSelectionAnimationTime)
+            LeanTween.cancel(maskObject);
+            LeanTween.value(maskObject, blurredMaskImage.color, CardShadowColor, CardSelectionAnimationTime)
                 .setEase(LeanTweenType.easeOutCubic)
                 .setOnUpdate(updateBlurredMaskImageColorDelegate);
         }
@@ -126,14 +126,14 @@ namespace Boardgame.NonVR.Cards
         /// </summary>
         private void StartPulsingSelectedAnimation()
         {
-            var gameObject = blurredMaskImage.gameObject;
+            var maskObject = blurredMaskImage.gameObject;
 
             // The false argument keeps the completion callback of the tween that just finished
             // from being invoked again.
-            LeanTween.cancel(gameObject, false);
+            LeanTween.cancel(maskObject, false);
             // Counts t from 0 to 10 over 10 seconds and repeats forever; only a later cancel on
             // this object stops it.
-            LeanTween.value(gameObject, 0.0f, 10.0f, 10.0f)
+            LeanTween.value(maskObject, 0.0f, 10.0f, 10.0f)
                 .setOnUpdate(updatePulsingSelectedAnimationDelegate)
                 .setRepeat(-1);
         }
