@@ -290,12 +290,12 @@ namespace Boardgame.NonVR.Ui
 		private void AddStatusEffectIcon(GameObjectPool gameObjectPool, VisualStatusEffectData effectData)
 		{
 			PooledGameObject pooledGameObject = gameObjectPool.AquireGameObject(statusEffectPrefab, statusEffectsGrid.transform, "");
-			GameObject gameObject = pooledGameObject.gameObject;
+			GameObject iconObject = pooledGameObject.gameObject;
 			
-			NonVrStatusEffectIcon statusEffectIcon = gameObject.GetComponent<NonVrStatusEffectIcon>();
+			NonVrStatusEffectIcon statusEffectIcon = iconObject.GetComponent<NonVrStatusEffectIcon>();
 			statusEffectIcon.SetFromVisualStatusEffectData(effectData);
 
-			gameObject.name = effectData.label;
+			iconObject.name = effectData.label;
 
 			// List order follows add order, which sets both hit test priority and grid
 			// coordinates.
@@ -313,13 +313,13 @@ namespace Boardgame.NonVR.Ui
 			}
 
 			PooledGameObject pooledGameObject = displayedStatusEffectInfos[index].pooledGameObject;
-			GameObject gameObject = pooledGameObject.gameObject;
+			GameObject iconObject = pooledGameObject.gameObject;
 			
 			// We can't ever access DisplayedStatusEffectInfo.statusEffectIcon after this point!	
 			displayedStatusEffectInfos.RemoveAt(index);
 			
 			//Remove the parent to avoid constant dirtying from the grid layout group
-			gameObject.transform.SetParent(null, false);
+			iconObject.transform.SetParent(null, false);
 			
 			gameObjectPool.ReleaseGameObject(pooledGameObject);
 		}

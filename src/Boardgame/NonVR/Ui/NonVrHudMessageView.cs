@@ -322,9 +322,9 @@ namespace Boardgame.NonVR.Ui
 
             // RGBA hex, for example opaque red becomes "FF0000FF" inside a rich-text colour tag.
             var colorText = ColorUtility.ToHtmlStringRGBA(color);
-            var tmp = "<color=#" + colorText + ">" + rawText + "</color>";
-            colorizedTextCache.Add(key, tmp);
-            return tmp;
+            var colorizedText = "<color=#" + colorText + ">" + rawText + "</color>";
+            colorizedTextCache.Add(key, colorizedText);
+            return colorizedText;
         }
 
         void Log( string text ) {

@@ -195,14 +195,14 @@ namespace Boardgame.NonVR.Ui
             }
         }
 
-        private void MuteToggleOnPointerUp(NonVrButton obj)
+        private void MuteToggleOnPointerUp(NonVrButton button)
         {
             pushToTalkUIButtonPressed = false;
             // Releasing the on-screen button mutes the local player again.
             PushToTalkListen(listen:false,true);
         }
 
-        private void MuteToggleOnPointerDown(NonVrButton obj)
+        private void MuteToggleOnPointerDown(NonVrButton button)
         {
             pushToTalkUIButtonPressed = true;
             PushToTalkListen(listen:true, true);
