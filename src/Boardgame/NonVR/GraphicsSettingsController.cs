@@ -386,7 +386,7 @@ namespace Boardgame.NonVR
             }
         }
 
-        private void OnUiStateAboutToChange(NonVrCanvasState obj)
+        private void OnUiStateAboutToChange(NonVrCanvasState canvasState)
         {
             StopCoroutine("CheckFPS");
         }

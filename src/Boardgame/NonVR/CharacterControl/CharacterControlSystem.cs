@@ -63,7 +63,7 @@ namespace Boardgame.NonVR.CharacterControl
             hudView.ShowCancelPrompt(false);
         }
 
-        private void OnUiStateChanged(NonVrCanvasState obj)
+        private void OnUiStateChanged(NonVrCanvasState canvasState)
         {
             TryEnableActiveCharacterController();
         }
