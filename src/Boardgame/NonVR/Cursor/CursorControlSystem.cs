@@ -272,8 +272,8 @@ namespace Boardgame.NonVR.Cursor
                     // camera, so the downward cast lands beyond the surface point along the view
                     // direction.
                     probeOrigin += (probeOrigin - RG.ActiveCamera.transform.position).normalized * 0.5f;
-                    Interactable component = PieceColliderUtils.GetComponentFromRaycastHit<Interactable>(pieceHit);
-                    if (component != null)
+                    Interactable interactable = PieceColliderUtils.GetComponentFromRaycastHit<Interactable>(pieceHit);
+                    if (interactable != null)
                     {
                         float firstHitDistance = Vector3.Distance(ogHit.point, ray1.origin);
                         float secondHitDistance = Vector3.Distance(pieceHit.point, ray1.origin);
@@ -281,7 +281,7 @@ namespace Boardgame.NonVR.Cursor
                         if (firstHitDistance > secondHitDistance)
                         {
                             isInteractive = true;
-                            isStaticBoardPiece = component.GetComponent<StaticBoardPiece>() != null;
+                            isStaticBoardPiece = interactable.GetComponent<StaticBoardPiece>() != null;
                         }
                     }
                 }
@@ -362,8 +362,8 @@ namespace Boardgame.NonVR.Cursor
                     // piece's surface onto the tile it stands on.
                     tile = boardModel.GetTileHoverData(pieceHit.point + ray1.direction.normalized * 0.2f);
                     
-                    Interactable component = PieceColliderUtils.GetComponentFromRaycastHit<Interactable>(pieceHit);
-                    if (component != null)
+                    Interactable interactable = PieceColliderUtils.GetComponentFromRaycastHit<Interactable>(pieceHit);
+                    if (interactable != null)
                     {
                         float firstHitDistance = Vector3.Distance(heightCheck.point, ray1.origin);
                         float secondHitDistance = Vector3.Distance(pieceHit.point, ray1.origin);
@@ -371,7 +371,7 @@ namespace Boardgame.NonVR.Cursor
                         if (firstHitDistance > secondHitDistance)
                         {
                             isInteractive = true;
-                            isStaticBoardPiece = component.GetComponent<StaticBoardPiece>() != null;
+                            isStaticBoardPiece = interactable.GetComponent<StaticBoardPiece>() != null;
                         }
                     }
                 }
@@ -751,8 +751,8 @@ namespace Boardgame.NonVR.Cursor
                 // The grab offset is subtracted, so the piece keeps the same screen offset from
                 // the pointer that it had when picked up.
                 Vector3 offset = settings.GrabbedPiece.GetOnScreenOffset;
-                Vector2 v2 = PointerController.Position;
-                Vector3 mousePosition = new Vector3(v2.x, v2.y, 0) - offset;
+                Vector2 pointerPosition = PointerController.Position;
+                Vector3 mousePosition = new Vector3(pointerPosition.x, pointerPosition.y, 0) - offset;
                 Ray ray = RG.ActiveCamera.ScreenPointToRay(mousePosition);
                 
                 Vector3 currentCursorPosition = cursorAnchor.position;
