@@ -109,7 +109,7 @@ namespace Boardgame.Onboarding
             if (view.isVR)
             {
                 // Smooths the panel toward the head by deltaTime × followSpeed each frame.
-                CalculateTransform(Time.deltaTime * 7f);
+                CalculateTransform(Time.deltaTime * followSpeed);
             }
 
             // Steps advance when elapsed time passes skipStepSwitch × step; with 3s / 11 ≈ 0.273s
@@ -129,13 +129,13 @@ namespace Boardgame.Onboarding
 
         private bool GetNonVrSkipInput()
         {
-            bool flag = false;
+            bool isSkipPressed = false;
             if (MotherbrainGlobalVars.IsRunningOnNonVRPlatform)
             {
-                flag |= Fidelity.Singleton.SingleInstanceBehavior<Boardgame.NonVR.NonVrInput>.Instance.InputSystem.GameplayCommon.skipTutorial.IsStartedOrActive;
+                isSkipPressed |= Fidelity.Singleton.SingleInstanceBehavior<Boardgame.NonVR.NonVrInput>.Instance.InputSystem.GameplayCommon.skipTutorial.IsStartedOrActive;
             }
 
-            return flag;
+            return isSkipPressed;
         }
 
         private void StartSkipping()
@@ -152,12 +152,12 @@ namespace Boardgame.Onboarding
                 isSkipping = true;
                 skipAnimStartTime = Time.realtimeSinceStartup;
                 // Divides by Length - 1 so the final "1..." step lands on the three-second mark.
-                skipStepSwitch = 3f / (dotsTexts.Length - 1);
+                skipStepSwitch = skipTime / (dotsTexts.Length - 1);
                 dotAnimState = 0;
                 view.canvasGroup.alpha = 0f;
                 view.SetWhetherSkipping(isSkipping: true);
                 view.SetActive(f: true);
-                LeanTween.value(0f, 1f, 0.3f).setEaseInOutSine().setOnUpdate(OnUpdateAlphaAnim);
+                LeanTween.value(0f, 1f, showSkipAnimeTime).setEaseInOutSine().setOnUpdate(OnUpdateAlphaAnim);
             }
         }
 
@@ -181,7 +181,7 @@ namespace Boardgame.Onboarding
             }
             else
             {
-                LeanTween.value(view.canvasGroup.alpha, 0f, 0.3f).setEaseInOutSine().setOnUpdate(OnUpdateAlphaAnim)
+                LeanTween.value(view.canvasGroup.alpha, 0f, showSkipAnimeTime).setEaseInOutSine().setOnUpdate(OnUpdateAlphaAnim)
                     .setOnComplete(OnUpdateAlphaAnimComplete);
             }
         }
@@ -228,9 +228,9 @@ namespace Boardgame.Onboarding
             Vector3 normalized = Vector3.ProjectOnPlane(Prototyping.RG.ActiveCamera.transform.forward, Vector3.up).normalized;
             // Distance and scale follow the avatar scale relative to defaultScale, e.g. avatar
             // scale 50 gives distance 28 and panel scale 2.
-            float d = 14f * avatarRoot.transform.localScale.x / 25f;
-            view.transform.position = Vector3.Lerp(view.transform.position, Prototyping.RG.ActiveCamera.transform.position + normalized * d, time);
-            view.transform.localScale = Vector3.one * avatarRoot.transform.localScale.x / 25f;
+            float distance = defaultDistance * avatarRoot.transform.localScale.x / defaultScale;
+            view.transform.position = Vector3.Lerp(view.transform.position, Prototyping.RG.ActiveCamera.transform.position + normalized * distance, time);
+            view.transform.localScale = Vector3.one * avatarRoot.transform.localScale.x / defaultScale;
             view.transform.LookAt(Prototyping.RG.ActiveCamera.transform);
         }
 
