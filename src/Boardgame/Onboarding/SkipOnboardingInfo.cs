@@ -105,7 +105,7 @@ namespace Boardgame.Onboarding
 
             if (enable)
             {
-                if (showed > 3)
+                if (showed > showAmount)
                 {
                     return;
                 }

@@ -77,7 +77,7 @@ namespace Boardgame.NonVR.Ui
             muteToggleButton.clickCallback = OnMuteToggleButtonClicked;
             // Runs before MuteStateChanged is subscribed, so the first icon refresh comes from
             // here and not from the event.
-            SetReferencedPlayerSlot(-1);
+            SetReferencedPlayerSlot(playerSlotInactive);
             voiceSettings.MuteStateChanged += voiceSettingsMuteStateChangedDelegate;
             userSettings = gameContext.nonVr.userSettings;
             userSettings.SettingChanged += OnSettingChanged;
@@ -156,7 +156,7 @@ namespace Boardgame.NonVR.Ui
             gameObject.SetActive(false);
             PieceId = -1;
             IsPlayerWithoutPiece = false;
-            SetReferencedPlayerSlot(-1);
+            SetReferencedPlayerSlot(playerSlotInactive);
         }
 
         private void SetMuteIconState(bool isMuted)
