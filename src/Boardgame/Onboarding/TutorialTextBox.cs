@@ -226,8 +226,7 @@ namespace Boardgame.Onboarding
                 targetScale = gameContext.avatarController.GetAvatarRoot(PlayerHub.MyPlayerSlot).localScale / defaultScale;
             }
 
-            Vector3 v = Vector3.Lerp(transform.localScale, targetScale, 0.14f);
-            transform.localScale = v;
+            transform.localScale = Vector3.Lerp(transform.localScale, targetScale, 0.14f);
 
             pos = Vector3.Lerp(pos, targetMovePos, 0.08f);
             transform.position = pos;
