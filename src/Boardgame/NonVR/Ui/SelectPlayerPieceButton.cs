@@ -12,14 +12,14 @@ public class SelectPlayerPieceButton : NonVrButton {
     public void SetPieceAndPortrait(Piece sourcePiece, PieceAndTurnController pieceAndTurnController, CosmeticsArtConfig cosmeticsArtConfig, int navigateDirection)
     {
         // A null piece hides the button and leaves its previous piece id unchanged.
-        bool flag = sourcePiece != null;
-        base.gameObject.SetActive(flag);
-        if (!flag)
+        bool hasPiece = sourcePiece != null;
+        base.gameObject.SetActive(hasPiece);
+        if (!hasPiece)
         {
             return;
         }
-        PortraitSetting forPiece = PortraitSetting.GetForPiece(sourcePiece, pieceAndTurnController, cosmeticsArtConfig);
-        this.portrait.SetPortrait(forPiece, cosmeticsArtConfig);
+        PortraitSetting portraitSetting = PortraitSetting.GetForPiece(sourcePiece, pieceAndTurnController, cosmeticsArtConfig);
+        this.portrait.SetPortrait(portraitSetting, cosmeticsArtConfig);
         this.pieceId = sourcePiece.networkID;
         this.navigateDirection = navigateDirection;
     }
