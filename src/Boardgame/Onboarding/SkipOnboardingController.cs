@@ -156,7 +156,7 @@ namespace Boardgame.Onboarding
                 dotAnimState = 0;
                 view.canvasGroup.alpha = 0f;
                 view.SetWhetherSkipping(isSkipping: true);
-                view.SetActive(f: true);
+                view.SetActive(active: true);
                 LeanTween.value(0f, 1f, showSkipAnimeTime).setEaseInOutSine().setOnUpdate(OnUpdateAlphaAnim);
             }
         }
@@ -212,7 +212,7 @@ namespace Boardgame.Onboarding
                 view.canvasGroup.alpha = alpha;
                 if (alpha <= 0f)
                 {
-                    view.SetActive(f: false);
+                    view.SetActive(active: false);
                 }
             }
         }

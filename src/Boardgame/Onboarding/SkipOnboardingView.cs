@@ -45,9 +45,9 @@ namespace Boardgame.Onboarding
             }
         }
 
-        public void SetActive(bool f)
+        public void SetActive(bool active)
         {
-            canvasGroup.gameObject.SetActive(f);
+            canvasGroup.gameObject.SetActive(active);
         }
 
         /// <summary>
