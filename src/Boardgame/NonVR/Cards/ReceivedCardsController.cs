@@ -100,17 +100,17 @@ namespace Boardgame.NonVR.Cards
                     if (piece.Team != team || team == Team.Two)
                         return;
 
-                    int ownTeamCards = 0;
+                    int ownTeamPieceCount = 0;
                     List<Piece> pieces = gameContext.pieceAndTurnController.GetPlayerPieces();
-                    foreach (var p in pieces)
+                    foreach (var playerPiece in pieces)
                     {
-                        if (p.Team == team)
-                            ownTeamCards++;
+                        if (playerPiece.Team == team)
+                            ownTeamPieceCount++;
                     }
 
                     // For example, with 3 own-team pieces the popup opens when the third distinct
                     // piece reports a card.
-                    launchShowCards = pieceCardsCache.Count >= ownTeamCards;
+                    launchShowCards = pieceCardsCache.Count >= ownTeamPieceCount;
                 }
 
                 var cardReceived = Object.Instantiate(view.GetCardPrefab);
