@@ -963,8 +963,7 @@ namespace Boardgame.NonVR.Ui
         {
             // Every id got an entry during Initialize, so this is true for any known id once
             // Initialize ran.
-            bool value = Instance.canvasObjects[id] != null;
-            return value;
+            return Instance.canvasObjects[id] != null;
         }
         public static bool IsAnyViewEnabled(List<NonVrCanvasId> ids, bool force = false) => Instance.IsAnyViewEnabled(ids);
         public static bool IsViewEnabled(NonVrCanvasId id, bool force = false) => Instance.IsViewEnabled(id);
