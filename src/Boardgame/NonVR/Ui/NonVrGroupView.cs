@@ -884,13 +884,13 @@ namespace Boardgame.NonVR.Ui
                 }
             }
 
-            foreach (KeyValuePair<PlayerId, int> obj in otherPlayersWithoutAnyPiece)
+            foreach (KeyValuePair<PlayerId, int> piecelessPlayer in otherPlayersWithoutAnyPiece)
             {
-                PlayerId playerId = obj.Key;
+                PlayerId playerId = piecelessPlayer.Key;
                 if (otherPlayersWithoutAnyPieceAddedToThePartyView.ContainsKey(playerId))
                     continue;
 
-                int playerSlot = obj.Value;
+                int playerSlot = piecelessPlayer.Value;
                 for (int i = 0, playerFrameCount = playerFrames.Length; i < playerFrameCount; i++)
                 {
                     NonVrGroupFrame playerFrame = playerFrames[i];
