@@ -247,8 +247,7 @@ namespace Boardgame.NonVR.Ui
 
         private void SetTextGradient(Color topColor, Color bottomColor)
         {
-            VertexGradient g = new VertexGradient(topColor, topColor, bottomColor, bottomColor);
-            healthNumbersText.colorGradient = g;
+            healthNumbersText.colorGradient = new VertexGradient(topColor, topColor, bottomColor, bottomColor);
             // Forces the mesh to rebuild so the new gradient shows in this frame.
             healthNumbersText.ForceMeshUpdate();
         }
