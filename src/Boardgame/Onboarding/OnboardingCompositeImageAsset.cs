@@ -23,7 +23,7 @@ namespace Boardgame.Onboarding
             var dictionary = new Dictionary<OnboardingImageAsset.ImageId, Sprite>(values.Length);
             foreach (OnboardingImageAsset.ImageId imageId in values)
             {
-                bool flag = false;
+                bool imageFound = false;
                 for (int i = 0; i < compositeAssets.Length; i++)
                 {
                     OnboardingImageAsset onboardingImageAsset = compositeAssets[i];
@@ -36,13 +36,13 @@ namespace Boardgame.Onboarding
                             if (onboardingImageAsset.images[j].id == imageId)
                             {
                                 dictionary.Add(imageId, onboardingImageAsset.images[j].image);
-                                flag = true;
+                                imageFound = true;
                                 break;
                             }
                         }
                     }
 
-                    if (flag)
+                    if (imageFound)
                     {
                         break;
                     }
