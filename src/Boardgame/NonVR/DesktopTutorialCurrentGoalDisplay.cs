@@ -42,16 +42,16 @@ namespace Boardgame.NonVR
             rectTrans.anchoredPosition = new Vector2(220, rectTrans.anchoredPosition.y);
         }
 
-        public void ShowGUI(bool flag)
+        public void ShowGUI(bool show)
         {
             // Repeat calls with the same value are ignored, so the tween does not restart.
-            if (isShowing == flag) { return; }
+            if (isShowing == show) { return; }
 
-            isShowing = flag;
+            isShowing = show;
 
-            LeanTween.moveX(rectTrans, flag ? -230 : 230, 0.4f).setEase(LeanTweenType.easeOutSine);
+            LeanTween.moveX(rectTrans, show ? -230 : 230, 0.4f).setEase(LeanTweenType.easeOutSine);
 
-            if (!flag)
+            if (!show)
             {
                 // Hiding the panel clears the callback so a hidden button cannot fire.
                 button.clickCallback = null;
@@ -73,9 +73,9 @@ namespace Boardgame.NonVR
             headline.SetText(text);
         }
 
-        public void ShowImage(bool flag)
+        public void ShowImage(bool show)
         {
-            image.gameObject.SetActive(flag);
+            image.gameObject.SetActive(show);
         }
 
         public void SetImage(Sprite sprite)
@@ -83,15 +83,15 @@ namespace Boardgame.NonVR
             image.sprite = sprite;
         }
 
-        public void ShowButton(bool flag)
+        public void ShowButton(bool show)
         {
-            button.gameObject.SetActive(flag);
+            button.gameObject.SetActive(show);
             if (textRectTransform != null)
             {
                 var offsetMin = textRectTransform.offsetMin;
                 // Lifts the text's bottom edge to 95 when the button shows, and drops it to 28
                 // when it does not, so the text does not overlap the button.
-                offsetMin.y = flag ? textAreaBottomOffsetWithButton : textAreaBottomOffsetWithoutButton;
+                offsetMin.y = show ? textAreaBottomOffsetWithButton : textAreaBottomOffsetWithoutButton;
                 textRectTransform.offsetMin = offsetMin;
             }
         }

@@ -190,7 +190,7 @@ namespace Boardgame.Onboarding
             // goal panel button then runs the caller's close callback.
             if (isPersistentGoal)
             {
-                currentGoalView.ShowGUI(flag: true);
+                currentGoalView.ShowGUI(show: true);
                 currentGoalView.SetGlyphsFromAction(action);
                 currentGoalView.SetText(text);
                 currentGoalView.ShowButton(showButton);
@@ -204,7 +204,7 @@ namespace Boardgame.Onboarding
                 if (currentGoalView.gamepadControlPrompts.TryDisplayActionMappingForGamepadType(SingleInstanceBehavior<NonVrInput>.Instance.GetCurrentControllerType(), action))
                 {
                     currentGoalView.SetImage(null);
-                    currentGoalView.ShowImage(flag: false);
+                    currentGoalView.ShowImage(show: false);
                 }
                 else
                 {
@@ -215,17 +215,17 @@ namespace Boardgame.Onboarding
 
                 currentGoalView.SetButtonCallback(onTextboxCloseCallback);
                 autoDisposeAfterTime = timeUntilAutoClose;
-                InternalShowGUI(flag: false);
+                InternalShowGUI(show: false);
                 gameContext.nonVr.nonVrGameHud.SetWhetherTutorialPopupShown(isShown: true);
             }
             else
             {
-                currentGoalView.ShowGUI(flag: false);
+                currentGoalView.ShowGUI(show: false);
                 gameContext.nonVr.nonVrGameHud.SetWhetherTutorialPopupShown(isShown: false);
                 // An empty or null text hides the textbox while still updating glyphs, image and
                 // button state.
-                bool flag = string.IsNullOrEmpty(text);
-                InternalShowGUI(!flag);
+                bool isTextEmpty = string.IsNullOrEmpty(text);
+                InternalShowGUI(!isTextEmpty);
                 this.view.SetGlyphsFromAction(action);
                 this.view.SetText(text);
                 this.view.SetImage(img);
@@ -255,10 +255,10 @@ namespace Boardgame.Onboarding
         /// </summary>
         public void CloseTextBox()
         {
-            InternalShowGUI(flag: false);
+            InternalShowGUI(show: false);
             if (!hasPersistentGoal)
             {
-                currentGoalView.ShowGUI(flag: false);
+                currentGoalView.ShowGUI(show: false);
             }
 
             Action callback = onTextboxCloseCallback;
@@ -269,7 +269,7 @@ namespace Boardgame.Onboarding
 
         public void MoveInFrontOfAvatar(float dist, float yOffset)
         {
-            InternalShowGUI(flag: true);
+            InternalShowGUI(show: true);
         }
 
         /// <summary>
@@ -310,20 +310,20 @@ namespace Boardgame.Onboarding
         /// never flashes on the next show. Card pointer interaction is paused whenever the textbox
         /// is visible.
         /// </summary>
-        private void InternalShowGUI(bool flag)
+        private void InternalShowGUI(bool show)
         {
-            if (flag != isShowingView)
+            if (show != isShowingView)
             {
-                isShowingView = flag;
-                if (!flag)
+                isShowingView = show;
+                if (!show)
                 {
                     view.SetText("");
                     this.view.SetImage(null);
                     this.view.SetShowTextButton(global::Onboarding.DesktopTutorialView.TextButtonType.None);
                 }
 
-                view.ShowGUI(flag);
-                PauseCardReactToMousePointer(flag);
+                view.ShowGUI(show);
+                PauseCardReactToMousePointer(show);
             }
         }
 
