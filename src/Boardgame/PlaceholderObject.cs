@@ -49,10 +49,10 @@ namespace Boardgame {
         public POIType poiType = POIType.combined_TR;
 
 
-        private Vector3 offset1 = new Vector3(0.5f, 0, 0.5f);
-        private Vector3 offset2 = new Vector3(0.5f, 0, -0.5f);
-        private Vector3 offset3 = new Vector3(-0.5f, 0, 0.5f);
-        private Vector3 offset4 = new Vector3(-0.5f, 0, -0.5f);
+        private Vector3 topRightOffset = new Vector3(0.5f, 0, 0.5f);
+        private Vector3 bottomRightOffset = new Vector3(0.5f, 0, -0.5f);
+        private Vector3 topLeftOffset = new Vector3(-0.5f, 0, 0.5f);
+        private Vector3 bottomLeftOffset = new Vector3(-0.5f, 0, -0.5f);
 
         private BoardPieceId[] lamps = new[] {BoardPieceId.OilLamp, BoardPieceId.GasLamp, BoardPieceId.IceLamp,};
 
@@ -159,16 +159,16 @@ namespace Boardgame {
             }
 
             // Reached only if another Size value is added.
-            return transform.localPosition + offset1;
+            return transform.localPosition + topRightOffset;
         }
 
         private Vector3 Get2x2offset() {
-            if (poiType == POIType.combined_TR) return offset1;
-            if (poiType == POIType.combined_BR) return offset2;
-            if (poiType == POIType.combined_TL) return offset3;
-            if (poiType == POIType.combined_BL) return offset4;
+            if (poiType == POIType.combined_TR) return topRightOffset;
+            if (poiType == POIType.combined_BR) return bottomRightOffset;
+            if (poiType == POIType.combined_TL) return topLeftOffset;
+            if (poiType == POIType.combined_BL) return bottomLeftOffset;
             // Types that are not combined_* use the top-right offset.
-            return offset1;
+            return topRightOffset;
         }
 
         public void SetName() {
