@@ -238,8 +238,8 @@ namespace Boardgame
             List<BoardPieceId> heroList = MotherbrainGlobalVars.GetAllHeroBoardPieceIds();
             // Index 0 is the Random option, so hero i sits at i + 1 and the length is the hero
             // count plus one.
-            int len = heroList.Count + 1;
-            string[] options = new string[len];
+            int optionCount = heroList.Count + 1;
+            string[] options = new string[optionCount];
             options[0] =
                 Singleton<Locale>.Instance.GetString("Ui/mainMenu/play/settings/pieceSettingRandom"); // Random options first
             for (int i = 0; i < heroList.Count; i++)
@@ -248,7 +248,7 @@ namespace Boardgame
             if (hero == 2)
             {
                 heroTwoIndex += increment;
-                heroTwoIndex = (heroTwoIndex % len + len) % len;
+                heroTwoIndex = (heroTwoIndex % optionCount + optionCount) % optionCount;
                 winScreenViewBase.SetselectedHero2Text(options[heroTwoIndex]);
                 // Random stores a default value; any other index maps back to heroList with an
                 // offset of one.
@@ -258,7 +258,7 @@ namespace Boardgame
             else if (hero == 3)
             {
                 heroThreeIndex += increment;
-                heroThreeIndex = (heroThreeIndex % len + len) % len;
+                heroThreeIndex = (heroThreeIndex % optionCount + optionCount) % optionCount;
                 winScreenViewBase.SetselectedHero3Text(options[heroThreeIndex]);
                 gameContext.gameStateMachine.singlePlayerHero3 =
                     (heroThreeIndex == 0) ? new() : new(heroList[heroThreeIndex - 1]);
@@ -266,7 +266,7 @@ namespace Boardgame
             else
             {
                 heroFourIndex += increment;
-                heroFourIndex = (heroFourIndex % len + len) % len;
+                heroFourIndex = (heroFourIndex % optionCount + optionCount) % optionCount;
                 winScreenViewBase.SetselectedHero4Text(options[heroFourIndex]);
 
                 gameContext.gameStateMachine.singlePlayerHero4 =
@@ -299,8 +299,8 @@ namespace Boardgame
             gameContext.gameStateMachine.LeaveRoom(true);
         }
 
-        protected virtual void UpdateSkirmishPlayersCountText(int cnt){
-            winScreenViewBase.skirmishPlayersText.text = cnt.ToString();
+        protected virtual void UpdateSkirmishPlayersCountText(int playerCount){
+            winScreenViewBase.skirmishPlayersText.text = playerCount.ToString();
         }
 
         protected virtual void EnablePlayAgainView(bool enable){

@@ -255,17 +255,17 @@ namespace Boardgame.NonVR
             }
         }
 
-        protected override void UpdateSkirmishPlayersCountText(int cnt)
+        protected override void UpdateSkirmishPlayersCountText(int playerCount)
         {
             for (int i = 0; i < WinScreenView.skirmishHeroesLabels.Length; i++)
             {
-                // The labels list the extra heroes only, so cnt includes the main hero: a cnt of 3
+                // The labels list the extra heroes only, so playerCount includes the main hero: a playerCount of 3
                 // shows the first two labels.
-                WinScreenView.skirmishHeroesLabels[i].SetActive(i < cnt - 1);
+                WinScreenView.skirmishHeroesLabels[i].SetActive(i < playerCount - 1);
             }
             if (winScreenViewBase.skirmishPlayersText != null)
             {
-                winScreenViewBase.skirmishPlayersText.text = cnt.ToString();
+                winScreenViewBase.skirmishPlayersText.text = playerCount.ToString();
             }
         }
 
