@@ -683,11 +683,11 @@ namespace Boardgame.NonVR.Cards
             }
         }
 
-        public void SetOnboardingDropCardFilter(Func<GrabbableActionableCardBase.DropCardInfo, bool> f)
+        public void SetOnboardingDropCardFilter(Func<GrabbableActionableCardBase.DropCardInfo, bool> filter)
         {
             for (int i = 0, count = controllers.Count; i < count; i++)
             {
-                controllers[i].SetOnboardingDropCardFilter(f);
+                controllers[i].SetOnboardingDropCardFilter(filter);
             }
         }
 
