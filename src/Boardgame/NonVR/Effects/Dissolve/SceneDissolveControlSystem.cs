@@ -135,8 +135,8 @@ namespace Boardgame.NonVR.Effects.Dissolve
             float approachSpeed = Mathf.Clamp(distanceToTarget/defaultDistance,0,1);
             
             lineTarget += Vector3.up*offsetHeight;
-            var dirtocam = cameraTransform.position - lineTarget;
-            lineTarget += dirtocam.normalized * offsetDistance*approachSpeed;
+            var directionToCamera = cameraTransform.position - lineTarget;
+            lineTarget += directionToCamera.normalized * offsetDistance*approachSpeed;
             
             currentRadius = Mathf.Lerp(currentRadius, targetRadius, Time.deltaTime * 5);
             currentRadius = (float)System.Math.Round(currentRadius, 3);
@@ -168,7 +168,7 @@ namespace Boardgame.NonVR.Effects.Dissolve
 
         }
 
-        void OnSceneLoaded(Scene scene, LoadSceneMode arg1)
+        void OnSceneLoaded(Scene scene, LoadSceneMode loadMode)
         {
             activeCamera = RG.ActiveCamera;
             cameraTransform = activeCamera != null ? activeCamera.transform : null;
