@@ -154,11 +154,11 @@ namespace Boardgame.NonVR
                 if (this.defaultSettings.definitions[i].type == settingType)
                 {
                     NonVrSettingDefinition definition = this.defaultSettings.definitions[i];
-                    var temp = new List<string>();
+                    var stateNames = new List<string>();
                     for (int k = 0; k < states.Count; k++)
-                        temp.Add(states[k].name);
+                        stateNames.Add(states[k].name);
                     definition.customStatesData = states.ToArray();
-                    definition.statesNames = temp.ToArray();
+                    definition.statesNames = stateNames.ToArray();
                     this.defaultSettings.definitions[i] = definition;
                     break;
                 }
