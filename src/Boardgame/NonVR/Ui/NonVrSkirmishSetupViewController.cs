@@ -1113,18 +1113,18 @@ namespace Boardgame.NonVR.Ui
             // The play button follows the slots: it is interactable only when at least one hero is
             // placed.
             playButton.interactable = CanStartGame();
-            var res = new List<CharacterSelectData>();
+            var selectedHeroes = new List<CharacterSelectData>();
             foreach (var dropslot in dropSlots)
             {
                 if (dropslot.IsOccupied)
                 {
-                    res.Add(new CharacterSelectData(dropslot.HeroId));
+                    selectedHeroes.Add(new CharacterSelectData(dropslot.HeroId));
                 }
             }
 
             // Listeners receive only the occupied slots, in slot order. An empty array is sent
             // when no slot is occupied.
-            heroesSetupUpdated?.Invoke(res.ToArray());
+            heroesSetupUpdated?.Invoke(selectedHeroes.ToArray());
         }
 
         public override void SetSelectedSkirmishAdventureType(LevelSequence.GameType gameType)
