@@ -580,17 +580,17 @@ namespace Boardgame.PlayerData
                 return true;
             }
 
-            List<CardConfigData> list = new List<CardConfigData>();
+            List<CardConfigData> cards = new List<CardConfigData>();
 
             foreach (CardConfigData dto in cardConfigProvider.CardConfig[MotherbrainGlobalVars.CurrentConfig].Values)
             {
                 if (Filter(dto))
                 {
-                    list.Add(dto);
+                    cards.Add(dto);
                 }
             }
 
-            return list;
+            return cards;
         }
 
         private bool IsAvailableInGameMode(CardConfigData dto)
@@ -601,44 +601,44 @@ namespace Boardgame.PlayerData
 
         public CardConfigData[] GetPowderClassCards(BoardPieceId heroClass)
         {
-            List<CardConfigData> list = new List<CardConfigData>();
+            List<CardConfigData> cards = new List<CardConfigData>();
             foreach (CardConfigData dto in cardConfigProvider.CardConfig[MotherbrainGlobalVars.CurrentConfig].Values)
             {
                 if (dto.ClassRestriction == heroClass && !dto.HasTag(CardTag.Replenishing) && dto.ClassRarity > 0 && IsAvailableInGameMode(dto))
                 {
-                    list.Add(dto);
+                    cards.Add(dto);
                 }
             }
 
-            return list.ToArray();
+            return cards.ToArray();
         }
 
         public CardConfigData[] GetAllMerchantRequestCards()
         {
-            List<CardConfigData> list = new List<CardConfigData>();
+            List<CardConfigData> cards = new List<CardConfigData>();
             foreach (CardConfigData dto in cardConfigProvider.CardConfig[MotherbrainGlobalVars.CurrentConfig].Values)
             {
                 if (dto.MerchantRequestRarity > 0 && IsAvailableInGameMode(dto))
                 {
-                    list.Add(dto);
+                    cards.Add(dto);
                 }
             }
 
-            return list.ToArray();
+            return cards.ToArray();
         }
 
         public CardConfigData[] GetAllMerchantOfferCards()
         {
-            List<CardConfigData> list = new List<CardConfigData>();
+            List<CardConfigData> cards = new List<CardConfigData>();
             foreach (CardConfigData dto in cardConfigProvider.CardConfig[MotherbrainGlobalVars.CurrentConfig].Values)
             {
                 if (dto.MerchantOfferRarity > 0 && IsAvailableInGameMode(dto))
                 {
-                    list.Add(dto);
+                    cards.Add(dto);
                 }
             }
 
-            return list.ToArray();
+            return cards.ToArray();
         }
 
         public int GetHeroRankByExperience(int experience)
@@ -782,21 +782,21 @@ namespace Boardgame.PlayerData
             // Reserves the key with null first; the caller then overwrites it with the built
             // array.
             mergedDreadDataCollection.Add(configType, null);
-            List<MergedDreadData> tempList = new List<MergedDreadData>();
+            List<MergedDreadData> mergedDreadModes = new List<MergedDreadData>();
 
             dreadLevelsProvider.FindDreadLevels(configType, (dto) =>
             {
-                MergedDreadData item;
-                item.dto = dto;
-                item.isUnlocked = false;
-                item.isCompleted = false;
+                MergedDreadData mergedDread;
+                mergedDread.dto = dto;
+                mergedDread.isUnlocked = false;
+                mergedDread.isCompleted = false;
 
                 // Modes with UnlocksAtLevel 0 start unlocked and completed without any saved
                 // record.
-                if (item.dto.UnlocksAtLevel == 0)
+                if (mergedDread.dto.UnlocksAtLevel == 0)
                 {
-                    item.isUnlocked = true;
-                    item.isCompleted = true;
+                    mergedDread.isUnlocked = true;
+                    mergedDread.isCompleted = true;
                 }
 
                 for (int u = 0; u < PlayerData.unlockedDreadLevels.Length; u++)
@@ -804,7 +804,7 @@ namespace Boardgame.PlayerData
                     // Stored unlocked values are DreadLevel ids, as written by UpdatePlayerData.
                     if (PlayerData.unlockedDreadLevels[u] == dto.DreadLevel)
                     {
-                        item.isUnlocked = true;
+                        mergedDread.isUnlocked = true;
                         break;
                     }
                 }
@@ -813,19 +813,19 @@ namespace Boardgame.PlayerData
                 {
                     if (PlayerData.completedDreadIds[c] == dto.DreadLevel)
                     {
-                        item.isCompleted = true;
+                        mergedDread.isCompleted = true;
                         break;
                     }
                 }
 
-                tempList.Add(item);
+                mergedDreadModes.Add(mergedDread);
 
                 // Returning true presumably keeps the provider enumerating; all found levels are
                 // collected.
                 return true;
             });
 
-            return tempList.ToArray();
+            return mergedDreadModes.ToArray();
         }
 
         private MergedDreadData GetDreadModeById(int id)
@@ -854,14 +854,14 @@ namespace Boardgame.PlayerData
             return GetDreadModeById(id).dto;
         }
 
-        private void GetDreadsByLevel(int unlockLevel, ref List<DreadLevelsData> list)
+        private void GetDreadsByLevel(int unlockLevel, ref List<DreadLevelsData> dreads)
         {
             MergedDreadData[] dreadData = GetMergedDreadData();
             for (int i = 0; i < dreadData.Length; i++)
             {
                 if (dreadData[i].dto.UnlocksAtLevel == unlockLevel)
                 {
-                    list.Add(dreadData[i].dto);
+                    dreads.Add(dreadData[i].dto);
                 }
             }
         }
@@ -1034,13 +1034,13 @@ namespace Boardgame.PlayerData
 
         public DreadLevelsData[] GetUnlockedDreadItems(bool includeLocked)
         {
-            List<DreadLevelsData> list = new List<DreadLevelsData>();
+            List<DreadLevelsData> dreadItems = new List<DreadLevelsData>();
             MergedDreadData[] mergedDreadData = GetMergedDreadData();
             for (int i = 0; i < mergedDreadData.Length; i++)
             {
                 if (mergedDreadData[i].isUnlocked)
                 {
-                    list.Add(mergedDreadData[i].dto);
+                    dreadItems.Add(mergedDreadData[i].dto);
                 }
                 else if (includeLocked)
                 {
@@ -1050,11 +1050,11 @@ namespace Boardgame.PlayerData
                     dto.Name = "Locked";
                     dto.Description = "???";
                     dto.DreadLevel = -1;
-                    list.Add(dto);
+                    dreadItems.Add(dto);
                 }
             }
 
-            return list.ToArray();
+            return dreadItems.ToArray();
         }
         #endregion
 
