@@ -9,14 +9,14 @@ namespace Boardgame.NonVR.Ui
         {
             // GetComponentsInChildren also returns the root's own Selectable, hence the skip
             // below. Inactive children are excluded, and the first match in hierarchy order wins.
-            Selectable[] list = defaultSelectedObject.GetComponentsInChildren<Selectable>(false);
+            Selectable[] selectables = defaultSelectedObject.GetComponentsInChildren<Selectable>(false);
             Selectable selection = null;
 
-            for (int i = 0, max = list.Length; i < max; i++)
+            for (int i = 0, max = selectables.Length; i < max; i++)
             {
-                if (list[i].gameObject != defaultSelectedObject)
+                if (selectables[i].gameObject != defaultSelectedObject)
                 {
-                    selection = list[i];
+                    selection = selectables[i];
                     break;
                 }
             }
