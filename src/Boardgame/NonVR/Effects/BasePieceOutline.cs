@@ -333,16 +333,16 @@ namespace Boardgame.NonVR.Effects
 
         private void Bake()
         {
-            var unique = new HashSet<Mesh>();
+            var bakedMeshes = new HashSet<Mesh>();
 
             for (var i = 0; i < meshFilters.Count; i++)
             {
-                if (!unique.Add(meshFilters[i].sharedMesh)) continue;
+                if (!bakedMeshes.Add(meshFilters[i].sharedMesh)) continue;
                 
-                var result = SmoothNormals(meshFilters[i].sharedMesh);
+                var smoothedNormals = SmoothNormals(meshFilters[i].sharedMesh);
 
                 bakeKeys.Add(meshFilters[i].sharedMesh);
-                bakeValues.Add(new ListVector3{data = result});
+                bakeValues.Add(new ListVector3{data = smoothedNormals});
             }
         }
 
@@ -363,9 +363,9 @@ namespace Boardgame.NonVR.Effects
                 
                 // Prefers normals stored in bakeKeys/bakeValues for this shared mesh, otherwise
                 // computes them now.
-                var result = index >= 0 ? bakeValues[index].data : SmoothNormals(meshFilters[i].sharedMesh);
+                var smoothedNormals = index >= 0 ? bakeValues[index].data : SmoothNormals(meshFilters[i].sharedMesh);
                 // Smoothed normals go into UV channel 3.
-                meshFilters[i].sharedMesh.SetUVs(3, result);
+                meshFilters[i].sharedMesh.SetUVs(3, smoothedNormals);
             }
 
             for (var i = 0; i < skinnedMeshRenderers.Count; i++)
