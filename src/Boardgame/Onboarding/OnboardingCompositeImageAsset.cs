@@ -19,9 +19,9 @@ namespace Boardgame.Onboarding
         /// </summary>
         public Dictionary<OnboardingImageAsset.ImageId, Sprite> CreateLookupTable(InputControllerType controllerType)
         {
-            var values = Enum.GetValues(typeof(OnboardingImageAsset.ImageId));
-            var dictionary = new Dictionary<OnboardingImageAsset.ImageId, Sprite>(values.Length);
-            foreach (OnboardingImageAsset.ImageId imageId in values)
+            var imageIds = Enum.GetValues(typeof(OnboardingImageAsset.ImageId));
+            var lookupTable = new Dictionary<OnboardingImageAsset.ImageId, Sprite>(imageIds.Length);
+            foreach (OnboardingImageAsset.ImageId imageId in imageIds)
             {
                 bool imageFound = false;
                 for (int i = 0; i < compositeAssets.Length; i++)
@@ -35,7 +35,7 @@ namespace Boardgame.Onboarding
                         {
                             if (onboardingImageAsset.images[j].id == imageId)
                             {
-                                dictionary.Add(imageId, onboardingImageAsset.images[j].image);
+                                lookupTable.Add(imageId, onboardingImageAsset.images[j].image);
                                 imageFound = true;
                                 break;
                             }
@@ -49,7 +49,7 @@ namespace Boardgame.Onboarding
                 }
             }
 
-            return dictionary;
+            return lookupTable;
         }
     }
 }
