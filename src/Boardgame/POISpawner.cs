@@ -374,18 +374,18 @@ namespace Boardgame
 
         public static List<PieceSpawnSettings> GeneratedManuallyPlacePiecesForLevel(LevelPlaceHolderObject[] levelPOISpawnPoints, TileSet tileSet, IPieceConfigProvider pieceConfigProvider, ref TransientBoardState boardState)
         {
-            List<PieceSpawnSettings> list = new List<PieceSpawnSettings>();
+            List<PieceSpawnSettings> placedPieces = new List<PieceSpawnSettings>();
             for (int i = 0; i < levelPOISpawnPoints.Length; i++)
             {
                 LevelPlaceHolderObject levelPlaceHolderObject = levelPOISpawnPoints[i];
                 // Only non-POI placeholders that name a replacement piece are spawned here.
                 if (!levelPlaceHolderObject.isPOI && levelPlaceHolderObject.replaceWithBoardPiece != BoardPieceId.None)
                 {
-                    list.Add(SpawnPOI(levelPlaceHolderObject, levelPlaceHolderObject.replaceWithBoardPiece, tileSet, pieceConfigProvider, ref boardState));
+                    placedPieces.Add(SpawnPOI(levelPlaceHolderObject, levelPlaceHolderObject.replaceWithBoardPiece, tileSet, pieceConfigProvider, ref boardState));
                 }
             }
 
-            return list;
+            return placedPieces;
         }
 
         /// <summary>
