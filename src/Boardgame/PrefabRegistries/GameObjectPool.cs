@@ -90,39 +90,38 @@ namespace Boardgame.PrefabRegistries
                 pool = new Pool();
                 caches.Add(prefab, pool);
             }
-            var gameObject = default(GameObject);
+            var pooledObject = default(GameObject);
             // Disabled entries whose objects were destroyed compare equal to null and are dropped
             // here until a live one is found or the list empties.
-            while (pool.disabled.Count > 0 && gameObject == null)
+            while (pool.disabled.Count > 0 && pooledObject == null)
             {
                 var index = pool.disabled.Count - 1;
-                gameObject = pool.disabled[index];
+                pooledObject = pool.disabled[index];
                 pool.disabled.RemoveAt(index);
             }
-            if (gameObject != null)
+            if (pooledObject != null)
             {
                 // A reused instance is reset to the prefab's local transform so leftovers from its
                 // last use do not carry over.
-                gameObject.transform.SetParent(parent);
-                gameObject.transform.localPosition = prefab.transform.localPosition;
-                gameObject.transform.localRotation = prefab.transform.localRotation;
-                gameObject.transform.localScale = prefab.transform.localScale;
+                pooledObject.transform.SetParent(parent);
+                pooledObject.transform.localPosition = prefab.transform.localPosition;
+                pooledObject.transform.localRotation = prefab.transform.localRotation;
+                pooledObject.transform.localScale = prefab.transform.localScale;
             }
             else
             {
-                gameObject = GameObject.Instantiate(prefab, parent);
+                pooledObject = GameObject.Instantiate(prefab, parent);
                 if (!string.IsNullOrEmpty(name))
                 {
                     // Suffix is the pool's size before this add, e.g. 2 active and 1 disabled
                     // named "Hit" gives "Hit3".
-                    gameObject.name = name + (pool.active.Count + pool.disabled.Count);
+                    pooledObject.name = name + (pool.active.Count + pool.disabled.Count);
                 }
                 // Only fresh instances are added to active; a reused one is not added back here.
-                pool.active.Add(gameObject);
+                pool.active.Add(pooledObject);
             }
-            gameObject.SetActive(true);
-            var instance = new PooledGameObject(prefab, gameObject);
-            return instance;        
+            pooledObject.SetActive(true);
+            return new PooledGameObject(prefab, pooledObject);
         }
 
         /// <summary>
