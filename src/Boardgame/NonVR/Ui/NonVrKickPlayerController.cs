@@ -121,7 +121,7 @@ namespace Boardgame.NonVR.Ui
 			// The sending view is shown before the report is submitted; ShowMainView runs only
 			// when the close button is pressed after the sent view appears.
 			kickPlayerDialog.ShowReportSendState(ShowMainView);
-			var userName = gameContext.playerDataController;
+			var playerDataController = gameContext.playerDataController;
 			var reportData = new UserReportData
 			{
 				reportType = userReportType.ToString(),
@@ -129,8 +129,8 @@ namespace Boardgame.NonVR.Ui
 				reportedUserAccountName = PlayerHub.GetFilteredPlayerNickName(kickedPlayerId),
 				reportedUserBackendId = PlayerHub.GetPlayerBackendId(kickedPlayerId),
 				reportedUserPlatform = PlayerHub.GetPlayerPlatform(kickedPlayerId).ToString(),
-				sourceUserAccountName = userName.GetAccountName(),
-				sourceUserAccountId = userName.GetAccountID(),
+				sourceUserAccountName = playerDataController.GetAccountName(),
+				sourceUserAccountId = playerDataController.GetAccountID(),
 				sourceUserPlatform = MotherbrainGlobalVars.SelectedPlatform.ToString()
 			};
 
