@@ -54,10 +54,10 @@ namespace Boardgame.NonVR.Ui
 			}
 			else
 			{
-				// Despite its name, this flag is true for finite durations. A value of 999 or more
+				// This flag is true for finite durations. A value of 999 or more
 				// is treated as unending, so no number is shown for it.
-				bool infinite = effect.duration < 999;
-				showDurationText &= infinite;
+				bool isFinite = effect.duration < 999;
+				showDurationText &= isFinite;
 			}
 
 			valueText.text = displayDuration;

@@ -51,8 +51,8 @@ namespace Boardgame.NonVR.Ui
 			{
 				// True for finite durations. A value of 999 or more counts as unending and hides
 				// the number, while MarkOfVerga always shows "+N" when above zero.
-				bool infinite = effect.Duration < 999;
-				showDurationText &= infinite;
+				bool isFinite = effect.Duration < 999;
+				showDurationText &= isFinite;
 			}
 
 			valueText.text = displayDuration;
