@@ -30,29 +30,29 @@ namespace Boardgame.NonVR
 
             // Compared against edgdeSize times screen width and height, so this is in pixels
             // despite its name.
-            Vector2 normalizedMousePos = PointerController.Position;
+            Vector2 pointerPosition = PointerController.Position;
 
             Vector2 direction = new Vector2(0, 0);
             // With edgdeSize 0.05 on a 1920-wide screen, x below 96 scrolls left and x above 1824
             // scrolls right.
             float topLeftThreshold = cameraControlSettings.edgdeSize;
             float bottomRightThreshold = 1 - cameraControlSettings.edgdeSize;
-            if (normalizedMousePos.x < topLeftThreshold * Screen.width)
+            if (pointerPosition.x < topLeftThreshold * Screen.width)
             {
                 direction += new Vector2(-1, 0);
             }
 
-            if (normalizedMousePos.x > bottomRightThreshold * Screen.width)
+            if (pointerPosition.x > bottomRightThreshold * Screen.width)
             {
                 direction += new Vector2(1, 0);
             }
 
-            if (normalizedMousePos.y < topLeftThreshold * Screen.height)
+            if (pointerPosition.y < topLeftThreshold * Screen.height)
             {
                 direction += new Vector2(0, -1);
             }
 
-            if (normalizedMousePos.y > bottomRightThreshold * Screen.height)
+            if (pointerPosition.y > bottomRightThreshold * Screen.height)
             {
                 // Each axis adds its own term, so a corner moves diagonally with length √2 times
                 // the acceleration.

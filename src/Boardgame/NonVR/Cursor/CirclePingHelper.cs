@@ -21,8 +21,8 @@ namespace Boardgame.NonVR.Cursor
                 return;
             }
 
-            TileSet boardModel = gameContext.boardModel.tileSet;
-            if (boardModel == null)
+            TileSet tileSet = gameContext.boardModel.tileSet;
+            if (tileSet == null)
             {
                 return;
             }
@@ -39,11 +39,11 @@ namespace Boardgame.NonVR.Cursor
                         float.PositiveInfinity,
                         (int)gameContext.nonVr.settings.desktopInputSettings.sceneDetectionLayerMask))
                 {
-                    tileCoord = boardModel.GetTileCoordinatesAtLocalPos(hit.point);
+                    tileCoord = tileSet.GetTileCoordinatesAtLocalPos(hit.point);
                     // The hit is rejected unless it lands on an existing walkable tile within 0.5
                     // units of that tile's height, so hits on objects well above the board are
                     // ignored.
-                    if (!boardModel.TileExist(tileCoord) || !boardModel.IsTileWalkable(tileCoord) || Mathf.Abs(boardModel.GetTileHeight(tileCoord) - hit.point.y) > 0.5f)
+                    if (!tileSet.TileExist(tileCoord) || !tileSet.IsTileWalkable(tileCoord) || Mathf.Abs(tileSet.GetTileHeight(tileCoord) - hit.point.y) > 0.5f)
                     {
                         return;
                     }
@@ -54,7 +54,7 @@ namespace Boardgame.NonVR.Cursor
                 }
             }
 
-            Vector3 worldPos = boardModel.GetLocalPosForTile(tileCoord);
+            Vector3 worldPos = tileSet.GetLocalPosForTile(tileCoord);
 
             gameContext.lineDrawingModule.TriggerCirclePing(worldPos);
         }
