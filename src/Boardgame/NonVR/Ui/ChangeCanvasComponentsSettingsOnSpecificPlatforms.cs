@@ -43,21 +43,21 @@ namespace Boardgame.NonVR.Ui
         {
             if (setting.changeLayoutGroupPadding)
             {
-                var component = GetComponent<LayoutGroup>();
-                if (component != null)
+                var layoutGroup = GetComponent<LayoutGroup>();
+                if (layoutGroup != null)
                 {
                     Log("LayoutGroup padding size");
-                    component.padding = setting.layoutGroupPadding;
+                    layoutGroup.padding = setting.layoutGroupPadding;
                 }
             }
 
             if (setting.changeAnchoredPosition)
             {
-                var component = GetComponent<RectTransform>();
+                var rectTransform = GetComponent<RectTransform>();
                 // The z value of the Vector3 is dropped, since anchoredPosition is
                 // two-dimensional.
-                if (component != null)
-                    component.anchoredPosition = setting.anchoredPosition;
+                if (rectTransform != null)
+                    rectTransform.anchoredPosition = setting.anchoredPosition;
             }
         }
 

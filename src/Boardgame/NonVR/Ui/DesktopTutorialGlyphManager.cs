@@ -19,12 +19,12 @@ namespace Boardgame.NonVR.Ui
             var inputActions = GetInputActionsForTutorialAction(tutorialAction);
             // Glyphs beyond the number of mapped actions get Undefined. For example, 2 actions and 4
             // glyphs leave glyphs 2 and 3 blank.
-            var frequentlyType = inputActions.Count;
+            var actionCount = inputActions.Count;
 
             int glyphsCount = glyphs.Length;
             for (int i = 0; i < glyphsCount; i++)
             {
-                glyphs[i].SetAction(i < frequentlyType ? inputActions[i] : InputActionType.Undefined, i);
+                glyphs[i].SetAction(i < actionCount ? inputActions[i] : InputActionType.Undefined, i);
             }
         }
 
