@@ -144,17 +144,17 @@ namespace Boardgame.NonVR.Cards
 
             // Sin(PI*t) has period 2, mapped from -1..1 to 0..1, so blue swings between the start
             // value and 1 every 2 seconds.
-            float pulseTime = (Mathf.Sin(Mathf.PI * t) + 1.0f) * 0.5f;
-            float blueChannel = Mathf.LerpUnclamped(initialColor.b, 1.0f, pulseTime);
+            float blueFactor = (Mathf.Sin(Mathf.PI * t) + 1.0f) * 0.5f;
+            float blueChannel = Mathf.LerpUnclamped(initialColor.b, 1.0f, blueFactor);
 
             // This sine has a different period from the blue one, so the two channels drift out of
             // step; the +0.5 offset lets the factor reach -0.5..1.5, and LerpUnclamped carries
             // that past both ends of the alpha range.
-            float pulseTime2 = Mathf.Sin(3.7699115f * t) + 0.5f;
-            float alphaChannel = Mathf.LerpUnclamped(initialColor.a, 1.0f, pulseTime2);
+            float alphaFactor = Mathf.Sin(3.7699115f * t) + 0.5f;
+            float alphaChannel = Mathf.LerpUnclamped(initialColor.a, 1.0f, alphaFactor);
 
-            Color result = new Color(initialColor.r, initialColor.g, blueChannel, alphaChannel);
-            UpdateBlurredMaskImageColor(result);
+            Color pulseColor = new Color(initialColor.r, initialColor.g, blueChannel, alphaChannel);
+            UpdateBlurredMaskImageColor(pulseColor);
         }
 
         private void UpdateBlurredMaskImageColor(Color color)
