@@ -123,9 +123,9 @@ namespace Boardgame.NonVR.Effects.Dissolve
          
             if (Physics.Raycast(ray, out var hit, float.MaxValue, (int)gameContext.nonVr.settings.desktopInputSettings.dissolveEffectDetectionMask))
             {
-                var value = Vector3.Distance(cameraTransform.position, hit.point) - distanceToTarget;
+                var distancePastTarget = Vector3.Distance(cameraTransform.position, hit.point) - distanceToTarget;
 
-                targetRadius = value < -1 ? 1.3f : -falloff;
+                targetRadius = distancePastTarget < -1 ? 1.3f : -falloff;
             }
             else
             {
