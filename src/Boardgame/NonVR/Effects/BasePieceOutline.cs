@@ -394,29 +394,29 @@ namespace Boardgame.NonVR.Effects
         {
             var groups = mesh.vertices.Select((vertex, index) => new KeyValuePair<Vector3, int>(vertex, index)).GroupBy(pair => pair.Key);
 
-            var normal = new List<Vector3>(mesh.normals);
+            var normals = new List<Vector3>(mesh.normals);
             
-            foreach (var item in groups)
+            foreach (var positionGroup in groups)
             {
                 // A vertex with a unique position keeps its own normal.
-                if (item.Count() == 1) continue;
+                if (positionGroup.Count() == 1) continue;
 
                 var average = Vector3.zero;
 
-                foreach (var pair in item)
+                foreach (var pair in positionGroup)
                 {
                     average += mesh.normals[pair.Value];
                 }
 
                 average.Normalize();
 
-                foreach (var pair in item)
+                foreach (var pair in positionGroup)
                 {
-                    normal[pair.Value] = average;
+                    normals[pair.Value] = average;
                 }
             }
 
-            return normal;
+            return normals;
         }
 
         /// <summary>
