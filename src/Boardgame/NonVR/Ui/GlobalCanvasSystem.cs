@@ -526,12 +526,12 @@ namespace Boardgame.NonVR.Ui
             }
             else if (currentCanvasState == NonVrCanvasState.Pause) // this is always true as this function only gets called above if one of the two states are active
             {
-                var pauseController = GetCanvasGO(NonVrCanvasId.Pause).GetComponent<NonVrPauseMenuView>();
-                if (pauseController != null)
+                var pauseMenuView = GetCanvasGO(NonVrCanvasId.Pause).GetComponent<NonVrPauseMenuView>();
+                if (pauseMenuView != null)
                 {
                     // Cancel leaves pause only if the menu agrees to exit, for example when no
                     // sub-page is open; pause leaves it always.
-                    if (pauseController.TryToExit() || forceTogglePause)
+                    if (pauseMenuView.TryToExit() || forceTogglePause)
                         SetState(NonVrCanvasState.Playing);
                 }
                 return true;
