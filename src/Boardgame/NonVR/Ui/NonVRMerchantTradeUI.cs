@@ -145,8 +145,8 @@ namespace Boardgame.NonVR.Ui
         {
             // The list holds player pieces, so count is the piece count; any count outside 1 to 4
             // leaves startIdx at -1.
-            var numberOfPlayers = gameContext.pieceAndTurnController.GetPlayerPieces();
-            var count = numberOfPlayers.Count;
+            var playerPieces = gameContext.pieceAndTurnController.GetPlayerPieces();
+            var count = playerPieces.Count;
 
             var startIdx = -1;
             switch (count) {
@@ -170,11 +170,11 @@ namespace Boardgame.NonVR.Ui
             }
 
             for (int i = 0; i < count; i++) {
-                playerIcon[i+startIdx].sprite = GetPortrait(numberOfPlayers[i].boardPieceId);
+                playerIcon[i+startIdx].sprite = GetPortrait(playerPieces[i].boardPieceId);
                 // The try results are not checked, so a failed lookup passes the default slot and
                 // index to the colour lookup.
-                gameContext.pieceAndTurnController.TryGetPlayerSlotFromPieceId(numberOfPlayers[i].networkID, out var slot);
-                gameContext.pieceAndTurnController.TryGetPlayerPieceIndexFromPieceId(numberOfPlayers[i].networkID, out var index);
+                gameContext.pieceAndTurnController.TryGetPlayerSlotFromPieceId(playerPieces[i].networkID, out var slot);
+                gameContext.pieceAndTurnController.TryGetPlayerPieceIndexFromPieceId(playerPieces[i].networkID, out var index);
                 playerIconColor[i+startIdx].color = CommonRegistry.Instance.colorConfigs.GetColorForPlayerSlot(slot, index);
             }
         }
