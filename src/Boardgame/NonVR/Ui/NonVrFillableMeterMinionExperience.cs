@@ -153,16 +153,16 @@ namespace Boardgame.NonVR.Ui
         /// </summary>
         private LevelCosmetics GetCosmeticsForLevel(int level)
         {
-            int self = 0;
+            int matchIndex = 0;
             for (int i = 0, len = cosmeticsByLevel.Length; i < len; i++)
             {
                 if (cosmeticsByLevel[i].minLevel > level)
                 {
                     break;
                 }
-                self = i;
+                matchIndex = i;
             }
-            return cosmeticsByLevel[self];
+            return cosmeticsByLevel[matchIndex];
         }
 
         [Serializable]

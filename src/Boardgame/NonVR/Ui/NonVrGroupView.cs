@@ -246,13 +246,13 @@ namespace Boardgame.NonVR.Ui
                 return;
             // Any state above 0 turns push-to-talk on. The local player then starts muted and
             // unmutes only while the talk input is held (see OnPushToTalkListen).
-            var setting = nonVrSetting.state > 0;
-            pushToTalkEnabled = setting;
-            Prototyping.RG.Log($"[{GetType().Name}] Enable Push-To-Talk control: {setting}");
+            var isEnabled = nonVrSetting.state > 0;
+            pushToTalkEnabled = isEnabled;
+            Prototyping.RG.Log($"[{GetType().Name}] Enable Push-To-Talk control: {isEnabled}");
             foreach (var frame in playerFrames)
             {
                 if (frame != null && frame.IsLocalPlayer)
-                    frame.EnablePushToTalkControl(setting);
+                    frame.EnablePushToTalkControl(isEnabled);
             }
             int mySlot = PlayerHub.MyPlayerSlot;
             voiceSettings.MutePlayer(mySlot, pushToTalkEnabled);
