@@ -998,7 +998,7 @@ namespace Boardgame.NonVR.Ui
 
                 // Scales the default size, which is meant for 1080 lines, to the current screen
                 // height. Example: default 32 at 2160 height gives 2160 / (1080/32) = 64 pixels.
-                float currentCompensatedSize = 1080f / inputSettings.defaultCursorSize;
+                float currentCompensatedSize = NonVrSettings.referenceScreenHeight / inputSettings.defaultCursorSize;
                 int textureSize = Mathf.RoundToInt(screenSize.y / currentCompensatedSize);
 
                 // A new texture is made only when there is none yet, when the height changed, or

@@ -337,7 +337,7 @@ namespace Boardgame.NonVR.Ui
             // minEdgeDistance is set for a 1920-wide screen. At 1280 px wide, a value of 96
             // becomes 64 px. The popup x is capped so it stays at least that far left of this
             // view's pivot.
-            float minEdgeDistanceInPx = (minEdgeDistance * Screen.width) / 1920f;
+            float minEdgeDistanceInPx = (minEdgeDistance * Screen.width) / NonVrSettings.referenceScreenWidth;
             position.x = Mathf.Min(position.x, transform.position.x - minEdgeDistanceInPx);
             portraitPopupController.SetPopupVisibility(false, false);
             portraitPopupController.SetPopupFromPlayerFrame(playerFrame, forceInitialize);
