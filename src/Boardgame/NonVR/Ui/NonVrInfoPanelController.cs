@@ -472,10 +472,10 @@ namespace Boardgame.NonVR.Ui
 
             float rightScreenEdgeOffset = isUsingOffsetDockedPosition ? settings.infoPanel.rightScreenEdgeOffsetWithTradePrompt : settings.infoPanel.rightScreenEdgeOffset;
             // Corner 0 is the right edge of the piece on screen and corner 1 is the left edge, as
-            // pieceSize shows. distanceFromRight is the free room to the left of the piece, and
-            // distanceFromLeft is the free room to its right, each less its screen margin.
-            float distanceFromRight = boundsCorners[1].x - settings.infoPanel.leftScreenEdgeOffset * globalSettings.ScreenDensityMuliplier;
-            float distanceFromLeft = globalSettings.ScreenSize.x - boundsCorners[0].x - rightScreenEdgeOffset * globalSettings.ScreenDensityMuliplier;
+            // pieceSize shows. roomOnLeft is the free room to the left of the piece, and
+            // roomOnRight is the free room to its right, each less its screen margin.
+            float roomOnLeft = boundsCorners[1].x - settings.infoPanel.leftScreenEdgeOffset * globalSettings.ScreenDensityMuliplier;
+            float roomOnRight = globalSettings.ScreenSize.x - boundsCorners[0].x - rightScreenEdgeOffset * globalSettings.ScreenDensityMuliplier;
 
             Vector2 panelSize = infoPanel.Pivot.sizeDelta * infoPanel.transform.localScale.x * globalSettings.ScreenDensityMuliplier;
 
@@ -489,7 +489,7 @@ namespace Boardgame.NonVR.Ui
             float distanceToPiece = Mathf.Sqrt(Vector3.Distance(Prototyping.RG.ActiveCamera.transform.position, currentlyShowedPiece.transform.position)) * settings.infoPanel.basePieceOffset * globalSettings.ScreenDensityMuliplier;
             // The panel goes on the side with more free room. With 900 px on the right and 300 px
             // on the left, it sits to the right of the piece.
-            if (distanceFromLeft > distanceFromRight)
+            if (roomOnRight > roomOnLeft)
             {
                 newPanelPosition.x = boundsCorners[0].x + infoHalfSize.x + distanceToPiece;
             }
@@ -522,12 +522,12 @@ namespace Boardgame.NonVR.Ui
         {
             bool isPieceInsidePanel = false;
             float rightScreenEdgeOffset = isUsingOffsetDockedPosition ? settings.infoPanel.rightScreenEdgeOffsetWithTradePromptDocked : settings.infoPanel.rightScreenEdgeOffset;
-            float distanceFromRight = globalSettings.ScreenSize.x - rightScreenEdgeOffset * globalSettings.ScreenDensityMuliplier;
+            float rightMarginX = globalSettings.ScreenSize.x - rightScreenEdgeOffset * globalSettings.ScreenDensityMuliplier;
             foreach (var pixel in boundsPointsOnScreen)
             {
                 // The panel moves to the left pivot if any bounds point of the piece falls under
                 // the panel or beyond the right margin. A single overlapping point is enough.
-                if (IsPixelInsideRect(infoPanel.Pivot, pixel) || pixel.x > distanceFromRight)
+                if (IsPixelInsideRect(infoPanel.Pivot, pixel) || pixel.x > rightMarginX)
                 {
                     isPieceInsidePanel = true;
                     break;
