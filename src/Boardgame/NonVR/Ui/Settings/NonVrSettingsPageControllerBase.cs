@@ -271,11 +271,11 @@ namespace Boardgame.NonVR.Ui.Settings
                 return null;
             }
 
-            PointerEventData m_PointerEventData = new PointerEventData(EventSystem.current);
-            m_PointerEventData.position = NonVrInput.MousePosition;
+            PointerEventData pointerEventData = new PointerEventData(EventSystem.current);
+            pointerEventData.position = NonVrInput.MousePosition;
 
             List<RaycastResult> results = new List<RaycastResult>();
-            GlobalCanvasSystem.GraphicRaycaster.Raycast(m_PointerEventData, results);
+            GlobalCanvasSystem.GraphicRaycaster.Raycast(pointerEventData, results);
 
             int raycastCount = results.Count;
             for (int i = 0; i < raycastCount; i++)
@@ -291,7 +291,7 @@ namespace Boardgame.NonVR.Ui.Settings
             if (dropdownRaycaster != null)
             {
 	            List<RaycastResult> raycastResults = new List<RaycastResult>();
-                dropdownRaycaster.Raycast(m_PointerEventData, raycastResults);
+                dropdownRaycaster.Raycast(pointerEventData, raycastResults);
                 int hitCount = raycastResults.Count;
                 for (int i = 0; i < hitCount; i++)
                 {
@@ -1008,14 +1008,14 @@ namespace Boardgame.NonVR.Ui.Settings
             // margin, not flush with the edge of the viewport.
             float targetBottom = fourCornersArray[0].y - autoScrollTargetSizePadding;
             float targetTop = fourCornersArray[2].y + autoScrollTargetSizePadding;
-            bool diffBottom = targetBottom < scrollViewBottom;
-            bool diffTop = targetTop > scrollViewTop;
-            bool needScroll = diffBottom || diffTop;
+            bool isBelowView = targetBottom < scrollViewBottom;
+            bool isAboveView = targetTop > scrollViewTop;
+            bool needScroll = isBelowView || isAboveView;
             if (needScroll)
             {
                 float diff;
                 float currentyNormalized = scrollRect.verticalNormalizedPosition;
-                diff = diffBottom ? targetBottom - scrollViewBottom : targetTop - scrollViewTop;
+                diff = isBelowView ? targetBottom - scrollViewBottom : targetTop - scrollViewTop;
                 // Turns a world-space offset into a change of normalized scroll position by
                 // dividing it by the scrollable range (content height minus viewport height). With
                 // content 1000 and viewport 400, a 60-unit overshoot moves it by 0.1.
