@@ -279,14 +279,14 @@ namespace Boardgame.Onboarding
         public void MoveTo(IntPoint2D tile, float height, bool showPointer)
         {
             Vector3 localPosForTile = gameContext.boardModel.GetLocalPosForTile(tile);
-            float num = 0f;
+            float pieceHeightOffset = 0f;
             Piece piece = gameContext.pieceAndTurnController.FindPieceWithPosition(tile, PieceAndTurnController.SearchPiece.All);
             if (piece != null)
             {
-                num = piece.GetPieceInternalAssets().characterHeightMarker.position.y - localPosForTile.y;
+                pieceHeightOffset = piece.GetPieceInternalAssets().characterHeightMarker.position.y - localPosForTile.y;
             }
 
-            tileHighlight.HighlightTileShow(localPosForTile, showPointer, num);
+            tileHighlight.HighlightTileShow(localPosForTile, showPointer, pieceHeightOffset);
         }
 
         public void MoveInPlayersFace(float dist = 20f, float yOffset = -7f)

@@ -253,8 +253,8 @@ namespace Boardgame.Onboarding
 
                 tileHighlightBobCount += 0.04f;
                 // The highlight scale oscillates between 0.8 and 1.2.
-                float sx = 1 + Mathf.Sin(tileHighlightBobCount) * 0.2f;
-                tileHighlight.transform.localScale = new Vector3(sx, sx, sx);
+                float bobScale = 1 + Mathf.Sin(tileHighlightBobCount) * 0.2f;
+                tileHighlight.transform.localScale = new Vector3(bobScale, bobScale, bobScale);
             }
 
             // The offset to the camera is flattened so the box turns only about the vertical axis.
