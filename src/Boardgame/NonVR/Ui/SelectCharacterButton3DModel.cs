@@ -21,7 +21,7 @@ public class SelectCharacterButton3DModel : NonVrToggle {
     {
         // The outline texture is 512 px at 1080p and scales with screen height; at 2160p it is
         // 1024 px.
-        int outlineTextureSize = renderTextureSizeIn1080p * Screen.height / 1080;
+        int outlineTextureSize = renderTextureSizeIn1080p * Screen.height / NonVrSettings.referenceScreenHeight;
         this.characterOutlineEffect.Initialize(new Vector2((float)outlineTextureSize, (float)outlineTextureSize), this.targetImage);
         this.characterOutlineEffect.SetOutlineColor(this.glowColor);
         // outlineEnabled is set to true so the EnableHover(false) call below sees a change and
