@@ -266,9 +266,9 @@ namespace Boardgame
             pos = freePos.min;
 
             var pieceConfig = pieceConfigProvider.GetPieceConfig(boardPieceId, MotherbrainGlobalVars.CurrentConfig);
-            var tileSize = new TileRect(pos, pieceConfig.TileSize);
+            var occupiedRect = new TileRect(pos, pieceConfig.TileSize);
             
-            boardState.MarkTileRectAsOccupied(tileSize);
+            boardState.MarkTileRectAsOccupied(occupiedRect);
             
             return this;
         }
