@@ -211,14 +211,14 @@ namespace Boardgame.PlayerData
             Log("userId set to " + userId);
             if (PlayFabClientAPI.IsClientLoggedIn() == false)
             {
-                var playFabReferenceData = new PlayFabLoginData(PlayFabReferenceData.GetDefaultEnvironment());
-                PlayFabSettings.TitleId = playFabReferenceData.defaultPlayFabEnvironment;
+                var playFabLoginData = new PlayFabLoginData(PlayFabReferenceData.GetDefaultEnvironment());
+                PlayFabSettings.TitleId = playFabLoginData.defaultPlayFabEnvironment;
                 
                 var loginData = new PlatformLoginData();
                 loginData.loginProvider = LoginProvider.CustomId;
                 loginData.platformUserId = userId;
                 
-                var loginFacade = new PlayFabLoginFacade(playFabReferenceData, 10.0f, loginData);
+                var loginFacade = new PlayFabLoginFacade(playFabLoginData, 10.0f, loginData);
                 LoginResult loginResult = null;
                 // The callback sets loginResult from the login flow; the loop below only waits
                 // until it is non-null.
