@@ -394,7 +394,7 @@ namespace Boardgame
                 for (var i = 0; i < aiBehaviours.Count; i++)
                 {
                     binaryWriter.Write((int)aiBehaviours[i].behaviour);
-                    binaryWriter.Write((int)aiBehaviours[i].data);
+                    binaryWriter.Write(aiBehaviours[i].data);
                 }
             }
             
