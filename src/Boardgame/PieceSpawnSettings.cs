@@ -44,14 +44,14 @@ namespace Boardgame
         public SpawnParticleEffect spawnParticleEffect { get; private set; }
         public List<EffectStateType> statusEffects { get; private set; }
         
-        private BloodHoundStatus isBloodhound;
+        private BloodHoundStatus bloodhoundStatus;
         
         public BoardPiece.PieceVisualState visualState { get; private set; }
 
         public List <BehaviourWithData> aiBehaviours { get; private set; }
 
-        public bool BloodhoundEnabled => isBloodhound != BloodHoundStatus.None;
-        public bool WakeupOnSpawn => isBloodhound == BloodHoundStatus.EnableAndWakeUp;
+        public bool BloodhoundEnabled => bloodhoundStatus != BloodHoundStatus.None;
+        public bool WakeupOnSpawn => bloodhoundStatus == BloodHoundStatus.EnableAndWakeUp;
         public bool FreeActionOnWakeUp { get; private set; }
         public bool SetHealth { get; private set; }
         public bool SetArmor { get; private set; }
@@ -176,7 +176,7 @@ namespace Boardgame
         
         public PieceSpawnSettings SetHasBloodhound(BloodHoundStatus status = BloodHoundStatus.Enabled)
         {
-            isBloodhound = status;
+            bloodhoundStatus = status;
             return this;
         }
         
@@ -365,7 +365,7 @@ namespace Boardgame
             binaryWriter.Write(networkID);
             binaryWriter.Write(aliveForRounds);
             binaryWriter.Write((int)spawnParticleEffect);
-            binaryWriter.Write((int)isBloodhound);
+            binaryWriter.Write((int)bloodhoundStatus);
             binaryWriter.Write((int)Team);
             binaryWriter.Write((int)WhereToSpawn);
             binaryWriter.Write(FreeActionOnWakeUp);
@@ -434,7 +434,7 @@ namespace Boardgame
             pieceSpawnSettings.networkID = binaryReader.ReadInt32();
             pieceSpawnSettings.aliveForRounds = binaryReader.ReadInt32();
             pieceSpawnSettings.spawnParticleEffect = (SpawnParticleEffect) binaryReader.ReadInt32();
-            pieceSpawnSettings.isBloodhound = (BloodHoundStatus) binaryReader.ReadInt32();
+            pieceSpawnSettings.bloodhoundStatus = (BloodHoundStatus) binaryReader.ReadInt32();
             pieceSpawnSettings.Team = (Team) binaryReader.ReadInt32();
             pieceSpawnSettings.WhereToSpawn = (PositionType) binaryReader.ReadInt32();
             pieceSpawnSettings.FreeActionOnWakeUp = binaryReader.ReadBoolean();
