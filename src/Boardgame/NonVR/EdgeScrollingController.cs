@@ -28,8 +28,7 @@ namespace Boardgame.NonVR
                 throw new System.Exception("Unsupported platform");
             }
 
-            // Compared against edgdeSize times screen width and height, so this is in pixels
-            // despite its name.
+            // Compared against edgdeSize times screen width and height, so this is in pixels.
             Vector2 pointerPosition = PointerController.Position;
 
             Vector2 direction = new Vector2(0, 0);
