@@ -13,14 +13,14 @@ namespace Boardgame.NonVR
         /// <summary>
         /// Edge length of a cube centred at the world origin, so it reaches ±22.5 on each axis.
         /// </summary>
-        private const float extends = 45f;
+        private const float tableAreaSize = 45f;
 
         public override void Init()
         {
             base.Init();
 
             settings = gameContext.nonVr.settings;
-            tableAreaBounds = new Bounds(Vector3.zero, Vector3.one * extends);
+            tableAreaBounds = new Bounds(Vector3.zero, Vector3.one * tableAreaSize);
         }
 
         protected override void ResetAvatar()
