@@ -1817,9 +1817,9 @@ namespace Boardgame.NonVR
 		{
 			// A missing map is not thrown for. The null is still added to actionMaps, and later
 			// FindAction calls on it throw inside InitActions.
-			InputActionMap imapToReturn = actionAsset.FindActionMap(mapName.ToString(), throwIfNotFound: false);
-			actionMaps.Add(imapToReturn);
-			return imapToReturn;
+			InputActionMap actionMap = actionAsset.FindActionMap(mapName.ToString(), throwIfNotFound: false);
+			actionMaps.Add(actionMap);
+			return actionMap;
 		}
 
 		#endregion
