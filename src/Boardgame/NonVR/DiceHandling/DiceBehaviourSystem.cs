@@ -96,11 +96,11 @@ namespace Boardgame.NonVR.DiceHandling
 
 			// Kinematic body on the cursor anchor, so it is moved only by setting its position and
 			// is never pushed by the simulation.
-			var rbc = whatTheRopeIsConnectedTo.gameObject.AddComponent<Rigidbody>();
-			rbc.useGravity = true;
-			rbc.isKinematic = true;
-			rbc.interpolation = RigidbodyInterpolation.None;
-			rbc.collisionDetectionMode = CollisionDetectionMode.Discrete;
+			var anchorBody = whatTheRopeIsConnectedTo.gameObject.AddComponent<Rigidbody>();
+			anchorBody.useGravity = true;
+			anchorBody.isKinematic = true;
+			anchorBody.interpolation = RigidbodyInterpolation.None;
+			anchorBody.collisionDetectionMode = CollisionDetectionMode.Discrete;
 
 			input = gameContext.nonVr.Input;
 
