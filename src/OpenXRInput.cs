@@ -286,9 +286,9 @@ public class OpenXRInput : IRGInputModule, RGInput
         return buttonForceMap.ContainsKey(button) ? buttonForceMap[button] : 0f;
     }
 
-    public void SetEnabled(bool flag)
+    public void SetEnabled(bool enabled)
     {
-        isEnabled = flag;
+        isEnabled = enabled;
     }
 
     public bool GetEnabled()

@@ -23,7 +23,7 @@ namespace Prototyping
         }
 		bool GetButton(Button button, ButtonPhase phase);
 		float GetButtonPressure(Button button);
-		void SetEnabled(bool flag);
+		void SetEnabled(bool enabled);
 		bool GetEnabled();
 	}
 }

@@ -148,9 +148,9 @@ namespace Prototyping.Internals
             return buttonForceMap[button];
         }
 
-        public void SetEnabled(bool flag)
+        public void SetEnabled(bool enabled)
         {
-            isEnabled = flag;
+            isEnabled = enabled;
         }
         public bool GetEnabled()
         {
