@@ -23,7 +23,7 @@ namespace Onboarding
             float timeUntilButtonIsShown, Sprite img,
             TutorialAction action, bool isPersistentGoal, Action onCloseCallback = null );
 
-        void TempSuspendTextbox( bool flag );
+        void TempSuspendTextbox( bool suspend );
         void CloseTextBox();
         void MoveInFrontOfAvatar( float dist, float yOffset );
         /// <summary>

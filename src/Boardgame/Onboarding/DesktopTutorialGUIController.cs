@@ -237,7 +237,7 @@ namespace Boardgame.Onboarding
             }
         }
 
-        public void TempSuspendTextbox(bool flag)
+        public void TempSuspendTextbox(bool suspend)
         {
         }
 

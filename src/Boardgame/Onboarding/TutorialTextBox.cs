@@ -320,9 +320,9 @@ namespace Boardgame.Onboarding
         /// Calls must come in pairs. A second suspend before a resume overwrites wasActive with
         /// false, and the box then stays hidden.
         /// </summary>
-        public void TempSuspendTextbox(bool flag)
+        public void TempSuspendTextbox(bool suspend)
         {
-            if (flag)
+            if (suspend)
             {
                 wasActive = gameObject.activeSelf;
                 if (wasActive)
