@@ -261,9 +261,9 @@ public class CardHandController : StartupBehaviour, ICardHandController
         cardHandView.ShowManaPreview(manaIncreaseValue);
     }
 
-    public void SetOnboardingDropCardFilter(Func<GrabbableActionableCardBase.DropCardInfo, bool> cb)
+    public void SetOnboardingDropCardFilter(Func<GrabbableActionableCardBase.DropCardInfo, bool> filter)
     {
-        dropCardFilter = cb;
+        dropCardFilter = filter;
     }
 
     public void SetEnableTrashingCards(bool allowed, bool showWithX = false)

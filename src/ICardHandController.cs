@@ -63,7 +63,7 @@ public interface ICardHandController
     /// <summary>
     /// While set, the filter decides whether a dropped card is accepted during onboarding.
     /// </summary>
-    void SetOnboardingDropCardFilter(Func<GrabbableActionableCardBase.DropCardInfo, bool> cb);
+    void SetOnboardingDropCardFilter(Func<GrabbableActionableCardBase.DropCardInfo, bool> filter);
 
     void OnInventoryUpdated(int pieceId);
 

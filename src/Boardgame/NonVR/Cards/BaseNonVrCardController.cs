@@ -169,9 +169,9 @@ namespace Boardgame.NonVR.Cards
             gameContext.serializableEventQueue.SendEventRequest(ability);
         }
 
-        public void SetOnboardingDropCardFilter(Func<GrabbableActionableCardBase.DropCardInfo, bool> f)
+        public void SetOnboardingDropCardFilter(Func<GrabbableActionableCardBase.DropCardInfo, bool> filter)
         {
-            UseCardFilterCallback = f;
+            UseCardFilterCallback = filter;
         }
 
         protected bool IsUseCardValid(GrabbableActionableCardBase.DropCardInfo dropInfo)
