@@ -86,7 +86,7 @@ public static partial class MotherTracker
     private static GameContext gameContext;
 
     private static int prevTotalLevelDurationSeconds = 0;
-    public static int isChestContext = 0;
+    public static int chestContextCount = 0;
 
     /// <summary>
     /// This is a snapshot of board values filled in elsewhere. Events copy its fields as they are
@@ -799,7 +799,7 @@ public static partial class MotherTracker
         
         // Each card play lowers the counter by one and never below zero. For example, 2 becomes 1,
         // then 0, then stays 0.
-        isChestContext = Math.Max(isChestContext - 1, 0);
+        chestContextCount = Math.Max(chestContextCount - 1, 0);
         
         Track("card_play")
                 .AddGameplayParameters()

@@ -366,7 +366,7 @@ namespace Boardgame
                             // team.
                             if (player.Team == gameContext.pieceAndTurnController.GetPiece(pieceId, PieceAndTurnController.SearchPiece.All).Team)
                             {
-                                MotherTracker.isChestContext++;
+                                MotherTracker.chestContextCount++;
                                 gameContext.serializableEventQueue.SendEventRequest(
                                     SerializableEvents.SerializableEvent.CreateAddCardToPiece(randomAbilityKey, player.networkID, false,MotherTracker.Context.Chest));
                             }
@@ -418,7 +418,7 @@ namespace Boardgame
                                 chance += r;
                             }
 
-                            MotherTracker.isChestContext++;
+                            MotherTracker.chestContextCount++;
                             gameContext.serializableEventQueue.SendEventRequest(
                                 SerializableEvents.SerializableEvent.CreateAddCardToPiece(randomAbilityKey, player.networkID, false, MotherTracker.Context.Chest));
                         }
@@ -538,7 +538,7 @@ namespace Boardgame
                         if (pieceAndTurnController.PieceBelongsToMe(player.networkID)
                             && interactingPiece.Team == player.Team)
                         {
-                            MotherTracker.isChestContext++;
+                            MotherTracker.chestContextCount++;
                             gameContext.serializableEventQueue.SendEventRequest(
                                 SerializableEvents.SerializableEvent.CreateAddCardToPiece(DataKeys.AbilityKey.WaterBottle, player.networkID, false, MotherTracker.Context.Chest));
                         }
@@ -553,7 +553,7 @@ namespace Boardgame
                         if (pieceAndTurnController.PieceBelongsToMe(player.networkID)
                             && interactingPiece.Team == player.Team)
                         {
-                            MotherTracker.isChestContext++;
+                            MotherTracker.chestContextCount++;
                             gameContext.serializableEventQueue.SendEventRequest(
                                 SerializableEvents.SerializableEvent.CreateAddCardToPiece(DataKeys.AbilityKey.VortexDust, player.networkID, false, MotherTracker.Context.Chest));
                         }
@@ -692,7 +692,7 @@ namespace Boardgame
                 .Where(i => i.IsReplenishable == false).ToList();
             var targetCard = items[rnd.Next() % items.Count];
             
-            MotherTracker.isChestContext++;
+            MotherTracker.chestContextCount++;
             gameContext.serializableEventQueue.SendEventRequest(
                 SerializableEvents.SerializableEvent.CreateAddCardToPiece(targetCard.abilityKey, interactingPiece.networkID, false, MotherTracker.Context.Tombstone));
             
