@@ -179,23 +179,23 @@ public class LobbyMenuContext : LobbyMenu.ILobbyMenuContext
         gameContext.gameStateMachine.goBackToMenuState = goBackToMenuState;
     }
 
-    public void ShowBasement(bool flag)
+    public void ShowBasement(bool show)
     {
-        // The basement background shows only while AR is off, whatever flag says.
-        gameContext.ShowBasementBackground(flag && !gameContext.arController.IsAREnabled());
+        // The basement background shows only while AR is off, whatever show says.
+        gameContext.ShowBasementBackground(show && !gameContext.arController.IsAREnabled());
     }
 
-    public void ToggleCrossplay(bool flag)
+    public void ToggleCrossplay(bool enabled)
     {
-        gameContext.SetCrossplayState(flag);
+        gameContext.SetCrossplayState(enabled);
     }
 
-    public void SetAREnabled(bool flag, LobbyMenuController lobbyMenuController)
+    public void SetAREnabled(bool enabled, LobbyMenuController lobbyMenuController)
     {
         gameContext.arController.LobbyMenuController = lobbyMenuController;
-        // A true flag takes effect only when AR is currently off; if AR is already on, the call
+        // A true enabled takes effect only when AR is currently off; if AR is already on, the call
         // turns it off.
-        var enableAR = flag && !gameContext.arController.IsAREnabled();
+        var enableAR = enabled && !gameContext.arController.IsAREnabled();
         this.gameContext.arController.SetAREnabled(enableAR);
         MotherTracker.TrackARSettingChanged(enableAR);
     }

@@ -52,13 +52,13 @@ namespace Boardgame.Ui.LobbyMenu
             void RunTutorial(Action onError);
             void SetGoBackToMenuState(bool goBackToMenuState);
             
-            void ShowBasement(bool flag);
-            void ToggleCrossplay(bool flag);
+            void ShowBasement(bool show);
+            void ToggleCrossplay(bool enabled);
             /// <summary>
             /// Takes the controller so the implementation can reach back into the menu when AR is
             /// switched.
             /// </summary>
-            void SetAREnabled(bool flag, LobbyMenuController lobbyMenuController);
+            void SetAREnabled(bool enabled, LobbyMenuController lobbyMenuController);
             bool IsBasementShowing { get; }
             
             DreadModel GetDreadModel();
@@ -299,18 +299,18 @@ namespace Boardgame.Ui.LobbyMenu
             }
             
             private bool isBasementShowing = false;
-            public void ShowBasement(bool flag)
+            public void ShowBasement(bool show)
             {
-                // Sets true whatever flag is passed, so IsBasementShowing becomes true after the
+                // Sets true whatever show is, so IsBasementShowing becomes true after the
                 // first call and stays so.
                 isBasementShowing = true;
             }
 
-            public void SetAREnabled(bool flag, LobbyMenuController lobbyMenuController)
+            public void SetAREnabled(bool enabled, LobbyMenuController lobbyMenuController)
             {
             }
 
-            public void ToggleCrossplay(bool flag)
+            public void ToggleCrossplay(bool enabled)
             {
             }
 
