@@ -42,10 +42,10 @@ namespace Boardgame.LayerCake
 		/// Half-tile offsets from a 2x2 corner tile to the footprint centre, one per POI corner
 		/// type.
 		/// </summary>
-		Vector3 offset1 = new Vector3(0.5f, 0, 0.5f);
-		Vector3 offset2 = new Vector3(0.5f, 0, -0.5f);
-		Vector3 offset3 = new Vector3(-0.5f, 0, 0.5f);
-		Vector3 offset4 = new Vector3(-0.5f, 0, -0.5f);
+		Vector3 topRightOffset = new Vector3(0.5f, 0, 0.5f);
+		Vector3 bottomRightOffset = new Vector3(0.5f, 0, -0.5f);
+		Vector3 topLeftOffset = new Vector3(-0.5f, 0, 0.5f);
+		Vector3 bottomLeftOffset = new Vector3(-0.5f, 0, -0.5f);
 		public LevelPlaceHolderObject()
 		{
 		}
@@ -102,21 +102,21 @@ namespace Boardgame.LayerCake
 			if (itemSize == PlaceholderObject.Size.twoByTwo)//medium item
 				return localPosition + Get2x2offset();
 
-			return localPosition + offset1; //large item
+			return localPosition + topRightOffset; //large item
 		}
 
 		private Vector3 Get2x2offset()
 		{
 			if (poiType == PlaceholderObject.POIType.combined_TR)
-				return offset1;
+				return topRightOffset;
 			else if (poiType == PlaceholderObject.POIType.combined_BR)
-				return offset2;
+				return bottomRightOffset;
 			else if (poiType == PlaceholderObject.POIType.combined_TL)
-				return offset3;
+				return topLeftOffset;
 			else if (poiType == PlaceholderObject.POIType.combined_BL)
-				return offset4;
+				return bottomLeftOffset;
 			// Unrecognised POI types fall back to the top-right offset.
-			return offset1;
+			return topRightOffset;
 		}
 
 		public float SnappedRotationY
