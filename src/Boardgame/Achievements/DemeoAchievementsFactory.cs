@@ -200,12 +200,12 @@ public static class DemeoAchievementsFactory
 				delegate(Achievement.SerializableEventHandlerParameters parameters)
 				{
 					int[] deadPieces = ((SerializableEventPieceDied)parameters.serializableEvent).deadPieces;
-					foreach (int pieceId2 in deadPieces)
+					foreach (int pieceId in deadPieces)
 					{
-						Piece piece2 = parameters.context.PieceAndTurnController.GetPiece(pieceId2, PieceAndTurnController.SearchPiece.All);
+						Piece deadPiece = parameters.context.PieceAndTurnController.GetPiece(pieceId, PieceAndTurnController.SearchPiece.All);
 						// GetPiece is dereferenced without a null check, so it relies on dead
 						// piece ids still resolving with SearchPiece.All.
-						if (piece2.HasPieceType(PieceType.Boss) && !piece2.HasEffectState(EffectStateType.WizardDoppelganger))
+						if (deadPiece.HasPieceType(PieceType.Boss) && !deadPiece.HasEffectState(EffectStateType.WizardDoppelganger))
 						{
 							parameters.context.AchievementController.UnlockAchievement(parameters.achievement);
 							return HandlerAction.Continue;
@@ -236,8 +236,8 @@ public static class DemeoAchievementsFactory
 				delegate(Achievement.SerializableEventHandlerParameters parameters)
 				{
 					SerializableEventEndGame serializableEventEndGame = (SerializableEventEndGame)parameters.serializableEvent;
-					Piece piece2 = parameters.context.PieceAndTurnController.FindFirstPiece((Piece piece) => piece.boardPieceId == BoardPieceId.GoldPile, PieceAndTurnController.SearchPiece.All);
-					if (serializableEventEndGame.WasGameWon() && piece2 == null)
+					Piece goldPile = parameters.context.PieceAndTurnController.FindFirstPiece((Piece piece) => piece.boardPieceId == BoardPieceId.GoldPile, PieceAndTurnController.SearchPiece.All);
+					if (serializableEventEndGame.WasGameWon() && goldPile == null)
 					{
 						parameters.context.AchievementController.UnlockAchievement(parameters.achievement);
 					}
@@ -260,16 +260,16 @@ public static class DemeoAchievementsFactory
 					SerializableEventOnAbilityUsed serializableEventOnAbilityUsed = (SerializableEventOnAbilityUsed)parameters.serializableEvent;
 					if (serializableEventOnAbilityUsed.AbilityKey == AbilityKey.Bone)
 					{
-						Piece piece2 = parameters.context.PieceAndTurnController.FindPieceWithPosition(serializableEventOnAbilityUsed.TargetTile, PieceAndTurnController.SearchPiece.All);
-						if (piece2 != null && piece2.HasPieceType(PieceType.Canine) && !piece2.GetPieceConfig().HasPieceType(PieceType.Rootling) && IsCurrentPlayersTurn(parameters))
+						Piece targetPiece = parameters.context.PieceAndTurnController.FindPieceWithPosition(serializableEventOnAbilityUsed.TargetTile, PieceAndTurnController.SearchPiece.All);
+						if (targetPiece != null && targetPiece.HasPieceType(PieceType.Canine) && !targetPiece.GetPieceConfig().HasPieceType(PieceType.Rootling) && IsCurrentPlayersTurn(parameters))
 						{
 							parameters.context.AchievementController.UnlockAchievement(parameters.achievement);
 						}
 					}
 					else if (serializableEventOnAbilityUsed.AbilityKey == AbilityKey.WoodenBone)
 					{
-						Piece piece3 = parameters.context.PieceAndTurnController.FindPieceWithPosition(serializableEventOnAbilityUsed.TargetTile, PieceAndTurnController.SearchPiece.All);
-						if (piece3 != null && piece3.HasPieceType(PieceType.Canine) && piece3.GetPieceConfig().HasPieceType(PieceType.Rootling) && IsCurrentPlayersTurn(parameters))
+						Piece targetPiece = parameters.context.PieceAndTurnController.FindPieceWithPosition(serializableEventOnAbilityUsed.TargetTile, PieceAndTurnController.SearchPiece.All);
+						if (targetPiece != null && targetPiece.HasPieceType(PieceType.Canine) && targetPiece.GetPieceConfig().HasPieceType(PieceType.Rootling) && IsCurrentPlayersTurn(parameters))
 						{
 							parameters.context.AchievementController.UnlockAchievement(parameters.achievement);
 						}
@@ -293,10 +293,10 @@ public static class DemeoAchievementsFactory
 					SerializableEventUseAbility serializableEventUseAbility = (SerializableEventUseAbility)parameters.serializableEvent;
 					if (serializableEventUseAbility.abilityKey == AbilityKey.BottleOfLye)
 					{
-						Piece piece2 = parameters.context.PieceAndTurnController.FindPieceWithPosition(serializableEventUseAbility.targetTile, PieceAndTurnController.SearchPiece.All);
-						if (piece2 != null && piece2.HasPieceType(PieceType.GiantSlime))
+						Piece targetPiece = parameters.context.PieceAndTurnController.FindPieceWithPosition(serializableEventUseAbility.targetTile, PieceAndTurnController.SearchPiece.All);
+						if (targetPiece != null && targetPiece.HasPieceType(PieceType.GiantSlime))
 						{
-							parameters.achievementState.SetStateInt(parameters.achievement, "Target", piece2.networkID);
+							parameters.achievementState.SetStateInt(parameters.achievement, "Target", targetPiece.networkID);
 							return HandlerAction.Continue;
 						}
 					}
@@ -357,10 +357,10 @@ public static class DemeoAchievementsFactory
 					SerializableEventOnAbilityUsed serializableEventOnAbilityUsed = (SerializableEventOnAbilityUsed)parameters.serializableEvent;
 					if (serializableEventOnAbilityUsed.AbilityKey == AbilityKey.Torch)
 					{
-						Piece piece2 = parameters.context.PieceAndTurnController.FindPieceWithPosition(serializableEventOnAbilityUsed.TargetTile, PieceAndTurnController.SearchPiece.All);
+						Piece targetPiece = parameters.context.PieceAndTurnController.FindPieceWithPosition(serializableEventOnAbilityUsed.TargetTile, PieceAndTurnController.SearchPiece.All);
 						// The cast to object makes this a reference comparison, so it bypasses any
 						// overloaded equality operator on Piece.
-						if ((object)parameters.context.PieceAndTurnController.GetActivePieceForPlayer(PlayerHub.MyPlayerID) == piece2)
+						if ((object)parameters.context.PieceAndTurnController.GetActivePieceForPlayer(PlayerHub.MyPlayerID) == targetPiece)
 						{
 							parameters.context.AchievementController.UnlockAchievement(parameters.achievement);
 						}
@@ -382,7 +382,7 @@ public static class DemeoAchievementsFactory
 				delegate(Achievement.SerializableEventHandlerParameters parameters)
 				{
 					AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} {parameters.serializableEvent.type}");
-					int num = ((SerializableEventPieceDied)parameters.serializableEvent).deadPieces.Count(delegate(int pieceId)
+					int killedVerminCount = ((SerializableEventPieceDied)parameters.serializableEvent).deadPieces.Count(delegate(int pieceId)
 					{
 						Piece piece = parameters.context.PieceAndTurnController.GetPiece(pieceId, PieceAndTurnController.SearchPiece.All);
 						// Pieces on Team.One are skipped, so vermin on that team do not count.
@@ -393,10 +393,10 @@ public static class DemeoAchievementsFactory
 						BoardPieceId boardPieceId = piece.boardPieceId;
 						return boardPieceId == BoardPieceId.Rat || boardPieceId == BoardPieceId.PoisonousRat || boardPieceId == BoardPieceId.ScabRat || boardPieceId == BoardPieceId.RatKing || boardPieceId == BoardPieceId.Spider || boardPieceId == BoardPieceId.GiantSpider || boardPieceId == BoardPieceId.RatNest || boardPieceId == BoardPieceId.SpiderEgg;
 					});
-					if (num > 0)
+					if (killedVerminCount > 0)
 					{
-						AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} {num}");
-						parameters.context.AchievementController.ProgressAchievement(parameters.achievement, num);
+						AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} {killedVerminCount}");
+						parameters.context.AchievementController.ProgressAchievement(parameters.achievement, killedVerminCount);
 						return HandlerAction.Continue;
 					}
 					return HandlerAction.StopListening;
@@ -415,16 +415,16 @@ public static class DemeoAchievementsFactory
 				SerializableEvent.Type.PieceDied,
 				delegate(Achievement.SerializableEventHandlerParameters parameters)
 				{
-					int[] deadPieces2 = ((SerializableEventPieceDied)parameters.serializableEvent).deadPieces;
-					int num2 = 0;
-					foreach (int pieceId3 in deadPieces2)
+					int[] deadPieces = ((SerializableEventPieceDied)parameters.serializableEvent).deadPieces;
+					int deadEnemyCount = 0;
+					foreach (int pieceId in deadPieces)
 					{
-						if (parameters.context.PieceAndTurnController.GetPiece(pieceId3, PieceAndTurnController.SearchPiece.All).Team == Team.Two)
+						if (parameters.context.PieceAndTurnController.GetPiece(pieceId, PieceAndTurnController.SearchPiece.All).Team == Team.Two)
 						{
-							num2++;
+							deadEnemyCount++;
 						}
 					}
-					parameters.achievementState.AddStateInt(parameters.achievement, PlayerHub.GetAccountIDForPlayer(PlayerHub.MyPlayerID) + "DeadPieceCount", num2);
+					parameters.achievementState.AddStateInt(parameters.achievement, PlayerHub.GetAccountIDForPlayer(PlayerHub.MyPlayerID) + "DeadPieceCount", deadEnemyCount);
 					// ">= 200" rather than "==" means an event that jumps the total past 200, such
 					// as 198 plus 3, still unlocks.
 					if (parameters.achievementState.GetStateInt(parameters.achievement, PlayerHub.GetAccountIDForPlayer(PlayerHub.MyPlayerID) + "DeadPieceCount", 0) >= 200)
@@ -455,16 +455,16 @@ public static class DemeoAchievementsFactory
 						// happened in the same turn as the WebBomb.
 						parameters.achievementState.SetStateInt(parameters.achievement, CreateKeyForCurrentPiece("TurnNumber", parameters), parameters.context.PieceAndTurnController.CurrentTurn);
 						AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} TurnNumber {parameters.context.PieceAndTurnController.CurrentTurn}");
-						List<int> list3 = new List<int>();
-						foreach (Piece item in parameters.context.PieceAndTurnController.GetPieces(PieceAndTurnController.SearchPiece.All, (Piece p) => p.HasEffectState(EffectStateType.TangledEnemy)))
+						List<int> alreadyTangledIds = new List<int>();
+						foreach (Piece tangledPiece in parameters.context.PieceAndTurnController.GetPieces(PieceAndTurnController.SearchPiece.All, (Piece p) => p.HasEffectState(EffectStateType.TangledEnemy)))
 						{
-							list3.Add(item.networkID);
-							AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} PieceAlreadyTangled {item} {item.networkID}");
+							alreadyTangledIds.Add(tangledPiece.networkID);
+							AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} PieceAlreadyTangled {tangledPiece} {tangledPiece.networkID}");
 						}
 						// Stored as a comma-joined id list, for example "12,40". An empty list is
 						// stored as an empty string.
-						parameters.achievementState.SetState(parameters.achievement, CreateKeyForCurrentPiece("PiecesAlreadyTangled", parameters), string.Join(",", list3));
-						AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} PiecesAlreadyTangled {string.Join(",", list3)}");
+						parameters.achievementState.SetState(parameters.achievement, CreateKeyForCurrentPiece("PiecesAlreadyTangled", parameters), string.Join(",", alreadyTangledIds));
+						AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} PiecesAlreadyTangled {string.Join(",", alreadyTangledIds)}");
 						return HandlerAction.Continue;
 					}
 					return HandlerAction.Continue;
@@ -482,62 +482,58 @@ public static class DemeoAchievementsFactory
 					}
 					string state = parameters.achievementState.GetState(parameters.achievement, CreateKeyForCurrentPiece("PiecesAlreadyTangled", parameters), null);
 					AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} piecesAlreadyTangledString {state}");
-					List<int> source;
+					List<int> alreadyTangledIds;
 					// An empty or missing snapshot means nothing was tangled before the bomb, so
 					// every currently tangled piece counts as new.
 					if (!string.IsNullOrEmpty(state))
 					{
-						IEnumerable<string> source2 = state.Split(",");
-						Func<string, int> selector = (string s) => int.Parse(s);
-						source = source2.Select(selector).ToList();
+						alreadyTangledIds = state.Split(",").Select((string s) => int.Parse(s)).ToList();
 					}
 					else
 					{
-						source = new List<int>();
+						alreadyTangledIds = new List<int>();
 					}
-					IEnumerable<int> enumerable = source.ToList();
-					AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} piecesAlreadyTangled {string.Join(",", enumerable)}");
-					IEnumerable<int> enumerable2 = (from p in parameters.context.PieceAndTurnController.GetPieces(PieceAndTurnController.SearchPiece.All, (Piece p) => p.HasEffectState(EffectStateType.TangledEnemy))
+					IEnumerable<int> piecesAlreadyTangled = alreadyTangledIds.ToList();
+					AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} piecesAlreadyTangled {string.Join(",", piecesAlreadyTangled)}");
+					IEnumerable<int> piecesCurrentlyTangled = (from p in parameters.context.PieceAndTurnController.GetPieces(PieceAndTurnController.SearchPiece.All, (Piece p) => p.HasEffectState(EffectStateType.TangledEnemy))
 						select p.networkID).ToList();
-					AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} piecesCurrentlyTangled {string.Join(",", enumerable2)}");
+					AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} piecesCurrentlyTangled {string.Join(",", piecesCurrentlyTangled)}");
 					// Collects pieces that are tangled now but were absent from the pre-bomb
 					// snapshot. These are the ones this bomb tangled.
-					List<int> list2 = new List<int>();
-					foreach (int item2 in enumerable2)
+					List<int> playerTangledIds = new List<int>();
+					foreach (int tangledId in piecesCurrentlyTangled)
 					{
-						bool flag = false;
-						foreach (int item3 in enumerable)
+						bool wasAlreadyTangled = false;
+						foreach (int alreadyTangledId in piecesAlreadyTangled)
 						{
-							if (item2 == item3)
+							if (tangledId == alreadyTangledId)
 							{
-								flag = true;
-								AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} pieceWasAlreadyTangled 1 {item2} {flag}");
+								wasAlreadyTangled = true;
+								AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} pieceWasAlreadyTangled 1 {tangledId} {wasAlreadyTangled}");
 								break;
 							}
 						}
-						if (!flag)
+						if (!wasAlreadyTangled)
 						{
-							list2.Add(item2);
-							AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} pieceWasAlreadyTangled 2 {item2} {flag}");
+							playerTangledIds.Add(tangledId);
+							AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} pieceWasAlreadyTangled 2 {tangledId} {wasAlreadyTangled}");
 						}
 					}
 					// Entries from earlier bombs are carried over while they are still tangled and
 					// not already listed. Entries whose tangle wore off are dropped.
-					string state2 = parameters.achievementState.GetState(parameters.achievement, CreateKeyForCurrentPiece("PlayerTangledPieces", parameters), "");
-					if (!string.IsNullOrEmpty(state2))
+					string playerTangledState = parameters.achievementState.GetState(parameters.achievement, CreateKeyForCurrentPiece("PlayerTangledPieces", parameters), "");
+					if (!string.IsNullOrEmpty(playerTangledState))
 					{
-						IEnumerable<string> source3 = state2.Split(",");
-						Func<string, int> selector2 = (string s) => int.Parse(s);
-						foreach (int item4 in source3.Select(selector2).ToList())
+						foreach (int storedId in playerTangledState.Split(",").Select((string s) => int.Parse(s)).ToList())
 						{
-							if (parameters.context.PieceAndTurnController.TryGetPiece(item4, out var outPiece, PieceAndTurnController.SearchPiece.All) && outPiece.HasEffectState(EffectStateType.TangledEnemy) && !list2.Contains(item4))
+							if (parameters.context.PieceAndTurnController.TryGetPiece(storedId, out var outPiece, PieceAndTurnController.SearchPiece.All) && outPiece.HasEffectState(EffectStateType.TangledEnemy) && !playerTangledIds.Contains(storedId))
 							{
-								list2.Add(item4);
+								playerTangledIds.Add(storedId);
 							}
 						}
 					}
-					parameters.achievementState.SetState(parameters.achievement, CreateKeyForCurrentPiece("PlayerTangledPieces", parameters), string.Join(",", list2));
-					AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} PlayerTangledPieces {string.Join(",", list2)}");
+					parameters.achievementState.SetState(parameters.achievement, CreateKeyForCurrentPiece("PlayerTangledPieces", parameters), string.Join(",", playerTangledIds));
+					AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} PlayerTangledPieces {string.Join(",", playerTangledIds)}");
 					return HandlerAction.Continue;
 				}
 			},
@@ -555,18 +551,18 @@ public static class DemeoAchievementsFactory
 						AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} serializableEventUseAbility.abilityKey {serializableEventUseAbility.abilityKey}");
 						if (serializableEventUseAbility.abilityKey == AbilityKey.EnemyMelee)
 						{
-							Piece piece2 = parameters.context.PieceAndTurnController.FindPieceWithPosition(serializableEventUseAbility.targetTile, PieceAndTurnController.SearchPiece.All);
-							AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} pieceAtTarget {piece2} is tangled {piece2?.HasEffectState(EffectStateType.TangledEnemy)}");
-							if (piece2 != null && piece2.HasEffectState(EffectStateType.TangledEnemy))
+							Piece pieceAtTarget = parameters.context.PieceAndTurnController.FindPieceWithPosition(serializableEventUseAbility.targetTile, PieceAndTurnController.SearchPiece.All);
+							AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} pieceAtTarget {pieceAtTarget} is tangled {pieceAtTarget?.HasEffectState(EffectStateType.TangledEnemy)}");
+							if (pieceAtTarget != null && pieceAtTarget.HasEffectState(EffectStateType.TangledEnemy))
 							{
-								AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} pieceAtTarget.networkID {piece2.networkID}");
+								AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} pieceAtTarget.networkID {pieceAtTarget.networkID}");
 								// Reads the list under the local account's key, so only pieces
 								// this client tangled can unlock it here.
-								string state3 = parameters.achievementState.GetState(parameters.achievement, CreateKeyForAccountId("PlayerTangledPieces", PlayerHub.GetAccountIDForPlayer(PlayerHub.MyPlayerID)), null);
-								if (!string.IsNullOrEmpty(state3))
+								string playerTangledPiecesString = parameters.achievementState.GetState(parameters.achievement, CreateKeyForAccountId("PlayerTangledPieces", PlayerHub.GetAccountIDForPlayer(PlayerHub.MyPlayerID)), null);
+								if (!string.IsNullOrEmpty(playerTangledPiecesString))
 								{
-									AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} playerTangledPiecesString {state3}");
-									if (state3.Split(",").Select((string s) => int.Parse(s)).Contains(piece2.networkID))
+									AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} playerTangledPiecesString {playerTangledPiecesString}");
+									if (playerTangledPiecesString.Split(",").Select((string s) => int.Parse(s)).Contains(pieceAtTarget.networkID))
 									{
 										parameters.context.AchievementController.UnlockAchievement(parameters.achievement);
 										return HandlerAction.Continue;
@@ -687,18 +683,18 @@ public static class DemeoAchievementsFactory
 					}
 					if (IsPieceAttackingWithOvercharge(out var target))
 					{
-						string key2 = $"{target.networkID}";
-						parameters.achievementState.AddStateInt(parameters.achievement, key2, 1);
-						int stateInt = parameters.achievementState.GetStateInt(parameters.achievement, key2, -1);
+						string targetKey = $"{target.networkID}";
+						parameters.achievementState.AddStateInt(parameters.achievement, targetKey, 1);
+						int attackCount = parameters.achievementState.GetStateInt(parameters.achievement, targetKey, -1);
 						// AddStateInt should have created the key, so -1 here only signals
 						// unexpected state.
-						if (stateInt == -1)
+						if (attackCount == -1)
 						{
 							Prototyping.RG.LogError("[Achievement] ShockAndAwe - NumAttacks state not existing even though it should.");
 						}
 						// "== 10" fires once as the count passes 10; further hits do not fire it
 						// again.
-						if (stateInt == 10 && parameters.context.PieceAndTurnController.PieceBelongsToMe(target.networkID))
+						if (attackCount == 10 && parameters.context.PieceAndTurnController.PieceBelongsToMe(target.networkID))
 						{
 							parameters.context.AchievementController.UnlockAchievement(parameters.achievement);
 						}
@@ -770,16 +766,16 @@ public static class DemeoAchievementsFactory
 				SerializableEvent.Type.GoToNextLevel,
 				delegate(Achievement.SerializableEventHandlerParameters parameters)
 				{
-					int num2 = 0;
+					int assassinCount = 0;
 					foreach (Piece playerPiece in parameters.context.PieceAndTurnController.GetPlayerPieces())
 					{
 						if (playerPiece.boardPieceId == BoardPieceId.HeroRogue)
 						{
-							parameters.achievementState.SetStateInt(parameters.achievement, $"{num2}", playerPiece.networkID);
-							num2++;
+							parameters.achievementState.SetStateInt(parameters.achievement, $"{assassinCount}", playerPiece.networkID);
+							assassinCount++;
 						}
 					}
-					parameters.achievementState.SetStateInt(parameters.achievement, "numAssassins", num2);
+					parameters.achievementState.SetStateInt(parameters.achievement, "numAssassins", assassinCount);
 					return HandlerAction.Continue;
 				}
 			},
@@ -789,10 +785,10 @@ public static class DemeoAchievementsFactory
 				{
 					if (((SerializableEventOnAbilityUsed)parameters.serializableEvent).AbilityKey == AbilityKey.Sneak)
 					{
-						int stateInt2 = parameters.achievementState.GetStateInt(parameters.achievement, "numAssassins", 0);
+						int assassinCount = parameters.achievementState.GetStateInt(parameters.achievement, "numAssassins", 0);
 						// Entries are removed without reindexing, so the count stays the upper
 						// bound and missing keys read back as 0.
-						for (int j = 0; j < stateInt2; j++)
+						for (int j = 0; j < assassinCount; j++)
 						{
 							if (parameters.achievementState.GetStateInt(parameters.achievement, $"{j}", 0) == parameters.serializableEvent.pieceId)
 							{
@@ -810,13 +806,13 @@ public static class DemeoAchievementsFactory
 					LevelDefinition.LevelType currentLevelType = parameters.context.LevelManager.GetCurrentLevelType();
 					if (currentLevelType == LevelDefinition.LevelType.Regular || currentLevelType == LevelDefinition.LevelType.Boss)
 					{
-						int stateInt = parameters.achievementState.GetStateInt(parameters.achievement, "numAssassins", 0);
-						for (int i = 0; i < stateInt; i++)
+						int assassinCount = parameters.achievementState.GetStateInt(parameters.achievement, "numAssassins", 0);
+						for (int i = 0; i < assassinCount; i++)
 						{
-							int stateInt2 = parameters.achievementState.GetStateInt(parameters.achievement, $"{i}", 0);
+							int assassinPieceId = parameters.achievementState.GetStateInt(parameters.achievement, $"{i}", 0);
 							// A removed entry reads as 0, and a lookup of piece id 0 is expected
 							// to fail the TryGetPiece check.
-							if (parameters.context.PieceAndTurnController.TryGetPiece(stateInt2, out var outPiece, PieceAndTurnController.SearchPiece.All) && parameters.context.PieceAndTurnController.PieceBelongsToMe(outPiece.networkID))
+							if (parameters.context.PieceAndTurnController.TryGetPiece(assassinPieceId, out var outPiece, PieceAndTurnController.SearchPiece.All) && parameters.context.PieceAndTurnController.PieceBelongsToMe(outPiece.networkID))
 							{
 								parameters.context.AchievementController.UnlockAchievement(parameters.achievement);
 							}
@@ -848,8 +844,7 @@ public static class DemeoAchievementsFactory
 					if (parameters.achievementState.GetStateBool(parameters.achievement, "ProximityMineExploded", defaultValue: false) && serializableEventPieceDied.deadPieces.Any(delegate(int pieceId)
 					{
 						BoardPieceId boardPieceId = parameters.context.PieceAndTurnController.GetPiece(pieceId, PieceAndTurnController.SearchPiece.All).boardPieceId;
-						BoardPieceId boardPieceId2 = boardPieceId;
-						return boardPieceId2 == BoardPieceId.Rat || boardPieceId2 == BoardPieceId.PoisonousRat || boardPieceId2 == BoardPieceId.ScabRat || boardPieceId2 == BoardPieceId.RatKing;
+						return boardPieceId == BoardPieceId.Rat || boardPieceId == BoardPieceId.PoisonousRat || boardPieceId == BoardPieceId.ScabRat || boardPieceId == BoardPieceId.RatKing;
 					}))
 					{
 						parameters.context.AchievementController.UnlockAchievement(parameters.achievement);
@@ -889,15 +884,15 @@ public static class DemeoAchievementsFactory
 				SerializableEvent.Type.GoToNextLevel,
 				delegate(Achievement.SerializableEventHandlerParameters parameters)
 				{
-					List<int> list2 = new List<int>();
-					foreach (Piece playerPiece2 in parameters.context.PieceAndTurnController.GetPlayerPieces())
+					List<int> hunterPieceIds = new List<int>();
+					foreach (Piece playerPiece in parameters.context.PieceAndTurnController.GetPlayerPieces())
 					{
-						if (playerPiece2.boardPieceId == BoardPieceId.HeroHunter)
+						if (playerPiece.boardPieceId == BoardPieceId.HeroHunter)
 						{
-							list2.Add(playerPiece2.networkID);
+							hunterPieceIds.Add(playerPiece.networkID);
 						}
 					}
-					parameters.achievementState.SetState(parameters.achievement, "hunterPieceIds", string.Join(",", list2));
+					parameters.achievementState.SetState(parameters.achievement, "hunterPieceIds", string.Join(",", hunterPieceIds));
 					return HandlerAction.Continue;
 				}
 			},
@@ -908,19 +903,19 @@ public static class DemeoAchievementsFactory
 					AbilityKey abilityKey = ((SerializableEventUseAbility)parameters.serializableEvent).abilityKey;
 					if (abilityKey == AbilityKey.Arrow || abilityKey == AbilityKey.PoisonedTip || abilityKey == AbilityKey.HailOfArrows)
 					{
-						string state3 = parameters.achievementState.GetState(parameters.achievement, "hunterPieceIds", "");
-						if (!string.IsNullOrEmpty(state3))
+						string hunterPieceIdsState = parameters.achievementState.GetState(parameters.achievement, "hunterPieceIds", "");
+						if (!string.IsNullOrEmpty(hunterPieceIdsState))
 						{
-							string[] pieceIdsArray = state3.Split(",");
+							string[] pieceIdsArray = hunterPieceIdsState.Split(",");
 							string currentPieceId = $"{parameters.serializableEvent.pieceId}";
 							if (pieceIdsArray.Contains(currentPieceId))
 							{
 								// Rebuilds the list without the firing hunter, for example "5,9"
 								// becomes "9" after piece 5 shoots.
-								string state4 = string.Join(",", from pieceId in pieceIdsArray
+								string remainingHunterPieceIds = string.Join(",", from pieceId in pieceIdsArray
 									where pieceId != currentPieceId
 									select pieceId);
-								parameters.achievementState.SetState(parameters.achievement, "hunterPieceIds", state4);
+								parameters.achievementState.SetState(parameters.achievement, "hunterPieceIds", remainingHunterPieceIds);
 							}
 						}
 					}
@@ -931,17 +926,16 @@ public static class DemeoAchievementsFactory
 				SerializableEvent.Type.EndLevel,
 				delegate(Achievement.SerializableEventHandlerParameters parameters)
 				{
-					LevelDefinition.LevelType currentLevelType2 = parameters.context.LevelManager.GetCurrentLevelType();
-					if (currentLevelType2 == LevelDefinition.LevelType.Regular || currentLevelType2 == LevelDefinition.LevelType.Boss)
+					LevelDefinition.LevelType currentLevelType = parameters.context.LevelManager.GetCurrentLevelType();
+					if (currentLevelType == LevelDefinition.LevelType.Regular || currentLevelType == LevelDefinition.LevelType.Boss)
 					{
 						string state = parameters.achievementState.GetState(parameters.achievement, "hunterPieceIds", "");
 						if (!string.IsNullOrEmpty(state))
 						{
-							string[] array = state.Split(",");
-							foreach (string s in array)
+							foreach (string s in state.Split(","))
 							{
 								int pieceId = int.Parse(s);
-								if (parameters.context.PieceAndTurnController.TryGetPiece(pieceId, out var outPiece2, PieceAndTurnController.SearchPiece.All) && parameters.context.PieceAndTurnController.PieceBelongsToMe(outPiece2.networkID))
+								if (parameters.context.PieceAndTurnController.TryGetPiece(pieceId, out var hunterPiece, PieceAndTurnController.SearchPiece.All) && parameters.context.PieceAndTurnController.PieceBelongsToMe(hunterPiece.networkID))
 								{
 									parameters.context.AchievementController.UnlockAchievement(parameters.achievement);
 								}
@@ -1009,19 +1003,18 @@ public static class DemeoAchievementsFactory
 						// Splitting an empty snapshot gives one empty entry. It never appears in
 						// the current list, so it adds 1 to the count.
 						string[] oldDownedHeroes = state.Split(",");
-						string[] array = (from piece in parameters.context.PieceAndTurnController.GetPlayerPieces()
+						string[] downedHeroes = (from piece in parameters.context.PieceAndTurnController.GetPlayerPieces()
 							where piece.IsDowned()
 							select $"{piece.networkID}").ToArray();
-						int num = 0;
-						string[] array2 = oldDownedHeroes;
-						foreach (string item in array2)
+						int revivedHeroCount = 0;
+						foreach (string oldDownedHero in oldDownedHeroes)
 						{
-							if (!array.Contains(item))
+							if (!downedHeroes.Contains(oldDownedHero))
 							{
-								num++;
+								revivedHeroCount++;
 							}
 						}
-						if (num >= 2)
+						if (revivedHeroCount >= 2)
 						{
 							parameters.context.AchievementController.UnlockAchievement(parameters.achievement);
 						}
@@ -1060,18 +1053,18 @@ public static class DemeoAchievementsFactory
 				SerializableEvent.Type.EndAction,
 				delegate(Achievement.SerializableEventHandlerParameters parameters)
 				{
-					PieceAndTurnController pieceAndTurnController3 = parameters.context.PieceAndTurnController;
-					Piece currentPiece = pieceAndTurnController3.CurrentPiece;
+					PieceAndTurnController pieceAndTurnController = parameters.context.PieceAndTurnController;
+					Piece currentPiece = pieceAndTurnController.CurrentPiece;
 					Piece piece = null;
 					if (currentPiece.boardPieceId == BoardPieceId.WarlockMinion)
 					{
 						piece = currentPiece;
 					}
-					else if (currentPiece.boardPieceId == BoardPieceId.HeroWarlock && pieceAndTurnController3.PieceBelongsToMe(currentPiece.networkID))
+					else if (currentPiece.boardPieceId == BoardPieceId.HeroWarlock && pieceAndTurnController.PieceBelongsToMe(currentPiece.networkID))
 					{
-						piece = pieceAndTurnController3.GetMinionForPiece(currentPiece.networkID);
+						piece = pieceAndTurnController.GetMinionForPiece(currentPiece.networkID);
 					}
-					if (piece != null && piece.effectSink.HasEffectState(EffectStateType.MinionLevelBoost) && pieceAndTurnController3.PieceBelongsToMe(piece.pieceAI.memory.AssociatedPiece))
+					if (piece != null && piece.effectSink.HasEffectState(EffectStateType.MinionLevelBoost) && pieceAndTurnController.PieceBelongsToMe(piece.pieceAI.memory.AssociatedPiece))
 					{
 						parameters.context.AchievementController.UnlockAchievement(parameters.achievement);
 					}
@@ -1121,17 +1114,17 @@ public static class DemeoAchievementsFactory
 				SerializableEvent.Type.PieceDied,
 				delegate(Achievement.SerializableEventHandlerParameters parameters)
 				{
-					int[] deadPieces3 = ((SerializableEventPieceDied)parameters.serializableEvent).deadPieces;
-					int num3 = 0;
-					foreach (int pieceId4 in deadPieces3)
+					int[] deadPieces = ((SerializableEventPieceDied)parameters.serializableEvent).deadPieces;
+					int deadEnemyCount = 0;
+					foreach (int pieceId in deadPieces)
 					{
-						Piece piece2 = parameters.context.PieceAndTurnController.GetPiece(pieceId4, PieceAndTurnController.SearchPiece.All);
-						if (piece2 != null && piece2.Team == Team.Two)
+						Piece deadPiece = parameters.context.PieceAndTurnController.GetPiece(pieceId, PieceAndTurnController.SearchPiece.All);
+						if (deadPiece != null && deadPiece.Team == Team.Two)
 						{
-							num3++;
+							deadEnemyCount++;
 						}
 					}
-					if (num3 >= 6 && IsCurrentPlayersTurn(parameters))
+					if (deadEnemyCount >= 6 && IsCurrentPlayersTurn(parameters))
 					{
 						parameters.context.AchievementController.UnlockAchievement(parameters.achievement);
 					}
@@ -1154,10 +1147,10 @@ public static class DemeoAchievementsFactory
 					SerializableEventUseAbility serializableEventUseAbility = (SerializableEventUseAbility)parameters.serializableEvent;
 					if (serializableEventUseAbility.abilityKey == AbilityKey.Grapple)
 					{
-						Piece piece2 = parameters.context.PieceAndTurnController.FindPieceWithPosition(serializableEventUseAbility.targetTile, PieceAndTurnController.SearchPiece.All);
-						if (piece2 != null)
+						Piece grappledPiece = parameters.context.PieceAndTurnController.FindPieceWithPosition(serializableEventUseAbility.targetTile, PieceAndTurnController.SearchPiece.All);
+						if (grappledPiece != null)
 						{
-							parameters.achievementState.SetStateInt(parameters.achievement, CreateKeyForCurrentPiece("PlayerGrappledEnemy", parameters), piece2.networkID);
+							parameters.achievementState.SetStateInt(parameters.achievement, CreateKeyForCurrentPiece("PlayerGrappledEnemy", parameters), grappledPiece.networkID);
 							return HandlerAction.Continue;
 						}
 					}
@@ -1166,11 +1159,11 @@ public static class DemeoAchievementsFactory
 					// grapples.
 					if (serializableEventUseAbility.abilityKey == AbilityKey.None)
 					{
-						Piece piece3 = parameters.context.PieceAndTurnController.FindPieceWithPosition(serializableEventUseAbility.targetTile, PieceAndTurnController.SearchPiece.All);
-						int stateInt = parameters.achievementState.GetStateInt(parameters.achievement, CreateKeyForCurrentPiece("PlayerGrappledEnemy", parameters), -1);
-						if (piece3 != null && piece3.networkID == stateInt)
+						Piece targetPiece = parameters.context.PieceAndTurnController.FindPieceWithPosition(serializableEventUseAbility.targetTile, PieceAndTurnController.SearchPiece.All);
+						int grappledEnemyId = parameters.achievementState.GetStateInt(parameters.achievement, CreateKeyForCurrentPiece("PlayerGrappledEnemy", parameters), -1);
+						if (targetPiece != null && targetPiece.networkID == grappledEnemyId)
 						{
-							parameters.achievementState.SetStateInt(parameters.achievement, CreateKeyForCurrentPiece("PlayerMeleeEnemy", parameters), piece3.networkID);
+							parameters.achievementState.SetStateInt(parameters.achievement, CreateKeyForCurrentPiece("PlayerMeleeEnemy", parameters), targetPiece.networkID);
 							return HandlerAction.Continue;
 						}
 					}
@@ -1182,12 +1175,12 @@ public static class DemeoAchievementsFactory
 				delegate(Achievement.SerializableEventHandlerParameters parameters)
 				{
 					SerializableEventPieceDied serializableEventPieceDied = (SerializableEventPieceDied)parameters.serializableEvent;
-					int stateInt = parameters.achievementState.GetStateInt(parameters.achievement, CreateKeyForCurrentPiece("PlayerGrappledEnemy", parameters), -1);
-					int stateInt2 = parameters.achievementState.GetStateInt(parameters.achievement, CreateKeyForCurrentPiece("PlayerMeleeEnemy", parameters), -1);
+					int grappledEnemyId = parameters.achievementState.GetStateInt(parameters.achievement, CreateKeyForCurrentPiece("PlayerGrappledEnemy", parameters), -1);
+					int meleeEnemyId = parameters.achievementState.GetStateInt(parameters.achievement, CreateKeyForCurrentPiece("PlayerMeleeEnemy", parameters), -1);
 					// Both keys must hold the same id, so a grapple followed by a melee on a
 					// different piece does not count. With both unset they are each -1, but -1 is
 					// not expected among dead ids.
-					if (serializableEventPieceDied.deadPieces.Contains(stateInt) && stateInt == stateInt2 && IsCurrentPlayersTurn(parameters))
+					if (serializableEventPieceDied.deadPieces.Contains(grappledEnemyId) && grappledEnemyId == meleeEnemyId && IsCurrentPlayersTurn(parameters))
 					{
 						parameters.context.AchievementController.UnlockAchievement(parameters.achievement);
 					}
@@ -1210,8 +1203,8 @@ public static class DemeoAchievementsFactory
 					SerializableEventUseAbility serializableEventUseAbility = (SerializableEventUseAbility)parameters.serializableEvent;
 					if (serializableEventUseAbility.abilityKey == AbilityKey.Grapple)
 					{
-						Piece piece2 = parameters.context.PieceAndTurnController.FindPieceWithPosition(serializableEventUseAbility.targetTile, PieceAndTurnController.SearchPiece.All);
-						if (piece2 != null && piece2.IsPlayer() && piece2.IsDowned())
+						Piece grappledPiece = parameters.context.PieceAndTurnController.FindPieceWithPosition(serializableEventUseAbility.targetTile, PieceAndTurnController.SearchPiece.All);
+						if (grappledPiece != null && grappledPiece.IsPlayer() && grappledPiece.IsDowned())
 						{
 							parameters.achievementState.SetStateBool(parameters.achievement, CreateKeyForCurrentPiece("GrappledDownedPlayer", parameters), value: true);
 							return HandlerAction.Continue;
@@ -1276,13 +1269,13 @@ public static class DemeoAchievementsFactory
 				SerializableEvent.Type.GoToNextLevel,
 				delegate(Achievement.SerializableEventHandlerParameters parameters)
 				{
-					LevelSequence levelSequence3 = parameters.context.LevelManager.GetLevelSequence();
-					AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} 1 (GoToNextLevel) GameType = {levelSequence3?.gameType} and LevelIndex = {levelSequence3?.CurrentLevelIndex}");
+					LevelSequence levelSequence = parameters.context.LevelManager.GetLevelSequence();
+					AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} 1 (GoToNextLevel) GameType = {levelSequence?.gameType} and LevelIndex = {levelSequence?.CurrentLevelIndex}");
 					// The index is checked as "+ 1" because the sequence has not advanced yet when
 					// GoToNextLevel fires.
-					if (levelSequence3 != null && levelSequence3.gameType == LevelSequence.GameType.RatKing && levelSequence3.CurrentLevelIndex + 1 == 3)
+					if (levelSequence != null && levelSequence.gameType == LevelSequence.GameType.RatKing && levelSequence.CurrentLevelIndex + 1 == 3)
 					{
-						AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} 2 (GoToNextLevel) GameType = {levelSequence3.gameType} and (Next)LevelIndex = {levelSequence3.CurrentLevelIndex + 1}");
+						AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} 2 (GoToNextLevel) GameType = {levelSequence.gameType} and (Next)LevelIndex = {levelSequence.CurrentLevelIndex + 1}");
 						return HandlerAction.Continue;
 					}
 					return HandlerAction.StopListening;
@@ -1292,12 +1285,12 @@ public static class DemeoAchievementsFactory
 				SerializableEvent.Type.Ability,
 				delegate(Achievement.SerializableEventHandlerParameters parameters)
 				{
-					LevelSequence levelSequence2 = parameters.context.LevelManager.GetLevelSequence();
-					AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} 1 (Ability) GameType = {levelSequence2?.gameType} and LevelIndex = {levelSequence2?.CurrentLevelIndex}");
-					if (levelSequence2 != null && levelSequence2.gameType == LevelSequence.GameType.RatKing && levelSequence2.CurrentLevelIndex == 3)
+					LevelSequence levelSequence = parameters.context.LevelManager.GetLevelSequence();
+					AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} 1 (Ability) GameType = {levelSequence?.gameType} and LevelIndex = {levelSequence?.CurrentLevelIndex}");
+					if (levelSequence != null && levelSequence.gameType == LevelSequence.GameType.RatKing && levelSequence.CurrentLevelIndex == 3)
 					{
 						SerializableEventUseAbility serializableEventUseAbility = (SerializableEventUseAbility)parameters.serializableEvent;
-						AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} 2 (Ability) GameType = {levelSequence2.gameType} and LevelIndex = {levelSequence2.CurrentLevelIndex}");
+						AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} 2 (Ability) GameType = {levelSequence.gameType} and LevelIndex = {levelSequence.CurrentLevelIndex}");
 						if (serializableEventUseAbility.abilityKey == AbilityKey.Torch)
 						{
 							AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} AbilityKey = {serializableEventUseAbility.abilityKey}");
@@ -1385,21 +1378,20 @@ public static class DemeoAchievementsFactory
 						return HandlerAction.Continue;
 					}
 					int[] deadPieces = ((SerializableEventPieceDied)parameters.serializableEvent).deadPieces;
-					if (IsWizardBossAlive(deadPieces) && parameters.context.PieceAndTurnController.GetAllPlayerPieces().Count == 4)
+					if (IsRealWizardBossAmongDead(deadPieces) && parameters.context.PieceAndTurnController.GetAllPlayerPieces().Count == 4)
 					{
 						parameters.context.AchievementController.UnlockAchievement(parameters.achievement);
 					}
 					// Checked after the unlock test, so an event with both the real boss and a
 					// doppelganger still unlocks before stopping.
 					return IsDoppelgangerOfWinzardBoss(deadPieces) ? HandlerAction.StopListening : HandlerAction.Continue;
-					// Despite the name, this returns true when the real, non-doppelganger
-					// WizardBoss is among the dead pieces.
-					bool IsWizardBossAlive(int[] pieces)
+					// Returns true when the real, non-doppelganger WizardBoss is among the dead
+					// pieces.
+					bool IsRealWizardBossAmongDead(int[] pieces)
 					{
-						int[] array = pieces;
-						foreach (int pieceId5 in array)
+						foreach (int pieceId in pieces)
 						{
-							if (parameters.context.PieceAndTurnController.TryGetPiece(pieceId5, out var outPiece3, PieceAndTurnController.SearchPiece.All) && outPiece3.boardPieceId == BoardPieceId.WizardBoss && !outPiece3.HasEffectState(EffectStateType.WizardDoppelganger))
+							if (parameters.context.PieceAndTurnController.TryGetPiece(pieceId, out var deadPiece, PieceAndTurnController.SearchPiece.All) && deadPiece.boardPieceId == BoardPieceId.WizardBoss && !deadPiece.HasEffectState(EffectStateType.WizardDoppelganger))
 							{
 								return true;
 							}
@@ -1408,10 +1400,9 @@ public static class DemeoAchievementsFactory
 					}
 					bool IsDoppelgangerOfWinzardBoss(int[] pieces)
 					{
-						int[] array = pieces;
-						foreach (int pieceId6 in array)
+						foreach (int pieceId in pieces)
 						{
-							if (parameters.context.PieceAndTurnController.TryGetPiece(pieceId6, out var outPiece4, PieceAndTurnController.SearchPiece.All) && outPiece4.boardPieceId == BoardPieceId.WizardBoss && outPiece4.HasEffectState(EffectStateType.WizardDoppelganger))
+							if (parameters.context.PieceAndTurnController.TryGetPiece(pieceId, out var deadPiece, PieceAndTurnController.SearchPiece.All) && deadPiece.boardPieceId == BoardPieceId.WizardBoss && deadPiece.HasEffectState(EffectStateType.WizardDoppelganger))
 							{
 								return true;
 							}
@@ -1434,8 +1425,8 @@ public static class DemeoAchievementsFactory
 				{
 					if (DefeatedRequiredBoss((SerializableEventPlayEndSequence)parameters.serializableEvent, BoardPieceId.WizardBoss))
 					{
-						Piece piece2 = parameters.context.PieceAndTurnController.FindFirstPiece((Piece p) => p.boardPieceId == BoardPieceId.SnakeBoss, PieceAndTurnController.SearchPiece.All);
-						if (piece2 == null)
+						Piece snakeBoss = parameters.context.PieceAndTurnController.FindFirstPiece((Piece p) => p.boardPieceId == BoardPieceId.SnakeBoss, PieceAndTurnController.SearchPiece.All);
+						if (snakeBoss == null)
 						{
 							parameters.context.AchievementController.UnlockAchievement(parameters.achievement);
 							return HandlerAction.StopListening;
@@ -1482,18 +1473,18 @@ public static class DemeoAchievementsFactory
 				SerializableEvent.Type.PieceDied,
 				delegate(Achievement.SerializableEventHandlerParameters parameters)
 				{
-					IEnumerable<Piece> enumerable3 = from id in ((SerializableEventPieceDied)parameters.serializableEvent).deadPieces
+					IEnumerable<Piece> deadPieces = from id in ((SerializableEventPieceDied)parameters.serializableEvent).deadPieces
 						select parameters.context.PieceAndTurnController.GetPiece(id, PieceAndTurnController.SearchPiece.All);
-					foreach (Piece item4 in enumerable3)
+					foreach (Piece deadPiece in deadPieces)
 					{
-						if (item4.Team == Team.Two)
+						if (deadPiece.Team == Team.Two)
 						{
 							parameters.achievementState.AddStateInt(parameters.achievement, "PiecesKilled", 1);
 						}
 					}
-					int stateInt3 = parameters.achievementState.GetStateInt(parameters.achievement, "PiecesKilled", 0);
-					AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} PiecesKilled {stateInt3}");
-					if (stateInt3 >= 100)
+					int piecesKilled = parameters.achievementState.GetStateInt(parameters.achievement, "PiecesKilled", 0);
+					AchievementLog.Log("DemeoAchievements", $"Achievement: {parameters.achievement.Definition} PiecesKilled {piecesKilled}");
+					if (piecesKilled >= 100)
 					{
 						parameters.context.AchievementController.UnlockAchievement(parameters.achievement);
 						return HandlerAction.StopListening;
