@@ -59,40 +59,40 @@ public class HeatMap
 
 	public int GetMinHeatValue(TileRect rect)
 	{
-		bool flag = false;
-		int num = int.MaxValue;
+		bool anyReached = false;
+		int minHeatValue = int.MaxValue;
 		foreach (IntPoint2D point in rect.Points)
 		{
 			// Unreached tiles are ignored; if none of the rect is reached the result is -1 rather
 			// than int.MaxValue.
 			if (GetHeatValue(point) > -1)
 			{
-				flag = true;
-				num = Math.Min(num, GetHeatValue(point));
+				anyReached = true;
+				minHeatValue = Math.Min(minHeatValue, GetHeatValue(point));
 			}
 		}
-		if (!flag)
+		if (!anyReached)
 		{
 			return -1;
 		}
-		return num;
+		return minHeatValue;
 	}
 
 	public int GetMaxHeatValue(TileRect rect)
 	{
-		int val = int.MinValue;
+		int maxHeatValue = int.MinValue;
 		foreach (IntPoint2D point in rect.Points)
 		{
 			// Out-of-bounds and unreached tiles contribute -1, so a rect with nothing reached
 			// yields -1.
-			val = Math.Max(val, GetHeatValue(point));
+			maxHeatValue = Math.Max(maxHeatValue, GetHeatValue(point));
 		}
-		return val;
+		return maxHeatValue;
 	}
 
 	public List<IntPoint2D> GetTilesInRange(int minSteps, int maxSteps, bool includeOccupied = false)
 	{
-		List<IntPoint2D> list = new List<IntPoint2D>();
+		List<IntPoint2D> tilesInRange = new List<IntPoint2D>();
 		for (int i = 0; i < SizeY; i++)
 		{
 			for (int j = 0; j < SizeX; j++)
@@ -101,11 +101,11 @@ public class HeatMap
 				// A negative score excludes the tile unless includeOccupied is set.
 				if (heatValue >= minSteps && heatValue <= maxSteps && (includeOccupied || GetHeatScore(j, i) >= 0))
 				{
-					list.Add(new IntPoint2D(j, i));
+					tilesInRange.Add(new IntPoint2D(j, i));
 				}
 			}
 		}
-		return list;
+		return tilesInRange;
 	}
 
 	public TileRect MoveTowardsMin(TileRect rect, Func<TileRect, bool> pred = null)
@@ -115,12 +115,11 @@ public class HeatMap
 		IntPoint2D[] neighbouringTiles = rect.min.GetNeighbouringTiles();
 		int minHeatValue = GetMinHeatValue(rect);
 		IntPoint2D size = rect.Size;
-		IntPoint2D[] array = neighbouringTiles;
-		foreach (IntPoint2D intPoint2D in array)
+		foreach (IntPoint2D neighbour in neighbouringTiles)
 		{
-			TileRect tileRect = new TileRect(intPoint2D, size);
-			int minHeatValue2 = GetMinHeatValue(tileRect);
-			if (minHeatValue2 >= 0 && minHeatValue2 < minHeatValue && (pred == null || pred(tileRect)))
+			TileRect tileRect = new TileRect(neighbour, size);
+			int neighbourMinHeatValue = GetMinHeatValue(tileRect);
+			if (neighbourMinHeatValue >= 0 && neighbourMinHeatValue < minHeatValue && (pred == null || pred(tileRect)))
 			{
 				return tileRect;
 			}
@@ -133,10 +132,9 @@ public class HeatMap
 		IntPoint2D[] neighbouringTiles = rect.min.GetNeighbouringTiles();
 		int maxHeatValue = GetMaxHeatValue(rect);
 		IntPoint2D size = rect.Size;
-		IntPoint2D[] array = neighbouringTiles;
-		foreach (IntPoint2D intPoint2D in array)
+		foreach (IntPoint2D neighbour in neighbouringTiles)
 		{
-			TileRect tileRect = new TileRect(intPoint2D, size);
+			TileRect tileRect = new TileRect(neighbour, size);
 			if (GetMaxHeatValue(tileRect) > maxHeatValue && (pred == null || pred(tileRect)))
 			{
 				return tileRect;
@@ -163,46 +161,45 @@ public class HeatMap
 			result = startFrom;
 			return true;
 		}
-		HashSet<IntPoint2D> hashSet = new HashSet<IntPoint2D>();
-		List<IntPoint2D> list = new List<IntPoint2D>();
-		int num = 0;
-		IntPoint2D[] array = new IntPoint2D[8];
-		list.Add(startFrom);
-		hashSet.Add(startFrom);
-		while (num < list.Count)
+		HashSet<IntPoint2D> visited = new HashSet<IntPoint2D>();
+		List<IntPoint2D> frontier = new List<IntPoint2D>();
+		int nextIndex = 0;
+		IntPoint2D[] neighbours = new IntPoint2D[8];
+		frontier.Add(startFrom);
+		visited.Add(startFrom);
+		while (nextIndex < frontier.Count)
 		{
-			list[num++].GetNeighbouringTiles(array);
-			IntPoint2D[] array2 = array;
-			for (int i = 0; i < array2.Length; i++)
+			frontier[nextIndex++].GetNeighbouringTiles(neighbours);
+			for (int i = 0; i < neighbours.Length; i++)
 			{
-				IntPoint2D item = array2[i];
-				if (item.x < 0 && item.y < 0 && item.x >= SizeX && item.y >= SizeY)
+				IntPoint2D neighbour = neighbours[i];
+				if (neighbour.x < 0 && neighbour.y < 0 && neighbour.x >= SizeX && neighbour.y >= SizeY)
 				{
 					continue;
 				}
-				if (hashSet.Contains(item))
+				if (visited.Contains(neighbour))
 				{
 					continue;
 				}
-				hashSet.Add(item);
-				int heatValue = GetHeatValue(item);
-				if (heatValue == -1 || !boardModel.IsWalkable(item))
+				visited.Add(neighbour);
+				int heatValue = GetHeatValue(neighbour);
+				if (heatValue == -1 || !boardModel.IsWalkable(neighbour))
 				{
 					continue;
 				}
-				if (pred != null && !pred(item, heatValue))
+				if (pred != null && !pred(neighbour, heatValue))
 				{
 					continue;
 				}
 				if (IsInRange(heatValue, minRange, maxRange))
 				{
-					result = item;
+					result = neighbour;
 					return true;
 				}
-				list.Add(item);
+				frontier.Add(neighbour);
 				// Caps the search once more than 50 tiles have been visited, so distant matches
 				// may be missed.
-				if (hashSet.Count > 50)
+				if (visited.Count > 50)
 				{
 					break;
 				}
@@ -228,30 +225,29 @@ public class HeatMap
 			closestNonOccupied = targetDestination;
 			return true;
 		}
-		HashSet<IntPoint2D> hashSet = new HashSet<IntPoint2D>();
-		List<TileRect> list = new List<TileRect>();
-		TileRect[] array = new TileRect[8];
-		int num = 0;
-		list.Add(targetDestination);
-		hashSet.Add(targetDestination.min);
-		while (num < list.Count)
+		HashSet<IntPoint2D> visited = new HashSet<IntPoint2D>();
+		List<TileRect> frontier = new List<TileRect>();
+		TileRect[] neighbourRects = new TileRect[8];
+		int nextIndex = 0;
+		frontier.Add(targetDestination);
+		visited.Add(targetDestination.min);
+		while (nextIndex < frontier.Count)
 		{
 			// Breadth-first over same-sized rects; a rect counts as free once any of its tiles has
 			// a non-negative heat value.
-			list[num++].GetNeighbouringTiles(array);
-			TileRect[] array2 = array;
-			for (int i = 0; i < array2.Length; i++)
+			frontier[nextIndex++].GetNeighbouringTiles(neighbourRects);
+			for (int i = 0; i < neighbourRects.Length; i++)
 			{
-				TileRect tileRect = array2[i];
-				if (tileRect.min.x >= 0 && tileRect.min.y >= 0 && tileRect.max.x < SizeX && tileRect.max.y < SizeY && !hashSet.Contains(tileRect.min))
+				TileRect tileRect = neighbourRects[i];
+				if (tileRect.min.x >= 0 && tileRect.min.y >= 0 && tileRect.max.x < SizeX && tileRect.max.y < SizeY && !visited.Contains(tileRect.min))
 				{
 					if (GetMinHeatValue(tileRect) >= 0)
 					{
 						closestNonOccupied = tileRect;
 						return true;
 					}
-					hashSet.Add(tileRect.min);
-					list.Add(tileRect);
+					visited.Add(tileRect.min);
+					frontier.Add(tileRect);
 				}
 			}
 		}
@@ -267,28 +263,27 @@ public class HeatMap
 			return new List<IntPoint2D>(0);
 		}
 		TileSet tileSet = boardModel.tileSet;
-		List<IntPoint2D> list = new List<IntPoint2D>();
-		IntPoint2D intPoint2D = startPos;
+		List<IntPoint2D> path = new List<IntPoint2D>();
+		IntPoint2D currentTile = startPos;
 		for (int i = 0; i < maxSteps; i++)
 		{
-			IntPoint2D intPoint2D2 = intPoint2D;
-			int num = 9999;
-			IntPoint2D[] array = HeatMapFactory.neighbours;
-			foreach (IntPoint2D intPoint2D3 in array)
+			IntPoint2D nextTile = currentTile;
+			int bestScore = 9999;
+			foreach (IntPoint2D offset in HeatMapFactory.neighbours)
 			{
-				IntPoint2D intPoint2D4 = intPoint2D + intPoint2D3;
-				int heatScore = GetHeatScore(intPoint2D4.x, intPoint2D4.y);
-				if (heatScore <= -1 || tileSet.WallInTheWayOfMove(intPoint2D, intPoint2D4))
+				IntPoint2D candidate = currentTile + offset;
+				int heatScore = GetHeatScore(candidate.x, candidate.y);
+				if (heatScore <= -1 || tileSet.WallInTheWayOfMove(currentTile, candidate))
 				{
 					continue;
 				}
 				// A diagonal step is rejected only when both orthogonal tiles it cuts past are
 				// unreached.
-				if (intPoint2D3.x != 0 && intPoint2D3.y != 0)
+				if (offset.x != 0 && offset.y != 0)
 				{
-					int heatScore2 = GetHeatScore(intPoint2D.x, intPoint2D4.y);
-					int heatScore3 = GetHeatScore(intPoint2D4.x, intPoint2D.y);
-					if (heatScore2 <= -1 && heatScore3 <= -1)
+					int sideScoreA = GetHeatScore(currentTile.x, candidate.y);
+					int sideScoreB = GetHeatScore(candidate.x, currentTile.y);
+					if (sideScoreA <= -1 && sideScoreB <= -1)
 					{
 						continue;
 					}
@@ -296,39 +291,39 @@ public class HeatMap
 				// Reaching a score-0 tile ends the walk at once.
 				if (heatScore == 0)
 				{
-					intPoint2D2 = intPoint2D4;
+					nextTile = candidate;
 					i = maxSteps;
 					break;
 				}
-				if (heatScore < num)
+				if (heatScore < bestScore)
 				{
-					num = heatScore;
-					intPoint2D2 = intPoint2D4;
+					bestScore = heatScore;
+					nextTile = candidate;
 				}
 			}
 			// No neighbour was taken, so the walk is stuck.
-			if (intPoint2D == intPoint2D2)
+			if (currentTile == nextTile)
 			{
 				break;
 			}
-			intPoint2D = intPoint2D2;
-			list.Add(intPoint2D);
+			currentTile = nextTile;
+			path.Add(currentTile);
 		}
-		logger?.LogPathFindingFullPath(list);
+		logger?.LogPathFindingFullPath(path);
 		// Trims trailing tiles held by pieces so the path ends on a free tile; portals, and gold
 		// piles when allowed, are valid endpoints.
-		while (list.Count > 0)
+		while (path.Count > 0)
 		{
-			BoardEntities.Piece piece = pieceAndTurnController.FindPieceWithPosition(list[list.Count - 1], PieceAndTurnController.SearchPiece.All);
-			bool flag = piece != null && piece.boardPieceId == DataKeys.BoardPieceId.Portal;
-			flag |= piece != null && allowedToStandOnGoldPiles && piece.boardPieceId == DataKeys.BoardPieceId.GoldPile;
-			if (piece == null || flag)
+			BoardEntities.Piece piece = pieceAndTurnController.FindPieceWithPosition(path[path.Count - 1], PieceAndTurnController.SearchPiece.All);
+			bool isValidEndpoint = piece != null && piece.boardPieceId == DataKeys.BoardPieceId.Portal;
+			isValidEndpoint |= piece != null && allowedToStandOnGoldPiles && piece.boardPieceId == DataKeys.BoardPieceId.GoldPile;
+			if (piece == null || isValidEndpoint)
 			{
 				break;
 			}
-			list.RemoveAt(list.Count - 1);
+			path.RemoveAt(path.Count - 1);
 		}
-		logger?.LogPathFindingNumSteps(list.Count);
-		return list;
+		logger?.LogPathFindingNumSteps(path.Count);
+		return path;
 	}
 }
