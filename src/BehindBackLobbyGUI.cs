@@ -21,27 +21,27 @@ public class BehindBackLobbyGUI : MonoBehaviour
 		this.startLevelButtonPos = Fidelity.UnityMisc.Find.ChildTransformByName(this, "BtnWIP");
 		// Fixed pool of 45 buttons, 3 columns of 15 each; level names beyond 45 get no button.
 		this.buttonsWIP = new ClickableButton[45];
-		int num = 0;
+		int buttonIndex = 0;
 		for (int i = 0; i < 3; i++)
 		{
-			float f = 270f * (float)i;
+			float columnX = 270f * (float)i;
 			for (int j = 0; j < 15; j++)
 			{
 				// Copy the counter so each click delegate keeps its own slot, not the final value
-				// of num.
-				int index = num;
-				GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.buttonPrefab, base.transform);
+				// of buttonIndex.
+				int index = buttonIndex;
+				GameObject buttonObject = UnityEngine.Object.Instantiate<GameObject>(this.buttonPrefab, base.transform);
 				// Columns step 270 units right and rows 40 units down from the BtnWIP marker, e.g.
 				// slot 17 (column 1, row 2) sits at +270, -80.
-				gameObject.transform.localPosition = this.startLevelButtonPos.localPosition - new Vector3(-f, (float)(j * 40), 0f);
-				gameObject.name = "btnWIP " + num;
-				gameObject.SetActive(false);
-				this.buttonsWIP[num] = Fidelity.UnityMisc.Find.ComponentOnGameObject<ClickableButton>(gameObject);
-				this.buttonsWIP[num].clickCallback = delegate()
+				buttonObject.transform.localPosition = this.startLevelButtonPos.localPosition - new Vector3(-columnX, (float)(j * 40), 0f);
+				buttonObject.name = "btnWIP " + buttonIndex;
+				buttonObject.SetActive(false);
+				this.buttonsWIP[buttonIndex] = Fidelity.UnityMisc.Find.ComponentOnGameObject<ClickableButton>(buttonObject);
+				this.buttonsWIP[buttonIndex].clickCallback = delegate()
 				{
 					this.OnWIPGameClick(index);
 				};
-				num++;
+				buttonIndex++;
 			}
 		}
 	}
@@ -50,9 +50,9 @@ public class BehindBackLobbyGUI : MonoBehaviour
 	{
 		if (this.OnNewLevelClicked != null)
 		{
-			string text = this.buttonsWIP[i].GetText();
-			text = Boardgame.MotherbrainSceneUtil.SanitizeLevelName(text);
-			this.OnNewLevelClicked(text);
+			string levelName = this.buttonsWIP[i].GetText();
+			levelName = Boardgame.MotherbrainSceneUtil.SanitizeLevelName(levelName);
+			this.OnNewLevelClicked(levelName);
 		}
 	}
 
