@@ -16,35 +16,35 @@ public class AbilityConverter : MonoBehaviour
         /// <summary>
         /// Builds the C# snippet for a single field value.
         /// </summary>
-        public static string GetCSharpString(object o, FieldInfo fields)
+        public static string GetCSharpString(object o, FieldInfo field)
         {
             // Order matters: string is IEnumerable, so it is kept out of the collection branch.
             // Any unmatched type yields "--".
             if (o is System.Enum)
-                return string.Format("{0} {1} = {2}.{3};\r\n", GetClassName(o), fields.Name, GetClassName(o), o);
+                return string.Format("{0} {1} = {2}.{3};\r\n", GetClassName(o), field.Name, GetClassName(o), o);
             else if (o is IEnumerable enumerable && !(o is string))
-                return GetClassName(o) + " " + fields.Name + " = new " + GetClassName(o) + " \r\n{\r\n" + GetItems(enumerable, fields) + "};\r\n";
+                return GetClassName(o) + " " + field.Name + " = new " + GetClassName(o) + " \r\n{\r\n" + GetItems(enumerable, field) + "};\r\n";
             else if (o is bool)
-                return "bool " + fields.Name + " = " + o.ToString().ToLower() + ";\r\n";
+                return "bool " + field.Name + " = " + o.ToString().ToLower() + ";\r\n";
             else if (o is string newString)
-                return string.Format("string {0} = \"{1}\";\n", fields.Name, newString);
+                return string.Format("string {0} = \"{1}\";\n", field.Name, newString);
             else if (o is int)
-                return string.Format("int {0} = {1};\r\n", fields.Name, o);
+                return string.Format("int {0} = {1};\r\n", field.Name, o);
             else if (o is float)
-                return string.Format("float {0} = {1}f;\r\n", fields.Name, o);
+                return string.Format("float {0} = {1}f;\r\n", field.Name, o);
             else if (o is Ability.AbilityHeal)
             {
-                var o2 = (Ability.AbilityHeal)o;
-                string text2 = "\n\nnew AbilityHeal {\n";
+                var heal = (Ability.AbilityHeal)o;
+                string snippet = "\n\nnew AbilityHeal {\n";
                 // Dumps every instance field of AbilityHeal, public and non-public, as name =
                 // value.
-                FieldInfo[] f = typeof(Ability.AbilityHeal).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                foreach (var f2 in f)
+                FieldInfo[] healFields = typeof(Ability.AbilityHeal).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                foreach (var healField in healFields)
                 {
-                    text2 += string.Format("{0} = {1}, \r\n", f2.Name, f2.GetValue(o2));
+                    snippet += string.Format("{0} = {1}, \r\n", healField.Name, healField.GetValue(heal));
                 }
-                text2 += "};\n\n";
-                return text2;
+                snippet += "};\n\n";
+                return snippet;
             }
 
 
@@ -54,11 +54,11 @@ public class AbilityConverter : MonoBehaviour
         }
 
 
-        static string GetItems(IEnumerable items, FieldInfo fields)
+        static string GetItems(IEnumerable items, FieldInfo field)
         {
             // Each item reuses the outer field name. Replacing ";\r\n" with "," turns statements
             // into initializer entries, e.g. "int costs = 1;\r\n" becomes "int costs = 1,".
-            return items.Cast<object>().Aggregate(string.Empty, (current, item) => current + (GetCSharpString(item, fields) + "\r\n").Replace(";\r\n", ","));
+            return items.Cast<object>().Aggregate(string.Empty, (current, item) => current + (GetCSharpString(item, field) + "\r\n").Replace(";\r\n", ","));
         }
 
         static string GetClassName(object o)
@@ -85,14 +85,14 @@ public class AbilityConverter : MonoBehaviour
 
     void Start()
     {
-        IList VideoList = new System.Collections.Generic.List<Boardgame.BoardEntities.Abilities.Ability>();
+        IList abilities = new System.Collections.Generic.List<Boardgame.BoardEntities.Abilities.Ability>();
 
-        foreach (GameObject gameobject in abilityList.abilities)
+        foreach (GameObject abilityObject in abilityList.abilities)
         {
-            VideoList.Add(gameobject.GetComponent<Boardgame.BoardEntities.Abilities.Ability>());
+            abilities.Add(abilityObject.GetComponent<Boardgame.BoardEntities.Abilities.Ability>());
         }
         // Needs at least one ability; only the first is dumped, using its public instance fields.
-        copyFrom = (Ability)VideoList[0];
+        copyFrom = (Ability)abilities[0];
         fieldsToCopy= typeof(Ability).GetFields(BindingFlags.Instance | BindingFlags.Public);
 
         string text = "";
