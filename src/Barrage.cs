@@ -124,14 +124,14 @@ public class Barrage : GameplaySequence
 
 		private void ApplyWeightedRandomToAreaOfEffect(MoveSet areaOfEffect, WeightedRandom<IntPoint2D> weightedRandom, bool corrupted, Boardgame.PieceAndTurnController ptc, Boardgame.BoardEntities.Piece attacker)
 		{
-			List<IntPoint2D> list = new List<IntPoint2D>();
+			List<IntPoint2D> aoeTiles = new List<IntPoint2D>();
 			areaOfEffect.ForEach(delegate(IntPoint2D tile, Boardgame.Data.ActionType action, int dist)
 			{
-				list.Add(tile);
+				aoeTiles.Add(tile);
 			});
-			foreach (IntPoint2D item in list)
+			foreach (IntPoint2D aoeTile in aoeTiles)
 			{
-				Boardgame.BoardEntities.Piece piece = ptc.FindPieceWithPosition(item);
+				Boardgame.BoardEntities.Piece piece = ptc.FindPieceWithPosition(aoeTile);
 				if (piece != null)
 				{
 					// Occupied tiles get weight only when they hold a valid target other than the
@@ -139,12 +139,12 @@ public class Barrage : GameplaySequence
 					// enemy tile weighs 0.33 and an empty tile 0.67.
 					if (piece.networkID != attacker.networkID && config.Ability.IsValidTarget(piece, attacker.Team))
 					{
-						weightedRandom.Add(item, config.hitChance);
+						weightedRandom.Add(aoeTile, config.hitChance);
 					}
 				}
 				else
 				{
-					weightedRandom.Add(item, 1f - config.hitChance);
+					weightedRandom.Add(aoeTile, 1f - config.hitChance);
 				}
 			}
 		}
