@@ -111,14 +111,14 @@ namespace Boardgame.BoardgameActions
                         // AddFinalBossKilledSequences plays its death and adds it last.
                         finalBossKilled = deadPiece;
                         retrivedKeyForEndChest = true;
-                        EndGameKeyObject endGameKeyObject2 = ReparentEndKey(deadPiece);
-                        EndGameKeyObject.instance = endGameKeyObject2;
+                        EndGameKeyObject endGameKeyObject = ReparentEndKey(deadPiece);
+                        EndGameKeyObject.instance = endGameKeyObject;
                         // Only the WizardBoss final boss hides its key;
                         // HideBossKeyAfterFinalBossKilled reads finalBossKilled, so it must run
                         // after the assignment above.
-                        if (HideBossKeyAfterFinalBossKilled() && endGameKeyObject2 != null)
+                        if (HideBossKeyAfterFinalBossKilled() && endGameKeyObject != null)
                         {
-                            endGameKeyObject2.gameObject.SetActive(false);
+                            endGameKeyObject.gameObject.SetActive(false);
                         }
                         gameContext.serializableEventQueue.SendEventRequest(new SerializableEvents.SerializableEventPlayEndSequence(deadPiece.boardPieceId));
                     }
@@ -447,31 +447,31 @@ namespace Boardgame.BoardgameActions
 
             protected override void PopulateOnStart()
             {
-                bool flag = false;
-                bool flag2 = false;
-                int num = this.gameContext.pieceAndTurnController.CurrentRound;
+                bool currentPieceDied = false;
+                bool updatesFogOfWar = false;
+                int voRandomSeed = this.gameContext.pieceAndTurnController.CurrentRound;
                 PieceAndTurnController pieceAndTurnController = this.gameContext.pieceAndTurnController;
                 for (int i = 0; i < this.allKilledPieces.Count; i++)
                 {
                     // Example: round 3, pieces with ids 5 and 8 gives 3 + 35 + (56 + 10) = 104, a
                     // value every client computes alike for the VO choice.
-                    num += this.allKilledPieces[i].networkID * 7 + i * 10;
-                    flag |= (this.allKilledPieces[i].networkID == this.wasCurrentPiece);
-                    flag2 |= this.allKilledPieces[i].HasPieceType(DataKeys.PieceType.UpdateFogOfWar);
+                    voRandomSeed += this.allKilledPieces[i].networkID * 7 + i * 10;
+                    currentPieceDied |= (this.allKilledPieces[i].networkID == this.wasCurrentPiece);
+                    updatesFogOfWar |= this.allKilledPieces[i].HasPieceType(DataKeys.PieceType.UpdateFogOfWar);
                     MotherbrainAudio.OnPieceDiedEnd(this.allKilledPieces[i]);
                     pieceAndTurnController.DestroyPiece(this.allKilledPieces[i]);
                 }
                 Piece piece;
                 if (!this.skipKilledByVO && this.gameContext.pieceAndTurnController.TryGetPiece(this.wasCurrentPiece, out piece, PieceAndTurnController.SearchPiece.All))
                 {
-                    MotherbrainAudio.HeroVOOnEnemyKill(piece, num);
+                    MotherbrainAudio.HeroVOOnEnemyKill(piece, voRandomSeed);
                 }
-                if (flag)
+                if (currentPieceDied)
                 {
                     // The turn is ended only if the piece whose turn it was is among the dead.
                     pieceAndTurnController.TryEndTurn(this.wasCurrentPiece);
                 }
-                if (flag2)
+                if (updatesFogOfWar)
                 {
                     this.gameContext.boardModel.UpdateFogOfWar(false);
                 }
