@@ -87,7 +87,7 @@ namespace Boardgame.Board
         {
             int currentTurn = pieceAndTurnController.CurrentRound;
             IntPoint2D[] neighbours = new IntPoint2D[8];
-            IntPoint2D[] neighbours2 = null;
+            IntPoint2D[] portalNeighbours = null;
             TileEffect gasEffect = TileEffect.Gas;
             Dictionary<IntPoint2D, IntPoint2D> portals = new Dictionary<IntPoint2D, IntPoint2D>();
 
@@ -125,16 +125,16 @@ namespace Boardgame.Board
 
                 if (portals.TryGetValue(tile, out IntPoint2D otherTile))
                 {
-                    if (neighbours2 == null)
+                    if (portalNeighbours == null)
                     {
-                        neighbours2 = new IntPoint2D[8];
+                        portalNeighbours = new IntPoint2D[8];
                     }
 
-                    otherTile.GetNeighbouringTiles(neighbours2);
+                    otherTile.GetNeighbouringTiles(portalNeighbours);
                     SpawnGasAt(otherTile, turnCreated);
-                    for (int i = 0; i < neighbours2.Length; i++)
+                    for (int i = 0; i < portalNeighbours.Length; i++)
                     {
-                        SpawnGasAt(neighbours2[i], turnCreated);
+                        SpawnGasAt(portalNeighbours[i], turnCreated);
                     }
                 }
             }

@@ -144,13 +144,13 @@ namespace Boardgame.Board.HeatMaps
             if (!piece.IsInteractable())
                continue;
 
-            var int2 = piece.GetInteractable();
+            var interactable = piece.GetInteractable();
 
-            if (int2 == null)
+            if (interactable == null)
             {
                continue;
             }
-            else if (int2.type != Interactable.Type.Door)
+            else if (interactable.type != Interactable.Type.Door)
             {
                continue;
             }
