@@ -63,8 +63,8 @@ namespace Boardgame.BoardEntities.AI
                 nodes.Add(startNode);
                 if (boardQuery.piece.boardPieceId == DataKeys.BoardPieceId.LargeCorruption)
                 {
-                    CorruptionNode startNode2 = new CorruptionNode() { position = boardQuery.piece.gridPos.min, dir = op };
-                    nodes.Add(startNode2);
+                    CorruptionNode oppositeStartNode = new CorruptionNode() { position = boardQuery.piece.gridPos.min, dir = op };
+                    nodes.Add(oppositeStartNode);
                 }
             }
 

@@ -185,8 +185,8 @@ namespace Boardgame.BoardEntities.AI
                 {
                     if (boardQuery.FindRandomReachableDestination(out TileRect targetPos))
                     {
-                        MoveResult moveResult2 = MoveTowardsAdjacentTile(boardQuery, boardQuery.piece.gridPos, targetPos, boardQuery.piece.GetMoveRange(), boardModel, out TileRect moveTo);
-                        if (moveResult2 == MoveResult.Invalid)
+                        MoveResult moveResult = MoveTowardsAdjacentTile(boardQuery, boardQuery.piece.gridPos, targetPos, boardQuery.piece.GetMoveRange(), boardModel, out TileRect moveTo);
+                        if (moveResult == MoveResult.Invalid)
                         {
                             break;
                         }

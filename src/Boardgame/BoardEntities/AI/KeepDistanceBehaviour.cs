@@ -124,7 +124,7 @@ namespace Boardgame.BoardEntities.AI
 
             if (!standingInCorrectRange)
             {
-                List<Piece> players2 = pieceAndTurnController.GetPlayerPieces();
+                List<Piece> playerPieces = pieceAndTurnController.GetPlayerPieces();
                 BoardModel bm = boardModel;
 
                 // This is a fresh heat map that uses the shared level factory. The local factory
@@ -133,9 +133,9 @@ namespace Boardgame.BoardEntities.AI
                 HeatMapFactory factory = bm.levelHeatMaps.HeatMapFactory;
 
                 factory.AttachTo(heatMap, HeatMapFactory.PieceLookupType.AllPieces);
-                for (int i = 0, n = players2.Count; i < n; i++)
+                for (int i = 0, n = playerPieces.Count; i < n; i++)
                 {
-                    factory.AddHotSpot(players2[i].gridPos);
+                    factory.AddHotSpot(playerPieces[i].gridPos);
                 }
                 factory.UpdateMoveMap(bm.tileSet, maxRange, attackPiece.Team, false, true);
 
