@@ -140,8 +140,7 @@ namespace Boardgame.BoardgameActions
                 piece.UncharmedBaseTeam = TeamData.GetOtherTeam(piece.UncharmedBaseTeam);
                 try
                 {
-                    var seq = ability.CreateAbilitySequence(gameContext, piece, Array.Empty<AbilityBounce>(), target.gridPos.min, randomSeed, Dice.Outcome.Hit);
-                    return seq;
+                    return ability.CreateAbilitySequence(gameContext, piece, Array.Empty<AbilityBounce>(), target.gridPos.min, randomSeed, Dice.Outcome.Hit);
                 }
                 finally
                 {
@@ -153,13 +152,13 @@ namespace Boardgame.BoardgameActions
                 // Not good but we need something untill we have the right abilities ready.
             }
             
-            var seq2 = new SequentialSequence();
-            seq2.SetDebugLabel("MeleeDamageSequence");
-            seq2.AddSequence(new LambdaSequenceNode(() => { MotherbrainAudio.OnPieceMeleeAttack(piece, randomSeed); }));
+            var meleeSequence = new SequentialSequence();
+            meleeSequence.SetDebugLabel("MeleeDamageSequence");
+            meleeSequence.AddSequence(new LambdaSequenceNode(() => { MotherbrainAudio.OnPieceMeleeAttack(piece, randomSeed); }));
             var animation = "Attack";
             // Damage is scheduled at the animation's hit time, so the hit lines up with the swing.
             var animTime = piece.GetPieceConfig().GetAnimationHitTime(animation);
-            seq2.AddSequence(new LambdaSequenceNode(() =>
+            meleeSequence.AddSequence(new LambdaSequenceNode(() =>
             {
                 var animator = piece.GetPieceInternalAssets().pieceAnimator;
                 if (animator != null)
@@ -168,7 +167,7 @@ namespace Boardgame.BoardgameActions
                 }
             }));
             
-            seq2.AddSequence(
+            meleeSequence.AddSequence(
                 new LambdaSequenceNode(animTime,
                     () =>
                     {
@@ -187,18 +186,18 @@ namespace Boardgame.BoardgameActions
                             MotherbrainAudio.OnMeleeHit(t, randomSeed);
                         }
 
-                        // The damage node is appended to seq2 while seq2 runs, so it plays after
+                        // The damage node is appended to meleeSequence while meleeSequence runs, so it plays after
                         // the wait below instead of at hit time.
-                        seq2.AddSequence(new LambdaSequenceNode(() =>
+                        meleeSequence.AddSequence(new LambdaSequenceNode(() =>
                         {
                             var damageTags = Array.Empty<DamageTag>();
                             Damage.DealDamage(target, new Damage(piece.GetPieceConfig().AttackDamage, damageTags), piece.gridPos.min, gameContext.pieceAndTurnController, gameContext.boardModel, gameContext.overkillController, piece);
                         }));
                         target.AnimateWobble();
                     }).SetDebugLabel("Deal damage at 'animHitTime'"));
-            seq2.AddSequence(new WaitSequenceNode(0.2f));
+            meleeSequence.AddSequence(new WaitSequenceNode(0.2f));
 
-            return seq2;
+            return meleeSequence;
         }
         
         /// <summary>

@@ -32,7 +32,7 @@ namespace Boardgame.BoardEntities.Effects
             Transform transform = Find.ChildTransformByName(this, "/LevelAssets");
 
             var mainSeq = new SequentialSequence();
-            var seq1 = new ParallelSequence();
+            var particlesSequence = new ParallelSequence();
             BoardModel bm = abilityContext.boardModel;
             var moveset = abilityContext.areaOfEffect;
 
@@ -82,10 +82,10 @@ namespace Boardgame.BoardEntities.Effects
                 });
 
                 particleSeq.AddSequence(particle);
-                seq1.AddSequence(particleSeq);
+                particlesSequence.AddSequence(particleSeq);
             }
 
-            mainSeq.AddSequence(seq1);
+            mainSeq.AddSequence(particlesSequence);
             // Waits for the projectile time so the rage is granted only after the visuals have had
             // time to play.
             mainSeq.AddSequence(new WaitSequenceNode(projectileTime));
