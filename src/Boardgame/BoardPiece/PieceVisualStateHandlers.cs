@@ -221,8 +221,7 @@ namespace Boardgame.BoardPiece
                 if (expForCurrentLevel > 0)
                 {
                     string xpKey = "Ui/mainMenu/progression/RankXP";
-                    string xpText2 = Singleton<Locale>.Instance.Format(xpKey, expForCurrentLevel);
-                    xpText.text = xpText2;
+                    xpText.text = Singleton<Locale>.Instance.Format(xpKey, expForCurrentLevel);
 
                     if (poiArrow != null)
                     {
