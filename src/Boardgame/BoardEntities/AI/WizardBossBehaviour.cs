@@ -535,7 +535,7 @@ namespace Boardgame.BoardEntities.AI
             }));
 
             // float in
-            seq.AddSequence(new LambdaSequenceNode((float)waitTimeWizardAppear, () =>
+            seq.AddSequence(new LambdaSequenceNode(waitTimeWizardAppear, () =>
             {
                 wizardWobbleHolder.SetActive(true);
                 NonVRCameraHighlight.RunCameraHighlight(startPosition, wizardFloatTime, rotate: 0, distance: 12);
@@ -543,7 +543,7 @@ namespace Boardgame.BoardEntities.AI
                 MotherbrainAudio.WizardBossLaugh(wizard.GameObject.transform, random.Next());
             }));
 
-            seq.AddSequence(new LambdaSequenceNode((float)wizardLaughTime, () =>
+            seq.AddSequence(new LambdaSequenceNode(wizardLaughTime, () =>
             {
                 // The traveling VFX is taken from the pool here and only given back after the last
                 // tile, so every tile step moves the same object.
@@ -558,7 +558,7 @@ namespace Boardgame.BoardEntities.AI
                 {
                     if (prependWait)
                     {
-                        seq.AddSequence(new WaitSequenceNode((float)waitTimeBetweenFlashes));
+                        seq.AddSequence(new WaitSequenceNode(waitTimeBetweenFlashes));
                     }
                     else
                     {
@@ -613,7 +613,7 @@ namespace Boardgame.BoardEntities.AI
             }));
 
             // play disappearance
-            seq.AddSequence(new LambdaSequenceNode((float)wizardFloatTime, () =>
+            seq.AddSequence(new LambdaSequenceNode(wizardFloatTime, () =>
             {
                 MotherbrainAudio.WizardBossEnterOrExit(wizard.GameObject.transform, random.Next());
                 SpawnVFX(DataKeys.VFXId.wizardSqueeze, wizardMid.position);
