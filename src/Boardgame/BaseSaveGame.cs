@@ -157,7 +157,7 @@ namespace Boardgame
 			// OrderBy on a bool puts false first: non-players, then players; inside each group
 			// non-bots come before bots. The turn begins with the first piece, normally a
 			// non-player creature when one exists.
-			Piece[] creaturesSortedByIdAndNetworkId = pieceAndTurnController.GetPieces(x => ((Piece) x).IsCreature())
+			Piece[] creaturesSortedByIdAndNetworkId = pieceAndTurnController.GetPieces(x => x.IsCreature())
 				.OrderBy(p => p.IsPlayer()).ThenBy(b => b.IsBot()).ToArray();
 			int count = creaturesSortedByIdAndNetworkId.Length;
 
