@@ -80,11 +80,11 @@ public static class DemeoAchievementsFactory
 
 	public static List<Achievement> InitializeAchievements()
 	{
-		List<Achievement> list = new List<Achievement>();
+		List<Achievement> achievements = new List<Achievement>();
 		AchievementLog.Log("DemeoAchievements", "AchievementContainer: InitializeAchievements");
 		// StillAlive: starts listening at game start and unlocks on a won game. Any Downed stat
 		// sync along the way stops tracking, so a single downing rules it out for that adventure.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(10105), "StillAlive", 1), AchievementScope.Scope.Adventure, AchievementScope.Scope.Adventure, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(10105), "StillAlive", 1), AchievementScope.Scope.Adventure, AchievementScope.Scope.Adventure, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.StartNewGame
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -114,7 +114,7 @@ public static class DemeoAchievementsFactory
 		// OneHeroWonder: at game start, tracking continues only in skirmish mode with
 		// singlePlayerPieces equal to zero. Otherwise it stops at once and the EndGame handler
 		// never fires for that game.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(10104), "OneHeroWonder", 0), AchievementScope.Scope.Adventure, AchievementScope.Scope.Adventure, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(10104), "OneHeroWonder", 0), AchievementScope.Scope.Adventure, AchievementScope.Scope.Adventure, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.StartNewGame
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -142,7 +142,7 @@ public static class DemeoAchievementsFactory
 		}));
 		// Miser: on a won game, unlocks if any of the local player's pieces holds at least 1500
 		// gold. A loss, or no piece reaching the amount, returns StopListening.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(10205), "Miser", 2), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(10205), "Miser", 2), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.EndGame
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -171,7 +171,7 @@ public static class DemeoAchievementsFactory
 		}));
 		// BigBoned: a Bone or WoodenBone used on a real boss keeps the achievement listening
 		// within the room. A later death of a boss in that room then unlocks it.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(10206), "BigBoned", 3), AchievementScope.Scope.Room, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(10206), "BigBoned", 3), AchievementScope.Scope.Room, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.OnAbilityUsed
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -218,7 +218,7 @@ public static class DemeoAchievementsFactory
 		// Greedy: starts at game start. Any EndLevel with a gold pile still on the board stops
 		// tracking, so every level of the adventure must be cleared of gold. A win with no gold
 		// pile left then unlocks it.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(10207), "Greedy", 37), AchievementScope.Scope.Adventure, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(10207), "Greedy", 37), AchievementScope.Scope.Adventure, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.StartNewGame
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -248,7 +248,7 @@ public static class DemeoAchievementsFactory
 		// BoneAppetit: a Bone on a non-Rootling canine, or a WoodenBone on a Rootling canine,
 		// unlocks it on the local player's turn. Rootling-ness is read from the piece config, not
 		// from the live piece.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(10301), "BoneAppetit", 4), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(10301), "BoneAppetit", 4), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.OnAbilityUsed
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -281,7 +281,7 @@ public static class DemeoAchievementsFactory
 		// ASlimyDeath: room-scoped. BottleOfLye on a GiantSlime records that slime's network id as
 		// "Target". A following death event, on the local player's turn, that includes the target
 		// unlocks it.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(10302), "ASlimyDeath", 5), AchievementScope.Scope.Room, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(10302), "ASlimyDeath", 5), AchievementScope.Scope.Room, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.Ability
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -326,7 +326,7 @@ public static class DemeoAchievementsFactory
 		}));
 		// Tutorial: unlocks at the end of a level only while onboarding, and only when its state
 		// machine has reached the "exit" state.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(10303), "Tutorial", -1), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(10303), "Tutorial", -1), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.EndLevel
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -345,7 +345,7 @@ public static class DemeoAchievementsFactory
 		}));
 		// BrightFuture: a Torch whose target tile holds this client's own active piece, meaning
 		// the player lit themselves.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(10304), "BrightFuture", 6), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(10304), "BrightFuture", 6), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.OnAbilityUsed
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -372,7 +372,7 @@ public static class DemeoAchievementsFactory
 		// Exterminator: a progress achievement toward 250 on "Exterminator_Stat". Each death event
 		// adds the number of non-Team.One rats, spiders, nests and eggs killed. For example, two
 		// rats and a spider egg dying together add 3.
-		list.Add(new Achievement(AchievementDefinition.CreateProgress(new AchievementId(10401), "Exterminator", 7, "Exterminator_Stat", 250), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateProgress(new AchievementId(10401), "Exterminator", 7, "Exterminator_Stat", 250), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.PieceDied
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -406,7 +406,7 @@ public static class DemeoAchievementsFactory
 		// Carnage: counts Team.Two deaths across the whole adventure under a key prefixed with the
 		// local account id. It unlocks once the total reaches 200. Every death is counted
 		// regardless of who killed it.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(10501), "Carnage", 8), AchievementScope.Scope.Adventure, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(10501), "Carnage", 8), AchievementScope.Scope.Adventure, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.StartNewGame
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -439,7 +439,7 @@ public static class DemeoAchievementsFactory
 		// WebDesigner: floor-scoped and spans three handlers. WebBomb snapshots which pieces were
 		// already tangled. EndAction on the same turn records the newly tangled ones as this
 		// player's. A spider's melee on a piece in that list then unlocks it for the local player.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(10601), "WebDesigner", 9), AchievementScope.Scope.Floor, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(10601), "WebDesigner", 9), AchievementScope.Scope.Floor, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.OnAbilityUsed
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -577,7 +577,7 @@ public static class DemeoAchievementsFactory
 		}));
 		// MMMONSTERKILL: a single death event that takes seven or more Team.Two pieces at once, on
 		// the local player's turn.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(10603), "MMMONSTERKILL", 10), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(10603), "MMMONSTERKILL", 10), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.PieceDied
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -595,7 +595,7 @@ public static class DemeoAchievementsFactory
 			}
 		}));
 		// GuardianOrder: a win with an all-Guardian party of three or more.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14201), "GuardianOrder", 16), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14201), "GuardianOrder", 16), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.EndGame
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -614,7 +614,7 @@ public static class DemeoAchievementsFactory
 		}));
 		// Behemoth: counts kills per SmiteWard, keyed by the ward's network id, over the floor. It
 		// unlocks when any single ward reaches exactly 15.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14202), "Behemoth", 17), AchievementScope.Scope.Floor, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14202), "Behemoth", 17), AchievementScope.Scope.Floor, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.PieceDied
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -644,7 +644,7 @@ public static class DemeoAchievementsFactory
 				}
 			}
 		}));
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14401), "SorcererGuild", 20), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14401), "SorcererGuild", 20), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.EndGame
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -664,7 +664,7 @@ public static class DemeoAchievementsFactory
 		// ShockAndAwe: counts damaging attacks made against an Overcharged piece, per target
 		// network id. The counter resets whenever that piece casts Overcharge. The tenth attack on
 		// a piece owned by this client unlocks it.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14402), "ShockAndAwe", 21), AchievementScope.Scope.Adventure, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14402), "ShockAndAwe", 21), AchievementScope.Scope.Adventure, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.Ability
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -736,7 +736,7 @@ public static class DemeoAchievementsFactory
 			}
 		}));
 		// ShadowStrike: a win with an all-Rogue party of three or more.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14001), "ShadowStrike", 11), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14001), "ShadowStrike", 11), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.EndGame
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -757,7 +757,7 @@ public static class DemeoAchievementsFactory
 		// keys "0", "1" and so on, plus a count. Using Sneak removes that rogue's entry. At the
 		// end of a Normal or Boss level, any rogue still listed that belongs to this client
 		// unlocks it.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14002), "InPlainSight", 12), AchievementScope.Scope.Floor, AchievementScope.Scope.Floor, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14002), "InPlainSight", 12), AchievementScope.Scope.Floor, AchievementScope.Scope.Floor, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.GoToNextLevel
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -824,7 +824,7 @@ public static class DemeoAchievementsFactory
 		}));
 		// Mousetrap: room-scoped. A ProximityMine death sets a flag. A later death of any rat in
 		// the same room unlocks it.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14003), "Mousetrap", 13), AchievementScope.Scope.Room, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14003), "Mousetrap", 13), AchievementScope.Scope.Room, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.PieceDied
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -855,7 +855,7 @@ public static class DemeoAchievementsFactory
 			}
 		}));
 		// HuntingParty: a win with an all-Hunter party of three or more.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14301), "HuntingParty", 18), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14301), "HuntingParty", 18), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.EndGame
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -875,7 +875,7 @@ public static class DemeoAchievementsFactory
 		// ArrowsDontGrowOnTrees: like InPlainSight, but for Hunters. Firing Arrow, PoisonedTip or
 		// HailOfArrows removes that hunter from the comma list, and a surviving owned hunter
 		// unlocks it at the end of a Normal or Boss level.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14302), "ArrowsDontGrowOnTrees", 19), AchievementScope.Scope.Floor, AchievementScope.Scope.Floor, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14302), "ArrowsDontGrowOnTrees", 19), AchievementScope.Scope.Floor, AchievementScope.Scope.Floor, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.GoToNextLevel
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -947,7 +947,7 @@ public static class DemeoAchievementsFactory
 			}
 		}));
 		// Ensemble: a win with an all-Bard party of three or more.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14101), "Ensemble", 14), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14101), "Ensemble", 14), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.EndGame
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -967,7 +967,7 @@ public static class DemeoAchievementsFactory
 		// StandingOvation: room-scoped. SongOfRecovery snapshots the downed player pieces. On the
 		// next EndAction by this client's piece, two or more of them no longer being downed
 		// unlocks it.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14102), "StandingOvation", 15), AchievementScope.Scope.Room, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14102), "StandingOvation", 15), AchievementScope.Scope.Room, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.Ability
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -1024,7 +1024,7 @@ public static class DemeoAchievementsFactory
 			}
 		}));
 		// WarlockCoven: a win with an all-Warlock party of three or more.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14501), "WarlockCoven", 22), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14501), "WarlockCoven", 22), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.EndGame
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -1044,7 +1044,7 @@ public static class DemeoAchievementsFactory
 		// FeralExperience: at the end of an action by a warlock minion, or by this client's
 		// warlock, the minion having MinionLevelBoost unlocks it. It does so only when the
 		// minion's associated piece belongs to this client.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14503), "FeralExperience", 23), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14503), "FeralExperience", 23), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.EndAction
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -1073,7 +1073,7 @@ public static class DemeoAchievementsFactory
 			}
 		}));
 		// BarbaricHorde: a win with an all-Barbarian party of three or more.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14601), "BarbaricHorde", 24), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14601), "BarbaricHorde", 24), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.EndGame
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -1093,7 +1093,7 @@ public static class DemeoAchievementsFactory
 		// IntoTheLight: one of the five exploding lamp abilities keeps it listening in the room.
 		// The next death event taking six or more Team.Two pieces on the local player's turn
 		// unlocks it.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14602), "IntoTheLight", 34), AchievementScope.Scope.Room, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14602), "IntoTheLight", 34), AchievementScope.Scope.Room, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.Ability
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -1135,7 +1135,7 @@ public static class DemeoAchievementsFactory
 		// GetOverHere: turn-scoped. Grapple records the target for the current player. A plain
 		// attack (AbilityKey.None) on that same target records it as meleed. That target's death
 		// on the local player's turn then unlocks it.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14603), "GetOverHere", 25), AchievementScope.Scope.Turn, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14603), "GetOverHere", 25), AchievementScope.Scope.Turn, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.Ability
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -1191,7 +1191,7 @@ public static class DemeoAchievementsFactory
 		// Lifeline: turn-scoped. Grappling a downed player piece sets a flag for the current
 		// player. Reviving with Revive, HealingPotion or Rejuvenation on the local player's turn
 		// then unlocks it.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14604), "Lifeline", 35), AchievementScope.Scope.Turn, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(14604), "Lifeline", 35), AchievementScope.Scope.Turn, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.Ability
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -1222,7 +1222,7 @@ public static class DemeoAchievementsFactory
 			}
 		}));
 		// ElvenQueen: the end sequence reports the ElvenQueen as the killed boss.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(17001), "ElvenQueen", 26), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(17001), "ElvenQueen", 26), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.PlayEndGameSequence
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -1240,7 +1240,7 @@ public static class DemeoAchievementsFactory
 			}
 		}));
 		// RatKing: the end sequence reports the RatKing as the killed boss.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(17101), "RatKing", 27), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(17101), "RatKing", 27), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.PlayEndGameSequence
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -1260,7 +1260,7 @@ public static class DemeoAchievementsFactory
 		// FearOfTheDark: starts when moving into level index 3 of a RatKing run, shown as
 		// CurrentLevelIndex plus 1 equal to 3 before the switch. Any Torch used on that level
 		// marks it unobtainable, and finishing that level without a Torch unlocks it.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(17102), "FearOfTheDark", 28), AchievementScope.Scope.Floor, AchievementScope.Scope.Floor, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(17102), "FearOfTheDark", 28), AchievementScope.Scope.Floor, AchievementScope.Scope.Floor, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.GoToNextLevel
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -1317,7 +1317,7 @@ public static class DemeoAchievementsFactory
 			}
 		}));
 		// MotherCy: either MotherCy or RootLord as the killed boss counts.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(17201), "MotherCy", 29), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(17201), "MotherCy", 29), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.PlayEndGameSequence
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -1335,7 +1335,7 @@ public static class DemeoAchievementsFactory
 			}
 		}));
 		// SerpentLord: the end sequence reports WizardBoss as the killed boss.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(17301), "SerpentLord", 30), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(17301), "SerpentLord", 30), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.PlayEndGameSequence
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -1355,7 +1355,7 @@ public static class DemeoAchievementsFactory
 		// TrueSeeing: on a Desert floor, killing the real WizardBoss on a player's turn while four
 		// player pieces are present unlocks it. Killing a doppelganger of it stops tracking for
 		// the floor.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(17302), "TrueSeeing", 36), AchievementScope.Scope.Floor, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(17302), "TrueSeeing", 36), AchievementScope.Scope.Floor, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.GoToNextLevel
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -1414,7 +1414,7 @@ public static class DemeoAchievementsFactory
 		}));
 		// BeheadingOfAHydra: WizardBoss is the killed boss and no SnakeBoss piece remains on the
 		// board.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(17303), "BeheadingOfAHydra", 31), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(17303), "BeheadingOfAHydra", 31), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.PlayEndGameSequence
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -1437,7 +1437,7 @@ public static class DemeoAchievementsFactory
 			}
 		}));
 		// MadElvenKing: the end sequence reports BossTown as the killed boss.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(17401), "MadElvenKing", 32), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(17401), "MadElvenKing", 32), AchievementScope.Scope.TrainingArea, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.PlayEndGameSequence
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -1456,7 +1456,7 @@ public static class DemeoAchievementsFactory
 		}));
 		// Bloodbath: on a Town floor, counts Team.Two deaths of any cause under "PiecesKilled". It
 		// unlocks at 100 or more.
-		list.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(17403), "Bloodbath", 33), AchievementScope.Scope.Floor, null, new List<SerializableEvent.Type>
+		achievements.Add(new Achievement(AchievementDefinition.CreateBasic(new AchievementId(17403), "Bloodbath", 33), AchievementScope.Scope.Floor, null, new List<SerializableEvent.Type>
 		{
 			SerializableEvent.Type.GoToNextLevel
 		}, new Dictionary<SerializableEvent.Type, Achievement.SerializableEventHandler>
@@ -1493,6 +1493,6 @@ public static class DemeoAchievementsFactory
 				}
 			}
 		}));
-		return list;
+		return achievements;
 	}
 }
