@@ -99,7 +99,7 @@ namespace Boardgame.AIDirector
 		/// value of 10 is a fifth of the way from minColor to midColor. A value that matches none
 		/// of the branches stays magenta.
 		/// </summary>
-		string IntToStringGradient( int value, float min, float mid, float max, Color minColor, Color midColor, Color maxColor, bool boldIfNonZero = true, bool greyIfZero = true )
+		string IntToStringGradient( int value, float min, float mid, float max, Color minColor, Color midColor, Color maxColor, bool unboldIfZero = true, bool greyIfZero = true )
 		{
 			float floatValue = ( float ) value;
 			Color givenColor = Color.magenta;
@@ -110,9 +110,9 @@ namespace Boardgame.AIDirector
 			else if( ( floatValue > min ) && ( floatValue < mid ) ) givenColor = Color.Lerp( minColor, midColor, ( floatValue - min ) / ( mid - min ) );
 			else if( ( floatValue > mid ) && ( floatValue < max ) ) givenColor = Color.Lerp( midColor, maxColor, ( floatValue - mid ) / ( max - mid ) );
 
-			// Despite its name, boldIfNonZero only decides whether a zero is left un-bolded.
+			// unboldIfZero only decides whether a zero is left un-bolded.
 			// Non-zero values are always bold, and zero is bold when the flag is false.
-			if( ( floatValue == 0 ) && ( boldIfNonZero == true ) ) return "<color=#" + ColorUtility.ToHtmlStringRGB( givenColor ) + ">" + floatValue + "</color>";
+			if( ( floatValue == 0 ) && ( unboldIfZero == true ) ) return "<color=#" + ColorUtility.ToHtmlStringRGB( givenColor ) + ">" + floatValue + "</color>";
 			return "<b><color=#" + ColorUtility.ToHtmlStringRGB( givenColor ) + ">" + floatValue + "</color></b>";
 
 		}
