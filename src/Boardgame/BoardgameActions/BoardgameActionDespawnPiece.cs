@@ -19,14 +19,14 @@ namespace Boardgame.BoardgameActions
             var pieceGO = piece.GameObject;
             var fromPos = gameContext.boardModel.GetLocalPosForTile(coordToInteractFrom);
             var v3To = gameContext.boardModel.GetLocalPosForTile(targetTile);
-            // Despite the name, this point sits one unit below the target tile.
-            var v3ToUp = v3To + new Vector3(0f, -1f, 0f);
+            // This point sits one unit below the target tile.
+            var v3ToBelow = v3To + new Vector3(0f, -1f, 0f);
             pieceGO.transform.position = fromPos;
             // This is taken out of the turn queue immediately, while the animation is only queued.
             gameContext.pieceAndTurnController.RemovePieceFromTurnQueue(pieceId);
             
             // Send the player member toward it's doom
-            this.AddSequence(new TweenSequenceNode(LeanTween.move(pieceGO, v3ToUp, 0.4f).setEase(LeanTweenType.easeOutQuad)));
+            this.AddSequence(new TweenSequenceNode(LeanTween.move(pieceGO, v3ToBelow, 0.4f).setEase(LeanTweenType.easeOutQuad)));
             
             // Play popping upp boing boing animation and then drop to it's doom.
             this.AddSequence(new LambdaSequenceNode(() => 
