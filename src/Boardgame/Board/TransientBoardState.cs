@@ -187,22 +187,22 @@ public struct TransientBoardState
 			tileSet = tileSet,
 			pieceLookup = new Dictionary<int, Flag>(400)
 		};
-		foreach (Piece item in pieceAndTurnController.Pieces(PieceAndTurnController.SearchPiece.All, false))
+		foreach (Piece piece in pieceAndTurnController.Pieces(PieceAndTurnController.SearchPiece.All, false))
 		{
 			// Skips the moving piece itself and dead pieces, except dead ones that still act as
 			// interactables, NPCs or end-level chests, which keep occupying their tiles.
-			if ((currentPiece != -1 && item.networkID == currentPiece) || (item.IsDead() && !item.IsInteractable() && !item.IsNPC() && !item.HasPieceType(DataKeys.PieceType.EndLevelChest)))
+			if ((currentPiece != -1 && piece.networkID == currentPiece) || (piece.IsDead() && !piece.IsInteractable() && !piece.IsNPC() && !piece.HasPieceType(DataKeys.PieceType.EndLevelChest)))
 			{
 				continue;
 			}
-			Flag pieceValue = PieceToInt(item);
-			if (item.gridPos.IsOneByOne)
+			Flag pieceValue = PieceToInt(piece);
+			if (piece.gridPos.IsOneByOne)
 			{
-				result.WritePieceToLookup(item.gridPos.min, pieceValue);
+				result.WritePieceToLookup(piece.gridPos.min, pieceValue);
 				continue;
 			}
 			// Multi-tile pieces claim every tile of their rect.
-			foreach (IntPoint2D point in item.gridPos.Points)
+			foreach (IntPoint2D point in piece.gridPos.Points)
 			{
 				result.WritePieceToLookup(point, pieceValue);
 			}
@@ -352,12 +352,12 @@ public struct TransientBoardState
 	/// </summary>
 	public IntPoint2D FindClosestSpawnableTile(IntPoint2D point)
 	{
-		foreach (IntPoint2D item in IntPoint2D.NearbyTileIterator())
+		foreach (IntPoint2D offset in IntPoint2D.NearbyTileIterator())
 		{
-			IntPoint2D intPoint2D = point + item;
-			if (CanSpawn(intPoint2D))
+			IntPoint2D tile = point + offset;
+			if (CanSpawn(tile))
 			{
-				return intPoint2D;
+				return tile;
 			}
 		}
 		return IntPoint2D.Invalid;
