@@ -29,11 +29,11 @@ public class AnchorsWhenMoving : MonoBehaviour
     /// The anchor is cached only on activation, so it stays fixed while the hand moves. Without a
     /// board or tile set it keeps its previous value.
     /// </summary>
-    public void Show(bool flag)
+    public void Show(bool show)
     {
-        gameObject.SetActive(flag);
+        gameObject.SetActive(show);
 
-        if (flag)
+        if (show)
         {
             // Calc and cache anchor position when the indicator is made active
             

@@ -435,9 +435,9 @@ namespace Boardgame
         /// While tilted, the basement and the bounds follow the local player's tilt holder, so they
         /// tilt together with the view. Passing false detaches them back to world space.
         /// </summary>
-        public void ToggleTiltedBasementParent(bool flag)
+        public void ToggleTiltedBasementParent(bool tilted)
         {
-            if (flag)
+            if (tilted)
             {
                 Transform tiltBasementParentTransform = avatars[PlayerHub.MyPlayerSlot].tiltHolder;
                 gameContext.basement.transform.SetParent(tiltBasementParentTransform);

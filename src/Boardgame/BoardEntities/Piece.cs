@@ -900,12 +900,12 @@ namespace Boardgame.BoardEntities
 			return HasEffectState(DataKeys.EffectStateType.Downed);
 		}
 
-		public bool SetIsTangled(bool flag) {
+		public bool SetIsTangled(bool tangled) {
 			// Team Two outside PVP gets a separate tangled state from other pieces. Enabling and
 			// disabling both use the same team-based choice, so a piece whose team flipped through
 			// confusion in between removes the other variant.
 			var origin = (GameHub.GetGameMode != GameHub.GameMode.PVP && Team == Team.Two) ? DataKeys.EffectStateType.TangledEnemy : DataKeys.EffectStateType.Tangled;
-			if (flag) {
+			if (tangled) {
 				return this.EnableEffectState(origin);
 			} 
 			else {

@@ -31,19 +31,19 @@ namespace Boardgame.BoardPiece
                 return this;
             }
 
-            public void ShowAsGhost(bool flag)
+            public void ShowAsGhost(bool ghosted)
             {
                 if (isDestroyed)
                 {
                     return;
                 }
 
-                if (flag == isGhosted)
+                if (ghosted == isGhosted)
                 {
                     return;
                 }
 
-                isGhosted = flag;
+                isGhosted = ghosted;
             
                 if (isGhosted)
                 {
@@ -202,14 +202,14 @@ namespace Boardgame.BoardPiece
         /// Toggling to the state the piece is already in does nothing. That keeps
         /// disabledOriginalRenderers from being overwritten by a repeated hide.
         /// </summary>
-        public void ShowAsGhost(bool flag)
+        public void ShowAsGhost(bool ghosted)
         {
-            if (isGhosted == flag)
+            if (isGhosted == ghosted)
             {
                 return;
             }
 
-            isGhosted = flag;
+            isGhosted = ghosted;
 
             ShowOriginalRenderers(!isGhosted);
             ShowGhostRenderers(isGhosted);
