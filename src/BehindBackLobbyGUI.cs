@@ -20,12 +20,12 @@ public class BehindBackLobbyGUI : MonoBehaviour
 	{
 		this.startLevelButtonPos = Fidelity.UnityMisc.Find.ChildTransformByName(this, "BtnWIP");
 		// Fixed pool of 45 buttons, 3 columns of 15 each; level names beyond 45 get no button.
-		this.buttonsWIP = new ClickableButton[45];
+		this.buttonsWIP = new ClickableButton[maxButtonsPerRow * maxButtonRows];
 		int buttonIndex = 0;
-		for (int i = 0; i < 3; i++)
+		for (int i = 0; i < maxButtonRows; i++)
 		{
 			float columnX = 270f * (float)i;
-			for (int j = 0; j < 15; j++)
+			for (int j = 0; j < maxButtonsPerRow; j++)
 			{
 				// Copy the counter so each click delegate keeps its own slot, not the final value
 				// of buttonIndex.
