@@ -371,7 +371,7 @@ namespace Boardgame.BoardgameActions
                 }
                 else
                 {
-                    LeanTween.scale(this.pieceGO, Vector3.zero, 1.3f).setEase(LeanTweenType.easeInBack);
+                    LeanTween.scale(this.pieceGO, Vector3.zero, PIECE_DIE_ANIM_DURATION).setEase(LeanTweenType.easeInBack);
                 }
                 // Card powder comes only from non-PVP kills of base Team Two enemies whose power
                 // index is at or above the configured rank, and never during onboarding.
