@@ -978,11 +978,11 @@ public static class DemeoAchievementsFactory
 				{
 					if (((SerializableEventUseAbility)parameters.serializableEvent).abilityKey == AbilityKey.SongOfRecovery)
 					{
-						IEnumerable<string> values = from piece in parameters.context.PieceAndTurnController.GetPlayerPieces()
+						IEnumerable<string> downedHeroIds = from piece in parameters.context.PieceAndTurnController.GetPlayerPieces()
 							where piece.IsDowned()
 							select $"{piece.networkID}";
-						string value = string.Join(",", values);
-						parameters.achievementState.SetState(parameters.achievement, "DownedHeroes", value);
+						string downedHeroes = string.Join(",", downedHeroIds);
+						parameters.achievementState.SetState(parameters.achievement, "DownedHeroes", downedHeroes);
 					}
 					return HandlerAction.Continue;
 				}
