@@ -900,26 +900,26 @@ namespace Boardgame.BoardEntities.AI
 			{
 				return;
 			}
-			var ak = isRightHand ? DataKeys.AbilityKey.EnemySpawnRightBossHand : DataKeys.AbilityKey.EnemySpawnLeftBossHand;
-			var es = isRightHand ? DataKeys.EffectStateType.ElvenHand1RespawnCooldown : DataKeys.EffectStateType.ElvenHand3RespawnCooldown;
+			var spawnHandAbility = isRightHand ? DataKeys.AbilityKey.EnemySpawnRightBossHand : DataKeys.AbilityKey.EnemySpawnLeftBossHand;
+			var respawnCooldownState = isRightHand ? DataKeys.EffectStateType.ElvenHand1RespawnCooldown : DataKeys.EffectStateType.ElvenHand3RespawnCooldown;
 			
 			//respawn counter requires a bit of calculation:
-			bool hasRespawnCounter = piece.HasEffectState(es);
+			bool hasRespawnCounter = piece.HasEffectState(respawnCooldownState);
 
 			if (hasRespawnCounter)
 			{
-				if (piece.effectSink.GetEffectStateDurationTurnsLeft(es) == 1)
+				if (piece.effectSink.GetEffectStateDurationTurnsLeft(respawnCooldownState) == 1)
 				{
 					var pos = bm.GetRandomFreeTile(rnd);
 					if (pos != IntPoint2D.Invalid)
 					{
 						// The spawn is aimed from this turn's destination when there is one,
 						// otherwise from the boss's current tile.
-						events.Add(SerializableEvent.CreateUseAbility(piece.networkID, ak, pos, newPosition != IntPoint2D.Invalid ? newPosition : piece.gridPos.min ));
+						events.Add(SerializableEvent.CreateUseAbility(piece.networkID, spawnHandAbility, pos, newPosition != IntPoint2D.Invalid ? newPosition : piece.gridPos.min ));
 
 					}
 
-					SendRemoveStatusEvent(es);
+					SendRemoveStatusEvent(respawnCooldownState);
 				}
 				return;
 				//not ready to respawn
@@ -931,13 +931,13 @@ namespace Boardgame.BoardEntities.AI
 					var pos = bm.GetRandomFreeTile(rnd);
 					if (pos != IntPoint2D.Invalid)
 					{
-						events.Add(SerializableEvent.CreateUseAbility(piece.networkID, ak, pos, newPosition != IntPoint2D.Invalid ? newPosition : piece.gridPos.min ));
+						events.Add(SerializableEvent.CreateUseAbility(piece.networkID, spawnHandAbility, pos, newPosition != IntPoint2D.Invalid ? newPosition : piece.gridPos.min ));
 
 					}
 					return;
 				}
 				
-				SendAddStatusEvent(es);
+				SendAddStatusEvent(respawnCooldownState);
 					
 			
 
@@ -959,9 +959,9 @@ namespace Boardgame.BoardEntities.AI
 			{
 				return;
 			}
-			var ak = isRightHand ? DataKeys.AbilityKey.EnemySpawnRightBossHand : DataKeys.AbilityKey.EnemySpawnLeftBossHand;
-			var es = isRightHand ? DataKeys.EffectStateType.ElvenHand2RespawnCooldown : DataKeys.EffectStateType.ElvenHand4RespawnCooldown;
-			bool hasRespawnCounter = piece.HasEffectState(es);
+			var spawnHandAbility = isRightHand ? DataKeys.AbilityKey.EnemySpawnRightBossHand : DataKeys.AbilityKey.EnemySpawnLeftBossHand;
+			var respawnCooldownState = isRightHand ? DataKeys.EffectStateType.ElvenHand2RespawnCooldown : DataKeys.EffectStateType.ElvenHand4RespawnCooldown;
+			bool hasRespawnCounter = piece.HasEffectState(respawnCooldownState);
 
 			
 			//if the first pair of hands have been destroyed
@@ -972,15 +972,15 @@ namespace Boardgame.BoardEntities.AI
 				if (hasRespawnCounter)
 				{
 					//handle respawn COUNTER
-					if (piece.effectSink.GetEffectStateDurationTurnsLeft(es) == 1)
+					if (piece.effectSink.GetEffectStateDurationTurnsLeft(respawnCooldownState) == 1)
 					{
 						var pos = bm.GetRandomFreeTile(rnd);
 						if (pos != IntPoint2D.Invalid)
 						{
-							events.Add(SerializableEvent.CreateUseAbility(piece.networkID, ak, pos, newPosition != IntPoint2D.Invalid ? newPosition : piece.gridPos.min ));
+							events.Add(SerializableEvent.CreateUseAbility(piece.networkID, spawnHandAbility, pos, newPosition != IntPoint2D.Invalid ? newPosition : piece.gridPos.min ));
 
 						}
-						SendRemoveStatusEvent(es);
+						SendRemoveStatusEvent(respawnCooldownState);
 					
 					}
 					else
@@ -991,7 +991,7 @@ namespace Boardgame.BoardEntities.AI
 				}
 				else
 				{
-					SendAddStatusEvent(es);
+					SendAddStatusEvent(respawnCooldownState);
 					return;
 				}
 			}
@@ -1004,13 +1004,13 @@ namespace Boardgame.BoardEntities.AI
 				{
 					if (goneToThroneThisActionPoint)
 					{
-						events.Add(SerializableEvent.CreateUseAbility(piece.networkID, ak, pos, _throneLocation ));	
+						events.Add(SerializableEvent.CreateUseAbility(piece.networkID, spawnHandAbility, pos, _throneLocation ));	
 					}
 					else
 					{
 						// The boss is aimed from the throne while in the throne state, otherwise
 						// from this turn's destination or its current tile.
-						events.Add(SerializableEvent.CreateUseAbility(piece.networkID, ak, pos, piece.HasEffectState(DataKeys.EffectStateType.TownBossThrone)? _throneLocation : newPosition != IntPoint2D.Invalid ? newPosition : piece.gridPos.min ));	
+						events.Add(SerializableEvent.CreateUseAbility(piece.networkID, spawnHandAbility, pos, piece.HasEffectState(DataKeys.EffectStateType.TownBossThrone)? _throneLocation : newPosition != IntPoint2D.Invalid ? newPosition : piece.gridPos.min ));	
 					}
 
 					firstTimeSpawningHand = true;
