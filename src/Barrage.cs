@@ -47,11 +47,10 @@ public class Barrage : GameplaySequence
 				ParallelSequence volleySequence = new ParallelSequence();
 				// Each projectile captures its own target tile, so the delegates below stay tied
 				// to that tile after the loop moves on.
-				var targetTiles = targets;
-				foreach (IntPoint2D target in targetTiles)
+				foreach (IntPoint2D target in targets)
 				{
 					SequentialSequence projectileSequence = new SequentialSequence();
-					LambdaSequenceNode nodeA = new LambdaSequenceNode(delegate
+					LambdaSequenceNode projectileNode = new LambdaSequenceNode(delegate
 					{
 						PooledGameObject pooledGameObject = GameObjectPool.Instance.AquireGameObject(VFXRegistry.Instance.GetVFX(config.vfxId).gameObject, parent, "");
 						// The projectile is released 0.1s after its flight ends, which leaves room
@@ -82,15 +81,15 @@ public class Barrage : GameplaySequence
 							Find.ComponentOnGameObject<ParticleSystem>(this, impactGameObject.gameObject).Play();
 						});
 					});
-					projectileSequence.AddSequence(nodeA);
-					LambdaSequenceNode node = new LambdaSequenceNode(delegate
+					projectileSequence.AddSequence(projectileNode);
+					LambdaSequenceNode damageNode = new LambdaSequenceNode(delegate
 					{
 						DealImpactDamage(target, abilityContext, corrupted, boardModel);
 					});
 					// Damage waits one projectile time, so it lands together with the impact
 					// effect spawned at the end of the flight.
 					projectileSequence.AddSequence(new WaitSequenceNode(particleDuration));
-					projectileSequence.AddSequence(node);
+					projectileSequence.AddSequence(damageNode);
 					volleySequence.AddSequence(projectileSequence);
 				}
 				// Volley i waits i times the spacing on top of the earlier waits, because the
