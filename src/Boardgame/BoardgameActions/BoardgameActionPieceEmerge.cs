@@ -42,13 +42,13 @@ namespace Boardgame.BoardgameActions
                 // If the health stat is missing, currentHp is set to -1.
                 piece.effectSink.TryGetStat(Boardgame.BoardEntities.Stats.Type.Health, out currentHp, -1);
 
-                int newReinforcedId = NetworkIDController.GenerateLocalNetworkID();
-                PieceSpawnSettings mirrorSpawnSettings = new PieceSpawnSettings(DataKeys.BoardPieceId.SandScorpion, Team.Two)
+                int scorpionId = NetworkIDController.GenerateLocalNetworkID();
+                PieceSpawnSettings scorpionSpawnSettings = new PieceSpawnSettings(DataKeys.BoardPieceId.SandScorpion, Team.Two)
                     .SetFixedRotation(piece.GameObject.transform.rotation.y)
                     .SetSpawnTile(piece.gridPos.min)
-                    .SetNetworkId(newReinforcedId);
+                    .SetNetworkId(scorpionId);
                 hp.Add(currentHp);
-                settings.Add(mirrorSpawnSettings);
+                settings.Add(scorpionSpawnSettings);
             }
 
             for(int i =0; i < hitLocations.Count; i++)
@@ -80,9 +80,9 @@ namespace Boardgame.BoardgameActions
                 if(hp[i] == 1 && hp[i]+1 <= modofiedMaxHP)
                     hp[i]++;
                 spawnPiece.effectSink.TrySetStatScaled(Boardgame.BoardEntities.Stats.Type.Health, hp[i]);
-                GameObject mirrorGO = spawnPiece.GameObject;
+                GameObject scorpionGO = spawnPiece.GameObject;
                 // The scorpion is parked 5 units below the tile until its rise at 0.8 s.
-                mirrorGO.transform.position = destination + new Vector3(0f, -5f, 0f);
+                scorpionGO.transform.position = destination + new Vector3(0f, -5f, 0f);
 
                 AddSequence(new TweenSequenceNode(LeanTween.move(rock, scorpion, 0.4f).setEase(LeanTweenType.easeOutQuad)));
                 AddSequence(new LambdaSequenceNode(delegate
@@ -90,17 +90,17 @@ namespace Boardgame.BoardgameActions
                     LeanTween.move(rock, destination + new Vector3(0f, 0.25f, 0f), 0.8f).setEase(LeanTweenType.easeInBack).setOnUpdate(delegate (float dt)
                     {
                     });
-                    LeanTween.value(1f, 0f, 0.6f).setDelay(0.3f).setEase(LeanTweenType.easeInBack).setOnUpdate(delegate (float dt)
+                    LeanTween.value(1f, 0f, 0.6f).setDelay(0.3f).setEase(LeanTweenType.easeInBack).setOnUpdate(delegate (float scale)
                     {
-                        Vector3 localScale = new Vector3(dt, dt, dt);
+                        Vector3 localScale = new Vector3(scale, scale, scale);
                         rock.transform.localScale = localScale;
                     });
                 }));
                 AddSequence(new LambdaSequenceNode(0.8f, delegate
                 {
-                    mirrorGO.transform.position = destination;
-                    mirrorGO.transform.localScale = new Vector3(0f, 0f, 0f);
-                    LeanTween.scale(mirrorGO, Vector3.one, 1f).setEase(LeanTweenType.easeOutBack);
+                    scorpionGO.transform.position = destination;
+                    scorpionGO.transform.localScale = new Vector3(0f, 0f, 0f);
+                    LeanTween.scale(scorpionGO, Vector3.one, 1f).setEase(LeanTweenType.easeOutBack);
                 }));
                 // A key carried by the pile passes to the scorpion that replaces it.
                 if(hasKeyObject)

@@ -31,16 +31,16 @@ namespace Boardgame.BoardgameActions
             Vector3 jump = destination + new Vector3(0f, 2f, 0f);
 
             slime.transform.position = slimePos;
-            int newMirrorId = NetworkIDController.GenerateLocalNetworkID();
-            PieceSpawnSettings mirrorSpawnSettings = new PieceSpawnSettings(DataKeys.BoardPieceId.GiantSlime, piece.Team)
+            int giantSlimeId = NetworkIDController.GenerateLocalNetworkID();
+            PieceSpawnSettings giantSlimeSpawnSettings = new PieceSpawnSettings(DataKeys.BoardPieceId.GiantSlime, piece.Team)
                 .SetFixedRotation(mirror.transform.rotation.y)
                 .SetSpawnTile(targetTile)
-                .SetNetworkId(newMirrorId);
+                .SetNetworkId(giantSlimeId);
             // The giant slime is spawned right away but hidden 5 units below the target tile until
             // the grow tween.
-            Piece mirrorPiece = gameContext.pieceSpawner.SpawnNewPiece(mirrorSpawnSettings);
-            GameObject mirrorGO = mirrorPiece.GameObject;
-            mirrorGO.transform.position = destination + new Vector3(0f, -5f, 0f);
+            Piece giantSlime = gameContext.pieceSpawner.SpawnNewPiece(giantSlimeSpawnSettings);
+            GameObject giantSlimeGO = giantSlime.GameObject;
+            giantSlimeGO.transform.position = destination + new Vector3(0f, -5f, 0f);
 
             AddSequence(new TweenSequenceNode(LeanTween.move(slime, jump, 0.4f).setEase(LeanTweenType.easeOutQuad)));
             AddSequence(new LambdaSequenceNode(delegate
@@ -50,9 +50,9 @@ namespace Boardgame.BoardgameActions
                 });
                 // Both original slimes shrink together; null checks protect against either object
                 // being destroyed while the tween runs.
-                LeanTween.value(1f, 0f, 0.6f).setDelay(0.3f).setEase(LeanTweenType.easeInBack).setOnUpdate(delegate (float dt)
+                LeanTween.value(1f, 0f, 0.6f).setDelay(0.3f).setEase(LeanTweenType.easeInBack).setOnUpdate(delegate (float scale)
                 {
-                    Vector3 localScale = new Vector3(dt, dt, dt);
+                    Vector3 localScale = new Vector3(scale, scale, scale);
                     if (slime != null)
                     {
                         slime.transform.localScale = localScale;
@@ -65,9 +65,9 @@ namespace Boardgame.BoardgameActions
             }));
             AddSequence(new LambdaSequenceNode(0.8f, delegate
             {
-                mirrorGO.transform.position = destination;
-                mirrorGO.transform.localScale = new Vector3(0f, 0f, 0f);
-                LeanTween.scale(mirrorGO, Vector3.one, 1f).setEase(LeanTweenType.easeOutBack);
+                giantSlimeGO.transform.position = destination;
+                giantSlimeGO.transform.localScale = new Vector3(0f, 0f, 0f);
+                LeanTween.scale(giantSlimeGO, Vector3.one, 1f).setEase(LeanTweenType.easeOutBack);
             }));
             // The originals are destroyed only after the shrink and grow nodes have played.
             AddSequence(new LambdaSequenceNode(0.1f, delegate
@@ -77,7 +77,7 @@ namespace Boardgame.BoardgameActions
             }));
             if (hasKeyObject)
             {
-                mirrorPiece.EnableEffectState(DataKeys.EffectStateType.Key);
+                giantSlime.EnableEffectState(DataKeys.EffectStateType.Key);
             }
             AddSequence(new WaitSequenceNode(1f));
         }
