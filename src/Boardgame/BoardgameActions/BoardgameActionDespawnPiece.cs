@@ -39,8 +39,8 @@ namespace Boardgame.BoardgameActions
                 LeanTween.value(1, 0, 0.6f)
                     .setDelay(0.3f)
                     .setEase(LeanTweenType.easeInBack)
-                    .setOnUpdate((float dt) => {
-                        var s = new Vector3(dt, dt, dt);
+                    .setOnUpdate((float scale) => {
+                        var s = new Vector3(scale, scale, scale);
                         pieceGO.transform.localScale = s;
                     });
             }));

@@ -69,9 +69,9 @@ namespace Boardgame.BoardgameActions
                 LeanTween.value(1, 0, .6f)
                     .setDelay(.3f)
                     .setEase(LeanTweenType.easeInBack)
-                    .setOnUpdate((float dt) =>
+                    .setOnUpdate((float scale) =>
                     {
-                        var newScale = new Vector3(dt, dt, dt);
+                        var newScale = new Vector3(scale, scale, scale);
                         pieceGO.transform.localScale = newScale;
                     }).addOnComplete(() =>
                     {
