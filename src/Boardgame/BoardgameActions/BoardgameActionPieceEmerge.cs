@@ -19,7 +19,7 @@ namespace Boardgame.BoardgameActions
             // Only ScorpionSandPile pieces inside the ability's area are turned into scorpions;
             // other pieces in the area are ignored.
             MoveSet aoeAffectedTiles = ability.CreateAreaOfEffect(targetTile, new TileRect(coordToInteractFrom), gameContext.pieceAndTurnController, gameContext.boardModel, piece.Team, false);
-            List<Piece> hitLocations = new List<Piece>();
+            List<Piece> sandPiles = new List<Piece>();
             aoeAffectedTiles.ForEachAction(delegate(IntPoint2D t, ActionType a, int d)
             {   
                 //test for scorpion sand
@@ -28,7 +28,7 @@ namespace Boardgame.BoardgameActions
                 {
                     if (sandRock.boardPieceId == DataKeys.BoardPieceId.ScorpionSandPile)
                     {
-                        hitLocations.Add(sandRock);
+                        sandPiles.Add(sandRock);
                     }
                 }
             });
@@ -36,7 +36,7 @@ namespace Boardgame.BoardgameActions
             List<int> hp = new List<int>();
             // This pass gathers spawn settings and health before any pile is removed, so the
             // second loop can read them by index.
-            foreach (Piece piece in hitLocations)
+            foreach (Piece piece in sandPiles)
             {
                 int currentHp;
                 // If the health stat is missing, currentHp is set to -1.
@@ -51,9 +51,9 @@ namespace Boardgame.BoardgameActions
                 settings.Add(scorpionSpawnSettings);
             }
 
-            for(int i =0; i < hitLocations.Count; i++)
+            for(int i =0; i < sandPiles.Count; i++)
             {
-                piece = hitLocations[i];
+                piece = sandPiles[i];
                 pieceId = piece.networkID;
                 PieceSpawnSettings sandReplacement = settings[i];
                 GameObject rock = piece.GameObject;
