@@ -52,7 +52,7 @@ namespace Boardgame.BoardgameActions
                         Vector3 rot =
                             pieceGo.transform.position + targetWorldPos - fromWorldPos; 
                         AddSequence(
-                            new RotatePieceTowardsPointSequence(pieceGo, rot,  3.1415927f));
+                            new RotatePieceTowardsPointSequence(pieceGo, rot,  Mathf.PI));
                     }    
                 }
                 

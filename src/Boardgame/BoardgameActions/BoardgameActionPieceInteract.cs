@@ -35,10 +35,10 @@ namespace Boardgame.BoardgameActions
                 {
                     Vector3 pointToRotateTo = gameContext.boardModel.GetLocalPosForTile(targetTile);
                     Vector3 localPosForTile = gameContext.boardModel.GetLocalPosForTile(coordToInteractFrom);
-                    Vector3 b = gameObject.transform.position + pointToRotateTo - localPosForTile;
+                    Vector3 rotateTowardsPoint = gameObject.transform.position + pointToRotateTo - localPosForTile;
                     // The target's offset from the interact tile is added to the piece's position,
                     // giving a point for it to turn toward.
-                    AddSequence(new RotatePieceTowardsPointSequence(gameObject, b, 3.1415927f));
+                    AddSequence(new RotatePieceTowardsPointSequence(gameObject, rotateTowardsPoint, Mathf.PI));
                 }
                 if (interactable == null || !interactable.CanInteract(piece))
                 {
