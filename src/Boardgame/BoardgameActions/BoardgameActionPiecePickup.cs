@@ -12,13 +12,13 @@ namespace Boardgame.BoardgameActions
             // Passing IntPoint2D.Invalid grants gold without removing any pickup from the board.
             if (targetTile != IntPoint2D.Invalid)
             {
-                Piece item = gameContext.pieceAndTurnController.FindPieceWithPosition(targetTile, PieceAndTurnController.SearchPiece.NonTurnQueue);
-                item.GetInteractable();
+                Piece pickup = gameContext.pieceAndTurnController.FindPieceWithPosition(targetTile, PieceAndTurnController.SearchPiece.NonTurnQueue);
+                pickup.GetInteractable();
                 gameContext.boardModel.UnsetTileFlag(targetTile, int.MinValue);
-                gameContext.pieceAndTurnController.DestroyPiece(item);
+                gameContext.pieceAndTurnController.DestroyPiece(pickup);
             }
             List<Piece> playerPieces = gameContext.pieceAndTurnController.GetPlayerPieces();
-            bool flag = false;
+            bool goldGiven = false;
             // The loop stops at the first non-player piece, so only player pieces listed before it
             // get gold.
             for (int i = 0; i < playerPieces.Count; i++)
@@ -30,9 +30,9 @@ namespace Boardgame.BoardgameActions
                 }
                 piece.AddGold(goldAmount);
                 Notification.ShowGoldenTextWithCoinSprite(piece, piece.GameObject, string.Format("+{0}", goldAmount));
-                flag = true;
+                goldGiven = true;
             }
-            if (flag)
+            if (goldGiven)
             {
                 // Any exception from the sound playback is swallowed so it cannot stop the pickup.
                 try
