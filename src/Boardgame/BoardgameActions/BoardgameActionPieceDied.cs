@@ -250,11 +250,11 @@ namespace Boardgame.BoardgameActions
         {
             // The end key is looked up under the character height marker; it is moved to the spawn
             // holder so it survives the piece's destruction.
-            EndGameKeyObject componentInChildren = piecewithEndKey.GetPieceInternalAssets().characterHeightMarker.gameObject.GetComponentInChildren<EndGameKeyObject>();
-            if (componentInChildren != null)
+            EndGameKeyObject endGameKeyObject = piecewithEndKey.GetPieceInternalAssets().characterHeightMarker.gameObject.GetComponentInChildren<EndGameKeyObject>();
+            if (endGameKeyObject != null)
             {
-                componentInChildren.Reparent(newEndKeyParent);
-                return componentInChildren;
+                endGameKeyObject.Reparent(newEndKeyParent);
+                return endGameKeyObject;
             }
             return null;
         }
@@ -394,9 +394,9 @@ namespace Boardgame.BoardgameActions
                 }
                 if (this.piece.boardPieceId == DataKeys.BoardPieceId.GrapplingTotem)
                 {
-                    List<Piece> list = new List<Piece>();
-                    this.piece.pieceAI.memory.GetExistingAssociatedPieces(this.pieceAndTurnController, list);
-                    foreach (Piece piece in list)
+                    List<Piece> grappledPieces = new List<Piece>();
+                    this.piece.pieceAI.memory.GetExistingAssociatedPieces(this.pieceAndTurnController, grappledPieces);
+                    foreach (Piece piece in grappledPieces)
                     {
                         piece.DisableEffectState(DataKeys.EffectStateType.GrappledByTotem);
                     }
