@@ -199,12 +199,12 @@ namespace Boardgame
 
     public bool IsInteractable(IntPoint2D tile)
     {
-      return tileSet.TileExist(tile) && tileSet.HasTileFlag(tile.x, tile.y, int.MinValue);
+      return tileSet.TileExist(tile) && tileSet.HasTileFlag(tile.x, tile.y, TileFlags.Interactable);
     }
 
     public bool IsInteractableStackable(IntPoint2D tile)
     {
-      return tileSet.TileExist(tile) && tileSet.HasTileFlag(tile.x, tile.y, 536870912);
+      return tileSet.TileExist(tile) && tileSet.HasTileFlag(tile.x, tile.y, TileFlags.InteractableStackable);
     }
 
     public bool IsEntrance(IntPoint2D tile)
@@ -402,7 +402,7 @@ namespace Boardgame
         {
           if (TileExist(x, y))
           {
-            if (!tileSet.HasTileFlag(x, y, 32))
+            if (!tileSet.HasTileFlag(x, y, TileFlags.Walkable))
               return false;
 
             IntPoint2D intPoint2D = new IntPoint2D(x, y);

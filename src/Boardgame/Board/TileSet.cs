@@ -163,7 +163,7 @@ namespace Boardgame.Board
             return
                 this.TileExist(tile) &&
                 ( (this.tiles[tile.x, tile.y].flags & (int)Data.TileFlags.Walkable) != 0
-                    && (this.tiles[tile.x, tile.y].flags & 128) == 0);
+                    && (this.tiles[tile.x, tile.y].flags & Data.TileFlags.BlocksWalking) == 0);
         }
 
         internal bool IsTileWalkable(int x, int y)
@@ -171,7 +171,7 @@ namespace Boardgame.Board
             return
                 this.TileExist(x, y) &&
                 ( (this.tiles[x, y].flags & (int)Data.TileFlags.Walkable) != 0
-                    && (this.tiles[x, y].flags & 128) == 0);
+                    && (this.tiles[x, y].flags & Data.TileFlags.BlocksWalking) == 0);
         }
 
         internal bool HasTileFlag(int x, int y, int flag)

@@ -14,7 +14,7 @@ namespace Boardgame.BoardgameActions
             {
                 Piece pickup = gameContext.pieceAndTurnController.FindPieceWithPosition(targetTile, PieceAndTurnController.SearchPiece.NonTurnQueue);
                 pickup.GetInteractable();
-                gameContext.boardModel.UnsetTileFlag(targetTile, int.MinValue);
+                gameContext.boardModel.UnsetTileFlag(targetTile, TileFlags.Interactable);
                 gameContext.pieceAndTurnController.DestroyPiece(pickup);
             }
             List<Piece> playerPieces = gameContext.pieceAndTurnController.GetPlayerPieces();

@@ -208,7 +208,7 @@ namespace Boardgame.BoardEntities.AI
             {
                 for (int x = 0; x < tileSet.SizeX; x++)
                 {
-                    if (tileSet.HasTileFlag(x, y, 67108864))
+                    if (tileSet.HasTileFlag(x, y, TileFlags.ThroneLocation))
                     {
                         tileLoc = new IntPoint2D(x,y);
                     }
