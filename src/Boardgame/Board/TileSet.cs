@@ -162,7 +162,7 @@ namespace Boardgame.Board
         {
             return
                 this.TileExist(tile) &&
-                ( (this.tiles[tile.x, tile.y].flags & (int)Data.TileFlags.Walkable) != 0
+                ( (this.tiles[tile.x, tile.y].flags & Data.TileFlags.Walkable) != 0
                     && (this.tiles[tile.x, tile.y].flags & Data.TileFlags.BlocksWalking) == 0);
         }
 
@@ -170,7 +170,7 @@ namespace Boardgame.Board
         {
             return
                 this.TileExist(x, y) &&
-                ( (this.tiles[x, y].flags & (int)Data.TileFlags.Walkable) != 0
+                ( (this.tiles[x, y].flags & Data.TileFlags.Walkable) != 0
                     && (this.tiles[x, y].flags & Data.TileFlags.BlocksWalking) == 0);
         }
 
@@ -451,9 +451,9 @@ namespace Boardgame.Board
 
                 targetRect = origin.GetMoveTo(position);
 
-                var walkable = HasTileFlag(targetRect, (int)Data.TileFlags.Walkable);
-                var interactable = HasTileFlag(targetRect, (int)Data.TileFlags.Interactable);
-                var interacted = HasTileFlag(targetRect, (int)Data.TileFlags.InteractableStackable);
+                var walkable = HasTileFlag(targetRect, Data.TileFlags.Walkable);
+                var interactable = HasTileFlag(targetRect, Data.TileFlags.Interactable);
+                var interacted = HasTileFlag(targetRect, Data.TileFlags.InteractableStackable);
 
                 // A tile with no Walkable flag returns Invalid rather than EndsMovement. Either
                 // way FloodFill does not queue it. HasTileFlag(rect) is true if any tile in the
@@ -695,10 +695,10 @@ namespace Boardgame.Board
         /// </summary>
         public bool WallInTheWayOfMove(int fromX, int fromY, int toX, int toY)
         {
-            const int walkLeft = (int)Data.TileFlags.W;
-            const int walkRight = (int)Data.TileFlags.E;
-            const int walkUp = (int)Data.TileFlags.N;
-            const int walkDown = (int)Data.TileFlags.S;
+            const int walkLeft = Data.TileFlags.W;
+            const int walkRight = Data.TileFlags.E;
+            const int walkUp = Data.TileFlags.N;
+            const int walkDown = Data.TileFlags.S;
 
             int dx = toX - fromX;
             int dy = toY - fromY;
