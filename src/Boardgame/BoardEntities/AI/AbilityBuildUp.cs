@@ -83,7 +83,7 @@ namespace Boardgame.BoardEntities.AI
 			{
 				this.events.Add(SerializableEvent.CreateUseAbility(boardQuery.PieceId, selectedAbility.abilityKey, cachedTargetTile, boardQuery.piece.gridPos.min));
 				this.events.Add(SerializableEvent.CreateEndTurn(boardQuery.PieceId));
-				CurrentScore = 13f;
+				CurrentScore = BehaviourScores.AbilityBuildUp;
 			}
 
 			// Cleared so a later turn must fetch or restore it again.
@@ -95,7 +95,7 @@ namespace Boardgame.BoardEntities.AI
 			this.events.Add(SerializableEvent.CreateRemoveEffectState(boardQuery.PieceId, EffectStateType.AbilityBuildUp));
 			this.events.Add(SerializableEvent.CreateUseAbility(boardQuery.PieceId, selectedAbility.abilityKey, cachedTargetTile, boardQuery.piece.gridPos.min));
 			this.events.Add(SerializableEvent.CreateEndTurn(boardQuery.PieceId));
-			CurrentScore = 13f;
+			CurrentScore = BehaviourScores.AbilityBuildUp;
 		}
 
 		private bool TryFetchAbilityAndTarget(Board.BoardQuery boardQuery)
@@ -136,7 +136,7 @@ namespace Boardgame.BoardEntities.AI
 
 			this.events.Add(SerializableEvent.CreateAbilityBuildUp(boardQuery.piece.networkID));
 			this.events.Add(SerializableEvent.CreateEndTurn(boardQuery.piece.networkID));
-			CurrentScore = 13f;
+			CurrentScore = BehaviourScores.AbilityBuildUp;
 			return true;
 		}
 	}

@@ -90,7 +90,7 @@ namespace Boardgame.BoardEntities.AI
                           piece.gridPos.min,
                           piece.gridPos.min)
                       );
-                      CurrentScore = 20f;  
+                      CurrentScore = BehaviourScores.AbsorbCorruption;  
                       return;
                     }
                 }
@@ -142,7 +142,7 @@ namespace Boardgame.BoardEntities.AI
                         // a chosen tile may be out of reach this turn.
                         MoveResult moveResult = MoveTowardsTile(boardQuery, piece.gridPos, new TileRect(currentBest),
                             piece.GetMoveRange(), out target, bm);
-                        CurrentScore = 20f;
+                        CurrentScore = BehaviourScores.AbsorbCorruption;
                         if (moveResult == MoveResult.Success)
                         {
                             events.Add(SerializableEvent.CreateAbilityBuildUp(piece.networkID));
@@ -287,7 +287,7 @@ namespace Boardgame.BoardEntities.AI
                         targetPoint,
                         piece.gridPos.min
                     ));
-                    CurrentScore = 20f;
+                    CurrentScore = BehaviourScores.AbsorbCorruption;
                 }
             }
             else
@@ -302,7 +302,7 @@ namespace Boardgame.BoardEntities.AI
                     TileRect target;
                     MoveResult moveResult = MoveTowardsTile(boardQuery, piece.gridPos, new TileRect(currentBest),
                       piece.GetMoveRange(), out target, bm);
-                    CurrentScore = 20f;
+                    CurrentScore = BehaviourScores.AbsorbCorruption;
                     
                     if (moveResult == MoveResult.Success)
                     {
@@ -332,7 +332,7 @@ namespace Boardgame.BoardEntities.AI
                       );
 
                       events.Add(new SerializableEventEndTurn(piece.networkID));
-                      CurrentScore = 20f;
+                      CurrentScore = BehaviourScores.AbsorbCorruption;
                     }
                     else if (moveResult == MoveResult.Partial)
                     {
@@ -379,7 +379,7 @@ namespace Boardgame.BoardEntities.AI
                             piece.gridPos.min)
                         );
                     }
-                    CurrentScore = 20f;
+                    CurrentScore = BehaviourScores.AbsorbCorruption;
                 }
             }
         }
@@ -443,7 +443,7 @@ namespace Boardgame.BoardEntities.AI
 
                 MoveResult moveResult = MoveTowardsTile(boardQuery, piece.gridPos, new TileRect(currentBest),
                     piece.GetMoveRange(), out target, bm);
-                CurrentScore = 20f;
+                CurrentScore = BehaviourScores.AbsorbCorruption;
                 
                 if (moveResult == MoveResult.Success)
                 {
@@ -455,7 +455,7 @@ namespace Boardgame.BoardEntities.AI
                         target.min)
                     );
                     events.Add(new SerializableEventEndTurn(piece.networkID));
-                    CurrentScore = 20f;
+                    CurrentScore = BehaviourScores.AbsorbCorruption;
                 }
             }
         }

@@ -135,7 +135,7 @@ namespace Boardgame.BoardEntities.AI
                     boardPiece.GetMoveRange(),  out TileRect _, boardModel);
                 // Remembers the flee tile as a patrol target for the next round.
                 boardPiece.pieceAI?.memory.SetPatrolTargetTile(fleeTilePosition, pieceAndTurnController.CurrentRound+1);
-                CurrentScore = 99;
+                CurrentScore = BehaviourScores.AvoidElvenKingAttacks;
             }
         }
     }

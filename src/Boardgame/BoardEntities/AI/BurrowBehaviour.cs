@@ -39,7 +39,7 @@ namespace Boardgame.BoardEntities.AI
                 if (roundsWithBerserk > cooldown)
                 {
                     roundsWithBerserk = 1;
-                    CurrentScore = 8;
+                    CurrentScore = BehaviourScores.Burrow;
                     // The burrow starts and ends on the current tile.
                     events.Add(SerializableEvent.CreateBurrow(boardQuery.piece.networkID, boardQuery.piece.gridPos.min, boardQuery.piece.gridPos.min, -1, DataKeys.BoardPieceId.None));
                     events.Add(new SerializableEventEndTurn());

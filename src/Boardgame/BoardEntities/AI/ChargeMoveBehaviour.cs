@@ -42,7 +42,7 @@ namespace Boardgame.BoardEntities.AI
                     thisPiece.GetMoveRange(), true, boardModel) == MoveResult.Success
                 && boardModel.CanSeeTile(thisPiece, from, attackTarget.piece.gridPos))
             {
-                CurrentScore = 4;
+                CurrentScore = BehaviourScores.ChargeMove;
                 events.Add(SerializableEvent.CreateUseAbility(thisPiece.networkID, chargeMoveAbility,
                     attackTarget.piece.gridPos.min, temp.min));
                 return;
@@ -62,14 +62,14 @@ namespace Boardgame.BoardEntities.AI
                 else if (moveResult == MoveResult.Partial)
                 {
                     Logger.Log("Cannot reach my target this round");
-                    CurrentScore = 4;
+                    CurrentScore = BehaviourScores.ChargeMove;
                     return;
                 }
             }
 
             Logger.LogAbility("Using ability: ", chargeMoveAbility);
             
-            CurrentScore = 4;
+            CurrentScore = BehaviourScores.ChargeMove;
         }
     }
 }

@@ -55,7 +55,7 @@ namespace Boardgame.BoardEntities.AI
 			TryEndTurnAfterAttack(piece);
 			// Scores 12, above the 4 used by the teleport and heal behaviours, but only on the
 			// path that emits the attack.
-			CurrentScore = 12;
+			CurrentScore = BehaviourScores.EarthShatter;
 		}
 	}
 }

@@ -239,7 +239,7 @@ namespace Boardgame.BoardEntities.AI
 
             Logger.LogAbility("Using ability: ", plantAbilityKey);
 
-            this.CurrentScore = 14;
+            this.CurrentScore = BehaviourScores.ExplosiveOrb;
         }
 
         /// <summary>

@@ -35,7 +35,7 @@ namespace Boardgame.BoardEntities.AI
                 this.MoveTowardsTile(boardQuery, boardQuery.piece.gridPos, piece.gridPos.GetMoveTo(targetPos), piece.GetMoveRange(), out TileRect moveTo, boardModel);
             }
 
-            this.CurrentScore = 16;
+            this.CurrentScore = BehaviourScores.Flee;
         }
     }
 }

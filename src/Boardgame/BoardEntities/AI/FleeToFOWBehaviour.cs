@@ -58,7 +58,7 @@ namespace Boardgame.BoardEntities.AI
 
             // The score is set whenever fleeing was triggered, even if no tile was found and the
             // piece stays still.
-            CurrentScore = 18;
+            CurrentScore = BehaviourScores.FleeToFOW;
         }
 
         // Tries to find a tile the piece can reach that is not visible for players

@@ -31,7 +31,7 @@ namespace Boardgame.BoardEntities.AI
                 return;
             }
 
-            this.CurrentScore = 18;
+            this.CurrentScore = BehaviourScores.FleeToFOWAndBurrow;
             
             Piece piece = boardQuery.piece;
 

@@ -49,7 +49,7 @@ namespace Boardgame.BoardEntities.AI
             if (boardQuery.pieceMemory.GuardPostCounter >= NUMBER_OF_ACTIONS_OUTSIDE_GUARDPOST)
             {
                 MoveTowardsTile(boardQuery, boardQuery.piece.gridPos, new TileRect(boardQuery.pieceMemory.GuardPostTile), boardQuery.piece.GetMoveRange(), out TileRect _, boardModel);
-                CurrentScore = 6;
+                CurrentScore = BehaviourScores.GoBackToGuardPost;
             }
         }
     }

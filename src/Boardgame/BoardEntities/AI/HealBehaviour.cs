@@ -37,7 +37,7 @@ namespace Boardgame.BoardEntities.AI
                     // The potion is spent during planning, before the heal event is processed.
                     boardQuery.piece.SetStatAbsoluteValue(Stats.Type.HealthPotion, hasPotion - 1);
                     events.Add(SerializableEvent.CreateUseAbility(boardQuery.piece.networkID, healAbility, boardQuery.piece.gridPos.min, boardQuery.piece.gridPos.min));
-                    CurrentScore = 15;
+                    CurrentScore = BehaviourScores.Heal;
                 }
             }
         }

@@ -208,7 +208,7 @@ namespace Boardgame.BoardEntities.AI
                     Logger.Log("Standing in correct range ");
                     // A successful reposition returns 3 without adding any events here. Staying in
                     // range also gets -1, so the score comes from this move step alone.
-                    CurrentScore = 3f;
+                    CurrentScore = BehaviourScores.KeepDistance;
                     return;
                 }
                 Logger.Log("Cannot move to a good spot, abort!");

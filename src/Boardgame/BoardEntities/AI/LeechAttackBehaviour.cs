@@ -58,7 +58,7 @@ namespace Boardgame.BoardEntities.AI
             events.Add(end_turn);
             // Score 9 puts leeching above ranged repositioning (3) and a plain javelin throw (4),
             // but below a javelin charge-up (13).
-            CurrentScore = 9f;
+            CurrentScore = BehaviourScores.LeechAttack;
         }
     }
 }

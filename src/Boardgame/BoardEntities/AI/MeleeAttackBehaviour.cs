@@ -65,7 +65,7 @@ namespace Boardgame.BoardEntities.AI
                     // MoveTowardsAdjacentTile queued and adds no attack.
                     case MoveResult.Partial:
                         Logger.Log("Cannot reach my target this round");
-                        CurrentScore = 3;
+                        CurrentScore = BehaviourScores.MeleeAttack;
                         return;
                     case MoveResult.Success:
                         newMovePos = currentTargetMovePos;
@@ -123,7 +123,7 @@ namespace Boardgame.BoardEntities.AI
             TryEndTurnAfterAttack(boardQuery.piece);
             
             // Modify action plan score
-            CurrentScore = 3;
+            CurrentScore = BehaviourScores.MeleeAttack;
         }
     }
 }

@@ -34,7 +34,7 @@ namespace Boardgame.BoardEntities.AI
                 Logger.LogAttackTarget("Patrol towards target: ", in attackTarget);
                 PatrolTowards(boardQuery, attackTarget.piece.gridPos, boardModel);
                 boardQuery.pieceMemory.ClearPatrolTargetTile();
-                CurrentScore = 1;
+                CurrentScore = BehaviourScores.Patrol;
             }
             else if (portalToGoThrough != TileRect.Invalid)
             {
@@ -96,7 +96,7 @@ namespace Boardgame.BoardEntities.AI
         {
             if (MoveTowardsTile(boardQuery, boardQuery.piece.gridPos, destination, boardQuery.piece.GetMoveRange(), out _, boardModel, false) != MoveResult.Invalid)
             {
-                CurrentScore = 1;
+                CurrentScore = BehaviourScores.Patrol;
                 return;
             }
 

@@ -199,7 +199,7 @@ namespace Boardgame.BoardEntities.AI {
 					Logger.Log("Cannot move to a good spot, abort!");
 					// Returns true with a low score: the move is still used, but no attack is
 					// queued because the end tile is out of range.
-					CurrentScore = 2f;
+					CurrentScore = BehaviourScores.RangedAttackMovement;
 					return true;
 				}
 			}

@@ -73,7 +73,7 @@ namespace Boardgame.BoardEntities.AI
                         if (innerTileWalkDistance <= ability.maxRange &&
                             innerTileWalkDistance >= ability.minRange)
                         {
-                            CurrentScore = 20f;
+                            CurrentScore = BehaviourScores.ReptileArcher;
                             events.Add(SerializableEvent.CreateUseAbility(piece.networkID, AbilityKey.Barrage, target.gridPos.min, piece.gridPos.min));
                             TryEndTurnAfterAttack(piece);
                         }
@@ -84,7 +84,7 @@ namespace Boardgame.BoardEntities.AI
                             var keepDistanceTile = TryKeepDistance(boardQuery, pieceAndTurnController, boardNodes, target, ability.maxRange, ability.minRange);
                             if (keepDistanceTile != IntPoint2D.Invalid)
                             {
-                                CurrentScore = 20f;
+                                CurrentScore = BehaviourScores.ReptileArcher;
                                 events.Add(SerializableEvent.CreateUseAbility(piece.networkID, AbilityKey.Barrage, target.gridPos.min, keepDistanceTile));
                                 TryEndTurnAfterAttack(piece);
                             }
@@ -94,7 +94,7 @@ namespace Boardgame.BoardEntities.AI
                                 // farther than minRange; when too close it plans nothing.
                                 if (innerTileWalkDistance > ability.minRange)
                                 {
-                                    CurrentScore = 20f;
+                                    CurrentScore = BehaviourScores.ReptileArcher;
                                     MoveTowardsTile(boardQuery, piece.gridPos, target.gridPos, piece.GetMoveRange(), out _, boardNodes, false, false);
                                     events.Add(SerializableEvent.CreateEndAction(piece.networkID));
                                 }
@@ -105,7 +105,7 @@ namespace Boardgame.BoardEntities.AI
                     {
                         MoveTowardsTile(boardQuery, piece.gridPos, target.gridPos, piece.GetMoveRange(), out _, boardNodes, false, false);
                         events.Add(SerializableEvent.CreateEndAction(piece.networkID));
-                        CurrentScore = 20f;
+                        CurrentScore = BehaviourScores.ReptileArcher;
                     }
                 }
                 // Decide to attempt Leap
@@ -132,13 +132,13 @@ namespace Boardgame.BoardEntities.AI
                             events.Add(SerializableEvent.CreateUseAbility(piece.networkID, AbilityKey.Leap, innerTile, piece.gridPos.min));
                             TryEndTurnAfterAttack(piece);
                         }
-                        CurrentScore = 20f;
+                        CurrentScore = BehaviourScores.ReptileArcher;
                     }
                     else
                     {
                         MoveTowardsTile(boardQuery, piece.gridPos, target.gridPos, piece.GetMoveRange(), out var result, boardNodes, false, false);
                         events.Add(SerializableEvent.CreateEndAction(piece.networkID));
-                        CurrentScore = 20f;
+                        CurrentScore = BehaviourScores.ReptileArcher;
                     }
                 }
             }
@@ -169,13 +169,13 @@ namespace Boardgame.BoardEntities.AI
                             events.Add(SerializableEvent.CreateUseAbility(piece.networkID, AbilityKey.Leap, innerTile, piece.gridPos.min));
                             TryEndTurnAfterAttack(piece);
                         }
-                        CurrentScore = 20f;
+                        CurrentScore = BehaviourScores.ReptileArcher;
                     }
                     else
                     {
                         MoveTowardsTile(boardQuery, piece.gridPos, target.gridPos, piece.GetMoveRange(), out var result, boardNodes, false, false);
                         events.Add(SerializableEvent.CreateEndAction(piece.networkID));
-                        CurrentScore = 20f;
+                        CurrentScore = BehaviourScores.ReptileArcher;
                     }
                 }
                 // Decide to attempt poison
@@ -192,7 +192,7 @@ namespace Boardgame.BoardEntities.AI
                         if (walkDistanceFromTarget <= ability.maxRange &&
                             walkDistanceFromTarget >= ability.minRange)
                         {
-                            CurrentScore = 20f;
+                            CurrentScore = BehaviourScores.ReptileArcher;
                             events.Add(SerializableEvent.CreateUseAbility(piece.networkID, AbilityKey.Barrage, target.gridPos.min, piece.gridPos.min));
                             TryEndTurnAfterAttack(piece);
                         }
@@ -201,7 +201,7 @@ namespace Boardgame.BoardEntities.AI
                             var keepDistanceTile = TryKeepDistance(boardQuery, pieceAndTurnController, boardNodes, target, ability.maxRange, ability.minRange);
                             if (keepDistanceTile != IntPoint2D.Invalid)
                             {
-                                CurrentScore = 20f;
+                                CurrentScore = BehaviourScores.ReptileArcher;
                                 events.Add(SerializableEvent.CreateUseAbility(piece.networkID, AbilityKey.Barrage, target.gridPos.min, keepDistanceTile));
                                 TryEndTurnAfterAttack(piece);
                             }
@@ -209,7 +209,7 @@ namespace Boardgame.BoardEntities.AI
                             {
                                 if (walkDistanceFromTarget > ability.minRange)
                                 {
-                                    CurrentScore = 20f;
+                                    CurrentScore = BehaviourScores.ReptileArcher;
                                     MoveTowardsTile(boardQuery, piece.gridPos, target.gridPos, piece.GetMoveRange(), out var result, boardNodes, false, false);
                                     events.Add(SerializableEvent.CreateEndAction(piece.networkID));
                                 }
@@ -220,7 +220,7 @@ namespace Boardgame.BoardEntities.AI
                     {
                         MoveTowardsTile(boardQuery, piece.gridPos, target.gridPos, piece.GetMoveRange(), out var result, boardNodes, false, false);
                         events.Add(SerializableEvent.CreateEndAction(piece.networkID));
-                        CurrentScore = 20f;
+                        CurrentScore = BehaviourScores.ReptileArcher;
                     }
                 }
             }

@@ -54,7 +54,7 @@ namespace Boardgame.BoardEntities.AI
 
             // We heal a little or we summon.
             events.Add(SerializableEvent.CreateEndTurn(boardQuery.piece.networkID));
-            CurrentScore = 8;
+            CurrentScore = BehaviourScores.SandPile;
         }
 
     }

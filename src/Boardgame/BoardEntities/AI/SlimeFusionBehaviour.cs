@@ -120,7 +120,7 @@ namespace Boardgame.BoardEntities.AI
             // The fusion event carries the partner's tile and the tile this slime walks to.
             events.Add(SerializableEvent.CreateSlimeFusion(boardQuery.piece.networkID,
                 closestSlime.gridPos.min, moveTo));
-            CurrentScore = 8;
+            CurrentScore = BehaviourScores.SlimeFusion;
             
         }
     }

@@ -46,7 +46,7 @@ namespace Boardgame.BoardEntities.AI
 
 			Logger.LogAbility("Spawning a new piece using ability: ", selectedAbilityKey);
 			Logger.LogIntPoint("Spawning a new piece on tile: ", freeTileToSpawnOn.min);
-			CurrentScore = 11f;
+			CurrentScore = BehaviourScores.SpawnPiece;
 			events.Add(SerializableEvent.CreateUseAbility(boardQuery.piece.networkID, selectedAbilityKey, freeTileToSpawnOn.min, myPos));
 			TryEndTurnAfterAttack(boardQuery.piece);
 		}

@@ -134,7 +134,7 @@ namespace Boardgame.BoardEntities.AI
 
             distanceHMap.GetSteps(piecePostion_.min.x, piecePostion_.min.y);
             // Fixed score used to rank this plan against other behaviours.
-            CurrentScore = 10f;
+            CurrentScore = BehaviourScores.SupportUnit;
         }
     }
 }

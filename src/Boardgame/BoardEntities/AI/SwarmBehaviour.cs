@@ -87,7 +87,7 @@ namespace Boardgame.BoardEntities.AI
                 if(movementStatus != MoveResult.Invalid)
                 {
                     Logger.LogIntPoint("Needs to move towards target", closest_nest.gridPos.min);
-                    CurrentScore = 5f;
+                    CurrentScore = BehaviourScores.Swarm;
                 }
             }
         }

@@ -66,7 +66,7 @@ namespace Boardgame.BoardEntities.AI
             events.Add(new SerializableEventEndTurn(boardQuery.PieceId));
 
             // High score, so the frenzy takes priority over ordinary actions.
-            CurrentScore = 12f;
+            CurrentScore = BehaviourScores.VerminFrenzy;
         }
 
     }
