@@ -127,17 +127,16 @@ namespace Boardgame.BoardEntities.AI
                 List<Piece> playerPieces = pieceAndTurnController.GetPlayerPieces();
                 BoardModel bm = boardModel;
 
-                // This is a fresh heat map that uses the shared level factory. The local factory
-                // variable hides the static field.
+                // This is a fresh heat map that uses the shared level factory.
                 HeatMap heatMap = bm.CreateHeatMap();
-                HeatMapFactory factory = bm.levelHeatMaps.HeatMapFactory;
+                HeatMapFactory levelFactory = bm.levelHeatMaps.HeatMapFactory;
 
-                factory.AttachTo(heatMap, HeatMapFactory.PieceLookupType.AllPieces);
+                levelFactory.AttachTo(heatMap, HeatMapFactory.PieceLookupType.AllPieces);
                 for (int i = 0, n = playerPieces.Count; i < n; i++)
                 {
-                    factory.AddHotSpot(playerPieces[i].gridPos);
+                    levelFactory.AddHotSpot(playerPieces[i].gridPos);
                 }
-                factory.UpdateMoveMap(bm.tileSet, maxRange, attackPiece.Team, false, true);
+                levelFactory.UpdateMoveMap(bm.tileSet, maxRange, attackPiece.Team, false, true);
 
                 IntPoint2D furthestPos = IntPoint2D.Invalid;
 
