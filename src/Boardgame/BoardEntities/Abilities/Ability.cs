@@ -805,10 +805,10 @@ namespace Boardgame.BoardEntities.Abilities
             VisibilityCalculator visibilityCalculator = new VisibilityCalculator();
             MoveSet moveSet = new MoveSet(piece.gridPos);
 
-            // This local hides the serialized minRange field, which is used only for enemy
+            // The serialized minRange field is used only for enemy
             // spacing. Targeting here always starts at 1, or at 0 when the ability can target
             // self.
-            int minRange = 1;
+            int targetMinRange = 1;
             if (useMoveRange)
             {
                 // This overwrites the serialized maxRange field rather than a local copy. Every
@@ -819,7 +819,7 @@ namespace Boardgame.BoardEntities.Abilities
 
             if (this.mayTargetSelf)
             {
-                minRange = 0;
+                targetMinRange = 0;
             }
             // A downed piece that cannot use this ability gets an empty move set and so has no
             // valid tiles.
@@ -948,7 +948,7 @@ namespace Boardgame.BoardEntities.Abilities
                                 {
                                     int distance = visibilityCalculator.GetViewDistance(point);
 
-                                    if (distance >= minRange && distance <= this.maxRange)
+                                    if (distance >= targetMinRange && distance <= this.maxRange)
                                     {
                                         // An unconfused piece on the caster's own team becomes an
                                         // Interact action, and only if it is not interactable or
