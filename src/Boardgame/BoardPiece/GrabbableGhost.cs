@@ -422,17 +422,16 @@ namespace Boardgame.BoardPiece
             }
 
             /// <summary>
-            /// The parameter hides the component's own transform; only the passed transform is
-            /// turned.
+            /// Only the passed transform is turned.
             /// </summary>
-            private void FaceCamera(Transform transform)
+            private void FaceCamera(Transform faceTransform)
             {
                 /*
                  *  This code can be used to make the ghost look at the player's camera
                  */
                 if (Prototyping.RG.ActiveCamera != null)
                 {
-                    transform.forward = (Prototyping.RG.ActiveCamera.transform.position - transform.position);
+                    faceTransform.forward = (Prototyping.RG.ActiveCamera.transform.position - faceTransform.position);
                 }
             }
 
