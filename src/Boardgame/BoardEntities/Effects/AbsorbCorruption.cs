@@ -29,7 +29,7 @@ namespace Boardgame.BoardEntities.Effects
         {
             // VFX are parented under the level assets so their local positions match board tile
             // positions.
-            Transform transform = Find.ChildTransformByName(this, "/LevelAssets");
+            Transform levelAssets = Find.ChildTransformByName(this, "/LevelAssets");
 
             var mainSeq = new SequentialSequence();
             var particlesSequence = new ParallelSequence();
@@ -42,8 +42,8 @@ namespace Boardgame.BoardEntities.Effects
             var projectile = new LambdaSequenceNode(() => {
                 Transform shootTransform = abilityContext.attacker.pieceAssets.shootTransform;
 
-                Vector3 localFrom = transform.InverseTransformPoint(shootTransform.position);
-                var pooledVFX = GameObjectPool.Instance.AquireGameObject(VFXRegistry.Instance.GetVFX(impactID), transform);
+                Vector3 localFrom = levelAssets.InverseTransformPoint(shootTransform.position);
+                var pooledVFX = GameObjectPool.Instance.AquireGameObject(VFXRegistry.Instance.GetVFX(impactID), levelAssets);
                 pooledVFX.gameObject.transform.localPosition = localFrom;
 
                 foreach (ParticleSystem particleSystem in pooledVFX.gameObject.GetComponentsInChildren<ParticleSystem>())
@@ -75,7 +75,7 @@ namespace Boardgame.BoardEntities.Effects
 
                 var particle = new LambdaSequenceNode(() => {
 
-                    var pooledVFX = GameObjectPool.Instance.AquireGameObject(VFXRegistry.Instance.GetVFX(vfxId).gameObject, transform);
+                    var pooledVFX = GameObjectPool.Instance.AquireGameObject(VFXRegistry.Instance.GetVFX(vfxId).gameObject, levelAssets);
                     GameObjectPool.Instance.ReleaseAfterTime(pooledVFX, projectileTime + 3);
                     pooledVFX.gameObject.transform.localPosition = bm.GetLocalPosForTile(tile);
                     Find.ComponentOnGameObject<ParticleSystem>(this, pooledVFX.gameObject).Play();
