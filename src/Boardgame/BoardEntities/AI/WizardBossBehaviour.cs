@@ -679,18 +679,18 @@ namespace Boardgame.BoardEntities.AI
 
         internal static void SpawnVFX(DataKeys.VFXId vfx, Vector3 pos)
         {
-            PooledGameObject gameObject =
+            PooledGameObject pooledVfx =
                 StartupSingleInstanceBehaviour<GameObjectPool>.Instance.AquireGameObject(
                     VFXRegistry.Instance.GetVFX(vfx), null, "");
-            gameObject.gameObject.transform.position = pos;
-            foreach (var ps in gameObject.gameObject.GetComponentsInChildren<ParticleSystem>())
+            pooledVfx.gameObject.transform.position = pos;
+            foreach (var ps in pooledVfx.gameObject.GetComponentsInChildren<ParticleSystem>())
             {
                 ps.Play();
             }
 
             // The pooled object goes back to the pool once its effects finish, so callers must not
             // hold onto it.
-            StartupSingleInstanceBehaviour<GameObjectPool>.Instance.ReleaseGameObjectWhenFinished(gameObject);
+            StartupSingleInstanceBehaviour<GameObjectPool>.Instance.ReleaseGameObjectWhenFinished(pooledVfx);
         }
     }
 }
