@@ -266,9 +266,9 @@ namespace Boardgame.BoardEntities.AI
             if (thresholdBetweenZeroAndOne == 1f) //Always pass if probabilty is tag to 100%
                 return true;
         
-            float val = rnd.Value;
-            Logger.LogTryPassRandom(val, thresholdBetweenZeroAndOne);
-            return val < thresholdBetweenZeroAndOne;
+            float roll = rnd.Value;
+            Logger.LogTryPassRandom(roll, thresholdBetweenZeroAndOne);
+            return roll < thresholdBetweenZeroAndOne;
         }
 
         protected bool HasAbilityWithAttributes(Piece p, Ability.AbilityAttribute attribute)

@@ -111,7 +111,7 @@ namespace Boardgame.BoardEntities.AI
             // destination.
             moveTiles.ForEachMove(delegate(IntPoint2D tile, ActionType action, int dist)
             {
-                float val = heatMap.GetHeatValue(tile);
+                float tileScore = heatMap.GetHeatValue(tile);
 
                 int newX = -1;
                 // Distance here is the larger of the two axis offsets, measured from the piece's
@@ -131,7 +131,7 @@ namespace Boardgame.BoardEntities.AI
                 // - 1) * 0.25 = 0.5.
                 if(newX >= minRange && newX <= maxRange)
                 {
-                    val += (newX - minRange) * 0.25f; //Magic number, optimizing is fun
+                    tileScore += (newX - minRange) * 0.25f; //Magic number, optimizing is fun
                 }
 
                 
@@ -155,17 +155,17 @@ namespace Boardgame.BoardEntities.AI
 
                 if(bm.GetTileEffectState(tile).HasActiveLayers(currentRound))
                 {
-                    val -= 2; //Let's not end up on bad tiles. @magicNumbers
+                    tileScore -= 2; //Let's not end up on bad tiles. @magicNumbers
                 }
                 
-                val += healScore + damageScore;
+                tileScore += healScore + damageScore;
                 // Strict greater-than with a start of 0 means a tile scoring 0 or less is never
                 // chosen, leaving furthestPos Invalid.
-                if(val > currentHighest)
+                if(tileScore > currentHighest)
                 {
                     endsUpOnTileEffect = bm.GetTileEffectState(tile).HasActiveLayers(currentRound);
                     furthestPos = tile;
-                    currentHighest = val;
+                    currentHighest = tileScore;
                 }
                 
 				// Reset per tile because the delegates accumulate into captured locals shared
