@@ -750,17 +750,17 @@ namespace Boardgame.AIDirector
 
             zones.Sort(delegate (SpawnZone x, SpawnZone y)
             {
-                var q = x.GetMinTileWorldPos(boardModel) - playerBlob.GetWorldPosition();
-                var qq = y.GetMinTileWorldPos(boardModel) - playerBlob.GetWorldPosition();
+                var offsetToX = x.GetMinTileWorldPos(boardModel) - playerBlob.GetWorldPosition();
+                var offsetToY = y.GetMinTileWorldPos(boardModel) - playerBlob.GetWorldPosition();
 
-                var w = q.sqrMagnitude;
-                var ww = qq.sqrMagnitude;
+                var sqrDistanceToX = offsetToX.sqrMagnitude;
+                var sqrDistanceToY = offsetToY.sqrMagnitude;
 
-                if (w < ww)
+                if (sqrDistanceToX < sqrDistanceToY)
                 {
                     return -1;
                 }
-                else if (w > ww)
+                else if (sqrDistanceToX > sqrDistanceToY)
                 {
                     return 1;
                 }
