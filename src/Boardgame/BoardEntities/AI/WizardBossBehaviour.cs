@@ -601,7 +601,7 @@ namespace Boardgame.BoardEntities.AI
 
             seq.AddSequence(new LambdaSequenceNode(() =>
             {
-                NonVRCameraHighlight.RunCameraHighlight(wizard.GameObject.transform.position, wizardLaughTime, (float)20, wizardMovementSpeed, animationDelay: 1, leanTweenType: LeanTweenType.easeInOutSine);
+                NonVRCameraHighlight.RunCameraHighlight(wizard.GameObject.transform.position, wizardLaughTime, 20f, wizardMovementSpeed, animationDelay: 1, leanTweenType: LeanTweenType.easeInOutSine);
                 StartupSingleInstanceBehaviour<GameObjectPool>.Instance.ReleaseGameObject(movementEffect);
             }));
 
@@ -609,7 +609,7 @@ namespace Boardgame.BoardEntities.AI
             seq.AddSequence(new LambdaSequenceNode(waitBeforeLanding, () =>
             {
                 MotherbrainAudio.WizardBossLaugh(wizard.GameObject.transform, random.Next());
-                NonVRCameraHighlight.RunCameraHighlight(wizard.GameObject.transform.position, wizardMovementSpeed, rotate: 180, distance: 6, animationDelay: (float)0, leanTweenType: LeanTweenType.notUsed);
+                NonVRCameraHighlight.RunCameraHighlight(wizard.GameObject.transform.position, wizardMovementSpeed, rotate: 180, distance: 6, animationDelay: 0f, leanTweenType: LeanTweenType.notUsed);
             }));
 
             // play disappearance
