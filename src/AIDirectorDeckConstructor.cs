@@ -57,28 +57,27 @@ public static class AIDirectorDeckConstructor
         List<SpawnCategoryData> categories = getAllSpawnCategories(spawnCategoryProvider);
 
         //add all super heavies
-        List<SpawnCategoryData> superHeavies = new List<SpawnCategoryData>();
+        List<SpawnCategoryData> keyholderCandidates = new List<SpawnCategoryData>();
         for (int i = 0; i < categories.Count; i++)
         {
             SpawnCategoryData currCateogry = categories[i];
             if (currCateogry.IsSpawningEnabled && currCateogry.IsAllowedKeyholder && currCateogry.FirstAllowedLevelIndex <= floorIndex)
             {
-                // Super heavy and heavy go into one pool with equal chance per category, despite
-                // the list name.
+                // Super heavy and heavy go into one pool with equal chance per category.
                 if (currCateogry.EnemyWeight == EnemyWeight.SuperHeavy)
                 {
-                    superHeavies.Add(currCateogry);
+                    keyholderCandidates.Add(currCateogry);
                     continue;
                 }
 
                 if (currCateogry.EnemyWeight == EnemyWeight.Heavy)
                 {
-                    superHeavies.Add(currCateogry);
+                    keyholderCandidates.Add(currCateogry);
                 }
             }
         }
 
-        if (superHeavies.Count <= 0)
+        if (keyholderCandidates.Count <= 0)
         {
             for (int i = 0; i < categories.Count; i++)
             {
@@ -87,13 +86,13 @@ public static class AIDirectorDeckConstructor
                 {
                     if (currCateogry.EnemyWeight == EnemyWeight.Medium)
                     {
-                        superHeavies.Add(currCateogry);
+                        keyholderCandidates.Add(currCateogry);
                         continue;
                     }
 
                     if (currCateogry.EnemyWeight == EnemyWeight.Light)
                     {
-                        superHeavies.Add(currCateogry);
+                        keyholderCandidates.Add(currCateogry);
                     }
                 }
             }
@@ -103,7 +102,7 @@ public static class AIDirectorDeckConstructor
         
         // Nothing qualified at any weight, so GoblinRanger is the fixed fallback and the result is
         // never left without a piece.
-        if (superHeavies.Count <= 0)
+        if (keyholderCandidates.Count <= 0)
         {
             result.BoardPieceId = BoardPieceId.GoblinRanger;
             return result;
@@ -111,7 +110,7 @@ public static class AIDirectorDeckConstructor
 
         // Range is used as exclusive of its upper bound here, so every index from 0 to Count-1 is
         // valid.
-        result.BoardPieceId = superHeavies[rng.Range(0, superHeavies.Count)].BoardPieceId;
+        result.BoardPieceId = keyholderCandidates[rng.Range(0, keyholderCandidates.Count)].BoardPieceId;
         return result;
     }
 
