@@ -60,7 +60,7 @@ public abstract class PlayerFacingInfo : MonoBehaviour
 		base.gameObject.SetActive(doShow);
 	}
 
-	protected virtual void OnVisibilityChanged(bool flag)
+	protected virtual void OnVisibilityChanged(bool visible)
 	{
 	}
 
