@@ -191,7 +191,7 @@ public class PVPSession
         return 0;
     }
 
-    public static void AddScoreToTeam_OnlyForDamageUntilRefactor(Team teamTakingDamage, int damage)
+    public static void AddDamageScoreToTeam(Team teamTakingDamage, int damage)
     {
         s_instance?.AddScoreToTeam(teamTakingDamage, damage);
     }

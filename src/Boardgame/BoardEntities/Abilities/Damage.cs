@@ -878,7 +878,7 @@ namespace Boardgame.BoardEntities.Abilities
                     var damageApplied = baseDamage - targetArmourBeforeDamage;
                     damageApplied = Math.Clamp(damageApplied, 0, int.MaxValue);
                     int totalHealth = damageApplied < targetHealthBeforeDamage ? damageApplied : targetHealthBeforeDamage;
-                    PVPSession.AddScoreToTeam_OnlyForDamageUntilRefactor(target.piece.Team, totalHealth);
+                    PVPSession.AddDamageScoreToTeam(target.piece.Team, totalHealth);
                     Notification.ShowScore(target.piece, totalHealth, 0);
                 }
 
