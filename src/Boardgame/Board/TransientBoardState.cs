@@ -37,7 +37,7 @@ public struct TransientBoardState
 
 	public TileSet TileSet => tileSet;
 
-	public static Flag PieceToInt(Piece piece)
+	public static Flag PieceToFlag(Piece piece)
 	{
 		Flag flag = 0;
 		if (piece.IsPlayer())
@@ -195,7 +195,7 @@ public struct TransientBoardState
 			{
 				continue;
 			}
-			Flag pieceValue = PieceToInt(piece);
+			Flag pieceValue = PieceToFlag(piece);
 			if (piece.gridPos.IsOneByOne)
 			{
 				result.WritePieceToLookup(piece.gridPos.min, pieceValue);

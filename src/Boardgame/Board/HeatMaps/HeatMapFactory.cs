@@ -157,7 +157,7 @@ namespace Boardgame.Board.HeatMaps
 
             var door = piece;
 
-            var flag = TransientBoardState.PieceToInt(door);
+            var flag = TransientBoardState.PieceToFlag(door);
 
             foreach (var tile in door.gridPos.Points)
             {
@@ -176,7 +176,7 @@ namespace Boardgame.Board.HeatMaps
 
          foreach (var piece in pieceAndTurnController.Pieces(PieceAndTurnController.SearchPiece.All))
          {
-            var flag = TransientBoardState.PieceToInt(piece);
+            var flag = TransientBoardState.PieceToFlag(piece);
 
             foreach (var tile in piece.gridPos.Points)
             {
