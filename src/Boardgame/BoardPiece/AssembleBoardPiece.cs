@@ -376,105 +376,105 @@ namespace Boardgame.BoardPiece
         /// Fills the asset holder from tagged children. Missing mid, shoot, hand and head markers
         /// fall back to the mid marker, or to the wobble holder when the mid marker is missing too.
         /// </summary>
-        private PieceInternalAssets ConfigureInternalPieceAssets(PieceInternalAssets obj, BoardPieceContext ctx)
+        private PieceInternalAssets ConfigureInternalPieceAssets(PieceInternalAssets internalAssets, BoardPieceContext ctx)
         {   
-            obj.pv = ctx.pieceId;
-            obj.pieceType = ctx.pieceType;
+            internalAssets.pv = ctx.pieceId;
+            internalAssets.pieceType = ctx.pieceType;
 
-            obj.wobbleAnimator = tags.TryGetComponentOnTaggedGameObject<Animator>(BoardPieceTag.Tags.WobbleAnimator);
+            internalAssets.wobbleAnimator = tags.TryGetComponentOnTaggedGameObject<Animator>(BoardPieceTag.Tags.WobbleAnimator);
 
-            obj.midTransform = tags.TryGetComponentOnTaggedGameObject<Transform>(BoardPieceTag.Tags.CharacterMidMarker);
-            if (obj.midTransform == null)
+            internalAssets.midTransform = tags.TryGetComponentOnTaggedGameObject<Transform>(BoardPieceTag.Tags.CharacterMidMarker);
+            if (internalAssets.midTransform == null)
             {
                 // Needs a WobbleAnimator tag when there is no CharacterMidMarker tag, otherwise
                 // this throws.
-                obj.midTransform = ctx.wobbleHolder.transform;
+                internalAssets.midTransform = ctx.wobbleHolder.transform;
             }
 
-            obj.shootTransform = tags.TryGetComponentOnTaggedGameObject<Transform>(BoardPieceTag.Tags.CharacterShootMarker);
-            if (obj.shootTransform == null)
+            internalAssets.shootTransform = tags.TryGetComponentOnTaggedGameObject<Transform>(BoardPieceTag.Tags.CharacterShootMarker);
+            if (internalAssets.shootTransform == null)
             {
-                obj.shootTransform = obj.midTransform;
+                internalAssets.shootTransform = internalAssets.midTransform;
             }
             
             // A hero figure's animator takes priority over the AttackAnimator tag.
             if (ctx.heroSkinGameObject != null)
             {
-                obj.pieceAnimator = ctx.heroSkinGameObject.GetComponent<Animator>();
+                internalAssets.pieceAnimator = ctx.heroSkinGameObject.GetComponent<Animator>();
             }
             else
             {
-                obj.pieceAnimator = tags.TryGetComponentOnTaggedGameObject<Animator>(BoardPieceTag.Tags.AttackAnimator);
+                internalAssets.pieceAnimator = tags.TryGetComponentOnTaggedGameObject<Animator>(BoardPieceTag.Tags.AttackAnimator);
             }
 
-            if (obj.pieceAnimator != null)
+            if (internalAssets.pieceAnimator != null)
             {
-                obj.animEventHandler = obj.pieceAnimator.gameObject.GetComponent<AnimationEventHandler>();
+                internalAssets.animEventHandler = internalAssets.pieceAnimator.gameObject.GetComponent<AnimationEventHandler>();
             }
 
-            obj.attackHitParticles = tags.TryGetComponentOnTaggedGameObject<ParticleSystem>(BoardPieceTag.Tags.ParticleSystemAttack);
-            obj.criticalHitParticles = tags.TryGetComponentOnTaggedGameObject<ParticleSystem>(BoardPieceTag.Tags.ParticleSystemCrit);
+            internalAssets.attackHitParticles = tags.TryGetComponentOnTaggedGameObject<ParticleSystem>(BoardPieceTag.Tags.ParticleSystemAttack);
+            internalAssets.criticalHitParticles = tags.TryGetComponentOnTaggedGameObject<ParticleSystem>(BoardPieceTag.Tags.ParticleSystemCrit);
 
             if (ctx.baseplateGameObject != null)
             {
-                obj.basePlateMR = ctx.baseplateGameObject.GetComponent<MeshRenderer>();
-                obj.basePlateTransform = ctx.baseplateGameObject.transform;
+                internalAssets.basePlateMR = ctx.baseplateGameObject.GetComponent<MeshRenderer>();
+                internalAssets.basePlateTransform = ctx.baseplateGameObject.transform;
             }
             else
             {
-                obj.basePlateMR = tags.TryGetComponentOnTaggedGameObject<MeshRenderer>(BoardPieceTag.Tags.Baseplate);
-                obj.basePlateTransform = tags.TryGetComponentOnTaggedGameObject<Transform>(BoardPieceTag.Tags.Baseplate);
+                internalAssets.basePlateMR = tags.TryGetComponentOnTaggedGameObject<MeshRenderer>(BoardPieceTag.Tags.Baseplate);
+                internalAssets.basePlateTransform = tags.TryGetComponentOnTaggedGameObject<Transform>(BoardPieceTag.Tags.Baseplate);
             }
 
             // GetAllTagged always returns a list, possibly empty, so the branch below is never
             // taken from DoAssemble. Tagged objects without a Renderer are skipped.
             if (ctx.highlightRenderer != null)
             {
-                obj.bodyRenderers = new List<Renderer>();
+                internalAssets.bodyRenderers = new List<Renderer>();
                 for (int i = 0, len = ctx.highlightRenderer.Count; i < len; i++)
                 {
                     if(ctx.highlightRenderer[i].TryGetComponent<Renderer>(out Renderer renderer))
                     {
-                        obj.bodyRenderers.Add(renderer);
+                        internalAssets.bodyRenderers.Add(renderer);
                     }
                 }
             }
             else
             {
-                obj.bodyRenderers = tags.TryGetComponentsOnTaggedGameObject<Renderer>(BoardPieceTag.Tags.BodyRenderer);
-                foreach(Renderer r in obj.bodyRenderers)
+                internalAssets.bodyRenderers = tags.TryGetComponentsOnTaggedGameObject<Renderer>(BoardPieceTag.Tags.BodyRenderer);
+                foreach(Renderer r in internalAssets.bodyRenderers)
                 {
                     if(r != null)
                     {
-                        obj.bodyRenderers.Remove(r);
+                        internalAssets.bodyRenderers.Remove(r);
                     }
                 }
             }
 
-            obj.rightHandTransform = tags.TryGetComponentOnTaggedGameObject<Transform>(BoardPieceTag.Tags.RightHand);
-            if (obj.rightHandTransform == null)
+            internalAssets.rightHandTransform = tags.TryGetComponentOnTaggedGameObject<Transform>(BoardPieceTag.Tags.RightHand);
+            if (internalAssets.rightHandTransform == null)
             {
-                obj.rightHandTransform = obj.midTransform;
+                internalAssets.rightHandTransform = internalAssets.midTransform;
             }
 
-            obj.leftHandTransform = tags.TryGetComponentOnTaggedGameObject<Transform>(BoardPieceTag.Tags.LeftHand);
-            if (obj.leftHandTransform == null)
+            internalAssets.leftHandTransform = tags.TryGetComponentOnTaggedGameObject<Transform>(BoardPieceTag.Tags.LeftHand);
+            if (internalAssets.leftHandTransform == null)
             {
-                obj.leftHandTransform = obj.midTransform;
+                internalAssets.leftHandTransform = internalAssets.midTransform;
             }
 
-            obj.headTransform = tags.TryGetComponentOnTaggedGameObject<Transform>(BoardPieceTag.Tags.Head);
-            if (obj.headTransform == null)
+            internalAssets.headTransform = tags.TryGetComponentOnTaggedGameObject<Transform>(BoardPieceTag.Tags.Head);
+            if (internalAssets.headTransform == null)
             {
-                obj.headTransform = obj.midTransform;
+                internalAssets.headTransform = internalAssets.midTransform;
             }
 
-            obj.trail = tags.TryGetComponentOnTaggedGameObject<ParticleSystem>(BoardPieceTag.Tags.Trail);
+            internalAssets.trail = tags.TryGetComponentOnTaggedGameObject<ParticleSystem>(BoardPieceTag.Tags.Trail);
 
             // The info panel above the piece is parented to this same marker.
-            obj.characterHeightMarker = ctx.characterHeightMarker.transform;
+            internalAssets.characterHeightMarker = ctx.characterHeightMarker.transform;
 
-            return obj;
+            return internalAssets;
         }
 
         // Maintains a list of board piece components added to all boardpieces, and automatically calls OnAssembled on them.
