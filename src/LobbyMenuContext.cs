@@ -181,7 +181,7 @@ public class LobbyMenuContext : LobbyMenu.ILobbyMenuContext
 
     public void ShowBasement(bool show)
     {
-        // The basement background shows only while AR is off, whatever show says.
+        // The basement background shows only while AR is off, whatever is passed.
         gameContext.ShowBasementBackground(show && !gameContext.arController.IsAREnabled());
     }
 
@@ -193,7 +193,7 @@ public class LobbyMenuContext : LobbyMenu.ILobbyMenuContext
     public void SetAREnabled(bool enabled, LobbyMenuController lobbyMenuController)
     {
         gameContext.arController.LobbyMenuController = lobbyMenuController;
-        // A true enabled takes effect only when AR is currently off; if AR is already on, the call
+        // Enabling takes effect only when AR is currently off; if AR is already on, the call
         // turns it off.
         var enableAR = enabled && !gameContext.arController.IsAREnabled();
         this.gameContext.arController.SetAREnabled(enableAR);

@@ -301,7 +301,7 @@ namespace Boardgame.Ui.LobbyMenu
             private bool isBasementShowing = false;
             public void ShowBasement(bool show)
             {
-                // Sets true whatever show is, so IsBasementShowing becomes true after the
+                // Sets true whatever is passed, so IsBasementShowing becomes true after the
                 // first call and stays so.
                 isBasementShowing = true;
             }
