@@ -9,9 +9,9 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// One desktop Player process started against the web services stand-in (in this process, on a free loopback port):
+    /// One desktop Player process (in real time) started against the web services stand-in (in this process, on a free loopback port):
     /// its data has a newer released version and one news page, the example mod is installed, and the player has played
-    /// before (so unread news pops up in the lobby). The script saves the log and unlocks an achievement by name.
+    /// before (so unread news pops up in the lobby). Once the lobby shows the news, the script saves the log and unlocks an achievement by name.
     /// </summary>
     public sealed class ServicesRun : IDisposable
     {
@@ -36,7 +36,7 @@ namespace Game.Tests
             var mods = Directory.CreateDirectory(Path.Combine(persistent, "DemeoMods")).FullName;
             File.Copy(Path.Combine(AppContext.BaseDirectory, "ExampleMod.dll"), Path.Combine(mods, "ExampleMod.dll"));
 
-            var start = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Player.dll")}\" -nonvr")
+            var start = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Player.dll")}\" -nonvr --realtime")
             {
                 RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
                 WorkingDirectory = AppContext.BaseDirectory,
@@ -46,7 +46,7 @@ namespace Game.Tests
             using var player = Process.Start(start);
             var output = player.StandardOutput.ReadToEndAsync();
             var errors = player.StandardError.ReadToEndAsync();
-            player.StandardInput.Write("!wait 300\nsaveLog\n!wait 120\nachievementUnlock Miser\n!wait 30\n");
+            player.StandardInput.Write("!until game state: MenuState\n!until newsFlashView/bodyText\nsaveLog\n!wait 120\nachievementUnlock Miser\n!wait 30\n");
             player.StandardInput.Close();
             if (!player.WaitForExit(180_000)) player.Kill(true);
             Log = output.Result + errors.Result;
