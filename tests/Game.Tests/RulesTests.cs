@@ -159,6 +159,39 @@ namespace Game.Tests
             Assert.Equal(10 - 3, rat.GetHealth());
         }
 
+        // A client that sees every tile, and a tile effects view with no art (the layers' prefabs are absent here).
+        private class EveryTileSeen : ITileVisibilityChecker, ITileEffectsView
+        {
+            public bool IsVisibleInFogOfWar(int x, int y, bool ignoreDarkness = false) => true;
+            public bool IsVisibleInFogOfWar(TileRect tileRect, bool ignoreDarkness = false) => true;
+            public void AddLayer(IntPoint2D tile, TileEffect type) { }
+            public void Clear() { }
+            public void HideTile(IntPoint2D tile, TileEffect type) { }
+            public void RemoveLayer(IntPoint2D tile, TileEffect type) { }
+            public void ShowTile(IntPoint2D tile, TileEffect type) { }
+        }
+
+        [Fact]
+        public void SyncedRevealUnderFogTileInSightIsRevealed()
+        {
+            // The master's tile effects (TileEffectsModel.SerializeTo): one tile, (2, 3), holding only the
+            // reveal-under-fog layer, reaching a client that does not track that tile yet and sees it.
+            var context = NewBoard(6);
+            var client = new EveryTileSeen();
+            var model = new TileEffectsModel(context.pieceAndTurnController, context.boardModel, client, client);
+            var stream = new System.IO.MemoryStream();
+            var writer = new System.IO.BinaryWriter(stream);
+            writer.Write(1); writer.Write(2); writer.Write(3);
+            for (int i = 0; i < 12; i++)
+                writer.Write((byte)(i == (int)TileEffect.WizardBossRevealFOW ? 1 : 0));
+
+            model.DeserializeFrom(new System.IO.BinaryReader(new System.IO.MemoryStream(stream.ToArray())));
+
+            var state = model.GetTileEffectState(new IntPoint2D(2, 3));
+            Assert.True(state.IsActive(TileEffect.WizardBossReveal));
+            Assert.False(state.IsActive(TileEffect.WizardBossRevealFOW));
+        }
+
         [Fact]
         public void PanickedPieceFleesToItsOwnTileWhenAnEarlierOneIsDead()
         {

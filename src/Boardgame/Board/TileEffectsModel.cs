@@ -456,6 +456,9 @@ namespace Boardgame.Board
                 {
                     TileEffectState newState = default(TileEffectState);
                     newState.layers = new TileLayerState[12];
+                    // Tracked before its layers are read, as a known tile is: a reveal-under-fog
+                    // layer in sight turns into a revealed one through this tile's entry.
+                    this.tiles.Add(serializedTilePos, newState);
 
                     for (int layerIndex = 0, arraySize = newState.layers.Length; layerIndex < arraySize; layerIndex++)
                     {
@@ -471,8 +474,6 @@ namespace Boardgame.Board
                         tileEffectsView.AddLayer(serializedTilePos, effectType);
                         UpdateTileEffectVisibility(serializedTilePos, effectType, canPlayerSeeTile);
                     }
-
-                    this.tiles.Add(serializedTilePos, newState);
                 }
             }
 
