@@ -193,6 +193,48 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void WaterDiveTileComesFromThePlansSeededRandom()
+        {
+            // A wounded, awake monster two tiles from the hero, its Tsunami ready (no cooldown), and
+            // 36 water tiles at least 9 tiles from the hero: the dive may take any of them.
+            var context = NewBoard(12);
+            var client = new EveryTileSeen();
+            var tileEffects = new TileEffectsModel(context.pieceAndTurnController, context.boardModel, client, client);
+            context.boardModel.SetTileEffectsModel(tileEffects);
+            var tsunami = new GameObject("Tsunami");
+            var ability = tsunami.AddComponent<Boardgame.BoardEntities.Abilities.Ability>();
+            ability.abilityKey = DataKeys.AbilityKey.Tsunami;
+            ability.abilityAttributes = new Boardgame.BoardEntities.Abilities.Ability.AbilityAttribute[0];
+            var abilities = ScriptableObject.CreateInstance<AbilityList>();
+            abilities.abilities = new List<GameObject> { tsunami };
+            new AbilityRegistry(abilities);
+            Boardgame.BoardEntities.Abilities.AbilityFactory.Init(null);
+            AddHero(context, 7, new IntPoint2D(0, 0));
+            var config = BrainTest.ConfigurePieceConfigDTO().SetupEnemy().Build().pieceConfigDTO;
+            var monster = Piece.CreatePiece(config, DataKeys.BoardPieceId.Rat, 8, new IntPoint2D(2, 0), 0, team: Team.Two);
+            context.pieceAndTurnController.AddPiece(new PlayerId(0), monster);
+            monster.effectSink.SubtractHealth(6);
+            monster.pieceAI.memory.WakeUp();
+            for (int x = 9; x < 12; x++)
+                for (int y = 0; y < 12; y++)
+                    tileEffects.AddTileAttrib(TileEffect.Water, new IntPoint2D(x, y), 1);
+            context.gameStateMachine.RoomSession.FogOfWar.UpdateVisibility(context.boardModel.tileSet, context.pieceAndTurnController, context.boardModel);
+            Boardgame.SerializableEvents.SerializableEvent.SetGameContext(context);   // as GameStartup does
+
+            // The same turn planned again (as the AI telegraph and the turn itself do) with the same seed.
+            var tiles = new HashSet<IntPoint2D>();
+            for (int i = 0; i < 8; i++)
+            {
+                var dive = new Boardgame.BoardEntities.AI.WaterDiveRetreatBehavior();
+                dive.PlanNextAction(new BoardQuery(context.boardModel.tileSet, monster.networkID, context.boardModel.levelHeatMaps,
+                    context.pieceAndTurnController, context.boardModel, Utils.Rnd.Factory(1)), context.pieceAndTurnController, context.boardModel);
+                tiles.Add(((Boardgame.SerializableEvents.SerializableEventUseAbility)dive.CreatePlan(context.pieceAndTurnController)[0]).targetTile);
+            }
+
+            Assert.Single(tiles);
+        }
+
+        [Fact]
         public void PanickedPieceFleesToItsOwnTileWhenAnEarlierOneIsDead()
         {
             var context = NewBoard(6);

@@ -80,9 +80,8 @@ namespace Boardgame.BoardEntities.AI
                 return;
             }
             
-            // UnityEngine.Random is not the seeded rnd used elsewhere, so clients can pick
-            // different tiles.
-            var tile = potentialWaterTiles[Random.Range(0, potentialWaterTiles.Length)];
+            // The plan's seeded rnd, so every plan of this turn picks the same tile.
+            var tile = potentialWaterTiles[boardQuery.rnd.Range(0, potentialWaterTiles.Length)];
 
             events.Add(SerializableEvent.CreateUseAbility(boardQuery.PieceId,
                 DataKeys.AbilityKey.WaterDive,
