@@ -32,8 +32,14 @@ public class TestWater : MonoBehaviour
             .DisableEnemyAI()
         ;
 
+        GetPiece(TestTag.Tag.Enemy1)
+            .Init()
+            .SetPosition(enemy1Pos)
+        ;
+
         GetPiece(TestTag.Tag.Enemy2)
             .Init()
+            .SetPosition(enemy2Pos)
             .SetStatusEffect(EffectStateType.Wet)
         ;
 

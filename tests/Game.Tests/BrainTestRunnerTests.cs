@@ -39,6 +39,19 @@ namespace Game.Tests
             Assert.Contains(lines, l => l.Contains("ON ALL TESTS COMPLETED - did all succeed? False"));
         }
 
+        /// <summary>
+        /// TestWater's enemies are put on the tiles its damage steps look up, so the fire hits them: 5 to the dry one,
+        /// 2 to the wet one, and the case passes.
+        /// </summary>
+        [Fact]
+        public void TestWaterDealsItsFireDamageToTheCasePieces()
+        {
+            const string name = "TestWater/Fire deals half damage to wet targets";
+            var lines = Run("TestWater", "Test Case completed: " + name + "<");
+            Assert.Contains(lines, l => l.Contains(name + "/Enemy2_Health->98"));
+            Assert.DoesNotContain(lines, l => l.Contains(name + "/") && l.Contains("## ERROR ##"));
+        }
+
         /// <summary>Opens the test scene first in a child player (with the consent seen) and returns its log once a line holds the text.</summary>
         static string[] Run(string scene, string until)
         {
