@@ -78,7 +78,7 @@ public class TestCriticalFails : MonoBehaviour
             .CreatePiece(playerConfig, TestTag.Tag.Player2);
 
         CurrentPiece().Action1().MoveRel(E * 4); // Here we Move one tile to the east
-        CurrentPiece().Action1().Attack(E, Dice.Outcome.Miss); //And perform a melee crit fail. Now the player gets a random effect, unless the target tile is empty. We want the target tile to be empty. Because we now want to test if the player effect fails properly when no target is available.
+        CurrentPiece().Action2().Attack(E, Dice.Outcome.Miss); //And perform a melee crit fail. Now the player gets a random effect, unless the target tile is empty. We want the target tile to be empty. Because we now want to test if the player effect fails properly when no target is available.
         //The reason we chose to go east is because the unit in our test tag.Enemy1 is in the north etc.
         CustomFunc(delegate (TestContext context)
         {
