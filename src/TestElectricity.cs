@@ -107,7 +107,7 @@ public class TestElectricity : MonoBehaviour
         BrainTest.GetPiece(TestTag.Tag.Enemy6).AssertDontHaveEffectState(DataKeys.EffectStateType.Stunned);
         BrainTest.GetPiece(TestTag.Tag.Enemy7).AssertDontHaveEffectState(DataKeys.EffectStateType.Stunned);
 
-        BrainTest.NewTestCase("WetTargetsTakeDoubleDamageFromElectricity", 1)
+        BrainTest.NewTestCase("WetTargetsTakeTripleDamageFromElectricity", 1)
             .CreatePiece(test, TestTag.Tag.Enemy1)
             .CreatePiece(test, TestTag.Tag.Enemy2)
             .SetRndAlwaysReturnValue(0);
