@@ -18,8 +18,8 @@ public class TestMadElvenKing : MonoBehaviour
 {
 	void Awake()
 	{
-        // Two BossTown pieces share the Enemy5 tag here. Every later GetPiece(Enemy5) assertion
-        // therefore depends on which of the two the lookup returns.
+        // Enemy5 is named twice here; the second setup replaces the first (one setup per tag), so
+        // a single BossTown piece is created.
         BrainTest.NewTestCase("MadElvenKingBehaviour_KingIsChargingAndAboutToCastShockwaveWithEnoughDamageToTriggerNextShockwaveBuildupThenSuffersDamageFromExplodingElementalAfterShockwaveIsCastPuttingHimInReturnToThroneRange_KingWillSkipChargingAnotherWaveAndReturnToThroneGracefully", 1)
             .CreatePiece(DataKeys.BoardPieceId.BossTown, TestTag.Tag.Enemy5)
             .CreatePiece(DataKeys.BoardPieceId.BossTown, TestTag.Tag.Enemy5)
@@ -93,9 +93,8 @@ public class TestMadElvenKing : MonoBehaviour
         // The pause lets the scene settle before the next case rebuilds the board.
         BrainTest.AddPause(5.0f);
 
-        // This case has the same opening as the one above but only one BossTown piece. Without the
-        // elemental and lye, the shockwave hit leaves the king charging again rather than going
-        // back to the throne.
+        // This case has the same opening as the one above. Without the elemental and lye, the
+        // shockwave hit leaves the king charging again rather than going back to the throne.
         BrainTest.NewTestCase("MadElvenKingBehaviour_KingIsChargingAndAboutToCastShockwaveWithEnoughDamageToTriggerNextShockwaveBuildup_KingWillStartShockwaveBuildupDirectlyAfterTheFirstShockwaveAndEndTurn", 1)
             .CreatePiece(DataKeys.BoardPieceId.BossTown, TestTag.Tag.Enemy5)
             .SetRndAlwaysReturnValue(0.0f)
