@@ -61,11 +61,11 @@ public class seekingParticleVFX : MonoBehaviour
     }
     void Update()
     {
-        // Emits a burst every frame, in addition to the calls from the death handler.
-        EmitParticles();
+        // Emits a burst every frame while both ends are set, in addition to the calls from the
+        // death handler.
         if (Attractor && Emitter != null)
         {
-
+            EmitParticles();
             CheckDistance();
             SetRadialVelocity();
             // Turns the system toward the emitter, so its local axes point along the path.
