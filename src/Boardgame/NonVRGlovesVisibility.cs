@@ -20,7 +20,7 @@ namespace Boardgame
 
         private void Update()
         {
-            if(MotherbrainGlobalVars.IsRunningOnNonVRPlatform || platform == MotherbrainPlatform.None)
+            if(MotherbrainGlobalVars.IsNonVRPlatform(platform) || platform == MotherbrainPlatform.None)
                 return;
 
             // The counter reaches 11 before resetting, so the check runs once per 12 frames.
