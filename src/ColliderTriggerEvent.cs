@@ -48,6 +48,12 @@ public class ColliderTriggerEvent : MonoBehaviour
 		{
 			return;
 		}
+		// The disable hook is subscribed before listeners run, so a listener that disables the
+		// object still gets its exit; each entry pairs with one collider.
+		TriggerDisabledEvent triggerDisabledEvent = Find.ComponentOrCreate<TriggerDisabledEvent>(other.gameObject);
+		triggerDisabledEvent.OnDisableEvent += OnTriggerBecameInactive;
+		disableEvents.Add(triggerDisabledEvent);
+		colliders.Add(other);
 		if (this.onTriggerEnter != null)
 		{
 			this.onTriggerEnter(other);
@@ -56,12 +62,6 @@ public class ColliderTriggerEvent : MonoBehaviour
 		{
 			OnTriggerEnterCallback(other);
 		}
-		// The disable hook is subscribed only after listeners run; each entry pairs with one
-		// collider added below.
-		TriggerDisabledEvent triggerDisabledEvent = Find.ComponentOrCreate<TriggerDisabledEvent>(other.gameObject);
-		triggerDisabledEvent.OnDisableEvent += OnTriggerBecameInactive;
-		disableEvents.Add(triggerDisabledEvent);
-		colliders.Add(other);
 	}
 
 	private void OnTriggerExit(Collider other)
