@@ -76,6 +76,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ABuyThatTheFullHandRefusesCostsNoGold()
+        {
+            LevelTests.StartLevel();
+            // The console's gold, and healing potions until the hand is full.
+            Type("gold", "card HealingPotion 5", "card HealingPotion 5");
+            GamePlayer.RunUntil(() => MyHero()?.GetGoldAmount() >= 500 && MyHero().inventory.IsFull, 60 * 20);
+            Type("endLevel");
+            GamePlayer.RunUntil(() => GamePlayer.GameState() == "ShoppingState", 60 * 60);
+            GamePlayer.RunUntil(null, 60);
+            var hero = MyHero();
+            Assert.True(hero.inventory.IsFull);
+            int gold = hero.GetGoldAmount();
+
+            // A buy that reaches the game once the hand is full (two buys sent for its last free slot): no card, no charge.
+            var potion = DataKeys.AbilityKey.HealingPotion;
+            LevelTests.Send(Boardgame.SerializableEvents.SerializableEvent.CreateBuyCard(potion, Config(potion).CostInShop, hero.networkID, 0));
+            Assert.True(hero.inventory.IsFull);
+            Assert.Equal(gold, hero.GetGoldAmount());
+            BackToMenu();
+        }
+
+        [Fact]
         public void ACardDraggedFromTheHandOntoThePowderBarIsTrashed()
         {
             var hero = LevelTests.StartLevel();

@@ -14,11 +14,10 @@ namespace Boardgame.BoardgameActions {
 					return;
 				}
 				bool abilityAdded = buyer.TryAddAbilityToInventory(card, false, false, MotherTracker.Context.Shop);
-				// Gold is spent even if the inventory refuses the card; only the slot record and
-				// tracking depend on abilityAdded.
-				buyer.AddGold(-cost);
+				// Gold is spent only when the inventory takes the card.
 				if (abilityAdded)
 				{
+					buyer.AddGold(-cost);
 					buyer.AddPurchasedCardIndex(GameHub.CurrentFloorIndex, cardSlotIndex);
 					MotherTracker.TrackCardPlay(card, buyer.boardPieceId, buyer, MotherTracker.CardAction.Pick, MotherTracker.Context.Shop, -cost);
 				}
