@@ -41,5 +41,36 @@ namespace Game.Tests
             GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 60);
             Assert.Equal("MenuState", GamePlayer.GameState());
         }
+
+        /// <summary>
+        /// The HUD party group's control prompts show only in gamepad mode: hidden (deactivated) while the mouse is used, they
+        /// show again when the navigation style turns to the gamepad's and hide when it turns back.
+        /// </summary>
+        [Fact]
+        public void GamepadPromptsHiddenInMouseModeShowWhenTheGamepadIsUsed()
+        {
+            foreach (var line in new[] { "!click SkirmishButton", "!key Return", "!click ConfirmSkirmishButton" })
+                GamePlayer.Input.Type(line);
+            GamePlayer.RunUntil(() => Turns()?.CurrentPiece?.IsPlayer() == true, 60 * 120);
+            GamePlayer.RunUntil(null, 120);
+            var group = UnityEngine.Object.FindObjectOfType<Boardgame.NonVR.Ui.NonVrGroupView>();
+            var prompts = (Boardgame.NonVR.Ui.ShowOnlyInGamepadMode)Build.Get(group, "controlPrompts");
+            Assert.True(prompts.CanShow);
+            Assert.False(prompts.gameObject.activeSelf);
+
+            // The style changes as the input provider reports a change of control scheme.
+            var input = Boardgame.NonVR.NonVrInput.Instance;
+            input.UpdateNavigationStyle(Boardgame.NonVR.NavigationStyle.Buttons);
+            GamePlayer.RunUntil(null, 10);
+            Assert.True(prompts.gameObject.activeSelf);
+            input.UpdateNavigationStyle(Boardgame.NonVR.NavigationStyle.Pointer);
+            GamePlayer.RunUntil(null, 10);
+            Assert.False(prompts.gameObject.activeSelf);
+
+            GamePlayer.Input.Type("endGame");
+            GamePlayer.Input.Type("!click mainMenuButton");
+            GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 60);
+            Assert.Equal("MenuState", GamePlayer.GameState());
+        }
     }
 }

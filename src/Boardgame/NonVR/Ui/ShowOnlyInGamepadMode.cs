@@ -55,13 +55,8 @@ namespace Boardgame.NonVR.Ui
                 CheckState();
             }
         }
-        private void OnDisable()
-        {
-            // Unsubscribing here means a deactivated object stops reacting to style changes until
-            // OnEnable runs CheckState again.
-            CleanUp();
-        }
-
+        // The handlers stay subscribed while the object is inactive (Hide deactivates it), so a
+        // later style change can show it again; they are removed at destroy.
         private void OnDestroy()
         {
             CleanUp();
