@@ -241,21 +241,13 @@ namespace Boardgame
                     spawnedPOIs.Add(spawnSettings);
                 }
 
-                // Required points of interest are placed on the exit placeholder when one exists;
-                // a random spot is only used when there is no exit.
+                // Each required point of interest takes a random spot among those left after the
+                // entrance and exit, so it never shares a placeholder with them.
                 for (int n = 0; n < requiredPOIs.Count && potentialPositiveSpawnPositions.Count > 0; n++)
                 {
-                    LevelPlaceHolderObject spawnOn = null;
-                    if (exitPlaceholder == null)
-                    {
-                        int spawnIndex = rng.Range(0, potentialPositiveSpawnPositions.Count);
-                        spawnOn = potentialPositiveSpawnPositions[spawnIndex];
-                        potentialPositiveSpawnPositions.RemoveAt(spawnIndex);
-                    }
-                    else
-                    {
-                        spawnOn = exitPlaceholder;
-                    }
+                    int spawnIndex = rng.Range(0, potentialPositiveSpawnPositions.Count);
+                    LevelPlaceHolderObject spawnOn = potentialPositiveSpawnPositions[spawnIndex];
+                    potentialPositiveSpawnPositions.RemoveAt(spawnIndex);
 
                     spawnedPOIs.Add(SpawnPOI(spawnOn, requiredPOIs[n].boardPieceId, tileSet, pieceConfigProvider, ref boardState));
                 }
