@@ -151,9 +151,10 @@ namespace Code.Tools.VisibleTilesDebugger
                 return config.GenerateTileSet();
             }
 
-            var offset = new Vector3(config.levelGrid.offsetX, 0f, config.levelGrid.offsetZ);
+            var gridOffset = LevelGrid.OffsetFromSize(config.generateTilesSize);
+            var offset = new Vector3(gridOffset.x, 0f, gridOffset.y);
             var tileSize = config.tileSize;
-            var tiles = GridBuilder.CreateTilesFromRaycasts(config.levelGrid.gridSize, config.levelGrid.offset);
+            var tiles = GridBuilder.CreateTilesFromRaycasts(config.generateTilesSize, gridOffset);
             var wallHeight = 1.25f;
             return new TileSet(tiles, offset, tileSize, wallHeight);
 
