@@ -50,8 +50,8 @@ public class ReconnectState : GameState {
       EnableButtonClicks(true);
     }
 
-    // Clearing the controller keeps no room code it holds; the room code still comes from it later
-    // in ReconnectToRoom.
+    // Clear drops the disconnected players and ban lists but keeps myLastKnownRoomCode, which
+    // ReconnectToRoom reads later.
     gsm.reconnectController.Clear();
   }
 
