@@ -123,7 +123,7 @@ namespace Boardgame.BoardgameActions {
             gameContext.pieceSpawner.CreateGameObjectFromPiece(disconnectedPiece, playerId);
             gameContext.pieceAndTurnController.InvokeMyPieceSpawned(playerId);
             
-            // Clear disconnect debuff
+            // The key was handed on when the player left (RemovePlayerPieces), so the returning piece gives up its copy
             if (disconnectedPiece.HasEffectState(DataKeys.EffectStateType.Key)) {
                 disconnectedPiece.DisableEffectState(EffectStateType.Key);
             }
