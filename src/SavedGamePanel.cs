@@ -156,7 +156,8 @@ public class SavedGamePanel : MonoBehaviour
         }
         else
         {
-            levelIndex = 3;
+            // Floors and shops alternate, so a shop shares the floor of the level before it.
+            levelIndex = levelIndex / 2 + 1;
         }
        
         floorText.text = string.Format(Singleton<Locale>.Instance.GetString("Ui/saveFile/floor"), levelIndex);
