@@ -49,6 +49,9 @@ namespace Game.Tests
             Assert.True(slotView.IsSaveSlotOccupied);
             var adventure = Build.Get(slotView, "slotAdventureLocalizedText") as UnityEngine.Component;
             Assert.Equal("The Black Sarcophagus", adventure.GetComponent<TMPro.TextMeshProUGUI>().text);
+            // Saved in the shop after the first floor: the slot names floor 1.
+            var floor = Build.Get(slotView, "slotFloorLocalizedText");
+            Assert.Equal(1, ((System.Collections.Generic.List<object>)Build.Get(floor, "templateArguments"))[0]);
 
             Type("!click loadSelectedSaveSlotButton");
             GamePlayer.RunUntil(() => GamePlayer.GameState() == "ShoppingState" && MyHero() != null, 60 * 60);

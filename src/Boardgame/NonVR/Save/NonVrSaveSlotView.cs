@@ -156,8 +156,8 @@ namespace Boardgame.NonVR.Save
 
             int adventureIndex = GetAdventureIndex(metaData.gameConfig);
             string adventureNameStringId = AdventureNameStringIds[adventureIndex];
-            // Only level index 2 shows floor 2. Every other index shows floor 3.
-            int floor = metaData.currentLevelIndex == 2 ? 2 : 3;
+            // Floors and shops alternate, so a shop shares the floor of the level before it.
+            int floor = metaData.currentLevelIndex / 2 + 1;
             int playTimeSeconds = metaData.totalGameDuration;
             // For example 7,385 seconds gives 2 hours, since 7385 / 3600 is about 2.05, and (7385
             // - 7200) / 60 = 3 minutes. Leftover seconds are dropped.
