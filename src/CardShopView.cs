@@ -175,8 +175,8 @@ public class CardShopView : CardShopViewBase {
         
             saveMetadataPlayTime.ShowRawText(string.Format(Singleton<Locale>.Instance.GetString("Ui/saveFile/playTime"), hours, minutes));
 
-            // Any level index other than 2 is shown as floor 3.
-            int floor = data.currentLevelIndex == 2 ? 2 : 3;
+            // Floors and shops alternate, so a shop shares the floor of the level before it.
+            int floor = data.currentLevelIndex / 2 + 1;
             saveMetadataFloor.ShowRawText(string.Format(Singleton<Locale>.Instance.GetString("Ui/saveFile/floor"), floor));
             saveMetadataControlTitle.gameObject.SetActive(true);
             saveMetadataControlText.ShowRawText(string.Format(Singleton<Locale>.Instance.GetString($"Ui/mainMenu/play/hostGame/{data.controlType}Label")));
