@@ -35,6 +35,9 @@ public class SceneMeshCombiner : MonoBehaviour
         {
             foreach (var meshRenderer in parents[i].GetComponentsInChildren<MeshRenderer>())
             {
+                // Only submesh 0 is combined, so a renderer with several materials is left as it is.
+                if (meshRenderer.sharedMaterials.Length > 1) continue;
+
                 // A renderer without a material or without a MeshFilter throws here or below.
                 var mat = meshRenderer.sharedMaterial;
 
