@@ -93,6 +93,11 @@ namespace Boardgame.CameraControls
             IHandInstance leftHand = RG.GetHandTracking().GetHandInstance(HandType.Left);
             IHandInstance rightHand = RG.GetHandTracking().GetHandInstance(HandType.Right);
 
+            // Without both hands the direction stays as it was, so neither turn nor tilt changes.
+            if (leftHand == null || rightHand == null)
+            {
+                return lastFrameDirectionVector;
+            }
 
             // The names are swapped against their sources, so the result points from the right
             // hand to the left.
