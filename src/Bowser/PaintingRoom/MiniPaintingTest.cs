@@ -558,6 +558,14 @@ namespace Bowser.PaintingRoom
 							// Obtain target data index
 							int targetX = pixelX + pixelSpreadX;
 							int targetY = pixelY + pixelSpreadY;
+
+							// Fill pixels past the canvas's edge are skipped, so they neither leave
+							// the array nor wrap into the next row.
+							if (targetX < 0 || targetY < 0 || targetX >= resolution || targetY >= resolution)
+							{
+								continue;
+							}
+
 							// The canvas is stored row-major, with index = y * resolution + x.
 							int targetIndex = targetY * resolution + targetX;
 							canvasData[targetIndex] = colorIndex;
