@@ -698,9 +698,8 @@ namespace Bowser.PaintingRoom
 
 		private int GetPatchIndexWithCanvasXY(int canvasX, int canvasY)
 		{
-			// Coordinates outside the canvas return -1 so callers can skip them. Because the test
-			// uses <= 0, column 0 and row 0 are also reported as out of range.
-			if (canvasX <= 0 || canvasY <= 0 || canvasX >= resolution || canvasY >= resolution)
+			// Coordinates outside the canvas return -1 so callers can skip them.
+			if (canvasX < 0 || canvasY < 0 || canvasX >= resolution || canvasY >= resolution)
 			{
 				// Setting out of range pixel, ignore
 				return -1;
