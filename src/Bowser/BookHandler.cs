@@ -26,13 +26,13 @@ namespace Bowser
 
         BookData[] booksData;
 
-        // Event handlers
-        ILocalGrabEvents.OnGrabEndHandler onRightPageGrabEnd;
-        ILocalGrabEvents.OnGrabEndHandler onLeftPageGrabEnd;
-        ILocalGrabEvents.OnGrabEndHandler onBookGrabEnd;
-        ILocalGrabEvents.OnGrabBeginHandler onBookGrabBegin;
-        GrabbableData.OnRemoteGrabBeginHandler onRemoteBookGrabBegin;
-        GrabbableData.OnRemoteGrabEndHandler onRemoteBookGrabEnd;
+        // Event handlers, one per book
+        ILocalGrabEvents.OnGrabEndHandler[] onRightPageGrabEnd;
+        ILocalGrabEvents.OnGrabEndHandler[] onLeftPageGrabEnd;
+        ILocalGrabEvents.OnGrabEndHandler[] onBookGrabEnd;
+        ILocalGrabEvents.OnGrabBeginHandler[] onBookGrabBegin;
+        GrabbableData.OnRemoteGrabBeginHandler[] onRemoteBookGrabBegin;
+        GrabbableData.OnRemoteGrabEndHandler[] onRemoteBookGrabEnd;
         Action<Collider, Collider> onInteractionAreaExit;
 
         public BookHandler(BookData[] booksData, BookContentHandler bookContentHandler, GrabbableHandler grabbableHandler, NetworkManager networkManager,
@@ -44,6 +44,13 @@ namespace Bowser
             this.networkManager = networkManager;
             this.bookContentHandler = bookContentHandler;
             this.grabbableHandler = grabbableHandler;
+
+            onRightPageGrabEnd = new ILocalGrabEvents.OnGrabEndHandler[booksData.Length];
+            onLeftPageGrabEnd = new ILocalGrabEvents.OnGrabEndHandler[booksData.Length];
+            onBookGrabEnd = new ILocalGrabEvents.OnGrabEndHandler[booksData.Length];
+            onBookGrabBegin = new ILocalGrabEvents.OnGrabBeginHandler[booksData.Length];
+            onRemoteBookGrabBegin = new GrabbableData.OnRemoteGrabBeginHandler[booksData.Length];
+            onRemoteBookGrabEnd = new GrabbableData.OnRemoteGrabEndHandler[booksData.Length];
 
             for (int i = 0; i < booksData.Length; i++)
             {
@@ -62,22 +69,22 @@ namespace Bowser
 
                 // Each lambda captures its own bookData, because the variable is declared inside
                 // the loop body.
-                bookData.bookGrabbable.OnGrabBegin += onBookGrabBegin =
+                bookData.bookGrabbable.OnGrabBegin += onBookGrabBegin[i] =
                     (g, device) => this.OnBookGrabBegin(bookData, g.PlayerData, device);
 
-                bookData.bookGrabbable.OnRemoteGrabBegin += onRemoteBookGrabBegin =
+                bookData.bookGrabbable.OnRemoteGrabBegin += onRemoteBookGrabBegin[i] =
                     (owner, device) => this.OnBookGrabBegin(bookData, owner, device);
 
-                bookData.bookGrabbable.OnGrabEnd += onBookGrabEnd =
+                bookData.bookGrabbable.OnGrabEnd += onBookGrabEnd[i] =
                     (v) => this.OnBookGrabEnd(bookData);
 
-                bookData.bookGrabbable.OnRemoteGrabEnd += onRemoteBookGrabEnd =
+                bookData.bookGrabbable.OnRemoteGrabEnd += onRemoteBookGrabEnd[i] =
                     () => this.OnBookGrabEnd(bookData);
 
-                bookData.rightCornerGrabbable.OnGrabEnd += onRightPageGrabEnd =
+                bookData.rightCornerGrabbable.OnGrabEnd += onRightPageGrabEnd[i] =
                     v => this.OnPageGrabEnd(bookData, bookData.rightCornerGrabbable, bookData.rightPosition);
 
-                bookData.leftCornerGrabbable.OnGrabEnd += onLeftPageGrabEnd =
+                bookData.leftCornerGrabbable.OnGrabEnd += onLeftPageGrabEnd[i] =
                     v => this.OnPageGrabEnd(bookData, bookData.leftCornerGrabbable, bookData.leftPosition);
 
                 bookData.onBookCatchupRPC = OnBookCatchupRPC;
@@ -283,10 +290,12 @@ namespace Bowser
             {
                 var bookData = booksData[i];
 
-                bookData.bookGrabbable.OnRemoteGrabBegin -= onRemoteBookGrabBegin;
-                bookData.bookGrabbable.OnGrabBegin -= onBookGrabBegin;
-                bookData.bookGrabbable.OnRemoteGrabEnd -= onRemoteBookGrabEnd;
-                bookData.bookGrabbable.OnGrabEnd -= onBookGrabEnd;
+                bookData.bookGrabbable.OnRemoteGrabBegin -= onRemoteBookGrabBegin[i];
+                bookData.bookGrabbable.OnGrabBegin -= onBookGrabBegin[i];
+                bookData.bookGrabbable.OnRemoteGrabEnd -= onRemoteBookGrabEnd[i];
+                bookData.bookGrabbable.OnGrabEnd -= onBookGrabEnd[i];
+                bookData.rightCornerGrabbable.OnGrabEnd -= onRightPageGrabEnd[i];
+                bookData.leftCornerGrabbable.OnGrabEnd -= onLeftPageGrabEnd[i];
 
                 bookData.onBookCatchupRPC = null;
                 bookData.onBookPageFlipRPC = null;
