@@ -199,6 +199,14 @@ namespace Bowser
 
         void OnBookCatchupRPC(BookData bookData, int currentPage, float progress, float opening)
         {
+            // A book whose visuals exist renders the page and sets its material's progress through
+            // the setters; without visuals, CreateBookVisuals takes both up from the values below.
+            if (bookData.material != null)
+            {
+                SetPage(bookData, currentPage);
+                SetPageFlipProgress(bookData, progress);
+            }
+
             bookData.currentPage = currentPage;
             bookData.opening = opening;
             bookData.progress = progress;
