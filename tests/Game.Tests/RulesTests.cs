@@ -262,5 +262,28 @@ namespace Game.Tests
             Assert.True(action.IsDone());
             Assert.Equal(new IntPoint2D(5, 3), rat.gridPos.min);
         }
+
+        [Fact]
+        public void LockedAchievementStopsListeningAndIsQueuedOnceForItsScope()
+        {
+            // A handler locks its achievement until the floor ends (as FearOfTheDark does on a Torch) but keeps listening.
+            int runs = 0;
+            var achievement = new Achievement(AchievementDefinition.CreateBasic(new AchievementId(1), "Locks", 1),
+                AchievementScope.Scope.Adventure, AchievementScope.Scope.Floor,
+                new List<Boardgame.SerializableEvents.SerializableEvent.Type> { Boardgame.SerializableEvents.SerializableEvent.Type.EndTurn },
+                new Dictionary<Boardgame.SerializableEvents.SerializableEvent.Type, Achievement.SerializableEventHandler>
+                {
+                    { Boardgame.SerializableEvents.SerializableEvent.Type.EndTurn, p =>
+                        { runs++; p.achievementState.SetObtainable(p.achievement, false); return HandlerAction.Continue; } }
+                });
+            var achievements = new DemeoAchievements(new AchievementController(null, null, new GameContext(), new List<Achievement> { achievement }), null, null, null, null);
+
+            achievements.OnEventHandled(new Boardgame.SerializableEvents.SerializableEventEndTurn());
+            achievements.OnEventHandled(new Boardgame.SerializableEvents.SerializableEventEndTurn());   // locked: not run
+            achievements.OnEventHandled(new Boardgame.SerializableEvents.SerializableEventEndLevel());  // unlocks it
+            achievements.OnEventHandled(new Boardgame.SerializableEvents.SerializableEventEndTurn());   // runs and locks again
+
+            Assert.Equal(2, runs);
+        }
     }
 }

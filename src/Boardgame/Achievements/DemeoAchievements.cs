@@ -146,17 +146,17 @@ namespace Boardgame.Achievements
                         AchievementScope.scopeToSerializableEventType[achievement.obtainabilityLockScope.Value],
                         new List<Achievement> { achievement });
 
-                    // When TryAdd created a new list, execution falls through to the result and
-                    // scope checks instead of the stop-and-continue branch here.
+                    // Whether TryAdd created a new list or it is appended to, the locked
+                    // achievement stops listening.
                     if (!added)
                     {
                         obtainabilityScopeEventToAchievementMap[AchievementScope.scopeToSerializableEventType[achievement.obtainabilityLockScope.Value]]
                             .Add(achievement);
-
-                        AchievementLog.Log(LogCategory, $"Achievement {achievement.Definition} has become unobtainable until {achievement.obtainabilityLockScope.Value}");
-                        achievementsToStopListening.Add(achievement);
-                        continue;
                     }
+
+                    AchievementLog.Log(LogCategory, $"Achievement {achievement.Definition} has become unobtainable until {achievement.obtainabilityLockScope.Value}");
+                    achievementsToStopListening.Add(achievement);
+                    continue;
                 }
                 
                 if (result == HandlerAction.StopListening)
