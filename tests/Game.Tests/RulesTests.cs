@@ -284,6 +284,7 @@ namespace Game.Tests
             achievements.OnEventHandled(new Boardgame.SerializableEvents.SerializableEventEndTurn());   // runs and locks again
 
             Assert.Equal(2, runs);
+            Assert.Single(Assert.Single(achievements.GetBackwardsCompatibleState().obtainabilityScopeMap).achievements);
         }
     }
 }

@@ -216,8 +216,9 @@ namespace Boardgame.Achievements
                     achievementState.SetObtainable(unobtainableAchievement, true);
                 }
 
-                // The unlocked list is kept after the loop. The key is removed only if its list is
-                // already empty.
+                // The unlocked achievements leave the list, so a later lock queues them once, and
+                // the emptied key is removed.
+                obtainabilityScopeEventToAchievementMap[serializableEvent.type].Clear();
                 if (obtainabilityScopeEventToAchievementMap[serializableEvent.type].Count == 0)
                 {
                     obtainabilityScopeEventToAchievementMap.Remove(serializableEvent.type);
