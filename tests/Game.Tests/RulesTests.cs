@@ -286,5 +286,20 @@ namespace Game.Tests
             Assert.Equal(2, runs);
             Assert.Single(Assert.Single(achievements.GetBackwardsCompatibleState().obtainabilityScopeMap).achievements);
         }
+
+        [Fact]
+        public void BanListOfAPlayerWhoLeftNoLongerRefusesAJoin()
+        {
+            PlayerHub.Init(4);
+            PlayerHub.AssignSlotToPlayer(new PlayerId(1), "host");
+            var reconnect = new ReconnectController();
+            reconnect.SetBannedPlayers("host", new HashSet<string> { "banned-by-host" });
+            reconnect.SetBannedPlayers("left", new HashSet<string> { "banned-by-left" });   // its owner is not in the room
+
+            Assert.True(reconnect.PlayerIsBanned("banned-by-host", out var bannedBy));
+            Assert.Equal("host", bannedBy);
+            Assert.False(reconnect.PlayerIsBanned("banned-by-left", out _));
+            PlayerHub.Init(4);
+        }
     }
 }

@@ -5,6 +5,7 @@ using Prototyping;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 
 namespace Boardgame.Networking
@@ -123,13 +124,13 @@ namespace Boardgame.Networking
 
         public bool PlayerIsBanned(string accountID, out string sourceUserAccountId)
         {
-            // This loop removes only keys it has just found missing, so it never changes
-            // bannedPlayers; bans from players who left still count.
-            foreach (var player in PlayerHub.Players)
+            // Ban lists of accounts no longer among the players are removed, so bans from
+            // players who left no longer count.
+            foreach (var sourceAccountId in bannedPlayers.Keys.ToList())
             {
-                if (!bannedPlayers.ContainsKey(player.AccountId))
+                if (!PlayerHub.Players.Any(player => player.AccountId == sourceAccountId))
                 {
-                    bannedPlayers.Remove(player.AccountId);
+                    bannedPlayers.Remove(sourceAccountId);
                 }
             }
 
