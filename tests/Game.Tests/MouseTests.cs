@@ -72,5 +72,47 @@ namespace Game.Tests
             GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 60);
             Assert.Equal("MenuState", GamePlayer.GameState());
         }
+
+        /// <summary>
+        /// The gamepad card controller enters idle while the hero trades cards with an NPC (a beggar): idle goes straight
+        /// on to hovering the hand, which keeps the hand's look (the cards counter hidden) and leaves idle's context
+        /// handler unsubscribed. The levels here have no NPC, so the interaction is set on the NPC controller's state.
+        /// </summary>
+        [Fact]
+        public void GamepadCardsEnteredDuringAnNpcCardTradeStayHovering()
+        {
+            foreach (var line in new[] { "!click SkirmishButton", "!key Return", "!click ConfirmSkirmishButton" })
+                GamePlayer.Input.Type(line);
+            GamePlayer.RunUntil(() => Turns()?.CurrentPiece?.IsPlayer() == true, 60 * 120);
+            GamePlayer.RunUntil(null, 120);
+            var context = (GameContext)Build.Get(UnityEngine.Object.FindObjectOfType<GameStartup>(), "gameContext");
+            var piece = (Boardgame.BoardEntities.Piece)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Boardgame.BoardEntities.Piece));
+            Build.Set(piece, "didCheckForCachedNPCType", true);
+            Build.Set(piece, "cachedNPCType", "Beggar");
+            var beggar = new Beggar();
+            Build.Set(beggar, "<MyPiece>k__BackingField", piece);
+            context.npcController.NPCControllerState.currentInteractingPlayerId = PlayerHub.MyPlayerID;
+            context.npcController.NPCControllerState.currentInteractingNPC = beggar;
+
+            var input = Boardgame.NonVR.NonVrInput.Instance;
+            input.UpdateNavigationStyle(Boardgame.NonVR.NavigationStyle.Buttons);
+            GamePlayer.RunUntil(null, 10);
+            var controller = context.nonVr.settings.CurrentCardsController;
+            var state = Build.Get(controller, "currentGamepadCardControllerState").ToString();
+            var counterShown = (bool)Build.Get(Build.Get(controller, "cardHandView"), "cardsCounterAnimationState");
+            var handlers = ((System.Delegate)Build.Get(input.GameplayContext, "GameplayContextChanged")).GetInvocationList();
+
+            // The interaction ends and the mouse is back before the checks, so that the tests that follow start clean.
+            context.npcController.NPCControllerState.ClearState();
+            input.UpdateNavigationStyle(Boardgame.NonVR.NavigationStyle.Pointer);
+            GamePlayer.RunUntil(null, 10);
+            Assert.Equal("Hovering", state);
+            Assert.False(counterShown);
+            Assert.DoesNotContain(handlers, h => h.Target?.GetType().Name == "IdleState");
+            GamePlayer.Input.Type("endGame");
+            GamePlayer.Input.Type("!click mainMenuButton");
+            GamePlayer.RunUntil(() => GamePlayer.GameState() == "MenuState", 60 * 60);
+            Assert.Equal("MenuState", GamePlayer.GameState());
+        }
     }
 }

@@ -1327,8 +1327,13 @@ namespace Boardgame.NonVR.Cards
 				inputController.GameplayContext.SetCurrentContext(gameplayContextType);
 				// The handler is called directly once before subscribing, because
 				// SetCurrentContext may not raise the event when the context is unchanged. An
-				// NPC-cards context therefore goes straight to hovering.
+				// NPC-cards context therefore goes straight to hovering, and the rest of the idle
+				// setup is skipped so that it neither subscribes nor undoes the hovering state.
 				OnGameplayContextChanged(inputController.GameplayContext.currentContext);
+				if (cardController.currentGamepadCardControllerState != GamepadCardControllerStateType.Idle)
+				{
+					return;
+				}
 				
 				inputController.GameplayContext.GameplayContextChanged += OnGameplayContextChanged;
 				cardController.powderBar.HideDiscard(false);
