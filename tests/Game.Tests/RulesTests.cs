@@ -235,6 +235,42 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void BoltDroppedInFlightLeavesItsObjectToTheEffectThatTakesItNext()
+        {
+            // A bolt as Electricity fires it (FireProjectileSequence), one second of flight, its effect
+            // handed back to the pool after 0.1 s (ParticleSetting.AquireAndPlay). The bolt's sequence is
+            // dropped in flight, and another effect then takes the same object from the pool.
+            EngineLoop.Reset();
+            var pool = new GameObject("pool").AddComponent<Boardgame.PrefabRegistries.GameObjectPool>();
+            pool.InternalSetup();
+            var mappings = ScriptableObject.CreateInstance<VFXMappings>();
+            var bolt = new GameObject("Bolt");
+            mappings.vfxList = new List<VFXMappings.Mapping> { new VFXMappings.Mapping { vfxId = DataKeys.VFXId.RalmasRevenge, prefab = bolt } };
+            new VFXRegistry(mappings);
+            var holder = new GameObject("holder").transform;
+            var flying = FireBoltAndDropIt(holder);
+            for (int i = 0; i < 60 && flying.activeSelf; i++)
+                EngineLoop.Step();
+            var next = pool.AquireGameObject(bolt, holder);
+            Assert.Same(flying, next.gameObject);
+
+            System.GC.Collect();
+            System.GC.WaitForPendingFinalizers();
+
+            Assert.True(next.gameObject.activeSelf);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static GameObject FireBoltAndDropIt(Transform holder)
+        {
+            var particles = new Boardgame.GameplayEffects.GameplaySequence.ParticleSetting { vfxId = DataKeys.VFXId.RalmasRevenge, recycleEffectAfterSeconds = 0.1f };
+            var sequence = new Boardgame.GameplayEffects.FireProjectileSequence(particles, holder, Vector3.zero, Vector3.right, 1f, false, default);
+            sequence.Start();
+            sequence.Tick();
+            return holder.GetChild(0).gameObject;
+        }
+
+        [Fact]
         public void PanickedPieceFleesToItsOwnTileWhenAnEarlierOneIsDead()
         {
             var context = NewBoard(6);

@@ -37,10 +37,9 @@ namespace Boardgame.GameplayEffects
 		}
 
 		/// <summary>
-		/// If the sequence is dropped before arriving, the finalizer hands the projectile back to
-		/// the pool.
+		/// If the sequence is cancelled before arriving, the projectile is handed back to the pool.
 		/// </summary>
-		~FireProjectileSequence()
+		protected override void OnCancelled()
 		{
 			if (!hasCleanedUp)
 				GameObjectPool.Instance.ReleaseGameObject(projectile);
