@@ -235,6 +235,43 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SpawnThatCopiesThePerformersInventoryLeavesThePerformersOwnAsItWas()
+        {
+            // A spawn ability that copies the performer's inventory, as SpawnTombstone does, with one
+            // card more for the spawned piece, on the one tile of its area.
+            var context = NewBoard(6);
+            var hero = AddHero(context, 7, new IntPoint2D(1, 1));
+            var prefab = new GameObject("Spawn");
+            var ability = prefab.AddComponent<Boardgame.BoardEntities.Abilities.Ability>();
+            ability.usePieceToSpawn = Boardgame.BoardEntities.Abilities.Ability.SpawnMode.UsePieceToSpawn;
+            ability.pieceToSpawn = DataKeys.BoardPieceId.Tombstone;
+            ability.copyInventoryFromPerformer = true;
+            ability.inventoryItems = new List<DataKeys.AbilityKey> { DataKeys.AbilityKey.HealingPotion };
+            ability.spawnFillAOE = true;
+            ability.effectStatesTypeToApplyToSpawnedPiece = new DataKeys.EffectStateType[0];
+            var spawner = prefab.AddComponent<Boardgame.GameplayEffects.SpellSequence>();
+            var card = new GameObject("HealingPotion");
+            card.AddComponent<Boardgame.BoardEntities.Abilities.Ability>().abilityKey = DataKeys.AbilityKey.HealingPotion;
+            var abilities = ScriptableObject.CreateInstance<AbilityList>();
+            abilities.abilities = new List<GameObject> { card };
+            new AbilityRegistry(abilities);
+            Boardgame.BoardEntities.Abilities.AbilityFactory.Init(null);
+            NetworkIDController.pieceAndTurnController = context.pieceAndTurnController;   // as GameStartup does
+            var area = new MoveSet(new TileRect(hero.gridPos.min));
+            area.AddMove(new IntPoint2D(2, 1), 1);
+            var abilityContext = new Boardgame.GameplayEffects.AbilityContext(new Boardgame.BoardEntities.Abilities.Damage(0),
+                new Boardgame.GameplayEffects.Target(hero), new Boardgame.GameplayEffects.Target[0], new Boardgame.BoardgameActions.AbilityBounce[0],
+                new IntPoint2D(2, 1), area, 0, 1, context.pieceAndTurnController, context.boardModel, null);
+
+            var spawns = (List<PieceSpawnSettings>)typeof(Boardgame.GameplayEffects.GameplaySequence)
+                .GetMethod("GetAbilityPieceSpawnSettings", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(spawner, new object[] { abilityContext, context.pieceAndTurnController, null });
+
+            Assert.True(spawns[0].Inventory.HasAbility(DataKeys.AbilityKey.HealingPotion));
+            Assert.False(hero.inventory.HasAbility(DataKeys.AbilityKey.HealingPotion));
+        }
+
+        [Fact]
         public void BoltDroppedInFlightLeavesItsObjectToTheEffectThatTakesItNext()
         {
             // A bolt as Electricity fires it (FireProjectileSequence), one second of flight, its effect

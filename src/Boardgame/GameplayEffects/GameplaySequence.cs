@@ -729,9 +729,9 @@ namespace Boardgame.GameplayEffects
 				Inventory inventory = null;
 				if (this.Ability.copyInventoryFromPerformer)
 				{
-					// The performer's own inventory object is used, and extra abilities from
-					// inventoryItems are added to that same object.
-					inventory = abilityContext.attacker.piece.inventory;
+					// Each spawn gets its own copy of the performer's inventory, and extra abilities
+					// from inventoryItems are added to that copy.
+					inventory = Inventory.Deserialize(new System.IO.BinaryReader(new System.IO.MemoryStream(new GameStateBinaryWriter(abilityContext.attacker.piece.inventory).ToArray())));
 				}
 				foreach (DataKeys.AbilityKey ability in this.Ability.inventoryItems)
 				{
