@@ -272,6 +272,45 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void RalmasRevengeFiresOnceAtAPieceOfTwoOfItsTargetTypes()
+        {
+            var context = NewBoard(6);
+            var hero = AddHero(context, 7, new IntPoint2D(0, 0));
+            var config = BrainTest.ConfigurePieceConfigDTO().SetupEnemy().AddPieceType(DataKeys.PieceType.Boss).Build().pieceConfigDTO;
+            var boss = Piece.CreatePiece(config, DataKeys.BoardPieceId.Rat, 8, new IntPoint2D(3, 3), 0, team: Team.Two);
+            context.pieceAndTurnController.AddPiece(new PlayerId(0), boss);
+            foreach (var piece in new[] { hero, boss })
+            {
+                piece.GameObject = new GameObject(piece.boardPieceId.ToString());
+                piece.GameObject.AddComponent<PieceInternalAssets>().midTransform = piece.GameObject.transform;
+            }
+            new GameObject("LevelAssets");
+            // The ability hits opponents that are creatures or bosses; the boss is both.
+            var prefab = new GameObject("RalmasRevenge");
+            var ability = prefab.AddComponent<Boardgame.BoardEntities.Abilities.Ability>();
+            ability.abilityKey = DataKeys.AbilityKey.RalmasRevenge;
+            ability.abilityAttributes = new Boardgame.BoardEntities.Abilities.Ability.AbilityAttribute[0];
+            ability.damageTags = new DataKeys.DamageTag[0];
+            ability.validEffectTargets = new List<DataKeys.PieceType> { DataKeys.PieceType.Creature, DataKeys.PieceType.Boss };
+            ability.invalidEffectTargets = new List<DataKeys.PieceType>();
+            ability.validEffectTeams = new List<Boardgame.BoardEntities.Abilities.Ability.TeamMode> { Boardgame.BoardEntities.Abilities.Ability.TeamMode.OpponentTeam };
+            prefab.AddComponent<Boardgame.GameplayEffects.RalmasRevenge>();
+            var abilities = ScriptableObject.CreateInstance<AbilityList>();
+            abilities.abilities = new List<GameObject> { prefab };
+            new AbilityRegistry(abilities);
+            Boardgame.BoardEntities.Abilities.AbilityFactory.Init(null);
+            var revenge = Boardgame.BoardEntities.Abilities.AbilityFactory.GetAbility(DataKeys.AbilityKey.RalmasRevenge);
+            var abilityContext = new Boardgame.GameplayEffects.AbilityContext(new Boardgame.BoardEntities.Abilities.Damage(revenge),
+                new Boardgame.GameplayEffects.Target(hero), new Boardgame.GameplayEffects.Target[0], new Boardgame.BoardgameActions.AbilityBounce[0],
+                boss.gridPos.min, null, 0, 1, context.pieceAndTurnController, context.boardModel, null);
+
+            var sequence = revenge.GetComponent<Boardgame.GameplayEffects.RalmasRevenge>().BuildSequence(abilityContext, context);
+
+            // One shot (a sequential sequence: wait, projectile, flight, hit, damage) per target.
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(sequence.DebugSequence(), "SequentialSequence"));
+        }
+
+        [Fact]
         public void BoltDroppedInFlightLeavesItsObjectToTheEffectThatTakesItNext()
         {
             // A bolt as Electricity fires it (FireProjectileSequence), one second of flight, its effect

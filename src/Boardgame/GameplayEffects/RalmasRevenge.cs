@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Boardgame.BoardEntities;
 using Boardgame.BoardEntities.Abilities;
 using Boardgame.PrefabRegistries;
@@ -39,12 +40,12 @@ namespace Boardgame.GameplayEffects
 
             List<BoardEntities.Piece> allPossibleTargets = new List<BoardEntities.Piece>();
 
-            // A piece with more than one listed type is added once per type, so it may be targeted
-            // more than once.
+            // A piece with more than one listed type is kept once, so it is targeted once.
             foreach (DataKeys.PieceType t in ability.validEffectTargets)
             {
                 allPossibleTargets.AddRange(gameContext.pieceAndTurnController.GetPieceByType(t));
             }
+            allPossibleTargets = allPossibleTargets.Distinct().ToList();
 
             // Projectiles start 3 units above the caster's mid transform.
             var casterPosition = abilityContext.attacker.pieceAssets.midTransform.position + new Vector3(0f, 3f, 0f);
