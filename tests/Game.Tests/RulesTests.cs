@@ -17,8 +17,12 @@ namespace Game.Tests
     public class RulesEngineCollection { }
 
     [Collection("RulesEngine")]
-    public class RulesTests
+    public class RulesTests : System.IDisposable
     {
+        // The ability store is static and Init keeps what it holds, so the tests' bare abilities leave with each test
+        // and the game booted next builds its own.
+        public void Dispose() => Boardgame.BoardEntities.Abilities.AbilityFactory.ClearAbilities();
+
         private class Idle : GameState
         {
             public override bool AllowedTransitionTo(GameState toState) => false;
