@@ -81,11 +81,9 @@ namespace Game.Tests
         [Fact]
         public void GamepadCardsEnteredDuringAnNpcCardTradeStayHovering()
         {
-            foreach (var line in new[] { "!click SkirmishButton", "!key Return", "!click ConfirmSkirmishButton" })
-                GamePlayer.Input.Type(line);
-            GamePlayer.RunUntil(() => Turns()?.CurrentPiece?.IsPlayer() == true, 60 * 120);
+            LevelTests.StartLevel();
             GamePlayer.RunUntil(null, 120);
-            var context = (GameContext)Build.Get(UnityEngine.Object.FindObjectOfType<GameStartup>(), "gameContext");
+            var context = LevelTests.Context();
             var piece = (Boardgame.BoardEntities.Piece)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Boardgame.BoardEntities.Piece));
             Build.Set(piece, "didCheckForCachedNPCType", true);
             Build.Set(piece, "cachedNPCType", "Beggar");
